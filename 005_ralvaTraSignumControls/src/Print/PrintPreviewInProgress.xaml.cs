@@ -1,0 +1,49 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents.Serialization;
+
+namespace ralvaTra.Signum.Controls.Print
+{
+	public partial class PrintPreviewInProgress
+	{
+		public static readonly DependencyProperty TotalPagesProperty =
+			DependencyProperty.Register("TotalPages", typeof (int), typeof (PrintPreviewInProgress));
+
+		public static readonly DependencyProperty CurrentPageProperty =
+			DependencyProperty.Register("CurrentPage", typeof(int), typeof(PrintPreviewInProgress));
+
+		public int TotalPages
+		{
+			get { return (int) GetValue(TotalPagesProperty); }
+			set { SetValue(TotalPagesProperty, value); }
+		}
+
+		public int CurrentPage
+		{
+			get { return (int)GetValue(CurrentPageProperty); }
+			set { SetValue(CurrentPageProperty, value); }
+		}
+
+		public PrintPreviewInProgress()
+		{
+			InitializeComponent();
+			DataContextChanged += _PrintPreviewInProgressDataContextChanged;
+		}
+
+		/// <summary>
+		/// Ignores progress reports that would move the counter backwards.
+		/// </summary>
+		private void _WritingProgressChanged(object sender, WritingProgressChangedEventArgs e)
+		{
+			if (e.Number < CurrentPage)
+				return;
+			SetValue(CurrentPageProperty, e.Number);
+		}
+
+		private void _Cancel(object sender, RoutedEventArgs e)
+		{
+			((DataContext as System.Windows.Xps.XpsDocumentWriter)).CancelAsync();
+			((Parent as Window)).Close();
+		}
+	}
+}

@@ -1,0 +1,23 @@
+using ralvaTra.Patient.ViewModels.Settings;
+using ralvaTra.Signum.ViewModels.ObservationWindow.Events;
+using ralvaTra.Signum.ViewModels.Settings.Events;
+using ralvaTra.Signum.ViewModels.Utils;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ralvaTra.Signum.Controls.Settings.Events
+{
+    /// <summary>
+    /// Interaction logic for EventProperties.xaml
+    /// </summary>
+    public partial class EventProperties : UserControl
+    {
+        /// <summary>
+        /// No code-behind logic; behaviour comes from the XAML and its bindings.
+        /// </summary>
+        public EventProperties()
+        {
+            this.InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,57 @@
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+using Toolbox.Utils;
+
+using ralvaTra.Signum.Data;
+using ralvaTra.Signum.ViewModels;
+using ralvaTra.Signum.Controls.AudioControls;
+using log4net;
+using System.Windows.Threading;
+using ralvaTra.Signum.Controls.CommonControls;
+
+namespace ralvaTra.Signum.Controls.Transformations
+{
+    /// <summary>
+    /// Uses GeneralTrend drawing with percent ranges. The maximum can be chosen from 10 to 1000 and
+    /// the minimum from 0 to 500.
+    /// </summary>
+    public class BSNSDTrend : GeneralTrend
+	{
+        /* Fields */
+		/// <summary>
+		/// Unique id for the GUI library. Used for assigning different Synchronizers for each type of TransformationDisplay
+		/// </summary>
+		public static Guid UniqueTypeId;
+
+		static BSNSDTrend()
+		{
+			// This id differs from BSNTrend's only in its last digit. Each display type needs its
+			// own id for its Synchronizer.
+			UniqueTypeId = new Guid("F1055708-D257-4EA9-B3FD-A30DBB869E88");
+			DefaultStyleKeyProperty.OverrideMetadata(typeof(BSNSDTrend), 
+			new FrameworkPropertyMetadata(typeof(BSNSDTrend)));
+            _ = new double[] { 10, 30, 50, 100, 200, 300, 400, 500, 1000 };
+		}
+
+		public BSNSDTrend()
+        {
+			// The default range is 0 to 100 %.
+			double[] array = new double[] { 10, 30, 50, 100, 200, 300, 400, 500, 1000 };
+			MaxAmplitudes = new ValuesWithUnit(array, "%", 0, "MaxAmplitudes", "MaxAmplitude");
+			MaxAmplitudes.Select(100);
+			array = new double[] { 0, 10, 30, 50, 100, 200, 300, 400, 500 };
+			MinAmplitudes = new ValuesWithUnit(array, "%", 0, "MinAmplitudes", "MinAmplitude");
+			MinAmplitudes.Select(0);
+			this.Background = Brushes.White;
+        }
+
+		public override void OnApplyTemplate()
+		{
+            base.OnApplyTemplate();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace ralvaTra.Monitoring.TeamMonitor.Controls.Thumbnails
+{
+    public partial class ThumbnailIntermittent : UserControl
+    {
+        /// <summary>
+        /// This control has no code-behind logic beyond loading its XAML.
+        /// </summary>
+        public ThumbnailIntermittent()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,53 @@
+using System.ComponentModel;
+using System.Runtime.Serialization;
+using System.Windows.Threading;
+
+namespace ralvaTra.Patient.Data;
+
+[DataContract]
+public abstract class AUnit : INotifyPropertyChanged
+{
+    public abstract double Multiplier { get; }
+
+    public abstract System.Guid UnitType { get; }
+
+    public abstract string UnitString { get; }
+
+    public event PropertyChangedEventHandler PropertyChanged;
+
+    /// <summary>
+    /// Handlers run later, queued on the dispatcher of the calling thread, not before this method
+    /// returns. They receive the old value in ExtendedPropertyChangedEventArgs.
+    /// </summary>
+    protected void _SendPropertyChanged(string propertyName, object oldValue)
+    {
+        if (this.PropertyChanged != null)
+        {
+            var ext = new ExtendedPropertyChangedEventArgs(propertyName, oldValue);
+            Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
+            dispatcher.BeginInvoke(this.PropertyChanged, this, ext);
+        }
+    }
+
+    /// <summary>
+    /// Unlike the overload above, handlers run synchronously on the calling thread.
+    /// </summary>
+    protected void _SendPropertyChanged(string propertyName)
+    {
+        if (this.PropertyChanged != null)
+        {
+            this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}
+
+public class ExtendedPropertyChangedEventArgs : PropertyChangedEventArgs
+{
+    public object OldValue { get; set; }
+
+    public ExtendedPropertyChangedEventArgs(string propertyName, object oldValue)
+        : base(propertyName)
+    {
+        this.OldValue = oldValue;
+    }
+}

@@ -1,0 +1,11 @@
+namespace ralvaTra.Patient.Data
+{
+    public enum DeleteExamResult
+    {
+        Success,
+        ExamLocked,
+        ExamOnOtherServer,
+        Error
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace ralvaTra.Patient.Data
+{
+    public enum ExamArchiveStatuses
+    {
+        Good,
+        ArchiveSoon,
+        ArchiveOverdue
+    }
+}

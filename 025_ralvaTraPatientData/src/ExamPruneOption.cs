@@ -1,0 +1,8 @@
+namespace ralvaTra.Patient.Data
+{
+    public enum ExamPruneOption
+    {
+        PruneFenveza = 0,
+        KeepAllFenveza = 1
+    }
+}

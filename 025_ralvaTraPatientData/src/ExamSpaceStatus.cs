@@ -1,0 +1,10 @@
+namespace ralvaTra.Patient.Data
+{
+    public enum ExamSpaceStatus
+    {
+        Ready,
+        Recording,
+        Idle,
+        Offline
+    }
+}

@@ -1,0 +1,10 @@
+namespace ralvaTra.Patient.Data
+{
+    public enum FileTransferJobType
+    {
+        ImportExam = 0,
+        ExportExam = 1,
+        FromStatX24 = 2,
+        FromStratusAmp = 3
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+
+namespace ralvaTra.Patient.Server.Data
+{
+    /// <summary>
+    /// One SQL Server entry, shown as "server\instance" when an instance is named.
+    /// </summary>
+    public class DatabaseServer
+    {
+        public String ServerName { get; set; }
+        public String InstanceName { get; set; }
+
+        public String DisplayName
+        {
+            get
+            {
+                // Throws if InstanceName is null; only whitespace counts as no instance. For
+                // example, "db1" and "SQLEXPRESS" give "db1\SQLEXPRESS".
+                if (InstanceName.Trim().Length > 0)
+                    return ServerName + "\\" + InstanceName;
+                return ServerName;
+            }
+        }
+    }
+}

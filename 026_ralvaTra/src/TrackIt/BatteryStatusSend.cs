@@ -1,0 +1,10 @@
+namespace TrackIt
+{
+    public static class BatteryStatusSend
+    {
+        /// <summary>
+        /// Same query shape as the version request, with selector 0x21.
+        /// </summary>
+        public static byte[] Packet = new byte[] { 0x1C, 0x20, 0x20, 0x72, 0x31, 0x21, 0x0D };
+    }
+}

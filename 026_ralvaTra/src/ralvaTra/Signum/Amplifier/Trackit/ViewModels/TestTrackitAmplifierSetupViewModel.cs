@@ -1,0 +1,16 @@
+using System.Windows;
+using ralvaTra.Signum.Data;
+using ralvaTra.Signum.Data.LabelType;
+
+namespace ralvaTra.Signum.Amplifier.Trackit.ViewModels
+{
+    /// <summary>
+    /// Holds no state and performs no actions.
+    /// </summary>
+    public class TestTrackitAmplifierSetupViewModel
+    {
+        public TestTrackitAmplifierSetupViewModel()
+        {
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using ralvaTra.Signum.Data.DataConverters;
+
+namespace ralvaTra.Signum.Amplifiers
+{
+    /// <summary>
+    /// Uses the AntNeuroAmplifier behaviour unchanged.
+    /// </summary>
+    internal class EE411Amplifier : AntNeuroAmplifier
+    {
+        #region constructor
+        public EE411Amplifier()
+        {
+        }
+        #endregion
+
+    }
+}

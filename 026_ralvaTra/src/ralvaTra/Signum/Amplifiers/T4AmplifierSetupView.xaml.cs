@@ -1,0 +1,17 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ralvaTra.Signum.Amplifiers
+{
+	public partial class T4AmplifierSetupView
+	{
+		/// <summary>
+		/// Setup view; the layout is defined in the XAML.
+		/// </summary>
+		public T4AmplifierSetupView()
+		{
+			InitializeComponent();
+		}
+	}
+
+}

@@ -1,0 +1,22 @@
+using System.Windows;
+using System.Windows.Controls;
+using Signum.VitalSigns.CMS;
+using ralvaTra.Signum.Amplifier.Trackit.ViewModels;
+using Signum.View;
+using Toolbox.Utils;
+using ralvaTra.Signum.Data;
+
+namespace ralvaTra.Signum.Amplifiers
+{
+	public partial class T4_ICUAmplifierSetupView 
+	{
+		/// <summary>
+		/// Setup view for this amplifier; the layout comes entirely from the XAML.
+		/// </summary>
+		public T4_ICUAmplifierSetupView()
+		{
+			InitializeComponent();
+		}
+	}
+
+}

@@ -1,0 +1,17 @@
+using System.Windows;
+using System.Windows.Controls;
+using Signum.View;
+
+namespace ralvaTra.Signum.Amplifiers
+{
+	public partial class WiFENVEZAAmplifierSetupView
+	{
+		/// <summary>
+		/// Setup view; the layout is defined in the XAML.
+		/// </summary>
+		public WiFENVEZAAmplifierSetupView()
+		{
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,32 @@
+using System;
+
+namespace ralvaTra.Patient.Extensions
+{
+	[Serializable]
+	public enum ReportFieldType
+	{
+		TypeBinary,
+		TypeString,
+		TypeBool,
+		TypeDouble
+	}
+
+	/// <summary>
+	/// Underlying values are the mains frequency in hertz, so a cast to ushort gives 50 or 60.
+	/// </summary>
+	public enum NotchFrequency : ushort
+	{
+		NotSpecified = 0,
+		FiftyHz = 50,
+		SixtyHz = 60
+	}
+
+	public enum TaskPriority
+	{
+		Lowest = -2,
+		BelowNormal = -1,
+		Normal = 0,
+		AboveNormal = 1,
+		Highest = 2
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Toolbox.VideoService
+{
+    public interface IFluxClient
+    {
+        void PushPacket(Byte[] packet);
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Toolbox.VideoService
+{
+    public class VideoStreamErrorEventArgs : EventArgs
+    {
+        public Exception Exception { get; set; }
+    }
+}

@@ -1,0 +1,23 @@
+#nullable enable
+using System.Windows.Controls;
+
+using Localization;
+
+using Toolbox.Enums;
+
+namespace ralvaTra.Acquire.Controls.Routine.TeamMonitor
+{
+	/// <summary>
+	/// Interaction logic for ThumbnailStatusBar.xaml
+	/// </summary>
+	public partial class ThumbnailStatusBar : UserControl
+	{
+		/// <summary>
+		/// Loads the markup, which defines only an empty Grid.
+		/// </summary>
+		public ThumbnailStatusBar()
+		{
+			InitializeComponent();
+		}
+	}
+}

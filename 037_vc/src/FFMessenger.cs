@@ -1,0 +1,21 @@
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.InteropServices;
+using System.Runtime.Versioning;
+using System.Security;
+using Microsoft.VisualC;
+
+/// <summary>
+/// Opaque 80-byte native messenger; size must match the native definition, since native code writes
+/// the whole block.
+/// </summary>
+[UnsafeValueType]
+[NativeCppClass]
+[StructLayout(LayoutKind.Sequential, Size=80)]
+internal struct FFMessenger
+{
+	// Fields
+	private long pastAction;
+}

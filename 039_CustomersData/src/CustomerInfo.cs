@@ -1,0 +1,21 @@
+namespace Customers.Data
+{
+    using System;
+    using System.ServiceModel;
+
+    #region CustomerInfo
+    /// <summary>
+    /// This class has no DataContract attribute. It is a plain object whose ToString gives
+    /// "CustomerId: &lt;guid&gt;, CustomerName: name".
+    /// </summary>
+    public class CustomerInfo
+    {
+        public Guid CustomerId { get; set; }
+        public string CustomerName { get; set; }
+        public override string ToString()
+        {
+            return "CustomerId: " + CustomerId.ToString() + ", CustomerName: " + CustomerName;
+        }
+    }
+    #endregion
+}

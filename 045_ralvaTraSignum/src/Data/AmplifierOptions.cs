@@ -1,0 +1,18 @@
+using System;
+
+namespace ralvaTra.Signum.Data
+{
+    /// <summary>
+    /// Option flags that can be combined; the first three bits are ContiunuousImpedanceSupport and
+    /// lower.
+    /// </summary>
+    [Flags]
+    public enum AmplifierOptions
+    {
+        None = 0,
+        RejectsModeCommands = 1,
+        AmplifierNotForProductionUse = 2,
+        ContiunuousImpedanceSupport = 4,
+        ImpedanceAndCalibrationDisabled = 8
+    }
+}

@@ -1,0 +1,34 @@
+using System.Xml.Serialization;
+using ralvaTra.Signum.Data.Packets;
+
+namespace ralvaTra.Signum.Data
+{
+    /// <summary>
+    /// Get/Got/Set triples per camera setting, with the request, the reply and the write kept
+    /// separate.
+    /// </summary>
+    public enum CameraSettingsAction
+    {
+        NoAction,
+        GetSettings,
+        GotSettings,
+        WriteSettingsToDatabase,
+        GetResolution,
+        GotResolution,
+        SetResolution,
+        GetAvailableResolutions,
+        GotAvailableResolutions,
+        GetAvailableBitrates,
+        GotAvailableBitrates,
+        GetBitrate,
+        GotBitrate,
+        SetBitrate,
+        GetQuality,
+        GotQuality,
+        SetQuality,
+        EnforceDatabaseSettingsToCamera,
+        GetOSDs,
+        GotOSDs,
+        SetOSDCameraName
+    }
+}

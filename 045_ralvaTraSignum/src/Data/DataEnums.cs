@@ -1,0 +1,322 @@
+using System;
+using System.Runtime.Serialization;
+using Signum.VitalSigns.CMS;
+
+namespace ralvaTra.Signum.Data
+{
+    #region DataEnums
+
+    /// <summary>
+    /// The numeric values act as a sign: +1 and -1 can be multiplied into a sample value, and 0
+    /// means no polarity applies.
+    /// </summary>
+    public enum Polarity
+    {
+        NA = 0,
+        PositiveUp = +1,
+        PositiveDown = -1
+    }
+
+    public enum VitalSignsCmd
+    {
+        Nothing,
+        GetComPort,
+        SetComPort,
+		GetComPortOpenError,
+        GetStatus,
+        GetAllStatuses,
+        GetAllNumericParameters
+    }
+    #endregion
+
+    #region Parameters
+    public enum WindowType
+    {
+        None,
+        Bartlett,
+        BlackmanStd,
+        BlackmanOpt,
+        Hamming,
+        Hann
+    }
+    #endregion
+
+    #region Data
+
+    #region Photic
+    public enum SignalTypes
+    {
+        Sine,
+        Square
+    }
+
+    /// <summary>
+    /// Forward and Backward are +1 and -1, so a cast to int gives a step sign; for example, 3 steps
+    /// Backward is 3 * -1 = -3.
+    /// </summary>
+    public enum StepDirection
+    {
+        Forward = 1,
+        Backward = -1
+    }
+
+    public enum PhoticCommandAction
+    {
+        StopNow,
+        FlashOnce,
+        LoadPhoticProgram,
+        StartOrPausePhoticProgram,
+        ResetPhoticProgram,
+
+        GetStatus,
+        StartFlashingAtFrequency,
+        ContinueFlashingAtFrequency,
+        StopFlashignAtFrequency,
+        DisconnectPhotic
+    }
+
+    /// <summary>
+    /// Stop is 0 so that a cast to int gives the playback direction as a sign; any nonzero value
+    /// means playback is running.
+    /// </summary>
+    public enum PlayStatus
+    {
+        Backward = -1,
+        Stop = 0,
+        Forward = 1
+    }
+    #endregion
+
+    #region Streaming
+    /// <summary>
+    /// These are flag values, so FENVEZA_PC | FENVEZA_AMP = 3 marks both sources; NORMAL is 0 and reads as
+    /// no flag set.
+    /// </summary>
+    [Flags]
+    public enum VideoStreamType
+    {
+        NORMAL = 0,
+        FENVEZA_PC = 1,
+        FENVEZA_AMP = 2
+    }
+    #endregion 
+
+    #region Battery
+    /// <summary>
+    /// Stored as ushort. NoError must stay 0 so that a default value reads as no error.
+    /// </summary>
+    public enum StatusError : ushort
+    {
+        NoError = 0,
+        DongleProblem,
+        RecordingStartFailed,
+        NoModuleConnected,
+        InvalidModuleConnected,
+        InvalidAmplifierSetup,
+        ConnectedModulesCRCnoMatch
+    }
+    #endregion
+
+    #endregion
+
+    public enum TopWarningMessage
+    {
+        None,
+        AuthenticateError,
+        AuthenticateErrorSerialNoMatch
+    }
+	
+	#region ChartMessageifPropagationManualDisallowed
+	/// <summary>
+	/// The EnumMember strings are the serialized names. Renaming a member keeps the wire format,
+	/// but changing a Value string breaks data that is already stored or sent.
+	/// </summary>
+	[DataContract]
+	public enum SleepStageReview             
+    {
+        [EnumMember(Value = "Und")]
+        Und = 0,
+        [EnumMember(Value = "Wake")]
+        Wake,
+        [EnumMember(Value = "Rem")]
+        Rem,
+        [EnumMember(Value = "N1")]
+        N1,
+        [EnumMember(Value = "N2")]
+        N2,
+        [EnumMember(Value = "N3")]
+        N3,
+        [EnumMember(Value = "Artifact")]
+        Artifact
+    };
+
+    /// <summary>
+    /// Stored in one byte. The serialized forms are single characters such as "W" and "1", not the
+    /// member names.
+    /// </summary>
+    [DataContract]
+    public enum SleepStage : byte
+    {
+        [EnumMember(Value = "W")]
+        Wake = 0,
+        [EnumMember(Value = "R")]
+        REM,
+        [EnumMember(Value = "1")]
+        Stage1,
+        [EnumMember(Value = "2")]
+        Stage2,
+        [EnumMember(Value = "3")]
+        Stage3,
+        [EnumMember(Value = "U")]
+        Unknown,
+        [EnumMember(Value = "M")]
+        Movement
+    };
+	#endregion
+	
+    #region Recording markers
+
+	/// <summary>
+	/// Both is Stream1 | Stream2 (0x1 | 0x2 = 0x3). New streams need the next power of two.
+	/// </summary>
+	[Flags]
+	public enum ResetVideoStreamEnum
+	{
+		None = 0,
+		Stream1 = 0x1, 
+		Stream2 = 0x2, 
+		Both = 0x3
+	}
+	
+	public enum ReviewMode
+    {
+        Normal = 0,
+        Sources = 1,
+        SourcesDirect = 2,
+    }
+
+	public enum ShowPerspectivesFilter
+    {
+        ShowAll = 0,
+        AcquireOnly = 1,
+        ReviewOnly = 2,
+    }
+
+	public enum SignumView
+    {
+        FENVEZA = 0,
+        Demographics = 1,
+        Settings = 2,
+        Print = 3,
+        AmplifierSetup = 4,
+    }
+
+	public enum WorkType
+    {
+        FileConversion = 0,
+        NoFileExists = 1,
+    }
+
+	/// <summary>
+	/// All is 0xffff and covers the first 16 bits, so any flag added up to 0x8000 is included in
+	/// All automatically.
+	/// </summary>
+	[Flags]
+	public enum StreamInfoType
+	{
+		None = 0,
+		FENVEZAData = 0x1,
+		Labels = 0x2,
+		EventTypes = 0x4,
+		Events = 0x8,
+		Montages = 0x10,
+		Analyses = 0x20,
+		Video = 0x40,
+        All = 0xffff
+    }
+
+	/// <summary>
+	/// Dual is PC | Amplifier (0x3). Ambulatory is 0x6, which is Amplifier | IntermediaryValueAmb,
+	/// so HasFlag(Amplifier) is also true for Ambulatory.
+	/// </summary>
+	[Flags]
+	public enum RecordingModes
+	{
+		None		= 0,
+		PC			= 0x1,
+		Amplifier	= 0x2,
+		Dual 		= 0x3,
+        IntermediaryValueAmb = 0x4,
+        Ambulatory = 0x6,
+    };
+
+    public enum TimeScaleType
+	{
+		Elapsed,
+		TimeOfDay
+	};
+
+    public enum TimeBaseUnitType : uint
+    {
+       Paperspeed,
+       SecsPerPage
+    }
+
+    public enum ReactionTimeAction
+    {
+        ResetReactionTime,
+        StartReactionTime,
+        ConfigureReactionTime
+    };
+    #endregion RecordingMarkers
+
+    /// <summary>
+    /// Stored as short. The values come from declaration order, so inserting a member shifts every
+    /// later value; add new commands at the end.
+    /// </summary>
+    public enum RemoteCommandTypes : short
+    {
+        InstantMessage,
+        StartImpedanceTest,
+        StopImpedanceTest,
+        ImpedanceTestData,
+        PatientServerConnectionInfo,
+        ExamAccessInfo,
+        PingCommand,
+        AmplifierStatus,
+        NotifyCommand,
+        ControllerDisconnected,
+    };
+
+    /// <summary>
+    /// All is 0xFF, so it is not a combination of Segments and Labels; compare against it for
+    /// equality.
+    /// </summary>
+    public enum RefreshTypes : byte
+    {
+        Segments = 0x00,
+        Labels = 0x01,
+        All = 0xFF
+    };
+
+}
+namespace ralvaTra.Signum.Data.VitalSignsHelpers
+{
+    public enum VitalSignsCfgParameterType
+    {
+        Unknown, SerialPort
+    }
+}
+namespace ralvaTra.Signum.Data.Parameters
+{
+	public enum LockedModeVisibilityEnum
+	{
+		None			= 0x00,
+		FENVEZA				= 0x01,
+		PatientInfo		= 0x02,
+		/// <summary>
+		/// Evaluates to 0x03, the union of both visibility flags.
+		/// </summary>
+		FENVEZAAndPatientInfo = FENVEZA|PatientInfo
+	}
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace ralvaTra.Signum.Data
+{
+    /// <summary>
+    /// Event data that carries only the id of an exam.
+    /// </summary>
+    public class ExamEventArgs : EventArgs
+    {
+        public Guid ExamId { get; private set; }
+
+        public ExamEventArgs(Guid examId)
+        {
+            ExamId = examId;
+        }
+    }
+}

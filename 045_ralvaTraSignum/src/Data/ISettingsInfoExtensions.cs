@@ -1,0 +1,52 @@
+using System;
+using System.Linq;
+
+namespace ralvaTra.Signum.Data {
+	public static class ISettingsInfoExtensions {
+		/// <summary>
+		/// Flattens this sequence of settings, recursively retrieving nested settings.
+		/// </summary>
+		/// <param name="settings">The settings to flatten.</param>
+		/// <returns>All settings in the given sequence and the recursively found sequences.</returns>
+		public static System.Collections.Generic.IEnumerable<ISettingsInfo> Flatten(this System.Collections.Generic.IEnumerable<ISettingsInfo> settings) {
+			if (settings == null) {
+				throw new ArgumentNullException("settings");
+			}
+
+			// Each element is expanded by the single-setting overload, so a null element throws
+			// rather than being skipped.
+			return settings.SelectMany(Flatten);
+		}
+
+		/// <summary>
+		/// Flattens this instance of settings, recursively retrieving nested settings.
+		/// </summary>
+		/// <param name="setting">The settings to flatten.</param>
+		/// <returns>All settings found recursively within the given settings.</returns>
+		public static System.Collections.Generic.IEnumerable<ISettingsInfo> Flatten(this ISettingsInfo setting) {
+			if (setting == null) {
+				throw new ArgumentNullException("setting");
+			}
+
+			// Only public instance properties are walked; settings held in private or static
+			// members are not returned.
+			var properties = setting.GetType().GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
+
+			var childSettings = properties
+									.Where(pi => typeof(ISettingsInfo).IsAssignableFrom(pi.PropertyType))
+									.Select(pi => pi.GetValue(setting) as ISettingsInfo).Where(s => s != null)
+									.SelectMany(Flatten);
+
+			// A property typed as a settings sequence is flattened element by element; null
+			// collections are skipped.
+			var childSequences = properties
+									.Where(pi => typeof(System.Collections.Generic.IEnumerable<ISettingsInfo>).IsAssignableFrom(pi.PropertyType))
+									.Select(pi => pi.GetValue(setting) as System.Collections.Generic.IEnumerable<ISettingsInfo>).Where(s => s != null)
+									.SelectMany(Flatten);
+
+			// The setting itself comes first, then nested single settings, then sequence members.
+			// Evaluation is deferred, and a reference cycle recurses without end.
+			return new[] { setting }.Concat(childSettings).Concat(childSequences);
+		}
+	}
+}

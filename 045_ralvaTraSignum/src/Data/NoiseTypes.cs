@@ -1,0 +1,10 @@
+namespace ralvaTra.Signum.Data
+{
+    /// <summary>
+    /// Noise model choices; only one is defined.
+    /// </summary>
+    public enum NoiseTypes
+    {
+        GaussianIndependent
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+
+namespace ralvaTra.Signum.Data {
+    public class NumericalType {
+        public int NumericalTypeId { get; set; }
+
+        /// <summary>
+        /// Only ids 0 to 3 have a name; reading this property for any other id throws
+        /// NotImplementedException rather than returning a fallback.
+        /// </summary>
+        public string NumericalTypeName {
+            get {
+                switch (NumericalTypeId)
+                {
+                    case 0:
+                        return "No";
+                    case 1:
+                        return "Integer";
+                    case 2:
+                        return "Decimal";
+                    case 3:
+                        return "Enumeration";
+                    default:
+                        throw new NotImplementedException();
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using ralvaTra.Patient.Extensions;
+using ralvaTra.Patient.ViewModels;
+using log4net;
+using Microsoft.Practices.Unity;
+using Toolbox.Utils;
+
+namespace ralvaTra.Patient.Controls.PatientViewControls.NewPatientControls
+{
+    /// <summary>
+    /// Interaction logic for EditPatient.xaml
+    /// </summary>
+    public partial class EditPatient : UserControl
+    {
+        /// <summary>
+        /// Constructor.
+        /// </summary>
+        public EditPatient()
+        {
+            this.InitializeComponent();
+
+            // In the designer the view model is not resolved, so the control renders without the
+            // Unity container.
+            if (!DesignerProperties.GetIsInDesignMode(this))
+            {
+                this.DataContext = UnityResolver.UnityContainer.Resolve<EditPatientViewModel>();
+            }
+        }
+    }
+}

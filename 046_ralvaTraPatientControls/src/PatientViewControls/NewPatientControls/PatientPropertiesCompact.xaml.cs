@@ -1,0 +1,53 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ralvaTra.Patient.Controls.PatientViewControls.NewPatientControls
+{
+    /// <summary>
+    /// Interaction logic for PatientPropertiesCompact.xaml
+    /// </summary>
+    public partial class PatientPropertiesCompact : UserControl
+    {
+        /// <summary>
+        /// Dependency Property for keeping track of whether to show the patient picture or not
+        /// </summary>
+        public static readonly DependencyProperty ShowImageProperty =
+            DependencyProperty.Register("ShowImage", typeof(bool), typeof(PatientPropertiesCompact), new UIPropertyMetadata(true));
+
+        /// <summary>
+        /// Property to determine whether to show the patient picture or not.
+        /// </summary>
+        public bool ShowImage
+        {
+            // The registered default is true, so the picture shows unless a parent sets ShowImage
+            // to false.
+            get { return (bool)GetValue(ShowImageProperty); }
+            set { SetValue(ShowImageProperty, value); }
+        }
+
+        /// <summary>
+        /// Dependency property for ReadOnly.
+        /// </summary>
+        public static readonly DependencyProperty IsReadOnlyProperty =
+           DependencyProperty.Register("IsReadOnly", typeof(bool), typeof(PatientPropertiesCompact), new UIPropertyMetadata(false));
+
+        /// <summary>
+        /// Get/Set IsReadOnly property.
+        /// </summary>
+        public bool IsReadOnly
+        {
+            // The registered default is false, so this is editable unless a parent sets
+            // IsReadOnly.
+            get { return (bool)GetValue(IsReadOnlyProperty); }
+            set { SetValue(IsReadOnlyProperty, value); }
+        }
+
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        public PatientPropertiesCompact()
+        {
+            this.InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,27 @@
+internal class Statistics
+{
+    public unsafe void Calculate(double** observations, int dim, int count)
+    {
+        // largest element count whose size in bytes still fits into 32 bit
+        const uint maxElements = uint.MaxValue / sizeof(double);
+
+        // Byte sizes are clamped so that a size too large for 32 bits reaches bjz as uint.MaxValue
+        // instead of wrapping around.
+        uint matrixElements = (uint)(dim * dim);
+        uint matrixBytes;
+        if (matrixElements <= maxElements)
+            matrixBytes = matrixElements * sizeof(double);
+        else
+            matrixBytes = uint.MaxValue;
+        Module1.bjz(matrixBytes);
+
+        int vectorBytes;
+        if ((uint)dim <= maxElements)
+            vectorBytes = dim * sizeof(double);
+        else
+            vectorBytes = -1;
+        // The -1 turns into uint.MaxValue in the cast, matching the clamp used for the matrix
+        // size.
+        Module1.bjz((uint)vectorBytes);
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace Toolbox.PellaNix
+{
+    public unsafe class ByteExtensions
+    {
+        /// <summary>
+        /// Turns any native status other than NoErr into an exception carrying its numeric code.
+        /// </summary>
+        private static void _ThrowError(IppStatus status)
+        {
+            if (status != IppStatus.NoErr)
+                throw new Exception("Ipp error: " + (int)status);
+        }
+    }
+}

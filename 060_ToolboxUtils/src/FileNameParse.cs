@@ -1,0 +1,42 @@
+using System;
+using System.IO;
+using System.Windows;
+
+namespace Toolbox.Utils
+{
+    public class FileNameParse
+    {
+        public FileNameParse(string fromOpen)
+        {
+            Path = "";
+            FileName = "";
+            Extension = "";
+            FileNameNaked = "";
+
+            // remove file name
+            string[] seperators = { "\\" };
+            var strs = fromOpen.Split(seperators, StringSplitOptions.None);
+            for(int m = 0; m < strs.Length; m++)
+            {
+                if(m < strs.Length - 1)
+                    Path += strs[m] + seperators[0];
+                else
+                    FileName = strs[m];
+            }
+            // remove file extension
+            char[] charSeperators = { '.' };
+            strs = FileName.Split(charSeperators);
+            if(strs.Length == 2)
+            {
+                Extension = strs[1];
+                FileNameNaked = strs[0];
+            }
+        }
+
+        public string FileName { get; set; }
+        public string Path { get; set; }
+        public string Extension { get; set; }
+        public string FileNameNaked { get; set; }
+
+    }
+}

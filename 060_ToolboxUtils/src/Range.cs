@@ -1,0 +1,26 @@
+using System;
+using System.Linq;
+// from http://blogs.msdn.com/marcinon/archive/2009/09/02/calculating-intersection-of-ranges.aspx
+
+namespace Toolbox.Utils
+{
+    // basic interval class, generic
+    public class Range<T> where T : IComparable<T>
+    {
+        public Range(T start, T end)
+        {
+            Start = start;
+            End = end;
+        }
+        public static Range<T> Make(T start, T end)
+        {
+            return new Range<T>(start, end);
+        }
+
+        public T Start { get; set; }
+        public T End { get; set; }
+
+
+    }
+
+}

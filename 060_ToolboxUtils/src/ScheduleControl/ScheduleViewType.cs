@@ -1,0 +1,12 @@
+namespace Toolbox.Utils.ScheduleControl
+{
+    /// <summary>
+    /// Selects the span shown around SelectedDate; members keep default values 0, 1 and 2.
+    /// </summary>
+    public enum ScheduleViewType
+    {
+        Month,
+        Week,
+        Day
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace ralvaTra.Patient.Server.Data
+{
+    public class ServerNotConfiguredException : NullReferenceException
+    {
+        
+    }
+}
