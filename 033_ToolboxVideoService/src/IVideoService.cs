@@ -55,6 +55,8 @@ namespace Toolbox.VideoService
     {
         [EnumMember()]
         VideoState = 0,
+        [EnumMember()]
+        FileOpened = 1,
     }
 
 }

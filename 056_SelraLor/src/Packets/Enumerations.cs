@@ -12,6 +12,20 @@ namespace SelraLor.Packets
         Stop,
         FENVEZA,
         Impedance
+        ,
+        Idle = Stop,
+        STRATUS_RECORDING_MODE_NONE = Stop,
+        FENVEZAMode = FENVEZA,
+        fenveza = FENVEZA,
+        normal = FENVEZA,
+        Recording = FENVEZA,
+        IMPEDANCE = Impedance,
+        impedance = Impedance,
+        ImpedanceCheckMode = Impedance,
+        ImpedanceMeasurement = Impedance,
+        ambulatory = 3,
+        STRATUS_DATA_MODE_MOTION_EVENT = 4,
+        ContinuousMonitoring = 5
         }
     // Trigger Types
     public enum Triggers : byte
@@ -67,6 +81,15 @@ namespace SelraLor.Packets
         Type2 = 0x80,
         Type3 = 0x40,
         type4 = Type2 | Type3
+        ,
+        AcDC = NoFilter,
+        WhiteNoiseCalibration = Hz0_016,
+        ACEEG_CF05 = Hz0_05,
+        ACEEG_CF16 = Hz0_16,
+        ACEEG_SAT = Hz0_5,
+        ACEEG_CF1 = Hz1,
+        BreathingFilter = Hz0_1,
+        ACEEG_CF17 = Hz0_15
         }
 
     //
@@ -110,6 +133,15 @@ namespace SelraLor.Packets
         Calibration = 0x01,
         WriteToInternalStorage = 0x02,
         SendDataToHost = 0x04
+        ,
+        NoOp = None,
+        Calibrate = Calibration,
+        CalibrationModeOn = Calibration,
+        Rec = WriteToInternalStorage,
+        RecordingOn = WriteToInternalStorage,
+        HeadboxOn = SendDataToHost,
+        ExamRunning = 0x08,
+        TELLERA_ENABLE_CATCHUP = 0x10
     }
 
     // Network Type
@@ -118,6 +150,9 @@ namespace SelraLor.Packets
         ethernet = 0x00,
         wifi = 0x01,
         usb_ethernet = 0x02,
+        ETH_CAT5 = ethernet,
+        WIFI = wifi,
+        USB_NCM = usb_ethernet,
     }
 
     // Serial Interface 
@@ -162,6 +197,8 @@ namespace SelraLor.Packets
         muV,
         nV,
         other = 255
+        ,
+        Micro = muV
         }
 
     // Status error type
@@ -180,6 +217,12 @@ namespace SelraLor.Packets
         ConnectedModulesCRCnoMatch,
         AmplifierStorageError,
         AmplifierNotConnected,
+        STRATUS_ERROR_INTERNAL_STORAGE_FULL,
+        STRATUS_ERROR_SERIAL_NUMBERS_MISMATCH,
+        STRATUS_ERROR_STATE_CHANGE,
+        STRATUS_ERROR_NONE = NoError,
+        STRATUS_ERROR_NOT_CONNECTED = AmplifierNotConnected,
+        Disconnected = AmplifierNotConnected,
         }
 
     // Nack Status Types 
@@ -226,6 +269,24 @@ namespace SelraLor.Packets
         UpdateSoftwareFailed,
         BatteryLow,
         FormatSDcardFailed,
+        CommandError,
+        DiskError,
+        METADATA_TIMEOUT,
+        NACK_BAD_EP_CFG,
+        NACK_NO_EP_CFG,
+        subcommand_not_supported,
+        Unassigned = 255,
+        NONE = NoError,
+        StratusNoError = NoError,
+        NACK_BUSY = Busy,
+        amplifier_busy = Busy,
+        INTERNAL = UnknownError,
+        NACK_SYS_FAIL = UnknownError,
+        amplifier_setup_not_found = NoAmplifierSetup,
+        configuration_not_found = InvalidAmplifierSetup,
+        InvalidModuleConnected = InvalidModuleConneced,
+        SDCardFailure = SDCardFailed,
+        StratusSL_SerialNumberMismatch = AuthenticationErrorSerialNumber,
     }
     /// <summary>
     /// Values are dBm thresholds. Nearer zero is stronger, and NoSignal sits at 0 outside that
@@ -273,6 +334,7 @@ namespace SelraLor.Packets
             /// Lies inside the special range 65250..65499, not next to the other special ids.
             /// </summary>
             TELLERA_Abort_Catchup   = 65498,
+            TELLERA_CATCHUP_ABORT   = TELLERA_Abort_Catchup,
 
             StratusSpecialTypeLast  = 65499,
 

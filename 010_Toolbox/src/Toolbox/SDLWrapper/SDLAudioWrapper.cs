@@ -11,6 +11,12 @@ namespace Toolbox.SDLWrapper
 		private unsafe SDLAudio* _audio;
 		private object _mutex;
 
+		public unsafe SDLAudioWrapper(string name)
+		{
+			_mutex = new object();
+			_audio = (SDLAudio*)NativeModule.CreateAudio(name);
+		}
+
 		private unsafe void CleanUp()
 		{
 			using (new MonitorLock(_mutex))

@@ -10,7 +10,7 @@ namespace Toolbox.FFWrapperCLI
     /// Managed handle over a native play-server engine; client and packet-count calls go through
     /// _serialize while holding its lock.
     /// </summary>
-    public class FFPlayServerWrapper : FFWrapper, IFFSerializeWrapper
+    public partial class FFPlayServerWrapper : FFWrapper, IFFSerializeWrapper
     {
 
 		private FFSerializeWrapper _serialize;

@@ -9,7 +9,7 @@ namespace Toolbox.FFWrapperCLI
     /// <summary>
     /// Managed handle over a native remote engine; seek waits are serialized on _mutex.
     /// </summary>
-    public class FFRemoteWrapper : FFWrapper
+    public partial class FFRemoteWrapper : FFWrapper
     {
 
 		/// <summary>

@@ -472,7 +472,7 @@ namespace Toolbox.FFWrapperCLI
     /// The definition of the FFFileServerWrapper
     ///
     /// Serves the file to multiple outgoing clients
-    public class FFFileServerWrapper : FFFileWrapper, IFFSerializeWrapper
+    public partial class FFFileServerWrapper : FFFileWrapper, IFFSerializeWrapper
     {
         /// The serialization wrapper
         private FFSerializeWrapper _serialize;
