@@ -1,8 +1,8 @@
 namespace Customers.Data
 {
-    using System;
-    using System.Linq;
-    using System.Runtime.Serialization;
+    using global::System;
+    using global::System.Linq;
+    using global::System.Runtime.Serialization;
 
     #region ActivationReturnMessage
 
@@ -46,7 +46,7 @@ namespace Customers.Data
         /// The time of activation, when present.
         /// </summary>
         [DataMember(IsRequired = false)]
-        public Nullable<System.DateTime> Timestamp { get; set; }
+        public Nullable<global::System.DateTime> Timestamp { get; set; }
     }
 
     #endregion

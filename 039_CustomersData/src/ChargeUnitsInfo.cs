@@ -1,8 +1,8 @@
 namespace Customers.Data
 {
-    using System;
-    using System.Runtime.Serialization;
-    using System.ServiceModel;
+    using global::System;
+    using global::System.Runtime.Serialization;
+    using global::System.ServiceModel;
     using Toolbox.Utils;
     using Toolbox.Utils.AmazonServices;
 

@@ -1,8 +1,8 @@
 namespace Customers.Data
 {
-    using System;
-    using System.Data.Objects.DataClasses;
-    using System.Runtime.Serialization;
+    using global::System;
+    using global::System.Data.Objects.DataClasses;
+    using global::System.Runtime.Serialization;
 
     #region CloudArchiveView
 

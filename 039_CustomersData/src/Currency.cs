@@ -1,9 +1,9 @@
 namespace Customers.Data
 {
-    using System;
-    using System.Data.Objects.DataClasses;
-    using System.Runtime.Serialization;
-    using System.Globalization;
+    using global::System;
+    using global::System.Data.Objects.DataClasses;
+    using global::System.Runtime.Serialization;
+    using global::System.Globalization;
 
     #region Currency
 

@@ -1,10 +1,10 @@
 namespace Customers.Data {
-    using System;
-    using System.ComponentModel;
-    using System.Data.Objects;
-    using System.Data.Objects.DataClasses;
-    using System.Xml.Serialization;
-    using System.Runtime.Serialization;
+    using global::System;
+    using global::System.ComponentModel;
+    using global::System.Data.Objects;
+    using global::System.Data.Objects.DataClasses;
+    using global::System.Xml.Serialization;
+    using global::System.Runtime.Serialization;
     
     
     /// <summary>

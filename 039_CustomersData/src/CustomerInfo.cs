@@ -1,7 +1,7 @@
 namespace Customers.Data
 {
-    using System;
-    using System.ServiceModel;
+    using global::System;
+    using global::System.ServiceModel;
 
     #region CustomerInfo
     /// <summary>

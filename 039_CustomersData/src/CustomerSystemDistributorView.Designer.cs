@@ -1,9 +1,9 @@
 namespace Customers.Data {
-    using System;
-    using System.Data.Objects;
-    using System.Data.Objects.DataClasses;
-    using System.Xml.Serialization;
-    using System.Runtime.Serialization;
+    using global::System;
+    using global::System.Data.Objects;
+    using global::System.Data.Objects.DataClasses;
+    using global::System.Xml.Serialization;
+    using global::System.Runtime.Serialization;
     
     
     /// <summary>

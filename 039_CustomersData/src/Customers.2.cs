@@ -1,8 +1,8 @@
 namespace Customers.Data
 {
-    using System;
-    using System.Data.Objects.DataClasses;
-    using System.Runtime.Serialization;
+    using global::System;
+    using global::System.Data.Objects.DataClasses;
+    using global::System.Runtime.Serialization;
     
     /// <summary>
     /// Entity type for an order of a hosted cloud server. IsReference=true makes the data contract
@@ -21,7 +21,7 @@ namespace Customers.Data
         /// argument here throws from that property's setter, so the object is never returned
         /// half-built.
         /// </summary>
-        public static OrderCloudServer CreateOrderCloudServer(System.Guid id, string serverName, string customerName, string address, string contactPerson, string contactEmail, string adminUserName, string fullName, string sandS, int nrOfRecorders)
+        public static OrderCloudServer CreateOrderCloudServer(global::System.Guid id, string serverName, string customerName, string address, string contactPerson, string contactEmail, string adminUserName, string fullName, string sandS, int nrOfRecorders)
         {
             return new OrderCloudServer
 				{
@@ -38,10 +38,10 @@ namespace Customers.Data
 				};
         }
 
-        private System.Guid _ID;
+        private global::System.Guid _ID;
         [EdmScalarProperty(EntityKeyProperty=true, IsNullable=false)]
         [DataMember()]
-        public System.Guid ID
+        public global::System.Guid ID
         {
             get
             {
@@ -305,10 +305,10 @@ namespace Customers.Data
         /// <summary>
         /// Optional. It is not set by the factory and defaults to null, never to the current time.
         /// </summary>
-        private Nullable<System.DateTime> _Date;
+        private Nullable<global::System.DateTime> _Date;
         [EdmScalarProperty(EntityKeyProperty=false, IsNullable=true)]
         [DataMember()]
-        public Nullable<System.DateTime> Date
+        public Nullable<global::System.DateTime> Date
         {
             get
             {
@@ -337,7 +337,7 @@ namespace Customers.Data
         /// Sets only the non-nullable properties. Remarks, Comment and SendToEmployee stay null.
         /// Passing null for any string argument throws from that property's setter.
         /// </summary>
-        public static OrderRecorder CreateOrderRecorder(System.Guid id, string companyName, string address, string contactPerson, string email, string location, string language, string deviceID, string wireless, int nrOfCams)
+        public static OrderRecorder CreateOrderRecorder(global::System.Guid id, string companyName, string address, string contactPerson, string email, string location, string language, string deviceID, string wireless, int nrOfCams)
         {
             return new OrderRecorder
 				{
@@ -354,10 +354,10 @@ namespace Customers.Data
 				};
         }
 
-        private System.Guid _ID;
+        private global::System.Guid _ID;
         [EdmScalarProperty(EntityKeyProperty=true, IsNullable=false)]
         [DataMember()]
-        public System.Guid ID
+        public global::System.Guid ID
         {
             get
             {

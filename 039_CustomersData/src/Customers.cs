@@ -5,7 +5,7 @@ namespace Customers.Data
     using global::System;
     using global::System.ComponentModel;
     using global::System.Linq;
-    using System.Xml.Serialization;
+    using global::System.Xml.Serialization;
     
     
     

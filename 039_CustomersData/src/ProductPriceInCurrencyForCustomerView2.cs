@@ -1,11 +1,11 @@
 namespace Customers.Data
 {
-    using System;
-    using System.Data.EntityClient;
-    using System.Data.Objects;
-    using System.Data.Objects.DataClasses;
-    using System.Runtime.Serialization;
-    using System.Xml.Serialization;
+    using global::System;
+    using global::System.Data.EntityClient;
+    using global::System.Data.Objects;
+    using global::System.Data.Objects.DataClasses;
+    using global::System.Runtime.Serialization;
+    using global::System.Xml.Serialization;
 
     /// <summary>
     /// No Metadata Documentation available.

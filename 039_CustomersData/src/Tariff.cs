@@ -8,19 +8,19 @@ namespace Customers.Data
     /// the rows over the wire.
     /// </summary>
     [DataContract]
-    public class Tariff : System.Collections.Generic.ICollection<TariffItem>
+    public class Tariff : global::System.Collections.Generic.ICollection<TariffItem>
     {
         /// <summary>
         /// The serializer creates instances without running field initializers, so after
         /// deserialization this list comes only from the TariffItems setter.
         /// </summary>
-        private System.Collections.Generic.List<TariffItem> _items = new System.Collections.Generic.List<TariffItem>();
+        private global::System.Collections.Generic.List<TariffItem> _items = new global::System.Collections.Generic.List<TariffItem>();
 
         public Tariff()
         {
         }
 
-        public Tariff(System.Collections.Generic.IEnumerable<TariffItem> tariffItems)
+        public Tariff(global::System.Collections.Generic.IEnumerable<TariffItem> tariffItems)
         {
             this.TariffItems = tariffItems.ToArray();
         }
@@ -43,14 +43,14 @@ namespace Customers.Data
             if (channels > this.Where(t => t.TariffItemTypeId == operationTypeId).Max(t => t.MaxChannels) &&
                 this.Count(t => t.TariffItemTypeId == operationTypeId && t.MaxChannels == 0) == 0)
             {
-                throw new System.InvalidOperationException("SeizureDetectionNotSupportedForLargeExamsString");
+                throw new global::System.InvalidOperationException("SeizureDetectionNotSupportedForLargeExamsString");
             }
             
             // After the check above, at least one item matches. The cheapest one wins. Example:
             // base 100 plus video 30, BaseDuration 2, ExtraTime 1, extra 20 plus video 5, and 3.5
             // hours with video gives 130 + 2·25 = 180.
             return this.Where(t => t.TariffItemTypeId == operationTypeId && (t.MaxChannels >= channels || t.MaxChannels == 0))
-                       .Select(t => t.BasePrice + (video ? t.VideoBasePremium : 0) + (int)System.Math.Ceiling(System.Math.Max(hours - t.BaseDuration, 0) / t.ExtraTime) * (t.ExtraTimePrice + (video ? t.VideoExtraTimePremium : 0)))
+                       .Select(t => t.BasePrice + (video ? t.VideoBasePremium : 0) + (int)global::System.Math.Ceiling(global::System.Math.Max(hours - t.BaseDuration, 0) / t.ExtraTime) * (t.ExtraTimePrice + (video ? t.VideoExtraTimePremium : 0)))
                        .Min();
         }
 
@@ -91,12 +91,12 @@ namespace Customers.Data
             return this._items.Remove(item);
         }
 
-        public System.Collections.Generic.IEnumerator<TariffItem> GetEnumerator()
+        public global::System.Collections.Generic.IEnumerator<TariffItem> GetEnumerator()
         {
             return this._items.GetEnumerator();
         }
 
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+        global::System.Collections.IEnumerator global::System.Collections.IEnumerable.GetEnumerator()
         {
             return this._items.GetEnumerator();
         }

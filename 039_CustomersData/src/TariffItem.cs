@@ -6,7 +6,7 @@ namespace Customers.Data
     /// One priced option for an operation type. It has a base price covering BaseDuration, then
     /// charges whole ExtraTime blocks, each with optional video premiums.
     /// </summary>
-    [System.Serializable]
+    [global::System.Serializable]
     [DataContract]
     public class TariffItem
     {
