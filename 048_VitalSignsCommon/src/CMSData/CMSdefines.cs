@@ -22,6 +22,8 @@ namespace CMSData
         S11_ParListReqSent,
         S12_ParListRspRcvd,
         S13_Connected,
+        // From here on the link is in error or being taken down (see CMS_State_TxRxLogic).
+        S15_Error,
         U00_DisconnectRequested,
         U01_DetuneAllReqSent,
         U02_DetuneAllRspRcvd,
@@ -37,7 +39,9 @@ namespace CMSData
         ExitThread,
         TX_Retry,
         SetNextConnectedState,
-        LostConnection
+        LostConnection,
+        RX_RightRSP = ExpectedResponse,
+        RX_WrongRSP = UnexpectedResponse
     }
     /// <summary>
     /// Values rise by one from CONNECT_REQ = 1, so each request is odd and its response is the next
@@ -45,6 +49,7 @@ namespace CMSData
     /// </summary>
     public enum MECIF_req_rsp : ushort
     {
+        UNDEFINED = 0x0000, /* no request/response */
         /// <summary>
         /// Connect 1, tick 3, disconnect 7, directory 9, parameter list 11, mirror 25 and
         /// detune-all 19.

@@ -10,6 +10,19 @@ namespace EGOS600_Data
         HighTOI = 1 << 1,
     }
 
+    /// <summary>
+    /// The five floats of one channel in a measuring message, in message order.
+    /// </summary>
+    public enum EGOS600_ChannelData
+    {
+        NIRS,
+        STATUS,
+        AMBIENT_LIGHT,
+        COM_MODE_SIG,
+        GROIN_LEVEL,
+        Count
+    }
+
     public enum EGOS600_State
     {
         Unknown,

@@ -16,7 +16,9 @@ namespace VitalSignsCommon
         Status=0,
         SerialError =1,
         SerialPort =2,
-        License =3
+        License =3,
+        // Names 007 uses
+        VS_CONN_STATE = Status, VS_OPEN_COM_PORT_ERROR = SerialError, VS_SETTINGS = SerialPort, VS_LICENSE_CONFIG = License
     }
 
     // Used by VS_ConnStateChangeType
@@ -29,7 +31,11 @@ namespace VitalSignsCommon
         ComPortAlreadyOpen = 1,
         ComPortPropertiesInvalid = 2,
         ComPortNameInvalid = 3,
-        UnknownError =4
+        UnknownError =4,
+        // Names 006 and 007 use
+        OK = NoError, No = NoError,
+        VS_ERROR_COM_PORT_ALREADY_OPEN = ComPortAlreadyOpen, VS_ERROR_COM_PORT_INVALID_PROPERTIES = ComPortPropertiesInvalid,
+        VS_ERROR_COM_PORT_NAME_INVALID = ComPortNameInvalid, VS_ERROR_UNKNOWN = UnknownError
     }
 
     /// <summary>
@@ -45,7 +51,13 @@ namespace VitalSignsCommon
         Disconnecting,
         Disconnected,
         COMMS_Lost,
-        ParameterStatus
+        ParameterStatus,
+        // Names 007 and 045 use; 045 counts MESSAGE_DEVICE_CONNECTED..CONNECTING_SIGNAL_DETECTION as connected.
+        VS_NOT_CONNECTED = NotConnected, VS_TRY_CONNECTING = TryConnecting, VS_CONNECTING = Connecting, VS_CONNECTED = Connected,
+        VS_DISCONNECTING = Disconnecting, VS_DISCONNECTED = Disconnected, VS_COMMS_LOST = COMMS_Lost,
+        MESSAGE_DEVICE_CONNECTED = Connected, MESSAGE_DEVICE_CONNECTING_SIGNAL_DETECTION = Connected,
+        // 006: status of a type with no device
+        Not_OK = 9
     }
 
     public enum VSsimple_ConnectState
@@ -71,7 +83,34 @@ namespace VitalSignsCommon
         CaminoICP,
         EGOS600,
         ArticSun,
+        // Names the other parts use: 045 (config "COM15,PhilipsV_VS"), 006 (VSDT_*), 007 (VS_*), 026.
+        // Each names a device above, so the ints that travel between the parts stay the same.
+        PhilipsV_VS = PhilipsV24serial, VSDT_CMS = PhilipsV24serial, VS_LIFECARE_PATIENTMONITOR = PhilipsV24serial,
+        Philips_MDS = PhilipsMPseries, VSDT_MDS = PhilipsMPseries, VS_PATIENTMONITOR = PhilipsMPseries,
+        NirsInvos = InvosNirs5100C, VSDT_NIRS = InvosNirs5100C, VS_INVOS_NIRS = InvosNirs5100C,
+        ForeSightNirs = ForeSightOximeter2000, VSDT_FSoximeter = ForeSightOximeter2000, VS_FORESIGHT_NIRS = ForeSightOximeter2000,
+        GiraffeIncubator_VS = GiraffeIncubator, VSDT_GiraffeIncubator = GiraffeIncubator, VS_GIRAFFE_INCUBATOR = GiraffeIncubator,
+        VSDT_CaminoICP = CaminoICP, VS_CAMINO_ICP_MONITOR = CaminoICP,
+        NirsEGOS600 = EGOS600, VSDT_EGOS600 = EGOS600, VS_EGOS600 = EGOS600,
+        VSDT_ArticSun = ArticSun, VS_ARCTICSUN_PATIENTMONITOR = ArticSun,
+        // A failed Enum.TryParse gives 0, so the "unknown" names are 0 as well.
+        unknown = AllDeviceTypes, Unknown = AllDeviceTypes, VS_UNKNOWN_DEVICE = AllDeviceTypes,
+        // Types without a driver here (045 catch-all, 006 config groups and Stratus devices).
+        GenericNirs = 9,
+        OTHER,
+        VitalSigns,
+        Nirs,
+        T505_326AC_WAVE,
+        T505_326AC_RPM,
+        T505_326AC_NELLCOR,
+        T503_CTEMP,
+        T503_YSTEMP,
+        T509_FORE,
+        T509_BACK,
+        T509_MIDFORE,
+        T505_STRATUS_AMP,
         NoDevice = 1000,
+        VS_NO_DEVICE = NoDevice,
     }
 
     /// <summary>
@@ -82,7 +121,14 @@ namespace VitalSignsCommon
         NoSlotAssigned,
         VS_1_Slot,
         VS_2_Slot,
-        NIRS_Slot
+        NIRS_Slot,
+        // Names the other parts use (006, 007, 026, 045) for the same slots.
+        Unset = NoSlotAssigned,
+        Slot1 = VS_1_Slot, VS_SLOT_1 = VS_1_Slot, PrimaryVSonBedLeftPort = VS_1_Slot,
+        Slot2 = VS_2_Slot, VS_SLOT_2 = VS_2_Slot, SecondaryVSonBedRightPort = VS_2_Slot,
+        Slot3 = NIRS_Slot, SlotNirs = NIRS_Slot, VS_NIRS_SLOT = NIRS_Slot, NirsOnBedSerialPort = NIRS_Slot,
+        VS_ALL = 4,
+        Prio
     }
 
     /// <summary>
@@ -212,6 +258,8 @@ namespace VitalSignsCommon
     // Result message values (standard data label code)
     public enum SpiDataCode
     {
+        // 0 is what the mappings return for "no code"
+        NONE = 0,
         // Monitor Data codes
         [Description("non-specific label for ECG")]ECG	= 1<<2	,
         [Description("Lead I - ECG specific label")]I = 2<<2,
@@ -304,6 +352,33 @@ namespace VitalSignsCommon
         TWater_Outlet = 830,
         TWater_Inlet = 831,
         Flow_Rate = 832,
+
+        // EGOS600 code families: channel n (0..3) is the "1" code + n.
+        cNI1 = 840,
+        OXYSIGL1 = 844,
+        RGPH1 = 848,
+        CMSIGL1 = 852,
+        GRL1 = 856,
+
+        PapSystolic = 860,
+        PapDiastolic = 861,
+        MdsICP = 862,
+        MdsMean1 = 863,
+
+        // Names the other parts use (045, 006) for the codes above. 045's BP hardware channels
+        // (1004/1055 NBP, 1057 ABP, 1059 PAP) read ArtSystolic as ABP and ArtDiastolic as PAP.
+        HeartRate = HR, Pulse = PULSE, Pleth = PULSE, RespRate = RESP, RR = RESP, SpO2 = SaO2,
+        Temp = T1, TEMPC = T1, Temp2 = T2,
+        NbpSystolic = NBP, NibpMean = NBP, ArtSystolic = ABP, ArtDiastolic = PAP,
+        GiraffeTemp1 = TAIR, GiraffeHumidity = Humidty, GiraffeOxigen = Oxy, GiraffeWeight = Weight,
+        RegionalInvosSaO2 = rSO2_1, CerebralInvosSaO2 = rSO2_2, LeftMuscleInvosSaO2 = rSO2_3, RightMuscleInvosSaO2 = rSO2_4,
+        NirsCh1 = rSO2_1, NirsCh2 = rSO2_2, NirsCh3 = rSO2_3, NirsCh4 = rSO2_4,
+        TempArticSunInletWater = TWater_Inlet, TempArticSunOutletWater = TWater_Outlet, FlowRateArticSunWaterCool = Flow_Rate,
+        NirsTissueSaO2Channel1 = cNI1, NirsTissueSaO2Channel2 = cNI1 + 1, NirsTissueSaO2Channel3 = cNI1 + 2, NirsTissueSaO2Channel4 = cNI1 + 3,
+        NirsTissueHHChannel1 = THI_1, NirsTissueHHChannel2 = THI_2, NirsTissueHHChannel3 = THI_3, NirsTissueHHChannel4 = THI_4,
+        NirsTissueO2HHChannel1 = deltaCHBO2_1, NirsTissueO2HHChannel2 = deltaCHBO2_2, NirsTissueO2HHChannel3 = deltaCHBO2_3, NirsTissueO2HHChannel4 = deltaCHBO2_4,
+        NirsTissueHbtChannel1 = deltaCtHB_1, NirsTissueHbtChannel2 = deltaCtHB_2, NirsTissueHbtChannel3 = deltaCtHB_3, NirsTissueHbtChannel4 = deltaCtHB_4,
+        NirsTissueO2LHChannel1 = deltaCHB_1, NirsTissueO2LHChannel2 = deltaCHB_2, NirsTissueO2LHChannel3 = deltaCHB_3, NirsTissueO2LHChannel4 = deltaCHB_4,
 
         /// <summary>
         /// These take their values from the low 16 bits of the matching NuLabelId codes: 0x000250CC
@@ -414,6 +489,9 @@ namespace VitalSignsCommon
         /// 61441 = 0xF001, far above the other unit codes.
         /// </summary>
         [Description("count as a dimension.")] count    = 61441, // = ‘count’ in DIM column
+        // MDS reports a dimensionless unit as a count, so dimless is the same code.
+        [Description("dimensionless")] dimless = count,
+        [Description("raw 16-bit integer value.")] I16 = 61442,
 
         //instead of an enumeration, the unit of measurement in the official specs is a string (“dimension code” in doc 4222-001, rev.01). 
         // the enum may be useful for code given you have the switch around it
