@@ -8,5 +8,15 @@ namespace ralvaTra.Patient.Extensions
         Record = 1,
         Review = 2,
         Import = 3,
+        Reader = 4,
+        Local = 5,
+        Foreground = 6,
+        MainClient = 7,
+        Acquire = 8,
+        Recording = 9,
+        RecorderApplication = 10,
+        ReaderRemoteControl = 11,
+        FenvezaRemoteControl = 12,
+        Dratero_Telemetry = 13,
     }
 }

@@ -15,7 +15,7 @@ namespace ralvaTra.Patient.Extensions
 		public ExamDataStreamerJobStatus(Guid jobId)
 		{
 			JobId = jobId;
-			Status = TaskStatus.PENDING;
+			Status = TaskStatus.Pending;
 			ShortDescriptionResourceKey = "TransferPending2MessageString";
 			ShortDescriptionParams = new string[] {};
 			Bitrate = 0;

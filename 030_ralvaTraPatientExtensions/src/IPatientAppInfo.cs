@@ -38,7 +38,7 @@ namespace ralvaTra.Patient.Extensions
 
         void MoveExamToPreviousWorkflowState( Guid examId);
 
-        IUsersInfo GetUserInfo();
+        IUserInfo GetUserInfo();
 
         string GetExamWorkAreaInfo(Guid examId);
 
