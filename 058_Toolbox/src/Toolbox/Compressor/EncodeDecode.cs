@@ -3,7 +3,7 @@ namespace Toolbox.Compressor
     /// <summary>
     /// Holds no state; the constructor does nothing.
     /// </summary>
-    public unsafe class EncodeDecode
+    public unsafe partial class EncodeDecode
     {
         public EncodeDecode()
         {

@@ -3,20 +3,20 @@ using System.Runtime.InteropServices;
 
 namespace Toolbox.PellaNix
 {
-    public partial class DoubleExtensions
+    public static partial class DoubleExtensions
     {
-        public static double MeanAbs(double[] buffer)
+        public static double MeanAbs(this double[] buffer)
         {
             return MeanAbs(buffer, 0, buffer.Length);
         }
 
-        public static double Power(double[] buffer)
+        public static double Power(this double[] buffer)
         {
             double energy = Energy(buffer);
             return energy / buffer.Length;
         }
 
-        public static double Variance(double[] buffer)
+        public static double Variance(this double[] buffer)
         {
             double mean = Mean(buffer);
             double energy = Energy(buffer);
@@ -25,24 +25,24 @@ namespace Toolbox.PellaNix
             return (energy / buffer.Length - mean * mean);
         }
 
-        public static double Median(double[] buffer)
+        public static double Median(this double[] buffer)
         {
             return Median(buffer, 0.5);
         }
 
-        public static double CentralMoment(double[] buffer, int moment)
+        public static double CentralMoment(this double[] buffer, int moment)
         {
             return CentralMoment(buffer, moment, 0, buffer.Length);
         }
 
-        public static double Skewness(double[] buffer)
+        public static double Skewness(this double[] buffer)
         {
             double moment3rd = CentralMoment(buffer, 3, 0, buffer.Length);
             // Third central moment over the second raised to 1.5, so the result has no units.
             return moment3rd / Math.Pow(CentralMoment(buffer, 2, 0, buffer.Length), 1.5);
         }
 
-        public static double Kurtosis(double[] buffer, int start, int length, [MarshalAs(UnmanagedType.U1)] bool normalize)
+        public static double Kurtosis(this double[] buffer, int start, int length, [MarshalAs(UnmanagedType.U1)] bool normalize)
         {
             double[] local = new double[length];
             // Buffer.BlockCopy counts bytes, hence the factor 8 per double: start 2 with length 3
@@ -61,13 +61,13 @@ namespace Toolbox.PellaNix
             return moment4th / Math.Pow(CentralMoment(local, 2, 0, local.Length), 2) - 3.0;
         }
 
-        public static double Kurtosis(double[] buffer)
+        public static double Kurtosis(this double[] buffer)
         {
             double moment4th = CentralMoment(buffer, 4, 0, buffer.Length);
             return moment4th / Math.Pow(CentralMoment(buffer, 2, 0, buffer.Length), 2) - 3.0;
         }
 
-        public static double KurtosisAbs(double[] buffer, int start, int length, [MarshalAs(UnmanagedType.U1)] bool normalize)
+        public static double KurtosisAbs(this double[] buffer, int start, int length, [MarshalAs(UnmanagedType.U1)] bool normalize)
         {
             double[] local = new double[length];
             Buffer.BlockCopy(buffer, start * 8, local, 0, length * 8);
@@ -84,7 +84,7 @@ namespace Toolbox.PellaNix
             return moment4th / Math.Pow(CentralMoment(local, 2, 0, local.Length), 2) - 3.0;
         }
 
-        public static double Entropy(double[] buffer)
+        public static double Entropy(this double[] buffer)
         {
             return Entropy(buffer, buffer.Length);
         }

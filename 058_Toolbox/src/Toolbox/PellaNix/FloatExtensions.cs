@@ -2,7 +2,7 @@ using System;
 
 namespace Toolbox.PellaNix
 {
-    public unsafe class FloatExtensions
+    public static unsafe partial class FloatExtensions
     {
         /// <summary>
         /// Turns any native status other than NoErr into an exception carrying its numeric code.

@@ -2,7 +2,7 @@ using System;
 
 namespace Toolbox.PellaNix
 {
-    public class IntExtensions
+    public partial class IntExtensions
     {
         /// <summary>
         /// Converts len scaled doubles to 32-bit ints. Scaling is dst = src * factor + offset, so

@@ -2,7 +2,7 @@ using System;
 
 namespace Toolbox.PellaNix
 {
-    public class ShortExtensions
+    public partial class ShortExtensions
     {
         /// <summary>
         /// 16-bit counterpart of IntExtensions._Convert. Scaling is dst = src * factor + offset

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace Toolbox.PellaNix
 {
-    public class WaveDetector
+    public partial class WaveDetector
     {
         private int _searchSize = 0;
         private int _maSize = 0;

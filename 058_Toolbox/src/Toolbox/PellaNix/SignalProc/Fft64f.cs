@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 namespace Toolbox.PellaNix.SignalProc
 {
-    public unsafe class Fft64f : IDisposable
+    public unsafe partial class Fft64f : IDisposable
     {
         #region --------------- Constructors ------------------
         public Fft64f()

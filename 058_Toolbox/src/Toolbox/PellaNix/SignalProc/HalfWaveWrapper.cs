@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace Toolbox.PellaNix.SignalProc
 {
-    public class HalfWaveWrapper : IDisposable
+    public partial class HalfWaveWrapper : IDisposable
     {   
         /// <summary>
         /// Native decomposer built in place. 216 is the byte size for both allocation and deletion

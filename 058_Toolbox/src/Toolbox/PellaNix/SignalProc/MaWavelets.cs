@@ -2,7 +2,7 @@ using System;
 
 namespace Toolbox.PellaNix.SignalProc
 {
-    public class MaWavelets : IDisposable
+    public partial class MaWavelets : IDisposable
     {
         protected virtual void Dispose(bool disposing)
         {
