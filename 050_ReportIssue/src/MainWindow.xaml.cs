@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.IO.Compression;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -284,7 +285,7 @@ namespace ReportIssue
             {
                 using (var smtp = new SmtpClient())
                 {
-                    smtp.Connect("smtp.gmail.com", 465, MailKit.Security.SecureSocketOptions.SslOnConnect);
+                    smtp.Connect(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], int.Parse(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]), MailKit.Security.SecureSocketOptions.SslOnConnect);
                     smtp.Authenticate("noreply@mailer.example", "<SMTP_PASSWORD>");
 
                     _email.From.Add(MailboxAddress.Parse("noreply@mailer.example"));
