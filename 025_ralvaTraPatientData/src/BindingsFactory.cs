@@ -25,7 +25,11 @@ public class BindingsFactory
         NetTcp,
         Https,
         NetPipe,
-        Http
+        Http,
+        NetTcpWithTransportSecurity,
+        HttpWithGZip,
+        NamedPipe = NetPipe,
+        Net_Tcp = NetTcp
     }
 
     private readonly Schemes _scheme;

@@ -1,5 +1,4 @@
 using System;
-using System.Linq.Dynamic;
 using System.Runtime.Serialization;
 using System.Data.Objects.DataClasses;
 using System.Xml.Serialization;

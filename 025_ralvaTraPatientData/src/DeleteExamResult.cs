@@ -5,7 +5,10 @@ namespace ralvaTra.Patient.Data
         Success,
         ExamLocked,
         ExamOnOtherServer,
-        Error
+        Error,
+        LockedIndirectly,
+        Ok = Success,
+        ExamInUse = ExamLocked
 
     }
 }

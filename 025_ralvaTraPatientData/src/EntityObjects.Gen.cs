@@ -5,7 +5,8 @@ using System.Linq;
 
 [assembly: global::System.Data.Objects.DataClasses.EdmRelationship("ralvaTra.Patient.Data.PatManModel", "FK_ReportType2UserGroup_ReportType", "ReportType", global::System.Data.Metadata.Edm.RelationshipMultiplicity.One, typeof(global::ralvaTra.Patient.Data.ReportType), "ReportType2UserGroup", global::System.Data.Metadata.Edm.RelationshipMultiplicity.Many, typeof(global::ralvaTra.Patient.Data.ReportType2UserGroup))]
 [assembly: global::System.Data.Objects.DataClasses.EdmRelationship("ralvaTra.Patient.Data.PatManModel", "FK_ResultToFieldValue_ReportField", "ReportField", global::System.Data.Metadata.Edm.RelationshipMultiplicity.One, typeof(global::ralvaTra.Patient.Data.ReportField), "ResultToFieldValue", global::System.Data.Metadata.Edm.RelationshipMultiplicity.Many, typeof(global::ralvaTra.Patient.Data.ResultToFieldValue))]
-[assembly: global::System.Data.Objects.DataClasses.EdmRelationship("ralvaTra.Patient.Data.PatManModel", "FK_ResultToValueDates_ResultGroup", "ResultGroup", global::System.Data.Metadata.Edm.RelationshipMultiplicity.One, typeof(global::ralvaTra.Patient.Data.ResultGroup), "ResultToValueDates", global::System.Data.Metadata.Edm.RelationshipMultiplicity.Many, typeof(global::ralvaTra.Patient.Data.ResultToValueDates))]
+// ResultGroup and ResultToValueDates are defined nowhere (no class, no navigation property), so this relationship is left out:
+// [assembly: global::System.Data.Objects.DataClasses.EdmRelationship("ralvaTra.Patient.Data.PatManModel", "FK_ResultToValueDates_ResultGroup", "ResultGroup", global::System.Data.Metadata.Edm.RelationshipMultiplicity.One, typeof(global::ralvaTra.Patient.Data.ResultGroup), "ResultToValueDates", global::System.Data.Metadata.Edm.RelationshipMultiplicity.Many, typeof(global::ralvaTra.Patient.Data.ResultToValueDates))]
 
 #endregion
 

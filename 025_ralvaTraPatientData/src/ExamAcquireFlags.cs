@@ -11,6 +11,15 @@ namespace ralvaTra.Patient.Data
         IsStatX24 = 0x04,           // in general AcquireStarted/UploadStart event source should be registered to FileTransfer service
         IsStratusAmp = 0x08,        // if not, then raised AcquireStarted/UploadStart event source is registered to FileTransfer service
         ManualServerTransfer = 0x10,// if not, then raised AcquireStarted/UploadStart event source is registered to FileTransfer service
-        OnlineServerTransfer = 0x20 // if not, then raised AcquireStarted/UploadStart event source is registered to FileTransfer service
+        OnlineServerTransfer = 0x20,// if not, then raised AcquireStarted/UploadStart event source is registered to FileTransfer service
+        OnlieTransferDisabled = 0x40,
+        AutoRejectedRemoteCopy = 0x80,
+        UserRejectedRemoteCopy = 0x100,
+        OverviewSetup = 0x200,
+        FillChannelGroup = 0x400,
+        StatX24 = IsStatX24,
+        StratusAmplifier = IsStratusAmp,
+        Stratus = IsStratusAmp,
+        OnlineTransferEnabled = OnlineServerTransfer
     }
 }

@@ -8,6 +8,7 @@ namespace ralvaTra.Patient.Data
         EventInfo = 3,
         Attachment = 4,
         ZipArchive = 5,
-        OvSetup = 6
+        OvSetup = 6,
+        DeidentifiedFileData = 7
     }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.IO;
 using Toolbox.Utils;
-using ralvaTra.Patient.Data.Tasking;
 
 namespace ralvaTra.Patient.Data
 {

@@ -35,7 +35,9 @@ namespace ralvaTra.Patient.Data
         /// <summary>
         /// One or more local files are gone, deleted and this requires to update the server
         /// </summary>
-        LocalFilesDeletedByUser = 7
+        LocalFilesDeletedByUser = 7,
+        Corrupted = 8,
+        FailedVideoDataNotTransferred = 9
     }
 
     [System.Flags]
@@ -47,6 +49,10 @@ namespace ralvaTra.Patient.Data
         VideoVerified = 0x004,
         FENVEZAVerified = 0x008,
         Verified = 0x00C,
-        FailedToVerify = 0x003
+        FailedToVerify = 0x003,
+        Corrupted = 0x010,
+        Missing = 0x020,
+        MissingVideo = 0x040,
+        PoorTransfer = 0x080
     }
 }

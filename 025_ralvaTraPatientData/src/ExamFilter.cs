@@ -156,27 +156,27 @@ namespace ralvaTra.Patient.Data
                             return;
                         }
                         // CustomPeriod keeps whatever From and To already hold.
-                        if (_scheduleInterval == (int)DateFilterValue.CustomPeriod)
+                        if (_scheduleInterval == (int)DateFilter.DateFilterValues.Custom)
                         {
                             SupressSearch = false;
                             return;
                         }
-                        if (_scheduleInterval == (int)DateFilterValue.Week)
+                        if (_scheduleInterval == (int)DateFilter.DateFilterValues.ThisWeek)
                         {
                             this.From = DateFilter.GetFirstDayOfWeek(DateTime.Now);
                             this.To = DateFilter.GetLastDayOfWeek(DateTime.Now);
                         }
-                        else if (_scheduleInterval == (int)DateFilterValue.Month)
+                        else if (_scheduleInterval == (int)DateFilter.DateFilterValues.ThisMonth)
                         {
                             this.From = DateFilter.GetFirstDayOfMonth(DateTime.Now);
                             this.To = DateFilter.GetLastDayOfMonth(DateTime.Now);
                         }
-                        else if (_scheduleInterval == (int)DateFilterValue.Year)
+                        else if (_scheduleInterval == (int)DateFilter.DateFilterValues.ThisYear)
                         {
                             this.From = DateFilter.GetFirstDayOfYear(DateTime.Now);
                             this.To = DateFilter.GetLastDayOfYear(DateTime.Now);
                         }
-                        else if (_scheduleInterval == (int)DateFilterValue.Today)
+                        else if (_scheduleInterval == (int)DateFilter.DateFilterValues.Today)
                         {
                             // Today runs from midnight to 23:59:59 of the current day. At 14:30,
                             // for example, From is 00:00:00 and To is 23:59:59 of that date.
@@ -241,10 +241,10 @@ namespace ralvaTra.Patient.Data
                 // Editing a bound directly, outside ScheduleInterval, makes the interval
                 // CustomPeriod. The field is written instead of the property, so no preset range
                 // is recomputed.
-                if (!_changingDaysNumber && _scheduleInterval != (int)DateFilterValue.CustomPeriod)
+                if (!_changingDaysNumber && _scheduleInterval != (int)DateFilter.DateFilterValues.Custom)
                 {
                     this._isTimeFilterOn = true;
-                    _scheduleInterval = (int)DateFilterValue.CustomPeriod;
+                    _scheduleInterval = (int)DateFilter.DateFilterValues.Custom;
                 }
                 this._from = value;
                 // ScheduleInterval is reported with SupressSearch true. If an outer caller already
@@ -279,10 +279,10 @@ namespace ralvaTra.Patient.Data
             }
             using (this._DeferRaiseChanged("To"))
             {
-                if (!_changingDaysNumber && _scheduleInterval != (int)DateFilterValue.CustomPeriod)
+                if (!_changingDaysNumber && _scheduleInterval != (int)DateFilter.DateFilterValues.Custom)
                 {
                     this._isTimeFilterOn = true;
-                    _scheduleInterval = (int)DateFilterValue.CustomPeriod;
+                    _scheduleInterval = (int)DateFilter.DateFilterValues.Custom;
                 }
                 this._to = value;
                 if (SupressSearch)
@@ -498,7 +498,7 @@ namespace ralvaTra.Patient.Data
         }
 
         [DataMember]
-        private ralvaTra.Patient.Extensions.AccessLevel _requiredAccess = null;
+        private ralvaTra.Patient.Extensions.AccessLevel _requiredAccess;
         public ralvaTra.Patient.Extensions.AccessLevel RequiredAccess
         {
             get

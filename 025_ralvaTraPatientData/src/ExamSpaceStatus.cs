@@ -5,6 +5,8 @@ namespace ralvaTra.Patient.Data
         Ready,
         Recording,
         Idle,
-        Offline
+        Offline,
+        Busy,
+        Standby = Idle
     }
 }

@@ -16,6 +16,15 @@ namespace ralvaTra.Patient.Data
         ReviewTrends = 1 << 6,
         VidAcqLic = 1 << 7,
         ExtVitalSigns = 1 << 8,
-        ExtNirsMonitor = 1 << 9
+        ExtNirsMonitor = 1 << 9,
+        Trend = 1 << 10,
+        BSN = 1 << 11,
+        Montage = 1 << 12,
+        ReviewBSN = 1 << 13,
+        EventRecorder = 1 << 14,
+        AdvancedSignalAnalysis = 1 << 15,
+        FEATURE_BSN = 1 << 16,
+        HasRemoteControl = 1 << 17,
+        Video = 1 << 18
     }
 }

@@ -5,6 +5,10 @@ namespace ralvaTra.Patient.Data
         ImportExam = 0,
         ExportExam = 1,
         FromStatX24 = 2,
-        FromStratusAmp = 3
+        FromStratusAmp = 3,
+        KEEGAmplifierJob = 4,
+        Normal = ImportExam,
+        UploadExam = ImportExam,
+        StratusAmplifierJob = FromStratusAmp
     }
 }

@@ -25,7 +25,7 @@ namespace ralvaTra.Patient.Data
         /// </summary>
         [OperationContract]
         [FaultContract(typeof(LoginFault))]
-        Task LoginAsync(Connection connection,string username, string password);
+        System.Threading.Tasks.Task LoginAsync(Connection connection,string username, string password);
 
         [OperationContract]
         bool IsLoggedIn();

@@ -1,4 +1,3 @@
-using ralvaTra.Patient.Cryptography;
 
 namespace ralvaTra.Patient.Data
 {

@@ -60,9 +60,9 @@ namespace ralvaTra.Patient.Data
             {
                 switch (Unit)
                 {
-                    case PaperspeedUnits.MmSec:
+                    case PaperspeedUnits.mmsec:
                         return Localization.Strings.MmSecString;
-                    case PaperspeedUnits.CmSec:
+                    case PaperspeedUnits.cmsec:
                         return Localization.Strings.CmSecString;
                     // An unknown unit shows as empty text, but Multiplier throws for the same
                     // unit.
@@ -86,9 +86,9 @@ namespace ralvaTra.Patient.Data
             {
                 switch (Unit)
                 {
-                    case PaperspeedUnits.MmSec:
+                    case PaperspeedUnits.mmsec:
                         return 1d;
-                    case PaperspeedUnits.CmSec:
+                    case PaperspeedUnits.cmsec:
                         return 0.1d;
                     default:
                         throw new NotImplementedException();

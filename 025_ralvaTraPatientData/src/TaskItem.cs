@@ -103,7 +103,7 @@ namespace ralvaTra.Patient.Data
         /// the default TaskType.
         /// </summary>
         [DataMember]
-        public TaskType TaskType {get; private set;}
+        public Toolbox.Utils.Interfaces.TaskType TaskType {get; private set;}
 
         [DataMember(EmitDefaultValue = false, IsRequired = false)]
         public bool? IsDownload { get; set; }
@@ -189,7 +189,7 @@ namespace ralvaTra.Patient.Data
         /// <summary>
         /// Server constructor
         /// </summary>
-        public TaskItem(Guid taskId, Guid examId, TaskStatus status, Guid initiatedByUserId, double progress, double bitrate, string message, string details, TaskType type, Guid serverTaskTypeId, string taskName, string filePath, DateTime dateStarted, DateTime dateCompleted, AccessLevel currentAccessLevel, bool allowCancel = true, string messageResourceKey = null, string[] messageParams = null)
+        public TaskItem(Guid taskId, Guid examId, TaskStatus status, Guid initiatedByUserId, double progress, double bitrate, string message, string details, Toolbox.Utils.Interfaces.TaskType type, Guid serverTaskTypeId, string taskName, string filePath, DateTime dateStarted, DateTime dateCompleted, AccessLevel currentAccessLevel, bool allowCancel = true, string messageResourceKey = null, string[] messageParams = null)
             : this(taskId, examId, status, initiatedByUserId, progress, bitrate, message, dateStarted, dateCompleted, currentAccessLevel, details, allowCancel, messageResourceKey, messageParams)
         {
             this.TaskType = type;

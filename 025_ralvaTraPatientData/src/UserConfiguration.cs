@@ -124,8 +124,8 @@ namespace ralvaTra.Patient.Data
              // Assigning the fields directly skips the setters, so loading neither records changes
              // nor sets PendingChanges.
              _currentConfig._selectedDefaultPagingSpeed = setting.DefaultPagingSpeed.GetValueOrDefault((int)30);
-             _currentConfig._selectedPaperspeedUnit = new PaperspeedUnit((PaperspeedUnits)setting.PaperspeedUnit.GetValueOrDefault((int)PaperspeedUnits.mmPerSec));
-            _currentConfig._selectedSensitivityUnit = new SensitivityUnit((SensitivityUnits)setting.SensitivityUnit.GetValueOrDefault((int)SensitivityUnits.uVolt));
+             _currentConfig._selectedPaperspeedUnit = new PaperspeedUnit((PaperspeedUnits)setting.PaperspeedUnit.GetValueOrDefault((int)PaperspeedUnits.mmsec));
+            _currentConfig._selectedSensitivityUnit = new SensitivityUnit((SensitivityUnits)setting.SensitivityUnit.GetValueOrDefault((int)SensitivityUnits.uVcm));
             // The new unit objects need handlers again; the handlers on the replaced objects are
             // not removed.
             _currentConfig.SelectedSensitivityUnit.PropertyChanged += _currentConfig._SensitivityUnitPropertyChanged;

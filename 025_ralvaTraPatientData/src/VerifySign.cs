@@ -90,7 +90,21 @@ namespace ralvaTra.Patient.Data
             byte[] hash = sha.ComputeHash(calculated);
             RSACryptoServiceProvider RSA = new RSACryptoServiceProvider();
 
-            string publicKey = Encoding.Default.GetString(License.Resource._public);
+            // Without the public key nothing can be verified, so the signature is refused.
+            byte[] key = null;
+            try
+            {
+                key = License.Resource._public;
+            }
+            catch (System.Resources.MissingManifestResourceException)
+            {
+            }
+            if (key == null || key.Length == 0)
+            {
+                _logger.Error("The public key (resource _public) is missing: the licence signature cannot be verified and is refused.");
+                return false;
+            }
+            string publicKey = Encoding.Default.GetString(key);
             RSA.FromXmlString(publicKey);
             return RSA.VerifyHash(hash, "SHA1", sign);
         }

@@ -121,7 +121,22 @@ namespace ralvaTra.Patient.Data
         FENVEZAAndVideo = FENVEZA | Video,
         LocalOnly = 4,
         //Combination
-        LocalFENVEZA = LocalOnly | FENVEZA
+        LocalFENVEZA = LocalOnly | FENVEZA,
+        None = Off,
+        ImportWithVideo = FENVEZAAndVideo,
+        AddNewClone = 8,
+        AddOverwriteClone = 16,
+        AttachToAppPatient = 32,
+        AutomaticCancel = 64,
+        BedsideAcquisitionRemote = 128,
+        CleanAndMove = 256,
+        Database = 512,
+        DoNotImportExamData = 1024,
+        Initalize = 2048,
+        Move = 4096,
+        OnlineTransfer = 8192,
+        Playback = 16384,
+        SelectedNone = 32768
     }
 
     public enum ImpressionLevel
@@ -150,7 +165,15 @@ namespace ralvaTra.Patient.Data
         ServerIdentityWrong,
         ServerNotTrusted,
         PasswordExpired,
-        InsufficientPrivileges
+        InsufficientPrivileges,
+        ServerFailed,
+        UnknownFault = Unknown,
+        ServerNotFoundFault = ServerNotFound,
+        InvalidUserNameOrPassword = InvalidUsernameOrPassword,
+        UserHasBeenLockedOutFault = UserLockedOut,
+        ServerIdentityVeryfyingFailureFault = ServerIdentityWrong,
+        ServerIsNotTrustedFault = ServerNotTrusted,
+        Expired = PasswordExpired
     }
 
     public enum LoginLogApplicationTypes
@@ -171,7 +194,9 @@ namespace ralvaTra.Patient.Data
         IsTrackitRecorder = 2,
         ImportOnRecord = 4,
         OfflineOrOnlineImport = 8,
-        FENVEZAOnly = 16
+        FENVEZAOnly = 16,
+        RequiresBackgroundImportAfterRecording = 32,
+        UploadOnMove = 64
     }
 
     [Flags]
@@ -212,7 +237,8 @@ namespace ralvaTra.Patient.Data
     public enum PruneTypes
     {
         KeepFENVEZAAndVideo = 0,
-        KeepFENVEZAOnly = 1
+        KeepFENVEZAOnly = 1,
+        Remove = 2
     }
 
     public enum PruneVideoTypes
@@ -220,14 +246,23 @@ namespace ralvaTra.Patient.Data
         KeepVideoBoth,
         KeepOnlyVideo1,
         KeepOnlyVideo2,
-        KeepNoVideo
+        KeepNoVideo,
+        VideoVisible,
+        CameraVisible,
+        InstantPrune,
+        Both = KeepVideoBoth,
+        Video1 = KeepOnlyVideo1,
+        Video2 = KeepOnlyVideo2,
+        None = KeepNoVideo
     }
 
     public enum RecordingSplitTypeEnum
     {
         Off = 0,
         Duration = 1,
-        TimeOfDay = 2
+        TimeOfDay = 2,
+        SplitOnDuration = Duration,
+        SplitOnWallClockTime = TimeOfDay
     }
 
     /// <summary>
@@ -262,13 +297,23 @@ namespace ralvaTra.Patient.Data
     public enum Scheme
     {
         NetTcp,
-        Https
+        Https,
+        Http,
+        Tcp = NetTcp,
+        net_tcp = NetTcp,
+        SSL = Https
     }
 
     public enum TransferMethod
     {
         IRecorder = 1,
-        IFileStream
+        IFileStream,
+        File,
+        GZipFile,
+        Default = IRecorder,
+        FENVEZAStreamer = IRecorder,
+        ByteWise = IFileStream,
+        FileStream = IFileStream
     }
 
     /// <summary>
@@ -293,7 +338,12 @@ namespace ralvaTra.Patient.Data
         PaperspeedUnit = 2,
         PagingSpeed = 3,
         NotchFrequency = 4,
-        SelectedTimelinePosition = 5
+        SelectedTimelinePosition = 5,
+        SelectedSensitivityUnit = SensitivityUnit,
+        SensitivityUnits = SensitivityUnit,
+        SelectedPaperspeedUnit = PaperspeedUnit,
+        DEFAULT_NOTCH_FREQUENCY = NotchFrequency,
+        IsTimelineAtTop = SelectedTimelinePosition
     }
 
     public enum VideoFileSplitTime
@@ -371,51 +421,7 @@ namespace ralvaTra.Patient.Server.Data
     public enum DatabaseAuthentication
     {
         Windows,
-        SQLServer
-    }
-}
-
-namespace ralvaTra.Server.Data
-{
-    /// <summary>
-    /// Sessions are required because the callback channel is bound to the client's session.
-    /// Callbacks reach a client only through its live session.
-    /// </summary>
-    [ServiceContract(SessionMode = SessionMode.Required, CallbackContract = typeof(IServerAdminCallback))]
-    public interface IServerAdmin
-    {
-        [OperationContract]
-        void SubscribeToChanges();
-
-        [OperationContract]
-        void Unsubscribe();
-
-        [OperationContract]
-        void Restart();
-    }
-
-    public interface IServerAdminCallback
-    {
-        /// <summary>
-        /// One-way, so the server does not wait for a reply. A slow or gone client cannot block the
-        /// sender, and the call gets no result or fault back.
-        /// </summary>
-        [OperationContract(IsOneWay = true)]
-        void AppendToConsole(string message);
-
-        [OperationContract(IsOneWay = true)]
-        void ClearConsole();
-
-        [OperationContract(IsOneWay = true)]
-        void NotifyServiceOffline();
-    }
-
-    public static class ServerNames
-    {
-        public const string PatientServer = @"Fenmerio.Patient.Server";
-        public const string TaskServer = @"Fenmerio.Patient.TaskServer";
-        public const string ReaderServer = @"Fenmerio.Reader.Server";
-        public const string HomeRecorderServer = @"Fenmerio.HomeRecorder.Server";
-        public const string BSNService = @"Fenmerio.BSN.Service";
+        SQLServer,
+        WindowsAuthentication = Windows
     }
 }

@@ -1,5 +1,9 @@
 namespace ralvaTra.Server.Data
 {
+    /// <summary>
+    /// Fixed names for the admin endpoints; each host name is expected to be appended under the
+    /// named-pipe base address, so changing one breaks any client that uses it.
+    /// </summary>
     public class AdminHosts
     {
         /// <summary>

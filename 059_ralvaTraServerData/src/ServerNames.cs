@@ -9,5 +9,6 @@ namespace ralvaTra.Server.Data
         public const string TaskServer = @"iFENVEZA.Patient.TaskServer";
         public const string ReaderServer = @"iFENVEZA.Reader.Server";
         public const string HomeRecorderServer = @"iFENVEZA.HomeRecorder.Server";
+        public const string BSNService = @"Fenmerio.BSN.Service";
     }
 }

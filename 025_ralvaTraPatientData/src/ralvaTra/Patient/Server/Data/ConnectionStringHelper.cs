@@ -11,9 +11,11 @@ namespace ralvaTra.Patient.Server.Data
         private static readonly object _lock = new object();
         private static readonly object _basicLock = new object();
         private static readonly object _mlLock = new object();
+        private static readonly object _hisLock = new object();
 
         private static string _connectionString;
         private static string _mlConnectionString;
+        private static string _hisConnectionString;
 
         /// <summary>
         /// Clears both cached strings so the next read rebuilds them from the current settings.
@@ -26,6 +28,7 @@ namespace ralvaTra.Patient.Server.Data
             {
                 _connectionString = null;
                 _mlConnectionString = null;
+                _hisConnectionString = null;
             }
         }
 
@@ -214,6 +217,51 @@ namespace ralvaTra.Patient.Server.Data
             get
             {
                 return @"Persist Security Info=False;Integrated Security=SSPI;database=" + DatabaseSettings.Current.TAUGDatabaseName + ";server=" + DatabaseSettings.Current.TAUGServerName + ";Connect Timeout=30";
+            }
+        }
+
+        /// <summary>
+        /// Entity Framework string for the HL7 (HIS) model, built once from the HIS settings and cached.
+        /// </summary>
+        public static string HISConnectionString
+        {
+            get
+            {
+                lock (_hisLock)
+                {
+                    if (_hisConnectionString != null)
+                        return _hisConnectionString;
+
+                    try
+                    {
+                        var settings = DatabaseSettings.Current;
+
+                        var builder = new System.Data.SqlClient.SqlConnectionStringBuilder();
+                        builder.DataSource = settings.HISServerName;
+                        builder.InitialCatalog = settings.HISDatabaseName;
+                        builder.MultipleActiveResultSets = true;
+                        if (settings.HISAuthentication == DatabaseAuthentication.WindowsAuthentication)
+                            builder.IntegratedSecurity = true;
+                        else
+                        {
+                            builder.UserID = settings.HISSQLUserName;
+                            builder.Password = settings.HISSQLPassword;
+                            builder.IntegratedSecurity = false;
+                        }
+
+                        var entityBuilder = new System.Data.EntityClient.EntityConnectionStringBuilder();
+                        entityBuilder.Provider = "System.Data.SqlClient";
+                        entityBuilder.ProviderConnectionString = builder.ToString();
+                        entityBuilder.Metadata = @"res://*/HL7.HL7Model.csdl|res://*/HL7.HL7Model.ssdl|res://*/HL7.HL7Model.msl";
+                        _hisConnectionString = entityBuilder.ToString();
+
+                        return _hisConnectionString;
+                    }
+                    catch
+                    {
+                        throw new ServerNotConfiguredException();
+                    }
+                }
             }
         }
     }

@@ -125,6 +125,17 @@ namespace ralvaTra.Patient.Server.Data
                     _logger.Error("Unable to decrypt patman sql password: ", ex);
                 }
             }
+            if (!String.IsNullOrEmpty(settings.HISSQLPassword))
+            {
+                try
+                {
+                    settings.HISSQLPassword = Encryption.TripleDESDecrypt(settings.HISSQLPassword, key, iv);
+                }
+                catch (Exception ex)
+                {
+                    _logger.Error("Unable to decrypt his sql password: ", ex);
+                }
+            }
             if (!String.IsNullOrEmpty(settings.MLPassword))
             {
                 try
@@ -228,10 +239,14 @@ namespace ralvaTra.Patient.Server.Data
                             DatabaseName = tmp.DatabaseName;
                             Authentication = tmp.Authentication;
                             SQLUserName = tmp.SQLUserName;
+                            HISServerName = tmp.HISServerName;
+                            HISDatabaseName = tmp.HISDatabaseName;
+                            HISAuthentication = tmp.HISAuthentication;
                             TAUGServerName = tmp.TAUGServerName;
                             TAUGDatabaseName = tmp.TAUGDatabaseName;
                             FenmerioSalesServerAddress = tmp.FenmerioSalesServerAddress;
                             UseAlternateLicensePort = tmp.UseAlternateLicensePort;
+                            HISSQLUserName = tmp.HISSQLUserName;
                             PatientServicePort = tmp.PatientServicePort;
                             DNSIdentity = "Fenmerio Sales";
 
@@ -312,6 +327,16 @@ namespace ralvaTra.Patient.Server.Data
                         {
                         }
                     }
+                    if (!String.IsNullOrEmpty(HISSQLPassword))
+                    {
+                        try
+                        {
+                            HISSQLPassword = Encryption.TripleDESEncrypt(HISSQLPassword, key, iv);
+                        }
+                        catch
+                        {
+                        }
+                    }
                     if (!String.IsNullOrEmpty(EmailServerPassword))
                     {
                         try
@@ -377,6 +402,21 @@ namespace ralvaTra.Patient.Server.Data
 
         [DataMember]
         public String SQLPassword { get; set; }
+
+        [DataMember]
+        public String HISServerName { get; set; }
+
+        [DataMember]
+        public String HISDatabaseName { get; set; }
+
+        [DataMember]
+        public DatabaseAuthentication HISAuthentication { get; set; }
+
+        [DataMember]
+        public String HISSQLUserName { get; set; }
+
+        [DataMember]
+        public String HISSQLPassword { get; set; }
 
         [DataMember]
         public Int32 PatientServicePort { get; set; }

@@ -1,9 +1,0 @@
-using System;
-
-namespace ralvaTra.Patient.Server.Data
-{
-    public class ServerNotConfiguredException : NullReferenceException
-    {
-        
-    }
-}
