@@ -334,6 +334,22 @@ namespace SelraLor
             _RespondAck(response, AckStatus.ok);
         }
 
+        // The mock has no link of its own: the address is taken as is and it always counts as connected.
+        protected override void _ProcessSetIPaddressForConnection(StratusPacket packet, StratusPacket response)
+        {
+            _RespondAck(response, AckStatus.ok);
+        }
+
+        protected override void _ProcessGetConnectionTcpStatus(StratusPacket packet, StratusPacket response)
+        {
+            response.SetPayload(new ConnectionTcpStatus() { client_connected = 1 });
+        }
+
+        protected override void _ProcessParameterInfoRequest(StratusPacket packet, StratusPacket response)
+        {
+            _RespondNack(response, NackStatus.subcommand_not_supported);
+        }
+
         protected override void _ProcessUnknownPacket(StratusPacket packet, StratusPacket response)
         {
             _RespondNack(response, NackStatus.subcommand_not_supported);

@@ -14,6 +14,7 @@ namespace SelraLor
 		EE225,
 		EE411,
 		Morpheus,
-		TELLERA_64
+		TELLERA_64,
+		TELLERA64_32_G1 = TELLERA_64
 	};
 }

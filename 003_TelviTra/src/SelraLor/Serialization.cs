@@ -96,6 +96,20 @@ namespace SelraLor
             return managedArray;
         }
 
+        /// <summary>
+        /// Serializes a struct by its own runtime type.
+        /// </summary>
+        public static byte[] Serialize(object structure)
+        {
+            int bytesize = Marshal.SizeOf(structure.GetType());
+            IntPtr unmanagedPointer = Marshal.AllocHGlobal(bytesize);
+            Marshal.StructureToPtr(structure, unmanagedPointer, false);
+            byte[] managedArray = new byte[bytesize];
+            Marshal.Copy(unmanagedPointer, managedArray, 0, bytesize);
+            Marshal.FreeHGlobal(unmanagedPointer);
+            return managedArray;
+        }
+
         #endregion
         #region Parsing
         internal static IPayload Parse(byte[] array)

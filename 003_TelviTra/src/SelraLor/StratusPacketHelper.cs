@@ -337,7 +337,7 @@ namespace SelraLor
 
                 case 0x2001:
                 {
-                    packet.SetPayload(new AmplifierSetupRequest());
+                    packet.SetPayload(Deserialize<AmplifierSetupRequest>(payload));
                 }
                     break;
 
@@ -361,7 +361,7 @@ namespace SelraLor
 
                 case 0x2007:
                 {
-                    packet.SetPayload(new DataSegmentRequest());
+                    packet.SetPayload(Deserialize<DataSegmentRequest>(payload));
                 }
                     break;
 

@@ -283,6 +283,34 @@ namespace SybeTix
             }
         }
 
+        /// <summary>
+        /// Asks for the list of files of one type. Returns null, with the Nack code or
+        /// METADATA_TIMEOUT in status, when no list comes back.
+        /// </summary>
+        public FileListInfo GetFileList(StratusConnection connection, FileType fileType, out NackStatus status)
+        {
+            _logger.Info("GetFileList: " + fileType);
+            StratusPacket packet = new StratusPacket();
+            packet.SetPayload(new FileListRequest() { file_type = (byte)fileType });
+
+            IStratusPacket rsp = connection.SendPacket(packet, StratusConnection.ftr_rsp_timeout);
+            if (rsp == null)
+            {
+                status = NackStatus.METADATA_TIMEOUT;
+                return null;
+            }
+            if (rsp.GetPacketType() == (ushort)StratusPacketTypes.Nack)
+            {
+                status = (NackStatus)((Nack)rsp.GetPayload()).error_code;
+                _logger.Error("GetFileList failed. Nack " + status);
+                return null;
+            }
+
+            FileListInfo fileList = rsp.GetPayload() as FileListInfo;
+            status = fileList == null ? NackStatus.INTERNAL : NackStatus.NONE;
+            return fileList;
+        }
+
         public void Dispose()
         {
             _cancelEvent.Dispose();

@@ -27,6 +27,12 @@ namespace SybeTix
 
         private DateTime _epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
+        // File transfer timeouts (ms): silence while downloading, reply to a data chunk, and reply
+        // to the last chunk, which the amplifier first checks against its MD5.
+        public const int ftr_rsp_timeout = 5000;
+        public const int ftr_data_timeout = 2000;
+        public const int ftr_data_last_pkt_timeout = 10000;
+
         protected List<IPaddrAndType> _ip_list = new List<IPaddrAndType>();
 
         public int Port

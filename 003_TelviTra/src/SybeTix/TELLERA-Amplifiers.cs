@@ -277,5 +277,91 @@ namespace SybeTix
 				_logger.Error("_ProcessOSTime failed. Error:", ex);
 			}
 		}
+
+		// The amplifiers connect in on their own ports, so the host address is not used.
+		protected override void _ProcessSetIPaddressForConnection(StratusPacket packet, StratusPacket response)
+		{
+			_RespondAck(response);
+		}
+
+		// The bridge runs in-process; once Connect has succeeded the host side is connected.
+		protected override void _ProcessGetConnectionTcpStatus(StratusPacket packet, StratusPacket response)
+		{
+			response.SetPayload(new ConnectionTcpStatus() { client_connected = 1 });
+		}
+
+		protected override void _ProcessPing(StratusPacket packet, StratusPacket response)
+		{
+			try
+			{
+				response.SetPayload(new Pong()
+				{
+					sample_counter = _amplifier.GetAmplifierStatus().sample_counter,
+					timestamp = (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).Ticks / 10000000
+				});
+			}
+			catch (Exception ex)
+			{
+				_logger.Error("_ProcessPing failed. Error: ", ex);
+			}
+		}
+
+		// A single TELLERA amplifier set: no daisy chain, no configuration beyond the setup.
+		protected override void _ProcessDaisyChainRequest(StratusPacket packet, StratusPacket response)
+		{
+			response.SetPayload(new DaisyChain());
+		}
+
+		protected override void _ProcessAmplifierConfigurationRequest(StratusPacket packet, StratusPacket response)
+		{
+			response.SetPayload(new AmplifierConfiguration());
+		}
+
+		protected override void _ProcessAmplifierConfiguration(StratusPacket packet, StratusPacket response)
+		{
+			_RespondAck(response);
+		}
+
+		// TELLERA has no authentication telegram; the serial numbers are checked on connect.
+		protected override void _ProcessAuthenticationKey(StratusPacket packet, StratusPacket response)
+		{
+			_RespondAck(response);
+		}
+
+		// Impedance is run through the recording command; these settings have no TELLERA telegram.
+		protected override void _ProcessImpedanceConfiguration(StratusPacket packet, StratusPacket response)
+		{
+			_RespondAck(response);
+		}
+
+		protected override void _ProcessImpedanceThreshold(StratusPacket packet, StratusPacket response)
+		{
+			_RespondAck(response);
+		}
+
+		// No TELLERA telegram serves the requests below.
+		protected void _RespondNotSupported(StratusPacket packet, StratusPacket response)
+		{
+			_logger.Debug($"Packet type 0x{packet.GetPacketType():X4} not supported by TELLERA.");
+			_RespondNack(response, NackStatus.subcommand_not_supported);
+		}
+
+		protected override void _ProcessUnknownPacket(StratusPacket packet, StratusPacket response) { _RespondNotSupported(packet, response); }
+		protected override void _ProcessOSTimeRequest(StratusPacket packet, StratusPacket response) { _RespondNotSupported(packet, response); }
+		protected override void _ProcessHostInfoRequest(StratusPacket packet, StratusPacket response) { _RespondNotSupported(packet, response); }
+		protected override void _ProcessNetworkStatusRequest(StratusPacket packet, StratusPacket response) { _RespondNotSupported(packet, response); }
+		protected override void _ProcessAvailableWifiNetworksRequest(StratusPacket packet, StratusPacket response) { _RespondNotSupported(packet, response); }
+		protected override void _ProcessUpdateFirmware(StratusPacket packet, StratusPacket response) { _RespondNotSupported(packet, response); }
+		protected override void _ProcessWifiForget(StratusPacket packet, StratusPacket response) { _RespondNotSupported(packet, response); }
+		protected override void _ProcessWifiConnect(StratusPacket packet, StratusPacket response) { _RespondNotSupported(packet, response); }
+		protected override void _ProcessSendSerialData(StratusPacket packet, StratusPacket response) { _RespondNotSupported(packet, response); }
+		protected override void _ProcessInterfaceSetupRequest(StratusPacket packet, StratusPacket response) { _RespondNotSupported(packet, response); }
+		protected override void _ProcessInterfaceSetup(StratusPacket packet, StratusPacket response) { _RespondNotSupported(packet, response); }
+		protected override void _ProcessTriggerOutputConfiguration(StratusPacket packet, StratusPacket response) { _RespondNotSupported(packet, response); }
+		protected override void _ProcessSerialInterfaceConfiguration(StratusPacket packet, StratusPacket response) { _RespondNotSupported(packet, response); }
+		protected override void _ProcessRemoveData(StratusPacket packet, StratusPacket response) { _RespondNotSupported(packet, response); }
+		protected override void _ProcessCalibration(StratusPacket packet, StratusPacket response) { _RespondNotSupported(packet, response); }
+		protected override void _ProcessDeblock(StratusPacket packet, StratusPacket response) { _RespondNotSupported(packet, response); }
+		protected override void _ProcessDataSegmentRequest(StratusPacket packet, StratusPacket response) { _RespondNotSupported(packet, response); }
 	}
 }

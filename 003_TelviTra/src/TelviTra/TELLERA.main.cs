@@ -164,7 +164,7 @@ namespace TelviTra
 
         public AmplifierStatus GetAmplifierStatus()
         {
-            return _state.Get_SDK_AmplifierStatus(isConnected: true);
+            return _state.Get_SDK_AmplifierStatus(isAmplifiersConnected: true);
         }
 
         public AmplifierVersionInfo GetAmplifierVersionInfo()
@@ -621,7 +621,7 @@ namespace TelviTra
             {
                 _logger.Info($"Restart recording intiated (isResetConnection={isResetConnection}).");
                 // The in-progress flag is always cleared in finally, including on failure.
-                _state.RestartRecordingState.Set(isInProgress: true);
+                _state.RestartRecordingState.Set(isRestartRecording: true);
                 _StopDataTransfer();
                 if (isResetConnection)
                 {
@@ -656,7 +656,7 @@ namespace TelviTra
             }
             finally
             {
-                _state.RestartRecordingState.Set(isInProgress: false);
+                _state.RestartRecordingState.Set(isRestartRecording: false);
             }
         }
 

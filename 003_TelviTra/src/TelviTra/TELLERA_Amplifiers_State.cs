@@ -45,7 +45,7 @@ namespace TelviTra
         public ExamInfo ExamInfo { get; set; }
 
 
-        public FileBackedSampleCountValue SDKSampleCountOffset = new FileBackedSampleCountValue("TELLERA_SampleCountOffset.bin");
+        public FileBackedSampleCountValue SDKSampleCountOffset = new FileBackedSampleCountValue("TELLERA_SampleCountOffset.bin", false);
         public ulong LatestSampleCountValue => SDKSampleCountOffset.Get + TELLERASampleCounter;
 
         public uint TELLERASampleCounter { get; set; } // (block-number * SamplesPerPacket)+1
@@ -1335,7 +1335,7 @@ namespace TelviTra
             ExamInfo = exam_info;
 
             // Save the exam id in persistent storage
-            ReadWriteToFile.WritePacket(ExamInfo, FN_examID);
+            ReadWriteToFile.WritePacket<ExamInfo>(ExamInfo, FN_examID);
         }
 
 
@@ -1359,7 +1359,7 @@ namespace TelviTra
 
             _recordingCommand = recordingCommand;
 
-            ReadWriteToFile.WritePacket(_recordingCommand, FN_recordingCommand);
+            ReadWriteToFile.WritePacket<RecordingCommand>(_recordingCommand, FN_recordingCommand);
 
             // If we have a recording command, in the beginning of the session, it must be a recording start up
             // where the whole recording command is set once. I.e the amplifier should be ready to start sampling at once,
@@ -1384,7 +1384,7 @@ namespace TelviTra
             // and validated.
             _SetCH22Mode(); // set it from amplifier setup
 
-            ReadWriteToFile.WritePacket(AmplifierSetup, FN_amplifierSetup);
+            ReadWriteToFile.WritePacket<AmplifierSetup>(AmplifierSetup, FN_amplifierSetup);
 
             return IsAmplifierSetupValid;
         }
