@@ -7,6 +7,9 @@ namespace ralvaTra.Signum.Data
     {
         Disconnected,
         Connecting,
-        Connected
+        Connected,
+        DisplayWaiting,
+        // The names the drivers and views use for the states above.
+        NotConnected = Disconnected, NOTCONNECTED = Disconnected, NoAmplifierConnected = Disconnected, Ok = Connected, CONNECTED = Connected
     }
 }

@@ -12,7 +12,7 @@ namespace ralvaTra.Signum.Data
   /// Contains descriptions of an amplifier as defined by the XML template files
   /// </summary>
   [DataContract]
-  public class AmplifierDescription : SignumDataBase, ralvaTra.Patient.Extensions.ISettingsInfo, ralvaTra.Patient.Extensions.INamedInfo, ralvaTra.Patient.Data.ISyncable, ICloneable
+  public class AmplifierDescription : SignumDataBase, ISettingsInfo, INamedInfo, ralvaTra.Patient.Data.ISyncable, ICloneable
   {
     #region Methods
     /// <summary>

@@ -13,7 +13,7 @@ namespace ralvaTra.Signum.Data
     using log4net;
 
     [DataContract]
-    public class AmplifierSetup : SignumDataBase, ISettingsInfo
+    public class AmplifierSetup : SignumDataBase, ISettingsInfo, ISyncable
     {
         private static ILog _logger = LogManager.GetLogger(typeof(AmplifierSetup));
 

@@ -17,5 +17,6 @@ namespace ralvaTra.Signum.Data
         AmplifierOutOfRange = 0x002,
         [LocalizedDescription("ImpedanceCheckedString")]
         ImpedanceOK = 0x004,
+        Unknown = 0x1000,
     }
 }

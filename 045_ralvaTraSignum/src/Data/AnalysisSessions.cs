@@ -38,6 +38,8 @@ namespace ralvaTra.Signum.Data
             get { return InfoTypes.AnalysisSessionsInfo; }
         }
 
+        public string Name => null;
+
         public string UniqueId
         {
             get

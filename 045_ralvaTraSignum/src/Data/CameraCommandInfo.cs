@@ -134,5 +134,13 @@ namespace ralvaTra.Signum.Data
             get { return InfoTypes.CameraCommandInfo; }
         }
 
+        /// <summary>
+        /// A command has no identity (as PhoticCommandInfo); reading UniqueId throws.
+        /// </summary>
+        public string UniqueId
+        {
+            get { throw new NotImplementedException(); }
+        }
+
     }
 }

@@ -15,6 +15,7 @@ namespace ralvaTra.Signum.Data
         [LocalizedDescription("Camera2OKReportString")]
         Camera2Ok = 0x002,
         [LocalizedDescription("VideoFilesCheckedReportString")]
-        VideoFilesChecked = 0x004
+        VideoFilesChecked = 0x004,
+        Unknown = 0x1000
     }
 }

@@ -193,6 +193,11 @@ namespace ralvaTra.Signum.Data
         NoCompression,
         DeflateStream,
         Huffman,
-        LZ77
+        LZ77,
+        Gzip,
+        BZip,
+        Snappy,
+        None = NoCompression,
+        Decompressed = NoCompression
     }
 }

@@ -14,7 +14,8 @@ namespace ralvaTra.Signum.Data
     {
         NA = 0,
         PositiveUp = +1,
-        PositiveDown = -1
+        PositiveDown = -1,
+        Negative = PositiveDown
     }
 
     public enum VitalSignsCmd
@@ -25,7 +26,9 @@ namespace ralvaTra.Signum.Data
 		GetComPortOpenError,
         GetStatus,
         GetAllStatuses,
-        GetAllNumericParameters
+        GetAllNumericParameters,
+        ConnectCOM, GetSettings,
+        GetSerialPort = GetComPort, SetSerialPort = SetComPort, Connect = ConnectCOM
     }
     #endregion
 
@@ -198,6 +201,7 @@ namespace ralvaTra.Signum.Data
 	public enum ShowPerspectivesFilter
     {
         ShowAll = 0,
+        All = ShowAll,
         AcquireOnly = 1,
         ReviewOnly = 2,
     }

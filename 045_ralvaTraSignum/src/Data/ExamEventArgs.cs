@@ -5,7 +5,7 @@ namespace ralvaTra.Signum.Data
     /// <summary>
     /// Event data that carries only the id of an exam.
     /// </summary>
-    public class ExamEventArgs : EventArgs
+    public partial class ExamEventArgs : EventArgs
     {
         public Guid ExamId { get; private set; }
 

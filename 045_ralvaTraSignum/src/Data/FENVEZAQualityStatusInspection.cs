@@ -16,5 +16,6 @@ namespace ralvaTra.Signum.Data
         FENVEZAFair = 0x002,
         [LocalizedDescription("FENVEZAPoorString")]
         FENVEZAPoor = 0x004,
+        Unknown = 0x1000,
     }
 }

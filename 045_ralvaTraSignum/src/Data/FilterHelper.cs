@@ -275,5 +275,13 @@ namespace ralvaTra.Signum.Data
         }
 
         public bool Special { get; set; }
+
+        /// <summary>
+        /// Lets go of the filter list; the helper holds nothing else.
+        /// </summary>
+        public void Dispose()
+        {
+            Filters = null;
+        }
     }
 }

@@ -6,7 +6,7 @@ using ralvaTra.Patient.Data;
 namespace ralvaTra.Signum.Data
 {
 	[DataContract]
-	public class LabelType : SignumDataBase, ISettingsInfo, INamedInfo
+	public class LabelType : SignumDataBase, ISettingsInfo, INamedInfo, ISyncable
 	{
 		public LabelType()
 		{}

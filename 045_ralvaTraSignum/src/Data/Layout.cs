@@ -20,7 +20,7 @@ namespace ralvaTra.Signum.Data
     /// panels of work (container)
     /// </summary>
     [DataContract] 
-    public class Layout : SignumDataBase, ISettingsInfo
+    public class Layout : SignumDataBase, ISettingsInfo, ISyncable
     {
         /// <summary>
         /// LayoutId is the layout's identity. Hashing, the ISyncable id and the fixed id of the

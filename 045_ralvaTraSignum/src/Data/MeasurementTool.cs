@@ -6,7 +6,7 @@ using ralvaTra.Patient.Data;
 namespace ralvaTra.Signum.Data
 {
 	[DataContract]
-	public class MeasurementTool : SignumDataBase, ISettingsInfo, INamedInfo
+	public class MeasurementTool : SignumDataBase, ISettingsInfo, INamedInfo, ISyncable
 	{
 		[DataMember]
 		private Guid _measurementToolId;

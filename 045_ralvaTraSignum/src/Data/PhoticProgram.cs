@@ -21,7 +21,7 @@ namespace ralvaTra.Signum.Data
     /// A named, serializable flash-stimulation program made of ordered steps.
     /// </summary>
     [DataContract]
-    public class PhoticProgram : SignumDataBase, ISettingsInfo, INamedInfo
+    public class PhoticProgram : SignumDataBase, ISettingsInfo, INamedInfo, ISyncable
     {
         
         public override string ToString()

@@ -20,6 +20,14 @@ namespace ralvaTra.Signum.Data
             get { return InfoTypes.ReactionTimeCommandInfo; }
         }
 
+        /// <summary>
+        /// A command has no identity (as PhoticCommandInfo); reading UniqueId throws.
+        /// </summary>
+        public string UniqueId
+        {
+            get { throw new NotImplementedException(); }
+        }
+
         public ReactionTimeCommandInfo()
         {
             // new DateTime() equals DateTime.MinValue. Deserialization skips constructors and

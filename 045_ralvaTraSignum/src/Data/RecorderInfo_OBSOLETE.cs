@@ -50,5 +50,6 @@ public enum PatientStatusInspection
     [LocalizedDescription("NoString")]
     CalledNo = 0x10,
     [LocalizedDescription("YesButNoAnswerString")]
-    CalledYesButNoAnswer = 0x20
+    CalledYesButNoAnswer = 0x20,
+    Unknown = 0x1000
 }

@@ -9,7 +9,7 @@ namespace ralvaTra.Signum.Data;
 /// <summary>
 /// Names the remote client, instance and display an exam event concerns.
 /// </summary>
-public class ExamEventArgs : EventArgs
+public partial class ExamEventArgs : EventArgs
 {
     public ExamEventArgs(RemoteClientType type, Guid instanceId, Guid displayId)
     {

@@ -301,7 +301,7 @@ namespace ralvaTra.Signum.Config.Data
             var deflection = this._Deflection = 100d;
             var sampleOffset = this._SampleOffset = 0;
             var baseline = this._Baseline = 0d;
-            var displayType = this._DisplayType = (short)DisplayTypes.DisplayTypeEnum.Lead;
+            var displayType = this._DisplayType = (short)ralvaTra.Signum.Data.DisplayTypes.DisplayTypeEnum.Lead;
             var polarity = this._Polarity = (int)ralvaTra.Signum.Data.Polarity.Negative;
             var graticuleMin = this._GraticuleMin = 0d;
             // Min, max and increment are all zero here, so the graticule has an empty range by
@@ -343,7 +343,7 @@ namespace ralvaTra.Signum.Config.Data
                 Deflection = 100d,
                 SampleOffset = 0,
                 Baseline = 0d,
-                DisplayType = (short)DisplayTypes.DisplayTypeEnum.Lead,
+                DisplayType = (short)ralvaTra.Signum.Data.DisplayTypes.DisplayTypeEnum.Lead,
                 Polarity = (int)ralvaTra.Signum.Data.Polarity.Negative,
                 GraticuleMin = 0d,
                 GraticuleMax = 0d,
@@ -366,7 +366,7 @@ namespace ralvaTra.Signum.Config.Data
                 _Sensitivity, 
                 _Deflection, 
                 _Baseline, 
-                (DisplayTypes.DisplayTypeEnum) _DisplayType,
+                (ralvaTra.Signum.Data.DisplayTypes.DisplayTypeEnum) _DisplayType,
                 _GraticuleIncrement, 
                 _GraticuleMax, 
                 _GraticuleMin, 

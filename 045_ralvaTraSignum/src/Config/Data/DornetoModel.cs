@@ -105,7 +105,7 @@ namespace ralvaTra.Signum.Config.Data
               Bipolar = CfgAmplifierInput.CfgAmplifierInputType.Bipolar,
               PhysicalDimension = CfgAmplifierInput.CfgAmplifierInputType.PhysicalDimension,
               Resolution = ralvaTra.Signum.Data.AmplifierBase.GetResolution(amplifierId, CfgAmplifierInput.CfgAmplifierInputType.AmplifierInputTypeId, CfgAmplifierInput.HardwareChannel, dcFilterValue),
-              Offset = ralvaTra.Signum.Data.AmplifierBase.GetOffset(amplifierId, CfgAmplifierInput.CfgAmplifierInputType.AmplifierInputTypeId, CfgAmplifierInput.HardwareChannel, dcFilterValue),
+              Offset = ralvaTra.Signum.Data.AmplifierBase.GetOffset(amplifierId, CfgAmplifierInput.CfgAmplifierInputType.AmplifierInputTypeId, CfgAmplifierInput.HardwareChannel, dcFilterValue, 0.0d),
               SamplingRate = SamplingRate == null ? commonSamplingRate : new ralvaTra.Signum.Data.SamplingRate((int)SamplingRate),
               On = On, 
               SeriesDescriptionId = CfgLabel.SeriesDescriptionId,

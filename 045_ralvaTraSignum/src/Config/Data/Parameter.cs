@@ -118,5 +118,14 @@ namespace ralvaTra.Signum.Config.Data
         #endregion
 
     
+        /// <summary>
+        /// A single parameter row is no settings object of its own; GlobalParameters is built from
+        /// several rows by the config domain.
+        /// </summary>
+        public ralvaTra.Signum.Data.ISettingsInfo ConvertToInfo()
+        {
+            throw new System.NotSupportedException();
+        }
     }
+
 }

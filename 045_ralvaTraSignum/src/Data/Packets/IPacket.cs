@@ -18,13 +18,15 @@ namespace ralvaTra.Signum.Data.Packets
 		  Update = 1 ,
 		  NotUsed=2,
 
-		  Delete= 3
+		  Delete= 3,
+		  Initial, DeleteAdd
 	 }
 
 	public enum IssueStatus
 	{
 		  Error = 0,
 		  Warning =1 ,
+		  Ok, NotSpecified, CommunicationError, Alert, Active
 	}
 
 	// --------------</Enums>--------------

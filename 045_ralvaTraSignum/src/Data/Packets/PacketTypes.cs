@@ -40,6 +40,7 @@ namespace ralvaTra.Signum.Data.Packets
         public static readonly Guid AmplifierConnectionPacket = new Guid("666657D2-ABB5-4FE4-A2C2-74B21C01CC39");
         public static readonly Guid ContinuousImpedancePacket = new Guid("19B2ACE4-186C-464B-B273-6308EDD01A8E");
         public static readonly Guid OverviewSetupPacket = new Guid("5AADA611-C877-4A57-A199-C64CAF4C7C8D");
+        public static readonly Guid TrendPacket = new Guid("3F0B8C52-7E4D-4C1B-9A7E-52D3A1E6C0B4");
 
     }
 }

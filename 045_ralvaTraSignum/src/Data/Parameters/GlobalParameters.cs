@@ -14,7 +14,7 @@ namespace ralvaTra.Signum.Data.Parameters
     /// LastUpdated and the unique id are not.
     /// </summary>
     [DataContract]
-    public class GlobalParameters : SignumDataBase, ISettingsInfo
+    public class GlobalParameters : SignumDataBase, ISettingsInfo, ISyncable
     {
         [DataMember]
         private model.NotchFrequency _notchFrequency;

@@ -35,7 +35,7 @@ namespace ralvaTra.Signum.Server.Data
                     // MARS lets Entity Framework run nested queries on one connection.
                     _builder.MultipleActiveResultSets = true;
 
-                    if (_obj.ConfigAuthentication == eAuthenticationType.Windows)
+                    if (_obj.ConfigAuthentication == DatabaseAuthentication.Windows)
                     {
                         _builder.IntegratedSecurity = true;
                     }
@@ -84,7 +84,7 @@ namespace ralvaTra.Signum.Server.Data
                     _builder.DataSource = _obj.FENVEZADataServerName;
                     _builder.InitialCatalog = _obj.FENVEZADataDatabaseName;
                     _builder.MultipleActiveResultSets = true;
-                    if (_obj.FENVEZADataAuthentication == eAuthenticationType.Windows)
+                    if (_obj.FENVEZADataAuthentication == DatabaseAuthentication.Windows)
                     {
                         _builder.IntegratedSecurity = true;
                     }
@@ -119,7 +119,7 @@ namespace ralvaTra.Signum.Server.Data
                     _builder.DataSource = _obj.FENVEZADataServerName;
                     _builder.InitialCatalog = _obj.FENVEZADataDatabaseName;
                     _builder.MultipleActiveResultSets = true;
-                    if (_obj.FENVEZADataAuthentication == eAuthenticationType.Windows)
+                    if (_obj.FENVEZADataAuthentication == DatabaseAuthentication.Windows)
                     {
                         _builder.IntegratedSecurity = true;
                     }

@@ -14,9 +14,9 @@ using Toolbox.PellaNix;
 using log4net.Config;
 using ralvaTra.Branding;
 using ralvaTra.Patient.Extensions;
-using ralvaTra.Elleria.Data.Packets;
+using ralvaTra.Signum.Data.Packets;
 
-namespace ralvaTra.Elleria.Data {
+namespace ralvaTra.Signum.Data {
     public abstract class AEEGExamBase : IPrunePreviewableDataAccess {
         protected IDataAccess _dataAccess;
         protected ReaderWriterLockSlim _dataAccessLock;
@@ -958,6 +958,35 @@ namespace ralvaTra.Elleria.Data {
             }
         }
 
+        // The members below pass straight on to the wrapped data access, as CopyData does.
+        public void Initialize( Guid instanceId ) {
+            _dataAccess?.Initialize( instanceId );
+        }
+        public string CreateFrom( IDataAccess source, PatientInfo patientInfo, ExamInfo examInfo, VisitInfo visitInfo, string path, TaskProgress progressKeeper, ExamDataVerificationInfo? verificationInfo = null, List<EventMarker>? events = null, bool skipPrune = false ) {
+            try {
+                _dataAccessLock.EnterWriteLock();
+                return _dataAccess.CreateFrom( source, patientInfo, examInfo, visitInfo, path, progressKeeper, verificationInfo, events, skipPrune );
+            } finally { _dataAccessLock.ExitWriteLock(); }
+        }
+        public string CreateFrom( IDataAccess source, PatientInfo patientInfo, ExamInfo examInfo, VisitInfo visitInfo, string path, bool overwrite, TaskProgress progressKeeper, ExamDataVerificationInfo? verificationInfo = null, List<EventMarker>? events = null, bool skipPrune = false ) {
+            try {
+                _dataAccessLock.EnterWriteLock();
+                if(_dataAccess is IDataAccess2) {
+                    return (_dataAccess as IDataAccess2).CreateFrom( source, patientInfo, examInfo, visitInfo, path, overwrite, progressKeeper, verificationInfo, events, skipPrune );
+                }
+                throw new InvalidOperationException("Data access must implement IDataAccess2");
+            } finally { _dataAccessLock.ExitWriteLock(); }
+        }
+        public void CopyFrom( IDataAccess source, int streams, TaskProgress progressKeeper ) {
+            try {
+                _dataAccessLock.EnterWriteLock();
+                if(_dataAccess is IDataAccess2) {
+                    (_dataAccess as IDataAccess2).CopyFrom( source, streams, progressKeeper );
+                    return;
+                }
+                throw new InvalidOperationException("Data access must implement IDataAccess2");
+            } finally { _dataAccessLock.ExitWriteLock(); }
+        }
         //IDataAccess2 members
         public void CopyData( IDataAccess source, TaskProgress progressKeeper ) {
             try {

@@ -5,7 +5,7 @@ using System.Windows;
 using ralvaTra.Localization;
 using Toolbox.Utils;
 
-namespace ralvaTra.Elleria.Data
+namespace ralvaTra.Signum.Data
 {
 	// Class used to save away what changes was made when a file are recorded with a new amplifier setup
 	public class AmplifierSetupChanges

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace ralvaTra.Elleria.Data
+namespace ralvaTra.Signum.Data
 {
 	/// <summary>
 	/// Keeps earlier amplifier setups, at most one per pair of perspective id and amplifier id.

@@ -1,7 +1,7 @@
 using System;
 using ralvaTra.Patient.Data;
 
-namespace ralvaTra.Elleria.Data
+namespace ralvaTra.Signum.Data
 {
   /// <summary>
   /// Only SettingsString is serialized. InfoType and UniqueId are computed on each read.
@@ -16,7 +16,7 @@ namespace ralvaTra.Elleria.Data
     {
       get
       {
-        return ralvaTra.Patient.Data.InfoTypes.AmplifierSpecialSettingsInfo;
+        return InfoTypes.AmplifierSpecialSettingsInfo;
       }
     }
 

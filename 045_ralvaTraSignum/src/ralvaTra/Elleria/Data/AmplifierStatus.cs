@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 using MaQC;
 using Toolbox.Utils;
 
-namespace ralvaTra.Elleria.Data
+namespace ralvaTra.Signum.Data
 {
 	[DataContract]
 	public class AmplifierStatus : RecordingStatus

@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 using ralvaTra.Patient.Data;
 using Toolbox.Utils;
 
-namespace ralvaTra.Elleria.Data
+namespace ralvaTra.Signum.Data
 {
 	/// <summary>
 	/// Only WarningMessage is serialized. InfoType is computed.

@@ -8,10 +8,10 @@ using log4net;
 using Toolbox.Utils;
 using Toolbox.Utils.SelraLor;
 
-namespace ralvaTra.Elleria.Data
+namespace ralvaTra.Signum.Data
 {
     [DataContract]
-    public class AmplifierUnitInfo : ElleriaDataBase, ISettingsInfo
+    public class AmplifierUnitInfo : SignumDataBase, ISettingsInfo
     {
         /// <summary>
         /// The setter ignores assignments, so the id can only be changed through AmplifierUnitId;

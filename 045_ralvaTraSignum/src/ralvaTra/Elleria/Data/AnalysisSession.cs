@@ -2,7 +2,7 @@ using ralvaTra.Patient.Extensions;
 using System;
 using System.Runtime.Serialization;
 
-namespace ralvaTra.Elleria.Data
+namespace ralvaTra.Signum.Data
 {
     [DataContract]
     public class AnalysisSession : ISettingsInfo

@@ -4,7 +4,7 @@ using ralvaTra.Patient.Extensions;
 using System.ComponentModel;
 using System.Linq;
 
-namespace ralvaTra.Elleria.Data
+namespace ralvaTra.Signum.Data
 {
     /// <summary>
     /// Montage settings held as a settings info, so they can be stored and cloned like other

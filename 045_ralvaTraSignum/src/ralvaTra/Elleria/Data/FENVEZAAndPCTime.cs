@@ -1,7 +1,7 @@
 using System;
-using ralvaTra.Elleria.Data.Packets;
+using ralvaTra.Signum.Data.Packets;
 
-namespace ralvaTra.Elleria.Data
+namespace ralvaTra.Signum.Data
 {
     /// <summary>
     /// This object is used so that the time can be updated

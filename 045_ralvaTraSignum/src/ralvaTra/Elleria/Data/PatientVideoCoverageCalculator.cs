@@ -6,7 +6,7 @@ using System.Linq;
 using Toolbox.Utils;
 using Toolbox.Utils.ExtensionMethods;
 
-namespace ralvaTra.Elleria.Data
+namespace ralvaTra.Signum.Data
 {
     /// <summary>
     /// Works out the spans in which the patient was on camera, clips them to the exam and to the

@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.Extensions;
 
-namespace ralvaTra.Elleria.Data
+namespace ralvaTra.Signum.Data
 {
     /// <summary>
     /// Contains stuff relative to the current exam

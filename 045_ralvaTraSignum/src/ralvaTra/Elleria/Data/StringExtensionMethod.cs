@@ -5,7 +5,7 @@ using System.Resources;
 using System.Reflection;
 using Toolbox.Utils;
 
-namespace ralvaTra.Elleria.Data
+namespace ralvaTra.Signum.Data
 {
     /// <summary>
     /// This will be used instead of the inbuilt description

@@ -4,13 +4,13 @@ using System.Linq;
 using Toolbox.Utils;
 using ralvaTra.Patient.Data;
 
-namespace ralvaTra.Elleria.Data
+namespace ralvaTra.Signum.Data
 {
     /// <summary>
     /// Used for moving transformation information between the patient software and Extractor.
     /// </summary>
     [System.Runtime.Serialization.DataContract]
-    public class Transformation : ElleriaDataBase, ISettingsInfo, ISyncable
+    public class Transformation : SignumDataBase, ISettingsInfo, ISyncable
     {
         //Mandatory fields
         [System.Runtime.Serialization.DataMember]

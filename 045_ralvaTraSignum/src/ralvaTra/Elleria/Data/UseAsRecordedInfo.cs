@@ -1,6 +1,6 @@
 using System;
 
-namespace ralvaTra.Elleria.Data
+namespace ralvaTra.Signum.Data
 {
     /// <summary>
     /// Used to update UG when image is recorded. Only UG will respond to this command.

@@ -3,7 +3,7 @@ using Toolbox.Utils;
 using Toolbox.Utils.Interfaces;
 
 
-namespace ralvaTra.Elleria.Data
+namespace ralvaTra.Signum.Data
 {
     /// <summary>
     /// Used for VideoFENVEZASync plugin.

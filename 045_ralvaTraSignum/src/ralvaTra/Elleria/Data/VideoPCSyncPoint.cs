@@ -1,6 +1,6 @@
 using System;
 
-namespace ralvaTra.Elleria.Data
+namespace ralvaTra.Signum.Data
 {
     /// <summary>
     /// Information about a videopoint and the corresponding PC point. The VideoMux will

@@ -12,7 +12,7 @@ using Toolbox.Utils;
 using Toolbox.Utils.Interfaces;
 using Toolbox.Utils.ExtensionMethods;
 
-namespace ralvaTra.Elleria.Data
+namespace ralvaTra.Signum.Data
 {
     /// <summary>
     /// Only the fields marked DataMember are serialised; StreamNo and OnlyReady are not.

@@ -2,7 +2,7 @@ using System;
 using Toolbox.Utils;
 using Toolbox.Utils.Interfaces;
 
-namespace ralvaTra.Elleria.Data
+namespace ralvaTra.Signum.Data
 {
     /// <summary>
     /// Factory to create video FENVEZA syncpoints.

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-namespace ralvaTra.Elleria.Data
+namespace ralvaTra.Signum.Data
 {
     /// <summary>
     /// Holds information about pruning in the FENVEZA file.

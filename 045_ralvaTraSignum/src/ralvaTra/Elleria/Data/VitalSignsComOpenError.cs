@@ -1,6 +1,6 @@
 using System;
 
-namespace ralvaTra.Elleria.Data
+namespace ralvaTra.Signum.Data
 {
     /// <summary>
     /// For alarm messages to detect and display com port issues open errors, parity checks, device overruns etc.

@@ -1,6 +1,6 @@
 using System;
 
-namespace ralvaTra.Elleria.Data
+namespace ralvaTra.Signum.Data
 {
     /// <summary>
     /// For devices running the driver, this message can be used to request the use of given comm port.

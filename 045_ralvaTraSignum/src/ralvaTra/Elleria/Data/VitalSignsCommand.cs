@@ -1,6 +1,6 @@
 using System;
 
-namespace ralvaTra.Elleria.Data
+namespace ralvaTra.Signum.Data
 {
     /// <summary>
     /// Used to send commands from domain/device to domain/device via appserver. Will typically only be used in standalone mode.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace ralvaTra.Elleria.Data
+namespace ralvaTra.Signum.Data
 {
     /// <summary>
     /// For alarm messages to display impedance values in helper application.

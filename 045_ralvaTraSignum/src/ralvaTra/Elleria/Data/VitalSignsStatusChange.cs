@@ -1,6 +1,6 @@
 using System;
 
-namespace ralvaTra.Elleria.Data
+namespace ralvaTra.Signum.Data
 {
     /// <summary>
     /// Used for notifying GUIs about changes in the statuses of the devices and also comm port problems, if any. Also used for

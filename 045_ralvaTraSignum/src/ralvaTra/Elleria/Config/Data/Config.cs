@@ -1,9 +1,9 @@
 using System.Linq;
 using System;
 using System.Collections.Generic;
-using ralvaTra.Elleria.Data;
+using ralvaTra.Signum.Data;
 
-namespace ralvaTra.Elleria.Config.Data {
+namespace ralvaTra.Signum.Config.Data {
     [System.Data.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ConfigModel", Name="CfgLabelCombination")]
     [System.Serializable()]
     [System.Runtime.Serialization.DataContractAttribute(IsReference=true)]
@@ -138,7 +138,7 @@ namespace ralvaTra.Elleria.Config.Data {
         #endregion
         #region "Non-generated code"
         public CfgLabelCombination() { }
-        public CfgLabelCombination(ralvaTra.Elleria.Data.LabelCombinationItem item) {
+        public CfgLabelCombination(ralvaTra.Signum.Data.LabelCombinationItem item) {
             _Initialize(item);
         }
         #region ICfgBase Members
@@ -162,14 +162,14 @@ namespace ralvaTra.Elleria.Config.Data {
         public void Initialize(ISettingsInfo info, params object[] extraInfo) {
             // Only LabelCombinationItem is accepted; any other settings type, and also null, fails
             // the type test and throws NotSupportedException before any field is changed.
-            if (!(info is ralvaTra.Elleria.Data.LabelCombinationItem)) throw new System.NotSupportedException();
-            ralvaTra.Elleria.Data.LabelCombinationItem item = info as ralvaTra.Elleria.Data.LabelCombinationItem;
+            if (!(info is ralvaTra.Signum.Data.LabelCombinationItem)) throw new System.NotSupportedException();
+            ralvaTra.Signum.Data.LabelCombinationItem item = info as ralvaTra.Signum.Data.LabelCombinationItem;
 
             _Initialize(item);
         }
 
         #endregion
-        private void _Initialize(ralvaTra.Elleria.Data.LabelCombinationItem item) {
+        private void _Initialize(ralvaTra.Signum.Data.LabelCombinationItem item) {
             // Weight is assigned before the two key properties; the order has no effect on the
             // result because each setter touches only its own field.
             this.Weight = item.Weight;
@@ -308,7 +308,7 @@ namespace ralvaTra.Elleria.Config.Data {
         /// LastUpdated and the labels are not copied from the settings object; only the name and
         /// key are taken.
         /// </summary>
-        public CfgLabelSystem(ralvaTra.Elleria.Data.LabelSystem system) {
+        public CfgLabelSystem(ralvaTra.Signum.Data.LabelSystem system) {
             this.LabelSystem = system.LabelSystemName;
             this.LabelSystemId = system.LabelSystemId;
         }
@@ -318,13 +318,13 @@ namespace ralvaTra.Elleria.Config.Data {
         /// label order is not guaranteed to be stable between loads.
         /// </summary>
         public ISettingsInfo ConvertToInfo() {
-            List<ralvaTra.Elleria.Data.Label> labelInfos = new List<ralvaTra.Elleria.Data.Label>();
+            List<ralvaTra.Signum.Data.Label> labelInfos = new List<ralvaTra.Signum.Data.Label>();
             foreach (CfgLabel cfg in this.CfgLabels) {
                 // The as cast yields null when a label converts to some other settings type, so
                 // the resulting array may contain null entries.
-                labelInfos.Add(cfg.ConvertToInfo() as ralvaTra.Elleria.Data.Label);
+                labelInfos.Add(cfg.ConvertToInfo() as ralvaTra.Signum.Data.Label);
             }
-            return new ralvaTra.Elleria.Data.LabelSystem(labelInfos.ToArray(), this.LabelSystem) {
+            return new ralvaTra.Signum.Data.LabelSystem(labelInfos.ToArray(), this.LabelSystem) {
                 LabelSystemId = this._LabelSystemId,
                 LastUpdated = this.LastUpdated
             };
@@ -469,7 +469,7 @@ namespace ralvaTra.Elleria.Config.Data {
         /// stored on this entity.
         /// </summary>
         public ISettingsInfo ConvertToInfo() {
-            return new ralvaTra.Elleria.Data.MeasurementTool(this.MeasurementToolId, this.Name, this.EventTypeId) {
+            return new ralvaTra.Signum.Data.MeasurementTool(this.MeasurementToolId, this.Name, this.EventTypeId) {
                 LastUpdated = this.LastUpdated
             };
         }
@@ -666,7 +666,7 @@ namespace ralvaTra.Elleria.Config.Data {
         /// Traces without a name are skipped, so a montage with N traces of which some are unnamed
         /// stores fewer than N trace rows.
         /// </summary>
-        public CfgMontage(ralvaTra.Elleria.Data.Montage montage) {
+        public CfgMontage(ralvaTra.Signum.Data.Montage montage) {
             this.Name = montage.Name;
             this.Index = montage.Index;
             this.DisplayId = montage.DisplayId;
@@ -678,7 +678,7 @@ namespace ralvaTra.Elleria.Config.Data {
             this.UserId = montage.UserId;
             this.LabelSystemId = montage.LabelSystemId;
             this.LastUpdatedUserId = montage.LastUpdatedUserId;
-            foreach (ralvaTra.Elleria.Data.MontageTrace trace in montage.Traces) {
+            foreach (ralvaTra.Signum.Data.MontageTrace trace in montage.Traces) {
                 if (trace.Name != null) {
                     // Each trace is built with this montage's key, so MontageId must be assigned
                     // earlier in this constructor, as it is above.
@@ -692,23 +692,23 @@ namespace ralvaTra.Elleria.Config.Data {
             foreach (Guid userGroupId in montage.PermittedUserGroupIds) {
                 // One join row is created per group id; a duplicate id in the list produces two
                 // rows with the same pair, which may clash on save.
-                this.CfgMontage2UserGroup.Add(ralvaTra.Elleria.Config.Data.CfgMontage2UserGroup.CreateCfgMontage2UserGroup(this.MontageId, userGroupId));
+                this.CfgMontage2UserGroup.Add(ralvaTra.Signum.Config.Data.CfgMontage2UserGroup.CreateCfgMontage2UserGroup(this.MontageId, userGroupId));
             }
         }
         #region ICfgBase Members
 
-        public ralvaTra.Elleria.Data.ISettingsInfo ConvertToInfo() {
-            List<ralvaTra.Elleria.Data.MontageTrace> traceInfos = new List<ralvaTra.Elleria.Data.MontageTrace>();
+        public ralvaTra.Signum.Data.ISettingsInfo ConvertToInfo() {
+            List<ralvaTra.Signum.Data.MontageTrace> traceInfos = new List<ralvaTra.Signum.Data.MontageTrace>();
 
             // Traces are emitted sorted by their Index, so the settings object sees them in
             // display order whatever order they were loaded in.
             foreach (CfgTrace cfg in this.CfgTraces.OrderBy(c => c.Index)) {
-                traceInfos.Add(cfg.ConvertToInfo() as ralvaTra.Elleria.Data.MontageTrace);
+                traceInfos.Add(cfg.ConvertToInfo() as ralvaTra.Signum.Data.MontageTrace);
             }
 
             // Only join rows whose MontageId matches this montage are used; the group list is a
             // lazy query and is evaluated when the Montage reads it.
-            return new ralvaTra.Elleria.Data.Montage(_Name, _MontageId, _DisplayId, traceInfos.ToArray(), _Index, this.CfgMontage2UserGroup.Where((w) => { return w.MontageId == _MontageId; }).Select((u) => { return u.UserGroupId; })) {
+            return new ralvaTra.Signum.Data.Montage(_Name, _MontageId, _DisplayId, traceInfos.ToArray(), _Index, this.CfgMontage2UserGroup.Where((w) => { return w.MontageId == _MontageId; }).Select((u) => { return u.UserGroupId; })) {
                 UserId = this.UserId,
                 LabelSystemId = this.LabelSystemId,
                 LastUpdated = this.LastUpdated,
@@ -719,11 +719,11 @@ namespace ralvaTra.Elleria.Config.Data {
         #endregion
         #region IConvertToCfg Members
 
-        public void Initialize(ralvaTra.Elleria.Data.ISettingsInfo info, params object[] extraInfo) {
+        public void Initialize(ralvaTra.Signum.Data.ISettingsInfo info, params object[] extraInfo) {
             // Any info that is not a Montage, including null, is silently ignored and the entity
             // is left unchanged, unlike CfgLabelCombination which throws.
-            if (info is ralvaTra.Elleria.Data.Montage) {
-                ralvaTra.Elleria.Data.Montage montage = info as ralvaTra.Elleria.Data.Montage;
+            if (info is ralvaTra.Signum.Data.Montage) {
+                ralvaTra.Signum.Data.Montage montage = info as ralvaTra.Signum.Data.Montage;
                 this.MontageId = montage.MontageId;
                 this.Name = montage.Name;
                 // Index is reset to 0 instead of copied from the settings object, unlike the
@@ -735,7 +735,7 @@ namespace ralvaTra.Elleria.Config.Data {
                 this.LastUpdated = montage.LastUpdated;
                 this.LastUpdatedUserId = montage.LastUpdatedUserId;
                 List<CfgTrace> traces = new List<CfgTrace>();
-                foreach (ralvaTra.Elleria.Data.MontageTrace trace in montage.Traces) {
+                foreach (ralvaTra.Signum.Data.MontageTrace trace in montage.Traces) {
                     // Traces with no combinations, or a null combination list, are dropped, while
                     // unnamed traces are kept; this filter differs from the constructor's name
                     // check.

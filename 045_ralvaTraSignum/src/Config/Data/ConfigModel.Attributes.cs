@@ -1,0 +1,38 @@
+using System.Data.Metadata.Edm;
+using System.Data.Objects.DataClasses;
+using ralvaTra.Signum.Config.Data;
+
+// The ConfigModel entity types and their relationships, as the model's generated code declares them; the
+// model metadata ships beside them as Config.Config.csdl/.ssdl/.msl (the names ConnectionStringHelper gives).
+[assembly: EdmSchema]
+[assembly: EdmRelationship("ConfigModel", "FK_AllChannelControl_FilterGroup", "CfgFilterGroup", RelationshipMultiplicity.One, typeof(CfgFilterGroup), "CfgAllChannelControl", RelationshipMultiplicity.Many, typeof(CfgAllChannelControl), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_CfgAmplifierConfigInput_CfgAmplifierInput", "CfgAmplifierInput", RelationshipMultiplicity.One, typeof(CfgAmplifierInput), "CfgAmplifierSetupInput", RelationshipMultiplicity.Many, typeof(CfgAmplifierSetupInput), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_CfgAmplifierConfig_CfgAmplifier", "CfgAmplifier", RelationshipMultiplicity.One, typeof(CfgAmplifier), "CfgAmplifierSetup", RelationshipMultiplicity.Many, typeof(CfgAmplifierSetup), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_CfgAmplifierInput_CfgAmplifier", "CfgAmplifier", RelationshipMultiplicity.One, typeof(CfgAmplifier), "CfgAmplifierInput", RelationshipMultiplicity.Many, typeof(CfgAmplifierInput), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_CfgAmplifierInput_CfgAmplifierConfig", "CfgAmplifierSetup", RelationshipMultiplicity.One, typeof(CfgAmplifierSetup), "CfgAmplifierSetupInput", RelationshipMultiplicity.Many, typeof(CfgAmplifierSetupInput), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_CfgAmplifierInput_CfgAmplifierInputType1", "CfgAmplifierInputType", RelationshipMultiplicity.One, typeof(CfgAmplifierInputType), "CfgAmplifierInput", RelationshipMultiplicity.Many, typeof(CfgAmplifierInput), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_CfgAmplifierInput_CfgLabel", "CfgLabel", RelationshipMultiplicity.One, typeof(CfgLabel), "CfgAmplifierSetupInput", RelationshipMultiplicity.Many, typeof(CfgAmplifierSetupInput), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_CfgAmplifierUnitInfoItem_CfgAmplifierUnitInfo", "CfgAmplifierUnitInfo", RelationshipMultiplicity.One, typeof(CfgAmplifierUnitInfo), "CfgAmplifierUnitInfoItem", RelationshipMultiplicity.Many, typeof(CfgAmplifierUnitInfoItem), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_CfgLabel_CfgSeriesDescription", "CfgSeriesDescription", RelationshipMultiplicity.One, typeof(CfgSeriesDescription), "CfgLabel", RelationshipMultiplicity.Many, typeof(CfgLabel), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_CfgMontage2UserGroup_CfgMontage", "CfgMontage", RelationshipMultiplicity.One, typeof(CfgMontage), "CfgMontage2UserGroup", RelationshipMultiplicity.Many, typeof(CfgMontage2UserGroup), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_CfgPerspective2UserGroup_CfgPerspective", "CfgPerspective", RelationshipMultiplicity.One, typeof(CfgPerspective), "CfgPerspective2UserGroup", RelationshipMultiplicity.Many, typeof(CfgPerspective2UserGroup), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_CfgPerspective_CfgAllChannelControl", "CfgPerspective", RelationshipMultiplicity.One, typeof(CfgPerspective), "CfgAllChannelControl", RelationshipMultiplicity.ZeroOrOne, typeof(CfgAllChannelControl), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_CfgPerspective_CfgAmplifierSetup", "CfgAmplifierSetup", RelationshipMultiplicity.ZeroOrOne, typeof(CfgAmplifierSetup), "CfgPerspective", RelationshipMultiplicity.Many, typeof(CfgPerspective), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_CfgPerspective_CfgEventPalette1", "CfgEventPalette", RelationshipMultiplicity.ZeroOrOne, typeof(CfgEventPalette), "CfgPerspective", RelationshipMultiplicity.Many, typeof(CfgPerspective), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_CfgPerspective_CfgLabelSystem", "CfgLabelSystem", RelationshipMultiplicity.ZeroOrOne, typeof(CfgLabelSystem), "CfgPerspective", RelationshipMultiplicity.Many, typeof(CfgPerspective), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_CfgPhoticProgramItem_CfgPhoticProgram", "CfgPhoticProgram", RelationshipMultiplicity.One, typeof(CfgPhoticProgram), "CfgPhoticProgramItem", RelationshipMultiplicity.Many, typeof(CfgPhoticProgramItem), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_CfgSeriesDescription", "CfgSeriesDescription", RelationshipMultiplicity.ZeroOrOne, typeof(CfgSeriesDescription), "CfgEventType", RelationshipMultiplicity.Many, typeof(CfgEventType), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_Filter_FilterGroup", "CfgFilterGroup", RelationshipMultiplicity.One, typeof(CfgFilterGroup), "CfgFilter", RelationshipMultiplicity.Many, typeof(CfgFilter), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_LabelCombination_Label", "CfgLabel", RelationshipMultiplicity.One, typeof(CfgLabel), "CfgLabelCombination", RelationshipMultiplicity.Many, typeof(CfgLabelCombination), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_LabelCombination_Label1", "CfgLabel", RelationshipMultiplicity.One, typeof(CfgLabel), "CfgLabelCombination", RelationshipMultiplicity.Many, typeof(CfgLabelCombination), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_MontageDisplayParameter_Trace", "CfgTrace", RelationshipMultiplicity.One, typeof(CfgTrace), "CfgMontageDisplayParameter", RelationshipMultiplicity.ZeroOrOne, typeof(CfgMontageDisplayParameter), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_OverviewParameter_Overview", "CfgOverview", RelationshipMultiplicity.One, typeof(CfgOverview), "CfgOverviewParameter", RelationshipMultiplicity.Many, typeof(CfgOverviewParameter), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_Overview_OverviewSetup", "CfgOverviewSetup", RelationshipMultiplicity.One, typeof(CfgOverviewSetup), "CfgOverview", RelationshipMultiplicity.Many, typeof(CfgOverview), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_Trace_FilterGroup", "CfgFilterGroup", RelationshipMultiplicity.ZeroOrOne, typeof(CfgFilterGroup), "CfgTrace", RelationshipMultiplicity.Many, typeof(CfgTrace), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_Trace_Montage", "CfgMontage", RelationshipMultiplicity.One, typeof(CfgMontage), "CfgTrace", RelationshipMultiplicity.Many, typeof(CfgTrace), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_Tracecombination_Label", "CfgLabel", RelationshipMultiplicity.One, typeof(CfgLabel), "CfgTraceCombination", RelationshipMultiplicity.Many, typeof(CfgTraceCombination), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_Tracecombination_Trace", "CfgTrace", RelationshipMultiplicity.One, typeof(CfgTrace), "CfgTraceCombination", RelationshipMultiplicity.Many, typeof(CfgTraceCombination), true)]
+[assembly: EdmRelationship("ConfigModel", "FK_Transformation_FilterGroup", "CfgFilterGroup", RelationshipMultiplicity.ZeroOrOne, typeof(CfgFilterGroup), "CfgTransformation", RelationshipMultiplicity.Many, typeof(CfgTransformation), true)]
+[assembly: EdmRelationship("ConfigModel", "CfgEventType2EventPalette", "CfgEventPalette", RelationshipMultiplicity.Many, typeof(CfgEventPalette), "CfgEventType", RelationshipMultiplicity.Many, typeof(CfgEventType))]
+[assembly: EdmRelationship("ConfigModel", "CfgLabelToLabelSystem", "CfgLabel", RelationshipMultiplicity.Many, typeof(CfgLabel), "CfgLabelSystem", RelationshipMultiplicity.Many, typeof(CfgLabelSystem))]
+[assembly: EdmRelationship("ConfigModel", "Perspective2AvailableMontage", "CfgPerspective", RelationshipMultiplicity.Many, typeof(CfgPerspective), "CfgMontage", RelationshipMultiplicity.Many, typeof(CfgMontage))]

@@ -1,0 +1,142 @@
+using System;
+using System.Linq;
+
+namespace ralvaTra.Signum.Data.Packets
+{
+    /// <summary>
+    /// One channel of physical values (double).
+    /// </summary>
+    [Serializable]
+    public class DataSerie : ATimeSerie<TimeSerieHeader>
+    {
+        protected override Array _New(int samples)
+        {
+            return new double[samples];
+        }
+
+        public new double[] Samples
+        {
+            get { return _samples as double[]; }
+            set { base.Samples = value; }
+        }
+    }
+
+    /// <summary>
+    /// Series of physical values sharing one timestamp; reading past the end adds empty series.
+    /// </summary>
+    [Serializable]
+    public class DataPacket : ATimeSeriesPacket<DataSerie, TimeSeriesPacketHeader>
+    {
+        public DataPacket() : base(PacketTypes.DataPacket) { }
+
+        /// <summary>
+        /// The part before the requested start that a reader added for filter settling.
+        /// </summary>
+        public TimeSpan LeftMargin { get; set; }
+
+        public override DataSerie this[int index]
+        {
+            get
+            {
+                _Alloc(index + 1);
+                return Items[index];
+            }
+            set
+            {
+                _Alloc(index + 1);
+                Items[index] = value;
+            }
+        }
+
+        protected override void _Alloc(int seriesCount)
+        {
+            while (Count < seriesCount)
+                Add(new DataSerie());
+        }
+
+        public override object Clone()
+        {
+            DataPacket packet = (DataPacket)Activator.CreateInstance(GetType());
+            packet.CopyDescriptionFrom(this);
+            packet.PCTime = PCTime;
+            packet.LeftMargin = LeftMargin;
+            foreach (DataSerie serie in this)
+                packet.Add(serie.Clone() as DataSerie);
+            return packet;
+        }
+    }
+
+    /// <summary>
+    /// One channel of single-precision values, growable (used for transformations and trends).
+    /// </summary>
+    [Serializable]
+    public class FloatSerie : ATimeSerie2<TimeSerieHeader, float>
+    {
+        public System.Collections.Generic.List<float> GetRange(int start, int samples)
+        {
+            return _samples.GetRange(start, samples);
+        }
+
+        public override object Clone()
+        {
+            FloatSerie clone = (FloatSerie)MemberwiseClone();
+            clone._samples = new System.Collections.Generic.List<float>(_samples);
+            return clone;
+        }
+    }
+
+    [Serializable]
+    public class FloatDataPacket : ATimeSeriesPacket<FloatSerie, TimeSeriesPacketHeader>
+    {
+        public FloatDataPacket() : base(PacketTypes.FloatPacket) { }
+
+        public override FloatSerie this[int index]
+        {
+            get
+            {
+                _Alloc(index + 1);
+                return Items[index];
+            }
+            set
+            {
+                _Alloc(index + 1);
+                Items[index] = value;
+            }
+        }
+
+        protected override void _Alloc(int seriesCount)
+        {
+            while (Count < seriesCount)
+                Add(new FloatSerie());
+        }
+
+        public static FloatDataPacket FromDataPacket(DataPacket dataPacket)
+        {
+            FloatDataPacket packet = new FloatDataPacket();
+            packet.Timestamp = dataPacket.Timestamp;
+            packet.Duration = dataPacket.Duration;
+            packet.BaseSamplingRate = dataPacket.BaseSamplingRate;
+            packet.PCTime = dataPacket.PCTime;
+            foreach (DataSerie dataSerie in dataPacket)
+            {
+                FloatSerie serie = new FloatSerie();
+                serie.CopyDescriptionFrom(dataSerie);
+                serie.FirstX = dataSerie.FirstX;
+                serie.FirstY = dataSerie.FirstY;
+                serie.Add(dataSerie.Samples.Take(dataSerie.Count).Select(s => (float)s).ToArray());
+                packet.Add(serie);
+            }
+            return packet;
+        }
+
+        public override object Clone()
+        {
+            FloatDataPacket packet = new FloatDataPacket();
+            packet.CopyDescriptionFrom(this);
+            packet.PCTime = PCTime;
+            foreach (FloatSerie serie in this)
+                packet.Add(serie.Clone() as FloatSerie);
+            return packet;
+        }
+    }
+}
