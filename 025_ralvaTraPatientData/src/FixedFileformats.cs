@@ -32,7 +32,7 @@ namespace ralvaTra.Patient.Data
         static readonly Guid[] _fenvezaIds = { new StratusBrandDefinition().GetFENVEZAFileFormat(), new LifelinesBrandDefinition().GetFENVEZAFileFormat() };
         static readonly Guid[] _fenvezaZipIds = { new StratusBrandDefinition().GetEEGZFileFormat(), new LifelinesBrandDefinition().GetEEGZFileFormat() };
 
-        public static bool IsFenmerioFENVEZA(string extension)
+        public static bool IsFenmerioFENVEZA(this string extension)
         {
             return FenmerioFENVEZAFormats.Contains(extension, StringComparer.OrdinalIgnoreCase);
         }

@@ -72,7 +72,7 @@ namespace ralvaTra.Patient.Data
         /// <summary>
         /// Null keeps both streams.
         /// </summary>
-        public static VideoStreamFlags ToVideoStreamFlags(PruneVideoTypes? pruneVideoType)
+        public static VideoStreamFlags ToVideoStreamFlags(this PruneVideoTypes? pruneVideoType)
         {
             switch (pruneVideoType.GetValueOrDefault(PruneVideoTypes.KeepVideoBoth))
             {

@@ -7,6 +7,7 @@ namespace ralvaTra.Patient.Extensions
 	/// </summary>
 	public interface IUserInfo
 	{
+		Guid Id { get; }
 		bool Admin { get; }
 		Guid[] UserGroupIds { get; }
 	}

@@ -56,12 +56,13 @@ namespace Toolbox.Utils.Compression
         /// Décompresser
         /// </summary>
         /// <param name="buffer">valeur à décompresser. La valeur ne doit pas être null.</param>
-        public Byte[] Decompress(Byte[] buffer)
+        /// <param name="originalLength">taille d'origine si connue, sinon 0</param>
+        public Byte[] Decompress(Byte[] buffer, int originalLength = 0)
         {
             if (buffer == null || buffer.Length == 0)
                 return buffer;
 
-            int originalLen = buffer.Length * _decompressExpansionFactor;
+            int originalLen = originalLength > 0 ? originalLength : buffer.Length * _decompressExpansionFactor;
 
             byte[] workBuffer = null;
 

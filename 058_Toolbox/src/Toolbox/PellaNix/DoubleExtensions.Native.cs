@@ -6,6 +6,11 @@ namespace Toolbox.PellaNix
 {
     public static partial class DoubleExtensions
     {
+        public static float[] ToFloat(this double[] buffer)
+        {
+            return Array.ConvertAll(buffer, v => (float)v);
+        }
+
         public static double Mean(this double[] buffer)
         {
             return Sum(buffer, 0, buffer.Length) / buffer.Length;
