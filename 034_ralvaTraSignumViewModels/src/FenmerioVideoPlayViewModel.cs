@@ -146,7 +146,7 @@ namespace ralvaTra.Signum.ViewModels
 		{
 			var endpoint = video.EndPoint;
 			const string AddressHeaderName = "UniqueEndpointId";
-			const string AddressHeaderNamespace = "http://endpoints.example";
+			const string AddressHeaderNamespace = "http://ieeg.fenmerio.com";
 			var header = AddressHeader.CreateAddressHeader(AddressHeaderName, AddressHeaderNamespace, endpoint.UniqueId);
 			video.ServerVideoPath = State.VideoSyncInfo.ServerVideoPath;
 			

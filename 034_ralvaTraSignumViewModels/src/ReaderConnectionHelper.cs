@@ -93,7 +93,7 @@ namespace ralvaTra.Signum.ViewModels
                 // to later calls on the channel.
                 using (new OperationContextScope(readerConnection as IContextChannel))
                 {
-                    var messageHeader = MessageHeader.CreateHeader("ClientVersion", "http://ieeg.fenmerio.example", Tools.BuildNumber);
+                    var messageHeader = MessageHeader.CreateHeader("ClientVersion", "http://ieeg.fenmerio.com", Tools.BuildNumber);
                     OperationContext.Current.OutgoingMessageHeaders.Add(messageHeader);
                     readerConnection.Ping();
                 }

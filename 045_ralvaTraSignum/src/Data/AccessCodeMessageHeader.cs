@@ -6,6 +6,6 @@ namespace ralvaTra.Signum.Data
     public static class AccessCodeMessageHeader
     {
         public const string Name = "AccessCode";
-        public const string NameSpace = "http://ieeg.fenmerio.example";
+        public const string NameSpace = "http://ieeg.fenmerio.com";
     }
 }

@@ -39,7 +39,7 @@ namespace ralvaTra.Signum.Server.Video
 			{
 				// The header name and namespace must match what clients write, or every session
 				// falls back to an unshared proxy.
-				Guid value = message.Headers.GetHeader<Guid>("UniqueEndpointId", "http://ieeg.example");
+				Guid value = message.Headers.GetHeader<Guid>("UniqueEndpointId", "http://ieeg.fenmerio.com");
 				return _logics.GetInstance(value);
 			}
 			catch (Exception err)
@@ -101,7 +101,7 @@ namespace ralvaTra.Signum.Server.Video
 			{
 				// Reads the header only to detect that it is absent; the value is discarded and
 				// the request is never rejected.
-				request.Headers.GetHeader<string>("UniqueEndpointId", "http://ieeg.example");
+				request.Headers.GetHeader<string>("UniqueEndpointId", "http://ieeg.fenmerio.com");
 			}
 			catch ( Exception err )
 			{

@@ -618,7 +618,7 @@ namespace ralvaTra.Patient.Client.Logics
                     OperationContext.Current.OutgoingMessageHeaders.Add(header);
 
 
-                    header = MessageHeader.CreateHeader("ClientVersion", "http://client-headers.example", Tools.BuildNumber);
+                    header = MessageHeader.CreateHeader("ClientVersion", "http://ieeg.fenmerio.com", Tools.BuildNumber);
                     _logger.Debug(String.Format("Using client version header {0}", header));
                     OperationContext.Current.OutgoingMessageHeaders.Add(header);
 

@@ -142,13 +142,13 @@ namespace ralvaTra.Signum.ViewModels
                 using (new OperationContextScope(context))
                 {
                     var hdr = System.ServiceModel.Channels.MessageHeader.CreateHeader("ClientVersion",
-                                                                                      "http://vendor.example",
+                                                                                      "http://ieeg.fenmerio.com",
                                                                                       Tools.BuildNumber);
                     // The headers belong to this scope only, so they go with the Ping call inside
                     // it and not with later calls on the channel.
                     OperationContext.Current.OutgoingMessageHeaders.Add(hdr);
                     OperationContext.Current.OutgoingMessageHeaders.Add(
-                        System.ServiceModel.Channels.MessageHeader.CreateHeader("AccessCode", "http://vendor.example",
+                        System.ServiceModel.Channels.MessageHeader.CreateHeader("AccessCode", "http://ieeg.fenmerio.com",
                                                                                 this._AccessCode));
                     ret.Ping();
                 }
