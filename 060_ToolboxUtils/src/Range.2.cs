@@ -7,7 +7,7 @@ namespace Toolbox.Utils
     /// The constructor swaps its arguments so Start never exceeds End at creation. Sorting compares
     /// Start only.
     /// </summary>
-    public class Range<T> : IRange<T>, IComparable<Range<T>> where T : IComparable<T>
+    public partial class Range<T> : IRange<T>, IComparable<Range<T>> where T : IComparable<T>
     {   
         public T Start { get; set; }
         public T End { get; set; }

@@ -5,21 +5,12 @@ using System.Linq;
 namespace Toolbox.Utils
 {
     // basic interval class, generic
-    public class Range<T> where T : IComparable<T>
+    public partial class Range<T> where T : IComparable<T>
     {
-        public Range(T start, T end)
-        {
-            Start = start;
-            End = end;
-        }
         public static Range<T> Make(T start, T end)
         {
             return new Range<T>(start, end);
         }
-
-        public T Start { get; set; }
-        public T End { get; set; }
-
 
     }
 

@@ -1,4 +1,4 @@
-using Localization;
+using ralvaTra.Localization;
 using System;
 
 namespace Toolbox.Utils.CustomEventArgs

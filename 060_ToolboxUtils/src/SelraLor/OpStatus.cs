@@ -8,5 +8,6 @@ namespace Toolbox.Utils.SelraLor
         Up = 0x00,
         Down = 0x01,
         Unknown = 0x02,
+        Other_CheckSpeedParam = Unknown,
     }
 }
