@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 using ralvaTra.Patient.HISBase;
 using ralvaTra.Patient.Data.HL7;
-using Enumerates;
+using static ralvaTra.Patient.HISBase.Enumerates;
 
 namespace ralvaTra.Patient.HISBase
 {

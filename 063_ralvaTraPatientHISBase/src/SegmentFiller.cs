@@ -1,6 +1,6 @@
 using System;
 using static ralvaTra.Patient.HISBase.Structures;
-using ralvaTra.Patient.HISBase.Events;
+using static ralvaTra.Patient.HISBase.Events;
 using ralvaTra.Patient.Data.HL7;
 using System.Linq;
 using Toolbox.Utils;

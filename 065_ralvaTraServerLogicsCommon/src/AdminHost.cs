@@ -2,7 +2,7 @@ using System;
 using System.ServiceModel;
 using ralvaTra.Server.Data;
 using log4net;
-using Microsoft.Practices.Unity;
+using Unity;
 using Toolbox.Utils;
 using Toolbox.Utils.CustomEventArgs;
 

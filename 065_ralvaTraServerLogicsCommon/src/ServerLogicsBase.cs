@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -7,6 +8,7 @@ using System.ServiceModel.Description;
 using System.Threading;
 using ralvaTra.Server.Data;
 using ralvaTra.Patient.Server.Data;
+using ralvaTra.Patient.Data.License;
 using log4net;
 using Toolbox.Utils;
 using Toolbox.Utils.CustomEventArgs;
@@ -72,6 +74,30 @@ namespace ralvaTra.Server.Logics.Common
 
         public bool RedirectConsoleOutput { get; set; }
         public abstract string ServerName { get; }
+
+        /// <summary>
+        /// The serial number is the text after the last '=' in the certificate subject. For
+        /// example, a subject ending in "CN=ABC123" gives "ABC123".
+        /// </summary>
+        public string GetSerialNumber() {
+            CertificateLogic certificateLogic = new CertificateLogic();
+            if (certificateLogic != null) {
+                    return certificateLogic.Subject().Split('=').Last();
+            }
+            else return null;
+        }
+
+        /// <summary>
+        /// Reads the certificate again on every get and overwrites the cached field each time.
+        /// </summary>
+        public string SerialNumber
+        {
+            get {
+                _serialNumber = GetSerialNumber();
+                return _serialNumber; 
+            }
+
+        }
 
         protected virtual void _InitializeListeners()
         {
@@ -224,6 +250,7 @@ namespace ralvaTra.Server.Logics.Common
         private void _ExecuteInitialize()
         {
             Status = ServerStatus.Initializing;
+            _InitializeListeners();
             _Initialize();
         }
 
@@ -408,5 +435,6 @@ namespace ralvaTra.Server.Logics.Common
         private ServerStatus _status;
         private bool _restarting;
         protected string _adminHostName;
+        private string _serialNumber;
     }
 }

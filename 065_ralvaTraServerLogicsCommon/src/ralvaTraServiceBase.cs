@@ -2,7 +2,7 @@ using System;
 using System.ServiceProcess;
 using System.Text;
 using log4net;
-using Microsoft.Practices.Unity;
+using Unity;
 using Toolbox.Utils;
 using Toolbox.Utils.CustomEventArgs;
 
@@ -67,14 +67,38 @@ namespace ralvaTra.Server.Logics.Common
         {
             switch(_logics.Status)
             {
+                case ServerStatus.Initializing:
+                    _logger.Info("Service is Initializing.");
+                    break;
+                case ServerStatus.Starting:
+                    _logger.Info("Service is Starting.");
+                    break;
                 case ServerStatus.Started:
                     // Started logs the buffer but keeps it. Error logs it and then clears it.
                     // Otherwise only ClearConsole, raised by a restart, empties it.
-                    _logger.Debug("Service successfully started." + Environment.NewLine + _consoleBuilder.ToString());
+                    _logger.Info("Service successfully started." + Environment.NewLine + _consoleBuilder.ToString());
+                    break;
+                case ServerStatus.Stopping:
+                    _logger.Info("Service is Stopping.");
+                    break;
+                case ServerStatus.Stopped:
+                    _logger.Info("Service is Stopped.");
+                    break;
+                case ServerStatus.Warning:
+                    _logger.Warn("Service status is Warning.");
                     break;
                 case ServerStatus.Error:
-                    _logger.Debug("Service has encountered an error." + Environment.NewLine + _consoleBuilder.ToString());
+                    _logger.Error("Service has encountered an error." + Environment.NewLine + _consoleBuilder.ToString());
                     _consoleBuilder.Clear();
+                    break;
+                case ServerStatus.Busy:
+                    _logger.Info("Service status is Busy.");
+                    break;
+                // NA is ignored on purpose and logs nothing.
+                case ServerStatus.NA:
+                    break;
+                default:
+                    _logger.Warn("Service status is " + _logics.Status);
                     break;
             }
         }
