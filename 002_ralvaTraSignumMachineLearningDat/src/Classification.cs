@@ -134,6 +134,7 @@ namespace ralvaTra.Signum.MachineLearning.Data
         /// Kept on the entity so a bound list can remove its own row; like Name it has no column
         /// and is lost on reload.
         /// </summary>
+        [XmlIgnore]
         public ICommand RemoveUsedClassificationCommand { get; set; }
     }
 }

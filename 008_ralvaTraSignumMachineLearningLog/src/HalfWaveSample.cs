@@ -7,6 +7,8 @@ using ralvaTra.Signum.MachineLearning.Data;
 using Toolbox.Utils;
 using Toolbox.PellaNix;
 using Toolbox.PellaNix.SignalProc;
+using Detrend = Toolbox.PellaNix.SignalProc.Detrend;
+using WindowType = Toolbox.PellaNix.SignalProc.WindowType;
 
 
 namespace ralvaTra.Signum.MachineLearning.Logics {
@@ -81,9 +83,9 @@ namespace ralvaTra.Signum.MachineLearning.Logics {
 
 		private void _CalcPower(double[] data, double samplingRate) {
 			Fft64f fft = new Fft64f();
-			fft.DetrendType = Detrend.MEAN;
+			fft.DetrendType = Detrend.Mean;
 			fft.Overlap = 0.0;
-			fft.Window = WindowType.HANNING;
+			fft.Window = WindowType.Hann;
 
 			// Uses one-second FFT blocks with no overlap, so the bin resolution follows from the
 			// sampling rate and this interval.

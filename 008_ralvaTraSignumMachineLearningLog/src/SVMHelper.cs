@@ -499,7 +499,7 @@ namespace ralvaTra.Signum.MachineLearning.Logics
             }
             else
             {
-                var architecture = Toolbox.PellaNix.InitializePellaNix.Check();
+                Toolbox.PellaNix.InitializePellaNix.Check();
                 return EstimateStatus.Finished;
             }
         }

@@ -6,6 +6,7 @@ using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.Packets;
 using ralvaTra.Signum.MachineLearning.Data;
 using Toolbox.PellaNix.SignalProc;
+using Detrend = Toolbox.PellaNix.SignalProc.Detrend;
 
 namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
 {
@@ -91,7 +92,7 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
             fft.Free();
             var powerSpectrum = new Spectrum(power1, bincount, fft.GetBinResolution(samplingRate, overlap));
 
-            var total = powerSpectrum.TotalPower();
+            var total = powerSpectrum.TotalPower(0.0);
             var lowpower = powerSpectrum.BandPower(0, 3);
 
             // Feature 2 is the fraction of total power between 0 and 3 Hz, for example 6 of 10

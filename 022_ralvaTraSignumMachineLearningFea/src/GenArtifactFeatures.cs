@@ -4,6 +4,8 @@ using ralvaTra.Signum.Data;
 using ralvaTra.Signum.MachineLearning.Data;
 using Toolbox.PellaNix;
 using Toolbox.PellaNix.SignalProc;
+using Detrend = Toolbox.PellaNix.SignalProc.Detrend;
+using WindowType = Toolbox.PellaNix.SignalProc.WindowType;
 
 namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
 {
@@ -44,7 +46,7 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
             fft.Free();
             var binResolution = fft.GetBinResolution(samplingRate, overlap);
             var spectrum = new Spectrum(power, bincount, binResolution);
-            var totalPower = spectrum.TotalPower();
+            var totalPower = spectrum.TotalPower(0.0);
 
 
             var wd = new WaveDetector();

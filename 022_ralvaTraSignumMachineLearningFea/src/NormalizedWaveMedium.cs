@@ -5,6 +5,8 @@ using ralvaTra.Signum.Data.Packets;
 using ralvaTra.Signum.MachineLearning.Data;
 using Toolbox.PellaNix;
 using Toolbox.PellaNix.SignalProc;
+using Detrend = Toolbox.PellaNix.SignalProc.Detrend;
+using WindowType = Toolbox.PellaNix.SignalProc.WindowType;
 
 namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
 {

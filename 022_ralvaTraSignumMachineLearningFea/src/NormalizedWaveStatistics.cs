@@ -1,7 +1,8 @@
 using ralvaTra.Signum.Data;
 using Toolbox.PellaNix;
-using Toolbox.PellaNix.Linear;
 using Toolbox.PellaNix.SignalProc;
+using Detrend = Toolbox.PellaNix.SignalProc.Detrend;
+using WindowType = Toolbox.PellaNix.SignalProc.WindowType;
 using System;
 using System.Linq;
 
@@ -21,9 +22,9 @@ public class NormalizedWaveStatistics : FeatureCalculatorBase
     public override double[] CalculateFeatures(double[] data, double samplingRate)
     {
         var fft = new Fft64f();
-        fft.DetrendType = Detrend.Fir1;
+        fft.DetrendType = Detrend.Mean;
         fft.Overlap = 0.0;
-        fft.Window = WindowType.Boxcar;
+        fft.Window = WindowType.None;
 
         var df = 1.0;
         var nfft = fft.BlockLength(samplingRate, df);

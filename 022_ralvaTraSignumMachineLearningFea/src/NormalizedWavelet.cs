@@ -45,7 +45,7 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
             }
 
             var mwt = new MaWavelets();
-            mwt.Transform(downData, 5, WaveletType.Daubechies12, WaveletStructure.Full);
+            mwt.Transform(downData, 5, WaveletType.Daubechies, WaveletStructure.Full);
             var detail = mwt.GetCoeffs(0);
             // Sums of the positive and negative coefficients, each divided by the sample count, so
             // the value does not depend on segment length.
@@ -61,12 +61,12 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
             dim[5] = mwt.DetailVariance(4);
             dim[6] = mwt.DetailVariance(5);
 
-            dim[7] = mwt.DetailKurtosis(0);
-            dim[8] = mwt.DetailKurtosis(1);
-            dim[9] = mwt.DetailKurtosis(2);
-            dim[10] = mwt.DetailKurtosis(3);
-            dim[11] = mwt.DetailKurtosis(4);
-            dim[12] = mwt.DetailKurtosis(5);
+            dim[7] = mwt.DetailKurtosis(0, false);
+            dim[8] = mwt.DetailKurtosis(1, false);
+            dim[9] = mwt.DetailKurtosis(2, false);
+            dim[10] = mwt.DetailKurtosis(3, false);
+            dim[11] = mwt.DetailKurtosis(4, false);
+            dim[12] = mwt.DetailKurtosis(5, false);
 
             return dim;
         }

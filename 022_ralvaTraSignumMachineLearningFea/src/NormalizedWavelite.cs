@@ -6,6 +6,8 @@ using ralvaTra.Signum.Data.Packets;
 using ralvaTra.Signum.MachineLearning.Data;
 using Toolbox.PellaNix;
 using Toolbox.PellaNix.SignalProc;
+using Detrend = Toolbox.PellaNix.SignalProc.Detrend;
+using WindowType = Toolbox.PellaNix.SignalProc.WindowType;
 
 namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
 {
@@ -20,10 +22,7 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
             Version = 1;
             Dimension = 3;
         }
-        /// <summary>
-        /// Reports the NormalizedWaveStatistics id, not an id of its own.
-        /// </summary>
-        public override Guid FeatureCalculatorId => Data.FeatureCalculators.NormalizedWaveStatistics;
+        public override Guid FeatureCalculatorId => Data.FeatureCalculators.NormalizedWaveLite;
 
         public void Initialize(string parameters)
         {
