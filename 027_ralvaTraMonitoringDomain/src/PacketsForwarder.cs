@@ -2,7 +2,7 @@ using ralvaTra.Monitoring.Domain.RC;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.Packets;
 using log4net;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using Toolbox.Utils;
@@ -28,7 +28,7 @@ namespace ralvaTra.Monitoring.Domain
             _remoteControlGetBus = UnityResolver.UnityContainer.Resolve<IRemoteControlGetBus>();
             // Runs from construction on, so the get-bus must already be registered in the Unity
             // container.
-            PeriodicTask.Run(SendPackets, TimeSpan.FromMilliseconds(500));
+            PeriodicTask.Run(SendPackets, TimeSpan.FromMilliseconds(500), System.Threading.CancellationToken.None);
         }
 
         private void SendPackets()

@@ -10,5 +10,17 @@ namespace ralvaTra.Monitoring.Domain
         Full,
 
         StatusBar,
+
+        Normal,
+
+        Intermittent,
+
+        OneMonitor,
+
+        MainMonitor,
+
+        StatusIndicatorsOnly,
+
+        Split,
     }
 }

@@ -117,7 +117,7 @@ namespace ReviewAPI.DataProvider
                     @event.AnalysisSessionId = _reviewAnalysisSessionId.Value;
                     grpcRequest.Events.Add(@event);
                 }
-                client.InsertOrUpdateEvents(grpcRequest, metadata: Metadata);
+                client.InsertOrUpdateEvents(grpcRequest, headers: Metadata);
             }, "An error occurred while inserting events.");
         }
 
@@ -138,7 +138,7 @@ namespace ReviewAPI.DataProvider
                 };
                 // An empty list still sends a request with no ids.
                 grpcRequest.EventIds.AddRange(eventMarkerIds.Select(x => x.ToString()));
-                client.DeleteEvents(grpcRequest, metadata: Metadata);
+                client.DeleteEvents(grpcRequest, headers: Metadata);
             }, "An error occurred while deleting events.");
         }
 
@@ -150,7 +150,7 @@ namespace ReviewAPI.DataProvider
             {
                 AccessId = _accessCode
             };
-            Execute(client => client.CleanExamCache(masterClient, metadata: Metadata),
+            Execute(client => client.CleanExamCache(masterClient, headers: Metadata),
                 "An error occurred while releasing exam access, accessid = " + _accessCode);
         }
 
@@ -168,7 +168,7 @@ namespace ReviewAPI.DataProvider
                         PruneOption = ExamPruneOption.Copy, 
                     }
                 };
-                client.PruneOperation(grpcRequest, metadata: Metadata);
+                client.PruneOperation(grpcRequest, headers: Metadata);
             }, "An error occurred while pruning the exam.");
         }
 
@@ -181,7 +181,7 @@ namespace ReviewAPI.DataProvider
                     AccessId = _accessCode,
                 };
                 grpcRequest.MergeFromExamIds.AddRange(mergeFromExamIds.Select(x => x.ToString()));
-                client.MergeAnalysisSessionsTask(grpcRequest, metadata: Metadata);
+                client.MergeAnalysisSessionsTask(grpcRequest, headers: Metadata);
             }, "An error occurred while merging analysis sessions.");
         }
 
@@ -193,7 +193,7 @@ namespace ReviewAPI.DataProvider
                 {
                     AccessId = _accessCode,
                 };
-                return client.GetPruneInfos(grpcRequest, metadata: Metadata);
+                return client.GetPruneInfos(grpcRequest, headers: Metadata);
 
             }, "An error occurred while getting prune info.");
         }
@@ -207,7 +207,7 @@ namespace ReviewAPI.DataProvider
                     // Mutates the caller's request object. Any AccessId already set is overwritten
                     // with this provider's access.
                     request.AccessId = _accessCode;
-                    client.CreatePersystSession(request, metadata: Metadata);
+                    client.CreatePersystSession(request, headers: Metadata);
                 },
                 errorMessage: "An error occurred while creating persyst session."
             );
@@ -222,7 +222,7 @@ namespace ReviewAPI.DataProvider
                     // The caller's filters are kept, but AccessId is always replaced, so this
                     // overload can only query this access.
                     request.AccessId = _accessCode;
-                    var response = client.GetEvents(request, metadata: Metadata);
+                    var response = client.GetEvents(request, headers: Metadata);
                     return response;
                 },
                 errorMessage: "An error occurred while getting events."
@@ -235,7 +235,7 @@ namespace ReviewAPI.DataProvider
                 action: client =>
                 {
                     request.AccessId = _accessCode;
-                    client.CreateEncevisSession(request, metadata: Metadata);
+                    client.CreateEncevisSession(request, headers: Metadata);
                 },
                 errorMessage: "An error occurred while creating encevis session."
             );
@@ -247,7 +247,7 @@ namespace ReviewAPI.DataProvider
                 action: client =>
                 {
                     request.AccessId = _accessCode;
-                    client.ImportAnalysisSessions(request, metadata: Metadata);
+                    client.ImportAnalysisSessions(request, headers: Metadata);
                 },
                 errorMessage: "An error occurred while importing analysis sessions."
             );
@@ -330,7 +330,7 @@ namespace ReviewAPI.DataProvider
                 {
                     AccessId = _accessCode
                 };
-                return client.GetExamAnalysisSessions(grpcRequest, metadata: Metadata);
+                return client.GetExamAnalysisSessions(grpcRequest, headers: Metadata);
             }, "An error occurred while retrieving analysis sessions.");
         }
 

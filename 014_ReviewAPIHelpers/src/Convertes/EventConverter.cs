@@ -13,7 +13,7 @@ namespace ReviewAPI.Helpers.Convertes
         /// <summary>
         /// Converts a message event into the model; null in gives null out.
         /// </summary>
-        public static  EventMarker GrpcToSignumModel(GrpcData.Event grpcEvent)
+        public static  EventMarker GrpcToSignumModel(this GrpcData.Event grpcEvent)
         {
             if (grpcEvent == null)
             {
@@ -48,7 +48,7 @@ namespace ReviewAPI.Helpers.Convertes
                 NumericalValue           = grpcEvent.NumericalValue,
                 PatientStatus            = (PatientStatusInspection)grpcEvent.PatientStatus,
                 Probability              = grpcEvent.Probability,
-                PruneVideo               = grpcEvent.PruneVideoType,
+                PruneVideo               = (ralvaTra.Patient.Data.PruneVideoTypes)grpcEvent.PruneVideoType,
                 ReferenceSensor          = grpcEvent.ReferenceSensor,
                 StartTime                = grpcEvent.TimeStampTicks.TicksToDateTime(),
                 SystemInserted           = grpcEvent.SystemInserted,
@@ -96,7 +96,7 @@ namespace ReviewAPI.Helpers.Convertes
                 NumericalValue        = dbEvent.NumericalValue,
                 PatientStatus         = (int)dbEvent.PatientStatus,
                 Probability           = dbEvent.Probability,
-                PruneVideoType        = dbEvent.PruneVideo,
+                PruneVideoType        = (int)dbEvent.PruneVideo,
                 ReferenceSensor       = dbEvent.ReferenceSensor,
                 TimeStampTicks        = dbEvent.StartTime.Ticks,
                 TimeStampPcTicks      = pcTimeConverter.FENVEZAToPCTime(dbEvent.StartTime).Ticks,
@@ -113,7 +113,7 @@ namespace ReviewAPI.Helpers.Convertes
         /// Builds the reduced event message; it omits the status, amplifier, measure box and flag
         /// fields but does carry CreationDateOffset, unlike the full message.
         /// </summary>
-        public static GrpcData.ShortEvent SignumModelToShortGrpc(EventMarker dbEvent, VideoSyncInfo pcTimeConverter)
+        public static GrpcData.ShortEvent SignumModelToShortGrpc(this EventMarker dbEvent, VideoSyncInfo pcTimeConverter)
         {
             if (dbEvent == null)
             {
@@ -135,7 +135,7 @@ namespace ReviewAPI.Helpers.Convertes
                 LastUpdatedTicks      = dbEvent.LastUpdated.Ticks,
                 NumericalValue        = dbEvent.NumericalValue,
                 Probability           = dbEvent.Probability,
-                PruneVideoType        = dbEvent.PruneVideo,
+                PruneVideoType        = (int)dbEvent.PruneVideo,
                 TimeStampTicks        = dbEvent.StartTime.Ticks,
                 TimeStampPcTicks      = pcTimeConverter.FENVEZAToPCTime(dbEvent.StartTime).Ticks,
                 TraceId               = dbEvent.TraceId?.ToString(),

@@ -28,7 +28,7 @@ namespace ReviewAPI.Helpers.Convertes
             }
             Montage             montage             = MontageConverter.GrpcToSignumModel(grpContext.Montage, grpContext.AllChannelControl);
             AllChannelControl   allChannelControl   = AllChannelControlConverter.GrpcToSignumModel(grpContext.AllChannelControl);
-            Timebase            timebase1           = new Timebase(grpContext.TimebaseUnit, grpContext.TimeBaseValue);
+            Timebase            timebase1           = new Timebase((TimeBaseUnitType)grpContext.TimebaseUnit, grpContext.TimeBaseValue);
             ExamContext         examContext         = new ExamContext(montage, allChannelControl, timebase1)
             {
                 AmplitudeMapContext = grpContext.AmplitudeMapContext != null
@@ -78,7 +78,7 @@ namespace ReviewAPI.Helpers.Convertes
             {
                 Montage           = MontageConverter.SignumModelToGrpc(dbContext.Montage),
                 TimeBaseValue     = dbContext.Timebase.Value,
-                TimebaseUnit      = dbContext.Timebase.TimebaseUnitType,
+                TimebaseUnit      = (int)dbContext.Timebase.TimebaseUnitType,
                 AllChannelControl = AllChannelControlConverter.SignumModelToGrpc(dbContext.AllChannelControl)
             };
 

@@ -3,13 +3,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ralvaTra.Signum.Config.Data;
-using ralvaTra.Signum.Config.Services;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.DisplayTypes;
-using ralvaTra.Signum.Managers;
-using ralvaTra.Signum.Persistence;
-using ralvaTra.Signum.Utilities;
 using ReviewAPI.Data;
+using AllChannelControl = ReviewAPI.Data.AllChannelControl;
 using ReviewAPI.Helpers.Extensions;
 
 namespace ReviewAPI.Helpers.Convertes

@@ -4,8 +4,8 @@ using System.Linq;
 using ralvaTra.Signum.Config.Data;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.DisplayTypes;
-using ralvaTra.Signum.Managers;
 using ReviewAPI.Data;
+using AllChannelControl = ReviewAPI.Data.AllChannelControl;
 
 namespace ReviewAPI.Helpers.Convertes
 {
@@ -64,7 +64,7 @@ namespace ReviewAPI.Helpers.Convertes
                     grpcTrace.SpecialParameters.GraticuleMax,
                     grpcTrace.SpecialParameters.GraticuleMin,
                     (short)grpcTrace.SpecialParameters.NumDecPlaces,
-                    grpcTrace.SpecialParameters.Polarity,
+                    (Polarity)grpcTrace.SpecialParameters.Polarity,
                     grpcTrace.SpecialParameters.SampleOffset,
                     grpcTrace.SpecialParameters.ShowUnits,
                     grpcTrace.SpecialParameters.UpdatePeriod
