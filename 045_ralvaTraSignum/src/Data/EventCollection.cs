@@ -16,7 +16,7 @@ namespace ralvaTra.Signum.Data
     [CollectionDataContract]
     public class EventCollection : ObservableCollection<EventMarker>, IInfoBase
     {
-        private readonly bool _trackItems;
+        private bool _trackItems;
 
         public EventCollection() { }
 
@@ -28,6 +28,15 @@ namespace ralvaTra.Signum.Data
         public EventCollection(IEnumerable<EventMarker> events, bool trackItems) : this(trackItems)
         {
             AddRange(events);
+        }
+
+        /// <summary>
+        /// Set on a working copy (before items are added) whose item changes are not passed on.
+        /// </summary>
+        public bool DisableEventHandler
+        {
+            get { return !_trackItems; }
+            set { _trackItems = !value; }
         }
 
         public Guid InfoType

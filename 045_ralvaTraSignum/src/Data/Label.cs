@@ -29,6 +29,8 @@ namespace ralvaTra.Signum.Data
             LabelFlag = labelFlag;
         }
 
+        public Label() : this(string.Empty, null, null) { }
+
         public Label(string name, Guid seriesDescriptionId) : this(name, null, null)
         {
             _seriesDescriptionId = seriesDescriptionId;

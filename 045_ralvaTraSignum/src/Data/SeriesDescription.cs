@@ -16,7 +16,9 @@ namespace ralvaTra.Signum.Data
 
         public enum AcquisitionType { Non, Sensor, PhoticOrTriggerInput, PositionSensor, RespDriftChestBelly, SystemInfo }
 
-        public SeriesDescription(Guid seriesDescriptionId) : this(seriesDescriptionId, SeriesDescriptions.NameFromGuid(seriesDescriptionId), false, string.Empty, Polarity.NA, 0, 0) { }
+        public SeriesDescription(Guid seriesDescriptionId) : this(seriesDescriptionId, SeriesDescriptions.NameFromGuid(seriesDescriptionId)) { }
+
+        public SeriesDescription(Guid seriesDescriptionId, string name) : this(seriesDescriptionId, name, false, string.Empty, Polarity.NA, 0, 0) { }
 
         public SeriesDescription(Guid seriesDescriptionId, string name, bool bipolar, string unit, Polarity defaultPolarity, double defaultSensitivity, double defaultSamplingRate,
             bool defaultSpecial = false, ACDCType typeACDC = ACDCType.AC, bool? hiddenFromUI = false, AcquisitionType typeAcquisition = AcquisitionType.Non)

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.InteropServices;
 
 namespace Toolbox.Utils.ExtensionMethods
 {
@@ -8,20 +11,63 @@ namespace Toolbox.Utils.ExtensionMethods
         {
             return string.Equals(value, other, StringComparison.OrdinalIgnoreCase);
         }
+
+        /// <summary>
+        /// The items joined with the separator.
+        /// </summary>
+        public static string ToString(this IEnumerable<string> items, char separator)
+        {
+            return string.Join(separator.ToString(), items);
+        }
+    }
+
+    public static class NumberExtensions
+    {
+        public static double Round(this double value, int decimals)
+        {
+            return Math.Round(value, decimals);
+        }
+    }
+
+    public static class CollectionExtensions
+    {
+        /// <summary>
+        /// Index of this very instance (not of an equal item), or -1.
+        /// </summary>
+        public static int IndexOfInstance<T>(this IList<T> list, T item) where T : class
+        {
+            for (int i = 0; i < list.Count; i++)
+            {
+                if (ReferenceEquals(list[i], item))
+                    return i;
+            }
+            return -1;
+        }
+    }
+
+    public static class BinaryReaderExtensions
+    {
+        /// <summary>
+        /// Reads one marshalled T; throws at the end of the stream.
+        /// </summary>
+        public static T ReadStruct<T>(this BinaryReader reader) where T : struct
+        {
+            return BinarySerializer.Deserialize<T>(reader.ReadBytes(Marshal.SizeOf(typeof(T))));
+        }
     }
 
     public static class DateTimeExtensions
     {
         /// <summary>
         /// Whole second nearest to time (half a second goes up); with ceiling, the next whole
-        /// second unless time already is one.
+        /// second unless time already is one or lies at most marginMs past one.
         /// </summary>
-        public static DateTime RoundToSecond(this DateTime time, bool ceiling = false)
+        public static DateTime RoundToSecond(this DateTime time, bool ceiling = false, int marginMs = 0)
         {
             long remainder = time.Ticks % TimeSpan.TicksPerSecond;
             if (remainder == 0)
                 return time;
-            bool up = ceiling || remainder >= TimeSpan.TicksPerSecond / 2;
+            bool up = ceiling ? remainder > marginMs * TimeSpan.TicksPerMillisecond : remainder >= TimeSpan.TicksPerSecond / 2;
             return new DateTime(time.Ticks - remainder + (up ? TimeSpan.TicksPerSecond : 0), time.Kind);
         }
     }

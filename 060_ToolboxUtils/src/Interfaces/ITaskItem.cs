@@ -24,6 +24,17 @@ namespace Toolbox.Utils.Interfaces
         Initializing = (1 << 7),
         Verifying = (1 << 8),
         WaitingForConnection = (1 << 9),
+        Waiting = (1 << 10),
+        Starting = (1 << 11),
+        Transferring = (1 << 12),
+        Pausing = (1 << 13),
+        ReadyToCommit = (1 << 14),
+        CompletedWithErrors = (1 << 15),
+        /// <summary>
+        /// Older names of Failed and Canceling.
+        /// </summary>
+        Fail = Failed,
+        Cancelling = Canceling,
         /// <summary>
         /// NotStarted, Running and Stopped are unions of single states. NotStarted = 128+1 = 129,
         /// Running = 256+8+2 = 266, and Stopped = 4+16+32+64 = 116 covers Error, Cancelled,

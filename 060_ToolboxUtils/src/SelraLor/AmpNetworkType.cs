@@ -7,6 +7,12 @@ namespace Toolbox.Utils.SelraLor
     {
         ethernet = 0x00,
         wifi = 0x01,
-        usb_ethernet = 0x02
+        usb_ethernet = 0x02,
+        Ethernet = ethernet,
+        WiFi = wifi,
+        USBEthernet = usb_ethernet,
+        ETHERNET = ethernet,
+        WIRELESS = wifi,
+        USB_ETHERNET = usb_ethernet
     }
 }

@@ -9,5 +9,7 @@ namespace Toolbox.Utils.SelraLor
         Down = 0x01,
         Unknown = 0x02,
         Other_CheckSpeedParam = Unknown,
+        Other = Unknown,
+        SUCCESS = Up,
     }
 }

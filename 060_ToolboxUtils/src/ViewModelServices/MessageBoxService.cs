@@ -20,22 +20,22 @@ namespace Toolbox.Utils.ViewModelServices
             return _Convert(_Show(parent, question, caption, MessageBoxButton.YesNoCancel, MessageBoxImage.Question));
         }
 
-        public void ShowErrorMessage(string caption, string message, Window parent = null)
+        public virtual void ShowErrorMessage(string caption, string message, Window parent = null)
         {
             _Show(parent, message, caption, MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
-        public void ShowSucceedMessage(string caption, string message, Window parent = null)
+        public virtual void ShowSucceedMessage(string caption, string message, Window parent = null)
         {
             _Show(parent, message, caption, MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
-        public void ShowInfoMessage(string caption, string message, Window parent = null)
+        public virtual void ShowInfoMessage(string caption, string message, Window parent = null)
         {
             _Show(parent, message, caption, MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
-        public void ShowWarningMessage(string caption, string message, Window parent = null)
+        public virtual void ShowWarningMessage(string caption, string message, Window parent = null)
         {
             _Show(parent, message, caption, MessageBoxButton.OK, MessageBoxImage.Warning);
         }

@@ -51,6 +51,12 @@ namespace ralvaTra.Signum.Data.Packets
                 serie.Reset();
         }
 
+        public void RemoveAt(int index)
+        {
+            _items.RemoveAt(index);
+            _UpdateHeader();
+        }
+
         public void Clear()
         {
             _items.Clear();

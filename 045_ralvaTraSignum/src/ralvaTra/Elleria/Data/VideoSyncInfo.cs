@@ -654,7 +654,7 @@ namespace ralvaTra.Signum.Data
                 // Each intersection pairs a clip (Left) with a kept range. One clip can yield
                 // several new files that share its name and subfolder but each get a fresh
                 // VideoSegmentId.
-                var ranges = videoSegments.Intersect(prunes).ToList();
+                var ranges = RangeExtensions.Intersect<DateTime>(videoSegments, prunes).ToList();
 
                 foreach (Toolbox.Utils.IntersectRange<DateTime> range in ranges)
                 {
