@@ -11,7 +11,7 @@ namespace ralvaTra.Signum.NicOneProxy
     /// Hooks every accepted client channel so the owner learns when that channel closes or faults;
     /// both outcomes are reported the same way.
     /// </summary>
-    internal class ClientTrackerChannelInitializer : IChannelInitializer
+    internal class ClientTrackerChannelInitializer : IChannelInitializer, IInstanceContextInitializer
     {
         #region Publics
 
@@ -26,6 +26,16 @@ namespace ralvaTra.Signum.NicOneProxy
         {
             channel.Closed += (_Closed);
             channel.Faulted += (_Faulted);
+        }
+
+        /// <summary>
+        /// Mono never hands the server channel to channel initializers; the session's instance
+        /// context closes with the client's channel there (and on .NET), so it is tracked too.
+        /// </summary>
+        public void Initialize(InstanceContext instanceContext, Message message)
+        {
+            instanceContext.Closed += (_Closed);
+            instanceContext.Faulted += (_Faulted);
         }
         #endregion
         /// <summary>
@@ -97,6 +107,7 @@ namespace ralvaTra.Signum.NicOneProxy
             _ctci = new ClientTrackerChannelInitializer();
             _ctci.ChannelClosed += _ChannelClosed;
             endpointDispatcher.ChannelDispatcher.ChannelInitializers.Add(_ctci);
+            endpointDispatcher.DispatchRuntime.InstanceContextInitializers.Add(_ctci);
         }
 
         private void _ChannelClosed(object sender, EventArgs e)

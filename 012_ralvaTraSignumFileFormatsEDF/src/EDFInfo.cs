@@ -1,4 +1,5 @@
 using System;
+using ralvaTra.Signum.FileFormats.EDF.Trackit;
 
 namespace ralvaTra.Signum.FileFormats.EDF
 {

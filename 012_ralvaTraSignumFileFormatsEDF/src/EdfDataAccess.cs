@@ -821,7 +821,7 @@ namespace ralvaTra.Signum.FileFormats.EDF
       return sb.ToString();
     }
 
-    private string _GetRecordingIdentification(ExamInfo exam)
+    private string _GetRecordingIdentification(Patient.Extensions.ExamInfo exam)
     {
       StringBuilder sb = new StringBuilder();
 
@@ -1153,7 +1153,7 @@ namespace ralvaTra.Signum.FileFormats.EDF
       while (_buffer.Dequeue(out data))
       {
         if (!IsRecording)
-          base.StartRecording(data.Timestamp, null, data);
+          base.StartRecording2(_amplifierSetup, data);
 
         var dataFrameDuration = _GetDataFrameDuration();
         // The packet is split into whole frames of one data record each. Any remainder shorter
@@ -1236,7 +1236,7 @@ namespace ralvaTra.Signum.FileFormats.EDF
         Iir64f v = new Iir64f();
         // This is a Butterworth high-pass with a 0.16 Hz cutoff, normalized to the amplifier's
         // common sampling rate.
-        v.GenHighPass(0.16 / (double)_amplifierSetup.CommonSamplingRate, 0, 1, IIRFilterType.ftButterworth);
+        v.GenHighPass(0.16 / (double)_amplifierSetup.CommonSamplingRate, 0, 1, IIRFilterType.Butterworth);
         _highpassFilter[channel] = v;
       }
 

@@ -300,7 +300,7 @@ namespace ralvaTra.Signum.FileFormats.EDF
         {
             try
             {
-                Status = FileImportStatus.IndexingInfo;
+                Status = FileImportStatus.InProgress;
                 List<EdfAnnotation> edfAnnotations = new List<EdfAnnotation>();
                 EdfAnnotation[] annotations;
                 Segment[] segs;
@@ -634,12 +634,12 @@ namespace ralvaTra.Signum.FileFormats.EDF
             }
         }
 
-        private Patient _ConvertPatient()
+        private ralvaTra.Patient.Data.Patient _ConvertPatient()
         {
             lock (_headerLock)
             {
                 EdfPatient patientHeader = Header.Patient;
-                Patient patient = new Patient();
+                var patient = new ralvaTra.Patient.Data.Patient();
                 if (patientHeader.Name != null)
                 {
                     string[] split = patientHeader.Name.Split(new char[] { '_' });

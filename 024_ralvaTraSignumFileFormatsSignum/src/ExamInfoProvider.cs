@@ -53,7 +53,7 @@ namespace ralvaTra.Signum.FileFormats.Signum
 				var seg = signumFile.ReadSegments();
 				Duration = seg.ExamDuration;
 				
-				var vsi = signumFile.ReadVideoSyncInfo( VideoStreamType.EziVideoAvi );
+				var vsi = signumFile.ReadVideoSyncInfo( VideoStreamType.NORMAL );
 				vsi.VideoPath = Path.GetDirectoryName( path );
 				// The video folder is taken to be the directory holding the recording file.
 				HasVideo = vsi != null && vsi.VideoFileCount > 0 && _AnyVideoFileExistsAndIsNotEmpty( vsi );

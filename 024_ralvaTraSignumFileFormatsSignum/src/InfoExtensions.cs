@@ -56,7 +56,7 @@ namespace ralvaTra.Signum.FileFormats.Signum
 			{
         if ((info as IInfoBase).InfoType == InfoTypes.LabelInfo)
         {
-          return Toolbox.Utils.Tools.DataContractSerialize<LabelCollection>(info);
+          return Toolbox.Utils.Tools.DataContractSerialize<LabelCollection>(info as LabelCollection);
         }
         else
         {
@@ -128,7 +128,7 @@ namespace ralvaTra.Signum.FileFormats.Signum
 		/// With refresh set, the part is re-read from its source before deserializing; otherwise
 		/// the current stream content is used.
 		/// </summary>
-		public static T GetInfo<T>(this Stream stream, bool refresh, bool encrypted = false) where T : class
+		public static T GetInfo<T>(this Stream stream, bool refresh = false, bool encrypted = false) where T : class
 		{
 			if (refresh) return _RefreshInfo<T>(stream, encrypted);
       return _GetInfo<T>(stream, encrypted);

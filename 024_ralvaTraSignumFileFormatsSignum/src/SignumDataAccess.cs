@@ -830,7 +830,7 @@ namespace ralvaTra.Signum.FileFormats.Signum
             {
                 if (_signumFile != null)
                 {
-                    VideoSyncInfo vsi = this.ReadVideoSyncInfo();
+                    VideoSyncInfo vsi = this.ReadVideoSyncInfo((int)VideoStreamType.NORMAL);
                     if (vsi == null)
                         return;
                     _UpdateAllVideoExtensionInVSI(ref vsi, destExtenstion);

@@ -6,7 +6,6 @@ using System.Diagnostics;
 using ralvaTra.Signum.Data;
 using ralvaTra.Patient.Data;
 using ralvaTra.Signum.Data.Packets;
-using ralvaTra.Toolbox.Utils;
 using log4net;
 using ralvaTra.Signum.DataIntegrity;
 
@@ -210,7 +209,8 @@ namespace ralvaTra.Signum.FileFormats.Signum
 					try
 					{
 						// Add detailed validation logging
-						var readPacket = _Read( packet.Timestamp, packet.Duration.TotalSeconds ) as StoragePacket;
+						_Read( packet.Timestamp, packet.Duration.TotalSeconds, null, out IPacket readBack );
+						var readPacket = readBack as StoragePacket;
 
 						// Verify what we just wrote matches what we're about to verify
 						if( !_VerifyPacketAgainstCrcEntries( readPacket, newCrcEntries, out var remainingUnverified ) )

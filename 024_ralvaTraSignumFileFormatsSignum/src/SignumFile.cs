@@ -491,7 +491,7 @@ namespace ralvaTra.Signum.FileFormats.Signum
                 // Positions the stream so the closing array tag can be read back and then
                 // overwritten; the new block is written over the old end tag and the tag is
                 // written again after it.
-                _dataBlocksStream.Seek(DataBlocksEndTag.Length, SeekOrigin.End);
+                _dataBlocksStream.Seek(-DataBlocksEndTag.Length, SeekOrigin.End);
                 lock (_serializeLock)
                 {
                     if (_dataBlocksStream.Length > DataBlocksEndTag.Length)
@@ -502,7 +502,7 @@ namespace ralvaTra.Signum.FileFormats.Signum
                         {
                             if(endTag[i] != DataBlocksEndTag[i]) throw new InvalidDataException("DataBlocksEndTag is missing");
                         }
-                        _dataBlocksStream.Seek(DataBlocksEndTag.Length, SeekOrigin.End);
+                        _dataBlocksStream.Seek(-DataBlocksEndTag.Length, SeekOrigin.End);
                     }                    
                     
                     // _DataContractSerialize may replace _serializeStream with a larger buffer, so
@@ -1094,7 +1094,7 @@ namespace ralvaTra.Signum.FileFormats.Signum
 	    {
 		    _CheckWrite();
 
-		    _eventTypes = eventTypes.Clone();
+		    _eventTypes = (EventTypes)eventTypes.Clone();
 			_eventTypesStream.GetInfo<EventTypes>(true);
 			
 		    lock (_serializeLock)
@@ -1314,10 +1314,10 @@ namespace ralvaTra.Signum.FileFormats.Signum
 
                 switch (type)
                 {
-		            case VideoStreamType.PC_FENVEZA:
+		            case VideoStreamType.FENVEZA_PC:
 		                stream = _fenvezaPCSyncStream;
 		                break;
-		            case VideoStreamType.AMP_FENVEZA:
+		            case VideoStreamType.FENVEZA_AMP:
 		                stream = _fenvezaAMPSyncStream;
 		                break;
                 }
@@ -1347,7 +1347,7 @@ namespace ralvaTra.Signum.FileFormats.Signum
             {
                 using (var a = ((PartStream)_videoSyncInfoStream).GetStreamLock(FileAccessor.lockType.Exclusive))
                 {
-                    var videoSyncInfo = ReadVideoSyncInfo(VideoStreamType.Video);
+                    var videoSyncInfo = ReadVideoSyncInfo(VideoStreamType.NORMAL);
                     
                     videoSyncInfo.GetVideoFile(videoSyncPoint.VideoFileName).Add(videoSyncPoint);
                     
@@ -1358,10 +1358,10 @@ namespace ralvaTra.Signum.FileFormats.Signum
 		    {
                 switch ((VideoStreamType)videoSyncPoint.StreamType)
                 {
-                    case VideoStreamType.Video:
+                    case VideoStreamType.NORMAL:
                         _WriteVideoSyncPoint(_videoSyncInfoStream, videoSyncPoint);
                         break;
-                    case VideoStreamType.PC_FENVEZA:
+                    case VideoStreamType.FENVEZA_PC:
                         // Older files may have no PC_FENVEZA or AMP_FENVEZA stream; points of that type
                         // are then dropped without notice.
                         if (_fenvezaPCSyncStream != null)
@@ -1369,7 +1369,7 @@ namespace ralvaTra.Signum.FileFormats.Signum
                             _WriteVideoSyncPoint(_fenvezaPCSyncStream, videoSyncPoint);
                         }
                         break;
-                    case VideoStreamType.AMP_FENVEZA:
+                    case VideoStreamType.FENVEZA_AMP:
                         if (_fenvezaAMPSyncStream != null)
                         {
                             _WriteVideoSyncPoint(_fenvezaAMPSyncStream, videoSyncPoint);
@@ -1394,11 +1394,11 @@ namespace ralvaTra.Signum.FileFormats.Signum
             if (_header.Version >= 2)
             {
                 Stream stream = _videoSyncInfoStream;
-                if (streamType == VideoStreamType.PC_FENVEZA)
+                if (streamType == VideoStreamType.FENVEZA_PC)
                 {
                     stream = _fenvezaPCSyncStream;
                 }
-                else if (streamType == VideoStreamType.AMP_FENVEZA)
+                else if (streamType == VideoStreamType.FENVEZA_AMP)
                 {
                     stream = _fenvezaAMPSyncStream;
                 }
@@ -1409,7 +1409,7 @@ namespace ralvaTra.Signum.FileFormats.Signum
 
 				// FENVEZA-to-FENVEZA sync is sorted and de-duplicated by FENVEZA position, video sync by its
 				// own key.
-				if (streamType == VideoStreamType.PC_FENVEZA || streamType == VideoStreamType.AMP_FENVEZA)
+				if (streamType == VideoStreamType.FENVEZA_PC || streamType == VideoStreamType.FENVEZA_AMP)
 				{
 					result.SortByFENVEZAPosAndRemoveDuplicates();
 				}
@@ -2154,7 +2154,7 @@ namespace ralvaTra.Signum.FileFormats.Signum
 					
 					foreach (var channel in impedanceResults.Channels)
 					{
-						var channelData = new StorageSerieShort(channel.LabelName,0, new SamplingRate(0), 0, 1 );
+						var channelData = new StorageSerieShort(channel.LabelName,0, new SamplingRate(0), 0, 1, Guid.Empty );
 						// Each impedance value is rounded and stored as one Int16 sample;
 						// GetContinuousImpedance reads it back from sample 0.
 						channelData.Add(new short[]{Convert.ToInt16(Math.Round(channel.Value))});

@@ -215,7 +215,7 @@ namespace ralvaTra.Signum.FileFormats.ZippedSignum
 
         private static void CheckError(CompressViewModel compress)
         {
-            if (compress.CompressError != null || compress.Status != Toolbox.Utils.Interfaces.TaskStatus.Succeeded)
+            if (compress.CompressError != null || compress.Status != Toolbox.Utils.Interfaces.TaskStatus.Completed)
             {
                 if (compress.CompressError != null)
                 {

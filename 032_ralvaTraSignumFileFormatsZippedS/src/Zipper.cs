@@ -7,6 +7,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using Toolbox.Utils.Interfaces;
+using ralvaTra.Patient.Extensions;
 namespace ralvaTra.Signum.FileFormats.ZippedSignum
 {
     public class Zipper
@@ -101,7 +102,7 @@ namespace ralvaTra.Signum.FileFormats.ZippedSignum
         public static void Unzip(string path, string password, string entryName, Stream outputStream)
         {
             _Fix_callCount();
-            using (ZipFile zipFile = ZipFile.Read(path))
+            using (Ionic.Zip.ZipFile zipFile = Ionic.Zip.ZipFile.Read(path))
             {
                 zipFile.BufferSize = 1024 * 1024;
                 zipFile.Password = password;

@@ -15,7 +15,7 @@ public enum IppStatus
 
 public enum IppRoundMode { ippRndZero = 0, ippRndNear = 1, ippRndFinancial = 2 }
 
-public enum IppWinType { ippWinBartlett, ippWinBlackman, ippWinHamming, ippWinHann, ippWinRect }
+public enum IppWinType { ippWinBartlett, ippWinBlackman, ippWinHamming, ippWinHann, ippWinRect, ippWinKaiser }
 
 public enum IppBool { ippFalse = 0, ippTrue = 1 }
 

@@ -272,8 +272,23 @@ internal static unsafe class Dsp
             case IppWinType.ippWinBlackman: return 0.42 - 0.5 * Math.Cos(x) + 0.08 * Math.Cos(2 * x);
             case IppWinType.ippWinHamming: return 0.54 - 0.46 * Math.Cos(x);
             case IppWinType.ippWinHann: return 0.5 - 0.5 * Math.Cos(x);
+            case IppWinType.ippWinKaiser: return _BesselI0(KaiserBeta * Math.Sqrt(1 - Math.Pow(2.0 * n / (len - 1) - 1, 2))) / _BesselI0(KaiserBeta);
             default: return 1;
         }
+    }
+
+    const double KaiserBeta = 5.0;
+
+    // Modified Bessel function of the first kind, order 0, by its power series.
+    static double _BesselI0(double x)
+    {
+        double sum = 1, term = 1;
+        for (int k = 1; k < 25; k++)
+        {
+            term *= (x / (2 * k)) * (x / (2 * k));
+            sum += term;
+        }
+        return sum;
     }
 
     internal static IppStatus ApplyWindow(IppWinType win, double* srcDst, int len)

@@ -98,7 +98,7 @@ namespace ralvaTra.Signum.FileFormats.EDF.Trackit
     /// must be set before _InitializeFilters, because the length of the value averages is derived
     /// from it. Calling this again rebuilds every filter and min/max list.
     /// </summary>
-    public void Configure(int channelCount, int maxSamplingRate, double? impedanceTestSignalCurrentµApp = null, double? signalFreq = null, NotchFrequency notchFrequency = NotchFrequency.NoNotch)
+    public void Configure(int channelCount, int maxSamplingRate, double? impedanceTestSignalCurrentµApp = null, double? signalFreq = null, NotchFrequency notchFrequency = NotchFrequency.NotSpecified)
     {
       _logger.Info("Configuring ImpedanceCalculator");
       if (signalFreq.HasValue)
@@ -354,7 +354,7 @@ namespace ralvaTra.Signum.FileFormats.EDF.Trackit
       // without a notch. With a notch the window is rounded down to whole notch periods. For an
       // enum value of 50 that is 20.48 samples per period times 3 periods, which gives 61.
       int N_pointsAverage;
-      if (this._notchFrequency == NotchFrequency.NoNotch)
+      if (this._notchFrequency == NotchFrequency.NotSpecified)
       {
         N_pointsAverage = (int)Math.Floor(fC);
       }

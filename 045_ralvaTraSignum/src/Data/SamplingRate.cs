@@ -11,7 +11,7 @@ namespace ralvaTra.Signum.Data
     [Serializable]
     [DataContract]
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
-    public struct SamplingRate : IEquatable<SamplingRate>
+    public struct SamplingRate : IEquatable<SamplingRate>, IComparable<SamplingRate>, IComparable
     {
         [DataMember] public int Numerator;
         [DataMember] public int Denominator;
@@ -57,6 +57,16 @@ namespace ralvaTra.Signum.Data
         public bool Equals(SamplingRate other)
         {
             return this == other;
+        }
+
+        public int CompareTo(SamplingRate other)
+        {
+            return Value.CompareTo(other.Value);
+        }
+
+        public int CompareTo(object obj)
+        {
+            return CompareTo((SamplingRate)obj);
         }
 
         public override bool Equals(object obj)

@@ -110,6 +110,13 @@ namespace ralvaTra.Signum.Data.Packets
         protected override void _UpdateHeader()
         {
             _header.Count = (short)_items.Count;
+            // A packet built from its series takes its length and base rate from them.
+            if (_items.Count > 0 && Duration == TimeSpan.Zero)
+                Duration = _items.Where(s => s.SamplingRate > 0)
+                                 .Select(s => TimeSpan.FromSeconds(s.Count / (double)s.SamplingRate))
+                                 .DefaultIfEmpty(TimeSpan.Zero).Max();
+            if (_items.Count > 0 && !(BaseSamplingRate > 0))
+                BaseSamplingRate = _items.OrderByDescending(s => (double)s.SamplingRate).First().SamplingRate;
         }
 
         protected override int DataSize

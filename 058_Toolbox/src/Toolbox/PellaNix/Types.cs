@@ -48,7 +48,8 @@ namespace Toolbox.PellaNix.SignalProc
         BlackmanStd,
         BlackmanOpt,
         Hamming,
-        Hann
+        Hann,
+        Kaiser
     }
 
     /// <summary>Trend removed from each block before analysis.</summary>

@@ -90,6 +90,7 @@ namespace Toolbox.PellaNix.SignalProc
                 case WindowType.BlackmanOpt: ippWin = IppWinType.ippWinBlackman; break;
                 case WindowType.Hamming: ippWin = IppWinType.ippWinHamming; break;
                 case WindowType.Hann: ippWin = IppWinType.ippWinHann; break;
+                case WindowType.Kaiser: ippWin = IppWinType.ippWinKaiser; break;
                 default: ippWin = IppWinType.ippWinRect; break;
             }
             // rfreq is the cutoff relative to the sampling rate, so 1 kHz at 8 kHz is 0.125.

@@ -111,7 +111,7 @@ namespace ralvaTra.Signum.FileFormats.NicOne
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
-		public override bool Open(string path)
+		public bool Open(string path)
 		{
 			// A path-only open always uses an empty exam id and read-only mode.
 			return Open(Guid.Empty, path, readOnly: true);
@@ -169,12 +169,12 @@ namespace ralvaTra.Signum.FileFormats.NicOne
 			return false;
 		}
 
-		public override TimeSpan _GetDataFrameDuration()
+		protected override TimeSpan _GetDataFrameDuration()
 		{
 			throw new NotImplementedException();
 		}
 
-		public override void _OnDequeueBuffer()
+		protected override void _OnDequeueBuffer()
 		{
 			throw new NotImplementedException();
 		}
@@ -182,13 +182,13 @@ namespace ralvaTra.Signum.FileFormats.NicOne
 		/// <summary>
 		/// These properties read from the native file on every access; results are not cached.
 		/// </summary>
-		public override PatientInfo Patient => (PatientInfo)(object)_ReadPatientInfo();
+		public PatientInfo Patient => (PatientInfo)(object)_ReadPatientInfo();
 
-		public override ExamInfo Exam => (ExamInfo)(object)_ReadExamInfo();
+		public ExamInfo Exam => (ExamInfo)(object)_ReadExamInfo();
 
-		public override VisitInfo Visit => (VisitInfo)(object)_ReadVisitInfo();
+		public VisitInfo Visit => (VisitInfo)(object)_ReadVisitInfo();
 
-		public override string[] FileList
+		public string[] FileList
 		{
 			get
 			{
@@ -205,11 +205,11 @@ namespace ralvaTra.Signum.FileFormats.NicOne
 			}
 		}
 
-		public override string FileName => Path.GetFileName(_filePath);
+		public string FileName => Path.GetFileName(_filePath);
 
-		public override TimeSpan Duration => TimeSpan.FromSeconds(_ExamDuration());
+		public TimeSpan Duration => TimeSpan.FromSeconds(_ExamDuration());
 
-		protected override string _Create(Guid examId, string createByUser, string path, FileOptions? fileOptions)
+		protected override string _Create(Guid examId, string createByUser, string path, FileOptions? fileOptions, bool overwrite)
 		{
 			throw new NotImplementedException();
 		}
@@ -253,22 +253,24 @@ namespace ralvaTra.Signum.FileFormats.NicOne
 		{
 			Signum.Data.EventType.EventEditType eventEditType = default(Signum.Data.EventType.EventEditType);
 			// Colour and default-caption editing are granted when bits 0x10 and 0x20 are clear.
+			// (Colour and caption are edits of the event type, the filter group its palette
+			// place, visibility a change of the marker.)
 			// Filter group and visibility need bits 2 and 8 set. Other bits are ignored.
 			if ((n1EditType & 0x10) == 0)
 			{
-				eventEditType |= Signum.Data.EventType.EventEditType.Color;
+				eventEditType |= Signum.Data.EventType.EventEditType.EventTypeEditable;
 			}
 			if ((n1EditType & 0x20) == 0)
 			{
-				eventEditType |= Signum.Data.EventType.EventEditType.DefaultCaption;
+				eventEditType |= Signum.Data.EventType.EventEditType.EventTypeEditable;
 			}
 			if ((n1EditType & 2) != 0)
 			{
-				eventEditType |= Signum.Data.EventType.EventEditType.FilterGroup;
+				eventEditType |= Signum.Data.EventType.EventEditType.EventTypePalettable;
 			}
 			if ((n1EditType & 8) != 0)
 			{
-				eventEditType |= Signum.Data.EventType.EventEditType.Visible;
+				eventEditType |= Signum.Data.EventType.EventEditType.EventMarkerChangeable;
 			}
 			return eventEditType;
 		}
@@ -348,20 +350,20 @@ namespace ralvaTra.Signum.FileFormats.NicOne
 			case 0:
 				return Signum.Data.SleepStageReview.Wake;
 			case 1:
-				return Signum.Data.SleepStageReview.StageR;
+				return Signum.Data.SleepStageReview.Rem;
 			case 2:
-				return Signum.Data.SleepStageReview.Stage2;
+				return Signum.Data.SleepStageReview.N2;
 			case 3:
 			// Native values 3 and 4 both map to the combined Stage34. Any value above 6 becomes
 			// Unknown.
 			case 4:
-				return Signum.Data.SleepStageReview.Stage34;
+				return Signum.Data.SleepStageReview.N3;
 			case 5:
-				return Signum.Data.SleepStageReview.Stage1;
+				return Signum.Data.SleepStageReview.N1;
 			case 6:
-				return Signum.Data.SleepStageReview.MoveArt;
+				return Signum.Data.SleepStageReview.Artifact;
 			default:
-				return Signum.Data.SleepStageReview.Unknown;
+				return Signum.Data.SleepStageReview.Und;
 			}
 		}
 	}
