@@ -5,11 +5,9 @@ using ralvaTra.Patient.Data;
 
 
 using ralvaTra.Signum.Data;
-using ralvaTra.Signum.Data.FileAccess;
 using ralvaTra.Signum.Data.Packets;
 
 
-using Toolbox.Core;
 using Toolbox.Utils;
 
 namespace ralvaTra.Signum.Server

@@ -10,6 +10,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ServiceProcess;
 using Toolbox.Utils.ExtensionMethods;
+using Label = ralvaTra.Signum.Data.Label;
+using Montage = ralvaTra.Signum.Data.Montage;
 
 namespace ralvaTra.Signum.Server
 {

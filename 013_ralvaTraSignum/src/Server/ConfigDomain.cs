@@ -15,6 +15,13 @@ using ralvaTra.Patient.Extensions;
 using ralvaTra.Signum.Config.Data;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Server.Data;
+using Label = ralvaTra.Signum.Data.Label;
+using LabelCombination = ralvaTra.Signum.Data.LabelCombination;
+using Montage = ralvaTra.Signum.Data.Montage;
+using Overview = ralvaTra.Signum.Data.Overview;
+using OverviewSetup = ralvaTra.Signum.Data.OverviewSetup;
+using EventType = ralvaTra.Signum.Data.EventType;
+using Parameter = ralvaTra.Signum.Config.Data.Parameter;
 
 namespace ralvaTra.Signum.Server
 {
@@ -1556,17 +1563,17 @@ namespace ralvaTra.Signum.Server
                     result = Int32.Parse(p.Value);
                 }
 
-                if (result == (int)NotchFrequency.Fifty)
+                if (result == (int)NotchFrequency.FiftyHz)
                 {
-                    return NotchFrequency.Fifty;
+                    return NotchFrequency.FiftyHz;
                 }
 
-                if (result == (int)NotchFrequency.Sixty)
+                if (result == (int)NotchFrequency.SixtyHz)
                 {
-                    return NotchFrequency.Sixty;
+                    return NotchFrequency.SixtyHz;
                 }
 
-                const double defaultFrequency = (double)NotchFrequency.Sixty;
+                const double defaultFrequency = (double)NotchFrequency.SixtyHz;
                 p = new Parameter
                 {
                     ParameterId = ParameterIds.NotchFrequency,
@@ -1583,7 +1590,7 @@ namespace ralvaTra.Signum.Server
                 _logger.Error(e);
             }
 
-            return NotchFrequency.Off;
+            return NotchFrequency.NotSpecified;
         }
 
         public void SetNotchFrequency(NotchFrequency frequency)
@@ -1594,13 +1601,13 @@ namespace ralvaTra.Signum.Server
 
                 switch (frequency)
                 {
-                    case NotchFrequency.Off:
+                    case NotchFrequency.NotSpecified:
                         freq = "";
                         break;
-                    case NotchFrequency.Fifty:
+                    case NotchFrequency.FiftyHz:
                         freq = "50";
                         break;
-                    case NotchFrequency.Sixty:
+                    case NotchFrequency.SixtyHz:
                         freq = "60";
                         break;
                     default:
@@ -1882,7 +1889,7 @@ namespace ralvaTra.Signum.Server
 				_logger.Error(e);
 			}
 
-			return ralvaTra.Signum.Data.Parameters.LockedModeVisibilityEnum.Both;
+			return ralvaTra.Signum.Data.Parameters.LockedModeVisibilityEnum.FENVEZAAndPatientInfo;
 		}
 
 		public void SetLockedModeVisibility(ralvaTra.Signum.Data.Parameters.LockedModeVisibilityEnum visibility)

@@ -197,7 +197,7 @@ namespace ralvaTra.Signum.Server
         _logger.Error("InfoManager or DataAccess is null while calling _DataAccessRefreshDataAccess");
         return;
       }
-      if (e.RefreshType == RefreshTypes.CfgLabel)
+      if (e.RefreshType == RefreshTypes.Labels)
       {
         _infoManager.SetInfo(_DataAccess.Labels);
         return;

@@ -194,7 +194,7 @@ namespace ralvaTra.Signum.Server
                                 break;
                             // Replace goes through WriteInfo just like Add; the stored OldInfo is
                             // not used here.
-                            case InfoChangeType.Replace:
+                            case InfoChangeType.Update:
                                 {
                                     lock (_dataAccess)
                                     {
@@ -270,7 +270,7 @@ namespace ralvaTra.Signum.Server
                                 // Only replaced markers get a new LastUpdated; newly added markers
                                 // keep the value they arrived with.
                                 _SetEventMarkerLastUpdated(settings as EventMarker);
-                                infoChange.ChangeType = InfoChangeType.Replace;
+                                infoChange.ChangeType = InfoChangeType.Update;
                                 infoChange.OldInfo = existing;
                             }
                         }
@@ -320,7 +320,7 @@ namespace ralvaTra.Signum.Server
                             case InfoChangeType.Add:
                                 el.Add(item.NewInfo as EventMarker);
                                 break;
-                            case InfoChangeType.Replace:
+                            case InfoChangeType.Update:
                                 {
                                     // SingleOrDefault throws if two events share the id. If none
                                     // matches, IndexOf returns -1 and the indexer assignment
@@ -405,7 +405,7 @@ namespace ralvaTra.Signum.Server
             if (infoType == ralvaTra.Patient.Extensions.ExtensionInfoTypes.NotchFrequencyInfo && info == null)
             {
                 //if notchfilter info, but not found, then give an empty response, since Unity will create a default notchfreq.
-                info = new NotchFrequencyInfo() { NotchFrequency = NotchFrequency.NoNotchFilter };
+                info = new NotchFrequencyInfo() { NotchFrequency = NotchFrequency.NotSpecified };
             }
             return info;
         }
@@ -456,6 +456,21 @@ namespace ralvaTra.Signum.Server
             : this()
         {
             _source = source;
+        }
+
+        public IDataAccess2 Source
+        {
+            set { _source = value; }
+        }
+
+        public Guid LicensedOperationId => ralvaTra.Patient.Data.LicensedOperations.PersystSeizureDetection;
+
+        public string ClassifierName => "Persyst spike and seizure detection";
+
+        /// <summary>Persyst runs on the whole exam file, not on single series.</summary>
+        public double Classify(DataSerie serie, bool useblocksize = true)
+        {
+            throw new NotSupportedException();
         }
 
         /// <summary>

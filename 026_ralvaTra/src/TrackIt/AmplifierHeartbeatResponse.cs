@@ -1,4 +1,3 @@
-using Amplifiers;
 using ralvaTra.Signum.Data;
 using log4net;
 

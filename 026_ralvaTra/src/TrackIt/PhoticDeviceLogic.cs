@@ -1,4 +1,3 @@
-using Amplifiers;
 using log4net;
 using System;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using ralvaTra.Signum.FileFormats.EDF;
 using ralvaTra.Signum.FileFormats.EDF.Trackit;
 using log4net;
 

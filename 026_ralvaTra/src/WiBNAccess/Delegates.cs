@@ -2,18 +2,12 @@ using System;
 
 namespace WiBNAccess
 {
-    /// <summary>
-    /// Raised with the reader's status as a WiBNReadEventArgs.
-    /// </summary>
-    public delegate void WiBNReadEventHandler( WiBNReadEventArgs args );
-
-    public delegate void WiBNSetDataPointHandler( int channelId, double ms, short value );
+    public delegate void SoltezaErrorEventHandler( object sender, SoltezaErrorEventArgs args );
 
     /// <summary>
-    /// Impedance arrives as a raw 16-bit word with a 32-bit seconds value, left for the receiver to
-    /// interpret.
+    /// Raised with the reason when the read buffer gives up on the data flow.
     /// </summary>
-    public delegate void WiBNSetImpedanceHandler( UInt32 secs, UInt16 impedanceWord );
+    public delegate void WiBNReadBufferAbortDelegate( string reason );
 }
 
 namespace WiBNAccess.TxAdapters

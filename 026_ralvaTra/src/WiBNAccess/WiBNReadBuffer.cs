@@ -83,7 +83,7 @@ namespace WiBNAccess
             return (byte)(sum & 0xff);
         }
         //=========================================================================================
-        public int GetNextRecord(WiFENVEZAAccess.WiBNRecord rec)
+        public int GetNextRecord(WiBNRecord rec)
         {
             if (mAborted)
             {
@@ -100,7 +100,7 @@ namespace WiBNAccess
         }
         
         //=========================================================================================
-        public int GetNextRecordV3(WiFENVEZAAccess.WiBNRecord rec)
+        public int GetNextRecordV3(WiBNRecord rec)
         {
             short            dataValue;
             int              ms;

@@ -798,7 +798,7 @@ namespace WiBNAccess
 		}
 
 		//----------------------------------------------
-		public void StartThread(object obj1, object obj2)
+		public void StartThread(object obj1, object obj2 = null)
 		{
 			// Stops any earlier worker first, so two workers never read the same buffer.
 			StopThread();

@@ -39,7 +39,7 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
             try
             {
                 supplier = _PrepareDataSupplier(exam, supplier);
-                supplier.StartContinuousRead(TimeSpan.FromSeconds(packetLength));
+                supplier.StartContinuousRead(TimeSpan.FromSeconds(packetLength), TimeSpan.Zero);
                 IPacket[] packets;
                 while (supplier.GetNext(out packets))
                 {

@@ -25,6 +25,9 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
         #endregion
 
         #region Public methods
+        /// <summary>Histogram features need the packet (series and rates); raw samples alone are not enough.</summary>
+        public override double[] CalculateFeatures(double[] data, double samplingRate) => throw new NotSupportedException();
+
         /// <summary>
         /// Histograms are cleared before every packet so counts never carry over between epochs.
         /// </summary>

@@ -130,7 +130,7 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
             }
             else if (lowCut != null)
             {
-                Filter filter = new Filter(FilterTypes.HigPass, (double)lowCut, 0.0);
+                Filter filter = new Filter(FilterTypes.HighPass, (double)lowCut, 0.0);
                 res = new AllChannelControl(30.0, double.MaxValue, new Filter[] { filter });
             }
             else if (highcut != null)

@@ -1,5 +1,5 @@
 using ralvaTra.Signum.Data;
-using ralvaTra.Signum.Data.ContextTypes;
+using static ralvaTra.Signum.Data.ContextTypes;
 using ralvaTra.Signum.Data.Packets;
 using ralvaTra.Signum.MachineLearning.Data;
 using ralvaTra.Signum.Server.Processors;

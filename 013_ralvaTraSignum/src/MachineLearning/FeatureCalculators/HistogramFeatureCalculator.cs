@@ -67,11 +67,11 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
 			_histo4.Reset();
 		}
 
-		Filter _filter1 = new Filter(ButterWorthType.BandPass, 0.2, 8.0);
-		Filter _filter2 = new Filter(ButterWorthType.BandPass, 5, 15);
-		Filter _filter3 = new Filter(ButterWorthType.BandPass, 10, 35);
-		Filter _filter4 = new Filter(ButterWorthType.BandPass, 2, 35);
-		Filter _filter5 = new Filter(ButterWorthType.BandPass, 0.1, 10);
+		Filter _filter1 = new Filter(FilterTypes.BandPass, 0.2, 8.0);
+		Filter _filter2 = new Filter(FilterTypes.BandPass, 5, 15);
+		Filter _filter3 = new Filter(FilterTypes.BandPass, 10, 35);
+		Filter _filter4 = new Filter(FilterTypes.BandPass, 2, 35);
+		Filter _filter5 = new Filter(FilterTypes.BandPass, 0.1, 10);
 
 		protected override double[] _CalculateFeatures(IPacket packet)
 		{
@@ -267,10 +267,10 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
 		double[] _previousFeature;
 		HistogramContainer _histo1, _histo2, _histo3;
 
-		Filter _filter1 = new Filter(ButterWorthType.BandPass, 0.5, 8.0);
-		Filter _filter2 = new Filter(ButterWorthType.BandPass, 5, 15);
-		Filter _filter3 = new Filter(ButterWorthType.BandPass, 10, 30);
-		Filter _filter4 = new Filter(ButterWorthType.BandPass, 0.1, 10);
+		Filter _filter1 = new Filter(FilterTypes.BandPass, 0.5, 8.0);
+		Filter _filter2 = new Filter(FilterTypes.BandPass, 5, 15);
+		Filter _filter3 = new Filter(FilterTypes.BandPass, 10, 30);
+		Filter _filter4 = new Filter(FilterTypes.BandPass, 0.1, 10);
 
 		public HistogramFeatureCalculator2()
 		{
@@ -389,23 +389,23 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
 
 		Filter[] _filterBank = new Filter[] 
 		{
-			new Filter(ButterWorthType.BandPass, 0.5, 1.0),
-			new Filter(ButterWorthType.BandPass, 1, 2),
-			new Filter(ButterWorthType.BandPass, 2, 5),
-			new Filter(ButterWorthType.BandPass, 5, 7),
-			new Filter(ButterWorthType.BandPass, 7, 9),
-			new Filter(ButterWorthType.BandPass, 9, 11),
-			new Filter(ButterWorthType.BandPass, 11, 13),
-			new Filter(ButterWorthType.BandPass, 13, 15),
-			new Filter(ButterWorthType.BandPass, 15, 17),
-			new Filter(ButterWorthType.BandPass, 17, 20),
-			new Filter(ButterWorthType.BandPass, 20, 25),
-			new Filter(ButterWorthType.BandPass, 25, 30),
-			new Filter(ButterWorthType.BandPass, 30, 35)
+			new Filter(FilterTypes.BandPass, 0.5, 1.0),
+			new Filter(FilterTypes.BandPass, 1, 2),
+			new Filter(FilterTypes.BandPass, 2, 5),
+			new Filter(FilterTypes.BandPass, 5, 7),
+			new Filter(FilterTypes.BandPass, 7, 9),
+			new Filter(FilterTypes.BandPass, 9, 11),
+			new Filter(FilterTypes.BandPass, 11, 13),
+			new Filter(FilterTypes.BandPass, 13, 15),
+			new Filter(FilterTypes.BandPass, 15, 17),
+			new Filter(FilterTypes.BandPass, 17, 20),
+			new Filter(FilterTypes.BandPass, 20, 25),
+			new Filter(FilterTypes.BandPass, 25, 30),
+			new Filter(FilterTypes.BandPass, 30, 35)
 		};
-		Filter _filter1 = new Filter(ButterWorthType.BandPass, 0.2, 8.0);
-		Filter _filter2 = new Filter(ButterWorthType.BandPass, 5, 15);
-		Filter _filter3 = new Filter(ButterWorthType.BandPass, 10, 30);
+		Filter _filter1 = new Filter(FilterTypes.BandPass, 0.2, 8.0);
+		Filter _filter2 = new Filter(FilterTypes.BandPass, 5, 15);
+		Filter _filter3 = new Filter(FilterTypes.BandPass, 10, 30);
 		public override Guid FeatureCalculatorId
 		{
 			get { return Data.FeatureCalculators.SleepFeature4; }
@@ -492,9 +492,9 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
 	public class HistogramFeatureCalculator5 : AHistogramFeatureCalculatorBase
 	{
 
-		Filter _filter1 = new Filter(ButterWorthType.BandPass, 0.2, 8);
-		Filter _filter2 = new Filter(ButterWorthType.BandPass, 5, 15);
-		Filter _filter3 = new Filter(ButterWorthType.BandPass, 10, 35);
+		Filter _filter1 = new Filter(FilterTypes.BandPass, 0.2, 8);
+		Filter _filter2 = new Filter(FilterTypes.BandPass, 5, 15);
+		Filter _filter3 = new Filter(FilterTypes.BandPass, 10, 35);
 
 		HistogramContainer _histo1;
 		public override Guid FeatureCalculatorId

@@ -23,6 +23,8 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
 
         public override Guid FeatureCalculatorId =>  Data.FeatureCalculators.SleepFeature2;
 
+        public override double[] CalculateFeatures(double[] data, double samplingRate) => throw new NotSupportedException();
+
         public override double[] CalculateFeatures(IPacket packet)
         {
             var spectrumPacket = packet as SpectrumPacket;

@@ -1,5 +1,5 @@
 using ralvaTra.Signum.Data;
-using ralvaTra.Signum.Data.ContextTypes;
+using static ralvaTra.Signum.Data.ContextTypes;
 using ralvaTra.Signum.Data.Packets;
 using ralvaTra.Signum.Server;
 using System;
@@ -15,7 +15,7 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
         {
             // Constant detrend with a Hamming window at 0.1 Hz resolution and no overlap between
             // segments.
-            return new SpectrumInfo() { DetrendType = Detrend.Constant, FrequencyResolution = 0.1, Overlap = 0.0, WindowType = WindowType.Hamming };
+            return new SpectrumInfo() { DetrendType = Detrend.Average, FrequencyResolution = 0.1, Overlap = 0.0, WindowType = WindowType.Hamming };
         }
 
         private AllChannelControl _GetAcc()
@@ -61,6 +61,8 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
             supplier.SetInfo(_GetAcc());
             supplier.SetInfo(_GetSpectrum());
         }
+
+        protected override double[] _Scale(double[] p) => p;
 
         protected override FeatureCalculatorBase _GetFeatureCalculator()
         {

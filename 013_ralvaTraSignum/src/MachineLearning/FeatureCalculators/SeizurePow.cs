@@ -46,7 +46,7 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
             // FFT computation
 
             var fft = new Fft64f();
-            fft.DetrendType = Detrend.Constant;
+            fft.DetrendType = Detrend.Mean;
             fft.Overlap = 0.0;
             fft.Window = WindowType.Hann;
             // At 0.5 Hz resolution, e.g. 256 Hz sampling gives blocks of about 512 samples, so the

@@ -6,7 +6,6 @@ namespace ralvaTra.Signum.Server.Operations
     using ralvaTra.Signum.Data;
     using log4net;
     using Toolbox.Utils;
-    using ralvaTra.PatientServer;
 
     /// <summary>
     /// This class should to be used as the base class for plugins, which process whole exams.
@@ -162,7 +161,7 @@ namespace ralvaTra.Signum.Server.Operations
             {
                 OperationStatusChangedEventArgs ea = new OperationStatusChangedEventArgs();
                 ea.OperationId = _operationId;
-                ea.Status = OperationStatus.Finished;
+                ea.Status = OperationStatus.Completed;
                 _dispatcher.Invoke(JobStatusChanged, this, ea);
             }
         }

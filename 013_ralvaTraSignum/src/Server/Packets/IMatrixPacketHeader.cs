@@ -3,7 +3,6 @@ using System;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.Packets;
 
-using Toolbox.Core;
 
 namespace ralvaTra.Signum.Server.Packets
 {

@@ -1,7 +1,6 @@
 using ralvaTra.Signum.Data.Packets;
 using ralvaTra.Signum.Data;
 
-using Toolbox.Core;
 
 using System.Runtime.CompilerServices;
 

@@ -12,6 +12,8 @@ using Toolbox.PellaNix.SignalProc;
 using ralvaTra.Signum.Server.Packets;
 using ralvaTra.Signum.MachineLearning.Data;
 using System.Linq;
+using WindowType = Toolbox.PellaNix.SignalProc.WindowType;
+using Detrend = Toolbox.PellaNix.SignalProc.Detrend;
 
 namespace ralvaTra.Signum.Server.Processors
 {
@@ -56,7 +58,7 @@ namespace ralvaTra.Signum.Server.Processors
                 var dp = packetIn as DataPacket;
                 if (mp == null)
                 {
-                    var icadp = dp.GetSeries(Data.SeriesDescriptions.FENVEZA, Data.SeriesDescriptions.EKG).Clone() as DataPacket;
+                    var icadp = dp.GetSeries(SeriesDescriptions.FENVEZA, SeriesDescriptions.EKG).Clone() as DataPacket;
                     // Only the first packet after Reset, and only when it lasts longer than 2 s,
                     // is padded by -2 s at the start before the separation is computed.
                     if (_packetsProcessed == 0 && icadp.Duration > TimeSpan.FromSeconds(2))
@@ -83,7 +85,7 @@ namespace ralvaTra.Signum.Server.Processors
 
                 bool processed = false;
                 // dpmat holds one series per component, in place of the FENVEZA and EKG channels.
-                var dpmat = _l.DataPacketUnsafe.Unmix(dp, mp.Matrix, Data.SeriesDescriptions.FENVEZA, Data.SeriesDescriptions.EKG);
+                var dpmat = _l.DataPacketUnsafe.Unmix(dp, mp.Matrix, SeriesDescriptions.FENVEZA, SeriesDescriptions.EKG);
                 if (_info != null && _info.On)
                 {
                     var cleaned = dpmat.Clone() as DataPacket;
@@ -97,8 +99,8 @@ namespace ralvaTra.Signum.Server.Processors
                     int processedSerieIndex = 0;
                     for (int index = 0; index < cleaned.Count; index++)
                     {
-                        if (cleaned[index].SeriesDescriptionId == Data.SeriesDescriptions.FENVEZA ||
-                            cleaned[index].SeriesDescriptionId == Data.SeriesDescriptions.EKG
+                        if (cleaned[index].SeriesDescriptionId == SeriesDescriptions.FENVEZA ||
+                            cleaned[index].SeriesDescriptionId == SeriesDescriptions.EKG
                             )
                         {
                             double cat = ch.Classify(cleaned[index], false);
@@ -156,7 +158,7 @@ namespace ralvaTra.Signum.Server.Processors
                 {
                     // Remixing with the unmixing matrix rebuilds the channels from the cleaned or
                     // zeroed components.
-                    dataPackOut = _l.DataPacketUnsafe.Mix(dpmat, mp.Matrix, Data.SeriesDescriptions.FENVEZA, Data.SeriesDescriptions.EKG);
+                    dataPackOut = _l.DataPacketUnsafe.Mix(dpmat, mp.Matrix, SeriesDescriptions.FENVEZA, SeriesDescriptions.EKG);
                     packetsOut = new IPacket[] { dataPackOut };
                 }
                 if (_sources != null && _sources.Count > 0)
@@ -164,8 +166,8 @@ namespace ralvaTra.Signum.Server.Processors
                     int count = 0;
                     for (int index = 0; index < dpmat.Count; index++)
                     {
-                        if (dpmat[index].SeriesDescriptionId == Data.SeriesDescriptions.FENVEZA ||
-                            dpmat[index].SeriesDescriptionId == Data.SeriesDescriptions.EKG
+                        if (dpmat[index].SeriesDescriptionId == SeriesDescriptions.FENVEZA ||
+                            dpmat[index].SeriesDescriptionId == SeriesDescriptions.EKG
                             )
                         {
                             // Components are named Source1, Source2 and onward in order among the
@@ -206,15 +208,15 @@ namespace ralvaTra.Signum.Server.Processors
             if (lower > 0 && upper < lower)
             {
                 // The band-pass branch is taken only when upper is below lower.
-                fsc.Filter = new Filter((short)FilterType.BandPass, lower, upper);
+                fsc.Filter = new Filter((short)FilterTypes.BandPass, lower, upper);
             }
             else if (upper > 0 && lower <= 0)
             {
-                fsc.Filter = new Filter((short)FilterType.LowPass, lower, upper);
+                fsc.Filter = new Filter((short)FilterTypes.LowPass, lower, upper);
             }
             else
             {
-                fsc.Filter = new Filter((short)FilterType.HighPass, lower, upper);
+                fsc.Filter = new Filter((short)FilterTypes.HighPass, lower, upper);
             }
             fsc.FilterSerie(serie, cloned);
             serie.Set(cloned.Samples);
@@ -341,7 +343,7 @@ namespace ralvaTra.Signum.Server.Processors
             }
             var fft = new Fft64f()
             {
-                DetrendType = Detrend.MMean,
+                DetrendType = Detrend.Mean,
                 Overlap = 0,
                 Window = WindowType.Hann
             };
@@ -377,7 +379,7 @@ namespace ralvaTra.Signum.Server.Processors
             foreach(var trace in _montage.Traces)
             {
                 var lbl = _labelCollection.GetLabel(trace.ActiveName);
-                if(lbl != null && lbl.SeriesDescriptionId == Data.SeriesDescriptions.FENVEZASource)
+                if(lbl != null && lbl.SeriesDescriptionId == SeriesDescriptions.FENVEZASource)
                 {
                     _sources.Add(trace);
                 }

@@ -9,7 +9,6 @@ using ralvaTra.Signum.Data.Packets;
 
 using ralvaTra.Signum.Server.Calc;
 
-using SignumLittleHelper;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
@@ -170,7 +169,7 @@ namespace ralvaTra.Signum.Server.Processors
 
             Results results = await Task.Run(() =>
             {
-                return Calculate(dataPacket);
+                return _client.Calculate(dataPacket);
             }
                 , cts.Token);
                 return results;

@@ -4,7 +4,7 @@ using Grpc.Net.Client;
 
 using log4net;
 
-using Microsoft.Practices.Unity;
+using Unity;
 
 using System;
 using System.Collections.Generic;
@@ -15,7 +15,6 @@ using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.Packets;
 using ralvaTra.Signum.Data.Processors;
 
-using static ralvaTra.Signum.Data.Wave;
 using System.Net.Http;
 using System.Security.Cryptography.X509Certificates;
 using Grpc.Net.Client.Web;

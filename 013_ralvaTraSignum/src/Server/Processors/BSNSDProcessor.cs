@@ -13,8 +13,6 @@ using log4net;
 
 using Toolbox.Utils;
 
-using ResultCodes = ralvaTra.Signum.Data.ReviewAPIDataModels.ResultCodes;
-using StatusChangedEventArgs = ralvaTra.Signum.Data.ReviewAPIDataModels.StatusChangedEventArgs;
 
 namespace ralvaTra.Signum.Server.Processors
 {

@@ -8,6 +8,8 @@ using System.IO;
 using System.Xml.Serialization;
 using System.Collections.Generic;
 using System.Linq;
+using WindowType = Toolbox.PellaNix.SignalProc.WindowType;
+using Detrend = Toolbox.PellaNix.SignalProc.Detrend;
 
 namespace ralvaTra.Signum.Server.Processors
 {

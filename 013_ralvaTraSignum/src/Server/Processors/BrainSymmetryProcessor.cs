@@ -42,7 +42,7 @@ namespace ralvaTra.Signum.Server.Processors
             count = base._CalculateSpectrum(dataIn, halfSerie, serieCount, sampleStart, tempOutSerie2);
             base._FinalizeSpectrum(tempOutSerie2, count);
 
-            var samplingRate = new Data.SamplingRate(1, (int)_transformation.BlockSize);
+            var samplingRate = new SamplingRate(1, (int)_transformation.BlockSize);
             outSerie.Alloc(1);
             outSerie.SamplingRate = samplingRate;
 

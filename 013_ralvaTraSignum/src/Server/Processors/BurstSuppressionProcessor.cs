@@ -7,7 +7,7 @@ using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.Packets;
 using ralvaTra.Signum.Data.Processors;
 using ralvaTra.Signum.Data.TransformationParams;
-using ralvaTra.Signum.Server.Library;
+using ralvaTra.Signum.Server.Calc;
 using log4net;
 using Toolbox.PellaNix;
 using Toolbox.PellaNix.SignalProc;
@@ -37,7 +37,7 @@ namespace ralvaTra.Signum.Server.Processors
         private BSPStatus _status = null;
         private Transformation _transformation = null;
 
-        private Data.TransformationParams.BurstSuppressionParameters _parameters = null;
+        private BurstSuppressionParameters _parameters = null;
         #endregion
 
         public BurstSuppressionProcessor() : base()
@@ -291,12 +291,12 @@ namespace ralvaTra.Signum.Server.Processors
                 _transformation = e.Info as Transformation;
                 // currentConfig is never used, because the deserialised object replaces the
                 // parameters.
-                Data.TransformationParams.BurstSuppressionParameters currentConfig = 
-                    new Data.TransformationParams.BurstSuppressionParameters(1);
-                XmlSerializer x = new XmlSerializer(typeof(Data.TransformationParams.BurstSuppressionParameters));
+                BurstSuppressionParameters currentConfig = 
+                    new BurstSuppressionParameters(1);
+                XmlSerializer x = new XmlSerializer(typeof(BurstSuppressionParameters));
                 using (StringReader sr = new StringReader(_transformation.Parameters))
                 {
-                    _parameters = (Data.TransformationParams.BurstSuppressionParameters)x.Deserialize(sr);
+                    _parameters = (BurstSuppressionParameters)x.Deserialize(sr);
                 }
             }
         }

@@ -240,7 +240,7 @@ namespace ralvaTra.Signum.Server.Processors
             var filterDone = false;
             foreach (var label in _combinationLabels)
             {
-                if (label.LabelFlag == LabelFlags.AARTrace)
+                if (label.LabelFlag == LabelFlags.AAR)
                 {
                     if (_filters.Count == 0) //if combination and arr traces is configured filters are not generated
                     {
@@ -570,7 +570,7 @@ namespace ralvaTra.Signum.Server.Processors
 
         private bool _ContainsAARTrace()
         {
-            var aars = _combinationLabels?.FirstOrDefault(l => l.LabelFlag == LabelFlags.AARTrace);
+            var aars = _combinationLabels?.FirstOrDefault(l => l.LabelFlag == LabelFlags.AAR);
             return aars != null;
         }
 

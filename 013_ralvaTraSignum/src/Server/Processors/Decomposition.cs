@@ -1,7 +1,5 @@
 using ralvaTra.Signum.Data.Packets;
-using ralvaTra.Signum.Instrumentation;
 
-using Toolbox.PellaNix.IO;
 
 namespace ralvaTra.Signum.Server.Processors
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Toolbox.Utils.Sequences;
 using log4net;
 using ralvaTra.Patient.Extensions;
 using ralvaTra.Signum.Data;

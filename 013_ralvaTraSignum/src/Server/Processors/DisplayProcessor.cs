@@ -141,7 +141,7 @@ namespace ralvaTra.Signum.Server.Processors
 					{
 						x = _lastPacketEnd?.First().Value.X ?? 0;
 					}
-					var newLastEnd = dataIn.ToDictionary(s => s.Index, s => new PointF(x, 0));
+					var newLastEnd = dataIn.ToDictionary(s => (int)s.Index, s => new PointF(x, 0));
 					if (newLastEnd.Count > 0)
 					{
 						_lastPacketEnd = newLastEnd;

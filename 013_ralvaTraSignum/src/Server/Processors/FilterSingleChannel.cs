@@ -6,6 +6,8 @@ using ralvaTra.Signum.Data.Packets;
 using log4net;
 using Toolbox.PellaNix.SignalProc;
 using System.Linq;
+using WindowType = Toolbox.PellaNix.SignalProc.WindowType;
+using Detrend = Toolbox.PellaNix.SignalProc.Detrend;
 
 
 namespace ralvaTra.Signum.Server.Processors

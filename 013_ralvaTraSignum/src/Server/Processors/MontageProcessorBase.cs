@@ -9,6 +9,7 @@ namespace ralvaTra.Signum.Server.Processors
     /// </summary>
     public class MontageProcessorBase : AInfoPacketProcessor
     {
+        private static readonly log4net.ILog _logger = log4net.LogManager.GetLogger(typeof(MontageProcessorBase));
         protected Montage _montage;
         protected AmplifierSetup _ampSetup;
 
@@ -30,6 +31,11 @@ namespace ralvaTra.Signum.Server.Processors
             base._Process(packetIn, out packetsOut);
             // Returns true whatever the base result is.
             return true;
+        }
+
+        protected override log4net.ILog _GetLogger()
+        {
+            return _logger;
         }
 
         public override void Reset()

@@ -8,6 +8,8 @@ using Toolbox.PellaNix.SignalProc;
 using ralvaTra.Signum.Data.Processors;
 using Toolbox.PellaNix;
 using ralvaTra.Signum.Data;
+using WindowType = Toolbox.PellaNix.SignalProc.WindowType;
+using Detrend = Toolbox.PellaNix.SignalProc.Detrend;
 
 namespace ralvaTra.Signum.Server.Processors
 {
@@ -163,7 +165,7 @@ namespace ralvaTra.Signum.Server.Processors
 
                 using (Fft64f fft = new Fft64f())
                 {
-                    fft.DetrendType = Detrend.LinearBestFit;
+                    fft.DetrendType = Detrend.Linear;
                     fft.Overlap = 0;
                     fft.Window = WindowType.Hann;
 

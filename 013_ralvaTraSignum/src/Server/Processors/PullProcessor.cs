@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using System.Diagnostics;
 using ralvaTra.Signum.Data;
-using ralvaTra.Signum.Data.Gateways;
 using ralvaTra.Signum.Data.Processors;
 using ralvaTra.Signum.Data.Packets;
 

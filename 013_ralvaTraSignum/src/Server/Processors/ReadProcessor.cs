@@ -5,7 +5,7 @@ using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.Packets;
 using Toolbox.Utils;
 using System.Xml.Serialization;
-using ralvaTra.Signum.Data.ContextTypes;
+using static ralvaTra.Signum.Data.ContextTypes;
 using ralvaTra.Signum.Data.Processors;
 using log4net;
 using ralvaTra.Signum.Server.Packets;
@@ -257,6 +257,13 @@ namespace ralvaTra.Signum.Server.Processors
     }
 
     #region private methods --------------------------------------------------------------------------------------------------------
+
+    /// <summary>The reader is the source of the chain: its packets come from Pull, pushed packets pass through.</summary>
+    protected override bool _Process(IPacket packetIn, out IPacket[] packetsOut)
+    {
+      packetsOut = new IPacket[] { packetIn };
+      return true;
+    }
 
     protected override ILog _GetLogger()
     {

@@ -17,7 +17,7 @@ namespace ralvaTra.Signum.Server.Processors
         /// <summary>
         /// useInfoPackets is not forwarded. The base always receives true.
         /// </summary>
-        public TrendFilterProcessor(bool useInfoPackets = true, bool averaging = false) : base(useInfoPackets: true, averaging: averaging)
+        public TrendFilterProcessor(bool useInfoPackets = true, bool averaging = false) : base(useInfoPackets: true, applyAveraging: averaging)
         {
             LeftMargin = Tools.FromSeconds(0.0);
             Delay = Tools.FromSeconds(0.0);

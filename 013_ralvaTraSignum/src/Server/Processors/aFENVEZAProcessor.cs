@@ -10,7 +10,6 @@ using ralvaTra.Signum.Data.Packets;
 
 using ralvaTra.Signum.Server.Calc;
 
-using SignumLittleHelper;
 
 
 namespace ralvaTra.Signum.Server.Processors

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 
 using ralvaTra.Signum.Data;
-using ralvaTra.Signum.Data.SignumCachedCommands;
 
 using ReviewAPI.DataProvider;
 
 using Toolbox.Utils;
+using ralvaTra.Patient.Extensions;
 
 namespace ralvaTra.Signum.Server.Reader
 {

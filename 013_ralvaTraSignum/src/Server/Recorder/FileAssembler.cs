@@ -86,7 +86,7 @@ namespace ralvaTra.Signum.Server.Recorder
                     }
                     else
                     {
-                        return VerificationStatus.No;
+                        return default(VerificationStatus);
                     }
                 }
             }
@@ -169,7 +169,7 @@ namespace ralvaTra.Signum.Server.Recorder
                                 return;
                             }
 
-                            _verifications.TryAdd(fileId, VerificationStatus.InProgress);
+                            _verifications.TryAdd(fileId, VerificationStatus.Busy);
                         }
                         
                         bool checkOk = _VerifyCheckSum(fileId, md5Checksum, destinationPath);
@@ -178,7 +178,7 @@ namespace ralvaTra.Signum.Server.Recorder
                             
                             lock (_verifications)
                             {
-                                _verifications[fileId] = VerificationStatus.Ok;
+                                _verifications[fileId] = VerificationStatus.Succeeded;
                             }
                         }
                         else
@@ -186,7 +186,7 @@ namespace ralvaTra.Signum.Server.Recorder
                             lock (_verifications)
                             {
                                 _logger.Warn("Verification failed");
-                                _verifications[fileId] = VerificationStatus.Fail;
+                                _verifications[fileId] = VerificationStatus.Failed;
                             }
                         }
                     }
@@ -196,7 +196,7 @@ namespace ralvaTra.Signum.Server.Recorder
 
                         lock (_verifications)
                         {
-                            _verifications[fileId] = VerificationStatus.Fail;
+                            _verifications[fileId] = VerificationStatus.Failed;
                         }
 
                     }
@@ -212,7 +212,7 @@ namespace ralvaTra.Signum.Server.Recorder
 
             lock (_verifications)
             {
-                _verifications.TryAdd(fileId, VerificationStatus.InProgress);
+                _verifications.TryAdd(fileId, VerificationStatus.Busy);
             }
             
             string tmpFilePath = _GetTempFilePath(fileId);
@@ -232,7 +232,7 @@ namespace ralvaTra.Signum.Server.Recorder
                     {
                         lock (_verifications)
                         {
-                            _verifications[fileId] = VerificationStatus.Ok;
+                            _verifications[fileId] = VerificationStatus.Succeeded;
                         }
                     }
                     else
@@ -240,7 +240,7 @@ namespace ralvaTra.Signum.Server.Recorder
                         lock (_verifications)
                         {
                             _logger.Warn("Verification failed");
-                            _verifications[fileId] = VerificationStatus.Fail;
+                            _verifications[fileId] = VerificationStatus.Failed;
                         }
                     }
                 }
@@ -250,13 +250,13 @@ namespace ralvaTra.Signum.Server.Recorder
 
                     lock (_verifications)
                     {
-                        _verifications[fileId] = VerificationStatus.Fail;
+                        _verifications[fileId] = VerificationStatus.Failed;
                     }
 
                 }
                 finally
                 {
-                    if (_verifications[fileId] == VerificationStatus.Fail)
+                    if (_verifications[fileId] == VerificationStatus.Failed)
                     {
                         _logger.InfoFormat("Verification of file {0} failed. Attempting to delete it.", zipFilePath);
                         _TryDeleteFile(zipFilePath);
@@ -308,7 +308,7 @@ namespace ralvaTra.Signum.Server.Recorder
 
             waitHandle.SignalAndWait();
 
-            bool success = vm.Status == Toolbox.Utils.Interfaces.TaskStatus.Success;
+            bool success = vm.Status == Toolbox.Utils.Interfaces.TaskStatus.Completed;
 
             try
             {

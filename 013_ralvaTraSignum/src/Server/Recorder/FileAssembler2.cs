@@ -210,20 +210,20 @@ namespace ralvaTra.Signum.Server.Recorder
                                     // file has already been verified. just return;
                                     return;
                                 }
-                                if (!_verifications.TryAdd(fileId, Toolbox.Utils.Interfaces.VerificationStatus.InProgress))
+                                if (!_verifications.TryAdd(fileId, Toolbox.Utils.Interfaces.VerificationStatus.Busy))
                                 {
-                                    _verifications[fileId] = Toolbox.Utils.Interfaces.VerificationStatus.InProgress;
+                                    _verifications[fileId] = Toolbox.Utils.Interfaces.VerificationStatus.Busy;
                                 }
 
                                 if (_VerifyCheckSum(fileId, md5Checksum, destinationPath))
                                 {
                                     _logger.InfoFormat("Verification succeeded for file " + destinationPath);
-                                    _verifications[fileId] = Toolbox.Utils.Interfaces.VerificationStatus.Verified;
+                                    _verifications[fileId] = Toolbox.Utils.Interfaces.VerificationStatus.Succeeded;
                                 }
                                 else
                                 {
                                     _logger.Error("Verification failed for file " + destinationPath);
-                                    _verifications[fileId] = Toolbox.Utils.Interfaces.VerificationStatus.VerificationFailed;
+                                    _verifications[fileId] = Toolbox.Utils.Interfaces.VerificationStatus.Failed;
 
                                 }
                             }
@@ -231,7 +231,7 @@ namespace ralvaTra.Signum.Server.Recorder
                             {
                                 _logger.Error(ex);
                                 _logger.InfoFormat("Verification failed for file " + destinationPath);
-                                _verifications[fileId] = Toolbox.Utils.Interfaces.VerificationStatus.VerificationFailed;
+                                _verifications[fileId] = Toolbox.Utils.Interfaces.VerificationStatus.Failed;
                             }
                         }).Start();
                     return;
@@ -247,9 +247,9 @@ namespace ralvaTra.Signum.Server.Recorder
                     return;
                 }
 
-                else if (!_verifications.TryAdd(fileId, Toolbox.Utils.Interfaces.VerificationStatus.InProgress))
+                else if (!_verifications.TryAdd(fileId, Toolbox.Utils.Interfaces.VerificationStatus.Busy))
                 {
-                    _verifications[fileId] = Toolbox.Utils.Interfaces.VerificationStatus.InProgress;
+                    _verifications[fileId] = Toolbox.Utils.Interfaces.VerificationStatus.Busy;
                 }
                 // Closing and verifying run in the background, so the finalize call returns before
                 // the result is known. Callers have to read the status from _verifications.
@@ -262,25 +262,25 @@ namespace ralvaTra.Signum.Server.Recorder
                             if (_VerifyCheckSum(fileId, md5Checksum, destinationPath))
                             {
                                 _logger.InfoFormat("Verification succeeded for file " + destinationPath);
-                                _verifications[fileId] = Toolbox.Utils.Interfaces.VerificationStatus.Verified;
+                                _verifications[fileId] = Toolbox.Utils.Interfaces.VerificationStatus.Succeeded;
                             }
                             else
                             {
                                 _logger.ErrorFormat("Verification failed for file " + destinationPath);
-                                _verifications[fileId] = Toolbox.Utils.Interfaces.VerificationStatus.VerificationFailed;
+                                _verifications[fileId] = Toolbox.Utils.Interfaces.VerificationStatus.Failed;
                             }
                         }
                         catch (Exception ex)
                         {
                             _logger.Error(ex);
-                            _verifications[fileId] = Toolbox.Utils.Interfaces.VerificationStatus.VerificationFailed;
+                            _verifications[fileId] = Toolbox.Utils.Interfaces.VerificationStatus.Failed;
                         }
                         finally
                         {
                             // The file is deleted only when the final status is
                             // VerificationFailed. Both a checksum mismatch and an exception lead
                             // here.
-                            if (_verifications[fileId] == Toolbox.Utils.Interfaces.VerificationStatus.VerificationFailed)
+                            if (_verifications[fileId] == Toolbox.Utils.Interfaces.VerificationStatus.Failed)
                             {
                                 _logger.ErrorFormat("Verification of file {0} failed. Attempting to delete it.", destinationPath);
                                 _TryDeleteFile(destinationPath);

@@ -6,11 +6,9 @@ namespace ralvaTra.Signum.Server.Recorder
   using System.ServiceModel;
 
   using ralvaTra.Branding;
-  using ralvaTra.Branding.Keys;
   using ralvaTra.Patient.Data;
   using ralvaTra.Patient.Extensions;
   using ralvaTra.Signum.Data;
-  using ralvaTra.Signum.Data.SignumCachedCommands;
 
   /// <summary>
   /// Recorder variant that opens or creates the exam file for an online upload and reports what the
@@ -99,7 +97,7 @@ namespace ralvaTra.Signum.Server.Recorder
             {
               // Refresh rather than reopen, so the existing exam object keeps its state while
               // picking up file changes.
-              _Exam.Refresh();
+              _Exam.Refresh(RefreshTypes.All);
             }
             // If no corruption event registered yet
             if (_openDataCorruptionEvent == null && _Exam.IsRecording)

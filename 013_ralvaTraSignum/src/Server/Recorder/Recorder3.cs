@@ -14,7 +14,7 @@ namespace ralvaTra.Signum.Server.Recorder
 		/// <summary>
 		/// Segments are not added here; pending change times are dropped so they do not build up.
 		/// </summary>
-		protected override void _AddSegmentIfNecessary(Packets.StoragePacket packet)
+		protected override void _AddSegmentIfNecessary(ralvaTra.Signum.Data.Packets.StoragePacket packet)
 		{
 			_pendingSegmentChangeTimes.Clear();
 		}

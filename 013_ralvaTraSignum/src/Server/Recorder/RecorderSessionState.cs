@@ -1,9 +1,5 @@
 using ralvaTra.Patient.Data;
 using ralvaTra.Signum.Data;
-using ralvaTra.Signum.FileFormats;
-using ralvaTra.Signum.FileFormats.EDF;
-using ralvaTra.Signum.FileFormats.EDF.Data;
-using ralvaTra.Signum.FileFormats.EDF.Data.Headers;
 using log4net;
 using System;
 using System.Collections.Generic;
@@ -54,7 +50,7 @@ namespace ralvaTra.Signum.Server.Recorder
                 // reported as a lost connection rather than reused.
                 if (sessionState.HasBeenCleanedUp)
                 {
-                    _sessionStates.Remove(accessCode);
+                    _sessionStates.TryRemove(accessCode, out _);
                     throw new ReaderConnectionLostException();
                 }
                 else if (!sessionState.IsConnected)
@@ -65,7 +61,7 @@ namespace ralvaTra.Signum.Server.Recorder
             else
             {
                 sessionState = new RecorderSessionState(accessCode, patientServiceInfoProvider);
-                _sessionStates.Add(accessCode, sessionState);
+                _sessionStates.TryAdd(accessCode, sessionState);
             }
 
             sessionState.IsConnected = true;

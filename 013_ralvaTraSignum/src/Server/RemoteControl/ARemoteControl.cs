@@ -2,13 +2,11 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using ralvaTra.Patient.Data;
-using ralvaTra.Patient.Data.Patients;
 using ralvaTra.Patient.Extensions;
 using ralvaTra.Signum.Data;
-using ralvaTra.Signum.Data.Montages;
+using static ralvaTra.Signum.Data.Montages;
 using ralvaTra.Signum.Data.Packets;
 using log4net;
-using Toolbox.VideoServiceLogics;
 
 namespace ralvaTra.Signum.Server.RemoteControl
 {

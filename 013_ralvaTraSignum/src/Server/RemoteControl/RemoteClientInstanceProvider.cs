@@ -16,7 +16,7 @@ namespace ralvaTra.Signum.Server.RemoteControl
         private LogicsProvider _provider;
         private log4net.ILog _slogger = log4net.LogManager.GetLogger("RemoteClientInstanceProvider");
         public RemoteClientInstanceProvider(LogicsProvider provider)
-            : base()
+            : base(provider)
         {
             _slogger.Debug("Constructor");
             _provider = provider;
@@ -25,7 +25,7 @@ namespace ralvaTra.Signum.Server.RemoteControl
         /// <summary>
         /// Returns the instance of logics given associated accesscode
         /// </summary>
-        protected override RemoteControllerLogics _GetLogics(Guid accessCode, bool releasing)
+        protected override RemoteControllerLogics _GetLogics(Guid accessCode)
         {
             _slogger.Debug("_GetLogics, accesscode:" + accessCode);
             // The releasing argument is ignored; the provider is always asked with true, so

@@ -19,6 +19,8 @@ using ralvaTra.Patient.Extensions;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.Server.Data;
 using System.Net.Security;
+using DatabaseSettings = ralvaTra.Signum.Server.Data.DatabaseSettings;
+using ConnectionStringHelper = ralvaTra.Patient.Server.Data.ConnectionStringHelper;
 
 namespace ralvaTra.Signum.Reader.Server.Logics
 {

@@ -36,6 +36,43 @@ namespace ralvaTra.Signum.Amplifier
         {
         }
 
+        /// <summary>
+        /// Keeps the config cache, perspective selector and recorder proxy (any may be null), creates the input,
+        /// label, sampling-rate and vital-signs collections, and hooks the handlers that Dispose unhooks.
+        /// </summary>
+        protected AmplifierSetupViewModel(ConfigCacheProxy configCache, PerspectiveSelector perspectiveSelector, RecorderProxy proxy)
+        {
+            _configCacheProxy = configCache;
+            PerspectiveSelector = perspectiveSelector;
+            _recorderProxy = proxy;
+
+            FENVEZAInputs = new ObservableCollection<SetupFENVEZAChannelViewModel>();
+            PolyInputs = new ObservableCollection<SetupPolyChannelViewModel>();
+            PolyAcDcInputs = new ObservableCollection<SetupPolyAcDcChannelViewModel>();
+            AuxInputs = new ObservableCollection<SetupChannelViewModel>();
+            XpodInputs = new ObservableCollection<SetupChannelViewModel>();
+            FENVEZAInputs.CollectionChanged += _InputsCollectionChanged;
+            PolyInputs.CollectionChanged += _InputsCollectionChanged;
+            PolyAcDcInputs.CollectionChanged += _InputsCollectionChanged;
+            AuxInputs.CollectionChanged += _InputsCollectionChanged;
+            XpodInputs.CollectionChanged += _InputsCollectionChanged;
+
+            FENVEZALabels = new ObservableCollection<string>();
+            OtherLabels = new ObservableCollection<string>();
+            SamplingRates = new ObservableCollection<SamplingRateViewModel>();
+            SamplingRatesForInputs = new ObservableCollection<SamplingRateViewModel>();
+            VitalSignsDevicesViewModels = new ObservableCollection<VitalSignsDeviceViewModel>();
+            VitalSignsDevicesViewSource = new CollectionViewSource { Source = VitalSignsDevicesViewModels };
+
+            if (_recorderProxy != null)
+            {
+                _recorderProxy.PropertyChanged += _OnRecorderProxyPropertyChanged;
+                _recorderProxy.VS_AmpSetupGUIchangedEvent += _VS_AmpSetupGUIchangedEvent;
+            }
+            if (_configCacheProxy != null)
+                _configCacheProxy.ConfigCacheStatusChanged += _ConfigCacheStatusChanged;
+        }
+
         public abstract AmplifierConnection[] SearchForAmplifier(AmplifierConnectionType type);
 
         ObservableCollection<SetupFENVEZAChannelViewModel> _fenvezaInputs;

@@ -1,5 +1,4 @@
 using ralvaTra.Patient.Data;
-using ralvaTra.Signum.ViewModels.Tools;
 using System;
 
 namespace ralvaTra.Signum.Amplifiers

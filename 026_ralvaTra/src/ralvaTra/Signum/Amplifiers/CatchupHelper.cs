@@ -2,6 +2,7 @@ using log4net;
 using SelraLor.Packets;
 using ralvaTra.Signum.Data;
 using System.Collections.Generic;
+using AmplifierSetup = ralvaTra.Signum.Data.AmplifierSetup;
 
 namespace ralvaTra.Signum.Amplifiers
 {

@@ -13,8 +13,11 @@ using Toolbox.Utils;
 using SelraLor;
 using SelraLor.Packets;
 using System.IO;
+using DataType = SelraLor.Packets.DataType;
+using AmplifierStatus = ralvaTra.Signum.Data.AmplifierStatus;
 
 namespace ralvaTra.Signum.Amplifiers {
+    using Data = SelraLor.Packets.Data;
     internal class CatchupStratusInterfaceAmplifier : StratusInterfaceAmplifier {
         public CatchupStratusInterfaceAmplifier() : base() {
             _ampBehaviour = StratusAmpBehaviour.StopAll_SendEndOfRecording;
@@ -334,7 +337,7 @@ namespace ralvaTra.Signum.Amplifiers {
             DataSegmentInfo segInfo;
             long lastSampleCounterInSegInfo;
             while (true) {
-                resp = _SendPacket(_stratusConnection, req, 1000);
+                resp = _SendPacket<DataSegmentRequest>(_stratusConnection, req, 1000);
 
                 // A null response (timeout) is retried 5 times, 1.5 s apart, before giving up.
                 if(resp == null && retries< 5 ) {
@@ -499,7 +502,7 @@ namespace ralvaTra.Signum.Amplifiers {
         private bool _RequestAndReceiveMissingChunk(IStratusConnection catchupConnection, DataRequest chunk) {
             _logger.Debug("_RequestAndReceiveMissingChunk - " + CatchupHelper.MakeDataRequestLogString(chunk, ""));
 
-            StratusPacket response = _SendPacket(catchupConnection, chunk, 1000);
+            StratusPacket response = _SendPacket<DataRequest>(catchupConnection, chunk, 1000);
             if (!_IsAck(response)) {
                 _logger.Error("Did not receive ACK for the data request of segment: start_sample = " +
                               chunk.intervals[0].start_sample + ", sample_count = " + chunk.intervals[0].sample_count);
@@ -537,9 +540,9 @@ namespace ralvaTra.Signum.Amplifiers {
         }
 
         private bool FlushCatchup(IStratusConnection catchupConnection, CRC32 crc32, ref uint samplesRceived) {
-            StratusPacket[] packets = catchupConnection.Flush();
+            var packets = catchupConnection.Flush();
             foreach (StratusPacket packet in packets) {
-                if ((PacketType)packet.GetPacketType() == PacketType.DATA) {
+                if (packet.GetPacketType() == PacketType.DATA) {
                     var payload = (Data)packet.GetPayload();
                     // Samples are counted before processing, so a rejected packet still counts
                     // toward the chunk total.
@@ -548,7 +551,7 @@ namespace ralvaTra.Signum.Amplifiers {
                     if (!_ProcessSingleCatchupDataPacket(packet, crc32)) {
                         return false;
                     }
-                } else if ((PacketType)packet.GetPacketType() == PacketType.EVENT) {
+                } else if (packet.GetPacketType() == PacketType.EVENT) {
                     _ProcessSingleCatchupEventPacket(packet);
                 }
             }
@@ -726,7 +729,7 @@ namespace ralvaTra.Signum.Amplifiers {
                 timeAndDuration = new TimeAndDuration()
                 {
                     TimeStamp = _latestSegmInfo.TimeStampOfSample(curFirstSampleCounter),
-                    Duration = Tools.FromSeconds(numberOfSamples / (double)_amplifierSetup.CommonSamplingRate)
+                    Duration = Toolbox.Utils.Tools.FromSeconds(numberOfSamples / (double)_amplifierSetup.CommonSamplingRate)
                 };
             } else
             {

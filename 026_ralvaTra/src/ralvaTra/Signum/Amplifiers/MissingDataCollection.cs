@@ -26,7 +26,7 @@ namespace ralvaTra.Signum.Amplifiers
                     {
                         MissingDataItem md = new MissingDataItem
                         {
-                            number_of_samples = md_packet.number_of_samples,
+                            number_of_samples = (UInt16)md_packet.number_of_samples,
                             sample_counter = md_packet.sample_counter
                         };
 

@@ -21,6 +21,8 @@ using AmplifierStatus = ralvaTra.Signum.Data.AmplifierStatus;
 using AmplifierSetup = ralvaTra.Signum.Data.AmplifierSetup;
 using AmplifierConnectionType = ralvaTra.Signum.Data.AmplifierConnectionType;
 using RecordingCommand = ralvaTra.Signum.Data.Packets.RecordingCommand;
+using DataType = SelraLor.Packets.DataType;
+using StatusError = SelraLor.Packets.StatusError;
 
 namespace ralvaTra.Signum.Amplifiers
 {
@@ -848,7 +850,7 @@ namespace ralvaTra.Signum.Amplifiers
             ampStatus.IsDCadapterConnected = _IsDCadapterConnected(status2);
             ampStatus.IsCoolingFanOn = _IsCoolingFanOn(status2);
             ampStatus.IsSTANDBYmode = _IsSTANDBYmode(status2);
-            ampStatus.AmplifierConnectionType = ampStatusFromAmp.GetConnectionType();
+            ampStatus.AmplifierConnectionType = _DataConnectionTypeToSelraLor(ampStatusFromAmp.GetConnectionType());
             ampStatus.WiFi_signal_dbm = ampStatusFromAmp.wifi_signal_strength;
 
             return ampStatus;
@@ -960,7 +962,7 @@ namespace ralvaTra.Signum.Amplifiers
             if (this._recordingCommand.RecordToAmplifier && this._stratusDataHelper.ExpectedBytesPerSample != 0)
             {
                 statusToReturn.EstimatedStorageTimeLeft =
-                    Tools.FromSeconds(statusToReturn.InternalStorageRemaining /
+                    Toolbox.Utils.Tools.FromSeconds(statusToReturn.InternalStorageRemaining /
                                       (ulong)(this._stratusDataHelper.ExpectedBytesPerSample *
                                               this._amplifierSetup.CommonSamplingRate));
             }
@@ -1317,10 +1319,10 @@ namespace ralvaTra.Signum.Amplifiers
 
             // The time and duration come from the PC arrival time of the earliest block and the
             // total sample count after any gap fill.
-            var timeAndDuration = _CheckTime(earliestPCtime, nSamplesTotal, skipOffsetCorrection:false);
+            var timeAndDuration = _CheckTime(earliestPCtime, nSamplesTotal);
                        
             var storagePacket = new StoragePacket();
-            if (_stratusDataHelper.AddStorageSerieInt(sensorDataList, timeAndDuration, storagePacket, skipAdjustForNegativeVolts:false))
+            if (_stratusDataHelper.AddStorageSerieInt(sensorDataList, timeAndDuration, storagePacket))
             {
                 return storagePacket;
             }
@@ -1598,7 +1600,7 @@ namespace ralvaTra.Signum.Amplifiers
         #endregion 'Stratus Helper Methods'
 
         /// <summary>Calling StratusConnection.SendPacket(...)</summary>
-        protected StratusPacket _SendPacket<T>(SelraLor.IStratusConnection connection, IPayload key, int timeout = 1000)
+        protected StratusPacket _SendPacket<T>(SelraLor.IStratusConnection connection, IPayload key, int timeOut_mS = 1000)
         {
             try
             {
@@ -1617,13 +1619,13 @@ namespace ralvaTra.Signum.Amplifiers
                 Stopwatch sw = new Stopwatch();
                 sw.Start();
 
-                var ret = connection?.SendPacket(packet, timeout) as StratusPacket;
+                var ret = connection?.SendPacket(packet, timeOut_mS) as StratusPacket;
 
                 StratusPacketTypes packetType = (StratusPacketTypes)packet.GetPacketType();
 
                 if (packetType != StratusPacketTypes.Data) // common command, don't write to log
                 {
-                    string str = "_SendPacket - Packet type: " + packetType + ", timeout: " + timeout + " ms, response time: " + sw.ElapsedMilliseconds + " ms";
+                    string str = "_SendPacket - Packet type: " + packetType + ", timeout: " + timeOut_mS + " ms, response time: " + sw.ElapsedMilliseconds + " ms";
                     _logger.Debug(str);
                 }
 
@@ -1895,6 +1897,11 @@ namespace ralvaTra.Signum.Amplifiers
             {
                 _logger.Debug("Response to EndOfRecording command is Ack");
             }
+        }
+
+        public void Deblock()
+        {
+            _SendDeblock();
         }
 
         private void _SendDeblock()

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 
-namespace ralvaTra.Signum.Amplifiers
+namespace ralvaTra.Signum.Amplifier.Trackit.Controls
 {
 	public partial class T4AmplifierSetupView
 	{

@@ -2,11 +2,10 @@ using System.Windows;
 using System.Windows.Controls;
 using Signum.VitalSigns.CMS;
 using ralvaTra.Signum.Amplifier.Trackit.ViewModels;
-using Signum.View;
 using Toolbox.Utils;
 using ralvaTra.Signum.Data;
 
-namespace ralvaTra.Signum.Amplifiers
+namespace ralvaTra.Signum.Amplifier.Trackit.Controls
 {
 	public partial class T4_68AmplifierSetupView 
 	{

@@ -1,8 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
-using Signum.View;
 
-namespace ralvaTra.Signum.Amplifiers
+namespace ralvaTra.Signum.Amplifier.Trackit.Controls
 {
 	public partial class TrackitAmplifierSetupView
 	{

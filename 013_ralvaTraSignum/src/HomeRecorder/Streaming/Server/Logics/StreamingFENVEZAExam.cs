@@ -84,7 +84,7 @@ namespace ralvaTra.Signum.HomeRecorder.Streaming.Server.Logics
 				{
 					// An event also matches if its LastUpdated instant falls in the range, so
 					// recently edited old events are included.
-					return e.Overlap(range) || new Range<DateTime>(e.LastUpdated, e.LastUpdated).Overlap(range);
+					return Range.Overlap(e, range) || Range.Overlap(new Range<DateTime>(e.LastUpdated, e.LastUpdated), range);
 				});
 			}
 		}

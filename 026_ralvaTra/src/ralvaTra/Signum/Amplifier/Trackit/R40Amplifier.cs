@@ -9,6 +9,7 @@ using log4net;
 using System.Diagnostics;
 using System.Configuration;
 using System.Globalization;
+using ralvaTra.Signum.FileFormats.EDF;
 using ralvaTra.Signum.FileFormats.EDF.Trackit;
 
 namespace ralvaTra.Signum.Amplifier.Trackit

@@ -194,6 +194,14 @@ namespace ralvaTra.Signum.Amplifier.Trackit
         /// By default the recording on the device card continues. Only an explicit false sends a
         /// record stop.
         /// </summary>
+        /// <summary>
+        /// Deblocking goes through SetInfo as a DeblockCommand (the R40 clears its highpass filters).
+        /// </summary>
+        public void Deblock()
+        {
+            SetInfo(new DeblockCommand());
+        }
+
         public void StopAll(bool continueAmbulatoryRecording = true )
         {
             try
@@ -1222,7 +1230,7 @@ namespace ralvaTra.Signum.Amplifier.Trackit
                 _ClearHeadBoxQueue();
                 _impedance?.Configure(info.ChannelCount, info.MaxSamplingRate);
                 _refImpedance?.Configure(info.ChannelCount, info.MaxSamplingRate);
-                uint fastres = info.GetResolution(0);
+                uint fastres = (uint)info.GetResolution(0);
                 _logger.Debug("Writing EDF info");
                 if (!_trackit.WriteEDFInfo(info))
                 {

@@ -239,6 +239,13 @@ namespace ralvaTra.Signum.Amplifier.Trackit
             }
         }
 
+        /// <summary>
+        /// The WiFENVEZA transmitter has no filter to deblock.
+        /// </summary>
+        public void Deblock()
+        {
+        }
+
         public void StopAll(bool continueAmbulatoryRecording = false)
         {
             if (continueAmbulatoryRecording)

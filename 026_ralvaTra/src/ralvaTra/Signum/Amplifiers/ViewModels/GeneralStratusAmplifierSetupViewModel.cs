@@ -127,6 +127,19 @@ namespace ralvaTra.Signum.Amplifiers.ViewModels
             get { return false; }
         }
 
+        public override AmplifierConnectionType SupportedConnectionTypes
+        {
+            get { return AmplifierConnectionType.Net; }
+        }
+
+        /// <summary>
+        /// Searching is not supported, so nothing is found.
+        /// </summary>
+        public override AmplifierConnection[] SearchForAmplifier(AmplifierConnectionType type)
+        {
+            return new AmplifierConnection[0];
+        }
+
         protected override ObservableCollection<int> _GetGainValues()
         {
             // Gain choices are listed from highest to lowest.

@@ -15,7 +15,6 @@ namespace ralvaTra.Signum.Amplifiers.ViewModels
 	using System.Windows;
 	using System.Windows.Data;
 	
-	using Strings = ralvaTra.Signum.Amplifiers.Properties.Resources;
 
 	/// <summary>
 	/// Base view model for Stratus amplifiers

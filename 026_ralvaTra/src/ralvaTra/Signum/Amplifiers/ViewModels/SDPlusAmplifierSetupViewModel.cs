@@ -4,10 +4,10 @@ namespace ralvaTra.Signum.Amplifiers.ViewModels
 	using ralvaTra.Signum.Amplifier;
 	using ralvaTra.Signum.Amplifier.Trackit.ViewModels;
 	using ralvaTra.Signum.Data;
+	using ralvaTra.Signum.ViewModels.Logics;
 	using System.Collections.Generic;
 	using System.Linq;
 	using System.Windows.Controls;
-	using AmplifierStratusStrings = ralvaTra.Signum.Amplifiers.Properties.Resources;
 
 	/// <summary>
 	/// Base view model for SDPlus amplifier

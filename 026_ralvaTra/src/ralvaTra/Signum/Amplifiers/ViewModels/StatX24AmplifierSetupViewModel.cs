@@ -5,11 +5,11 @@ namespace ralvaTra.Signum.Amplifiers.ViewModels
 	using ralvaTra.Signum.Amplifier;
 	using ralvaTra.Signum.Amplifier.Trackit.ViewModels;
 	using ralvaTra.Signum.Data;
+	using ralvaTra.Signum.ViewModels.Logics;
 	using System.Collections.Generic;
 	using System.Collections.ObjectModel;
 	using System.ComponentModel;
 	using System.Windows.Controls;
-	using ralvaTra.Signum.Amplifiers.Properties;
 
 	/// <summary>
 	/// View model for StatX24 amplifiers

@@ -88,11 +88,16 @@ namespace Signum.HomeRecorder.Streaming.Server.Logics
             _host = new ServiceHost(typeof(Streamer));
             _host.Description.Behaviors.Add(new CustomErrorHandlerBase());
 
-            var bindingsFactory = new BindingsFactory(BindingsFactory.Schemes.HttpWithGZip, true, false);
-            _host.AddServiceEndpoint(
-                                typeof(ralvaTra.Patient.Data.IExamDataStreamer),
-                                bindingsFactory.CreateStreamerBinding(false),
-                                bindingsFactory.CreateStreamerEndpointUri());
+            // Streamer endpoints given in app.config (net.tcp where named pipes don't listen)
+            // take the place of the built-in one.
+            if (_host.Description.Endpoints.Count == 0)
+            {
+                var bindingsFactory = new BindingsFactory(BindingsFactory.Schemes.HttpWithGZip, true, false);
+                _host.AddServiceEndpoint(
+                                    typeof(ralvaTra.Patient.Data.IExamDataStreamer),
+                                    bindingsFactory.CreateStreamerBinding(false),
+                                    bindingsFactory.CreateStreamerEndpointUri());
+            }
 
             // Start the service
             _logger.Info("Opening endpoints...");

@@ -49,6 +49,19 @@ namespace ralvaTra.Signum.Amplifier.Trackit.ViewModels
             }
         }
 
+        public override AmplifierConnectionType SupportedConnectionTypes
+        {
+            get { return AmplifierConnectionType.Usb; }
+        }
+
+        /// <summary>
+        /// Searching is not supported, so nothing is found.
+        /// </summary>
+        public override AmplifierConnection[] SearchForAmplifier(AmplifierConnectionType type)
+        {
+            return new AmplifierConnection[0];
+        }
+
         /// <summary>
         /// Erzeugt das UserControl fuer die Darstellung des Setup-Views.
         /// </summary>

@@ -1,4 +1,3 @@
-using EBNeuro.Hardware.TrackIt;
 using ralvaTra.Acquire.ViewModels.Logics;
 using ralvaTra.Localization;
 using ralvaTra.Signum.Amplifier.Trackit.Controls;
@@ -14,7 +13,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Threading;
-using TrackIt = EBNeuro.Hardware.TrackIt;
 
 
 namespace ralvaTra.Signum.Amplifier.Trackit.ViewModels

@@ -7,7 +7,7 @@ using ralvaTra.Signum.Data.CommonTypes;
 using ralvaTra.Patient.Data;
 using Toolbox.Utils;
 using Toolbox.Utils.Interfaces;
-using ralvaTra.Signum.Data.LabelType;
+using static ralvaTra.Signum.Data.LabelType;
 using ralvaTra.Localization;
 using VitalSignsCommon;
 
@@ -447,7 +447,7 @@ namespace ralvaTra.Signum.Amplifier.Trackit.ViewModels
             _dcHWChannel = dcHWChannel;
 
             //Default:
-            _acdc_type = ACDCType.Fenveza;
+            _acdc_type = ACDCType.FENVEZA;
         }
 
         /// <summary>
@@ -457,7 +457,7 @@ namespace ralvaTra.Signum.Amplifier.Trackit.ViewModels
         {
             get
             {
-                if (_acdc_type == ACDCType.Fenveza)
+                if (_acdc_type == ACDCType.FENVEZA)
                 {
                     return _fenvezaInputId;
                 }
@@ -485,7 +485,7 @@ namespace ralvaTra.Signum.Amplifier.Trackit.ViewModels
         {
             get
             {
-                if (_acdc_type == ACDCType.Fenveza)
+                if (_acdc_type == ACDCType.FENVEZA)
                 {
                     return _fenvezaHWChannel;
                 }
@@ -538,7 +538,7 @@ namespace ralvaTra.Signum.Amplifier.Trackit.ViewModels
             // throws.
             if (this.FENVEZALabels.FirstOrDefault(l => l == labelName) != null)
             {
-                return ACDCType.Fenveza;
+                return ACDCType.FENVEZA;
             }
 
             if (this.DCLabels.FirstOrDefault(l => l == labelName) != null)
@@ -571,7 +571,7 @@ namespace ralvaTra.Signum.Amplifier.Trackit.ViewModels
                     return string.Empty;
                 }
 
-                if (_acdc_type == ACDCType.Fenveza)
+                if (_acdc_type == ACDCType.FENVEZA)
                 {
                     if ((this.SamplingRate == null) || this.SamplingRate.Name.Equals("common", StringComparison.OrdinalIgnoreCase))
                     {
@@ -602,7 +602,7 @@ namespace ralvaTra.Signum.Amplifier.Trackit.ViewModels
         {
             get
             {
-                if (_acdc_type == ACDCType.Fenveza)
+                if (_acdc_type == ACDCType.FENVEZA)
                 {
                     return "FENVEZA";
                 }
@@ -628,7 +628,7 @@ namespace ralvaTra.Signum.Amplifier.Trackit.ViewModels
                     return new object[] { };
                 }
 
-                if (_acdc_type == ACDCType.Fenveza)
+                if (_acdc_type == ACDCType.FENVEZA)
                 {
                     if ((this.SamplingRate == null) || this.SamplingRate.Name.Equals("common", StringComparison.OrdinalIgnoreCase))
                     {

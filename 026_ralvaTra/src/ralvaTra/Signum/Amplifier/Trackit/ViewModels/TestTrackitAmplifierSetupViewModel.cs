@@ -1,6 +1,6 @@
 using System.Windows;
 using ralvaTra.Signum.Data;
-using ralvaTra.Signum.Data.LabelType;
+using static ralvaTra.Signum.Data.LabelType;
 
 namespace ralvaTra.Signum.Amplifier.Trackit.ViewModels
 {

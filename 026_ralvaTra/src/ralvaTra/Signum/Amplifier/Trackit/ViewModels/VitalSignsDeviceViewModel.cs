@@ -10,6 +10,7 @@ using log4net;
 
 using Toolbox.Utils;
 using Toolbox.Utils.Interfaces;
+using Toolbox.Utils.UITools;
 
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.VitalSignsHelpers;
@@ -111,9 +112,25 @@ namespace ralvaTra.Signum.Amplifier.Trackit.ViewModels
             }
         }
 
+        /// <summary>
+        /// Setting a setup moves the RecordingMode handler to it and fills the inputs from it; null clears nothing.
+        /// </summary>
         public AmplifierSetup SelectedSetup
         {
             get { return _selectedSetup; }
+            set
+            {
+                if (_selectedSetup == value)
+                    return;
+                if (_selectedSetup != null)
+                    _selectedSetup.PropertyChanged -= _SelectedSetupPropertyChanged;
+                _selectedSetup = value;
+                if (_selectedSetup != null)
+                {
+                    _selectedSetup.PropertyChanged += _SelectedSetupPropertyChanged;
+                    _SetPossibleInputs();
+                }
+            }
         }
         #region INPUTS
 

@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Toolbox.Utils;
 using Toolbox.Utils.Interfaces;
+using MessageBoxResult = System.Windows.MessageBoxResult;
 
 using ralvaTra.Acquire.ViewModels.Logics;
 using ralvaTra.Signum.Data;
