@@ -1,6 +1,5 @@
 #region Using Directives
 
-using ralvaTra.Patient.Data.Internal;
 using ralvaTra.Patient.Extensions;
 using log4net;
 using Toolbox.Utils;
@@ -15,6 +14,7 @@ using System.Threading;
 using System.Text.RegularExpressions;
 using System.Security.Principal;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 
 #endregion
 

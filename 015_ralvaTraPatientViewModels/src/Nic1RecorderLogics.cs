@@ -12,11 +12,14 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using System.Windows;
 using ralvaTra.Patient.Client.Logics;
 
 namespace ralvaTra.Patient.ViewModels
 {
+    using Patient = ralvaTra.Patient.Data.Patient;
+
     /// <summary>
     /// Record on Nicolet One recorder for a specified Exam
     /// </summary>

@@ -4,6 +4,7 @@ using System.Net;
 
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.Data.HL7;
+using ConnectionStatus = ralvaTra.Patient.Data.HL7.ConnectionStatus;
 
 using Toolbox.Utils;
 using Toolbox.Utils.Interfaces;

@@ -1,5 +1,6 @@
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.Data.HL7;
+using ConnectionStatus = ralvaTra.Patient.Data.HL7.ConnectionStatus;
 using ralvaTra.Patient.ViewModels;
 using System;
 using System.Collections.Generic;

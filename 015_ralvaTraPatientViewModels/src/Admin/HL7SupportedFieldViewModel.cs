@@ -6,7 +6,7 @@ using System.Windows.Documents;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.Data.HL7;
 using ralvaTra.Patient.HISBase;
-using ralvaTra.Patient.ViewModels.HL7State;
+using static ralvaTra.Patient.ViewModels.HL7State;
 using Toolbox.Utils;
 using Toolbox.Utils.UITools;
 

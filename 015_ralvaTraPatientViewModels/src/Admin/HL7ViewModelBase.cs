@@ -1,7 +1,7 @@
 using System.Linq;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.Data.HL7;
-using ralvaTra.Patient.ViewModels.HL7State;
+using static ralvaTra.Patient.ViewModels.HL7State;
 
 namespace ralvaTra.Patient.ViewModels.Admin {
   /// <summary>

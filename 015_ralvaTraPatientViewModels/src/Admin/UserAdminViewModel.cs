@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Linq;
 using Toolbox.Utils;
 using Toolbox.Utils.Interfaces;
+using Toolbox.Utils.UITools;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.ViewModels;
 

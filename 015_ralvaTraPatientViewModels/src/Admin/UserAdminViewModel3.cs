@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Data;
 using ralvaTra.Patient.Data;
-using ralvaTra.Patient.ViewModels.Desktop;
 
 namespace ralvaTra.Patient.ViewModels.Admin
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using System.Windows.Data;
 using ralvaTra.Patient.Data;
-using ralvaTra.Patient.ViewModels.Desktop;
 
 namespace ralvaTra.Patient.ViewModels.Admin
 {

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using ralvaTra.Localization;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.Extensions;

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
-using ralvaTra.Patient.ClientBase.UI;
 using ralvaTra.Patient.Data;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.Packets;

@@ -1,6 +1,5 @@
 using ralvaTra.Patient.Data;
-using ralvaTra.Patient.UI.AddPatient;
-using Microsoft.Practices.Unity;
+using Unity;
 using Toolbox.Utils;
 
 namespace ralvaTra.Patient.ViewModels

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Threading;
-using ralvaTra.Patient.CommonUI;
 using ralvaTra.Patient.Extensions;
 using Toolbox.Utils;
 using System.Threading.Tasks;

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using ralvaTra.Localization;
-using ralvaTra.Patient.CommonUI;
 using ralvaTra.Patient.Extensions;
 using log4net;
 using System.IO;

@@ -1,4 +1,3 @@
-using ralvaTra.Patient.CommonUI.UITools;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.ViewModels.Logics;
 using ralvaTra.Signum.Data.Packets;

@@ -133,7 +133,7 @@ namespace ralvaTra.Patient.ViewModels {
             }
         }
 
-        protected override void _StaticDataRefreshed(StaticData.RefreshHint hint) {
+        protected override void _StaticDataRefreshed(RefreshHint hint) {
         }
     }
 }

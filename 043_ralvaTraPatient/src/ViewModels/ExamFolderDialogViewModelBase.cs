@@ -9,6 +9,7 @@ using System.Windows;
 using Toolbox.Utils;
 using Toolbox.Utils.Interfaces;
 using TaskStatus = Toolbox.Utils.Interfaces.TaskStatus;
+using TaskType = Toolbox.Utils.Interfaces.TaskType;
 
 namespace ralvaTra.Patient.ViewModels
 {

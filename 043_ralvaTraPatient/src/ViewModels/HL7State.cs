@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using Toolbox.Utils;
+using Toolbox.Utils.UITools;
 
 namespace ralvaTra.Patient.ViewModels
 {
@@ -329,7 +330,8 @@ namespace ralvaTra.Patient.ViewModels
         /// </summary>
         public enum HL7RefreshHint : int
         {
-            ActiveComponent = 1
+            ActiveComponent = 1,
+            AllHl7 = 2
         }
 
         public class HL7StateManagerRefreshEventArgs : EventArgs

@@ -12,7 +12,6 @@ using ralvaTra.Patient.ViewModels.Reports;
 using Toolbox.Utils;
 using Toolbox.Utils.UITools;
 using Toolbox.Utils.Interfaces;
-using Localization;
 using ralvaTra.Patient.Extensions;
 
 namespace ralvaTra.Patient.ViewModels

@@ -1,12 +1,11 @@
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.ViewModels.Properties;
-using ralvaTra.Signum.Data.LocalConfiguration;
+using ralvaTra.Signum.Data;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Toolbox.Utils;
-using Toolbox.Utils.Extensions;
 using Toolbox.Utils.Interfaces; 
 
 namespace ralvaTra.Patient.ViewModels

@@ -2,13 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using Toolbox.Utils;
 using System.Windows;
-using ralvaTra.Patient.CommonUI;
 using ralvaTra.Patient.Data;
 using log4net;
 using Toolbox.Utils.Interfaces;
 using TaskStatus = Toolbox.Utils.Interfaces.TaskStatus;
+using TaskType = Toolbox.Utils.Interfaces.TaskType;
+using MessageBoxResult = System.Windows.MessageBoxResult;
 
 namespace ralvaTra.Patient.ViewModels
 {

@@ -115,7 +115,7 @@ namespace ralvaTra.Patient.ViewModels
             this.ExecuteRefresh();
         }
 
-        protected void _OnRefresh()
+        protected virtual void _OnRefresh()
         {
             if (Filter.SupressSearch)
             {

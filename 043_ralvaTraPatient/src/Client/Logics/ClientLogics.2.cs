@@ -12,6 +12,7 @@ using System.IO;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using System.Timers;
 using Toolbox.Utils;
 using Toolbox.Utils.Compression;

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using ralvaTra.Patient.Reports.Base;
 using ralvaTra.Patient.ViewModels;
 using log4net;
 

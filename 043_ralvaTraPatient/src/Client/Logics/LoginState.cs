@@ -15,6 +15,7 @@ using System.ServiceModel.Description;
 using System.ServiceModel.Security;
 using System.Threading;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using System.Timers;
 
 using Toolbox.Utils.Interfaces;

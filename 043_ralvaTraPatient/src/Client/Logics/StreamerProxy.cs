@@ -47,7 +47,7 @@ namespace ralvaTra.Patient.Client.Logics
 
             var channelFactory = ChannelFactory<IExamDataStreamer>.CreateChannel(
                 binding: bindingsFactory.CreateStreamerBinding(),
-                remoteAddress: new EndpointAddress(bindingsFactory.CreateStreamerEndpointUri())
+                endpointAddress: new EndpointAddress(bindingsFactory.CreateStreamerEndpointUri())
             );
 
             return channelFactory;

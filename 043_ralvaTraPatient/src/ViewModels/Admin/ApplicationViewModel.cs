@@ -3,8 +3,6 @@ using Toolbox.Utils;
 using Toolbox.Utils.UITools;
 using ralvaTra.Patient.Data;
 using System.Linq;
-using Toolbox.Utils.PropertyChanges;
-using Toolbox.Utils.Communication;
 using Toolbox.Utils.Compression;
 using Toolbox.Utils.Interfaces;
 

@@ -5,7 +5,6 @@ using Toolbox.Utils;
 using ralvaTra.Patient.Data;
 using System.Windows;
 using System.Windows.Threading;
-using Toolbox.Utils.Dispatching;
 using Toolbox.Utils.Compression;
 using Toolbox.Utils.Interfaces;
 using Toolbox.Utils.UITools;

@@ -12,7 +12,6 @@ using Toolbox.Utils;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.ViewModels.Admin.FeatureViewModels;
 using ralvaTra.Patient.ViewModels.Properties;
-using Toolbox.Utils.Dispatching;
 using Toolbox.Utils.UITools;
 
 namespace ralvaTra.Patient.ViewModels.Admin

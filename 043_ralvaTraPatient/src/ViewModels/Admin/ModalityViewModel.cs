@@ -1,7 +1,6 @@
 using System;
 
 using System.Windows;
-using System.Linq.Dynamic;
 using System.Reflection;
 
 using System.IO;
@@ -10,9 +9,7 @@ using Toolbox.Utils;
 using Toolbox.Utils.Interfaces;
 
 using ralvaTra.Patient.Data;
-using ralvaTra.Patient.Ioc;
 using ralvaTra.Signum.LittleHelper;
-using ralvaTra.Signum.Data.ImagingJournal;
 
 using ralvaTra.Signum.FileFormats.Signum;
 

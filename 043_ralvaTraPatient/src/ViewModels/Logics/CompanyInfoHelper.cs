@@ -8,6 +8,7 @@ using System.Linq;
 using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using Toolbox.Utils;
 
 namespace ralvaTra.Patient.ViewModels.Logics

@@ -1,5 +1,4 @@
 using System.Windows;
-using ralvaTra.Patient.Client.UI;
 using ralvaTra.Patient.Data;
 using Toolbox.Utils;
 using Toolbox.Utils.Interfaces;

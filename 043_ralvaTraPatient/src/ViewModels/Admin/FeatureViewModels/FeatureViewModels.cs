@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using ralvaTra.Patient.LocalizationLib.Properties;
 using Toolbox.Utils;
 
 namespace ralvaTra.Patient.ViewModels.Admin.FeatureViewModels

@@ -1,9 +1,7 @@
 using System;
 using System.Windows.Documents;
 using ralvaTra.Patient.Data;
-using ralvaTra.Patient.Data.Admin.Dto;
 using ralvaTra.Patient.Extensions;
-using ralvaTra.Patient.LocalizationLib.Properties;
 using ralvaTra.Patient.ViewModels.Properties;
 using ralvaTra.Patient.ViewModels.Reports;
 using ralvaTra.Signum.LittleHelper;

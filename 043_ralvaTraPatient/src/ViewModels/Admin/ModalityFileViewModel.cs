@@ -1,0 +1,78 @@
+using System;
+using ralvaTra.Patient.Data;
+using Toolbox.Utils;
+
+namespace ralvaTra.Patient.ViewModels.Admin
+{
+    /// <summary>
+    /// Edits a modality's client settings file (.modality): the programs that record, review and
+    /// import exams of that modality.
+    /// </summary>
+    public class ModalityFileViewModel : ViewModelBase
+    {
+        private readonly ModalityXmlFileHelper _helper;
+        private string _recordApplication;
+        private string _reviewApplication;
+        private string _importApplication;
+        private bool _isImportSettingsAvailable;
+        private bool _isStandaloneAcquisition;
+
+        public ModalityFileViewModel(bool isAcquire)
+        {
+            _helper = new ModalityXmlFileHelper(isAcquire);
+        }
+
+        public string RecordApplication
+        {
+            get { return _recordApplication; }
+            set { _recordApplication = value; _SendPropertyChanged("RecordApplication"); }
+        }
+
+        public string ReviewApplication
+        {
+            get { return _reviewApplication; }
+            set { _reviewApplication = value; _SendPropertyChanged("ReviewApplication"); }
+        }
+
+        public string ImportApplication
+        {
+            get { return _importApplication; }
+            set { _importApplication = value; _SendPropertyChanged("ImportApplication"); }
+        }
+
+        public bool IsImportSettingsAvailable
+        {
+            get { return _isImportSettingsAvailable; }
+            set { _isImportSettingsAvailable = value; _SendPropertyChanged("IsImportSettingsAvailable"); }
+        }
+
+        public bool IsStandaloneAcquisition
+        {
+            get { return _isStandaloneAcquisition; }
+            set { _isStandaloneAcquisition = value; _SendPropertyChanged("IsStandaloneAcquisition"); }
+        }
+
+        /// <summary>
+        /// False when there is no such file yet.
+        /// </summary>
+        public bool LoadFile(string fileName)
+        {
+            if (!_helper.Exists(fileName))
+                return false;
+            _helper.Open(fileName);
+            RecordApplication = _helper.RecordNode.ApplicationPath;
+            ReviewApplication = _helper.ReviewNode.ApplicationPath;
+            ImportApplication = _helper.ImportNode.ApplicationPath;
+            return true;
+        }
+
+        public void Save(string fileName)
+        {
+            _helper.Open(fileName);
+            _helper.RecordNode.ApplicationPath = RecordApplication;
+            _helper.ReviewNode.ApplicationPath = ReviewApplication;
+            _helper.ImportNode.ApplicationPath = ImportApplication;
+            _helper.Save();
+        }
+    }
+}

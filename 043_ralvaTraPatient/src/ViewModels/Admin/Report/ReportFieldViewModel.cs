@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ralvaTra.Patient.Data;
+using ralvaTra.Patient.Extensions;
+using Toolbox.Utils;
+using Toolbox.Utils.Interfaces;
+
+namespace ralvaTra.Patient.ViewModels.Admin.Report
+{
+    public class ReportFieldViewModel : PatientViewModelBase
+    {
+        public ReportFieldViewModel(IPatientData source, PatientStateManager state) : base(source, state, true)
+        {
+        }
+    }
+}

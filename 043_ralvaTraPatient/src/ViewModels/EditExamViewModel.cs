@@ -1,0 +1,119 @@
+using System;
+using System.Linq;
+using System.Threading;
+using ralvaTra.Patient.Data;
+using ralvaTra.Patient.Extensions;
+using Toolbox.Utils;
+
+namespace ralvaTra.Patient.ViewModels
+{
+    /// <summary>
+    /// Edits one exam of a visit: its workflow state (ExamWorkflowStateViewModel) and the users
+    /// permitted on its visit. Save or cancel is reported through OperationCompleted.
+    /// </summary>
+    public class EditExamViewModel : ExamViewModel
+    {
+        protected User[] _permittedUsers;
+        protected User[] _modifyAccessUsers;
+        protected Guid _permittedUsersVisitId;
+        protected CancellationTokenSource _cancellation;
+        private readonly bool _allowEmpty;
+
+        public event EventHandler<OperationCompletedEventArgs> OperationCompleted;
+
+        public EditExamViewModel(IPatientData source, PatientStateManager state, bool allowEmpty = false)
+            : base(source, state)
+        {
+            _allowEmpty = allowEmpty;
+            ExamWorkflowStateViewModel = new ExamWorkflowStateViewModel(source, state);
+        }
+
+        public ExamWorkflowStateViewModel ExamWorkflowStateViewModel { get; private set; }
+
+        public bool IsPopulateMovementsEnabled { get; set; } = true;
+
+        public bool IsPopulateReportResultsEnabled { get; set; } = true;
+
+        public override Exam Exam
+        {
+            get { return _exam; }
+            set
+            {
+                bool refreshUsers = value == null || value.VisitId != _permittedUsersVisitId;
+                _exam = value;
+                if (value != null)
+                    IsReadOnly = value.ReadOnly;
+                ExamWorkflowStateViewModel.Exam = value;
+                _SendPropertyChanged("Exam");
+                _SendPropertyChanged("IsExamIdReadOnly");
+                _RefreshPermittedUsers(refreshUsers);
+            }
+        }
+
+        /// <summary>
+        /// Loads the exam's visit; without an exam (and allowEmpty not set) there is nothing to edit.
+        /// </summary>
+        public void Initialize()
+        {
+            if (Exam == null)
+            {
+                if (!_allowEmpty)
+                    throw new InvalidOperationException("No exam to edit.");
+                return;
+            }
+            if (Exam.VisitId != Guid.Empty)
+                Visit = _PatientDataSource.GetVisit(Exam.VisitId, null);
+        }
+
+        /// <summary>
+        /// Clears the cached user lists; with refreshUsers the next read reloads them for the
+        /// exam's visit.
+        /// </summary>
+        protected void _RefreshPermittedUsers(bool refreshUsers)
+        {
+            if (!refreshUsers)
+                return;
+            _permittedUsers = null;
+            _modifyAccessUsers = null;
+            _permittedUsersVisitId = Guid.Empty;
+            _SendPropertyChanged("PermittedUsers");
+            _SendPropertyChanged("ModifyAccessUsers");
+        }
+
+        public User[] PermittedUsers
+        {
+            get { return _permittedUsers ?? (_permittedUsers = _LoadUsers(AccessLevel.Read)); }
+        }
+
+        public User[] ModifyAccessUsers
+        {
+            get { return _modifyAccessUsers ?? (_modifyAccessUsers = _LoadUsers(AccessLevel.ModifyAccess)); }
+        }
+
+        private User[] _LoadUsers(AccessLevel level)
+        {
+            if (_exam == null || _exam.VisitId == Guid.Empty)
+                return null;
+            try
+            {
+                Guid[] users = _PatientDataSource.GetPermittedUsersByAccessLevel(_exam.VisitId, (int)level);
+                _permittedUsersVisitId = _exam.VisitId;
+                return State.Users.Where(u => users.Contains(u.UserId)).ToArray();
+            }
+            catch (Exception e)
+            {
+                State.Error = e;
+            }
+            return null;
+        }
+
+        protected virtual void _AddExamPropertiesAccessedAuditTrailIfAppropriate()
+        {
+        }
+
+        protected void _OnOperationCompleted(OperationCompletedEventArgs.OperationType type)
+        {
+            OperationCompleted?.Invoke(this, new OperationCompletedEventArgs(type));
+        }
+    }
+}
