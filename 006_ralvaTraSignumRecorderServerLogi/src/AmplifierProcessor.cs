@@ -481,11 +481,11 @@ namespace ralvaTra.Signum.RecorderServer.Logics
 			}
 
 			// Recording start and stop events are sent only when the Record flag actually changes.
-			if (_currentRecordingCommand.Record != command.Record)
+			if (_currentRecordingCommand.Record != command.RecordingCommand.Record)
 			{
 				//Send Start/Stop Recording Event
 				//Create the event and forward it to post processors
-				EventMarker eventMarker = new EventMarker(TimeTools.Now, TimeSpan.Zero, command.Record ? EventTypes.RecordingStart : EventTypes.RecordingStop, "", "System", true);
+				EventMarker eventMarker = new EventMarker(TimeTools.Now, TimeSpan.Zero, command.RecordingCommand.Record ? EventTypes.RecordingStart : EventTypes.RecordingStop, "", "System", true);
 
 				_PushToPostProcessors(new InfoPacket(eventMarker));
 			}

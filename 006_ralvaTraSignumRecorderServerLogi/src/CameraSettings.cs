@@ -131,9 +131,9 @@ namespace ralvaTra.Signum.RecorderServer.Logics
 						Password = setting.Password,
 						CameraKey = setting.CameraKey,
 						CameraOSDName  = setting.CameraOSDName,
-						SetStatus = setting.SetStatus,
+						SetStatus = (CameraStatusEnum)setting.SetStatus,
 						TCPEnabled = setting.TCPEnabled,
-						Quality = camResolution,
+						Quality = (CameraQualityEnum)camResolution,
 						Online = onlineBool,
 						TimeDifference = timeDifference,
 						CameraType = CameraStreamConnections.GetCameraTypeFromString(setting.CameraStreamString),
@@ -165,12 +165,12 @@ namespace ralvaTra.Signum.RecorderServer.Logics
 				var streamQualityToRemove = new List<CameraQualityEnum>();
 				foreach (var quality in model.QualityList)
 				{
-					if (quality != CameraQualityEnum.AUTO)
+					if (quality != CameraQualityEnum.Custom)
 					{
 						bool success = false;
 						foreach (var res in resolutions)
 						{
-							if (CameraResolutionProperty.CompareEnumToResolution(quality, res.Item1, res.Item2))
+							if (CameraResolutionProperty.CompareEnumToResolution((CameraCombinedQualityEnum)quality, res.Item1, res.Item2))
 							{
 								success = true;
 								break;
@@ -430,7 +430,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
 			setting.CameraKey = camera.CameraKey;
 			setting.Username = camera.UserName;
 			setting.Password = camera.Password;
-			setting.SetStatus = camera.SetStatus;
+			setting.SetStatus = (CameraSetStatusEnum)camera.SetStatus;
 			setting.CameraOSDName = camera.CameraOSDName;
 			setting.CameraIP = camera.CameraIP;
 			setting.TCPEnabled = camera.TCPEnabled;
@@ -446,11 +446,11 @@ namespace ralvaTra.Signum.RecorderServer.Logics
 			// AUTO keep their stream, bitrate and resolution unchanged.
 			if (camera.CameraType == "usb")
 			{
-				var combinedQuality = CameraResolutionProperty.CameraCombinedQualityDict[camera.Quality];
+				var combinedQuality = CameraResolutionProperty.CameraCombinedQualityDict[(CameraCombinedQualityEnum)camera.Quality];
 				
 				setting.CameraResolution = new CameraResolutionProperty(combinedQuality.VerticalResolution, combinedQuality.HorizontalResolution);
 			}
-			else if (camera.Quality != CameraQualityEnum.AUTO)
+			else if (camera.Quality != CameraQualityEnum.Custom)
 			{
 				// Qualities ordered below SUBHD720P use stream channel 1, the rest channel 2. An
 				// "Other" camera keeps its own connection string.
@@ -458,10 +458,10 @@ namespace ralvaTra.Signum.RecorderServer.Logics
 				{
 					setting.CameraStreamString = CameraStreamConnections.GetStreamStringForChannel(
 						connectionString: CameraStreamConnections.GetDefaultCameraStreamString(camera.CameraType),
-						channel: camera.Quality < CameraQualityEnum.SUBHD720P ? 1 : 2);
+						channel: camera.Quality < CameraQualityEnum.Low ? 1 : 2);
 				}
 
-				var combinedQuality = CameraResolutionProperty.CameraCombinedQualityDict[camera.Quality];
+				var combinedQuality = CameraResolutionProperty.CameraCombinedQualityDict[(CameraCombinedQualityEnum)camera.Quality];
 				setting.CameraBitrate = combinedQuality.Bitrate;
 				setting.CameraResolution = new CameraResolutionProperty(combinedQuality.VerticalResolution, combinedQuality.HorizontalResolution);
 				setting.CameraQuality = combinedQuality.Quality;

@@ -88,11 +88,11 @@ namespace ralvaTra.Signum.RecorderServer.Logics
             
         }
 
-        protected override bool _Process(Packets.IPacket packetIn, out Packets.IPacket[] packetsOut)
+        protected override bool _Process(Data.Packets.IPacket packetIn, out Data.Packets.IPacket[] packetsOut)
 		{
 			// Storage packets are only filtered while running. The filtered copy replaces the
 			// packet, and base processing is skipped.
-			if (packetIn.PacketType == Packets.PacketTypes.StoragePacket && _running)
+			if (packetIn.PacketType == Data.Packets.PacketTypes.StoragePacket && _running)
 			{
 				var packet = packetIn.Clone() as StoragePacket;
 				var packets = default(StoragePacket[]);
@@ -102,7 +102,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
 				return true;
 			}
 			// Impedance packets are recorded here and then still passed to the base processor.
-			if (packetIn.PacketType == Packets.PacketTypes.ImpedancePacket)
+			if (packetIn.PacketType == Data.Packets.PacketTypes.ImpedancePacket)
 			{
 				var packet = packetIn.Clone() as ImpedancePacket;
 				_OnImpedancePacket(packet);

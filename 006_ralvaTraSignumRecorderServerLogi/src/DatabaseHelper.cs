@@ -8,6 +8,31 @@ namespace ralvaTra.Signum.RecorderServer.Logics
     {
         private static readonly ILog _logger = LogManager.GetLogger(typeof(DatabaseHelper));
 
+        /// <summary>
+        /// Tries to open the database until it answers or the timeout has passed; then the last
+        /// error is thrown.
+        /// </summary>
+        public static void EnsureDbConnection(string connectionString, TimeSpan timeout)
+        {
+            DateTime end = DateTime.UtcNow + timeout;
+            while (true)
+            {
+                try
+                {
+                    using (var connection = new System.Data.SqlClient.SqlConnection(connectionString))
+                        connection.Open();
+                    return;
+                }
+                catch (Exception e)
+                {
+                    if (DateTime.UtcNow >= end)
+                        throw;
+                    _logger.Info("Waiting for database: " + e.Message);
+                    System.Threading.Thread.Sleep(1000);
+                }
+            }
+        }
+
         public static string ReadVideoExtensionFromStorage()
         {
             try

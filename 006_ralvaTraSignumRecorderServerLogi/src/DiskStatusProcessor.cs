@@ -46,7 +46,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
             _warningThreshold = warningThreshold;
             _criticalThreshold = criticalThreshold;
             _source = source;
-            _source.AddPostProcessor(this);
+            _source.AddPostProcessor(this, false);
             _source.Start();
             // First tick after 60 s, then every 60 s on a thread-pool thread. Each tick returns at
             // once while no exam is known.

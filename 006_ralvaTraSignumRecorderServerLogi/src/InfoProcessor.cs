@@ -203,12 +203,12 @@ namespace ralvaTra.Signum.RecorderServer.Logics
         {
             // Only a start request is checked against the setup's mode. A command with Record
             // false is accepted in any mode.
-            if (command.Record && command.RecordingMode != _currentaAmplifierSetup.RecordingMode)
+            if (command.RecordingCommand.Record && command.RecordingCommand.RecordingMode != _currentaAmplifierSetup.RecordingMode)
                 throw new InvalidOperationException(
                     "The recording mode does not match the current amplifier setup");
             _currentRecordingCommand = command.RecordingCommand;
             // OR-assignment: a stop command does not clear the started flag.
-            _hasStartedRecording |= command.Record;
+            _hasStartedRecording |= command.RecordingCommand.Record;
             Push(new InfoPacket(command));
         } 
         #endregion Methods

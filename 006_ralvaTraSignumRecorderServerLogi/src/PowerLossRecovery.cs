@@ -166,7 +166,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                     _currentRecordingCommand = recorderCommandInfo.RecordingCommand;
 
                     // Stopping a recording leaves the file as it is.
-                    if (!recorderCommandInfo.Record)
+                    if (!recorderCommandInfo.RecordingCommand.Record)
                         return;
 
                     // WriteThrough and Flush(true) push the data past the OS cache, so the file

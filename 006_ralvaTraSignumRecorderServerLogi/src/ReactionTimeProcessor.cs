@@ -65,14 +65,14 @@ namespace ralvaTra.Signum.RecorderServer.Logics
 
 		private void _OnReactionTimeCommandInfo(ReactionTimeCommandInfo info)
 		{
-			if (info.Action == ReactionTimeAction.Stop)
+			if (info.Action == ReactionTimeAction.ResetReactionTime)
 			{
 				// A Stop command takes the else branch of Play when an event is open, so it closes
 				// the event at the current time. With no event open it only beeps, without
 				// starting an event.
 				Play(sendEvent: false);
 			}
-			else if (info.Action == ReactionTimeAction.Start)
+			else if (info.Action == ReactionTimeAction.StartReactionTime)
 			{
 				_IsBeeping = true;
 				Play();

@@ -11,14 +11,18 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using System.Timers;
 using ralvaTra.Patient.Client.Logics;
 using ralvaTra.Patient.Data;
+using Exam = ralvaTra.Patient.Data.Exam;
+using Parameters = ralvaTra.Patient.Data.Parameters;
+using Montage = ralvaTra.Signum.Data.Montage;
 using ralvaTra.Patient.Extensions;
 using ralvaTra.Patient.Server.Data;
 using ralvaTra.Signum.Config.Data;
 using ralvaTra.Signum.Data;
-using ralvaTra.Signum.Data.ContextTypes;
+using static ralvaTra.Signum.Data.ContextTypes;
 using ralvaTra.Signum.Data.Packets;
 using ralvaTra.Signum.Data.Parameters;
 using ralvaTra.Signum.Data.Processors;
@@ -83,7 +87,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                 lock (_lock)
                 {
                     var rci = _infoManager.GetInfo(InfoTypes.RecorderCommandInfo, TimeTools.Now) as RecordingCommandInfo;
-                    if (rci != null && rci.Record) return;
+                    if (rci != null && rci.RecordingCommand.Record) return;
                     if (PowerLossRecovery.IsPowerLoss) return;
                     if (_infoManager.GetInfo(InfoTypes.PowerLossRecoveryInfo, TimeTools.Now) is PowerLossRecoveryInfo) return;
 
@@ -145,17 +149,17 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                 _continuousImpedanceProcessor.InfoManager = _infoManager;
                 _reactionTimeProcessor.InfoManager = _infoManager;
 
-                _infoProcessor.AddPostProcessor(_photicProcessor);
-                _photicProcessor.AddPostProcessor(_diskStatusProcessor);
-                _diskStatusProcessor.AddPostProcessor(_videoProcessor);
-                _videoProcessor.AddPostProcessor(_amplifierProcessor);
-                _amplifierProcessor.AddPostProcessor(_reactionTimeProcessor);
-                _reactionTimeProcessor.AddPostProcessor(_continuousImpedanceProcessor);
-                _continuousImpedanceProcessor.AddPostProcessor(_spikeAndSeizureProcessor);
-                _spikeAndSeizureProcessor.AddPostProcessor(_vitalSignsProcessor);
-                _vitalSignsProcessor.AddPostProcessor(_timeSyncProcessor);
-                _timeSyncProcessor.AddPostProcessor(_fileWriteProcessor);
-                _fileWriteProcessor.AddPostProcessor(_commonProcessingProcessor);
+                _infoProcessor.AddPostProcessor(_photicProcessor, false);
+                _photicProcessor.AddPostProcessor(_diskStatusProcessor, false);
+                _diskStatusProcessor.AddPostProcessor(_videoProcessor, false);
+                _videoProcessor.AddPostProcessor(_amplifierProcessor, false);
+                _amplifierProcessor.AddPostProcessor(_reactionTimeProcessor, false);
+                _reactionTimeProcessor.AddPostProcessor(_continuousImpedanceProcessor, false);
+                _continuousImpedanceProcessor.AddPostProcessor(_spikeAndSeizureProcessor, false);
+                _spikeAndSeizureProcessor.AddPostProcessor(_vitalSignsProcessor, false);
+                _vitalSignsProcessor.AddPostProcessor(_timeSyncProcessor, false);
+                _timeSyncProcessor.AddPostProcessor(_fileWriteProcessor, false);
+                _fileWriteProcessor.AddPostProcessor(_commonProcessingProcessor, false);
 
                 _powerLoss = new PowerLossRecovery(_infoManager, _fileWriteProcessor);
 
@@ -273,8 +277,8 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                 var threadSwitcher = new ThreadSwitcher();
                 _switcherReceiverDictionary.Add(receiver, threadSwitcher);
                 _AddStateToReceiverQueue(receiver);
-                _commonProcessingProcessor.AddPostProcessor(threadSwitcher);
-                threadSwitcher.AddPostProcessor(receiver);
+                _commonProcessingProcessor.AddPostProcessor(threadSwitcher, false);
+                threadSwitcher.AddPostProcessor(receiver, false);
             }
         }
 
@@ -819,7 +823,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
         {
             _StopResetPCTimeTimer();
             var rci = _infoManager?.GetInfo(InfoTypes.RecorderCommandInfo, TimeTools.Now) as RecordingCommandInfo;
-            if (rci == null || !rci.Record)
+            if (rci == null || !rci.RecordingCommand.Record)
                 StopAll();
             else
                 _MinimalProcessorCleanup();
@@ -1032,7 +1036,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                     _NotifyReceiversAboutSplit(RecordingFileSplitNotificationEnum.Finished);
                     var recordingCommand = (_infoManager.GetInfo(InfoTypes.RecorderCommandInfo, TimeTools.Now) as RecordingCommandInfo);
                     var amplifierSetup = (_infoManager.GetInfo(InfoTypes.AmplifierSetup, TimeTools.Now) as AmplifierSetup);
-                    recordingCommand.RecordingMode = amplifierSetup.RecordingMode;
+                    recordingCommand.RecordingCommand.RecordingMode = amplifierSetup.RecordingMode;
                     _logger.Info("Split Exam, Sending Recording Command");
                     _infoManager.SetInfo(recordingCommand);
                 }
@@ -1068,7 +1072,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
             var currentVideo = _infoManager.GetInfo(InfoTypes.VideoDescription, TimeTools.Now) as VideoDescription;
 
             _logger.Info("Split Exam, Notify Stop Recording");
-            _infoManager.SetInfo(new RecordingCommandInfo(new RecordingCommand(RecordingModes.None, currentRecordingCommand.AmplifierMode)));
+            _infoManager.SetInfo(new RecordingCommandInfo(new RecordingCommand(RecordingModes.None, currentRecordingCommand.RecordingCommand.AmplifierMode)));
             var encriptPw = _powerLoss != null ? _powerLoss.Access : null;
             _logger.Info("Split Exam, Set Connection Info");
             var connection = GetInfo(InfoTypes.ConnectionInfo) as ConnectionV1;
@@ -1114,7 +1118,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
 
             _logger.Info("Split Exam, Sending Amplifier Setup");
             SetInfo(currentAmplifierSetup);
-            currentRecordingCommand.RecordingMode = currentAmplifierSetup.RecordingMode;
+            currentRecordingCommand.RecordingCommand.RecordingMode = currentAmplifierSetup.RecordingMode;
             _logger.Info("Split Exam, Sending Recording Command");
             _infoManager.SetInfo(currentRecordingCommand);
 

@@ -16,6 +16,13 @@ namespace ralvaTra.Signum.RecorderServer.Logics
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
     public class RecorderReader : Standalone.StandaloneReader
     {
+        /// <summary>
+        /// WCF creates one per session; the exam and access code come with Open.
+        /// </summary>
+        public RecorderReader() : base(Guid.NewGuid())
+        {
+        }
+
         protected override void _OpenVideoStreamHost()
         {
             try

@@ -5,11 +5,9 @@ using System.Management;
 using System.Net.NetworkInformation;
 using ralvaTra.Signum.Data.Packets;
 using ralvaTra.Signum.LittleHelper;
-using ManagedWifi;
 using NAudio.Wave;
 using SelraLor.Command;
 using SelraLor.Command.RequestProcessor;
-using SelraLor.Misc;
 using SelraLor.Packets;
 using Toolbox.Utils;
 using Toolbox.Utils.SelraLor;
@@ -30,7 +28,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
         /// Fixed address used for every call to the amplifier attached over USB; the GetObs...
         /// methods take the address from the caller instead.
         /// </summary>
-        private readonly string _ampUSBip = "172.27.27.1";
+        private readonly string _ampUSBip = System.Configuration.ConfigurationManager.AppSettings["StratusAmplifierUsbIp"] ?? "172.27.27.1";
 
         public RecorderSerciveSettings()
         {

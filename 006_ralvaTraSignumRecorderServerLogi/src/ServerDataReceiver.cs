@@ -30,6 +30,10 @@ namespace ralvaTra.Signum.RecorderServer.Logics
         }
 
         private static readonly ILog _logger = LogManager.GetLogger(typeof(ServerDataReceiver));
+        public ServerDataReceiver() : this(Guid.NewGuid())
+        {
+        }
+
         public ServerDataReceiver(Guid receiverID)
         {
             _logger.Info("Creating: " + receiverID);

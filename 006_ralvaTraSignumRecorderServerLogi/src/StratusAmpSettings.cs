@@ -295,12 +295,12 @@ namespace ralvaTra.Signum.RecorderServer.Logics
             AmpNetworkStatusInfo nwStatus = new AmpNetworkStatusInfo();
             // NotConnected is overwritten straight away. It survives only if an exception is
             // thrown before the next line.
-            nwStatus.amp_connection_status = (int)StratusAmpConnectionStatus.NotConnected;
+            nwStatus.amp_connection_status = (int)ConnectionStatus.UnableToCreateConnection;
             try
             {
                 // This value remains only if SendPacket's result is never classified, that is, if
                 // an exception is thrown before the branches below.
-                nwStatus.amp_connection_status = (int)StratusAmpConnectionStatus.Connected;
+                nwStatus.amp_connection_status = (int)ConnectionStatus.UnableToConnectToAmplifier;
                 StratusPacket request = new StratusPacket();
                 request.SetPayload(new NetworkStatusRequest());
                 IStratusPacket response = null;
@@ -310,22 +310,22 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                 {
                     // SendPacket returns null for any failure, not just timeouts, so Timeout also
                     // covers connection errors.
-                    nwStatus.amp_connection_status = (int)StratusAmpConnectionStatus.Timeout;
+                    nwStatus.amp_connection_status = (int)ConnectionStatus.NoResponseToRequestNetworkStatus;
                 }
                 else if (response.GetPacketType() == (ushort)StratusPacketTypes.ERROR_RESPONSE)
                 {
-                    nwStatus.amp_connection_status = (int)StratusAmpConnectionStatus.Busy;
+                    nwStatus.amp_connection_status = (int)ConnectionStatus.NackResponseToRequestNetworkStatus;
                 }
                 else if (response.GetPacketType() == (ushort)StratusPacketTypes.NETWORK_STATUS_INFO)
                 {
                     // MakeNew builds a new object, so the status must be set after it. Setting it
                     // before would lose it.
                     nwStatus = MakeNew((NetworkStatusInfo)response.GetPayload());
-                    nwStatus.amp_connection_status = (int)StratusAmpConnectionStatus.Success;
+                    nwStatus.amp_connection_status = (int)ConnectionStatus.ConnectedToAmplifier;
                 }
                 else
                 {
-                    nwStatus.amp_connection_status = (int)StratusAmpConnectionStatus.MisMatch;
+                    nwStatus.amp_connection_status = (int)ConnectionStatus.UnexpectedResponseToRequestNetworkStatus;
                 }
             }
             catch (System.Exception e)
@@ -370,7 +370,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
             // The serial number is the only required value. Empty addresses are saved as given.
             if (string.IsNullOrEmpty(serial_number))
             {
-                error = Localization.Strings.AmplifierSetToUseError1String;
+                error = ralvaTra.Localization.Strings.AmplifierSetToUseError1String;
                 return false;
             }
 
@@ -439,7 +439,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                     // The method still returns true in this branch, because the settings were
                     // saved. Error is only informational, and it is empty unless a recording is
                     // active.
-                    error = recording_is_active ? Localization.Strings.AmplifierSetToUseError3String : "";
+                    error = recording_is_active ? ralvaTra.Localization.Strings.AmplifierSetToUseError3String : "";
                 }
                 return true;
             }
@@ -758,7 +758,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
         {
             AmpUsbNicInfo nicInfo = new AmpUsbNicInfo();
             nicInfo.Description = nic.Description;
-            nicInfo.MacAddress = Misc.GetMacAddress(nic.GetPhysicalAddress().GetAddressBytes());
+            nicInfo.MacAddress = SelraLor.Misc.GetMacAddress(nic.GetPhysicalAddress().GetAddressBytes());
 
             // Every state other than Up or Down, such as Testing or Dormant, collapses into Other.
             OpStatus status = nic.OperationalStatus == OperationalStatus.Up ? OpStatus.Up
@@ -767,7 +767,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
             nicInfo.OperationalStatus = (int)status;
 
             // Default stays only when the adapter has no IPv4 unicast address.
-            nicInfo.Status = (int)IPV4UsbConnectionStatus.Default;
+            nicInfo.Status = (int)AmpUsbStatus.INVALID;
 
             // IPv6 addresses are filtered out so that only IPv4 decides the status.
             var ip_v4_unicasts = nic.GetIPProperties().UnicastAddresses.Where(u => u.Address.AddressFamily == AddressFamily.InterNetwork).ToArray();
@@ -783,14 +783,14 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                 // A 169.254 address is the IPv4 link-local range, meaning no static or DHCP
                 // address was applied. It is reported as a fallback, and the loop keeps looking.
                 if (ipaddress.StartsWith("169.254"))
-                    nicInfo.Status = (int)IPV4UsbConnectionStatus.LocalLinkFallback;
+                    nicInfo.Status = (int)AmpUsbStatus.ONLY_SELFASSIGNED_ADDR;
                 else if (ipaddress.StartsWith("172.27.27"))
                 {
-                    nicInfo.Status = (int)IPV4UsbConnectionStatus.Connected;
+                    nicInfo.Status = (int)AmpUsbStatus.PROPER_ADDR_FOR_AMP;
                     break;
                 }
                 else
-                    nicInfo.Status = (int)IPV4UsbConnectionStatus.DifferentSubnet;
+                    nicInfo.Status = (int)AmpUsbStatus.NOT_PROPER_ADDR_FOR_AMP;
             }
             return nicInfo;
         }

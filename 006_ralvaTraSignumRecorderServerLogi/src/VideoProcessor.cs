@@ -9,6 +9,8 @@ using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.ServiceModel;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
+using ConnectionStatus = Toolbox.FFWrapperCLI.ConnectionStatus;
 using System.Timers;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.Extensions;
@@ -67,7 +69,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
             _infoManager.SetInfo (new CameraCommandInfo()
             {
                 Settings = _cameraSettings,
-                CameraSettingsAction = CameraSettingsAction.WriteToMemory
+                CameraSettingsAction = CameraSettingsAction.GotSettings
             });
         }
 
@@ -85,7 +87,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
 
         CameraSetting[] _FilterActiveCameraSettings (CameraSetting[] settings)
         {
-            return settings.Where (s => s.SetStatus >= CameraSetStatusEnum.Main).ToArray();
+            return settings.Where (s => s.SetStatus >= CameraSetStatusEnum.ActiveAsCamera1).ToArray();
         }
         
         /// <summary>
@@ -121,8 +123,8 @@ namespace ralvaTra.Signum.RecorderServer.Logics
 
         private void _PrepareCameraSettingsOrder (out CameraSetting camera1, out CameraSetting camera2)
         {
-            camera1 = _cameraSettings.FirstOrDefault (s => s.SetStatus == CameraSetStatusEnum.Main);
-            camera2 = _cameraSettings.FirstOrDefault (s=> s.SetStatus == CameraSetStatusEnum.Secondary);
+            camera1 = _cameraSettings.FirstOrDefault (s => s.SetStatus == CameraSetStatusEnum.ActiveAsCamera1);
+            camera2 = _cameraSettings.FirstOrDefault (s=> s.SetStatus == CameraSetStatusEnum.ActiveAsCamera2);
         }
 
         /// <summary>
@@ -291,9 +293,9 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                     var isOtherStream = false;
                     // Settings read and write work without a camera, so they are handled before
                     // the camera lookup.
-                    if (action.CameraSettingsAction == CameraSettingsAction.ReadFromDatabase ||
-                        action.CameraSettingsAction == CameraSettingsAction.WriteToMemory ||
-                        action.CameraSettingsAction == CameraSettingsAction.WriteToDatabase)
+                    if (action.CameraSettingsAction == CameraSettingsAction.GetSettings ||
+                        action.CameraSettingsAction == CameraSettingsAction.GotSettings ||
+                        action.CameraSettingsAction == CameraSettingsAction.WriteSettingsToDatabase)
                     {
                         _CameraSettingsAction(action, null);
                         return;
@@ -310,12 +312,12 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                         isOtherStream = true;
                     }
 
-                    if (action.CameraPTZAction != CameraPTZCommandAction.None)
+                    if (action.CameraPTZAction != CameraPTZCommandAction.NoAction)
                     {
                         _CameraPTZAction(action, camera);   
                     }
 
-                    if (action.CameraSettingsAction != CameraSettingsAction.None && !isOtherStream)
+                    if (action.CameraSettingsAction != CameraSettingsAction.NoAction && !isOtherStream)
                     {
                         _CameraSettingsAction(action, camera);
                     }
@@ -331,12 +333,12 @@ namespace ralvaTra.Signum.RecorderServer.Logics
         {
             switch (action.CameraSettingsAction)
             {
-                case CameraSettingsAction.ReadFromDatabase:
+                case CameraSettingsAction.GetSettings:
                     var settings = _cameraSettings ?? _GetCameraSettingsFromConfigDomain();
-                    _PushCameraSettingsAsInfoPacketToPostProcessors(settings, CameraSettingsAction.WriteToMemory);
+                    _PushCameraSettingsAsInfoPacketToPostProcessors(settings, CameraSettingsAction.GotSettings);
                     break;
 
-                case CameraSettingsAction.WriteToDatabase:
+                case CameraSettingsAction.WriteSettingsToDatabase:
                     _WriteCameraSettingsToDatabase(action.Settings);
                     break;
 
@@ -350,7 +352,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                     _PushToPostProcessors(new InfoPacket(cameraResolutionsResponse));
                     break;
 
-                case CameraSettingsAction.GetAvailableBitrate:
+                case CameraSettingsAction.GetAvailableBitrates:
                     var cameraBitrateResponse = _PrepareAvailableBitrateResponse(action.CameraUrl, camera);
                     _PushToPostProcessors(new InfoPacket(cameraBitrateResponse));
                     break;
@@ -360,16 +362,16 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                     {
                         Bitrate = camera.GetBitrate(),
                         CameraUrl = action.CameraUrl,
-                        CameraSettingsAction = CameraSettingsAction.BitrateResponded,
+                        CameraSettingsAction = CameraSettingsAction.GotBitrate,
                     }));
                     break;
 
-                case CameraSettingsAction.GetOSDCameraName:
+                case CameraSettingsAction.GetOSDs:
                     _PushToPostProcessors(new InfoPacket(new CameraCommandInfo()
                     {
                         CameraOSDName = camera.GetOSDCameraName(),
                         CameraUrl = action.CameraUrl,
-                        CameraSettingsAction = CameraSettingsAction.OSDCameraNameResponded,
+                        CameraSettingsAction = CameraSettingsAction.GotOSDs,
                     }));
                     break;
 
@@ -384,7 +386,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
             {
                 AvailableBitrateRange = availablebBitrateRange,
                 CameraUrl = cameraUrl,
-                CameraSettingsAction = CameraSettingsAction.AvailableBitrateResponded,
+                CameraSettingsAction = CameraSettingsAction.GotAvailableBitrates,
             };
             return cameraBitrateResponse;
         }
@@ -412,7 +414,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
             {
                 AvailableResolutions = availableCameraResolutions,
                 CameraUrl = cameraUrl,
-                CameraSettingsAction = CameraSettingsAction.AvailableResolutionsResponded,
+                CameraSettingsAction = CameraSettingsAction.GotAvailableResolutions,
             };
             return cameraResolutionsResponse;
         }
@@ -425,7 +427,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
             {
                 Resolution = CameraResolutionProperty.GetEnumFromResolution(w, h),
                 CameraUrl = cameraUrl,
-                CameraSettingsAction = CameraSettingsAction.ResolutionResponded,
+                CameraSettingsAction = CameraSettingsAction.GotResolution,
             };
             return cameraResolutionResponse;
         }
@@ -481,7 +483,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
         {
             switch (action.CameraPTZAction)
             {
-                case CameraPTZCommandAction.GetStatus:
+                case CameraPTZCommandAction.GetPTZCapabilities:
                     var hasPTZCapabilities = _HasPTZCapabilities(action.CameraUrl);
 
                     _PushToPostProcessors(new InfoPacket(new CameraDeviceStatus()
@@ -495,13 +497,13 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                     // The incoming speed is scaled by 0.1; a speed of 5 becomes 0.5.
                     camera.SetSpeed(action.Speed * 0.1);
                     break;
-                case CameraPTZCommandAction.StopMove:
+                case CameraPTZCommandAction.StopMoveZoom:
                     // Movement and zoom commands are ignored for cameras without PTZ.
                     if (!camera.HasPTZCapabilities)
                         break;
                     camera.StopMoveZoom();
                     break;
-                case CameraPTZCommandAction.Move:
+                case CameraPTZCommandAction.StartContinousMove:
                     if (!camera.HasPTZCapabilities)
                         break;
                     switch (action.Direction)
@@ -522,12 +524,12 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                             throw new ArgumentOutOfRangeException();
                     }
                     break;
-                case CameraPTZCommandAction.ZoomIn:
+                case CameraPTZCommandAction.StartZoomIn:
                     if (!camera.HasPTZCapabilities)
                         break;
                     camera.StartZoomIn();
                     break;
-                case CameraPTZCommandAction.ZoomOut:
+                case CameraPTZCommandAction.StartZoomOut:
                     if (!camera.HasPTZCapabilities)
                         break;
                     camera.StartZoomOut();
@@ -1065,7 +1067,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
             try
             {
 
-                var currentSetStatus = streamNo == 0 ? CameraSetStatusEnum.Main : CameraSetStatusEnum.Secondary;
+                var currentSetStatus = streamNo == 0 ? CameraSetStatusEnum.ActiveAsCamera1 : CameraSetStatusEnum.ActiveAsCamera2;
 
                 CameraSetting targetCamera = _cameraSettings.FirstOrDefault(x => x.CameraKey == cameraDescription.CameraKey);
                 CameraSetting currentCamera = _cameraSettings.FirstOrDefault(s => s.SetStatus == currentSetStatus);
@@ -1076,7 +1078,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                 if (targetCamera.CameraKey != currentCamera.CameraKey)
                 {
                     targetCamera.SetStatus = currentSetStatus;
-                    currentCamera.SetStatus = CameraSetStatusEnum.Inactive;
+                    currentCamera.SetStatus = CameraSetStatusEnum.NotActive;
                 }
             }
             catch (Exception e)
@@ -1116,8 +1118,8 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                 }
             }
             ResetVideoStreamEnum resetStreamEnum = (streamNo == 0)
-                ? ResetVideoStreamEnum.ChangeFirstStream
-                : ResetVideoStreamEnum.ChangeSecondStream;
+                ? ResetVideoStreamEnum.Stream1
+                : ResetVideoStreamEnum.Stream2;
             newDescriptor.StreamToReset = resetStreamEnum;
             newDescriptor.CameraSettings = _cameraSettings;
             // The stored description is replaced before sending so later switches compare against
@@ -1134,7 +1136,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                 _logger.Info("Start IsVideoSave");
                 var isRecording = camera.IsVideoSave;
                 _logger.Info("After IsVideoSave: " + isRecording.ToString());
-                if (command.Record)
+                if (command.RecordingCommand.Record)
                 {
                     _logger.Info("Check Recording");
                     // Calibration and subject-grounded modes never start recording, and a camera
@@ -1168,7 +1170,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                 {
                     // With AVI-to-MP4 conversion a stop runs synchronously, so the file is closed
                     // before the call returns; every other case runs on the thread pool.
-                    if (!command.Record && service.IsVideoSave && DatabaseHelper.IsAvi2Mp4Conversion())
+                    if (!command.RecordingCommand.Record && service.IsVideoSave && DatabaseHelper.IsAvi2Mp4Conversion())
                     {
                         _CheckCameraRecording(command, service);                    
                     }

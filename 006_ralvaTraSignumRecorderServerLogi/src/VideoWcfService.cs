@@ -35,7 +35,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                 var cmdInfo = e.Info as RecordingCommandInfo;
                 // The amplifier mode is read but not used, and this handler is not subscribed
                 // anywhere in this class.
-                var mode = cmdInfo.AmplifierMode;
+                var mode = cmdInfo.RecordingCommand.AmplifierMode;
             }
         }
     }

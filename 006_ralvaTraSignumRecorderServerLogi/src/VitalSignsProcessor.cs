@@ -357,7 +357,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
             try
             {
                 string section;
-                var parameterId = VShelper.GetCfgParameterId(deviceSlot, VitalSignsCfgParameterType.Port, out section);
+                var parameterId = VShelper.GetCfgParameterId(deviceSlot, VitalSignsCfgParameterType.SerialPort, out section);
                 using (ConfigDomain db = new ConfigDomain(ConnectionStringHelper.ConfigConnectionString))
                 {
                     // The value is stored as "port,deviceType". It is persisted whatever the
@@ -610,7 +610,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
             {
                 // Open and write requests for the amplifier-hosted port go out through the info
                 // manager. Other notify types are ignored.
-                if (e.NotifyType == VS_StratusNotifyEventArgs.StratusNotifyType.OpenPort)
+                if (e.NotifyType == VS_StratusNotifyEventArgs.StratusNotifyType.SetPort)
                 {
                     VitalSigns_StratusAmp_OpenPort open = new VitalSigns_StratusAmp_OpenPort();
                     open.SerialIOport = e.SerialIOport;
