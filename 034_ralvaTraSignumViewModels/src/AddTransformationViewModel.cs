@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Toolbox.Utils;
 using ralvaTra.Signum.Data;
-using ralvaTra.Signum.Data.ContextTypes;
+using static ralvaTra.Signum.Data.ContextTypes;
 using ralvaTra.Signum.ViewModels.Settings;
 
 namespace ralvaTra.Signum.ViewModels

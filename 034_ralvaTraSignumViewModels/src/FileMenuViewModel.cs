@@ -5,7 +5,6 @@ using Toolbox.Utils.UITools;
 using System;
 using System.Linq;
 using ralvaTra.Patient.ViewModels;
-using VitalSigns;
 using ralvaTra.Signum.MachineLearning.Data;
 using ralvaTra.Patient.Extensions;
 

@@ -14,7 +14,7 @@ namespace ralvaTra.Signum.ViewModels
   /// Adds stream-level video deletion and connectivity-analysis start to the file menu, and
   /// refreshes video players when the open exam is updated elsewhere.
   /// </summary>
-  public class FileMenuViewModel5 : FileMenuViewModel4
+  public class FileMenuViewModel5 : FileMenuViewModel
   {
     public FileMenuViewModel5(ReaderStateManager state, IPatientData data, PatientStateManager proxy)
       : base(state, data, proxy)

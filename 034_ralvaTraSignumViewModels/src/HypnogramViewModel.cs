@@ -1,3 +1,4 @@
+using AnalysisSession = ralvaTra.Signum.Data.AnalysisSession;
 using ralvaTra.Signum.Data;
 using Toolbox.Utils.Interfaces;
 using ralvaTra.Patient.Data;

@@ -1,3 +1,4 @@
+using Task = System.Threading.Tasks.Task;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -25,9 +26,8 @@ using Toolbox.Utils.UITools;
 using LicenseInfo = ralvaTra.Signum.Data.LicenseInfo;
 using MessageBox = System.Windows.MessageBox;
 using MessageBoxResult = Toolbox.Utils.Interfaces.MessageBoxResult;
-using Microsoft.Practices.Unity;
+using Unity;
 
-using Toolbox.VideoServiceLogics;
 using ralvaTra.Signum.LittleHelper;
 
 

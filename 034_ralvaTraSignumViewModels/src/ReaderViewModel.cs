@@ -2,30 +2,15 @@ namespace ralvaTra.Signum.ViewModels
 {
   using ralvaTra.Localization;
   using ralvaTra.Patient.Data;
-  using ralvaTra.Patient.DataDAL.DBManagers;
   using ralvaTra.Patient.Extensions;
   using ralvaTra.Patient.ViewModels;
-  using ralvaTra.Signum.Configuration;
-  using ralvaTra.Signum.Configurator;
-  using ralvaTra.Signum.Configurator.Behaviours;
-  using ralvaTra.Signum.Configurator.RemoteUpdate;
   using ralvaTra.Signum.Data;
-  using ralvaTra.Signum.Data.Interfaces;
-  using ralvaTra.Signum.Data.VitalSigns.Parameters;
-  using ralvaTra.Signum.DataDAL;
-  using ralvaTra.Signum.DataDAL.DataManagers;
-  using ralvaTra.Signum.EventPanel.Interfaces;
   using ralvaTra.Signum.LittleHelper;
-  using ralvaTra.Signum.Services;
-  using ralvaTra.Signum.ViewModels.Office;
-  using ralvaTra.Signum.ViewModels.Reader.Websocket;
-  using ralvaTra.Toolbox.Reader.Wpf;
   using log4net;
   using log4net.Appender;
   using ralvaTra.Patient.ViewModels.Services;
   using System;
   using System.Collections.Generic;
-  using System.Data.Entity.Infrastructure;
   using System.Linq;
   using System.ServiceModel;
   using System.Threading;
@@ -35,17 +20,7 @@ namespace ralvaTra.Signum.ViewModels
   using Toolbox.Utils.Interfaces;
   using Toolbox.Utils.UITools;
   using Toolbox.VideoControl.PlaybackControl2;
-  using Patient.Extensions.Enum;
-  using ralvaTra.Patient.ViewModels.Ordination;
   using ralvaTra.Signum.LittleHelper.VideoPreview;
-  using ralvaTra.Signum.ViewModels.Office.RecentItems;
-  using ralvaTra.Toolbox.Reader.Wpf.Usercontrols;
-  using ralvaTra.Server.PatientServiceInfo;
-  using ralvaTra.Toolbox.OptionsPage.Hardware;
-  using ralvaTra.Signum.ViewModels.Motion;
-  using Toolbox.Utils.Tracing;
-  using ralvaTra.Signum.BatteryDriver.Management;
-  using ralvaTra.Patient.ViewModels.Licence;
   using ralvaTra.Signum.ViewModels.Settings;
 
   /// <summary>

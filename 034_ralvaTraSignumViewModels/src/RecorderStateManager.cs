@@ -1,33 +1,18 @@
 namespace ralvaTra.Signum.ViewModels
 {
   using ralvaTra.Localization;
+  using Task = System.Threading.Tasks.Task;
   using ralvaTra.Patient.Data;
-  using ralvaTra.Patient.DataDAL.DBManagers;
   using ralvaTra.Patient.Extensions;
   using ralvaTra.Patient.Extensions.Data;
   using ralvaTra.Patient.ViewModels;
-  using ralvaTra.Signum.Configuration;
   using ralvaTra.Signum.Data;
-  using ralvaTra.Signum.Data.Interfaces;
-  using ralvaTra.Signum.Data.VitalSigns.Parameters;
-  using ralvaTra.Signum.Data.Wifi;
-  using ralvaTra.Signum.DataDAL;
-  using ralvaTra.Signum.DataDAL.DataManagers;
   using ralvaTra.Signum.LittleHelper;
-  using ralvaTra.Signum.Services;
-  using ralvaTra.Signum.Services.BgWorker.Interfaces;
-  using Soap.PatsService;
   using System;
   using System.Threading.Tasks;
   using System.Windows;
   using Toolbox.Utils;
   using Toolbox.Utils.Interfaces;
-  using Toolbox.Utils.Tracing;
-  using ralvaTra.Signum.Configurator.Behaviours;
-  using ralvaTra.Signum.Configurator.RemoteUpdate;
-  using ralvaTra.Signum.Data.Wifi.Interfaces;
-  using ralvaTra.Signum.Configurator;
-  using ralvaTra.Signum.ViewModels.Motion;
   using Toolbox.Utils.UITools;
 
   /// <summary>

@@ -108,7 +108,7 @@ namespace ralvaTra.Signum.ViewModels
             {
                 if (_remoteControl == null)
                 {
-                    var r = new ReaderRemoteControl(this, examId, _Proxy);
+                    var r = new ReaderRemoteControl(this, examId, _PatientState as PatientStateManagerProxy);
                     try
                     {
                         r.Ping();

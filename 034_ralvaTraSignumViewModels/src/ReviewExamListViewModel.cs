@@ -10,7 +10,7 @@ using System.Threading;
 using Toolbox.Utils;
 using Toolbox.Utils.Interfaces;
 using Toolbox.Utils.UITools;
-using DI = Microsoft.Practices.Unity;
+using DI = Unity;
 
 namespace ralvaTra.Signum.ViewModels
 {

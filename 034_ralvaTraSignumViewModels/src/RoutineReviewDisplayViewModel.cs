@@ -9,7 +9,6 @@ using ralvaTra.Signum.LittleHelper.Wcf;
 using System.ServiceModel;
 using System;
 using ralvaTra.Signum.ViewModels.Logics;
-using ralvaTra.Signum.ViewModels.Video.Sessions;
 using Toolbox.Utils;
 using System.Windows;
 

@@ -1,3 +1,4 @@
+using Task = System.Threading.Tasks.Task;
 using Newtonsoft.Json;
 using System.ComponentModel;
 using System.IO;

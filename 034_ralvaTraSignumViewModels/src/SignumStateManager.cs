@@ -1,3 +1,4 @@
+using Task = System.Threading.Tasks.Task;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -20,16 +21,13 @@ using ralvaTra.Patient.ViewModels;
 using MessageBoxResult = Toolbox.Utils.Interfaces.MessageBoxResult;
 using Toolbox.Utils;
 using Toolbox.Utils.Compression;
-using Toolbox.Utils.Export;
 using Toolbox.Utils.Interfaces;
 using Toolbox.Utils.UITools;
 using Toolbox.Utils.ExtensionMethods;
 using System.Timers;
 using System.ServiceModel;
-using ralvaTra.Server.PatientServiceInfo.Extensions;
 using ralvaTra.Signum.Data.OverviewSetupsTransfer;
 using Newtonsoft.Json;
-using ralvaTra.Signum.ViewModels.TriggerService;
 
 
 namespace ralvaTra.Signum.ViewModels

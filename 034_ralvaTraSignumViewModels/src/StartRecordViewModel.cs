@@ -7,7 +7,7 @@ using System.ComponentModel;
 using System.Linq;
 using Toolbox.Utils;
 using Toolbox.Utils.UITools;
-using DI = Microsoft.Practices.Unity;
+using DI = Unity;
 
 namespace ralvaTra.Signum.ViewModels
 {

@@ -1,8 +1,7 @@
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.Packets;
-using ralvaTra.Signum.Data.Windows;
-using ralvaTra.Signum.ViewModels.ColorMap;
 using log4net;
+using ralvaTra.Signum.ViewModels.ColorMap;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

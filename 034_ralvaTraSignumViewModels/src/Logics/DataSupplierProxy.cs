@@ -5,7 +5,6 @@ using System.Linq;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.Packets;
 using ralvaTra.Patient.Extensions;
-using ralvaTra.Signum.Data.AutoPager;
 
 using Toolbox.Utils;
 using ralvaTra.Patient.Data;

@@ -1,5 +1,3 @@
-using ralvaTra.Signum.Data.SignumService;
-using IXPlot;
 using log4net;
 using Toolbox.Utils;
 using SybeTix;

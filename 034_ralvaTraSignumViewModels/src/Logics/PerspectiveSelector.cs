@@ -1,11 +1,9 @@
 using Toolbox.Utils;
 using ralvaTra.Signum.Data;
-using ralvaTra.Signum.Data.Attributes;
 using ralvaTra.Signum.MachineLearning.Data;
 using ralvaTra.Patient.Extensions;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.ViewModels;
-using ralvaTra.Server.PatientServiceInfo;
 using log4net;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using ralvaTra.Signum.Data;
-using ralvaTra.Signum.Data.Logics;
 using ralvaTra.Patient.Data;
 using log4net;
 using System;

@@ -1,5 +1,4 @@
 using System;
-using ralvaTra.Signum.Data.Logics;
 
 namespace ralvaTra.Signum.ViewModels.Settings {
     public class ConfigurationViewModel : SettingsViewModelBase {

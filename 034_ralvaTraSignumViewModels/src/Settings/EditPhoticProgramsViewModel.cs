@@ -290,6 +290,19 @@ namespace ralvaTra.Signum.ViewModels.Settings
         }
 
         /// <summary>
+        /// Entry points for PhoticProgramActionsViewModel's add and duplicate commands.
+        /// </summary>
+        public void ExecuteNewPhoticProgram()
+        {
+            ExecuteAddItem();
+        }
+
+        public void DuplicatePhoticProgram()
+        {
+            ExecuteDuplicateItem();
+        }
+
+        /// <summary>
         /// The clone gets a fresh UniqueId and a name made unique against the existing ones within
         /// 32 characters, so it never collides with its source.
         /// </summary>

@@ -6,7 +6,6 @@ using System.Linq;
 using System;
 using Toolbox.Utils;
 using System.ComponentModel;
-using Localization;
 using System.Text;
 using Toolbox.Utils.Interfaces;
 using System.Timers;

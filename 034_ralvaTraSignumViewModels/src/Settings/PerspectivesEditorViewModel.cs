@@ -10,7 +10,7 @@ namespace ralvaTra.Signum.ViewModels.Settings
     using ralvaTra.Patient.ViewModels;
     using ralvaTra.Patient.Extensions;
     using ralvaTra.Signum.Data;
-    using ralvaTra.Signum.Data.ContextTypes;
+    using static ralvaTra.Signum.Data.ContextTypes;
     using ralvaTra.Signum.ViewModels.Logics;
 
     using Toolbox.Utils;

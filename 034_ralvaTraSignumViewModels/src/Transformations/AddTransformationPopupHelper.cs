@@ -6,7 +6,7 @@ using ralvaTra.Patient.Data;
 using ralvaTra.Patient.ViewModels;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.ViewModels.Settings;
-using Microsoft.Practices.Unity;
+using Unity;
 using Toolbox.Utils;
 
 namespace ralvaTra.Signum.ViewModels.Transformations

@@ -525,7 +525,7 @@ namespace ralvaTra.Signum.ViewModels.Video
         public event EventHandler<ExceptionRoutedEventArgs> MediaFailed;
         public event RoutedEventHandler MediaOpened;
         public event EventHandler IsVisibleChanged;
-        public event EventHandler<CustomEventArgs.MessageEventArgs> PlayerError;
+        public event EventHandler<Toolbox.Utils.CustomEventArgs.MessageEventArgs> PlayerError;
 
         /// <summary>
         /// Eventhandling when playbackstarted

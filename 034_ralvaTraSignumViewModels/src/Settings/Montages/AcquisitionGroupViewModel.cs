@@ -1,0 +1,24 @@
+using ralvaTra.Signum.ViewModels.Settings;
+
+namespace ralvaTra.Signum.ViewModels.Settings.Montages
+{
+    /// <summary>
+    /// Settings group of the acquisition parameters: the photic program editor.
+    /// </summary>
+    public class AcquisitionGroupViewModel : SettingsViewModelBase
+    {
+        public AcquisitionGroupViewModel(SignumStateManager state) : base(state)
+        {
+            EditPhoticProgramsViewModel = new EditPhoticProgramsViewModel(state);
+        }
+
+        public EditPhoticProgramsViewModel EditPhoticProgramsViewModel { get; private set; }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            EditPhoticProgramsViewModel?.Dispose();
+            EditPhoticProgramsViewModel = null;
+        }
+    }
+}
