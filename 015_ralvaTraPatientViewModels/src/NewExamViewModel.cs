@@ -97,7 +97,7 @@ namespace ralvaTra.Patient.ViewModels
 
                     using (new WaitCursor(false))
                     {
-                        Guid[] users = this._PatientDataSource.GetPermittedUsersByAccessLevel(_exam.VisitId, (long)AccessLevel.ModifyAccess);
+                        Guid[] users = this._PatientDataSource.GetPermittedUsersByAccessLevel(_exam.VisitId, (int)AccessLevel.ModifyAccess);
                         Guid? defaultUserGroupId = this._PatientDataSource.GetLoggedInUser().DefaultGroupId;
 
                         // Keeps only permitted users that are known to State and that share the
@@ -470,7 +470,7 @@ namespace ralvaTra.Patient.ViewModels
                     // Admins get full access for every user group. Other users get it only for
                     // their own groups.
                     foreach (UserGroup group in this.State.LoginViewModel.LoggedInUser.Admin ? this.State.UserGroups : this.State.LoginViewModel.LoggedInUser.UserGroups.ToArray<UserGroup>())
-                        visit.VisitPermissions.Add(VisitPermission.CreateVisitPermission(group.UserGroupId, visit.VisitId, (long)AccessLevel.All, Guid.Empty));
+                        visit.VisitPermissions.Add(VisitPermission.CreateVisitPermission(group.UserGroupId, visit.VisitId, (int)AccessLevel.All, Guid.Empty));
 
                     this.EditPatientViewModel.PermissionViewModel.Visit = visit;
                 }

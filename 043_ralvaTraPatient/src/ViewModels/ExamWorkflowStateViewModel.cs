@@ -275,7 +275,7 @@ namespace ralvaTra.Patient.ViewModels {
             get {
                 // A null exam gives null. The text appears only in Recording, with the command
                 // disabled and HasLicenseToRemote false.
-                if (Exam?.WorkflowStateId.HasValue == true && Exam?.WorkflowStateId.Value == FixedWorkflowStates.Recording && !RemoteControlCommand.CanExecute(null) && Exam?.HasLicenseToRemote == false) {
+                if (Exam?.WorkflowStateId == FixedWorkflowStates.Recording && !RemoteControlCommand.CanExecute(null) && Exam?.HasLicenseToRemote == false) {
                     return "Remote Control is not  available, possibly it is not a licensed feature on the Acquisition machine";
                 }
                 return null;

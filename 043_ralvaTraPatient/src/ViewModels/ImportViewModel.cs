@@ -431,7 +431,7 @@ namespace ralvaTra.Patient.ViewModels
                                     // ImportExamData.
                                     importInfo.ImportBehavior = ImportBehavior.AddOverwriteClone;
                                 }
-                                importInfo.PostProcessType = PostProcessType.BrainAmplifiersFromFile; 
+                                importInfo.PostProcessType = (int)ImportPostProcessType.BrainAmplifiersFromFile; 
                             }
                         }
                         // AddNewClone data is not handed to ImportExamData here. It goes through
@@ -449,7 +449,7 @@ namespace ralvaTra.Patient.ViewModels
                                 // don't post process Nihon Kohden files that aren't compressed for file size reasons
                                 if (importViewModel2 != null && importViewModel2.Compress == false)
                                 {
-                                    importInfo.PostProcessType = PostProcessType.NihonKohdenUncompressedFile;
+                                    importInfo.PostProcessType = (int)ImportPostProcessType.NihonKohdenUncompressedFile;
                                 }
                             }
 
@@ -857,15 +857,15 @@ namespace ralvaTra.Patient.ViewModels
                             ExamToImport.RecordedDate = _examInfo.Exam.RecordedDate;
                             _updateProperties.Add("RecordedDate");
                         }
-                        if (ExamToImport.Duration != _examInfo.Exam.Duration)
+                        if (ExamToImport.Duration != (long)_examInfo.Exam.Duration)
                         {
-                            ExamToImport.Duration = _examInfo.Exam.Duration;
+                            ExamToImport.Duration = (long)_examInfo.Exam.Duration;
                             _updateProperties.Add("Duration");
                         }
                         
-                        if (ExamToImport.OriginalDuration != _examInfo.Exam.OriginalDuration)
+                        if (ExamToImport.OriginalDuration != (long)_examInfo.Exam.OriginalDuration)
                         {
-                            ExamToImport.OriginalDuration = _examInfo.Exam.OriginalDuration;
+                            ExamToImport.OriginalDuration = (long)_examInfo.Exam.OriginalDuration;
                             _updateProperties.Add("OriginalDuration");
                         }
 

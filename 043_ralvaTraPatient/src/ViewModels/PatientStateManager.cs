@@ -432,6 +432,46 @@ namespace ralvaTra.Patient.ViewModels
             _PatientData.HideAllCompletedTasksForUser2();
         }
 
+        /// <summary>
+        /// The server merges the exams into one exam named examName.
+        /// </summary>
+        public void MergeExams(string examName, Exam[] exams)
+        {
+            _PatientData.MergeExams(examName, exams.Select(e => e.ExamId).ToArray());
+        }
+
+        /// <summary>
+        /// True when the server names a spike and seizure task type (system parameter
+        /// DefaultSpikeAndSeizureTaskTypeId).
+        /// </summary>
+        public bool IsSpikeAndSeizureAvailable => _GetSpikeAndSeizureTaskTypeId() != Guid.Empty;
+
+        public Guid StartSpikeAndSeizureOnExam(Exam exam)
+        {
+            return _PatientData.StartNewExamTask(exam.ExamId, _GetSpikeAndSeizureTaskTypeId());
+        }
+
+        private Guid _GetSpikeAndSeizureTaskTypeId()
+        {
+            Guid id;
+            return Guid.TryParse(_PatientData?.GetParameterValue(Data.Parameters.DefaultSpikeAndSeizureTaskTypeId), out id) ? id : Guid.Empty;
+        }
+
+        /// <summary>
+        /// Mails a time-limited access to the exam: read access, with patient information or
+        /// anonymous, and review of the raw data when review is set. AccessLevel has no video flag,
+        /// so includeVideo is not sent.
+        /// </summary>
+        public void EmailExamAccess(string emailAddress, bool includeVideo, bool includePatientInfo, bool review, Guid examId, DateTime timeStamp, DateTime expiryDate, string message)
+        {
+            var level = AccessLevel.Read | (includePatientInfo ? AccessLevel.DisplayPatientInformation : AccessLevel.Anonymous);
+            if (review)
+            {
+                level |= AccessLevel.Review;
+            }
+            _PatientData.SendExamAccessEmail(emailAddress, level, examId, timeStamp, expiryDate, message);
+        }
+
         #endregion
 
         #region beds

@@ -346,7 +346,7 @@ namespace ralvaTra.Patient.ViewModels
                 // Returns null when no types are loaded; otherwise it filters out external types
                 // and the hidden type. A null State.ReportTypes throws here.
                 if (State.ReportTypes.Count() > 0)
-                    return State.ReportTypes.Where(u => u.IsExternal.HasValue == false || u.IsExternal.Value == false).Where(k => k.ReportTypeId != ReportHelper.ReportTypeNotToShow()).ToArray();
+                    return State.ReportTypes.Where(u => u.IsExternal == false).Where(k => k.ReportTypeId != ReportHelper.ReportTypeNotToShow()).ToArray();
 
                 return null;
             }
@@ -369,7 +369,7 @@ namespace ralvaTra.Patient.ViewModels
                     reportType = type;
                 }
                 else
-                    reportType = State.ReportTypes.FirstOrDefault(u => !u.IsExternal.HasValue || !u.IsExternal.Value);
+                    reportType = State.ReportTypes.FirstOrDefault(u => !u.IsExternal);
 
                 if (reportType.IsWordOnly.GetValueOrDefault(false) && !ReportHelper.IsWordInstalled())
                 {

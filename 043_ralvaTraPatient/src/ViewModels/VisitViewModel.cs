@@ -2039,7 +2039,7 @@ namespace ralvaTra.Patient.ViewModels
             // SpikeIOM recordings recalculate counters and all others move the exam to Uploaded.
             // Stratus jobs always move to Uploaded. The heatmap step is added with OR to whichever
             // was chosen.
-            dataInfo.PostProcessType = fenvezaDataInFile? ImportPostProcessType.RecalculateCounters : ImportPostProcessType.SetWorkflowStateToUploaded;
+            dataInfo.PostProcessType = (int)(fenvezaDataInFile? ImportPostProcessType.RecalculateCounters : ImportPostProcessType.SetWorkflowStateToUploaded);
                 
             if(examAcquireFlags.HasFlag(ExamAcquireFlags.FillChannelGroup))
             {
@@ -2048,10 +2048,10 @@ namespace ralvaTra.Patient.ViewModels
             else if(examAcquireFlags.HasFlag(ExamAcquireFlags.Stratus))
             {
                 dataInfo.TransferType    = FileTransferJobType.StratusAmplifierJob;
-                dataInfo.PostProcessType = ImportPostProcessType.SetWorkflowStateToUploaded;
+                dataInfo.PostProcessType = (int)ImportPostProcessType.SetWorkflowStateToUploaded;
             }
 
-            dataInfo.PostProcessType |= ImportPostProcessType.GenerateEventHeatmapIfNecessary;
+            dataInfo.PostProcessType |= (int)ImportPostProcessType.GenerateEventHeatmapIfNecessary;
 
             FetchExamDataDialogViewModel model = null;
             try
@@ -2101,7 +2101,7 @@ namespace ralvaTra.Patient.ViewModels
                 }
                 catch(Exception excepPath)
                 {
-                    _PatientDataSource.Logger.Error("_VerifyFetchAllowed failed.", excepPath);
+                    _Logger.Error("_VerifyFetchAllowed failed.", excepPath);
                 }
 
                 if(recorded)

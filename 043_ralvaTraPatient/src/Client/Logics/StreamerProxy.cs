@@ -43,7 +43,7 @@ namespace ralvaTra.Patient.Client.Logics
         protected IExamDataStreamer _CreateStreamerNamedPipe()
         {
             // Streamer calls go over a local named pipe, not the network.
-            var bindingsFactory = new BindingsFactory(scheme: BindingsFactory.Schemes.NamedPipe, useByReferenceBinding: true);
+            var bindingsFactory = new BindingsFactory(scheme: BindingsFactory.Schemes.NamedPipe);
 
             var channelFactory = ChannelFactory<IExamDataStreamer>.CreateChannel(
                 binding: bindingsFactory.CreateStreamerBinding(),
