@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.ServiceProcess;
 using log4net;
 using log4net.Config;
@@ -29,7 +30,8 @@ namespace ralvaTra.Signum.Reader.Server
         {
             XmlConfigurator.Configure();
             var service = new ReaderServer();
-            if (Environment.UserInteractive)
+            // Mono reports no interactive user; -console starts from the console there.
+            if (Environment.UserInteractive || args.Contains("-console"))
             {
                 _logger.Info("Starting from console");
                 service.StartFromConsole();

@@ -84,4 +84,15 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
             }
         }
     }
+
+    public static class Helper
+    {
+        /// <summary>
+        /// The calculator a model's problem names, at least of its version.
+        /// </summary>
+        public static IFeatureCalculator GetFeatureCalculator(ralvaTra.Signum.MachineLearning.Data.FeatureCalculator featureCalculator)
+        {
+            return FeatureCalculatorFactory.CreateFeatureCalculator(featureCalculator.FeatureCalculatorId, featureCalculator.Version);
+        }
+    }
 }

@@ -50,6 +50,15 @@ public class BindingsFactory
     {
     }
 
+    /// <summary>
+    /// Takes the scheme of a stored connection (Scheme): Https and Http keep their names, every
+    /// other value is NetTcp.
+    /// </summary>
+    public BindingsFactory(Scheme scheme, bool client = false, bool intranet = false)
+        : this(scheme == global::ralvaTra.Patient.Data.Scheme.Https ? Schemes.Https : scheme == global::ralvaTra.Patient.Data.Scheme.Http ? Schemes.Http : Schemes.NetTcp, client, intranet)
+    {
+    }
+
     public BindingsFactory(Schemes scheme = Schemes.NetTcp, bool client = false, bool intranet = false)
     {
         // intranet only affects the Patient NetTcp binding, where it selects Windows message

@@ -161,7 +161,7 @@ namespace ralvaTra.Patient.Data
         [OperationContract]
         byte[] GetVisitViewsPagedAndOrdered2(byte[] filter, int resultCount, int pageNumber, string sortedColumnName, bool sortAscending, out int totalPages, out int totalItems);
         [OperationContract]
-        Visit GetVisit(Guid visitId, VisitViewFilter filter);
+        Visit GetVisit(Guid visitId, VisitViewFilter filter = null);
         [OperationContract]
         byte[] GetVisit2(Guid visitId, byte[] filter);
         [OperationContract]
@@ -532,6 +532,11 @@ namespace ralvaTra.Patient.Data
         [OperationContract]
         Guid StartNewExamTask(Guid ExamId, Guid TaskTypeId);
         /// <summary>
+        /// Merges the exams into one exam named examName.
+        /// </summary>
+        [OperationContract]
+        void MergeExams(string examName, Guid[] examIds);
+        /// <summary>
         /// parameters is passed as a raw string. Its format is shared knowledge between the client
         /// and the task type.
         /// </summary>
@@ -805,7 +810,61 @@ namespace ralvaTra.Patient.Data
         void AddAuditTrailAccessPatient(User user, System.Guid patientId, string description);
 
         [OperationContract]
-        ConnectionStatus GetHL7ConnectionStatus();
+        HL7.ConnectionStatus GetHL7ConnectionStatus();
+
+        [OperationContract]
+        HL7.HL7Server[] GetHL7Servers();
+
+        [OperationContract]
+        void UpdateHL7Server(HL7.HL7Server server);
+
+        [OperationContract]
+        void DeleteHL7Server(HL7.HL7Server server);
+
+        [OperationContract]
+        HL7.ComponentType[] GetComponentTypes();
+
+        [OperationContract]
+        HL7.ActiveComponent[] GetActiveComponents();
+
+        [OperationContract]
+        void AddActiveComponent(HL7.ActiveComponent activeComponent);
+
+        [OperationContract]
+        HL7.ActiveToSimpleView[] GetActiveToSimpleViews();
+
+        [OperationContract]
+        HL7.MessageType[] GetMessageTypes();
+
+        [OperationContract]
+        HL7.Composite[] GetComposites();
+
+        [OperationContract]
+        HL7.CompositeToComposite[] GetCompositeToComposites();
+
+        [OperationContract]
+        HL7.MessageToSegment[] GetMessageToSegments();
+
+        [OperationContract]
+        HL7.SegmentType[] GetSegmentTypes();
+
+        [OperationContract]
+        HL7.SimpleField[] GetSimpleFields();
+
+        [OperationContract]
+        string GetMessage(int messageTypeId, int messageIndex, bool incoming);
+
+        [OperationContract]
+        HL7.MessageLog ParseMessage(string message, bool incoming);
+
+        [OperationContract]
+        void UpdateSetupComponent(HL7.SetupComponent setupComponent, int messageTypeId, Guid activeComponentId);
+
+        [OperationContract]
+        HL7.LogToSimpleView[] MatchedReportFields(HL7.MessageLog messageLog);
+
+        [OperationContract]
+        HL7.SubComponentLog[] UnSupportedValues(HL7.MessageLog messageLog);
 
         [OperationContract]
         byte[] GetFileInfo(Guid examId, Guid infoType);

@@ -12,5 +12,10 @@ namespace ralvaTra.Patient.Data
 		/// Sets the feature if licensed.
 		/// </summary>
 		public bool IsFeatureOwned { get; set; }
+
+		/// <summary>
+		/// Set when the feature can be bought for this system.
+		/// </summary>
+		public bool IsActive { get; set; }
 	}
 }

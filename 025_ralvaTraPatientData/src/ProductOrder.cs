@@ -1,3 +1,5 @@
+using System;
+
 namespace ralvaTra.Patient.Data
 {
     /// <summary>
@@ -11,6 +13,8 @@ namespace ralvaTra.Patient.Data
         public byte[] DistributorLogo { get; set; }
 
         public ProductForOrder[] Products { get; set; }
+
+        public DateTime OrderDate { get; set; }
     }
 
     /// <summary>
@@ -18,5 +22,12 @@ namespace ralvaTra.Patient.Data
     /// </summary>
     public class ProductForOrder
     {
+        public string ProductType { get; set; }
+
+        public string UnitPriceString { get; set; }
+
+        public int Quantity { get; set; }
+
+        public string PriceString { get; set; }
     }
 }

@@ -136,7 +136,8 @@ namespace ralvaTra.Patient.Data
         Move = 4096,
         OnlineTransfer = 8192,
         Playback = 16384,
-        SelectedNone = 32768
+        SelectedNone = 32768,
+        merge = 65536
     }
 
     public enum ImpressionLevel

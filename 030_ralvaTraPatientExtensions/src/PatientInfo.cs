@@ -61,6 +61,11 @@ namespace ralvaTra.Patient.Extensions
 		[DataMember]
 		public string MiddleNames { get; set; }
 
+		public string FullName
+		{
+			get { return NameBuilder.GetFullNameString(FirstName, MiddleNames, LastName, true); }
+		}
+
 		[DataMember]
 		public DateTime DateOfBirth { get; set; }
 

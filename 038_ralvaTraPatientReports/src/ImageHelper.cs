@@ -146,7 +146,7 @@ namespace ralvaTra.Patient.Reports
         }
 
 
-        public static void ImageToFolder(byte[] dbImage, string imageName, int width, bool full)
+        public static void ImageToFolder(byte[] dbImage, string imageName, int width, bool full = true)
         {
             string imagePath = full
                                    ? Path.Combine(ReportImagePathFull, imageName)

@@ -48,13 +48,14 @@ namespace ralvaTra.Signum.Server.Tests
                 Name = "test",
                 AmplifierSetupId = Guid.NewGuid(),
                 CommonSamplingRate = new SamplingRate(Rate),
-                Amplifier = new AmplifierDescription { AmplifierDescriptionId = Guid.NewGuid(), Name = "test amplifier", AmplifierInputs = inputs },
                 Channels = new ChannelDescriptions(Channels.Select((name, i) => new ChannelDescription
                 {
                     Name = name, AmplifierInputId = inputs[i].AmplifierInputId, ChannelIndex = (short)i, LabelType = "FENVEZA",
                     TraceName = name + "-Ref", SamplingRate = new SamplingRate(Rate), Resolution = 0.1, DataType = typeof(short).FullName,
                     SeriesDescriptionId = SeriesDescriptions.FENVEZA, DatasourceId = DatasourceTypes.RawData, PhysicalDimension = "uV",
                 })),
+                // after Channels: setting the amplifier resolves the channels' inputs
+                Amplifier = new AmplifierDescription { AmplifierDescriptionId = Guid.NewGuid(), Name = "test amplifier", AmplifierInputs = inputs },
             };
         }
 
@@ -84,6 +85,8 @@ namespace ralvaTra.Signum.Server.Tests
             var supplier = new DataSupplier(DataSupplierTypes.RawDataSupplier2, displayId);
             supplier.Open(exam);
             supplier.SetInfo(exam.Labels);
+            // the recorded segments bound the pages (as ClassifyHelper and ExamDataHashProvider set them)
+            supplier.SetInfo(exam.Segments);
             supplier.SetInfo(new Montage("Fp1-Fp2", Guid.NewGuid(), displayId, new[] { new MontageTrace("Fp1", "Fp2") }, 0));
             supplier.SetInfo(new AllChannelControl(100, 100, new Filter[0]));
 
@@ -91,7 +94,7 @@ namespace ralvaTra.Signum.Server.Tests
             supplier.StartContinuousRead(TimeSpan.FromSeconds(1), TimeSpan.Zero, Start);
             IPacket[] packets;
             while (supplier.GetNext(out packets))
-                pages.Add(((DataPacket)packets[0])[0]);
+                pages.Add(packets.OfType<DataPacket>().Single()[0]);
             supplier.Close();
             exam.Close();
 
@@ -99,8 +102,10 @@ namespace ralvaTra.Signum.Server.Tests
             foreach (var page in pages)
             {
                 Assert.Equal(Rate, page.Count);
-                // Fp1 - Fp2 = 10 + n % 50 - 2 µV
-                for (int n = 0; n < Rate; n++)
+                // Fp1 - Fp2 = 10 + n % 50 - 2 µV; the filter stage reads 0.125 s ahead (its FIR delay),
+                // which the recording does not have at the end of the last page
+                int valid = page == pages.Last() ? Rate - Rate / 8 : Rate;
+                for (int n = 0; n < valid; n++)
                     Assert.Equal(8 + n % 50, page.Samples[n], 6);
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using ralvaTra.Patient.Extensions;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.Packets;
 using ralvaTra.Signum.Server.Processors;
@@ -28,28 +29,42 @@ namespace ralvaTra.Signum.Server.Tests
             return packet;
         }
 
-        private static InfoManager Infos(params Filter[] filters)
+        /// <summary>
+        /// The montage processors take their settings from info packets in the stream (as the
+        /// reader's chain gets them); sent through the last processor they reach every stage.
+        /// </summary>
+        private static void SetInfos(ralvaTra.Signum.Data.Processors.AProcessor processor, params Filter[] filters)
         {
-            var infos = new InfoManager(ContextTypes.MontageTypeId.ReviewMontage);
-            infos.SetInfo(new LabelCollection(new[] { new Label("C3", SeriesDescriptions.FENVEZA), new Label("M2", SeriesDescriptions.FENVEZA) }));
-            infos.SetInfo(new Montage("C3-M2", Guid.NewGuid(), ContextTypes.MontageTypeId.ReviewMontage, new[] { new MontageTrace("C3", "M2") }, 0));
-            infos.SetInfo(new AllChannelControl(100, 100, filters));
-            infos.SetInfo(new DisplayInfo((IDpiScaleProvider)null)
+            var infos = new IInfoBase[]
             {
-                DisplayId = ContextTypes.MontageTypeId.ReviewMontage,
-                DisplayWidthPixels = 1000,
-                Timebase = new Timebase(TimeBaseUnitType.Paperspeed, 30),
-                PixelHeightMM = 0.282,
-                PixelWidthMM = 0.282,
-            });
-            return infos;
+                new LabelCollection(new[] { new Label("C3", SeriesDescriptions.FENVEZA), new Label("M2", SeriesDescriptions.FENVEZA) }),
+                new Montage("C3-M2", Guid.NewGuid(), ContextTypes.MontageTypeId.ReviewMontage, new[] { new MontageTrace("C3", "M2") }, 0),
+                new AllChannelControl(100, 100, filters),
+                new DisplayInfo((IDpiScaleProvider)null)
+                {
+                    DisplayId = ContextTypes.MontageTypeId.ReviewMontage,
+                    DisplayWidthPixels = 1000,
+                    Timebase = new Timebase(TimeBaseUnitType.Paperspeed, 30),
+                    PixelHeightMM = 0.282,
+                    PixelWidthMM = 0.282,
+                },
+            };
+            // the display settings are read from the info manager (DisplayProcessor)
+            var manager = new InfoManager(ContextTypes.MontageTypeId.ReviewMontage);
+            processor.InfoManager = manager;
+            IPacket[] passed;
+            foreach (var info in infos)
+            {
+                manager.SetInfo(info);
+                processor.Process(new InfoPacket(info), out passed);
+            }
         }
 
         [Fact]
         public void DerivationSubtractsTheReferenceOfTheMontageTrace()
         {
             var derivation = new DerivationProcessor();
-            derivation.InfoManager = Infos();
+            SetInfos(derivation);
             var input = Recording();
 
             IPacket[] output;
@@ -67,7 +82,7 @@ namespace ralvaTra.Signum.Server.Tests
             var derivation = new DerivationProcessor();
             var filter = new FilterProcessor { PreProcessor = derivation };
             var display = new DisplayProcessor { PreProcessor = filter };
-            display.InfoManager = Infos(new Filter(FilterTypes.LowPass, 0, 30));
+            SetInfos(display, new Filter(FilterTypes.LowPass, 0, 30));
 
             IPacket[] filtered;
             Assert.True(filter.Process(Recording(), out filtered));

@@ -1162,7 +1162,7 @@ namespace ralvaTra.Signum.Server
 			cfgSystem.LabelSystem = system.LabelSystemName;
 			cfgSystem.LastUpdated = system.LastUpdated;
 
-			if (system.SystemLabelNames != null && system.SystemLabelNames.Count > 0)
+			if (system.SystemLabelNames != null && system.SystemLabelNames.Any())
 			{
 				//Remove old names
 				var oldLabelNames = cfgSystem.CfgLabels.Select(l => l.Name).Except(system.SystemLabelNames).ToList();

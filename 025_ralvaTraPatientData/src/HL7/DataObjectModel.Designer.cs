@@ -605,7 +605,7 @@ namespace ralvaTra.Patient.Data.HL7
     [global::System.Data.Objects.DataClasses.EdmEntityTypeAttribute(NamespaceName="ralvaTra.Patient.Data.HL7.MALinkModel", Name="HL7Server")]
     [Serializable()]
     [global::System.Runtime.Serialization.DataContractAttribute(IsReference=true)]
-    public class HL7Server : global::System.Data.Objects.DataClasses.EntityObject
+    public partial class HL7Server : global::System.Data.Objects.DataClasses.EntityObject
     {
         #region Factory Method
         

@@ -69,7 +69,7 @@ namespace ralvaTra.Signum.Data
         protected bool _isConfiguringAmplifier;
 
         protected AmplifierConnection _lastConnection;
-        protected RecordingCommand _recordingCommand = null;
+        protected RecordingCommand _recordingCommand = new RecordingCommand();
         private DateFromFileGenerator _dataFromFileGenerator;
         private volatile bool _hasAppliedRecordingCommand;
         protected IExamInfo _examInfo;
@@ -910,6 +910,11 @@ namespace ralvaTra.Signum.Data
             {
                 _logger.Error("_UpdateAmpVersionInfo failed.", e);
             }
+        }
+
+        protected void _UpdateAmpVersionInfo(string name, string serialNo, string serialNumber3 = null, string vseFPGA = null)
+        {
+            _UpdateAmpVersionInfo(name, serialNo, null, null, serialNumber3, vseFPGA);
         }
 
         protected void _UpdateAmpFirmwareVersionInfo(string firmvareVersion)

@@ -75,7 +75,8 @@ namespace ralvaTra.Signum.Data
         StartFlashingAtFrequency,
         ContinueFlashingAtFrequency,
         StopFlashignAtFrequency,
-        DisconnectPhotic
+        DisconnectPhotic,
+        SEND_DISCONNECT = DisconnectPhotic
     }
 
     /// <summary>
@@ -126,7 +127,10 @@ namespace ralvaTra.Signum.Data
     {
         None,
         AuthenticateError,
-        AuthenticateErrorSerialNoMatch
+        AuthenticateErrorSerialNoMatch,
+        WrongAmplifier,
+        NONE = None,
+        AmplifierAuthenticationError = AuthenticateError
     }
 	
 	#region ChartMessageifPropagationManualDisallowed

@@ -243,11 +243,11 @@ namespace ralvaTra.Signum.Data
             string reference,
             int keyboard,
             bool system,
-            string enumerationValue,
-            int amplifierStatus,
-            int cameraStatus,
-            int patientStatus,
-            int fenvezaQualityStatus)
+            string enumerationValue = null,
+            int amplifierStatus = 0,
+            int cameraStatus = 0,
+            int patientStatus = 0,
+            int fenvezaQualityStatus = 0)
         {
             
             // Same as the overload below with no analysis session (Guid.Empty).

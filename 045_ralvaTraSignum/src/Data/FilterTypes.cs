@@ -11,6 +11,8 @@ namespace ralvaTra.Signum.Data
         public const short BandStop = 4;
         public const short Notch = 5;
         public const short Identity = 6;
+        /// <summary>IIR notch at the stored frequency (Lower).</summary>
+        public const short SingleNotch = 7;
 
     }
 }

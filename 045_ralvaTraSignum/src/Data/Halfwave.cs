@@ -302,3 +302,23 @@ namespace ralvaTra.Signum.Data
         }
     }
 }
+
+namespace ralvaTra.Signum.Data
+{
+    /// <summary>
+    /// The half-waves found in one channel, with the samples they were found in.
+    /// </summary>
+    public class HalfwaveSerie : Halfwaves
+    {
+        public HalfwaveSerie() { }
+
+        public HalfwaveSerie(double[] samples)
+        {
+            Samples = samples;
+        }
+
+        public double[] Samples { get; set; }
+
+        public SamplingRate SamplesSamplingRate { get; set; }
+    }
+}

@@ -6,14 +6,20 @@ namespace ralvaTra.Signum.Data;
 public enum ImpedanceType
 {
     Regular,
-    Ref = 3
+    Impedance = Regular,
+    Active = 1,
+    Reference = 2,
+    Ref = 3,
+    RefImpedance = Ref,
+    Rel = Ref
 }
 
 public enum ImpedanceViewType
 {
     All,
     Ref,
-    AllButRef
+    AllButRef,
+    Relative
 }
 
 public enum InputType

@@ -24,6 +24,8 @@ namespace ralvaTra.Signum.Data
         [DataMember] private List<Filter> _specialFilters;
         [DataMember] private ObservableCollection<TraceCombination> _combinations;
 
+        public MontageTrace() : this(Guid.NewGuid(), 0, string.Empty, false, 0, true, true, false, null, null, null) { }
+
         public MontageTrace(Guid traceId, int index, string name, bool special, uint color, bool on, bool visible, bool audio,
             MontageDisplayParameter montageDisplayParameter, Filter[] specialFilters, TraceCombination[] combinations)
         {

@@ -25,3 +25,5 @@ namespace ralvaTra.Signum.Data.Properties { internal static class NamespaceAncho
 namespace ralvaTra.Signum.Data.Recording { internal static class NamespaceAnchor { } }
 namespace ralvaTra.Signum.Data.Templates { internal static class NamespaceAnchor { } }
 namespace ralvaTra.Signum.Data.DataConverters { internal static class NamespaceAnchor { } }
+namespace ralvaTra.Signum.Data.Filters { internal static class NamespaceAnchor { } }
+namespace ralvaTra.Signum.Data.CommonTypes { internal static class NamespaceAnchor { } }

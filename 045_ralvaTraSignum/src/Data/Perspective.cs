@@ -20,6 +20,9 @@ namespace ralvaTra.Signum.Data
             MontageIds = new Guid[0];
         }
 
+        /// <summary>The built-in Reader perspective (the users' default).</summary>
+        public static readonly Guid ReaderPerspectiveId = Toolbox.Utils.DefaultUserSetting.ReaderPerspectiveId;
+
         [DataMember] public Guid PerspectiveId { get; set; }
         [DataMember] public string Name { get; set; }
         [DataMember] public Guid MontageId { get; set; }

@@ -16,6 +16,8 @@ namespace ralvaTra.Signum.Data
         [DataMember] public bool RemoveSlowWave { get; set; }
         [DataMember] public bool RemoveTransient { get; set; }
         [DataMember] public Guid ModelId { get; set; }
+        /// <summary>The loaded classification model (a MachineLearning.Data Model) of ModelId; not sent.</summary>
+        public object Model { get; set; }
 
         public string Name
         {

@@ -62,7 +62,7 @@ namespace ralvaTra.Signum.Data
     /// only, skipping the gaps between segments.
     /// </summary>
     [DataContract]
-    public class Segments : IInfoBase, IEnumerable<Segment>, ICloneable
+    public class Segments : IInfoBase, IEnumerable<Segment>, ICloneable, ISettingsInfo
     {
         [DataMember]
         protected List<Segment> _elements = new List<Segment>();
@@ -91,6 +91,24 @@ namespace ralvaTra.Signum.Data
         {
             get { return _elements.Count; }
         }
+
+        public string Name
+        {
+            get { return null; }
+        }
+
+        /// <summary>
+        /// The segments change only by a new Segments info, so there is nothing to notify.
+        /// </summary>
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged
+        {
+            add { }
+            remove { }
+        }
+
+        public void SubscribeToChange() { }
+
+        public void PreApply() { }
 
         public Segment this[int index]
         {
@@ -157,6 +175,35 @@ namespace ralvaTra.Signum.Data
             bool inSegment;
             GetLastSegment(time, out index, out inSegment);
             return index < 0 ? DateTime.MinValue : _elements[index].StartTime;
+        }
+
+        /// <summary>
+        /// End of the segment that holds time (of the last segment starting before it).
+        /// </summary>
+        public DateTime GetEndTime(DateTime time)
+        {
+            int index;
+            bool inSegment;
+            GetLastSegment(time, out index, out inSegment);
+            return index < 0 ? DateTime.MinValue : _elements[index].EndTime;
+        }
+
+        /// <summary>
+        /// True when time lies in no segment (a segment's end belongs to the gap after it).
+        /// </summary>
+        public bool IsGapAt(DateTime time)
+        {
+            return !_elements.Any(s => s.StartTime <= time && time < s.EndTime);
+        }
+
+        /// <summary>
+        /// The wall-clock length that holds the given recorded duration from start, gaps
+        /// included, cut at the exam end.
+        /// </summary>
+        public TimeSpan RealStep(DateTime start, TimeSpan duration)
+        {
+            TimeSpan real = Step(start, duration) - start;
+            return real < TimeSpan.Zero ? TimeSpan.Zero : real;
         }
 
         /// <summary>
@@ -227,6 +274,20 @@ namespace ralvaTra.Signum.Data
             postStep = startPos < segment.StartTime ? segment.StartTime : startPos;
             step = segment.EndTime - postStep < desiredStep ? segment.EndTime - postStep : desiredStep;
             return postStep + step;
+        }
+
+        /// <summary>
+        /// The position after one read step of at most desiredStep inside a segment; a step that
+        /// ends at a segment end returns the start of the next segment (the gap is jumped).
+        /// </summary>
+        public DateTime ContinuousStep(DateTime startPos, TimeSpan desiredStep, out TimeSpan step)
+        {
+            int segmentIndex;
+            DateTime postStep;
+            DateTime end = ContinuousStep(startPos, desiredStep, out step, out segmentIndex, out postStep);
+            if (segmentIndex >= 0 && segmentIndex < Count - 1 && end >= _elements[segmentIndex].EndTime)
+                return _elements[segmentIndex + 1].StartTime;
+            return end;
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace ralvaTra.Signum.Data
     {
         public enum ACDCType { AC, DC, BASE, ACHxECG }
 
-        public enum AcquisitionType { Non, Sensor, PhoticOrTriggerInput, PositionSensor, RespDriftChestBelly, SystemInfo }
+        public enum AcquisitionType { Non, Sensor, PhoticOrTriggerInput, PositionSensor, RespDriftChestBelly, SystemInfo, Non_invasive }
 
         public SeriesDescription(Guid seriesDescriptionId) : this(seriesDescriptionId, SeriesDescriptions.NameFromGuid(seriesDescriptionId)) { }
 

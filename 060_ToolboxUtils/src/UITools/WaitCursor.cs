@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using log4net;
@@ -18,7 +19,8 @@ namespace Toolbox.Utils.UITools
 
         private readonly string _name;
         private readonly Stopwatch _watch = Stopwatch.StartNew();
-        private Cursor _previousCursor;
+        // a Cursor; typed object so that the class loads where WPF is missing (Mono)
+        private object _previousCursor;
         private bool _disposed;
 
         public WaitCursor() : this(null, true)
@@ -32,6 +34,12 @@ namespace Toolbox.Utils.UITools
         public WaitCursor(string name, bool wait = true)
         {
             _name = name;
+            if (_WpfLoaded())
+                _SetCursor(wait);
+        }
+
+        private void _SetCursor(bool wait)
+        {
             _OnUIThread(() =>
             {
                 _previousCursor = Mouse.OverrideCursor;
@@ -39,12 +47,26 @@ namespace Toolbox.Utils.UITools
             });
         }
 
+        private void _RestoreCursor()
+        {
+            _OnUIThread(() => Mouse.OverrideCursor = (Cursor)_previousCursor);
+        }
+
+        /// <summary>
+        /// Only a process that loaded WPF can have a cursor to show.
+        /// </summary>
+        private static bool _WpfLoaded()
+        {
+            return AppDomain.CurrentDomain.GetAssemblies().Any(a => a.GetName().Name == "PresentationFramework");
+        }
+
         public void Dispose()
         {
             if (_disposed)
                 return;
             _disposed = true;
-            _OnUIThread(() => Mouse.OverrideCursor = _previousCursor);
+            if (_WpfLoaded())
+                _RestoreCursor();
             if (_name != null)
                 _logger.Debug(_name + " took " + _watch.ElapsedMilliseconds + " ms");
         }

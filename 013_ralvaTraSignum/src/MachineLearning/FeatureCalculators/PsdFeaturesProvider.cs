@@ -44,7 +44,7 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
 
             // A fresh Guid is made on every call, so each supplier gets a distinct montage
             // identity.
-            return new Montage("SleepTrainingMontage", Guid.NewGuid(), MontageTypeId.ReviewMontage, traces.ToArray());
+            return new Montage("SleepTrainingMontage", Guid.NewGuid(), MontageTypeId.ReviewMontage, traces.ToArray(), 0);
         }
 
 

@@ -63,7 +63,7 @@ namespace ralvaTra.Signum.Server.Calc
             if (pAmp > 7 && pAmpDur > 100)
             {
 
-                Transform(samples, decomposition, WaveletType.Daubechies, WaveletStructure.Packet);
+                Transform(samples, decomposition, WaveletType.Daubechies, WaveletStructure.WaveletPacket);
 
                 bool found = false;
 
@@ -115,7 +115,7 @@ namespace ralvaTra.Signum.Server.Calc
             // Uses the same level rule as ProcessTransient.
             int decomposition = (int)((samplingRate / 64) + 0.5) + 1;
 
-            Transform(samples, decomposition, WaveletType.Daubechies, WaveletStructure.Packet);
+            Transform(samples, decomposition, WaveletType.Daubechies, WaveletStructure.WaveletPacket);
 
             // Works on at most the first three bands. Band 0 is zeroed fully, and bands 1 and 2
             // are thresholded only above kurtosis 5 and 8, with factors 1.5 and 3.

@@ -258,7 +258,7 @@ namespace ralvaTra.Signum.Server.Processors
                 var lowPassFilter = new Iir64f();
                 // The cutoff is normalised by the sampling rate, so 8 Hz at 256 Hz gives 0.03125.
                 double tmpFreq = 8 / dataIn[i].SamplingRate;
-                lowPassFilter.GenLowPass(tmpFreq, 3, 6);
+                lowPassFilter.GenLowPass(tmpFreq, 3, 6, IIRFilterType.Butterworth);
                 _bsNLEOS.Add(new Calc.NLEO(dataIn[i].SamplingRate, lowPassFilter));
 
                 // HIGHT pass NLEO
@@ -266,7 +266,7 @@ namespace ralvaTra.Signum.Server.Processors
                 // The high-pass branch uses a 55 Hz cutoff and its median energy is passed to the
                 // status as the artifact measure.
                 double tmpFreq2 = 55 / dataIn[i].SamplingRate;
-                HighPassFilter.GenHighPass(tmpFreq2, 3, 7);
+                HighPassFilter.GenHighPass(tmpFreq2, 3, 7, IIRFilterType.Butterworth);
                 _nleosARtifacts.Add(new Calc.NLEO(dataIn[i].SamplingRate, HighPassFilter));
             }
         }

@@ -162,7 +162,7 @@ namespace ralvaTra.Signum.Server.Processors
             double fL = 0.16/2;     // normalized low  cutoff frequency (to fs)
             int n = 3;              // filter order
             double r = 0.5;         // pass band ripple [dB]
-            IIRFilterType type = IIRFilterType.Cheby1;
+            IIRFilterType type = IIRFilterType.Chebyshev1;
 
             Iir64f filter = new Iir64f();
             filter.GenLowPass(fL, r, n, type);

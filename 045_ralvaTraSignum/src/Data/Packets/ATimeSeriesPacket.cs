@@ -85,9 +85,9 @@ namespace ralvaTra.Signum.Data.Packets
             BaseSamplingRate = packet.BaseSamplingRate;
         }
 
-        public ITimeSeriesPacket<TSerieType> GetSeries(Guid seriesDescriptionId)
+        public ITimeSeriesPacket<TSerieType> GetSeries(params Guid[] seriesDescriptionIds)
         {
-            ITimeSeriesPacket<TSerieType> packet = _CreateNewPacket(_items.Where(s => s.SeriesDescriptionId == seriesDescriptionId));
+            ITimeSeriesPacket<TSerieType> packet = _CreateNewPacket(_items.Where(s => seriesDescriptionIds.Contains(s.SeriesDescriptionId)));
             packet.CopyDescriptionFrom(this);
             return packet;
         }

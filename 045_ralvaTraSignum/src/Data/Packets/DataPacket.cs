@@ -7,8 +7,40 @@ namespace ralvaTra.Signum.Data.Packets
     /// One channel of physical values (double).
     /// </summary>
     [Serializable]
-    public class DataSerie : ATimeSerie<TimeSerieHeader>
+    public class DataSerie : ATimeSerie<TimeSerieHeader>, IDisposable
     {
+        public double this[int index]
+        {
+            get { return Samples[index]; }
+            set { Samples[index] = value; }
+        }
+
+        /// <summary>
+        /// Keeps the samples from front (negative: cut) and adds zeros before (positive); the
+        /// same for back at the end.
+        /// </summary>
+        public void Pad(TimeSpan front, TimeSpan back)
+        {
+            int f = (int)Math.Round(front.TotalSeconds * SamplingRate);
+            int b = (int)Math.Round(back.TotalSeconds * SamplingRate);
+            int start = Math.Min(Count, Math.Max(0, -f));
+            int length = Math.Max(0, Count - start - Math.Max(0, -b));
+            double[] padded = new double[Math.Max(0, f) + length + Math.Max(0, b)];
+            if (length > 0)
+                Array.Copy(_samples, start, padded, Math.Max(0, f), length);
+            Samples = padded;
+            Duration = Duration + front + back;
+        }
+
+        /// <summary>
+        /// Lets go of the samples.
+        /// </summary>
+        public void Dispose()
+        {
+            _samples = null;
+            _header.Count = 0;
+        }
+
         protected override Array _New(int samples)
         {
             return new double[samples];
@@ -52,6 +84,18 @@ namespace ralvaTra.Signum.Data.Packets
         {
             while (Count < seriesCount)
                 Add(new DataSerie());
+        }
+
+        /// <summary>
+        /// Pads (positive) or cuts (negative) every serie at the front and the back; the
+        /// timestamp moves with the front.
+        /// </summary>
+        public void Pad(TimeSpan front, TimeSpan back)
+        {
+            foreach (DataSerie serie in this)
+                serie.Pad(front, back);
+            Timestamp = Timestamp - front;
+            Duration = Duration + front + back;
         }
 
         public override object Clone()

@@ -7,6 +7,7 @@ namespace ralvaTra.Signum.Data.Packets
 	public enum AdditionalDataTypes
 	{
         DisplayProcessorData = 1,
+        RawData = 2,
 	}
 
 	/// <summary>

@@ -24,7 +24,7 @@ namespace ralvaTra.Signum.Data.Packets
         /// Returns a packet that holds only the series whose SeriesDescriptionId matches the given
         /// id.
         /// </summary>
-        ITimeSeriesPacket<TSerieType> GetSeries(Guid seriesDescriptionId);
+        ITimeSeriesPacket<TSerieType> GetSeries(params Guid[] seriesDescriptionIds);
 
 		ITimeSerie Find(string name);
 	}

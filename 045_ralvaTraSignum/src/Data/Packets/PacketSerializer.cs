@@ -36,6 +36,8 @@ namespace ralvaTra.Signum.Data.Packets
             { PacketTypes.DiskStatusPacket, typeof(DiskStatusPacket) },
             { PacketTypes.TimingInfoPacket, typeof(TimingInfoPacket) },
             { PacketTypes.VideoPacket, typeof(VideoPacket) },
+            { PacketTypes.HalfwavePacket, typeof(HalfwavePacket) },
+            { PacketTypes.VideoSyncPacket, typeof(VideoSyncPacket) },
         };
 
         public static byte[] Serialize(IPacket packet, PacketCompression compression = PacketCompression.NoCompression)

@@ -16,7 +16,7 @@ namespace Toolbox.PellaNix
             return Sum(buffer, 0, buffer.Length) / buffer.Length;
         }
 
-        static double Sum(double[] buffer, int start, int length)
+        public static double Sum(this double[] buffer, int start, int length)
         {
             double sum = 0;
             for (int i = start; i < start + length; i++) sum += buffer[i];

@@ -63,7 +63,10 @@ namespace Toolbox.PellaNix.SignalProc
     public enum IIRFilterType
     {
         Butterworth = 0,
-        Chebyshev1
+        Chebyshev1,
+        // no IPP design: GenLowPass/GenHighPass fall back to Butterworth for these
+        Elliptic,
+        Bessel
     }
 }
 
@@ -96,6 +99,7 @@ namespace Toolbox.PellaNix
     public enum RoundMode
     {
         Zero,
-        Round
+        Round,
+        AwayFromZero
     }
 }

@@ -42,7 +42,16 @@ namespace ralvaTra.Signum.Reader.Server.Logics
         protected override void _StartAdminHost()
         {
             this._adminHostName = AdminHosts.ReaderAdminHostName;
-            base._StartAdminHost();
+            // The admin host is a named pipe, which Mono's WCF cannot host; the reader's own
+            // endpoints do not depend on it.
+            try
+            {
+                base._StartAdminHost();
+            }
+            catch (Exception e)
+            {
+                _logger.Warn("Admin host not started", e);
+            }
         }
 
         /// <summary>

@@ -6,7 +6,7 @@ namespace Toolbox.PellaNix.SignalProc
     public partial class Fir64f
     {
         /// <summary>
-        /// Taps with a single 1 at the first position, so the output equals the input.
+        /// Taps with a single 1 in the middle, so the output is the input delayed by (noTaps - 1) / 2.
         /// </summary>
         public unsafe void GenIdentity(int noTaps)
         {
@@ -16,7 +16,8 @@ namespace Toolbox.PellaNix.SignalProc
             ulong size = (count <= 2305843009213693951UL) ? count * 8UL : ulong.MaxValue;
             _taps = (double*)MemAlloc.ippMalloc(size);
             Signalproc.ippsZero_64f(_taps, noTaps);
-            _taps[0] = 1;
+            // the same delay as the linear-phase designs, which the filter chains take back
+            _taps[noTaps / 2] = 1;
             InitAlloc();
         }
 

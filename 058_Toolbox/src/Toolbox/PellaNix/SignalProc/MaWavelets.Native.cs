@@ -48,6 +48,46 @@ namespace Toolbox.PellaNix.SignalProc
         }
 
         /// <summary>
+        /// The signal rebuilt from the (possibly changed) bands of the last Transform.
+        /// </summary>
+        public double[] Invert()
+        {
+            double[] h = _type == WaveletType.Haar ? _haar : _daub4;
+            double[] x = (double[])_details.Clone();
+            int len = x.Length;
+            for (int level = _levels - 1; level >= 0; level--)
+            {
+                int bandLen = len >> level;
+                if (_structure == WaveletStructure.WaveletPacket)
+                {
+                    for (int start = 0; start < len; start += bandLen)
+                        _Merge(x, start, bandLen, h);
+                }
+                else
+                {
+                    _Merge(x, 0, bandLen, h);
+                }
+            }
+            return x;
+        }
+
+        /// <summary>
+        /// Inverse of _Split: rebuilds x[start .. start + n) from its approximation and detail halves.
+        /// </summary>
+        static void _Merge(double[] x, int start, int n, double[] h)
+        {
+            double[] tmp = new double[n];
+            int half = n / 2;
+            for (int i = 0; i < half; i++)
+            {
+                double a = x[start + i], d = x[start + half + i];
+                for (int k = 0; k < h.Length; k++)
+                    tmp[(2 * i + k) % n] += h[k] * a + ((k & 1) == 0 ? 1 : -1) * h[h.Length - 1 - k] * d;
+            }
+            Buffer.BlockCopy(tmp, 0, x, start * 8, n * 8);
+        }
+
+        /// <summary>
         /// One periodic analysis step on x[start .. start + n): approximation to the first half, detail
         /// to the second.
         /// </summary>
