@@ -40,11 +40,12 @@ namespace Toolbox.Video.Tests
 
                     Assert.True(video.OpenSource(uri.ToString(), ref w, ref h, ref rw, ref rh));
                     Assert.True(video.IsReady());
-                    video.Start();
+                    // One call at a time on the channel: Mono's net.tcp mixes up replies of calls that overlap.
                     video.SaveToVideoFile(target);
+                    video.Start();
                     Thread.Sleep(200);
-                    video.StopVideoSave();
                     video.CloseSource();
+                    video.StopVideoSave();
 
                     Assert.Null(error);
                     Assert.True(File.Exists(target));
