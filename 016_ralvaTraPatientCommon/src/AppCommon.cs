@@ -2,7 +2,7 @@ using ralvaTra.Patient.CommonUI;
 using ralvaTra.Patient.Controls.ViewModelServices;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.ViewModels;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -132,7 +132,7 @@ namespace ralvaTra.Patient.Common
             {
                 // Resolve throws if nothing was registered, for example when startup failed early.
                 // The catch below logs and shows that error and does not block exit.
-                var state = Microsoft.Practices.Unity.UnityContainerExtensions.Resolve(UnityResolver.UnityContainer, typeof(PatientStateManager)) as PatientStateManager;
+                var state = Unity.UnityContainerExtensions.Resolve(UnityResolver.UnityContainer, typeof(PatientStateManager)) as PatientStateManager;
                 if (state != null)
                 {
                     state.Disconnect();

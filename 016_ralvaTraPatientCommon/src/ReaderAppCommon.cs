@@ -4,7 +4,7 @@ using ralvaTra.Patient.Data;
 using ralvaTra.Patient.ViewModels;
 using ralvaTra.Signum.ViewModels;
 using log4net;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Linq;
 using System.Net;
@@ -143,7 +143,7 @@ namespace ralvaTra.Patient.Common
             {
                 // The lookup uses the PatientStateManager key and then narrows to the proxy, so a
                 // non-proxy registration is not disconnected.
-                var state = Microsoft.Practices.Unity.UnityContainerExtensions.Resolve(UnityResolver.UnityContainer, typeof(PatientStateManager)) as PatientStateManagerProxy;
+                var state = Unity.UnityContainerExtensions.Resolve(UnityResolver.UnityContainer, typeof(PatientStateManager)) as PatientStateManagerProxy;
                 if (state != null)
                 {
                     ((PatientStateManager)state).Disconnect();

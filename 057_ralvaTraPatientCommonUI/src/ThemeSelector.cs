@@ -1,5 +1,5 @@
 using System.Windows;
-using Branding;
+using ralvaTra.Branding;
 
 namespace ralvaTra.Patient.CommonUI
 {
