@@ -311,6 +311,7 @@ namespace ralvaTra.Patient.Data
         IFileStream,
         File,
         GZipFile,
+        EDF,
         Default = IRecorder,
         FENVEZAStreamer = IRecorder,
         ByteWise = IFileStream,

@@ -15,6 +15,7 @@ using Toolbox.Utils.FileTransferManagement;
 using Toolbox.Utils.Interfaces;
 using ralvaTra.Signum.HomeRecorder.Streaming.Server.Logics.Logs;
 using TaskStatus = Toolbox.Utils.Interfaces.TaskStatus;
+using Task = System.Threading.Tasks.Task;
 
 namespace ralvaTra.Signum.HomeRecorder.Streaming.Server.Logics
 {
@@ -130,6 +131,15 @@ namespace ralvaTra.Signum.HomeRecorder.Streaming.Server.Logics
 
                 return _instances[accessCode];
             }
+        }
+
+        /// <summary>
+        /// The queue's newer methods EDF and File upload the exam file through IFileStream.
+        /// </summary>
+        public static FENVEZAFileMonitor GetInstance(FENVEZATransferInfo info)
+        {
+            var transferMethod = info.TransferMethod == TransferMethod.EDF || info.TransferMethod == TransferMethod.File ? TransferMethod.FileStream : info.TransferMethod;
+            return GetInstance(info.AccessCode, transferMethod);
         }
 
         /// <summary>

@@ -197,6 +197,7 @@ namespace ralvaTra.Signum.Data
         Gzip,
         BZip,
         Snappy,
+        BZip2 = BZip,
         None = NoCompression,
         Decompressed = NoCompression
     }

@@ -101,7 +101,9 @@ namespace ralvaTra.Signum.Data
     {
         NORMAL = 0,
         FENVEZA_PC = 1,
-        FENVEZA_AMP = 2
+        FENVEZA_AMP = 2,
+        MultiStreaming = 4,
+        Stationary = 8
     }
     #endregion 
 
@@ -304,6 +306,10 @@ namespace ralvaTra.Signum.Data
     {
         Segments = 0x00,
         Labels = 0x01,
+        Events = 0x02,
+        EventTypes = 0x04,
+        Analysis = 0x08,
+        Scoring = 0x10,
         All = 0xFF
     };
 

@@ -35,6 +35,11 @@ namespace Toolbox.Utils.Interfaces
         /// </summary>
         Fail = Failed,
         Cancelling = Canceling,
+        Complete = Completed,
+        Finished = Completed,
+        Success = Completed,
+        Sending = Processing,
+        Initialized = (1 << 16),
         /// <summary>
         /// NotStarted, Running and Stopped are unions of single states. NotStarted = 128+1 = 129,
         /// Running = 256+8+2 = 266, and Stopped = 4+16+32+64 = 116 covers Error, Cancelled,

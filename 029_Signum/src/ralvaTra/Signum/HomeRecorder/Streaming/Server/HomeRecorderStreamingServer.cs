@@ -48,7 +48,7 @@ namespace ralvaTra.Signum.HomeRecorder.Streaming.Server
 
     private void InitializeComponent()
     {
-      this.ServiceName = "Fenmerio.Streaming.Server";
+      this.ServiceName = "Fenmerio.HomeRecorder.Streaming.Server";
     }
 
 
