@@ -13,5 +13,11 @@ namespace ralvaTra.Patient.Data
         /// </summary>
         [DataMember]
         public string ServerTimeZoneId { get; set; }
+
+        /// <summary>
+        /// Id of the patient server (the ServerId its exams carry).
+        /// </summary>
+        [DataMember]
+        public System.Guid ServerId { get; set; }
     }
 }

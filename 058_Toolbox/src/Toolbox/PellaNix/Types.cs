@@ -66,7 +66,8 @@ namespace Toolbox.PellaNix.SignalProc
         Chebyshev1,
         // no IPP design: GenLowPass/GenHighPass fall back to Butterworth for these
         Elliptic,
-        Bessel
+        Bessel,
+        RbJ
     }
 }
 
