@@ -7,7 +7,7 @@ namespace ralvaTra.Patient
 
     using log4net;
 
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     using ralvaTra.Patient.Controls;
     using ralvaTra.Patient.ViewModels;

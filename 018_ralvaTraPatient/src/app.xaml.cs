@@ -7,7 +7,7 @@ namespace ralvaTra.Patient
     using log4net;
     using log4net.Config;
 
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     using ralvaTra.Branding;
     using ralvaTra.Patient.Common;

@@ -1,5 +1,5 @@
 using ralvaTra.Patient.ViewModels.Admin;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Windows.Controls;
 using System.ComponentModel;
 using Toolbox;

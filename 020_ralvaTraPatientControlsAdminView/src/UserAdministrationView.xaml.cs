@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using ralvaTra.Patient.ViewModels.Admin;
-using Microsoft.Practices.Unity;
+using Unity;
 using Toolbox.Utils;
 
 namespace ralvaTra.Patient.Controls.AdminViewControls;

@@ -205,7 +205,7 @@ namespace ralvaTra.Signum.ViewModels
                     // only 4 s of data.
                     SelectionDuration = TimeSpan.FromSeconds(4);
                     List<EventMarker> evnts = State.Events.Where(x => x.EventTypeId == SelectedEventType.EventTypeId).ToList();
-                    Labels labels = State.ConfigCache.Labels;
+                    var labels = State.ConfigCache.Labels;
                     foreach (EventMarker eventMarker in evnts)
                     {
                         // Reset per event so a failed read does not export the previous event's

@@ -7,6 +7,7 @@ using System.Linq;
 using ralvaTra.Patient.ViewModels;
 using ralvaTra.Signum.MachineLearning.Data;
 using ralvaTra.Patient.Extensions;
+using ralvaTra.Signum.Data;
 
 namespace ralvaTra.Signum.ViewModels
 {

@@ -412,6 +412,9 @@ namespace ralvaTra.Signum.ViewModels
             if ((hint & ReaderRefreshHint.Patient) == ReaderRefreshHint.Patient)
                 infoTypes.Add(InfoTypes.PatientId);
 
+            if ((hint & ReaderRefreshHint.Analyses) == ReaderRefreshHint.Analyses)
+                _RefreshAnalyses();
+
             _logger.Debug("Fetch Exam Data");
             var res = _Reader.GetExamData2(infoTypes.ToArray());
             // SingleOrDefault gives Guid.Empty for a type that was not requested. Each requested
@@ -966,10 +969,10 @@ namespace ralvaTra.Signum.ViewModels
             {
                 try
                 {
-                    var vpdata = Tools.DataContractSerialize(new VirtualPruneInfo(undo: true));
+                    var vpdata = Tools.DataContractSerialize(new VirtualPruneInfo(undoPrune: true));
                     // Only the serialized copy above is sent. This instance supplies the info
                     // type.
-                    var vpInfo = new VirtualPruneInfo(undo:true);
+                    var vpInfo = new VirtualPruneInfo(undoPrune: true);
                     _Reader.SetInfo(vpdata, vpInfo.InfoType, Guid.Empty);
 
                     var res = _Reader.GetExamData2(new[] { InfoTypes.EventCollectionInfo });

@@ -353,6 +353,19 @@ namespace ralvaTra.Signum.ViewModels
       _ErrorHandler.Error = exp;
     }
 
+    /// <summary>
+    /// Shows the message on the UI thread; the caller may be on any thread.
+    /// </summary>
+    private void _DisplayErrorMessageFromThread(string caption, string message)
+    {
+      _DispatcherInvoke(() => _GetService<IMessageBoxService>().ShowErrorMessage(caption, message));
+    }
+
+    private void _DisplayInfoMessageFromThread(string caption, string message)
+    {
+      _DispatcherInvoke(() => _GetService<IMessageBoxService>().ShowInfoMessage(caption, message));
+    }
+
     protected virtual ReaderBuilder _CreateReaderBuilder()
     {
       return new ReaderBuilder(_PatientData, _PatientState as PatientStateManagerProxy);

@@ -63,8 +63,8 @@ namespace ralvaTra.Signum.ViewModels
     {
       // Runs on the full refresh hint value or whenever the computer-bed invalidate flag is set.
       // Other refresh hints are ignored.
-      if (e.RefreshHint == (PatientStateManager.StateManagerRefreshHint)0x1FFF7FF ||
-        (e.RefreshHint & PatientStateManager.StateManagerRefreshHint.RECORDER_INVALIDATE_CURRENT_COMPUTER_BED) == PatientStateManager.StateManagerRefreshHint.RECORDER_INVALIDATE_CURRENT_COMPUTER_BED)
+      if (e.RefreshHint == ralvaTra.Patient.ViewModels.RefreshHint.All ||
+        (e.RefreshHint & ralvaTra.Patient.ViewModels.RefreshHint.Beds) == ralvaTra.Patient.ViewModels.RefreshHint.Beds)
       {
         _CheckForRecorderMachine();
       }
@@ -80,7 +80,7 @@ namespace ralvaTra.Signum.ViewModels
       try
       {
         //get the device
-        ComputerBedInfo cbi = _Proxy.GetCurrentComputerBed();
+        var cbi = _Proxy.GetCurrentComputerBed();
         if (cbi == null)
         {
           string fQDN = Tools.GetLocalhostFQDN();

@@ -53,6 +53,14 @@ namespace ralvaTra.Signum.ViewModels
             get { return _overviews; }
         }
 
+        /// <summary>
+        /// The numerical values of the overviews are shown while there are overviews.
+        /// </summary>
+        public bool IsNumericalVisible
+        {
+            get { return _overviews.Any(); }
+        }
+
         async void _readerState_PerspectiveChanged(object sender, PerspectiveUpdatedEventArgs e)
         {
             // Only overview setup changes matter here; other perspective changes are ignored.

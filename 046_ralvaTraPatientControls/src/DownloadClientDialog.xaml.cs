@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using Toolbox.Utils;
+using Toolbox.Utils.UITools;
 using ralvaTra.Patient.ViewModels;
 
 

@@ -15,11 +15,12 @@ using ralvaTra.Patient.Data;
 using ralvaTra.Patient.ViewModels;
 using ralvaTra.Patient.ViewModels.Logics;
 using log4net;
-using Microsoft.Practices.Unity;
+using Unity;
 using Toolbox.Utils;
 using Toolbox.Utils.CustomEventArgs;
 using Toolbox.Utils.Interfaces;
 using Toolbox.Utils.Wcf;
+using Task = System.Threading.Tasks.Task;
 
 namespace ralvaTra.Patient.Client.Controls
 {

@@ -84,4 +84,30 @@ namespace NetFwTypeLib
         /// </summary>
         NET_FW_PROFILE2_ALL = 0x7fffffff
     }
+    /// <summary>
+    /// Firewall policy (HNetCfg.FwPolicy2). Only the members callers use are declared; the gaps keep
+    /// the COM vtable slots of the members not declared.
+    /// </summary>
+    [ComImport, Guid("98325047-C671-4174-8D81-DEFCD3F03186"), TypeIdentifier]
+    public interface INetFwPolicy2
+    {
+        void _VtblGap1_1();
+
+        [MethodImpl(MethodImplOptions.InternalCall), DispId(2)]
+        [return: MarshalAs(UnmanagedType.VariantBool)]
+        bool get_FirewallEnabled([In] NET_FW_PROFILE_TYPE2_ profileType);
+
+        void _VtblGap2_9();
+
+        [DispId(7)]
+        INetFwRules Rules { [return: MarshalAs(UnmanagedType.Interface)] [MethodImpl(MethodImplOptions.InternalCall), DispId(7)] get; }
+    }
+
+    [TypeIdentifier("58fbcf7c-e7a9-467c-80b3-fc65e8fcca08", "NetFwTypeLib.NET_FW_IP_PROTOCOL_")]
+    public enum NET_FW_IP_PROTOCOL_
+    {
+        NET_FW_IP_PROTOCOL_TCP = 6,
+        NET_FW_IP_PROTOCOL_UDP = 17,
+        NET_FW_IP_PROTOCOL_ANY = 256
+    }
 }

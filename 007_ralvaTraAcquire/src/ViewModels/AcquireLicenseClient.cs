@@ -60,9 +60,9 @@ namespace ralvaTra.Acquire.ViewModels
         {
             lock (this)
             {
-                base._UpdateFeatures(Patient.Data.Features.RemoteAcquisition, value: true);
-                base._UpdateFeatures(Patient.Data.Features.Trend, value: true);
-                base._UpdateFeatures(Patient.Data.Features.RemoteControl, value: true);
+                base._UpdateFeatures(Patient.Data.Features.RemoteAcquisition, isAllowed: true);
+                base._UpdateFeatures(Patient.Data.Features.Trend, isAllowed: true);
+                base._UpdateFeatures(Patient.Data.Features.RemoteControl, isAllowed: true);
                 base._UpdateFeatures(Patient.Data.Features.ExtVitalSigns, false);
                 base._UpdateFeatures(Patient.Data.Features.NirsAcquisition, false);
             }

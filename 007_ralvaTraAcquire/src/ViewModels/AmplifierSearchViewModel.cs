@@ -1,3 +1,4 @@
+using Task = System.Threading.Tasks.Task;
 using log4net;
 using System;
 using System.Collections.Generic;
@@ -21,7 +22,7 @@ using Toolbox.Utils.UITools;
 using VSHelper = ralvaTra.Signum.Data.VitalSignsHelpers.VShelper;
 
 using ralvaTra.Localization;
-using Branding;
+using ralvaTra.Branding;
 using System.Dynamic;
 
 namespace ralvaTra.Acquire.ViewModels

@@ -229,7 +229,7 @@ namespace ralvaTra.Acquire.ViewModels
             }
 
             // if not default template then add
-            if (oldpers.AmplifierSetup.TemplateFlags == TemplateFlags.None)              
+            if (oldpers.AmplifierSetup.TemplateFlags == 0)              
             {
                 oldpersampset.CopyFromTemplate(ampsetup, oldpers.Name);
                 _selectedAmplifier = null;

@@ -1,3 +1,4 @@
+using Task = System.Threading.Tasks.Task;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -6,6 +7,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Controls;
+using Label = ralvaTra.Signum.Data.Label;
 using System.Windows.Data;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.ViewModels.Configuration;
@@ -20,6 +22,10 @@ namespace ralvaTra.Acquire.ViewModels
     /// </summary>
     public abstract class AmplifierSetupViewModel : RecorderViewModelBase, IAmplifierSetupViewModel
     {
+        protected AmplifierSetupViewModel(MainViewModel main, Logics.RecorderProxy recorder) : base(main, recorder)
+        {
+        }
+
         #region IAmplifierViewModel
 
         public abstract AmplifierConnectionType SupportedConnectionTypes { get; }

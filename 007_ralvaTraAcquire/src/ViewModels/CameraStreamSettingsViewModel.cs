@@ -4,6 +4,7 @@ namespace ralvaTra.Acquire.ViewModels
 
 	using ralvaTra.Acquire.ViewModels.Logics;
 	using ralvaTra.Signum.Data;
+	using ralvaTra.Patient.Extensions;
 	using System;
 	using System.Collections.ObjectModel;
 	using System.Linq;
@@ -118,9 +119,8 @@ namespace ralvaTra.Acquire.ViewModels
 						// recorder's stored setting matches the URL being announced.
 						_WriteCameraSettings();
 						MainViewModel?.OperatorViewModel?.VideoViewModel?.SendCameraSwitchInfo(
-						ShowingCameraSetting,
-						CurrentlyShowingSetting.StreamConnectionString,
-						CurrentlyShowingSetting.CameraPort);
+						CurrentlyShowingSetting,
+						ShowingCameraSetting);
 					}
 
 					// Once a preset is picked, Custom is dropped from the list.

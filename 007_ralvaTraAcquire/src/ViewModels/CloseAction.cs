@@ -7,6 +7,7 @@ namespace ralvaTra.Acquire.ViewModels
         /// Choices offered when closing while a recording may be active.
         /// </summary>
         ContinueRecording, 
-        StopRecording
+        StopRecording,
+        Unknown
     }
 }

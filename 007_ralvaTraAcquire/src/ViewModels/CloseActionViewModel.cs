@@ -30,7 +30,7 @@ namespace ralvaTra.Acquire.ViewModels
 			}
 		}
 
-		public CloseAction CloseAction { get; private set; }
+		public CloseAction CloseAction { get; private set; } = CloseAction.Unknown;
 
 		/// <summary>
 		/// A new always-enabled command is built on each read; execution only records the choice.

@@ -3,7 +3,7 @@ using System;
 using ralvaTra.Acquire.ViewModels.Logics;
 using Toolbox.VideoControl;
 using ralvaTra.Signum.Data;
-using Localization;
+using ralvaTra.Localization;
 using log4net;
 
 namespace ralvaTra.Acquire.ViewModels

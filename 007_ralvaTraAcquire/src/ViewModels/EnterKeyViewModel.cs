@@ -8,7 +8,7 @@ using System.Windows.Threading;
 using ralvaTra.Acquire.ViewModels.Logics;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.ViewModels.Logics;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Win32;
 using Toolbox.Utils;
 using ralvaTra.Patient.Data;

@@ -21,7 +21,7 @@ using ralvaTra.Patient.Data.Services;
 using ralvaTra.Patient.ViewModels;
 using ralvaTra.Patient.ViewModels.Extended;
 using ralvaTra.Signum.FileFormats.Signum;
-using Microsoft.Practices.Unity;
+using Unity;
 using log4net;
 
 namespace ralvaTra.Acquire.ViewModels

@@ -1,3 +1,4 @@
+using Task = System.Threading.Tasks.Task;
 using System;
 using System.ComponentModel;
 using System.Configuration;
@@ -28,7 +29,7 @@ using ralvaTra.Signum.ViewModels;
 using ralvaTra.Signum.ViewModels.Logics;
 using ralvaTra.Signum.ViewModels.Settings;
 using log4net;
-using Microsoft.Practices.Unity;
+using Unity;
 using Toolbox.Utils;
 using Toolbox.Utils.Interfaces;
 using Toolbox.Utils.UITools;
@@ -314,6 +315,42 @@ namespace ralvaTra.Acquire.ViewModels
             return State.RemoteAcquireConnectToReaderService(endpoint, accessCode);
         }
 
+        /// <summary>
+        /// Builds the configuration cache, the state manager, the recorder proxy (local recorder
+        /// service, or the remote acquire under remote control) and the view models on top of them;
+        /// the view models are disposed in the reverse order in Dispose.
+        /// </summary>
+        private void _Initialize()
+        {
+            var config = new ConfigCacheProxy(PatientState.GetUserGroups, PatientState.IsServerVersionLessThan);
+            config.ConfigCacheStatusChanged += _OnConfigChacheStatusChanged;
+            Config = config;
+            _CreateStateManager(DataSource, PatientState, Guid.NewGuid());
+
+            if (IsRemoteControl)
+            {
+                // The remote acquire sends its bindings once the patient client is connected.
+                _InitPatientStateConnection();
+                RecorderProxy = new RecorderProxy((ReaderStateManager)State, null, new EndpointAddress(PatientState.AcquireRemoteEndpoint), PatientState.AcquireAccessCode);
+            }
+            else
+            {
+                RecorderProxy = new RecorderProxy((ReaderStateManager)State);
+            }
+            RecorderProxy.ApplicationIssue += _RecorderProxyApplicationIssue;
+            _examInfoListener = new ExamInfoListener(PatientState);
+            RecorderProxy.AddPostProcessor(_examInfoListener, true);
+
+            EventsViewModel = new EventsViewModel(this, RecorderProxy);
+            ExamInfoViewModel = new ExamInfoViewModel((ReaderStateManager)State, DataSource, PatientState);
+            SettingsViewModel = State.ViewModels?.SettingsViewModel;
+            TaskProgressViewModel = new AcquireTaskProgressViewModel(this, RecorderProxy);
+            OperatorViewModel = new OperatorViewModel(this, RecorderProxy);
+            StatusIndicatorsViewModel = new StatusIndicatorsViewModel(this, RecorderProxy);
+            OperatorViewModel.PropertyChanged += StatusIndicatorsViewModel.OnPropertyChanged;
+            PatientRoomViewModel = new PatientRoomViewModel(this, RecorderProxy);
+        }
+
         protected virtual void _CreateStateManager(IPatientData dataSource, PatientStateManager patientState, Guid instanceId)
         {
             // `Config` must be a `ConfigCacheProxy` here; the cast throws `InvalidCastException`
@@ -504,7 +541,7 @@ namespace ralvaTra.Acquire.ViewModels
 
                     using (new WaitCursor(false))
                     {
-                        remoteConfig = RemoteConfigHelper.GetRemoteConfigAll(PatientState, State, ref dataSrc);
+                        remoteConfig = RemoteConfigHelper.GetRemoteConfigAll(PatientState, State, out dataSrc);
                         syncPerspectivesViewModel = new SyncPerspectivesViewModel(Config, remoteConfig, PatientState.ServerVersion, false, LoginViewModel?.LoggedInUser);
 
                         syncPerspectivesViewModel.ExecuteAutoSyncToLocal(updatedPerspectives.Select(x => x.PerspectiveId).ToArray());
@@ -1147,7 +1184,7 @@ namespace ralvaTra.Acquire.ViewModels
 
         protected virtual void _CloseState()
         {
-           State.Close();
+           State.Close(false);
         }
 
         #region IDisposable members
@@ -1417,7 +1454,7 @@ namespace ralvaTra.Acquire.ViewModels
                     bindings.CreateReaderEndpointUri(connectionInfo.Port, connectionInfo.Host);
 
                     reqAccessGuid = PatientState.RequestAccessInfo(PatientState.AutoStartExamId,
-                                                                   4591,
+                                                                   (Patient.Extensions.AccessLevel)4591,
                                                                    Patient.Extensions.AccessApplicationTypes.Acquire).AccessCode;
 
                     _logger.Debug("_OpenState::GetAccessCode() Finished");
@@ -1635,7 +1672,7 @@ namespace ralvaTra.Acquire.ViewModels
         {
             // A bed refresh counts only after server sync. The bit test also accepts refreshes
             // that combine beds with other data types.
-            if ((e.RefreshHint & StaticDataTypes.Bed) == StaticDataTypes.Bed && _syncedToServer)
+            if ((e.RefreshHint & RefreshHint.Beds) == RefreshHint.Beds && _syncedToServer)
             {
                 _bedsRefreshed = true;
                 _SyncPerspectives();
@@ -1676,7 +1713,7 @@ namespace ralvaTra.Acquire.ViewModels
                     // We need to disable calibration mode to be able to start up again after split.
                     if (State?.ViewModels?.SettingsViewModel?.ConfigurationViewModel?.CalibrationViewModel != null)
                     {
-                        this._logger.Info("Setting CheckCalibration = false");
+                        _logger.Info("Setting CheckCalibration = false");
                         State.ViewModels.SettingsViewModel.ConfigurationViewModel.CalibrationViewModel.CheckCalibration = false;
                     }
 

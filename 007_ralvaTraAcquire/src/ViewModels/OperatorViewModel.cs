@@ -1,3 +1,4 @@
+using Task = System.Threading.Tasks.Task;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -500,7 +501,7 @@ namespace ralvaTra.Acquire.ViewModels
             SetupViewModel = new SetupViewModel(main, recorder);
             SelectPatientViewModel = new SelectPatientViewModel(main, recorder);
             ImpedanceViewModel = new AcquireImpedanceViewModel(main, recorder);
-			VideoViewModel = new VideoViewModel(main, recorder, isJohannesAcquire: false, videoRegionOrientation: Orientation.Horizontal, remoteControlMode:false, turnOffVideoOnStartup: false);
+			VideoViewModel = new VideoViewModel(main, recorder, ptzOrientation: Orientation.Horizontal);
             FENVEZAViewModel = new FENVEZAViewModel(main, recorder, VideoViewModel);
             if (MainViewModel.IsUnderTeamMonitorControl)
             {
@@ -812,7 +813,7 @@ namespace ralvaTra.Acquire.ViewModels
                                         // the exam, so the banner can still name it.
                                         var examId = RecorderProxy.Exam.Id;
 
-                                        MainViewModel.EndRecording(overRideEndRecordingUserWarning: true);
+                                        MainViewModel.EndRecording(forceEndRecording: true);
                                         RecorderProxy.StorageFullEndRecordingBanner =
                                             string.Format(Strings.StorageFullEndRecordingString, examId);
                                     }

@@ -12,5 +12,6 @@ namespace ralvaTra.Acquire.ViewModels
         Video,
         FENVEZA,
         Settings,
+        None
     }
 }

@@ -5,6 +5,7 @@ using System.Windows;
 using System.ComponentModel;
 
 using Toolbox.Utils;
+using Toolbox.Utils.UITools;
 using Toolbox.Utils.Interfaces;
 using System;
 
@@ -92,7 +93,7 @@ namespace ralvaTra.Acquire.ViewModels
             }
             set
             {
-                using (new UITools.WaitCursor(false))
+                using (new WaitCursor(false))
                 {
                     // The description is cloned and changed, then sent whole through SetInfo, so
                     // the proxy's current object is never changed in place. A null description
@@ -118,7 +119,7 @@ namespace ralvaTra.Acquire.ViewModels
             }
             set
             {
-                using (new UITools.WaitCursor(false))
+                using (new WaitCursor(false))
                 {
                     VideoDescription newVideoDescription = Tools.Clone(RecorderProxy.VideoDescription);
                     CameraDescription c2Setting = newVideoDescription.Camera2;

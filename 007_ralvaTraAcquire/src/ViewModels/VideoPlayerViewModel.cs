@@ -8,6 +8,8 @@ using System.Windows.Controls;
 using System.Windows.Data;
 
 using Toolbox.Utils;
+using Toolbox.Utils.UITools;
+using ralvaTra.Acquire.ViewModels.Logics;
 
 namespace ralvaTra.Acquire.ViewModels
 {

@@ -517,13 +517,13 @@ public class VideoViewModel : RecorderViewModelBase
         // Always pads the dictionary to two entries so Videos[0] and Videos[1] exist. Placeholders
         // take keys 0 and 1 with a null URL. For example, one camera on port 5556 gets one
         // placeholder at key 0.
-        if (this._videoViews.Count < 2)
+        if (_videoViews.Count < 2)
         {
             var difference = 2 - _videoViews.Count;
             for (int i = 0; i < difference; i++)
             {
                 var fakeVideo = new VideoView(i, null);
-                this._videoViews.Add(i, fakeVideo);
+                _videoViews.Add(i, fakeVideo);
             }
         }
 
@@ -534,7 +534,7 @@ public class VideoViewModel : RecorderViewModelBase
     {
         foreach (var item in sourceAddresses.Where(x => x.Type == type))
         {
-            if (!this._IsCameraUrlAlreadyInVideoView(item) && !this._videoViews.ContainsKey(item.Port))
+            if (!this._IsCameraUrlAlreadyInVideoView(item) && !_videoViews.ContainsKey(item.Port))
             {
                 var vid = new VideoView(item.Port, item.CameraAddress);
                 // An empty host is reset to localhost before it is copied into each new player.
@@ -559,18 +559,18 @@ public class VideoViewModel : RecorderViewModelBase
         {
             // Skips a camera whose URL, port or alternative stream port already has a player, so
             // one camera never gets two views.
-            if (!this._IsCameraUrlAlreadyInVideoView(cam) && !this._videoViews.ContainsKey(cam.Port) &&
-            !this._videoViews.ContainsKey(_GetAlternativePort(cam.Port)))
+            if (!this._IsCameraUrlAlreadyInVideoView(cam) && !_videoViews.ContainsKey(cam.Port) &&
+            !_videoViews.ContainsKey(_GetAlternativePort(cam.Port)))
             {
                 var video = new RemoteControlVideoView(MainViewModel, cam);
-                this._videoViews.Add(cam.Port, video);
+                _videoViews.Add(cam.Port, video);
             }
         }
     }
 
     private bool _IsCameraUrlAlreadyInVideoView(CameraDescription cam)
     {
-        return this._videoViews.FirstOrDefault(v => v.Value.CameraUrl != null && v.Value.CameraUrl.Equals(cam.CameraAddress)).Value != null;
+        return _videoViews.FirstOrDefault(v => v.Value.CameraUrl != null && v.Value.CameraUrl.Equals(cam.CameraAddress)).Value != null;
     }
 
     protected override void _OnRecorderProxyPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
@@ -643,7 +643,7 @@ public class VideoViewModel : RecorderViewModelBase
             key = camera.Port;
         }
 
-        if (this._videoViews.ContainsKey(key))
+        if (_videoViews.ContainsKey(key))
         {
             bool recordingMode = RecorderProxy.IsRecordingToFile || RecorderProxy.IsRecordingToAmplifier;
 
@@ -739,7 +739,7 @@ public class VideoViewModel : RecorderViewModelBase
         VideoDescription description;
         // Camera 1 always uses port 5556 and camera 2 uses port 5557. Files split every 5 minutes,
         // and the camera settings list is carried over unchanged.
-        CameraDescription camera1 = new CameraDescription(camUrl1, port: 5556, cameraKey: cameraKey1, record: camera1recording);
+        CameraDescription camera1 = new CameraDescription(camUrl1, port: 5556, camKey: cameraKey1, record: camera1recording);
 
         if (camUrl2 == null)
         {
@@ -747,7 +747,7 @@ public class VideoViewModel : RecorderViewModelBase
         }
         else
         {
-            CameraDescription camera2 = new CameraDescription(camUrl2, port: 5557, cameraKey: cameraKey2, record: camera2recording);
+            CameraDescription camera2 = new CameraDescription(camUrl2, port: 5557, camKey: cameraKey2, record: camera2recording);
             description = new VideoDescription(new[] { camera1, camera2 });
         }
 
@@ -762,7 +762,7 @@ public class VideoViewModel : RecorderViewModelBase
         {
             // An unknown key makes FirstOrDefault return null, so Clone throws. The error is
             // logged and nothing is sent.
-            var setting = RecorderProxy.VideoDescription.CameraSettings.FirstOrDefault(x => x.CameraKey == cameraKey).Clone();
+            var setting = (CameraSetting)RecorderProxy.VideoDescription.CameraSettings.FirstOrDefault(x => x.CameraKey == cameraKey).Clone();
             _logger.Debug("New Camera connecting: " + setting.CameraStreamString);
             SendCameraSwitchInfo(setting, status);
         }

@@ -5,7 +5,7 @@ using ralvaTra.Signum.ViewModels;
 
 namespace ralvaTra.Acquire.ViewModels
 {
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Toolbox.Utils;
 
     /// <summary>

@@ -19,7 +19,7 @@ using System.Windows.Media.Animation;
 using Toolbox.Utils;
 using VitalSignsCommon;
 using ListBox = System.Windows.Controls.ListBox;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace ralvaTra.Acquire.ViewModels
 {

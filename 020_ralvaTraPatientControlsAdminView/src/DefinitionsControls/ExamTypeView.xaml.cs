@@ -1,8 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using ralvaTra.Patient.ViewModels;
-using ralvaTra.Patient.ViewModels.Extended;
-using Localization;
+using ralvaTra.Localization;
 
 namespace ralvaTra.Patient.Controls.AdminViewControls.DefinitionsControls
 {

@@ -2,6 +2,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using ralvaTra.Patient.ViewModels;
+using ralvaTra.Patient.ViewModels.Admin;
 using Toolbox.Utils;
 
 namespace ralvaTra.Patient.Controls.AdminViewControls.UserAdministrationControls

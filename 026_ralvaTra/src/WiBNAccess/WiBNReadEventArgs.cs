@@ -1,5 +1,4 @@
 using System;
-using DotNetUtils.Common;
 
 namespace WiBNAccess
 {

@@ -4,7 +4,6 @@ using System.Text;
 using System.Threading;
 using System.Windows;
 using WiBNAccess.TxAdapters;
-using DotNetUtils.Common;
 using TrackIt;
 using ralvaTra.Signum.Amplifiers.WiFENVEZA;
 

@@ -6,6 +6,7 @@ namespace WiBNAccess
     public enum WiBNReaderMode
     {
         Impedance,
-        FENVEZAData
+        FENVEZAData,
+        Unknown
     }
 }

@@ -1005,6 +1005,34 @@ namespace ralvaTra.Signum.ViewModels.Logics
         /// <param name="srcItem"></param>
         /// <param name="destItem"></param>
         /// <returns></returns>
+        /// <summary>
+        /// Imports the item over the cached one with the same unique id, or adds it.
+        /// </summary>
+        public bool ImportSetting(ISettingsInfo srcItem)
+        {
+            var collection = srcItem == null ? null : _modifiableCacheObjects.SingleOrDefault(c => c.InfoType == srcItem.InfoType);
+            return ImportSetting(srcItem, collection?.GetInfo(srcItem.UniqueId));
+        }
+
+        /// <summary>
+        /// The editable items of the given settings areas (info types); with an id given, only
+        /// the item of that unique id.
+        /// </summary>
+        public ISettingsInfo[] ExportSettings(Tuple<Guid, Guid?>[] settings)
+        {
+            return settings.SelectMany(area =>
+                (IEnumerable<ISettingsInfo>)_modifiableCacheObjects.SingleOrDefault(c => c.InfoType == area.Item1) ?? Enumerable.Empty<ISettingsInfo>())
+                .Where(i => settings.Any(a => a.Item1 == i.InfoType && (a.Item2 == null || i.UniqueId == a.Item2.Value.ToString())))
+                .Distinct()
+                .ToArray();
+        }
+
+        public void ImportSettings(ISettingsInfo[] settings)
+        {
+            foreach (var item in settings)
+                ImportSetting(item);
+        }
+
         public bool ImportSetting(ISettingsInfo srcItem, ISettingsInfo destItem)
         {
             if(srcItem == null)
@@ -1145,8 +1173,7 @@ namespace ralvaTra.Signum.ViewModels.Logics
                 }
                 // An empty perspective offers the input and as-recorded montages, and shows
                 // as-recorded first.
-                perspective.MontageIds.Add(Montage.InputMontageId);
-                perspective.MontageIds.Add(Montage.AsRecordedMontageId);
+                perspective.MontageIds = perspective.MontageIds.Concat(new[] { Montage.InputMontageId, Montage.AsRecordedMontageId }).ToArray();
                 perspective.MontageId = Montage.AsRecordedMontageId;               
             }
             else
@@ -1325,7 +1352,7 @@ namespace ralvaTra.Signum.ViewModels.Logics
                 var ampDesc = AmplifiersEditable.FirstOrDefault(a => a.AmplifierDescriptionId == item.Id);
                 if (ampDesc != null)
                 {
-                    AmplifierOptions options = ampDesc.AmplifierOptions;
+                    AmplifierOptions options = (AmplifierOptions)ampDesc.AmplifierOptions;
                     // Amplifiers marked production-only are hidden. Items that are not
                     // ConfigItems, or that match no amplifier, are always accepted.
                     accepted = !options.HasFlag(AmplifierOptions.ForProductionOnly);

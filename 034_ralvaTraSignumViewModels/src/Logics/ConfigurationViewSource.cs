@@ -1,4 +1,5 @@
 using ralvaTra.Signum.Data;
+using ralvaTra.Patient.Data;
 using log4net;
 using System;
 using System.Collections.Generic;
@@ -24,10 +25,12 @@ namespace ralvaTra.Signum.ViewModels.Logics
 
         public ConfigCollectionViewSource(string sortProperty = null, FilterEventHandler filterEventHandler = null, EventHandler currentChangedEventHandler = null, 
             Type cacheCollectionType = null, ConfigCacheProxy configCache = null, bool isEditableCollectionWanted = false, 
-            bool includeBlankItem = false)
+            bool includeBlankItem = false, bool? addNullItem = null, bool addSortdescription = true)
         {
+            // addNullItem is the other name callers use for includeBlankItem.
+            includeBlankItem = addNullItem ?? includeBlankItem;
             _blankItemIncluded = includeBlankItem;
-            if (sortProperty != null)
+            if (sortProperty != null && addSortdescription)
             {
                 // Live sorting re-sorts when an item's sort property changes, which relies on
                 // ConfigItem raising change events.
@@ -95,8 +98,16 @@ namespace ralvaTra.Signum.ViewModels.Logics
         /// <param name="configItems">collection of cache</param>
         /// <param name="clearSelection">if true, the actual selection will be cleaed</param>
         /// <param name="callRefresh">if true, the view will be refreshed</param>
-        public void UpdateFrom<T>(Collection<T> configItems, bool clearSelection = false, bool callRefresh = false, bool suppressChangedEvent = true)
+        /// <param name="refreshView">same as callRefresh</param>
+        /// <param name="saveCurrentPosition">if true, the current item (or the one last moved to with
+        /// saveCurrentPosition) is made current again after the refill</param>
+        /// <param name="updateCurrentPosition">if true, moving back to that item raises CurrentChanged</param>
+        /// <param name="forceCurrentChanged">if true, CurrentChanged is raised once after the refill</param>
+        /// <param name="forceUpdate">if true, the view is refreshed</param>
+        public void UpdateFrom<T>(Collection<T> configItems, bool clearSelection = false, bool callRefresh = false, bool suppressChangedEvent = true,
+            bool updateCurrentPosition = false, bool refreshView = false, bool saveCurrentPosition = false, bool forceCurrentChanged = false, bool forceUpdate = false)
         {
+            Guid? position = _savedPosition ?? GetCurrentItem()?.Id;
             try
             {
                 // Suppression is the default here, so removals and re-sorting during a refill
@@ -107,7 +118,7 @@ namespace ralvaTra.Signum.ViewModels.Logics
                 }
 
                 (Source as ConfigItemsObservableCollection).UpdateFrom(configItems, _blankItemIncluded);
-                if (callRefresh)
+                if (callRefresh || refreshView || forceUpdate)
                     View.Refresh();
 
                 // This runs after the refresh, so the view ends with no current item.
@@ -127,7 +138,16 @@ namespace ralvaTra.Signum.ViewModels.Logics
                     View.CurrentChanged += _CurrentChangedProxy;
                 }
             }
+            if (!clearSelection && saveCurrentPosition && position != null)
+                MoveCurrentTo(position, !updateCurrentPosition);
+            if (forceCurrentChanged)
+                _CurrentChangedProxy(View, EventArgs.Empty);
         }
+
+        /// <summary>
+        /// Item last moved to with saveCurrentPosition; UpdateFrom returns to it.
+        /// </summary>
+        private Guid? _savedPosition;
 
         /// <summary>
         /// Moves the ralvaTra.ViewModels.Logics.ConfigItemsObservableCollection 
@@ -135,8 +155,10 @@ namespace ralvaTra.Signum.ViewModels.Logics
         /// </summary>
         /// <param name="configItemId">config item id</param>
         /// <returns>true if the current item was successfully moved, otherwise false</returns>
-        public bool MoveCurrentTo(Guid configItemId, bool suppressChangedEvent = false)
+        public bool MoveCurrentTo(Guid configItemId, bool suppressChangedEvent = false, bool saveCurrentPosition = false)
         {
+            if (saveCurrentPosition)
+                _savedPosition = configItemId;
             if (suppressChangedEvent)
             {
                 View.CurrentChanged -= _CurrentChangedProxy;
@@ -157,8 +179,10 @@ namespace ralvaTra.Signum.ViewModels.Logics
         /// </summary>
         /// <param name="configItemId">config item id or null</param>
         /// <returns>true if the current item was successfully moved, otherwise false</returns>
-        public bool MoveCurrentTo(Guid? configItemId, bool suppressChangedEvent = false)
+        public bool MoveCurrentTo(Guid? configItemId, bool suppressChangedEvent = false, bool saveCurrentPosition = false)
         {
+            if (saveCurrentPosition)
+                _savedPosition = configItemId;
             if (suppressChangedEvent)
             {
                 View.CurrentChanged -= _CurrentChangedProxy;

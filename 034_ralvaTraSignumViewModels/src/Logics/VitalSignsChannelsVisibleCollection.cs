@@ -1,6 +1,7 @@
 using ralvaTra.Patient.Data;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.VitalSignsHelpers;
+using VitalSignsHelpers = ralvaTra.Signum.Data.VitalSignsHelpers;
 using log4net;
 using System;
 using System.Collections.Generic;

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 using Toolbox.Utils;
+using Toolbox.Utils.UITools;
 using Toolbox.Utils.Interfaces;
 
 namespace ralvaTra.Signum.ViewModels.Settings
@@ -47,7 +48,7 @@ namespace ralvaTra.Signum.ViewModels.Settings
                 ((ralvaTra.Signum.ViewModels.Logics.ConfigItemsObservableCollection)PhoticProgramsView.Source).ConfigItemPropertyChanged += _OnPhoticProgramConfigItemPropertyChanged;
 
                 //copy of the program items underlying the PhoticProgram currently visible in the PhoticProgramsView
-                PhoticProgramItemsCollectionViewSource = Toolbox.Utils.UITools.CreateSortedViewSource(NamingHelper.GetNameOfProperty<PhoticProgramItem>(p => p.SequenceOrder));
+                PhoticProgramItemsCollectionViewSource = UITools.CreateSortedViewSource(NamingHelper.GetNameOfProperty<PhoticProgramItem>(p => p.SequenceOrder));
 
                 // Runs the selection handler once by hand so the step list and
                 // EditingPhoticProgram match whatever item the new view starts on.

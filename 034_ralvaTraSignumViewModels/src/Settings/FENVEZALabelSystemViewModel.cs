@@ -66,7 +66,7 @@ namespace ralvaTra.Signum.ViewModels.Settings
         #region DeleteItemCommand
         protected override bool CanDeleteItem()
         {
-            return SelectedLabelSystem != null && !LabelSystems.IsPredefined(SelectedLabelSystem.LabelSystemId);
+            return SelectedLabelSystem != null && !ralvaTra.Signum.Data.LabelSystems.IsPredefined(SelectedLabelSystem.LabelSystemId);
         }
 
         /// <summary>

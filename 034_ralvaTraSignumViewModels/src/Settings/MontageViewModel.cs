@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System;
 using Toolbox.Utils;
+using Toolbox.Utils.UITools;
 using System.ComponentModel;
 using System.Text;
 using Toolbox.Utils.Interfaces;
@@ -294,7 +295,7 @@ namespace ralvaTra.Signum.ViewModels.Settings
 				return false;
 			}
 
-			return SelectedMontage != null && !Montages.IsPredefined( SelectedMontage.MontageId );
+			return SelectedMontage != null && !ralvaTra.Signum.Data.Montages.IsPredefined( SelectedMontage.MontageId );
 		}
 
 		protected override void ExecuteDeleteItem()

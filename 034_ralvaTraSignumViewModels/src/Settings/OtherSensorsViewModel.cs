@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Toolbox.Utils;
+using Toolbox.Utils.UITools;
 using Toolbox.Utils.Interfaces;
 using System.Windows.Data;
 using ralvaTra.Signum.Data;

@@ -72,9 +72,9 @@ namespace ralvaTra.Signum.ViewModels.Settings
             _InitializeItems();
 
             var sensitivityUnit = UserConfiguration.CurrentConfiguration.SelectedSensitivityUnit;
-            _sensitivityItems.UpdateUnit(sensitivityUnit.UnitString, (int)sensitivityUnit.Multiplier);
+            _sensitivityItems.UpdateUnit(sensitivityUnit.UnitString, sensitivityUnit.Multiplier);
             var paperspeedUnit = UserConfiguration.CurrentConfiguration.SelectedPaperspeedUnit;
-            _paperspeedItems.UpdateUnit(paperspeedUnit.UnitString, (int)paperspeedUnit.Multiplier);
+            _paperspeedItems.UpdateUnit(paperspeedUnit.UnitString, paperspeedUnit.Multiplier);
 
             // The view sources are built on the dispatcher because WPF collection views have
             // thread affinity.
@@ -266,13 +266,13 @@ namespace ralvaTra.Signum.ViewModels.Settings
                 if (e.Changes.ContainsKey(UserConfigPropertiesChanged.SelectedPaperspeedUnit))
                 {
                     var paperspeedUnit = UserConfiguration.CurrentConfiguration.SelectedPaperspeedUnit;
-                    _paperspeedItems.UpdateUnit(paperspeedUnit.UnitString, (int)paperspeedUnit.Multiplier);
+                    _paperspeedItems.UpdateUnit(paperspeedUnit.UnitString, paperspeedUnit.Multiplier);
                 }
 
                 if (e.Changes.ContainsKey(UserConfigPropertiesChanged.SelectedSensitivityUnit))
                 {
                     var sensitivityUnit = UserConfiguration.CurrentConfiguration.SelectedSensitivityUnit;
-                    _sensitivityItems.UpdateUnit(sensitivityUnit.UnitString, (int)sensitivityUnit.Multiplier);
+                    _sensitivityItems.UpdateUnit(sensitivityUnit.UnitString, sensitivityUnit.Multiplier);
                 }
             }
         }

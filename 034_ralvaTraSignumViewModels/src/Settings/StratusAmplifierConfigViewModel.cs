@@ -17,6 +17,7 @@ using Toolbox.Utils.SelraLor;
 using Toolbox.Utils.UITools;
 using ralvaTra.Signum.Data;
 using ralvaTra.Localization;
+using Misc = Toolbox.Utils.Misc;
 
 namespace ralvaTra.Signum.ViewModels.Settings
 {

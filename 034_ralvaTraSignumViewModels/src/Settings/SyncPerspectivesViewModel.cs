@@ -136,7 +136,7 @@ namespace ralvaTra.Signum.ViewModels.Settings
 
             foreach (var amplifierDescription in localConfig.AmplifiersEditable)
             {
-                var options = amplifierDescription.AmplifierOptions;
+                var options = (AmplifierOptions)amplifierDescription.AmplifierOptions;
                 if (options.HasFlag(AmplifierOptions.ForDemo))
                 {
                     AmplifiersNotForProductionIds.Add(amplifierDescription.AmplifierDescriptionId);

@@ -332,7 +332,7 @@ namespace ralvaTra.Signum.ViewModels.Video
             _RefreshVideoSync();
         }
 
-        private void _RefreshVideoSync()
+        protected void _RefreshVideoSync()
         {
             _logger.Debug("_RefreshVideoSync");
             _vsi = null;

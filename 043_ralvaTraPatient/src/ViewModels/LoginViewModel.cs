@@ -17,6 +17,21 @@ namespace ralvaTra.Patient.ViewModels
 
         public event EventHandler LoggedIn;
         public event EventHandler LoggedOut;
+        /// <summary>
+        /// Raised before a logout; a handler sets Cancel (where CanCancel) to keep the user logged in.
+        /// </summary>
+        public event EventHandler<LoggingOutEventArgs> LoggingOut;
+
+        public class LoggingOutEventArgs : EventArgs
+        {
+            public bool CanCancel { get; private set; }
+            public bool Cancel { get; set; }
+
+            public LoggingOutEventArgs(bool canCancel)
+            {
+                CanCancel = canCancel;
+            }
+        }
 
         public LoginViewModel(PatientStateManager state, IPatientData data)
         {
@@ -59,20 +74,51 @@ namespace ralvaTra.Patient.ViewModels
 
         public bool IsAcquire => _state != null && _state.IsAcquire;
 
+        public bool IsLoginInProgress { get; private set; }
+
+        /// <summary>
+        /// Set by whoever logs out for inactivity (no user to ask, so the logout cannot be cancelled).
+        /// </summary>
+        public bool IsInactivityLogOut { get; protected set; }
+
+        /// <summary>
+        /// "Evaluation" while the server runs without activation, else null.
+        /// </summary>
+        public string EvaluationString { get; private set; }
+
         /// <summary>
         /// Signs in with SelectedConnection, UserName and Password; a refused login throws (a
         /// FaultException&lt;LoginFault&gt; from the patient client) and leaves the state logged out.
         /// </summary>
         public void Login(bool bypassMinimumClientVersion = false)
         {
-            _Login(SelectedConnection, UserName, Password, bypassMinimumClientVersion);
+            IsLoginInProgress = true;
+            try
+            {
+                _Login(SelectedConnection, UserName, Password, bypassMinimumClientVersion);
+            }
+            finally
+            {
+                IsLoginInProgress = false;
+            }
+            EvaluationString = _data.IsActivated() ? null : _LoadString("EvaluationString");
             LoggedIn?.Invoke(this, EventArgs.Empty);
+        }
+
+        private IPatientClient _loginService;
+
+        /// <summary>
+        /// Signs in through the given patient client instead of the state manager's.
+        /// </summary>
+        public void SetLoginService(IPatientClient loginService)
+        {
+            _loginService = loginService;
         }
 
         protected virtual void _Login(IConnection connection, string username, string password, bool bypassMinimumClientVersion = false)
         {
             _state._ConnectToPatientClient();
-            _state._PatientClient.Login(connection.ConnectionId, username, password, bypassMinimumClientVersion);
+            (_loginService ?? _state._PatientClient).Login(connection.ConnectionId, username, password, bypassMinimumClientVersion);
             UserName = username;
             LoggedInUser = _data.GetLoggedInUser();
             IsLoggedIn = true;
@@ -82,12 +128,18 @@ namespace ralvaTra.Patient.ViewModels
         {
             if (!IsLoggedIn)
                 return;
+            var args = new LoggingOutEventArgs(!IsInactivityLogOut);
+            LoggingOut?.Invoke(this, args);
+            if (args.Cancel && args.CanCancel)
+                return;
             try
             {
                 _data.Logout();
             }
             finally
             {
+                IsInactivityLogOut = false;
+                EvaluationString = null;
                 LoggedInUser = null;
                 IsLoggedIn = false;
                 _failedTasksShown.Clear();

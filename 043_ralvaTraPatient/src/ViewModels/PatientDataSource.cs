@@ -59,6 +59,39 @@ namespace ralvaTra.Patient.ViewModels
             return _Call(() => method(arg1, arg2));
         }
 
+        protected void _ExecuteServerMethod<T1>(Action<T1> method, T1 arg1)
+        {
+            _Call(() => method(arg1));
+        }
+
+        protected delegate TResult ServerMethod<T1, T2, T3, T4, T5, TOut1, TOut2, TResult>(T1 arg1, T2 arg2, T3 arg3, T4 arg4, T5 arg5, out TOut1 out1, out TOut2 out2);
+
+        protected TResult _ExecuteServerMethod<T1, T2, T3, T4, T5, TOut1, TOut2, TResult>(ServerMethod<T1, T2, T3, T4, T5, TOut1, TOut2, TResult> method,
+            T1 arg1, T2 arg2, T3 arg3, T4 arg4, T5 arg5, out TOut1 out1, out TOut2 out2)
+        {
+            TOut1 o1 = default(TOut1);
+            TOut2 o2 = default(TOut2);
+            var result = _Call(() => method(arg1, arg2, arg3, arg4, arg5, out o1, out o2));
+            out1 = o1;
+            out2 = o2;
+            return result;
+        }
+
+        /// <summary>
+        /// Static data a derived source keeps after reading it once (cleared with its cache).
+        /// </summary>
+        protected ExamType[] ExamTypes { get; set; }
+
+        protected Modality[] Modalities { get; set; }
+
+        /// <summary>
+        /// The connected server's version.
+        /// </summary>
+        protected Version _ServerVersion
+        {
+            get { return new Version(GetServerVersion()); }
+        }
+
         protected T _Call<T>(Func<T> call)
         {
             while (true)

@@ -87,6 +87,7 @@ namespace ralvaTra.Patient.ViewModels
             _PatientClient = factory.CreateChannel();
             ((IPatientDataProxy)_PatientData).DataSource = (IPatientData)_PatientClient;
             LoginPropertyChanged("PatientData");
+            _SubscribeToChanges();
             return true;
         }
 
@@ -113,7 +114,9 @@ namespace ralvaTra.Patient.ViewModels
 
         private void _OnLoggedIn(object sender, EventArgs e)
         {
+            LicenseClient.Initialize();
             _RefreshAll();
+            _LoginViewModelLoggedIn(sender, e);
         }
 
         private void _OnLoggedOut(object sender, EventArgs e)
@@ -121,6 +124,25 @@ namespace ralvaTra.Patient.ViewModels
             IsReady = false;
             _ClearStaticData();
             _OnStaticDataRefreshed(RefreshHint.All);
+            _LoginViewModelLoggedOut(sender, e);
+        }
+
+        /// <summary>
+        /// Called after the state has taken a login (static data loaded) or a logout.
+        /// </summary>
+        protected virtual void _LoginViewModelLoggedIn(object sender, EventArgs e)
+        {
+        }
+
+        protected virtual void _LoginViewModelLoggedOut(object sender, EventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// Called once connected to the patient client, to receive its notices.
+        /// </summary>
+        protected virtual void _SubscribeToChanges()
+        {
         }
 
         #endregion
@@ -187,7 +209,13 @@ namespace ralvaTra.Patient.ViewModels
         public bool IsReady
         {
             get { return _isReady; }
-            set { _isReady = value; _SendPropertyChanged("IsReady"); }
+            set
+            {
+                _isReady = value;
+                _SendPropertyChanged("IsReady");
+                if (value)
+                    Ready?.Invoke();
+            }
         }
 
         private User[] _users;
@@ -608,6 +636,16 @@ namespace ralvaTra.Patient.ViewModels
         /// through the ITasksService they register (TaskProgressViewModel).
         /// </summary>
         public void UpdateTasks(TaskInfo[] tasks)
+        {
+            var completed = tasks.Where(t => t.Progress >= 100).ToArray();
+            if (completed.Length > 0)
+                _NotifyImportProcessCompleted(completed);
+        }
+
+        /// <summary>
+        /// Called with the tasks the patient client reports done (progress 100 %).
+        /// </summary>
+        protected virtual void _NotifyImportProcessCompleted(TaskInfo[] tasks)
         {
         }
 

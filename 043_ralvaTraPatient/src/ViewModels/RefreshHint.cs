@@ -31,6 +31,7 @@ namespace ralvaTra.Patient.ViewModels
         UserLogin = 1 << 20,
         LoginViewModel = 1 << 21,
         StaticDataRefreshed = 1 << 22,
-        All = (1 << 23) - 1
+        Patient = 1 << 23,
+        All = (1 << 24) - 1
     }
 }

@@ -156,7 +156,7 @@ namespace ralvaTra.Patient.ViewModels
                 // text would open the file dialog.
                 if (appName == _LoadString("BrowseWithDotsString"))
                 {
-                    string[] Choices = ServiceContainer.Current.GetService<IFileDialogService>().ShowOpenFileDialog("Application (.exe)|*.exe", "*.exe");
+                    string[] Choices = ServiceContainer.Current.GetService<IFileDialogService>().ShowOpenFileDialog("Application (.exe)|*.exe", "*.exe", false, null);
 
                     // Anything but exactly one file, including cancel, exits before saving or
                     // raising the event.

@@ -1887,8 +1887,8 @@ namespace ralvaTra.Patient.ViewModels
                 if(fetchAllowed)
                 {
                     s = _GetService<Toolbox.Utils.Interfaces.IFileDialogService>().ShowOpenFileDialog(
-                        screenTitle: $"{BrandHelper.GetBrand().GetShortBrandName()} data format|*.edf;*.bdf",
-                        filter: "*.edf", multipleChoice: false, initialFileName: exam.Id);
+                        filter: $"{BrandHelper.GetBrand().GetShortBrandName()} data format|*.edf;*.bdf",
+                        defaultExt: "*.edf", multiselect: false, selectedFilename: exam.Id);
 
                     if(s == null ||
                        !s.Any())

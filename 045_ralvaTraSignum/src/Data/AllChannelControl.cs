@@ -15,6 +15,9 @@ namespace ralvaTra.Signum.Data
     [DataContract]
     public class AllChannelControl : SignumDataBase, ISettingsInfo
     {
+        /// <summary>Deep copy (SignumDataBase.Clone) typed as AllChannelControl.</summary>
+        public new AllChannelControl Clone() { return (AllChannelControl)base.Clone(); }
+
         [DataMember]
         private Guid _allChannelControlId;
         [DataMember]
@@ -65,6 +68,9 @@ namespace ralvaTra.Signum.Data
             : this(70, 100, new Filter[] { }, Guid.NewGuid(), perspectiveId)
         {
         }
+
+        /// <summary>No filters.</summary>
+        public AllChannelControl(double sensitivity, double deflection) : this(sensitivity, deflection, new Filter[0]) { }
 
         public AllChannelControl(double sensitivity, double deflection, Filter[] filters)
             : this(sensitivity, deflection, filters, Guid.NewGuid(), Guid.NewGuid())

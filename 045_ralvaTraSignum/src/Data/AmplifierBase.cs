@@ -896,7 +896,7 @@ namespace ralvaTra.Signum.Data
             _packetQueue.Enqueue(infoPacket);
         }
 
-        protected void _UpdateAmpVersionInfo(string name, string serialNo, int? id, int? locId, string moduleSerialNo, string versionsFPGAs)
+        protected void _UpdateAmpVersionInfo(string name, string serialNo, int? id, int? locId, string moduleSerialNo = null, string versionsFPGAs = null)
         {
             try
             {

@@ -13,6 +13,9 @@ namespace ralvaTra.Signum.Data
         RejectsModeCommands = 1,
         AmplifierNotForProductionUse = 2,
         ContiunuousImpedanceSupport = 4,
-        ImpedanceAndCalibrationDisabled = 8
+        ImpedanceAndCalibrationDisabled = 8,
+        // The names 034's settings use: demo amplifiers are those not for production use.
+        ForDemo = AmplifierNotForProductionUse,
+        ForProductionOnly = 16
     }
 }

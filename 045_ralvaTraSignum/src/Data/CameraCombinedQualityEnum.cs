@@ -18,5 +18,9 @@ namespace ralvaTra.Signum.Data
 
         HighStream = High | Medium,
         LowStream = Low | Lowest,
+        // The names 007's camera settings view model uses.
+        NoCommand = Undefined,
+        GreaterThanResolutionThresholdForSwitchingStreams = HighStream,
+        LessThanResolutionThresholdForSwitchingStreams = LowStream,
     }
 }

@@ -358,6 +358,19 @@ namespace ralvaTra.Signum.Data
         /// <param name="url1"></param>
         /// <param name="url2"></param>
         /// <returns></returns>
+        /// <summary>
+        /// The url is a camera's sub (low quality) stream.
+        /// </summary>
+        public static bool UrlCorrespondsToLowStream(string url)
+        {
+            return url != null && CameraStreamConnections.GetStreamIndex(url) == CameraStreamConnections.ChannelSub - 1;
+        }
+
+        public static bool UrlCorrespondsToHighStream(string url)
+        {
+            return url != null && CameraStreamConnections.GetStreamIndex(url) == CameraStreamConnections.ChannelMain - 1;
+        }
+
         public static bool DifferentStreamSameCamera(string url1, string url2)
         {
             // False for identical urls. A null url1 throws.

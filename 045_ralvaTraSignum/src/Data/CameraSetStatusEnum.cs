@@ -18,6 +18,14 @@ namespace ralvaTra.Signum.Data
         [Description("Active Camera 1")]
         ActiveAsCamera1 = 1,
         [Description("Active Camera 2")]
-        ActiveAsCamera2 = 2
+        ActiveAsCamera2 = 2,
+        // The names 007's video view models use for the values above.
+        // (Same descriptions, since a value's name may come back as any of its aliases.)
+        [Description("Not Active")] None = NotActive,
+        [Description("Not Active")] em_CameraSetStatus_Default = NotActive,
+        [Description("Active Camera 1")] FirstStream = ActiveAsCamera1,
+        [Description("Active Camera 2")] SecondStream = ActiveAsCamera2,
+        [Description("Active Camera 1")] FirstCameraAll = ActiveAsCamera1,
+        [Description("Active Camera 2")] SecondCameraAll = ActiveAsCamera2
     }
 }

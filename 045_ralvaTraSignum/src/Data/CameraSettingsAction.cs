@@ -29,6 +29,9 @@ namespace ralvaTra.Signum.Data
         EnforceDatabaseSettingsToCamera,
         GetOSDs,
         GotOSDs,
-        SetOSDCameraName
+        SetOSDCameraName,
+        // The names 007's camera settings view model uses.
+        RefreshCameraSettings = GetSettings, RequestBitrates = GetAvailableBitrates,
+        RequestResolutionOptions = GetAvailableResolutions, WriteSettings = WriteSettingsToDatabase
     }
 }

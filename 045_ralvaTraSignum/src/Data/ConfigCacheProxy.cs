@@ -113,6 +113,9 @@ public interface IConfigCacheProxy : IDisposable
     void Update(ISettingsInfo setupFromServer, bool setmodified = true);
 
     bool ImportSetting(ISettingsInfo srcItem, ISettingsInfo destItem);
+    /// <summary>Items of the given settings areas (info type, optional item id).</summary>
+    ISettingsInfo[] ExportSettings(Tuple<Guid, Guid?>[] settings);
+    void ImportSettings(ISettingsInfo[] settings);
 
     PerspectiveLastUpdated[] GetPerspectivesLastUpdated();
 
@@ -126,7 +129,8 @@ public enum PerspectiveLastUpdatedStatus
 {
     NotNew,
     Newer,
-    New
+    New,
+    NotAvailable
 }
 
 /// <summary>

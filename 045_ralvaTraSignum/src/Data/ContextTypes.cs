@@ -19,6 +19,14 @@ namespace ralvaTra.Signum.Data
         /// AllMontageTypes builds a new array on every call, so changing the returned array does
         /// not affect later calls. RawDataMontage is not part of it.
         /// </summary>
+        /// <summary>
+        /// Montage index of a montage that belongs to no sleep stage.
+        /// </summary>
+        public static class StageTypeId
+        {
+            public const int None = 0;
+        }
+
         public static class MontageTypeId
         {
             /// <summary>

@@ -15,7 +15,9 @@ namespace ralvaTra.Signum.Data
         NA = 0,
         PositiveUp = +1,
         PositiveDown = -1,
-        Negative = PositiveDown
+        Negative = PositiveDown,
+        // The names 034's channel control uses.
+        Positiv = PositiveUp, Negativ = Negative, Null = NA
     }
 
     public enum VitalSignsCmd
@@ -76,7 +78,9 @@ namespace ralvaTra.Signum.Data
         ContinueFlashingAtFrequency,
         StopFlashignAtFrequency,
         DisconnectPhotic,
-        SEND_DISCONNECT = DisconnectPhotic
+        SEND_DISCONNECT = DisconnectPhotic,
+        CreatePhoticDevice,
+        FreePhoticDevice,
     }
 
     /// <summary>
@@ -87,7 +91,9 @@ namespace ralvaTra.Signum.Data
     {
         Backward = -1,
         Stop = 0,
-        Forward = 1
+        Forward = 1,
+        // The names 034's players use.
+        Undefined = Stop, Pause = Stop, Play = Forward, paused = Stop, playing = Forward
     }
     #endregion
 
@@ -179,7 +185,9 @@ namespace ralvaTra.Signum.Data
         [EnumMember(Value = "U")]
         Unknown,
         [EnumMember(Value = "M")]
-        Movement
+        Movement,
+        // The names 034's hypnogram uses.
+        Awake = Wake, Rem = REM, NonRem1 = Stage1, NonRem2 = Stage2, NonRem3 = Stage3, Artefact = Movement, Undefined = Unknown
     };
 	#endregion
 	
@@ -194,7 +202,9 @@ namespace ralvaTra.Signum.Data
 		None = 0,
 		Stream1 = 0x1, 
 		Stream2 = 0x2, 
-		Both = 0x3
+		Both = 0x3,
+		// The names 007's video view models use.
+		Video1 = Stream1, Video2 = Stream2, FirstCamera = Stream1, SecondCamera = Stream2
 	}
 	
 	public enum ReviewMode
@@ -202,6 +212,7 @@ namespace ralvaTra.Signum.Data
         Normal = 0,
         Sources = 1,
         SourcesDirect = 2,
+        AsRecorded = 3,
     }
 
 	public enum ShowPerspectivesFilter
@@ -210,6 +221,8 @@ namespace ralvaTra.Signum.Data
         All = ShowAll,
         AcquireOnly = 1,
         ReviewOnly = 2,
+        // No filter: the name 034's perspective sync uses.
+        None = ShowAll,
     }
 
 	public enum SignumView
@@ -219,6 +232,9 @@ namespace ralvaTra.Signum.Data
         Settings = 2,
         Print = 3,
         AmplifierSetup = 4,
+        NoView = 5,
+        // The trace view under the names 034 and 005 use.
+        Review = FENVEZA, Trace = FENVEZA,
     }
 
 	public enum WorkType
@@ -258,25 +274,43 @@ namespace ralvaTra.Signum.Data
 		Dual 		= 0x3,
         IntermediaryValueAmb = 0x4,
         Ambulatory = 0x6,
+        // The names 006's recorder uses.
+        NoRecord = None, Stop = None, Basic = PC, RecordingToAmplifier = Amplifier, Online = Amplifier, Signal = Headbox,
+        // Own values (nothing maps to them here): a command without a mode, QRS-only recording, a setup not in use.
+        Unknown = 0x10000, QRS = 0x20000, Unused = 0x40000,
+        SpikeIOM = 0x8,
+        // The names 026's Trackit and WiFENVEZA drivers use.
+        NONE = None,
+        PatientPerformedEvents = 0x10,
+        Headbox = 0x20,
+        // The names 026's Stratus drivers use.
+        NotRecording = None,
+        RecordToPC = PC,
+        Standard = PC,
     };
 
     public enum TimeScaleType
 	{
 		Elapsed,
-		TimeOfDay
+		TimeOfDay,
+		TimeLine
 	};
 
     public enum TimeBaseUnitType : uint
     {
        Paperspeed,
-       SecsPerPage
+       SecsPerPage,
+       // The name 007 uses for a paper speed in mm per second.
+       Millimeter = Paperspeed
     }
 
     public enum ReactionTimeAction
     {
         ResetReactionTime,
         StartReactionTime,
-        ConfigureReactionTime
+        ConfigureReactionTime,
+        // The names 007's reaction time view model uses.
+        Reset = ResetReactionTime, StimulationDisplayed = StartReactionTime, Configure = ConfigureReactionTime
     };
     #endregion RecordingMarkers
 
@@ -296,6 +330,10 @@ namespace ralvaTra.Signum.Data
         AmplifierStatus,
         NotifyCommand,
         ControllerDisconnected,
+        StartLECA,
+        SessionEnded,
+        // The names 034's remote control uses.
+        StartImpedance = StartImpedanceTest, Impedance = ImpedanceTestData,
     };
 
     /// <summary>
@@ -331,6 +369,8 @@ namespace ralvaTra.Signum.Data.Parameters
 		/// <summary>
 		/// Evaluates to 0x03, the union of both visibility flags.
 		/// </summary>
-		FENVEZAAndPatientInfo = FENVEZA|PatientInfo
+		FENVEZAAndPatientInfo = FENVEZA|PatientInfo,
+		// The name 034's configuration view uses for the patient id/info flag.
+		Id = PatientInfo
 	}
 }

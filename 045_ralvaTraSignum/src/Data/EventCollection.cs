@@ -6,6 +6,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.Serialization;
 using ralvaTra.Patient.Extensions;
+using ralvaTra.Patient.Data;
 
 namespace ralvaTra.Signum.Data
 {
@@ -101,6 +102,68 @@ namespace ralvaTra.Signum.Data
         private void _ItemPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             OnPropertyChanged(e);
+        }
+
+        /// <summary>
+        /// The collection's property notifications (also passed-on item changes), public.
+        /// </summary>
+        public new event PropertyChangedEventHandler PropertyChanged
+        {
+            add { base.PropertyChanged += value; }
+            remove { base.PropertyChanged -= value; }
+        }
+
+        /// <summary>
+        /// Replaces all events with one Reset notification.
+        /// </summary>
+        public void Reset(IEnumerable<EventMarker> events)
+        {
+            var markers = events.ToList();
+            ClearItems();
+            foreach (EventMarker marker in markers)
+                InsertItem(Count, marker);
+            SendReset();
+        }
+
+        /// <summary>
+        /// Adds the events, replacing those with the same EventId in place; sends no Reset
+        /// (the caller does when it wants one).
+        /// </summary>
+        public void Reset2(IEnumerable<EventMarker> events)
+        {
+            foreach (EventMarker marker in events.ToList())
+            {
+                int index = IndexOf(this.FirstOrDefault(e => e.EventId == marker.EventId));
+                if (index < 0)
+                    InsertItem(Count, marker);
+                else
+                {
+                    RemoveItem(index);
+                    InsertItem(index, marker);
+                }
+            }
+        }
+
+        public void RemoveRange(IEnumerable<EventMarker> events)
+        {
+            foreach (EventMarker marker in events.ToList())
+                Remove(marker);
+        }
+
+        /// <summary>
+        /// What the prune events keep: each from its start less the type's seconds before to its
+        /// end plus the seconds after, in time order.
+        /// </summary>
+        public IEnumerable<IPruneInfo> GetPruneInfos2()
+        {
+            return this.Where(e => e.EventType != null && e.EventType.IsPrune)
+                .OrderBy(e => e.StartTime)
+                .Select(e => (IPruneInfo)new PruneSegment(
+                    e.StartTime - TimeSpan.FromSeconds(e.EventType.KeepSecondsBefore),
+                    e.EndTime + TimeSpan.FromSeconds(e.EventType.KeepSecondsAfter),
+                    e.EventType.PruneType,
+                    e.PruneVideo))
+                .ToList();
         }
     }
 }

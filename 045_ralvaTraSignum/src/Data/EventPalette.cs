@@ -18,6 +18,9 @@ namespace ralvaTra.Signum.Data
     [DataContract]
     public class EventPalette : MembershipInfoBase, ISettingsInfo, ISyncable
     {
+        /// <summary>Deep copy (SignumDataBase.Clone) typed as EventPalette.</summary>
+        public new EventPalette Clone() { return (EventPalette)base.Clone(); }
+
         /// <summary>
         /// Longer names are cut to this length by the Name setter.
         /// </summary>

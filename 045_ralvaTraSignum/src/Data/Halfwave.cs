@@ -320,5 +320,13 @@ namespace ralvaTra.Signum.Data
         public double[] Samples { get; set; }
 
         public SamplingRate SamplesSamplingRate { get; set; }
+
+        /// <summary>
+        /// The half-waves of the serie (the serie itself).
+        /// </summary>
+        public Halfwaves Halfwaves
+        {
+            get { return this; }
+        }
     }
 }

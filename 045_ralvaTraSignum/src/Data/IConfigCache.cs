@@ -28,7 +28,7 @@ namespace ralvaTra.Signum.Data
         /// </summary>
         ISettingsInfo[] GetConfigInfo(System.Guid infoType);
         IEnumerable<System.Tuple<System.Guid, ISettingsInfo[]>> GetConfigInfos(System.Guid[] infoTypes);
-        IEnumerable<System.Tuple<System.Guid, ISettingsInfo[]>> GetConfigInfos22(System.Guid[] infoTypes);
+        IEnumerable<System.Tuple<System.Guid, ISettingsInfo[]>> GetConfigInfos22(params System.Guid[] infoTypes);
 
 
         event System.EventHandler<ConfigCacheChangedEventArgs> ConfigCacheChanged;

@@ -4,6 +4,27 @@ using System.Linq;
 namespace ralvaTra.Signum.Data {
 	public static class ISettingsInfoExtensions {
 		/// <summary>
+		/// Reads config data as the server writes it: a DataContract array of the info type's
+		/// cache type. Empty data gives an empty array.
+		/// </summary>
+		public static ISettingsInfo[] DeserializeSettingsInfoArray(this byte[] data, Guid infoType) {
+			if (data == null || data.Length == 0)
+				return new ISettingsInfo[0];
+			var type = InfoTypes.GetCacheTypeFromInfoType(infoType).MakeArrayType();
+			var array = (Array)Toolbox.Utils.Tools.DataContractDeserialize(data, type, false);
+			return array.Cast<ISettingsInfo>().ToArray();
+		}
+
+		/// <summary>
+		/// Whether both hold the same data: their DataContract serializations are equal.
+		/// </summary>
+		public static bool IsDataEqualTo(this ISettingsInfo info, ISettingsInfo other) {
+			if (other == null || info.GetType() != other.GetType())
+				return false;
+			return Toolbox.Utils.Tools.DataContractSerialize(info, info.GetType()).SequenceEqual(Toolbox.Utils.Tools.DataContractSerialize(other, other.GetType()));
+		}
+
+		/// <summary>
 		/// Flattens this sequence of settings, recursively retrieving nested settings.
 		/// </summary>
 		/// <param name="settings">The settings to flatten.</param>

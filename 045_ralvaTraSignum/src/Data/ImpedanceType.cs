@@ -19,7 +19,11 @@ public enum ImpedanceViewType
     All,
     Ref,
     AllButRef,
-    Relative
+    Relative,
+    // The names 007's impedance view model uses: no reference switch, actives, reference.
+    None,
+    Active = AllButRef,
+    Reference = Ref
 }
 
 public enum InputType

@@ -16,6 +16,12 @@ namespace ralvaTra.Signum.Data
     public static class InfoTypes
     {        
         /// <summary>
+        /// The access level (as the int IPatientData.RequestAccess takes) an outside client asks
+        /// for to read an exam's annotations.
+        /// </summary>
+        public const int Annotation = (int)AccessLevel.Read;
+
+        /// <summary>
         /// True only for ids that have an entry in _infoTypes. A constant declared below with no
         /// table entry returns false here, even though it is a known id.
         /// </summary>

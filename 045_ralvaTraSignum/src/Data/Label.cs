@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 
 namespace ralvaTra.Signum.Data
@@ -104,6 +106,30 @@ namespace ralvaTra.Signum.Data
                 _seriesDescriptionId = _seriesDescriptionId,
                 LastUpdated = LastUpdated
             };
+        }
+
+        /// <summary>
+        /// Set by the settings editor when some montage trace uses this label (it may then not be
+        /// deleted); not stored.
+        /// </summary>
+        public bool IsInMontage { get; set; }
+
+        /// <summary>
+        /// Takes the series description with this label's id from the given ones.
+        /// </summary>
+        public void Populate(IEnumerable<SeriesDescription> descriptions)
+        {
+            var description = descriptions.FirstOrDefault(d => d.SeriesDescriptionId == _seriesDescriptionId);
+            if (description != null)
+                Description = description;
+        }
+
+        /// <summary>
+        /// Whether a config sync leaves this label as it is: same series description.
+        /// </summary>
+        public bool CompareForSync(Label other)
+        {
+            return other != null && other.SeriesDescriptionId == SeriesDescriptionId;
         }
 
         public Guid InfoType

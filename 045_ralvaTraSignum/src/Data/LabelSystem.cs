@@ -62,7 +62,13 @@ namespace ralvaTra.Signum.Data
             FENVEZALabels.Clear();
             foreach (Label label in labels.Where(l => _systemLabelNames.Count == 0 || _systemLabelNames.Contains(l.Name, StringComparer.OrdinalIgnoreCase)))
                 FENVEZALabels.Add(label);
+            ReferenceLabels = new ObservableCollection<Label>(FENVEZALabels.Where(l => l.IsReference));
         }
+
+        /// <summary>
+        /// The reference labels among the system's labels; null until Populate.
+        /// </summary>
+        public ObservableCollection<Label> ReferenceLabels { get; private set; }
 
         public Guid InfoType
         {

@@ -4,7 +4,6 @@ using System.Windows;
 using ralvaTra.Patient.Extensions;
 using ralvaTra.Signum.CMS;
 using ralvaTra.Signum.Data.Managers;
-using ralvaTra.Signum.Localization;
 using ralvaTra.Signum.Videos;
 using Toolbox.Common;
 using ralvaTra.Patient.Data;
@@ -22,6 +21,9 @@ namespace ralvaTra.Signum.Data
     [DataContract] 
     public class Layout : SignumDataBase, ISettingsInfo, ISyncable
     {
+        /// <summary>Deep copy (SignumDataBase.Clone) typed as Layout.</summary>
+        public new Layout Clone() { return (Layout)base.Clone(); }
+
         /// <summary>
         /// LayoutId is the layout's identity. Hashing, the ISyncable id and the fixed id of the
         /// default layout all rest on it.

@@ -8,6 +8,8 @@ namespace ralvaTra.Signum.Data
     public enum LocalConfigPropertiesChanged
     {
         None,
-        Calibration = 1 << 0
+        Calibration = 1 << 0,
+        // The name 034's calibration view uses.
+        CALIBRATIONPARAMETERS = Calibration
     }
 }

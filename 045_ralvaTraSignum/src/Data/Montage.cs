@@ -26,6 +26,9 @@ namespace ralvaTra.Signum.Data
     [DataContract]
     public class Montage : MembershipInfoBase, ISettingsInfo, IComparable<Montage>, ISyncable
     {
+        /// <summary>Deep copy (SignumDataBase.Clone) typed as Montage.</summary>
+        public new Montage Clone() { return (Montage)base.Clone(); }
+
         #region Private fields
 
         private static ILog _logger = LogManager.GetLogger(typeof(Montage));
@@ -108,6 +111,9 @@ namespace ralvaTra.Signum.Data
         /// Traces are added before SubscribeToChange runs, so these adds raise no events;
         /// SubscribeToChange then hooks each trace and the collection once.
         /// </summary>
+        /// <summary>An empty montage.</summary>
+        public Montage(string name, Guid montageId, Guid displayId) : this(name, montageId, displayId, new MontageTrace[0], 0) { }
+
         public Montage(string name, Guid montageId, Guid displayId, MontageTrace[] traces, int index, IEnumerable<Guid> permittedUserGroupIds = null) : base(permittedUserGroupIds)
         {
             _traces = new ObservableCollection<MontageTrace>();

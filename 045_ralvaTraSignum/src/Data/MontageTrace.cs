@@ -14,6 +14,9 @@ namespace ralvaTra.Signum.Data
     [DataContract]
     public class MontageTrace : SignumDataBase, ISettingsInfo
     {
+        /// <summary>Deep copy (SignumDataBase.Clone) typed as MontageTrace.</summary>
+        public new MontageTrace Clone() { return (MontageTrace)base.Clone(); }
+
         [DataMember] private string _name;
         [DataMember] private bool _special;
         [DataMember] private bool _on;
@@ -181,6 +184,66 @@ namespace ralvaTra.Signum.Data
             if (!Special)
                 return true;
             return _specialFilters.SequenceEqual(other._specialFilters) && Equals(_montageDisplayParameter, other._montageDisplayParameter);
+        }
+
+        /// <summary>
+        /// Short name for change lists: active-reference, or the active name alone.
+        /// </summary>
+        public string AbbreviatedName
+        {
+            get { return string.IsNullOrEmpty(ReferenceName) ? ActiveName : ActiveName + "-" + ReferenceName; }
+        }
+
+        /// <summary>Low pass of the trace's own (special) filters.</summary>
+        public double LowPass
+        {
+            get { return new FilterHelper(_specialFilters).LowPass; }
+            set { new FilterHelper(_specialFilters).LowPass = value; _SendPropertyChanged("LowPass"); }
+        }
+
+        /// <summary>High pass of the trace's own (special) filters.</summary>
+        public double HighPass
+        {
+            get { return new FilterHelper(_specialFilters).HighPass; }
+            set { new FilterHelper(_specialFilters).HighPass = value; _SendPropertyChanged("HighPass"); }
+        }
+
+        /// <summary>Notch of the trace's own (special) filters.</summary>
+        public bool Notch
+        {
+            get { return new FilterHelper(_specialFilters).Notch; }
+            set { new FilterHelper(_specialFilters).Notch = value; _SendPropertyChanged("Notch"); }
+        }
+
+        public void SetIndex(int index)
+        {
+            Index = index;
+            _SendPropertyChanged("Index");
+        }
+
+        /// <summary>
+        /// Takes over the special state, filters and display settings of the stored copy; false
+        /// when there is none.
+        /// </summary>
+        public bool ResetToDefault(MontageTrace stored)
+        {
+            if (stored == null)
+                return false;
+            Special = stored.Special;
+            _specialFilters = stored._specialFilters.Select(f => f.Clone() as Filter).ToList();
+            MontageDisplayParameter = stored.MontageDisplayParameter?.Clone() as MontageDisplayParameter;
+            return true;
+        }
+
+        /// <summary>
+        /// A deep copy under the given id and index.
+        /// </summary>
+        public MontageTrace Copy(Guid traceId, int index)
+        {
+            var copy = Clone();
+            copy.TraceId = traceId;
+            copy.Index = index;
+            return copy;
         }
 
         public Guid InfoType

@@ -15,7 +15,6 @@ namespace Signum.VitalSigns.CMS { internal static class NamespaceAnchor { } }
 namespace Signum.Data { internal static class NamespaceAnchor { } }
 namespace ralvaTra.Signum.CMS { internal static class NamespaceAnchor { } }
 namespace ralvaTra.Signum.Videos { internal static class NamespaceAnchor { } }
-namespace ralvaTra.Signum.Localization { internal static class NamespaceAnchor { } }
 namespace ralvaTra.Signum.Data.Base { internal static class NamespaceAnchor { } }
 namespace ralvaTra.Signum.Data.EntityManager { internal static class NamespaceAnchor { } }
 namespace ralvaTra.Signum.Data.Extensions { internal static class NamespaceAnchor { } }

@@ -14,6 +14,16 @@ namespace ralvaTra.Signum.Data
         /// occurrence is removed before the prefix is added again, so repeated copies do not stack
         /// the prefix.
         /// </summary>
+        /// <summary>
+        /// The name of the property the expression reads, e.g. p => p.Name gives "Name".
+        /// </summary>
+        public static string GetNameOfProperty<T>(System.Linq.Expressions.Expression<Func<T, object>> property)
+        {
+            var body = property.Body as System.Linq.Expressions.UnaryExpression;
+            var member = (body != null ? body.Operand : property.Body) as System.Linq.Expressions.MemberExpression;
+            return member.Member.Name;
+        }
+
         public static string CreateCopyOfName(string name)
         {
             string copyOfText = Strings.CopyOfString;

@@ -2,6 +2,11 @@ using System;
 
 namespace ralvaTra.Signum.Data {
     public class NumericalType {
+        /// <summary>EventType.NumericalType of a type whose values are a text enumeration.</summary>
+        public const int Enumeration = 3;
+        /// <summary>An enumeration whose markers take no comment.</summary>
+        public const int Enumeration_No_Commentary = 4;
+
         public int NumericalTypeId { get; set; }
 
         /// <summary>

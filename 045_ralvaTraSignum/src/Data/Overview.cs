@@ -16,11 +16,18 @@ namespace ralvaTra.Signum.Data
     public class Overview 
         : SignumDataBase, ISettingsInfo
     {
+        /// <summary>Deep copy (SignumDataBase.Clone) typed as Overview.</summary>
+        public new Overview Clone() { return (Overview)base.Clone(); }
+
         public enum DisplayScalingMode
         { 
             None,
             SquareRoot,
-            Logarithmic
+            Logarithmic,
+            // The y-axis scalings 034's trend items offer.
+            FIXED,
+            CONTINUOUS,
+            ZOOM_SCALE
         };
         private Dictionary<string, double> _extraParameters;
         private double _minValue;

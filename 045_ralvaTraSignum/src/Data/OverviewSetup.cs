@@ -19,6 +19,9 @@ namespace ralvaTra.Signum.Data
     [DataContract]
     public class OverviewSetup : MembershipInfoBase, ISettingsInfo, ISyncable
     {
+        /// <summary>Deep copy (SignumDataBase.Clone) typed as OverviewSetup.</summary>
+        public new OverviewSetup Clone() { return (OverviewSetup)base.Clone(); }
+
         /// <summary>
         /// Change handlers for this collection are attached in the constructor.
         /// </summary>

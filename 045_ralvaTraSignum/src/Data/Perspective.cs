@@ -12,7 +12,7 @@ namespace ralvaTra.Signum.Data
     /// and which user groups may use it.
     /// </summary>
     [DataContract]
-    public class Perspective : MembershipInfoBase, ISettingsInfo, ISyncable
+    public partial class Perspective : MembershipInfoBase, ISettingsInfo, ISyncable
     {
         public Perspective(Guid perspectiveId, IEnumerable<Guid> permittedUserGroupIds = null) : base(permittedUserGroupIds)
         {

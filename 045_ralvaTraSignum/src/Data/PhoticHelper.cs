@@ -243,6 +243,10 @@ namespace ralvaTra.Signum.Data
                 case PhoticCommandAction.GetStatus:
                     _UpdatePhoticStatus ();
                     break;
+                case PhoticCommandAction.CreatePhoticDevice:
+                case PhoticCommandAction.FreePhoticDevice:
+                    // The recorder's photic processor makes and frees the helper itself.
+                    break;
                 default:
                     throw new ArgumentOutOfRangeException ();
             }

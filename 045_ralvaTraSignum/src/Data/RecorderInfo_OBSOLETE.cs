@@ -51,5 +51,10 @@ public enum PatientStatusInspection
     CalledNo = 0x10,
     [LocalizedDescription("YesButNoAnswerString")]
     CalledYesButNoAnswer = 0x20,
+    // The patient states 034's monitoring inspection comment sets.
+    NormalSleep = 0x40,
+    DrowsyAlert = 0x80,
+    NonStandard = 0x100,
+    Artifact = 0x200,
     Unknown = 0x1000
 }

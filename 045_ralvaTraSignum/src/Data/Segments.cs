@@ -120,6 +120,16 @@ namespace ralvaTra.Signum.Data
             _elements.Add(segment);
         }
 
+        public int IndexOf(Segment segment)
+        {
+            return _elements.IndexOf(segment);
+        }
+
+        public void Replace(int index, Segment segment)
+        {
+            _elements[index] = segment;
+        }
+
         public bool Remove(Segment segment)
         {
             return _elements.Remove(segment);
@@ -308,9 +318,14 @@ namespace ralvaTra.Signum.Data
             return new PruneSegments(this.Intersect(pruneInfos).Select(p => new PruneSegment(p.Start, p.End, p.PruneType, p.PruneVideoType)));
         }
 
-        public object Clone()
+        public Segments Clone()
         {
             return new Segments(_elements, true);
+        }
+
+        object ICloneable.Clone()
+        {
+            return Clone();
         }
 
         public IEnumerator<Segment> GetEnumerator()

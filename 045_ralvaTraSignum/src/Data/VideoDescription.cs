@@ -78,7 +78,11 @@ namespace ralvaTra.Signum.Data
 
         public enum CameraType
         {
-            HQSaveToFile, LQStream
+            HQSaveToFile, LQStream,
+            // The names 006's recorder uses: its recorded cameras, and external sources (not recorded).
+            Video = HQSaveToFile, External = 2,
+            // The name 007 uses for the streams a remote viewer shows.
+            RemoteVideo = LQStream
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Toolbox.Utils;
+using Toolbox.Utils.UITools;
 
 namespace ralvaTra.Patient.Controls.Bedside
 {

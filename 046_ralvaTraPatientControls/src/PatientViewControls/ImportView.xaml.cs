@@ -4,7 +4,7 @@ namespace ralvaTra.Patient.Controls.PatientViewControls {
     using System.Windows.Controls;
     using ralvaTra.Patient.ViewModels;
     using Toolbox.Utils;
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     public partial class ImportView: UserControl {
         /// <summary>

@@ -5,7 +5,7 @@ namespace ralvaTra.Patient.Controls.PatientViewControls {
     using ralvaTra.Patient.ViewModels;
     using Toolbox.Utils;
     using Toolbox.Utils.Interfaces;
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     /// <summary>
     /// Interaction logic for ScheduleView.xaml

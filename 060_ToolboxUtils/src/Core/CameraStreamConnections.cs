@@ -97,6 +97,39 @@ namespace Toolbox.Utils
             return match.Success ? int.Parse(match.Groups[1].Value) : 0;
         }
 
+        /// <summary>
+        /// Local players are keyed by port (5556 camera 1, 5557 camera 2), remote ones by sub stream
+        /// (1 camera 1, 2 camera 2).
+        /// </summary>
+        public static bool IsFirstVideo(int portOrSubStream) { return portOrSubStream == 5556 || portOrSubStream == 1; }
+
+        public static bool IsSecondVideo(int portOrSubStream) { return portOrSubStream == 5557 || portOrSubStream == 2; }
+
+        /// <summary>
+        /// The key of the same camera's other stream: 5556 and 1, 5557 and 2; other keys unchanged.
+        /// </summary>
+        public static int GetAlternativePortForStream(int port)
+        {
+            switch (port)
+            {
+                case 5556: return 1;
+                case 1: return 5556;
+                case 5557: return 2;
+                case 2: return 5557;
+                default: return port;
+            }
+        }
+
+        /// <summary>
+        /// The sub stream a remote viewer gets for a camera port; a USB camera has none and keeps its port.
+        /// </summary>
+        public static int GetSubStreamForCamera(int port, string protocol)
+        {
+            if (protocol == Usb || (port != 5556 && port != 5557))
+                return port;
+            return GetAlternativePortForStream(port);
+        }
+
         public static Uri GetOnvifServicesConnectionUri(string ip, string cameraType)
         {
             return new Uri("http://" + ip + "/onvif/device_service");

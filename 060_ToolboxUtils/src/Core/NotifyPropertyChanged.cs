@@ -29,5 +29,9 @@ namespace Toolbox.Utils
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
         }
+
+        public virtual void Dispose()
+        {
+        }
     }
 }

@@ -65,5 +65,13 @@ namespace Toolbox.Utils
         {
             return Tools.DataContractDeserialize<T>(data);
         }
+
+        /// <summary>
+        /// The inverse of To: the DataContract XML of value (the array it is called on is not read).
+        /// </summary>
+        public static byte[] From<T>(this byte[] data, T value)
+        {
+            return Tools.DataContractSerialize(value);
+        }
     }
 }

@@ -12,17 +12,17 @@ namespace Toolbox.Utils
     /// </summary>
     public class ValueWithUnit : ICloneable
     {
-        public ValueWithUnit(double value, string unit, int decimals = 0)
+        public ValueWithUnit(double value, string unit, double multiplier = 1)
         {
             Value = value;
             Unit = unit;
-            Decimals = decimals;
+            Multiplier = multiplier;
         }
 
         public double Value { get; set; }
         public string Unit { get; set; }
         public int Decimals { get; set; }
-        public int Multiplier { get; set; } = 1;
+        public double Multiplier { get; set; } = 1;
 
         public double DisplayedValue
         {
@@ -34,8 +34,20 @@ namespace Toolbox.Utils
             return MemberwiseClone();
         }
 
+        /// <summary>
+        /// Text shown instead of the value (e.g. "Automatic"); null shows the value.
+        /// </summary>
+        public string Name { get; private set; }
+
+        public void SetName(string name)
+        {
+            Name = name;
+        }
+
         public override string ToString()
         {
+            if (Name != null)
+                return Name;
             return DisplayedValue.ToString("F" + Decimals, CultureInfo.CurrentCulture) + " " + Unit;
         }
     }
@@ -59,7 +71,7 @@ namespace Toolbox.Utils
 
         public ValuesWithUnit(IEnumerable<double> values, string unit, int decimals, string itemsPropertyName, string selectedPropertyName)
         {
-            _items = values.Select(v => new ValueWithUnit(v, unit, decimals)).ToList();
+            _items = values.Select(v => new ValueWithUnit(v, unit) { Decimals = decimals }).ToList();
             _itemsPropertyName = itemsPropertyName;
             _selectedPropertyName = selectedPropertyName;
         }
@@ -127,7 +139,7 @@ namespace Toolbox.Utils
         /// <summary>
         /// Shows every item in another unit, e.g. per cm (multiplier 10) instead of per mm.
         /// </summary>
-        public void UpdateUnit(string unit, int multiplier)
+        public void UpdateUnit(string unit, double multiplier)
         {
             foreach (var item in _items)
             {
@@ -146,7 +158,7 @@ namespace Toolbox.Utils
             if (_items.Any(i => i.Value == value))
                 return;
             var template = _items.FirstOrDefault();
-            var item = new ValueWithUnit(value, template?.Unit, template?.Decimals ?? 0) { Multiplier = template?.Multiplier ?? 1 };
+            var item = new ValueWithUnit(value, template?.Unit, template?.Multiplier ?? 1) { Decimals = template?.Decimals ?? 0 };
             int index = _items.FindIndex(i => i.Value > value);
             _items.Insert(index < 0 ? _items.Count : index, item);
             _SendPropertyChanged(_itemsPropertyName);

@@ -80,7 +80,7 @@ namespace Toolbox.Utils
             _GetService<IMessageBoxService>()?.ShowErrorMessage(caption, message);
         }
 
-        public virtual void Dispose()
+        public override void Dispose()
         {
         }
     }

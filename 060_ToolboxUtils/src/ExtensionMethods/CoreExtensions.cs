@@ -70,6 +70,14 @@ namespace Toolbox.Utils.ExtensionMethods
             bool up = ceiling ? remainder > marginMs * TimeSpan.TicksPerMillisecond : remainder >= TimeSpan.TicksPerSecond / 2;
             return new DateTime(time.Ticks - remainder + (up ? TimeSpan.TicksPerSecond : 0), time.Kind);
         }
+
+        /// <summary>
+        /// The value, or now when it is unset or before the first date a SQL datetime holds (1753).
+        /// </summary>
+        public static DateTime? SetCurrentDateTimeIfNotValid(this DateTime? value)
+        {
+            return value == null || value.Value.Year < 1753 ? DateTime.Now : value;
+        }
     }
 
     public static class VersionExtensions
@@ -80,6 +88,14 @@ namespace Toolbox.Utils.ExtensionMethods
         public static bool IsEffectivelyLessThan(this Version version, int major, int minor, int build)
         {
             return new Version(version.Major, version.Minor, Math.Max(version.Build, 0)) < new Version(major, minor, build);
+        }
+
+        /// <summary>
+        /// Patient servers from 1.1 on store the user's search filters.
+        /// </summary>
+        public static bool SupportsStoredFilters(this Version version)
+        {
+            return version != null && version >= new Version(1, 1);
         }
     }
 }

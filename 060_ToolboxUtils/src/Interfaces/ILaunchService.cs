@@ -12,6 +12,14 @@ namespace Toolbox.Utils.Interfaces
         ApplicationPathNotSet,
         ApplicationAlreadyRunning,
         Unknown,
+        /// <summary>
+        /// Other names: the launcher reports a missing executable as FileNotFound and a recording
+        /// program already running as FileLocked; the callers test NotSet and IsRunning.
+        /// </summary>
+        FileNotFound = ApplicationPathNotSet,
+        NotSet = ApplicationPathNotSet,
+        FileLocked = ApplicationAlreadyRunning,
+        IsRunning = ApplicationAlreadyRunning,
     }
     public interface ILaunchService
     {

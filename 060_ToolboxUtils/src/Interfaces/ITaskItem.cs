@@ -39,6 +39,12 @@ namespace Toolbox.Utils.Interfaces
         Finished = Completed,
         Success = Completed,
         Sending = Processing,
+        // The name 007's export monitor uses for a job that is still running.
+        InProgress = Processing,
+        // The names the patient tray client's task balloons use: a new, a scheduled and a started task.
+        New = Pending,
+        Schedulated = Waiting,
+        Started = Starting,
         Initialized = (1 << 16),
         /// <summary>
         /// NotStarted, Running and Stopped are unions of single states. NotStarted = 128+1 = 129,
@@ -47,13 +53,26 @@ namespace Toolbox.Utils.Interfaces
         /// </summary>
         NotStarted = (1<<7)+(1<<0),
         Running = (1 << 8) + (1 << 3) + (1 << 1),
-        Stopped = (1 << 2) + (1 << 4) + (1 << 5) + (1 << 6)
+        Stopped = (1 << 2) + (1 << 4) + (1 << 5) + (1 << 6),
+        /// <summary>
+        /// Union of the states of a task that has not ended yet (bit test: status &amp; Active).
+        /// </summary>
+        Active = Pending | Processing | Canceling | Initializing | Verifying | WaitingForConnection | Waiting | Starting | Transferring | Pausing | RunningOnClient,
+        AbortedByServer = (1 << 17),
+        AbortedByClient = (1 << 18),
+        /// <summary>
+        /// The client's own part of a task runs (e.g. the download of an exported exam).
+        /// </summary>
+        RunningOnClient = (1 << 19)
     }
 
     public enum TaskType
     {
         ServerTask,
-        FileTransferTask
+        FileTransferTask,
+        Export,
+        DataMigration,
+        FileTransfer = FileTransferTask
     }
 
     /// <summary>

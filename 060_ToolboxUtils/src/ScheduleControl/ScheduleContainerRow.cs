@@ -122,7 +122,7 @@ namespace Toolbox.Utils.ScheduleControl
 					if (nextContainer.PreviewItem != null)
 					{
 						nextContainer.PreviewItem = null;
-						NextRow.PreviewItem(previewTime, nextContainer, null);
+						NextRow?.PreviewItem(previewTime, nextContainer, null);
 					}
 					else
 					{
@@ -135,7 +135,7 @@ namespace Toolbox.Utils.ScheduleControl
 				else if (previewTime + previewItem.ScheduleItemExpectedDuration > nextContainer.ContainerTime)
 				{
 					nextContainer.PreviewItem = previewItem;
-					NextRow.PreviewItem(previewTime, nextContainer, previewItem);
+					NextRow?.PreviewItem(previewTime, nextContainer, previewItem);
 				}
 			}
 
@@ -215,7 +215,7 @@ namespace Toolbox.Utils.ScheduleControl
 
 			if (ScheduleItemsContainers.Contains(container) == true)
 			{
-				NextRow.ScheduleContainerChanged(container, e);
+				NextRow?.ScheduleContainerChanged(container, e);
 			}
 			else
 			{
@@ -232,7 +232,7 @@ namespace Toolbox.Utils.ScheduleControl
 						if (nextContainer.ContainerTime < endTime)
 						{
 							nextContainer.AddDurationItem(e.ScheduleItem);
-							NextRow.ScheduleContainerChanged(nextContainer, e);
+							NextRow?.ScheduleContainerChanged(nextContainer, e);
 						}
 					}
 
@@ -247,7 +247,7 @@ namespace Toolbox.Utils.ScheduleControl
 					{
 						if (nextContainer.RemoveDurationItem(e.ScheduleItem) == true)
 						{
-							NextRow.ScheduleContainerChanged(nextContainer, e);
+							NextRow?.ScheduleContainerChanged(nextContainer, e);
 						}
 					}
 				}

@@ -7,6 +7,12 @@ namespace Toolbox.Utils.ScheduleControl
     {
         Month,
         Week,
-        Day
+        Day,
+        /// <summary>
+        /// Names the schedule view models switch on: the day and week views are Day and Week.
+        /// </summary>
+        DayViewOnly = Day,
+        WeekViewOnly = Week,
+        DayAndWeekView = 3
     }
 }

@@ -1,3 +1,4 @@
+using Task = System.Threading.Tasks.Task;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,3 +1,4 @@
+using Task = System.Threading.Tasks.Task;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -14,7 +15,7 @@ using ralvaTra.Patient.Server.Data;
 using ralvaTra.Patient.ViewModels;
 using ralvaTra.Signum.Data.Packets;
 using ralvaTra.Signum.LittleHelper;
-using Branding;
+using ralvaTra.Branding;
 using ralvaTra.Localization;
 using log4net;
 

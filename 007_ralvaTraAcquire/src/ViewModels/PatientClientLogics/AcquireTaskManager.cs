@@ -1,3 +1,4 @@
+using TaskType = Toolbox.Utils.Interfaces.TaskType;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.Desktop.Logics;
 using ralvaTra.Patient.Extensions;

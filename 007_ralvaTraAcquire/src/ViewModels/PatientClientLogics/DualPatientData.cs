@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using IT = ralvaTra.Patient.Data;
+using Parameters = ralvaTra.Patient.Data.Parameters;
 
 using System.Linq;
 using System.ServiceModel;
@@ -3867,13 +3868,55 @@ namespace ralvaTra.Acquire.ViewModels.PatientClientLogics
 			});
 		}
 
-		public ConnectionStatus GetHL7ConnectionStatus()
+		public IT.HL7.ConnectionStatus GetHL7ConnectionStatus()
 		{
-			return _ErrorHandler<ConnectionStatus>(() =>
+			return _ErrorHandler<IT.HL7.ConnectionStatus>(() =>
 			{
-				return new ConnectionStatus(string.Empty, string.Empty);
+				return new IT.HL7.ConnectionStatus(string.Empty, string.Empty);
 			});
 		}
+
+		#region HL7 setup and exam merge (kept on the server)
+		// The HL7 connector and its setup live on the main server; reads and changes go there
+		// while one is connected (the local database otherwise), like the other server-side data.
+		public IT.HL7.HL7Server[] GetHL7Servers() { return _ErrorHandler(() => _DefaultPatientData.GetHL7Servers()); }
+		public void UpdateHL7Server(IT.HL7.HL7Server server) { _ErrorHandler(() => _DefaultPatientData.UpdateHL7Server(server)); }
+		public void DeleteHL7Server(IT.HL7.HL7Server server) { _ErrorHandler(() => _DefaultPatientData.DeleteHL7Server(server)); }
+		public IT.HL7.ComponentType[] GetComponentTypes() { return _ErrorHandler(() => _DefaultPatientData.GetComponentTypes()); }
+		public IT.HL7.ActiveComponent[] GetActiveComponents() { return _ErrorHandler(() => _DefaultPatientData.GetActiveComponents()); }
+		public void AddActiveComponent(IT.HL7.ActiveComponent activeComponent) { _ErrorHandler(() => _DefaultPatientData.AddActiveComponent(activeComponent)); }
+		public IT.HL7.ActiveToSimpleView[] GetActiveToSimpleViews() { return _ErrorHandler(() => _DefaultPatientData.GetActiveToSimpleViews()); }
+		public IT.HL7.MessageType[] GetMessageTypes() { return _ErrorHandler(() => _DefaultPatientData.GetMessageTypes()); }
+		public IT.HL7.Composite[] GetComposites() { return _ErrorHandler(() => _DefaultPatientData.GetComposites()); }
+		public IT.HL7.CompositeToComposite[] GetCompositeToComposites() { return _ErrorHandler(() => _DefaultPatientData.GetCompositeToComposites()); }
+		public IT.HL7.MessageToSegment[] GetMessageToSegments() { return _ErrorHandler(() => _DefaultPatientData.GetMessageToSegments()); }
+		public IT.HL7.SegmentType[] GetSegmentTypes() { return _ErrorHandler(() => _DefaultPatientData.GetSegmentTypes()); }
+		public IT.HL7.SimpleField[] GetSimpleFields() { return _ErrorHandler(() => _DefaultPatientData.GetSimpleFields()); }
+		public string GetMessage(int messageTypeId, int messageIndex, bool incoming) { return _ErrorHandler(() => _DefaultPatientData.GetMessage(messageTypeId, messageIndex, incoming)); }
+		public IT.HL7.MessageLog ParseMessage(string message, bool incoming) { return _ErrorHandler(() => _DefaultPatientData.ParseMessage(message, incoming)); }
+		public void UpdateSetupComponent(IT.HL7.SetupComponent setupComponent, int messageTypeId, Guid activeComponentId) { _ErrorHandler(() => _DefaultPatientData.UpdateSetupComponent(setupComponent, messageTypeId, activeComponentId)); }
+		public IT.HL7.LogToSimpleView[] MatchedReportFields(IT.HL7.MessageLog messageLog) { return _ErrorHandler(() => _DefaultPatientData.MatchedReportFields(messageLog)); }
+		public IT.HL7.SubComponentLog[] UnSupportedValues(IT.HL7.MessageLog messageLog) { return _ErrorHandler(() => _DefaultPatientData.UnSupportedValues(messageLog)); }
+
+		/// <summary>
+		/// Exams of this station are merged in the local database; others on the server, after which
+		/// a sync is triggered.
+		/// </summary>
+		public void MergeExams(string examName, Guid[] examIds)
+		{
+			_ErrorHandler(() =>
+			{
+				if (examIds != null && examIds.All(IsLocal))
+				{
+					DesktopPatientData.MergeExams(examName, examIds);
+					return;
+				}
+				_ValidateRemote();
+				RemotePatientData.MergeExams(examName, examIds);
+				_SendTriggerSync();
+			});
+		}
+		#endregion
 
 		public byte[] GetFileInfo(Guid examId, Guid infoType)
 		{

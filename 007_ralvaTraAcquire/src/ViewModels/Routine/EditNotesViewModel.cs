@@ -1,3 +1,4 @@
+using Task = System.Threading.Tasks.Task;
 using ralvaTra.Acquire.ViewModels.Logics;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.Extensions;
@@ -100,7 +101,7 @@ namespace ralvaTra.Acquire.ViewModels.Routine
 
                 // A false result is reported as missing privileges, but the refresh and
                 // notification below still run.
-                if (!(await Task.Run(() => _PatientDataSource.UpdateExamProperties(Exam, "Notes"))))
+                if (!(await Task.Run(() => _PatientDataSource.UpdateExamProperties(Exam, new[] { "Notes" }))))
                 {
                     _ShowNotEnoughPrivileges();
                 }

@@ -190,7 +190,7 @@ namespace ralvaTra.Acquire.ViewModels.Routine {
                 } else {
                     using (new WaitCursor(false)) {
                         // With no selection the popup starts with an empty trace list.
-                        IEnumerable<MontageTrace> selectedTraces = new List<MontageTrace>();
+                        List<MontageTrace> selectedTraces = new List<MontageTrace>();
 
                         if (_mainViewModel?.OperatorViewModel?.FENVEZAViewModel?.DisplayViewModel?.SingleChannelControlViewModel?.SelectedTraceIds != null) {
                             Guid[] selectedTraceIds = _mainViewModel.OperatorViewModel.FENVEZAViewModel.DisplayViewModel

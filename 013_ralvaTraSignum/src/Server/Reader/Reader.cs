@@ -160,7 +160,7 @@ namespace ralvaTra.Signum.Server.Reader
 
 		#region IReader: session
 
-		public bool Open(Guid accessCode)
+		public virtual bool Open(Guid accessCode)
 		{
 			return _ErrorHandler(() =>
 			{
@@ -179,7 +179,7 @@ namespace ralvaTra.Signum.Server.Reader
 			});
 		}
 
-		public bool Open2(Guid accessCode)
+		public virtual bool Open2(Guid accessCode)
 		{
 			return Open(accessCode);
 		}
@@ -385,8 +385,20 @@ namespace ralvaTra.Signum.Server.Reader
 				if (!CanModify())
 					return;
 				var info = Tools.DataContractDeserialize(_Decompress(examData), InfoTypes.GetCacheTypeFromInfoType(examDataType), false) as IInfoBase;
-				_Exam.WriteInfo(DateTime.Now, info);
+				var marker = info as EventMarker;
+				if (marker != null)
+					_WriteEvent(marker);
+				else
+					_Exam.WriteInfo(DateTime.Now, info);
 			});
+		}
+
+		/// <summary>
+		/// Writes an event set by the client; a recording reader routes it into the recording instead.
+		/// </summary>
+		protected virtual void _WriteEvent(EventMarker marker)
+		{
+			_Exam.WriteInfo(DateTime.Now, marker);
 		}
 
 		public virtual void DeleteExamData(byte[] examData, Guid examDataType)

@@ -1,11 +1,9 @@
 using System;
 using System.IO.Ports;
 using System.Threading;
-using DotNetUtils.Common;
 
 using System.Net.Sockets;
 using TrackIt;
-using TrackIt.BluetoothLE;
 
 namespace WiBNAccess.TxAdapters
 {

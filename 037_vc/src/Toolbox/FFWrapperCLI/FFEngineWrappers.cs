@@ -36,6 +36,12 @@ namespace Toolbox.FFWrapperCLI
         public bool isGood;
     }
 
+    /// A file the engine recorded is complete (managed form of FFVideoFileReadyEventAgrs)
+    public class VideoFileReadyEventAgrs : EventArgs
+    {
+        public string fileName;
+    }
+
     public class SourceConnectionStatusArgs : EventArgs
     {
         public ConnectionStatus status;

@@ -12,6 +12,7 @@ namespace ralvaTra.Patient.Client.Logics
     using Signum.FileFormats.ZippedSignum;
     using Toolbox.Utils;
     using Toolbox.Utils.Interfaces;
+    using TaskType = Toolbox.Utils.Interfaces.TaskType;
 
     /// <summary>
     /// Waits for a server-side export task to finish, then downloads the result while reporting

@@ -23,6 +23,7 @@ using Toolbox.Utils.Compression;
 using Toolbox.Utils.Interfaces;
 using Toolbox.Utils;
 using TaskStatus = Toolbox.Utils.Interfaces.TaskStatus;
+using TaskType = Toolbox.Utils.Interfaces.TaskType;
 
 namespace ralvaTra.Patient.Client.Logics {
 	[ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]

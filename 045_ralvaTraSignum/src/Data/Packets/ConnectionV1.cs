@@ -19,6 +19,17 @@ namespace ralvaTra.Signum.Data.Packets
         /// </summary>
         public bool SetPortOnConnectionScheme { get; set; }
 
+        /// <summary>
+        /// Display name of ConnectionType; set from the connection type list on load, not stored.
+        /// </summary>
+        public string ConnectionTypeName { get; set; }
+
+        /// <summary>
+        /// Access code of the exam this connection syncs (remote-server sync); Guid.Empty = none.
+        /// </summary>
+        [DataMember]
+        public Guid AccessCode { get; set; }
+
         public new Scheme ConnectionScheme
         {
             get { return base.ConnectionScheme; }

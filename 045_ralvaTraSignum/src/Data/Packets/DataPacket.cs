@@ -121,6 +121,32 @@ namespace ralvaTra.Signum.Data.Packets
             return _samples.GetRange(start, samples);
         }
 
+        /// <summary>The last sample; 0 when there is none.</summary>
+        public float GetLast()
+        {
+            return Count == 0 ? 0f : _samples[Count - 1];
+        }
+
+        /// <summary>
+        /// The sample at the given time from the serie's start; the last one when the offset lies
+        /// beyond it, 0 when there is none.
+        /// </summary>
+        public float GetSampleWithOffset(TimeSpan offset)
+        {
+            if (Count == 0)
+                return 0f;
+            int index = (int)(offset.TotalSeconds * SamplingRate);
+            return _samples[Math.Max(0, Math.Min(index, Count - 1))];
+        }
+
+        /// <summary>
+        /// The number of blocks of blockSize seconds the recorded time of the exam makes up.
+        /// </summary>
+        public int GetTotalBlocks(Segments exam, double blockSize)
+        {
+            return blockSize <= 0 ? 0 : (int)Math.Ceiling(exam.ExamDuration.TotalSeconds / blockSize);
+        }
+
         public override object Clone()
         {
             FloatSerie clone = (FloatSerie)MemberwiseClone();

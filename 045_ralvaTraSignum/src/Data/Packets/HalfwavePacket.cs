@@ -28,6 +28,11 @@ namespace ralvaTra.Signum.Data.Packets
             Payload.Series.Add(serie);
         }
 
+        public int Count
+        {
+            get { return Payload.Series.Count; }
+        }
+
         public IEnumerator<HalfwaveSerie> GetEnumerator()
         {
             return Payload.Series.GetEnumerator();

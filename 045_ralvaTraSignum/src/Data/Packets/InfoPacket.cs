@@ -41,6 +41,15 @@ namespace ralvaTra.Signum.Data.Packets
 
         public InfoPacket(IInfoBase info) : this(info, PacketCompression.NoCompression) { }
 
+        /// <summary>
+        /// An info sent as a change of the given kind (e.g. an event added, updated or deleted).
+        /// </summary>
+        public InfoPacket(IInfoBase info, InfoUpdateType updateType, int infoPacketType) : this(info)
+        {
+            _header.UpdateType = updateType;
+            _header.InfoPacketType = infoPacketType;
+        }
+
         public InfoPacket(IInfoBase info, PacketCompression compression) : base(PacketTypes.SerializedPacket)
         {
             _info = info;
@@ -62,7 +71,17 @@ namespace ralvaTra.Signum.Data.Packets
         public IInfoBase Info
         {
             get { return _info; }
+            set
+            {
+                _info = value;
+                _header.InfoTypeId = value.InfoType;
+            }
         }
+
+        /// <summary>
+        /// When the packet was made (PC time); not sent with the packet.
+        /// </summary>
+        public DateTime Timestamp { get; set; } = Toolbox.Utils.TimeTools.Now;
 
         protected override byte[] Data
         {

@@ -72,6 +72,8 @@ namespace ralvaTra.Signum.Data.Packets
         public double PeakFrequency() { return _Analysis.PeakFrequency(); }
         public double PeakFrequency(double lowerBound, double upperBound) { return _Analysis.PeakFrequency(lowerBound, upperBound); }
         public double BandPower(double lowerBound, double upperBound) { return _Analysis.BandPower(lowerBound, upperBound); }
+        /// <summary>The power from lowerBound up to the Nyquist frequency.</summary>
+        public double BandPower(double lowerBound) { return BandPower(lowerBound, NyquistFrequency()); }
         public double TotalPower() { return _Analysis.TotalPower(0); }
         public double SpectralEdge(double threshold) { return _Analysis.SpectralEdge(threshold, 0); }
 

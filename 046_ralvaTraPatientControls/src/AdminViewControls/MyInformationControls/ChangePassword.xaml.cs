@@ -4,8 +4,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using ralvaTra.Patient.ViewModels;
+using ralvaTra.Patient.ViewModels.Admin;
 using log4net;
-using Microsoft.Practices.Unity;
+using Unity;
 using Toolbox.Utils;
 
 namespace ralvaTra.Patient.Controls.AdminViewControls.MyInformationControls

@@ -6,6 +6,7 @@ namespace ralvaTra.Patient.Controls.PatientViewControls.MySettings {
     using System.Windows;
     using System.Windows.Controls;
     using ralvaTra.Patient.ViewModels;
+    using ralvaTra.Patient.ViewModels.Admin;
     using Toolbox.Utils;
 
     public partial class EditMySettingsView: UserControl {

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using ralvaTra.Patient.Extensions;
 using ralvaTra.Patient.ViewModels;
 using log4net;
-using Microsoft.Practices.Unity;
+using Unity;
 using Toolbox.Utils;
 
 namespace ralvaTra.Patient.Controls.PatientViewControls.NewPatientControls

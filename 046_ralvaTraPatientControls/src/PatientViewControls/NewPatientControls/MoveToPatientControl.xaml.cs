@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using ralvaTra.Patient.Extensions;
 using ralvaTra.Patient.ViewModels;
 using Toolbox.Utils;
-using Toolbox.Utils.Extensions;
 
 namespace ralvaTra.Patient.Controls.PatientViewControls.NewPatientControls
 {

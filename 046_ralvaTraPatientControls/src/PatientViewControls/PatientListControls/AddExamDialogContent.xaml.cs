@@ -1,5 +1,4 @@
-using ralvaTra.Patient.ViewModels.Exams;
-using Localization;
+using ralvaTra.Localization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -1,5 +1,4 @@
-using ralvaTra.Patient.ViewModels.Patients;
-using Localization;
+using ralvaTra.Localization;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,5 +1,4 @@
 using ralvaTra.Patient.Data;
-using ralvaTra.Patient.ViewModels.Exams;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,5 +1,4 @@
 using ralvaTra.Patient.ViewModels;
-using ralvaTra.Patient.ViewModels.Exams;
 using System;
 using System.Windows.Controls;
 

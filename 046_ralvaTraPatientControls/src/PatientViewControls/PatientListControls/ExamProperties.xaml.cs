@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ralvaTra.Patient.Controls.Utils;
 using ralvaTra.Patient.ViewModels;
 using log4net;
 

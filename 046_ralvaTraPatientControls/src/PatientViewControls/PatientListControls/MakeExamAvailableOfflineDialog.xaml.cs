@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Effects;
-using Branding;
+using ralvaTra.Branding;
 
 
 namespace ralvaTra.Patient.Controls.PatientViewControls.PatientListControls

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using ralvaTra.Patient.Controls.Utils;
 using ralvaTra.Patient.ViewModels;
 using log4net;
 

@@ -11,7 +11,7 @@ using ralvaTra.Patient.Server.Data;
 using ralvaTra.Patient.ViewModels.Admin;
 using ralvaTra.Server.Config.Wizard.ViewModels;
 using ralvaTra.Signum.LittleHelper;
-using Microsoft.Practices.Unity;
+using Unity;
 using Toolbox.Utils.UITools;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.Packets;

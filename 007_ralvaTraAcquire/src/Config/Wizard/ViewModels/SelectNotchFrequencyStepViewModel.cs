@@ -255,11 +255,11 @@ namespace ralvaTra.Acquire.Config.Wizard.ViewModels
 
         protected INetFwPolicy2 _Policy => (INetFwPolicy2)Activator.CreateInstance((Type.GetTypeFromProgID("HNetCfg.FwPolicy2")));
         protected bool _PublicFirewallEnabled()
-        { return _Policy.FirewallEnabled[NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PUBLIC]; }
+        { return _Policy.get_FirewallEnabled(NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PUBLIC); }
         protected bool _PrivateFirewallEnabled()
-        { return _Policy.FirewallEnabled[NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PRIVATE]; }
+        { return _Policy.get_FirewallEnabled(NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PRIVATE); }
         protected bool _DomainFirewallEnabled()
-        { return _Policy.FirewallEnabled[NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_DOMAIN]; }
+        { return _Policy.get_FirewallEnabled(NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_DOMAIN); }
 
     }
 }

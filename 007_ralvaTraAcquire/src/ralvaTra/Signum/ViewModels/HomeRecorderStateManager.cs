@@ -1,3 +1,4 @@
+using Task = System.Threading.Tasks.Task;
 using System;
 using System.ServiceModel;
 using Toolbox.Utils;
@@ -22,6 +23,8 @@ namespace ralvaTra.Signum.ViewModels
     /// </summary>
     public class HomeRecorderStateManager : ReaderStateManager
     {
+        protected static readonly log4net.ILog _logger = log4net.LogManager.GetLogger(typeof(HomeRecorderStateManager));
+
         protected AcquireLicenseClient _acquireLicenseClient;
 
         public HomeRecorderStateManager(IPatientData patientData, PatientStateManager proxy,

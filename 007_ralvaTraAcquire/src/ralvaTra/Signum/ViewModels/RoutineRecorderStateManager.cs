@@ -1,3 +1,5 @@
+using TaskStatus = System.Threading.Tasks.TaskStatus;
+using Task = System.Threading.Tasks.Task;
 using System;
 using System.ServiceModel;
 using System.Threading.Tasks;

@@ -2,7 +2,6 @@ using ralvaTra.Acquire.ViewModels.Logics;
 using ralvaTra.Patient.ViewModels;
 using ralvaTra.Signum.Amplifier.Trackit.ViewModels;
 using ralvaTra.Signum.Data;
-using ralvaTra.Signum.Data.Misc;
 using ralvaTra.Signum.Data.VitalSignsHelpers;
 using ralvaTra.Signum.FileFormats.EDF;
 using ralvaTra.Signum.ViewModels.Logics;

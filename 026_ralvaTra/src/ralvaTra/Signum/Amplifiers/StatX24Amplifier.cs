@@ -184,7 +184,7 @@ namespace ralvaTra.Signum.Amplifiers
             base.StopAll(continueAmbulatoryRecording);
         }
 
-        protected override RecordingMode _SoftwareToAmpRecordingMode(ralvaTra.Signum.Data.Packets.RecordingCommand recordingCommand)
+        protected override RecordingMode _SoftwareToAmpRecordingMode(ralvaTra.Signum.Data.RecordingCommand recordingCommand)
         {
             // StatX24 does not support Holter
             RecordingMode recMode = RecordingMode.normal;

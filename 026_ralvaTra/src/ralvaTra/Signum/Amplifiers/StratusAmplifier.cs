@@ -254,7 +254,7 @@ namespace ralvaTra.Signum.Amplifiers
             return AmplifierBase.GetResolution(AmplifierConstants.M10, Guid.Empty, 0, 0);
         }
 
-        protected override OperationFlags _SoftwareToAmpOperationFlags(ralvaTra.Signum.Data.Packets.RecordingCommand recordingCommand)
+        protected override OperationFlags _SoftwareToAmpOperationFlags(ralvaTra.Signum.Data.RecordingCommand recordingCommand)
         {
             OperationFlags flags = OperationFlags.NoOp;
             if (recordingCommand.HeadboxOn)

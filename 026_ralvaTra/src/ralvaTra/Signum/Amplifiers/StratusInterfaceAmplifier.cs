@@ -20,7 +20,7 @@ using Toolbox.Utils;
 using AmplifierStatus = ralvaTra.Signum.Data.AmplifierStatus;
 using AmplifierSetup = ralvaTra.Signum.Data.AmplifierSetup;
 using AmplifierConnectionType = ralvaTra.Signum.Data.AmplifierConnectionType;
-using RecordingCommand = ralvaTra.Signum.Data.Packets.RecordingCommand;
+using RecordingCommand = ralvaTra.Signum.Data.RecordingCommand;
 using DataType = SelraLor.Packets.DataType;
 using StatusError = SelraLor.Packets.StatusError;
 

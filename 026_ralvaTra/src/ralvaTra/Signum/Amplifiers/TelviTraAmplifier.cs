@@ -13,6 +13,7 @@ using SelraLor.Packets;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.Extensions;
 using Toolbox.Utils.ExtensionMethods;
+using RecordingMode = SelraLor.Packets.RecordingMode;
 
 namespace ralvaTra.Signum.Amplifiers
 {
@@ -347,7 +348,7 @@ namespace ralvaTra.Signum.Amplifiers
             base._OnGetAmplifierStatus(statusToReturn);
         }
 
-        protected override OperationFlags _SoftwareToAmpOperationFlags(ralvaTra.Signum.Data.Packets.RecordingCommand recordingCommand)
+        protected override OperationFlags _SoftwareToAmpOperationFlags(ralvaTra.Signum.Data.RecordingCommand recordingCommand)
         {
             OperationFlags operation = base._SoftwareToAmpOperationFlags(recordingCommand);
             if (recordingCommand.Record)

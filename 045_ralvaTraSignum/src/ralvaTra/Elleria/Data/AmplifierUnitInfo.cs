@@ -606,7 +606,8 @@ namespace ralvaTra.Signum.Data
         {
             Ethernet = 0,
             WiFi = 1,
-            USBEthernet = 2
+            USBEthernet = 2,
+            Wifi = WiFi
         }
 
 

@@ -6,8 +6,8 @@ using System.Threading.Tasks;
 using ralvaTra.Signum.Data;
 using log4net;
 using TrackIt;
-using TrackIt.IncomingData;
-using TrackIt.OutgoingData;
+using static TrackIt.IncomingData;
+using static TrackIt.OutgoingData;
 
 namespace ralvaTra.Signum.Amplifier.Trackit
 {

@@ -305,12 +305,12 @@ namespace ralvaTra.Signum.Amplifier.Trackit
 
         private AmplifierModes _WiFENVEZAModeToAmplifierMode(WiBNReaderMode mode)
         {
-            // The reader's FENVEZAData mode is treated as impedance and its Acquisition mode as FENVEZA.
+            // The reader's Impedance mode maps to IMPEDANCE and its FENVEZAData mode to FENVEZA.
             // Any other mode counts as not connected.
-            if (mode == WiBNReaderMode.FENVEZAData)
+            if (mode == WiBNReaderMode.Impedance)
                 return AmplifierModes.IMPEDANCE;
 
-            if (mode == WiBNReaderMode.Acquisition)
+            if (mode == WiBNReaderMode.FENVEZAData)
                 return AmplifierModes.FENVEZA;
 
             return AmplifierModes.NOTCONNECTED;
@@ -335,7 +335,7 @@ namespace ralvaTra.Signum.Amplifier.Trackit
         {
             AmplifierStatus.PreviewMode = _WiFENVEZAModeToAmplifierMode(e.NewMode);
 
-            if (e.NewMode == WiBNReaderMode.Acquisition)
+            if (e.NewMode == WiBNReaderMode.FENVEZAData)
             {
                 // A mode change started on the headset is sent as a recording command, so the
                 // recorder follows the device.
@@ -344,7 +344,7 @@ namespace ralvaTra.Signum.Amplifier.Trackit
                 _SendRecordingCommand(command);
                 _ResetRecording();
             }
-            else if (e.NewMode == WiBNReaderMode.FENVEZAData)
+            else if (e.NewMode == WiBNReaderMode.Impedance)
             {
                 var command = _recordingCommand;
                 command.AmplifierMode = AmplifierModes.IMPEDANCE;
@@ -438,11 +438,11 @@ namespace ralvaTra.Signum.Amplifier.Trackit
                 }
             }
 
-            if (_device.CurrentMode == WiBNReaderMode.FENVEZAData)
+            if (_device.CurrentMode == WiBNReaderMode.Impedance)
             {
                 statusToReturn.Mode = AmplifierModes.IMPEDANCE;
             }
-            else if (_device.CurrentMode == WiBNReaderMode.Acquisition)
+            else if (_device.CurrentMode == WiBNReaderMode.FENVEZAData)
             {
                 statusToReturn.Mode = AmplifierModes.FENVEZA;
             }

@@ -1,5 +1,4 @@
 using ralvaTra.Patient.Client.Logics;
-using ralvaTra.Patient.Client.States;
 using ralvaTra.Patient.CommonUI;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.Extensions;
