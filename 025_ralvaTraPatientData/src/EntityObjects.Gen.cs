@@ -1034,7 +1034,8 @@ namespace ralvaTra.Patient.Data
         public enum EditConfigDBPermission
         {
             NoAccess = 0,
-            CanEditConfigDB = 1
+            CanEditConfigDB = 1,
+            All = CanEditConfigDB
         }
         /// <summary>
         /// Typed view of the EditConfigPermission column; values outside the declared flags pass

@@ -6,7 +6,7 @@ namespace ralvaTra.Patient.Data
         /// Shows a named dialog from the given assembly over a transparent layer at the given
         /// opacity.
         /// </summary>
-        object ShowTransparentDialog(string dialogName, string assemblyName, object datacontext,double dialogOpacity = 0.9);
+        bool? ShowTransparentDialog(string dialogName, string assemblyName, object datacontext,double dialogOpacity = 0.9);
         /// <summary>
         /// dialogInstance is returned through the out parameter so the caller can still reach the
         /// dialog when keepWaiting is set.

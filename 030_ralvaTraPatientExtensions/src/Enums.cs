@@ -17,6 +17,9 @@ namespace ralvaTra.Patient.Extensions
 	public enum NotchFrequency : ushort
 	{
 		NotSpecified = 0,
+		UseDefault = NotSpecified,
+		None = NotSpecified,
+		DONT_CARE = NotSpecified,
 		FiftyHz = 50,
 		SixtyHz = 60
 	}

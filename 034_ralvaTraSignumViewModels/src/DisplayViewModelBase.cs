@@ -25,14 +25,21 @@ namespace ralvaTra.Signum.ViewModels
             : base(state, patientData, patientState)
         {
             _displayInfo = DisplayInfo.CreateWithDefaults();
-            InfoManager = new InfoManagerProxy(_displayInfo.DisplayId, state.ConfigCache);
-            InfoManager.SetInfo(_displayInfo);
             EventDisplayViewModel = new EventDisplayViewModel(state, patientData, patientState);
         }
 
         public EventDisplayViewModel EventDisplayViewModel { get; private set; }
 
+        /// <summary>
+        /// Null until the exam is open (the config cache it follows exists from then on).
+        /// </summary>
         public IInfoManager InfoManager { get; private set; }
+
+        protected void _CreateInfoManager()
+        {
+            InfoManager = new InfoManagerProxy(_displayInfo.DisplayId, State.ConfigCache);
+            InfoManager.SetInfo(_displayInfo);
+        }
 
         public DisplayInfo DisplayInfo
         {
@@ -64,7 +71,7 @@ namespace ralvaTra.Signum.ViewModels
 
         public Montage GetMontage()
         {
-            return InfoManager.GetInfo(InfoTypes.MontageInfo, _PageStart) as Montage;
+            return InfoManager?.GetInfo(InfoTypes.MontageInfo, _PageStart) as Montage;
         }
 
         protected List<MontageTrace> _GetVisibleTraces()
@@ -175,7 +182,7 @@ namespace ralvaTra.Signum.ViewModels
 
         public AllChannelControl GetAllChannelControl()
         {
-            return _allChannelControl ?? InfoManager.GetInfo(InfoTypes.AllChannelInfo, _PageStart) as AllChannelControl;
+            return _allChannelControl ?? InfoManager?.GetInfo(InfoTypes.AllChannelInfo, _PageStart) as AllChannelControl;
         }
 
         public void SetAllChannelControl(AllChannelControl allChannelControl)
@@ -196,7 +203,7 @@ namespace ralvaTra.Signum.ViewModels
 
         protected virtual void _SetInfo(IInfoBase info)
         {
-            InfoManager.SetInfo(info);
+            InfoManager?.SetInfo(info);
         }
 
         public abstract bool OnKeyDown(Key key, Key modifier, bool keyDown = true);

@@ -1,5 +1,6 @@
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.ViewModels;
+using Toolbox.Utils;
 
 namespace ralvaTra.Signum.ViewModels
 {
@@ -13,6 +14,53 @@ namespace ralvaTra.Signum.ViewModels
             : base(state, data, patientState)
         {
         }
+
+        protected string _ExamInfoText;
+
+        public ExamViewModel ExamViewModel { get; private set; }
+
+        public PatientViewModel PatientViewModel { get; private set; }
+
+        /// <summary>
+        /// With child view models (used by the standalone reader): they are created, made
+        /// read-only when readOnly is set, and filled from the current exam.
+        /// </summary>
+        public ExamInfoViewModel(ReaderStateManager state, IPatientData data, PatientStateManager patientState, bool readOnly)
+            : base(state, data, patientState)
+        {
+            ExamViewModel = _CreateExamViewModel();
+            PatientViewModel = _CreatePatientViewModel();
+            if (readOnly)
+                _SetChildViewModelsReadOnly();
+            if (state.CurrentExam != null)
+                _PopulateExam(state.CurrentExam);
+        }
+
+        public virtual string ExamAndPatientInfoText
+        {
+            get { return _ExamInfoText; }
+        }
+
+        protected virtual ExamViewModel _CreateExamViewModel()
+        {
+            return new ExamViewModel(_PatientData, _PatientState);
+        }
+
+        protected virtual PatientViewModel _CreatePatientViewModel()
+        {
+            return new PatientViewModel(_PatientData, _PatientState);
+        }
+
+        protected virtual void _SetChildViewModelsReadOnly()
+        {
+            ExamViewModel.IsReadOnly = true;
+            PatientViewModel.IsReadOnly = true;
+        }
+
+        protected virtual void _PopulateExam(Exam currentExam)
+        {
+            ExamViewModel.Exam = currentExam;
+        }
     }
 
     /// <summary>
@@ -22,6 +70,21 @@ namespace ralvaTra.Signum.ViewModels
     {
         public ExamToolbarViewModel(ReaderStateManager state, PatientStateManager patientState)
             : base(state, patientState)
+        {
+            ImportCommand = new Command(_CanImport, _ExecuteImport);
+        }
+
+        /// <summary>
+        /// Hands the review's prune marks back to the program that opened it (preview only).
+        /// </summary>
+        public Command ImportCommand { get; private set; }
+
+        protected virtual bool _CanImport()
+        {
+            return false;
+        }
+
+        protected virtual void _ExecuteImport()
         {
         }
     }
@@ -33,6 +96,21 @@ namespace ralvaTra.Signum.ViewModels
     {
         public ExamToolbarScalableViewModel(ReaderStateManager state, PatientStateManager patientState)
             : base(state, patientState)
+        {
+            ImportCommand = new Command(_CanImport, _ExecuteImport);
+        }
+
+        /// <summary>
+        /// Hands the review's prune marks back to the program that opened it (preview only).
+        /// </summary>
+        public Command ImportCommand { get; private set; }
+
+        protected virtual bool _CanImport()
+        {
+            return false;
+        }
+
+        protected virtual void _ExecuteImport()
         {
         }
     }

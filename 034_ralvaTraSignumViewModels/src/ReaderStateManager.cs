@@ -153,6 +153,16 @@ namespace ralvaTra.Signum.ViewModels
             return new ReaderViewModels(this, _PatientData, _Proxy);
         }
 
+        /// <summary>
+        /// A window of its own for this reader (the standalone viewer opens one per file); the
+        /// application's resources supply the view for this state. Not virtual: under Mono, which
+        /// has no WPF, a virtual with a Window in its signature breaks every derived state manager.
+        /// </summary>
+        public Window CreateReader()
+        {
+            return new Window { DataContext = this, Content = this };
+        }
+
         protected override void _StartAutoSaveTimer()
         {
             _autoSaveTimer = new Timer(_AutoSave, null,

@@ -128,6 +128,7 @@ namespace ralvaTra.Signum.ViewModels
         /// </summary>
         protected virtual void _ExamOpened()
         {
+            _CreateInfoManager();
             var supplier = State.Reader.NewDataSupplier(DataSupplierTypes.ReviewTracesSupplier, ContextTypes.MontageTypeId.ReviewMontage);
             State.RegisterDataSupplier(supplier);
             supplier.DataReady += _SupplierDataReady;

@@ -2,6 +2,7 @@ using ralvaTra.Patient.Data;
 using ralvaTra.Patient.ViewModels;
 using ralvaTra.Signum.ViewModels;
 using System;
+using System.Linq;
 using System.Windows;
 
 namespace ralvaTra.Signum.Standalone
@@ -31,7 +32,7 @@ namespace ralvaTra.Signum.Standalone
 			{
 				// Prune marks are written next to the exam file and the application closes only
 				// once that write has succeeded.
-				PruneInfoFile.SaveFile(this._ReaderState.ExamFilePath, this.State.Events.GetPruneInfos2());
+				PruneInfoFile.SaveFile(this._ReaderState.ExamFilePath, this.State.Events.GetPruneInfos2().Select(p => new PruneInfo2(p.Start, p.End, p.PruneType)));
 				Application.Current.Shutdown();
 			}
 			catch (UnauthorizedAccessException)

@@ -75,10 +75,10 @@ namespace ralvaTra.Signum.Standalone
 
 		}
 
-		public Task LoginAsync(Connection connection, String username, String password)
+		public System.Threading.Tasks.Task LoginAsync(Connection connection, String username, String password)
 		{
 			// Completes at once, with no credentials checked.
-			return Task.FromResult(true);
+			return System.Threading.Tasks.Task.FromResult(true);
 		}
 
 		public Boolean IsLoggedIn()

@@ -21,7 +21,7 @@ namespace ralvaTra.Signum.Standalone
     /// Configuration comes from an optional remote config reader; when none is given,
     /// StandaloneConfigCache receives null.
     /// </summary>
-    public class StandaloneReader : Reader
+    public class StandaloneReader : Server.Reader.Reader
     {
         private static readonly ILog _logger = LogManager.GetLogger(typeof(StandaloneReader));
         protected string _path;

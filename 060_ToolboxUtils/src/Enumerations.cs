@@ -26,7 +26,8 @@ namespace Toolbox.Utils
     public enum StratusAmplifierType
     {
         None,
-        M48AndM10
+        M48AndM10,
+        StratusAmplifierType_Amp24Device
     }
 
     /// <summary>

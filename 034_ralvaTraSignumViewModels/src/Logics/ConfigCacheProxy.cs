@@ -1021,8 +1021,8 @@ namespace ralvaTra.Signum.ViewModels.Logics
         public ISettingsInfo[] ExportSettings(Tuple<Guid, Guid?>[] settings)
         {
             return settings.SelectMany(area =>
-                (IEnumerable<ISettingsInfo>)_modifiableCacheObjects.SingleOrDefault(c => c.InfoType == area.Item1) ?? Enumerable.Empty<ISettingsInfo>())
-                .Where(i => settings.Any(a => a.Item1 == i.InfoType && (a.Item2 == null || i.UniqueId == a.Item2.Value.ToString())))
+                    (_modifiableCacheObjects.SingleOrDefault(c => c.InfoType == area.Item1)?.EditableItems ?? Enumerable.Empty<ISettingsInfo>())
+                    .Where(i => area.Item2 == null || i.UniqueId == area.Item2.Value.ToString()))
                 .Distinct()
                 .ToArray();
         }

@@ -21,6 +21,8 @@ namespace ralvaTra.Signum.ViewModels.Logics
         void Revert();
         void Add(ISettingsInfo newInfo);
         ISettingsInfo GetInfo(string unique);
+        /// <summary>The items as edited (the cached ones for a read-only cache object).</summary>
+        IEnumerable<ISettingsInfo> EditableItems { get; }
         void Replace(ISettingsInfo existingInfo, ISettingsInfo newInfo, bool setModified = true);
     }
 }

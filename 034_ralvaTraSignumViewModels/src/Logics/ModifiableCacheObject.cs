@@ -118,6 +118,11 @@ namespace ralvaTra.Signum.ViewModels.Logics
 			get { return _editorCollection; }
 		}
 
+		public override IEnumerable<ISettingsInfo> EditableItems
+		{
+			get { return _editorCollection; }
+		}
+
 		public override void Lock()
 		{
 			// Locking would make every edit throw, which defeats an editable object.

@@ -35,6 +35,11 @@ namespace ralvaTra.Signum.ViewModels.Logics
 			get { return _cacheCollection; }
 		}
 
+		public virtual IEnumerable<ISettingsInfo> EditableItems
+		{
+			get { return (IEnumerable<ISettingsInfo>)_cacheCollection ?? new ISettingsInfo[0]; }
+		}
+
 		public virtual void Lock()
 		{
 			// After locking, any collection change throws, which enforces read-only use.

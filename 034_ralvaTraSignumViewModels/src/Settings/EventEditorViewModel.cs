@@ -526,13 +526,9 @@ namespace ralvaTra.Signum.ViewModels.Settings
 
         internal void ExecuteAddEventType()
         {
-            // Passing eventTypeIsMutable false and schemeindex 0 leaves the new type with every
-            // edit mode enabled.
+            // A type without duration and colour 0, with every edit mode enabled.
             var newEventType = new EventType( Guid.NewGuid(), @"New event", @"New event type",
-                eventTypeIsMutable: false, schemeindex: 0L,
-                editType: EventType.EventEditType.EventMarker
-                    | EventType.EventEditType.Text | EventType.EventEditType.Enumeration
-                    | EventType.EventEditType.Value );
+                false, 0L, EventType.EventEditType.All );
             EventTypes.Add( newEventType );
             _UpdateAvailableEventTypes();
             SelectedEventType = newEventType;

@@ -34,6 +34,21 @@ namespace ralvaTra.Patient.ViewModels
 
         public bool IsPopulateReportResultsEnabled { get; set; } = true;
 
+        /// <summary>
+        /// The reports of the exam; built when its reports are first shown (CreateReportListViewModel).
+        /// </summary>
+        public ReportsListViewModel ReportsListViewModel { get; private set; }
+
+        public void CreateReportListViewModel()
+        {
+            if (ReportsListViewModel == null)
+            {
+                ReportsListViewModel = new ReportsListViewModel(_PatientDataSource, State);
+                _SendPropertyChanged("ReportsListViewModel");
+            }
+            ReportsListViewModel.Exam = Exam;
+        }
+
         public override Exam Exam
         {
             get { return _exam; }

@@ -22,11 +22,35 @@ namespace ralvaTra.Patient.ViewModels
 
         public PermissionViewModel PermissionViewModel { get; private set; }
 
+        /// <summary>
+        /// Raised when Patient (the search form) is replaced or one of its fields changes.
+        /// </summary>
+        public event EventHandler PatientChanged;
+
         private Patient _patient;
         public Patient Patient
         {
             get { return _patient; }
-            set { _patient = value; _SendPropertyChanged("Patient"); }
+            set
+            {
+                if (_patient != null)
+                    _patient.PropertyChanged -= _OnPatientPropertyChanged;
+                _patient = value;
+                if (_patient != null)
+                    _patient.PropertyChanged += _OnPatientPropertyChanged;
+                _SendPropertyChanged("Patient");
+                PatientChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        private void _OnPatientPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            PatientChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        public Command SearchPatientCommand
+        {
+            get { return new Command(() => true, ExecuteSearchPatient); }
         }
 
         private Patient[] _patients;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using ralvaTra.Patient.Data;
 using Toolbox.Utils;
 
@@ -17,6 +18,13 @@ namespace ralvaTra.Patient.ViewModels
 
         public event EventHandler LoggedIn;
         public event EventHandler LoggedOut;
+        public event EventHandler LoginClicked;
+        public event EventHandler CancelClicked;
+
+        /// <summary>
+        /// File in CommonPaths.LocalAppData holding the user name of the last successful login.
+        /// </summary>
+        public const string LastLoggedInUserFileName = "LastLoggedInUser.txt";
         /// <summary>
         /// Raised before a logout; a handler sets Cancel (where CanCancel) to keep the user logged in.
         /// </summary>
@@ -51,6 +59,43 @@ namespace ralvaTra.Patient.ViewModels
         }
 
         public string UserName { get; set; }
+
+        private ConnectionsViewModel _connectionsViewModel;
+        /// <summary>
+        /// The stored connections to choose SelectedConnection from (read when first used).
+        /// </summary>
+        public ConnectionsViewModel ConnectionsViewModel
+        {
+            get { return _connectionsViewModel ?? (_connectionsViewModel = new ConnectionsViewModel()); }
+        }
+
+        public Command LoginCommand
+        {
+            get { return new Command(() => SelectedConnection != null && !IsLoginInProgress, _ExecuteLoginClicked); }
+        }
+
+        public Command CancelCommand
+        {
+            get { return new Command(() => true, () => CancelClicked?.Invoke(this, EventArgs.Empty)); }
+        }
+
+        /// <summary>
+        /// A refused login is reported through the state's Error; a successful one remembers the
+        /// user name for the next start.
+        /// </summary>
+        private void _ExecuteLoginClicked()
+        {
+            LoginClicked?.Invoke(this, EventArgs.Empty);
+            try
+            {
+                Login();
+                File.WriteAllText(Path.Combine(CommonPaths.LocalAppData, LastLoggedInUserFileName), UserName);
+            }
+            catch (Exception e)
+            {
+                _state.Error = e;
+            }
+        }
 
         public string Password { get; set; }
 

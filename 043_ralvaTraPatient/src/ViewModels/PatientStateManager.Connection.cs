@@ -128,6 +128,16 @@ namespace ralvaTra.Patient.ViewModels
         }
 
         /// <summary>
+        /// Raised by OpenReport: the views of the current exam switch to its reports.
+        /// </summary>
+        public event EventHandler RunReport;
+
+        public void OpenReport()
+        {
+            RunReport?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
         /// The server's licence serial number.
         /// </summary>
         public string SerialNumber

@@ -385,6 +385,15 @@ namespace ralvaTra.Patient.ViewModels
             return _PatientClient.RequestAccessInfo(examId, (int)accessLevel, type);
         }
 
+        /// <summary>
+        /// As above, with the access given as an application id (ReferringApplicationIdentifier,
+        /// RalvaTraClientDataContractUtils.ExamApplicationTypeIds).
+        /// </summary>
+        public AccessInfo RequestAccessInfo(Guid examId, uint applicationId, AccessApplicationTypes type)
+        {
+            return _PatientClient.RequestAccessInfo(examId, (int)applicationId, type);
+        }
+
         public string GetReaderServerAddress(Guid examId = default(Guid))
         {
             return _PatientClient.GetReaderServerUrl(examId);

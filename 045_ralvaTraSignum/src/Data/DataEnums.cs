@@ -17,7 +17,9 @@ namespace ralvaTra.Signum.Data
         PositiveDown = -1,
         Negative = PositiveDown,
         // The names 034's channel control uses.
-        Positiv = PositiveUp, Negativ = Negative, Null = NA
+        Positiv = PositiveUp, Negativ = Negative, Null = NA,
+        // The name 049's default sensor types use.
+        StandardPositiveUp = PositiveUp
     }
 
     public enum VitalSignsCmd
@@ -301,7 +303,9 @@ namespace ralvaTra.Signum.Data
        Paperspeed,
        SecsPerPage,
        // The name 007 uses for a paper speed in mm per second.
-       Millimeter = Paperspeed
+       Millimeter = Paperspeed,
+       // The name 049's default perspective uses: seconds per page.
+       seconds = SecsPerPage
     }
 
     public enum ReactionTimeAction

@@ -151,18 +151,13 @@ namespace ralvaTra.Signum.Data
         }
 
         /// <summary>
-        /// What the prune events keep: each from its start less the type's seconds before to its
-        /// end plus the seconds after, in time order.
+        /// What the prune events keep: each over its effective (padded) range, in time order.
         /// </summary>
         public IEnumerable<IPruneInfo> GetPruneInfos2()
         {
             return this.Where(e => e.EventType != null && e.EventType.IsPrune)
-                .OrderBy(e => e.StartTime)
-                .Select(e => (IPruneInfo)new PruneSegment(
-                    e.StartTime - TimeSpan.FromSeconds(e.EventType.KeepSecondsBefore),
-                    e.EndTime + TimeSpan.FromSeconds(e.EventType.KeepSecondsAfter),
-                    e.EventType.PruneType,
-                    e.PruneVideo))
+                .OrderBy(e => e.EffectiveStartTime)
+                .Select(e => (IPruneInfo)new PruneSegment(e.EffectiveStartTime, e.EffectiveEndTime, e.EventType.PruneType, e.PruneVideo))
                 .ToList();
         }
     }

@@ -30,5 +30,9 @@ public enum InputType
 {
     NA,
     Active,
-    Reference
+    Reference,
+    // Where a montage trace's signal comes from (034's trace editor): recorded as is, or stored
+    // as a derivation.
+    Recorded,
+    StoredSignal
 }

@@ -215,6 +215,38 @@ namespace ralvaTra.Signum.Data
             set { new FilterHelper(_specialFilters).Notch = value; _SendPropertyChanged("Notch"); }
         }
 
+        /// <summary>
+        /// A blank trace of the trace editor that looks its labels up in the given ones.
+        /// </summary>
+        public MontageTrace(string activeName, string referenceName, IEnumerable<Label> labels)
+            : this(activeName, referenceName)
+        {
+            ActiveLabels = labels?.ToArray();
+        }
+
+        /// <summary>Where the trace's signal comes from; set by the trace editor.</summary>
+        public InputType SelectedInputType { get; set; }
+
+        /// <summary>
+        /// Lets views read Active and Reference again after the labels changed.
+        /// </summary>
+        public void CheckRefLabel()
+        {
+            _SendPropertyChanged("Active");
+            _SendPropertyChanged("Reference");
+        }
+
+        /// <summary>
+        /// A new trace is on and visible, with the default display scaling when it has none.
+        /// </summary>
+        public void SetDefaultProperties()
+        {
+            On = true;
+            Visible = true;
+            if (MontageDisplayParameter == null)
+                MontageDisplayParameter = new MontageDisplayParameter(70d, 100d);
+        }
+
         public void SetIndex(int index)
         {
             Index = index;

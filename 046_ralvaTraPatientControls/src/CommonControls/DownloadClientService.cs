@@ -22,10 +22,10 @@ namespace ralvaTra.Patient.Controls.CommonControls
 		{
 			IDialogService dialog=ServiceContainer.Current.GetService<IDialogService>();
 
-			if( ((bool?)dialog.ShowTransparentDialog( "ralvaTra.Patient.Controls.DownloadClientQuestion"
+			if( dialog.ShowTransparentDialog( "ralvaTra.Patient.Controls.DownloadClientQuestion"
 											  , "ralvaTra.Patient.Controls"
 											  , null
-											  , 0.9 )).Value )
+											  , 0.9 ).Value )
 			{
 				new Thread( new ThreadStart( () =>
 											 {
@@ -52,20 +52,20 @@ namespace ralvaTra.Patient.Controls.CommonControls
 			IDialogService dialog=ServiceContainer.Current.GetService<IDialogService>();
 
 			// The upgrade prompt reuses the client-download question control.
-			return ((bool?)dialog.ShowTransparentDialog( "ralvaTra.Patient.Controls.DownloadClientQuestion"
+			return dialog.ShowTransparentDialog( "ralvaTra.Patient.Controls.DownloadClientQuestion"
 											   , "ralvaTra.Patient.Controls"
 											   , null
-											   , 0.9 )).Value;
+											   , 0.9 ).Value;
 		}
 
 		public bool ShowUpdateAvailableQuestion()
 		{
 			IDialogService dialog=ServiceContainer.Current.GetService<IDialogService>();
 
-			return ((bool?)dialog.ShowTransparentDialog( "ralvaTra.Patient.Controls.DownloadUpdateQuestion"
+			return dialog.ShowTransparentDialog( "ralvaTra.Patient.Controls.DownloadUpdateQuestion"
 											   , "ralvaTra.Patient.Controls"
 											   , null
-											   , 0.9 )).Value;
+											   , 0.9 ).Value;
 		}
 	}
 }

@@ -9,7 +9,7 @@ namespace Toolbox.Utils.Interfaces
         /// browse report through the out flag whether the user confirmed, so check the flag before
         /// using the returned path.
         /// </summary>
-        string[] ShowOpenFileDialog(string filter, string defaultExt, bool multiselect, string selectedFilename);
+        string[] ShowOpenFileDialog(string filter, string defaultExt, bool multiselect, string selectedFilename = null);
         Tuple<string, int> ShowOpenFileDialog(string filter, string defaultExt, string selectedFileName, string initialDir);
         string ShowSaveFileDialog(string filter, string defaultExt, string selectedFilename, out bool save);
         string[] ShowOpenFileDialog(string filter, string defaultExt, bool multiselect, string selectedFilename, string initialDir);

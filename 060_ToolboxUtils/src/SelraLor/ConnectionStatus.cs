@@ -13,5 +13,9 @@ namespace Toolbox.Utils.SelraLor
         NackResponseToRequestNetworkStatus,
         UnexpectedResponseToRequestNetworkStatus,
         ConnectedToAmplifier,
+        // The names 034's Stratus config screen uses: from FAILED_WIRELESS on the amplifier
+        // answered (is reachable); FAILED is a connection that could not be made.
+        FAILED = UnableToConnectToAmplifier,
+        FAILED_WIRELESS = NoResponseToRequestNetworkStatus,
     }
 }

@@ -9,5 +9,7 @@ namespace Toolbox.Utils.SelraLor
         Calibration = 0x01,
         WriteToInternalStorage = 0x02,
         SendDataToHost = 0x04,
+        // 034's Stratus config screen: recording without this flag is only a preview.
+        POST_OPR = WriteToInternalStorage,
     }
 }

@@ -7,6 +7,9 @@ namespace Toolbox.Utils.SelraLor
     {
         Stop = 0x00,
         FENVEZA = 0x01,
-        Impedance = 0x02
+        Impedance = 0x02,
+        // The names 034's Stratus config screen uses: STBY is ready to record, NORM is recording.
+        STBY = Stop,
+        NORM = FENVEZA
     }
 }

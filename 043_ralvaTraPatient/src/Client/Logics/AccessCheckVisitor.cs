@@ -6,6 +6,7 @@ namespace ralvaTra.Patient.Client.Logics
     { 
         Warning,
         Error,
+        Info,
     }
     /// <summary>
     /// Gives client logic access to the shared TaskManager.

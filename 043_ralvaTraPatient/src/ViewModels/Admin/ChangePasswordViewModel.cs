@@ -7,7 +7,8 @@ namespace ralvaTra.Patient.ViewModels.Admin
     /// <summary>
     /// The reset-password dialog of the user administration: the new password for UserId, set on
     /// the server by ExecuteOk unless DoNotChangePasswordBeforeDialogIsClosed (then the caller sets
-    /// it after the dialog, e.g. for a user not yet inserted).
+    /// it after the dialog, e.g. for a user not yet inserted). With OldPassword given (and no
+    /// UserId) it is the logged-in user changing their own password.
     /// </summary>
     public class ChangePasswordViewModel : PatientViewModelBase
     {
@@ -28,11 +29,27 @@ namespace ralvaTra.Patient.ViewModels.Admin
 
         public string NewPassword { get; set; }
 
-        public string ConfirmPassword { get; set; }
+        public string ConfirmNewPassword { get; set; }
+
+        public string OldPassword { get; set; }
+
+        private bool _passwordSuccessfullyChanged;
+        public bool PasswordSuccessfullyChanged
+        {
+            get { return _passwordSuccessfullyChanged; }
+            set { _passwordSuccessfullyChanged = value; _SendPropertyChanged("PasswordSuccessfullyChanged"); }
+        }
+
+        private bool _userCancelledChanged;
+        public bool UserCancelledChanged
+        {
+            get { return _userCancelledChanged; }
+            set { _userCancelledChanged = value; _SendPropertyChanged("UserCancelledChanged"); }
+        }
 
         public bool CanOk()
         {
-            return UserId != Guid.Empty && !string.IsNullOrEmpty(NewPassword) && NewPassword == ConfirmPassword;
+            return (UserId != Guid.Empty || !string.IsNullOrEmpty(OldPassword)) && !string.IsNullOrEmpty(NewPassword) && NewPassword == ConfirmNewPassword;
         }
 
         public void ExecuteOk()
@@ -42,7 +59,17 @@ namespace ralvaTra.Patient.ViewModels.Admin
                 return;
             try
             {
+                if (UserId == Guid.Empty)
+                {
+                    if (_PatientDataSource.ChangePassword(OldPassword, NewPassword))
+                    {
+                        _SendPropertyChanged("ChangePassword");
+                        PasswordSuccessfullyChanged = true;
+                    }
+                    return;
+                }
                 _PatientDataSource.ResetPassword(UserId, NewPassword);
+                _SendPropertyChanged("ResetPassword");
             }
             catch (Exception e)
             {
@@ -53,6 +80,7 @@ namespace ralvaTra.Patient.ViewModels.Admin
         public void ExecuteCancel()
         {
             DialogWasCancelled = true;
+            UserCancelledChanged = true;
         }
     }
 }

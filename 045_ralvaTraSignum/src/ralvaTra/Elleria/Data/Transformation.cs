@@ -160,6 +160,15 @@ namespace ralvaTra.Signum.Data
         }
 
         /// <summary>
+        /// Without label limits, filters or parameters.
+        /// </summary>
+        public Transformation(Guid Id, string name, string shortName, string typeName, string assembly, string uiTypeName, string uiAssembly, double blockSize,
+            double overlap)
+            : this(Id, name, shortName, typeName, assembly, uiTypeName, uiAssembly, blockSize, overlap, 0, 0, null, null)
+        {
+        }
+
+        /// <summary>
         /// Constructor of transformation.
         /// </summary>
         public Transformation()
