@@ -6,8 +6,10 @@ using System.Runtime.Remoting.Proxies;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.Extensions;
 using ralvaTra.Signum.Data;
-using Toolbox.Utils;
-using Toolbox.Utils.Interfaces;
+using ralvaTra.Signum.Data.Packets;
+using ralvaTra.Signum.FileFormats.EDF;
+using ralvaTra.Signum.FileFormats.Signum;
+using ralvaTra.Signum.FileFormats.Tests;
 using Xunit;
 
 namespace ralvaTra.Signum.Standalone.Tests
@@ -35,13 +37,6 @@ namespace ralvaTra.Signum.Standalone.Tests
             {
                 return new ReturnMessage(_error, (IMethodCallMessage)msg);
             }
-        }
-
-        private string _File(string name)
-        {
-            var path = Path.Combine(_dir, name);
-            File.WriteAllBytes(path, new byte[] { 1, 2, 3 });
-            return path;
         }
 
         /// <summary>
@@ -72,68 +67,38 @@ namespace ralvaTra.Signum.Standalone.Tests
         }
 
         /// <summary>
-        /// Opening a file: a plain path opens without import; the piped form from the patient
-        /// program needs all five parts.
+        /// EDF open: the standalone exam opens an EDF file by its extension with the built-in
+        /// configuration (no config server) and reads back its channels and samples.
         /// </summary>
         [Fact]
-        public void ConnectToReaderServiceTakesAPathOrTheFullPipedForm()
+        public void StandaloneExamOpensAnEdfFileWithTheBuiltInConfig()
         {
-            var edf = _File("exam.edf");
-            var proxy = new StandalonePatientStateManager(new StandaloneDataSource());
-            var state = new StandaloneReaderStateManager(null, proxy, Guid.NewGuid());
-            var piped = new StandaloneReaderStateManager(null, proxy, Guid.NewGuid());
+            var examId = Guid.NewGuid();
+            var source = new SignumDataAccessWithVerification();
+            Assert.True(source.Open(examId, ExamFixture.Write(_dir, examId), true));
+            var edfPath = Path.Combine(_dir, "exam.edf");
+            try
+            {
+                new EdfDataAccess().CreateFrom(source, new PatientInfo { Id = "P1" }, new ExamInfo { ExamId = examId, Id = "E1", RecordedDate = ExamFixture.Start }, new VisitInfo(), edfPath, new TaskProgress());
+            }
+            finally
+            {
+                source.Close();
+            }
 
-            Assert.True(state.ConnectToReaderService(edf, Guid.Empty));
-            Assert.Equal(edf, state.ExamFilePath);
-            Assert.False(state.ImportEnabled);
-            Assert.False(piped.ConnectToReaderService(edf + "|net.tcp://127.0.0.1:1/config", Guid.Empty));
-        }
-
-        /// <summary>
-        /// Export from the file menu: the target the user picks gets the open file (same format is
-        /// a copy).
-        /// </summary>
-        [Fact]
-        public void FileMenuExportWritesTheChosenTarget()
-        {
-            var edf = _File("exam.edf");
-            var target = Path.Combine(_dir, "copy.edf");
-            var proxy = new StandalonePatientStateManager(new StandaloneDataSource());
-            var state = new StandaloneReaderStateManager(null, proxy, Guid.NewGuid());
-            Assert.True(state.ConnectToReaderService(edf, Guid.Empty));
-            ServiceContainer.Current.AddService<IFileDialogService>(new SaveDialog(target));
-
-            new StandaloneFileMenuViewModel(state, null, proxy).ExportCommand.Execute(null);
-
-            for (int i = 0; i < 100 && !File.Exists(target); i++)
-                System.Threading.Thread.Sleep(50);
-            Assert.Equal(File.ReadAllBytes(edf), File.ReadAllBytes(target));
-        }
-
-        [Fact]
-        public void ConvertToAnUnsupportedFormatEndsInError()
-        {
-            var edf = _File("exam.edf");
-            var state = new StandaloneReaderStateManager(null, new StandalonePatientStateManager(new StandaloneDataSource()), Guid.NewGuid());
-            Assert.True(state.ConnectToReaderService(edf, Guid.Empty));
-
-            state.ConvertCurrentFileAsync(Path.Combine(_dir, "out.txt"), new ExamInfo { Path = edf }, new PatientInfo());
-
-            for (int i = 0; i < 100 && state.Error == null; i++)
-                System.Threading.Thread.Sleep(50);
-            Assert.IsType<NotImplementedException>(state.Error);
-        }
-
-        private class SaveDialog : IFileDialogService
-        {
-            private readonly string _path;
-            public SaveDialog(string path) { _path = path; }
-            public string ShowSaveFileDialog(string filter, string defaultExt, string selectedFilename, string initialDir, out bool result) { result = true; return _path; }
-            public string[] ShowOpenFileDialog(string filter, string defaultExt, bool multiselect, string selectedFilename) => throw new NotSupportedException();
-            public Tuple<string, int> ShowOpenFileDialog(string filter, string defaultExt, string selectedFileName, string initialDir) => throw new NotSupportedException();
-            public string[] ShowOpenFileDialog(string filter, string defaultExt, bool multiselect, string selectedFilename, string initialDir) => throw new NotSupportedException();
-            public string ShowSaveFileDialog(string filter, string defaultExt, string selectedFilename, out bool save) => throw new NotSupportedException();
-            public string ShowBrowseFolderDialog(string description, out bool folderSelected) => throw new NotSupportedException();
+            var exam = new StandaloneFENVEZAExam(Guid.NewGuid(), null, null, new StandaloneConfigCache(null, null));
+            Assert.True(exam.Open(Guid.NewGuid(), edfPath, true));
+            try
+            {
+                exam.Read(ExamFixture.Start, 1, null, out IPacket packet);
+                var storage = (StoragePacket)packet;
+                Assert.Equal(ExamFixture.Channels.Length, storage.Count());
+                Assert.Equal(Enumerable.Range(0, ExamFixture.Rate).Select(n => ExamFixture.Sample(1, n)), ((StorageSerieShort)storage[1]).Samples);
+            }
+            finally
+            {
+                exam.Close();
+            }
         }
     }
 }

@@ -101,9 +101,14 @@ namespace ralvaTra.Signum.Data.Packets
                 _info = null;
                 if (value.Length == 0 || !InfoTypes.TryGetCacheTypeFromInfoType(_header.InfoTypeId, out type))
                     return;
-                using (MemoryStream stream = new MemoryStream(PacketCompressor.Decompress(value, _header.Compression)))
+                using (var reader = System.Xml.XmlDictionaryReader.CreateTextReader(PacketCompressor.Decompress(value, _header.Compression), System.Xml.XmlDictionaryReaderQuotas.Max))
                 {
-                    _info = (IInfoBase)new DataContractSerializer(type).ReadObject(stream);
+                    // The getter writes the info's own type, which an info type id may not name
+                    // (a LabelCollection reports LabelInfo): then the root element names it.
+                    var serializer = new DataContractSerializer(type);
+                    if (!serializer.IsStartObject(reader))
+                        serializer = new DataContractSerializer(type.Assembly.GetType(type.Namespace + "." + reader.LocalName, true));
+                    _info = (IInfoBase)serializer.ReadObject(reader);
                 }
             }
         }

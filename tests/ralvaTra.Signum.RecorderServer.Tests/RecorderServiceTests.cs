@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using ralvaTra.Patient.Extensions;
+using ralvaTra.Signum.Data;
+using ralvaTra.Signum.Data.Packets;
+using ralvaTra.Signum.RecorderServer.Logics;
+using Xunit;
+
+namespace ralvaTra.Signum.RecorderServer.Tests
+{
+    /// <summary>
+    /// The recorder's own classes without its config database (which RecorderWcfService and
+    /// RecorderBuilder's receivers need; see the program test).
+    /// </summary>
+    public class RecorderServiceTests
+    {
+        /// <summary>
+        /// Processor chain: a new all-channel control in the recorder's info manager makes the info
+        /// processor re-send the montage carrying it, then the control; an event pushed into the
+        /// chain follows them to the client's receiver queue.
+        /// </summary>
+        [Fact]
+        public void InfoProcessorSendsMontageWithNewChannelControlAndEventsToTheReceiver()
+        {
+            var infoManager = new ExtendedInfoManager(ContextTypes.MontageTypeId.ReviewMontage);
+            var processor = new InfoProcessor { InfoManager = infoManager };
+            var receiver = new ServerDataReceiver();
+            processor.AddPostProcessor(receiver, false);
+            infoManager.SetInfo(new Montage("Bipolar", Guid.NewGuid(), ContextTypes.MontageTypeId.ReviewMontage));
+
+            infoManager.SetInfo(new AllChannelControl(70, 100));
+            processor.Push(new InfoPacket(new EventMarker(DateTime.Now, TimeSpan.FromSeconds(1), Guid.NewGuid(), "eyes closed")));
+
+            var infos = new List<IInfoBase>();
+            for (int i = 0; i < 100 && infos.Count < 4; i++, System.Threading.Thread.Sleep(20))
+                infos.AddRange(receiver.GetPacketsInQueue().OfType<InfoPacket>().Select(p => p.Info));
+            Assert.Equal(4, infos.Count);
+            var montage = Assert.IsType<Montage>(infos[1]);
+            Assert.Equal("Bipolar", montage.Name);
+            Assert.NotNull(montage.AllChannelControl);
+            Assert.IsType<AllChannelControl>(infos[2]);
+            Assert.Equal("eyes closed", Assert.IsType<EventMarker>(infos[3]).Annotation);
+        }
+
+        [Fact]
+        public void AmplifierSetupWithChannelsOffTheCommonRateIsRefused()
+        {
+            var infoManager = new ExtendedInfoManager(ContextTypes.MontageTypeId.ReviewMontage);
+            new InfoProcessor { InfoManager = infoManager };
+            var setup = new AmplifierSetup
+            {
+                AmplifierSetupId = Guid.NewGuid(),
+                CommonSamplingRate = new SamplingRate(256),
+                Channels = new ChannelDescriptions(new[] { new ChannelDescription { Name = "Fp1", SamplingRate = new SamplingRate(512) } }),
+            };
+
+            Assert.Contains("Multiple sampling rates", Assert.Throws<NotSupportedException>(() => infoManager.SetInfo(setup)).Message);
+        }
+
+        /// <summary>
+        /// A split exam gets the next number after the one in its id.
+        /// </summary>
+        [Fact]
+        public void SplitExamIdCountsOnFromTheNumberInTheId()
+        {
+            var next = typeof(RecorderBuilder).GetMethod("_GetUniqueExamId", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            Assert.Equal("EEG 12 (3)", next.Invoke(RecorderBuilder.GetInstance(), new object[] { "EEG 12 (2)" }));
+        }
+    }
+}
