@@ -47,6 +47,7 @@ namespace ralvaTra.Signum.Standalone
             _examId = _AccessCode;
             _path = path;
             _videoPath = Path.GetDirectoryName(_path);
+            _InitState(_AccessCode);
             _configReader = configReader;
             _serverVersion = serverVersion;
             _OpenVideoStreamHost();
@@ -126,6 +127,19 @@ namespace ralvaTra.Signum.Standalone
         }
 
         protected override SessionStateBase _State { get; set; }
+
+        /// <summary>The exam of the standalone session is the reader's own file, not one the server grants.</summary>
+        protected override SessionStateBase _GetSessionState()
+        {
+            var access = new ServiceAccessInfo(null, new ExamInfo { ExamId = _examId }, null, null, _path, null, null, null, 111, null, null, null, null);
+            return new StandaloneReaderSessionState(access, _GetPatientServiceInfo, _AccessCode);
+        }
+
+        /// <summary>The in-process reader is opened with any code (the view models pass Guid.Empty); its own code applies.</summary>
+        public override bool Open(Guid accessCode)
+        {
+            return base.Open(_AccessCode);
+        }
 
         protected override void _SetVideoSource(VideoSyncInfo videoSyncInfo)
         {

@@ -52,6 +52,13 @@ namespace ralvaTra.Signum.Server.Reader
 
 		#region Helpers for the derived readers
 
+		/// <summary>The server licence is checked right after connecting to the patient service.</summary>
+		protected override void _Connect()
+		{
+			base._Connect();
+			_PerformPatientServiceInfoAction(p => p.CheckLicenseStatus());
+		}
+
 		protected T _ErrorHandler<T>(Func<T> action)
 		{
 			try
@@ -168,7 +175,6 @@ namespace ralvaTra.Signum.Server.Reader
 					throw new FaultException(new AccessViolationException("Invalid access code").ToString());
 				_lastActivity = DateTime.Now;
 				_Connect();
-				_PerformPatientServiceInfoAction(p => p.CheckLicenseStatus());
 				if (_Exam == null)
 				{
 					_SetConfigData();
