@@ -486,6 +486,16 @@ namespace ralvaTra.Patient.ViewModels
         }
 
 
+        /// <summary>
+        /// The list keeps the result view models it opened.
+        /// </summary>
+        public override ReportResultViewModel AddReportResultViewModel()
+        {
+            var model = base.AddReportResultViewModel();
+            vReportResultViewModel.Add(model);
+            return model;
+        }
+
         public void ExecuteDelete(Guid reportResultId)
         {
             try

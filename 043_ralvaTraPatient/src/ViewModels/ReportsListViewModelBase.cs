@@ -46,6 +46,14 @@ namespace ralvaTra.Patient.ViewModels
             set { _selectedReportResult = value; _SendPropertyChanged("SelectedReportResult"); }
         }
 
+        /// <summary>
+        /// A new result view model for a report window opened from this list.
+        /// </summary>
+        public virtual ReportResultViewModel AddReportResultViewModel()
+        {
+            return new ReportResultViewModel(_PatientDataSource, State);
+        }
+
         protected void _ClearReports()
         {
             Reports.Clear();

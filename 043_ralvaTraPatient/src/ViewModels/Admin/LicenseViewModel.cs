@@ -11,14 +11,14 @@ using ralvaTra.Patient.Data;
 namespace ralvaTra.Patient.ViewModels.Admin
 {
 	/// <summary>
-	/// The <see cref="LicenseViewModel"/> refactors the <see cref="LicenseViewModelBase"/>
+	/// The <see cref="LicenseViewModel2"/> refactors the <see cref="LicenseViewModelBase"/>
 	/// to reflect the new manner in which the ralvaTra Patient Management Tool server licenses
 	/// are managed in version 6. In version 6, all server licenses work on a monthly
 	/// subscription basis. 
 	/// The usage page is also adapted to relfect the evaluators and technologists with whom
 	/// the user can interact as technician or administrator.
 	/// </summary>
-	public class LicenseViewModel : LicenseViewModelBase, IDataErrorInfo
+	public class LicenseViewModel2 : LicenseViewModelBase, IDataErrorInfo
 	{
 		#region Constructor
 
@@ -27,7 +27,7 @@ namespace ralvaTra.Patient.ViewModels.Admin
 		/// </summary>
 		/// <param name="source">A patient data source that provides services on which this viewmodel depends.</param>
 		/// <param name="state">A patient state manager that provides access to global states of this viewmodel.</param>
-		public LicenseViewModel(IPatientData source, PatientStateManager state) : base(source, state)
+		public LicenseViewModel2(IPatientData source, PatientStateManager state) : base(source, state)
 		{
 			UnitsPackages = new ObservableCollection<UnitsViewModel>();
 			_InitializeCommands();

@@ -14,6 +14,8 @@ namespace ralvaTra.Patient.ViewModels.Admin.Report
         {
         }
 
+        public bool NeedSave { get; set; }
+
         public override void UpdateViewChildren()
         {
         }
