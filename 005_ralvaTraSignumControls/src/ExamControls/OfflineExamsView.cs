@@ -5,6 +5,7 @@ using log4net;
 using ralvaTra.Signum.Data;
 using Toolbox.Utils;
 using ralvaTra.Patient.ViewModels;
+using ralvaTra.Patient.Controls;
 using ralvaTra.Patient.Controls.PatientViewControls.PatientListControls;
 
 namespace ralvaTra.Signum.Controls.ExamControls

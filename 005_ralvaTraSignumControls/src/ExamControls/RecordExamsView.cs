@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using ralvaTra.Signum.ViewModels;
 
 namespace ralvaTra.Signum.Controls.ExamControls

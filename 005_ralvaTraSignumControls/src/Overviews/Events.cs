@@ -1,6 +1,6 @@
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.ViewModels;
-using ralvaTra.Signum.ViewModels.ZoomProperties;
+using static ralvaTra.Signum.ViewModels.ZoomProperties;
 using System;
 using System.Collections.Specialized;
 using System.ComponentModel;

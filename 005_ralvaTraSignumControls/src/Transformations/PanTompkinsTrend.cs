@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using ralvaTra.Signum.Data;
+using ralvaTra.Signum.ViewModels;
 
 namespace ralvaTra.Signum.Controls.Transformations
 {

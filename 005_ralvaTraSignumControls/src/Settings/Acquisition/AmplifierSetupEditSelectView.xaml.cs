@@ -1,5 +1,5 @@
 using System.Windows.Controls;
-using Microsoft.Practices.Unity;
+using Unity;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.ViewModels;
 using ralvaTra.Signum.ViewModels.Settings;

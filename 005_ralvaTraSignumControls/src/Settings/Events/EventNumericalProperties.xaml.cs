@@ -1,6 +1,6 @@
 using ralvaTra.Patient.CommonUI;
 using ralvaTra.Patient.Controls.Controls.Settings;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Data;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,5 +1,5 @@
 using ralvaTra.Signum.Data;
-using static ralvaTra.Signum.Data.DisplayTypes;
+using ralvaTra.Signum.Data.DisplayTypes;
 using System;
 using System.Globalization;
 using System.Linq;

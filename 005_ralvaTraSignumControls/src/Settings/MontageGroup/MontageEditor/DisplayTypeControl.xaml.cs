@@ -1,4 +1,4 @@
-using static ralvaTra.Signum.Data.DisplayTypes;
+using ralvaTra.Signum.Data.DisplayTypes;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -5,6 +5,7 @@ using ralvaTra.Signum.ViewModels.Settings.MontageGroup;
 using log4net;
 using System;
 using System.Linq;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

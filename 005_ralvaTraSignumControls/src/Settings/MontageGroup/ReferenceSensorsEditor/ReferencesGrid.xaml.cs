@@ -1,6 +1,6 @@
 using ralvaTra.Signum.Data;
 using log4net;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Windows;
 using System.Windows.Controls;
 using ralvaTra.Localization;
