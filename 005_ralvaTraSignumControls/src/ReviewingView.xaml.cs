@@ -4,7 +4,6 @@ namespace ralvaTra.Signum.Controls {
     using System.Windows.Input;
     using System.Windows.Media.Animation;
 
-    using Common;
     using ViewModels;
     using Patient.ViewModels;
     using TraceControls;

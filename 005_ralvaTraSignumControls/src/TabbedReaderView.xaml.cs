@@ -3,8 +3,6 @@ using ralvaTra.Patient.Controls;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.ViewModels;
 using ralvaTra.Localization;
-using ralvaTra.Signum.Controls.FileMenu;
-using ralvaTra.Signum.Controls.ToolBar;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.ViewModels;
 using log4net;

@@ -1035,6 +1035,7 @@ namespace ralvaTra.Patient.Data
         {
             NoAccess = 0,
             CanEditConfigDB = 1,
+            SaveConfig = CanEditConfigDB,
             All = CanEditConfigDB
         }
         /// <summary>

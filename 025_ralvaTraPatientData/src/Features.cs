@@ -25,6 +25,13 @@ namespace ralvaTra.Patient.Data
         AdvancedSignalAnalysis = 1 << 15,
         FEATURE_BSN = 1 << 16,
         HasRemoteControl = 1 << 17,
-        Video = 1 << 18
+        Video = 1 << 18,
+        // Names Acquire asks the server about (IsAllowed2 sends the name): own bits, so ToString() gives them.
+        RemoteAcquisition = 1 << 19,
+        RemoteControl = 1 << 20,
+        NirsAcquisition = 1 << 21,
+        SleepAcquisition = 1 << 22,
+        Bsn = 1 << 23,
+        Traces = 1 << 24
     }
 }

@@ -9,7 +9,7 @@ namespace ralvaTra.Patient.Data
     /// The patient database context; its model (PatientModel.csdl/.ssdl/.msl) ships as resources of this assembly
     /// and ConnectionStringHelper.ConnectionString names it.
     /// </summary>
-    public partial class PatientEntities : ObjectContext
+    public partial class PatientEntities : ObjectContext, IPatientManagementRepository
     {
         public PatientEntities()
             : base("name=PatientEntities", "PatientEntities")
@@ -36,6 +36,14 @@ namespace ralvaTra.Patient.Data
             : base(connection, "PatientEntities")
         {
             ContextOptions.LazyLoadingEnabled = true;
+        }
+
+        /// <summary>
+        /// Id of this patient server (its Server row of type Local).
+        /// </summary>
+        public Guid GetServerId()
+        {
+            return Servers.First(s => s.ServerTypeId == Data.ServerTypes.Local).ServerId;
         }
 
         /// <summary>

@@ -19,5 +19,11 @@ namespace ralvaTra.Patient.Data
         /// </summary>
         [DataMember]
         public System.Guid ServerId { get; set; }
+
+        /// <summary>
+        /// The server's UTC clock (DateTime ticks) when it made this info.
+        /// </summary>
+        [DataMember]
+        public long ServerUtcTimeTicks { get; set; }
     }
 }

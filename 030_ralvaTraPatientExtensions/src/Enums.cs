@@ -21,7 +21,9 @@ namespace ralvaTra.Patient.Extensions
 		None = NotSpecified,
 		DONT_CARE = NotSpecified,
 		FiftyHz = 50,
-		SixtyHz = 60
+		SixtyHz = 60,
+		// The names the Acquire config wizard uses.
+		Unknown = NotSpecified, Hz50 = FiftyHz, Hz60 = SixtyHz
 	}
 
 	public enum TaskPriority

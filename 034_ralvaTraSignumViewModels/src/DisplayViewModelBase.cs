@@ -30,6 +30,14 @@ namespace ralvaTra.Signum.ViewModels
 
         public EventDisplayViewModel EventDisplayViewModel { get; private set; }
 
+        private SingleChannelControlViewModel _singleChannelControlViewModel;
+
+        /// <summary>Per-trace settings of this display's traces (made when first asked for).</summary>
+        public SingleChannelControlViewModel SingleChannelControlViewModel
+        {
+            get { return _singleChannelControlViewModel ?? (_singleChannelControlViewModel = new SingleChannelControlViewModel(State, _PatientState)); }
+        }
+
         /// <summary>
         /// Null until the exam is open (the config cache it follows exists from then on).
         /// </summary>

@@ -19,6 +19,17 @@ namespace ralvaTra.Signum.ViewModels
 
         public ExamViewModel ExamViewModel { get; private set; }
 
+        /// <summary>The exam's amplifier setup, shown read-only next to the demographics.</summary>
+        public AmplifierSetupEditViewModel AmplifierSetupReadonlyViewModel { get; set; }
+
+        private Command _closeDemographicsViewCommand;
+
+        /// <summary>Leaves the demographics view for the trace view.</summary>
+        public Command CloseDemographicsViewCommand
+        {
+            get { return _closeDemographicsViewCommand ?? (_closeDemographicsViewCommand = new Command(() => true, () => State.CurrentView = ralvaTra.Signum.Data.SignumView.Trace)); }
+        }
+
         public PatientViewModel PatientViewModel { get; private set; }
 
         /// <summary>
@@ -100,6 +111,14 @@ namespace ralvaTra.Signum.ViewModels
             ImportCommand = new Command(_CanImport, _ExecuteImport);
         }
 
+        private bool _isAddTracesPopupOpen;
+
+        public bool IsAddTracesPopupOpen
+        {
+            get { return _isAddTracesPopupOpen; }
+            set { _isAddTracesPopupOpen = value; _SendPropertyChanged("IsAddTracesPopupOpen"); }
+        }
+
         /// <summary>
         /// Hands the review's prune marks back to the program that opened it (preview only).
         /// </summary>
@@ -124,5 +143,7 @@ namespace ralvaTra.Signum.ViewModels
             : base(state)
         {
         }
+
+        public event System.EventHandler<MeasurementToolEventArgs> MeasurementToolSelected;
     }
 }

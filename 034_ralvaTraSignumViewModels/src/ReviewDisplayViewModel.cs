@@ -169,6 +169,19 @@ namespace ralvaTra.Signum.ViewModels
 
         #region Paging
 
+        /// <summary>
+        /// Takes the prune events inserted last (with Ctrl held) into the prune preview: while the
+        /// preview is shown it is built again from the current events.
+        /// </summary>
+        public void AddLastPruneEvent()
+        {
+            var reader = State as ReaderStateManager;
+            if (reader == null || !reader.IsInPrunePreviewMode)
+                return;
+            reader.TogglePrunePreview();
+            reader.TogglePrunePreview();
+        }
+
         public void SeekToPosition(TimeSpan recordedSeconds)
         {
             SeekToPosition(State.Segments.RecordedSeconds2DateTime(recordedSeconds));

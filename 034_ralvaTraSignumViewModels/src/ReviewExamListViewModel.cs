@@ -56,6 +56,28 @@ namespace ralvaTra.Signum.ViewModels
             get { return _clearFilterCommand; }
         }
 
+        private Command _reviewOfflineExamCommand;
+
+        /// <summary>
+        /// Reviews an exam of the list that has a local (offline) copy, through the launch service.
+        /// </summary>
+        public Command ReviewOfflineExamCommand
+        {
+            get
+            {
+                return _reviewOfflineExamCommand ?? (_reviewOfflineExamCommand = new Command(() => true, exam =>
+                {
+                    if (exam is ExamPatientView view && view.OfflineAvailability != OfflineAvailability.NotAvailable)
+                        _GetService<ILaunchService>().LaunchReview(new Exam { ExamId = view.ExamId });
+                }));
+            }
+        }
+
+        /// <summary>The column the list is sorted by, and its direction.</summary>
+        public string SortedColumn { get; set; }
+
+        public bool SortAscending { get; set; } = true;
+
         #endregion
 
         #region Properties

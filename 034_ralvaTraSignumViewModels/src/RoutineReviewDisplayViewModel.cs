@@ -50,5 +50,21 @@ namespace ralvaTra.Signum.ViewModels
         }
 
         #endregion Override methods ...................................................
+
+        private Thickness _traceMargin;
+
+        /// <summary>
+        /// Room kept free above and below the traces (the recording station leaves space for its
+        /// overlays).
+        /// </summary>
+        public Thickness TraceMargin
+        {
+            get { return _traceMargin; }
+            set
+            {
+                _traceMargin = value;
+                _SendPropertyChanged();
+            }
+        }
     }
 }

@@ -13,6 +13,7 @@ using System.Windows;
 using System.Windows.Markup;
 using System.Windows.Threading;
 using ralvaTra.Acquire.ViewModels;
+using MainViewModel = ralvaTra.Acquire.ViewModels.MainViewModel;
 using ralvaTra.Branding;
 using ralvaTra.Localization;
 using ralvaTra.Monitoring.Domain.RC;
@@ -20,7 +21,8 @@ using ralvaTra.Patient.Data;
 using ralvaTra.Patient.ViewModels;
 using ralvaTra.Signum.Data;
 using log4net;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using Toolbox.Utils;
 using Toolbox.Utils.Interfaces;
 using Toolbox.Utils.ViewModelServices;
@@ -97,7 +99,6 @@ namespace ralvaTra.Acquire {
                 if ((processes.Length > 1 && string.IsNullOrEmpty(arg1)) || legacyRunning.Length > 0) {
                     _logger.Info(Strings.AcquireAlreadyRunningString);
                     MessageBox.Show(Strings.AcquireAlreadyRunningString);
-                    MessageBox.Show(Strings.AcquireAlreadyRunningString);
                     Thread.Sleep(2000);
                     // The process exits at once, so no window is ever created.
                     Environment.Exit(-1);
@@ -145,13 +146,11 @@ namespace ralvaTra.Acquire {
             catch (ConfigSettingsNotFoundException ex) {
                 _logger.Error(ex);
                 new MessageBoxService().ShowErrorMessage(Strings.ErrorString, "No Configuration Database was found on the system. Application will close.");
-                new MessageBoxService().ShowErrorMessage(Strings.ErrorString, "No Configuration Database was found on the system. Application will close.");
                 Thread.Sleep(1000);
                 Environment.Exit(-1);
             }
             catch (Exception ex) {
                 _logger.Error(ex);
-                new MessageBoxService().ShowErrorMessage(Strings.ErrorString, ex.Message);
                 new MessageBoxService().ShowErrorMessage(Strings.ErrorString, ex.Message);
                 Thread.Sleep(1000);
                 Environment.Exit(-1);

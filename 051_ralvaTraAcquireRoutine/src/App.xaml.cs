@@ -11,7 +11,8 @@ using ralvaTra.Signum.Data;
 using log4net;
 using log4net.Appender;
 using log4net.Config;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -139,7 +140,6 @@ namespace ralvaTra.Acquire.Routine
                 {
                     _logger.Info(Strings.AcquireAlreadyRunningString);
                     MessageBox.Show(Strings.AcquireAlreadyRunningString);
-                    MessageBox.Show(Strings.AcquireAlreadyRunningString);
                     Thread.Sleep(2000);
                     Environment.Exit(-1);
                 }
@@ -209,14 +209,12 @@ namespace ralvaTra.Acquire.Routine
                 // Under remote control the process exits at once, without showing an error dialog.
                 SilentlyCloseIfCM();
                 new MessageBoxService().ShowErrorMessage(Strings.ErrorString, "No Configuration Database was found on the system. Application will close.", null);
-                new MessageBoxService().ShowErrorMessage(Strings.ErrorString, "No Configuration Database was found on the system. Application will close.", null);
                 Environment.Exit(-1);
             }
             catch (Exception ex)
             {
                 _logger.Error(ex);
                 SilentlyCloseIfCM();
-                new MessageBoxService().ShowErrorMessage(Strings.ErrorString, ex.Message, null);
                 new MessageBoxService().ShowErrorMessage(Strings.ErrorString, ex.Message, null);
                 Environment.Exit(-1);
             }

@@ -5,13 +5,14 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using log4net;
-using Microsoft.Practices.Unity;
+using Unity;
 using Toolbox.Utils;
 using Toolbox.Utils.Interfaces;
 using Toolbox.Utils.UITools;
 using Toolbox.Utils.ViewModelServices;
 using ralvaTra.Acquire.Controls.Touch;
 using ralvaTra.Acquire.ViewModels;
+using MainViewModel = ralvaTra.Acquire.ViewModels.MainViewModel;
 using ralvaTra.Monitoring.Domain;
 using ralvaTra.Patient.Controls;
 using ralvaTra.Patient.Data;
@@ -178,7 +179,6 @@ namespace ralvaTra.Acquire.Routine {
             catch (ConfigSettingsNotFoundException x) {
                 _logger.Error(x);
                 (new MessageBoxService()).ShowErrorMessage(Localization.Strings.ErrorString, "No Configuration Database was found on the system. Application will close.", null);
-                (new MessageBoxService()).ShowErrorMessage(Localization.Strings.ErrorString, "No Configuration Database was found on the system. Application will close.", null);
                 Environment.Exit(-1);
             }
             catch (Exception x) {
@@ -196,7 +196,6 @@ namespace ralvaTra.Acquire.Routine {
                         Environment.Exit(-1);
                     }
                     else {
-                        (new MessageBoxService()).ShowErrorMessage(Localization.Strings.ErrorString, x.Message, null);
                         (new MessageBoxService()).ShowErrorMessage(Localization.Strings.ErrorString, x.Message, null);
                         Environment.Exit(-1);
                     }

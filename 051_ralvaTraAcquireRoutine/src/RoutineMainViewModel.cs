@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using ralvaTra.Acquire.ViewModels;
+using MainViewModel = ralvaTra.Acquire.ViewModels.MainViewModel;
 using ralvaTra.Acquire.ViewModels.Routine;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.ViewModels;
@@ -25,7 +26,7 @@ namespace ralvaTra.Acquire.Routine
         {
             // ConfigCache is set in the initializer so that the state manager has it before
             // SetInterfaces or any view model reads it.
-            State = new RoutineRecorderStateManager(dataSource, patientState, instanceId) { ConfigCache = Config };
+            State = new RoutineRecorderStateManager(dataSource, patientState, instanceId) { ConfigCache = (ConfigCacheProxy)Config };
             // The review display gets a 25-unit top and 10-unit bottom margin around its traces.
             State.SetInterfaces(new RoutineReviewDisplayViewModel(State, DataSource, PatientState) { TraceMargin = new Thickness(0, 25, 0, 10) });
             State.ViewModels.SettingsViewModel.IsAcquirePro = true;

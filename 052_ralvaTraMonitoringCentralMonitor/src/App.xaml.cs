@@ -10,7 +10,8 @@ using ralvaTra.Monitoring.CentralMonitor.ViewModels;
 using ralvaTra.Monitoring.CentralMonitor.ViewModels.Utils;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.ViewModels;
-using Microsoft.Practices.Unity;
+using MainViewModel = ralvaTra.Monitoring.CentralMonitor.ViewModels.MainViewModel;
+using Unity;
 using Toolbox.Utils;
 using Toolbox.Utils.ViewModelServices;
 using WindowsDisplayAPI;
@@ -62,7 +63,6 @@ namespace ralvaTra.Monitoring.CentralMonitor
 			catch (Exception ex)
 			{
 				_logger.Error(ex);
-				new MessageBoxService().ShowErrorMessage(Strings.ErrorString, ex.Message, null);
 				new MessageBoxService().ShowErrorMessage(Strings.ErrorString, ex.Message, null);
 				System.Threading.Thread.Sleep(1000);
 				Environment.Exit(-1);

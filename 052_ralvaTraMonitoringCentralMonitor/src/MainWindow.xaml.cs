@@ -6,6 +6,7 @@ using log4net;
 using ralvaTra.Monitoring.CentralMonitor.ViewModels;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.ViewModels;
+using MainViewModel = ralvaTra.Monitoring.CentralMonitor.ViewModels.MainViewModel;
 using Toolbox.Utils;
 using Toolbox.Utils.UITools;
 

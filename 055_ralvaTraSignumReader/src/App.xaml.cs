@@ -9,7 +9,7 @@ using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Standalone;
 using ralvaTra.Signum.ViewModels;
 using log4net;
-using Microsoft.Practices.Unity;
+using Unity;
 using Toolbox.Utils;
 
 namespace ralvaTra.Signum.Reader

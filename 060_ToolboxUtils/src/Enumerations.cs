@@ -5,7 +5,10 @@ namespace Toolbox.Utils
     public enum TimelinePositions
     {
         Top,
-        Bottom
+        Bottom,
+        // 005's overview converters: no time line shown, shown in the overview.
+        None,
+        Overview
     }
 
     /// <summary>

@@ -13,7 +13,7 @@ namespace Toolbox.Utils
     public class ErrorHandlerWindow : Window
     {
         private static readonly ILog _logger = LogManager.GetLogger(typeof(ErrorHandlerWindow));
-        private readonly IErrorHandler _errorHandler;
+        private IErrorHandler _errorHandler;
 
         public ErrorHandlerWindow() : this(null)
         {
@@ -27,6 +27,21 @@ namespace Toolbox.Utils
                 _errorHandler.ExceptionCaught += _ErrorHandlerExceptionCaught;
                 Closed += (s, e) => _errorHandler.ExceptionCaught -= _ErrorHandlerExceptionCaught;
             }
+        }
+
+        /// <summary>
+        /// Shows the errors of another handler from now on, e.g. the main view model a program
+        /// creates only after its window.
+        /// </summary>
+        protected void SetErrorHandler(IErrorHandler errorHandler)
+        {
+            if (_errorHandler != null)
+                _errorHandler.ExceptionCaught -= _ErrorHandlerExceptionCaught;
+            else
+                Closed += (s, e) => { if (_errorHandler != null) _errorHandler.ExceptionCaught -= _ErrorHandlerExceptionCaught; };
+            _errorHandler = errorHandler;
+            if (_errorHandler != null)
+                _errorHandler.ExceptionCaught += _ErrorHandlerExceptionCaught;
         }
 
         private void _ErrorHandlerExceptionCaught(object sender, ErrorHandlerEventArgs e)

@@ -1,5 +1,5 @@
 // Stand-in for the WPF Toolkit's AutoCompleteBox (System.Windows.Controls.Input.Toolkit), which is not served.
-// Only the members 026 uses; a plain Control with the Text, MinimumPrefixLength and FilterMode properties.
+// Only the members 026, 005 and 035 use; a plain Control with the Text, MinimumPrefixLength and FilterMode properties.
 namespace System.Windows.Controls
 {
     public enum AutoCompleteFilterMode { None, StartsWith }
@@ -18,10 +18,50 @@ namespace System.Windows.Controls
 
         public AutoCompleteFilterMode FilterMode { get; set; } = AutoCompleteFilterMode.StartsWith;
 
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(System.Collections.IEnumerable), typeof(AutoCompleteBox));
+
+        /// <summary>The suggestions; 035's patient tab fills them in its Populating handler.</summary>
+        public System.Collections.IEnumerable ItemsSource
+        {
+            get { return (System.Collections.IEnumerable)GetValue(ItemsSourceProperty); }
+            set { SetValue(ItemsSourceProperty, value); }
+        }
+
+        /// <summary>Raised when the typed text reaches MinimumPrefixLength, with the text as Parameter.</summary>
+        public event PopulatingEventHandler Populating;
+
+        /// <summary>Tells the box that the handler of Populating has set ItemsSource.</summary>
+        public void PopulateComplete()
+        {
+        }
+
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            if (e.Property == TextProperty && (Text ?? string.Empty).Length >= MinimumPrefixLength)
+            {
+                Populating?.Invoke(this, new PopulatingEventArgs(Text));
+            }
+        }
+
         /// <summary>True when the box or one of its parts has keyboard focus.</summary>
         protected bool HasFocus()
         {
             return IsKeyboardFocusWithin;
         }
+    }
+
+    public delegate void PopulatingEventHandler(object sender, PopulatingEventArgs e);
+
+    public class PopulatingEventArgs : RoutedEventArgs
+    {
+        public PopulatingEventArgs(string parameter)
+        {
+            Parameter = parameter;
+        }
+
+        public string Parameter { get; private set; }
+
+        public bool Cancel { get; set; }
     }
 }

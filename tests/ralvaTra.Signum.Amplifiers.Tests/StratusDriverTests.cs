@@ -1,12 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
+using SelraLor;
 using ralvaTra.Patient.Extensions;
 using ralvaTra.Signum.Amplifiers;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.Packets;
 using MissingData = SelraLor.Packets.MissingData;
+using Header = SelraLor.Packets.Header;
+using IStratusPacket = SelraLor.Packets.IStratusPacket;
 using Toolbox.Utils;
 using Xunit;
 
@@ -15,8 +20,77 @@ namespace ralvaTra.Signum.Amplifiers.Tests
     public class StratusDriverTests
     {
         /// <summary>
-        /// A 4-input M48 setup whose connection is SybeTix's MockAmplifier (the setup names the connection class,
-        /// as the configured Stratus amplifiers do), so no amplifier address is used.
+        /// Serves SybeTix's MockAmplifier over the Stratus protocol on 127.0.0.1 at the amplifier's main port, for one client:
+        /// each request gets the mock's reply under the request's sequence id, then what the mock queued (status, data).
+        /// </summary>
+        sealed class MockAmplifierPeer : IDisposable
+        {
+            readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, SelraLor.Misc.StratusAmplifier_MainPort);
+            readonly MockAmplifier _mock = new MockAmplifier();
+            readonly StratusCryptoHelper _crypto;
+            volatile bool _run = true;
+
+            public MockAmplifierPeer()
+            {
+                var p = SybeTix.StratusAmplifierTools.GetStratusAmplifierConnectionParams();
+                _crypto = new StratusCryptoHelper(p.IV, p.KEY);
+                _listener.Start();
+                new Thread(_Serve) { IsBackground = true }.Start();
+            }
+
+            void _Serve()
+            {
+                try
+                {
+                    using (TcpClient client = _listener.AcceptTcpClient())
+                    {
+                        NetworkStream stream = client.GetStream();
+                        var rx = new StratusRXBuffer(256 * 1024);
+                        while (_run)
+                        {
+                            if (client.Available > 0 && rx.ReadFromNetworkStream(stream) > 0)
+                            {
+                                int offset = 0;
+                                foreach (int size in rx.GetPackets() ?? new List<int>())
+                                {
+                                    var request = StratusPacketHelper.Parse(rx.RxBuffer, offset, size, _crypto);
+                                    offset += size;
+                                    _Write(stream, _mock.SendPacket(request, 1), ((Header)request.GetHeader()).sequence_id);
+                                }
+                                rx.PopBytes(offset);
+                            }
+                            foreach (IStratusPacket p in _mock.Flush())
+                                _Write(stream, p, 0);
+                            Thread.Sleep(5);
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                    // Listener stopped or client gone: the peer ends.
+                }
+            }
+
+            void _Write(NetworkStream stream, IStratusPacket packet, byte sequenceId)
+            {
+                if (packet == null)
+                    return;
+                packet.SetHeader(new Header { packet_type = packet.GetPacketType(), sequence_id = sequenceId });
+                byte[] bytes = StratusPacketHelper.ToArray(packet, _crypto);
+                stream.Write(bytes, 0, bytes.Length);
+            }
+
+            public void Dispose()
+            {
+                _run = false;
+                _listener.Stop();
+                _mock.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// A 4-input M48 setup whose connection is SybeTix's StratusConnection (the setup names the connection class,
+        /// as the configured Stratus amplifiers do).
         /// </summary>
         static AmplifierSetup MockM48Setup()
         {
@@ -32,7 +106,7 @@ namespace ralvaTra.Signum.Amplifiers.Tests
                 AmplifierAssemblyName = AmplifierConstants.AmplifiersAssemblyName,
                 AmplifierNode = "ralvaTra.Signum.Amplifiers.StratusAmplifier",
                 ExternalAssembly = "SybeTix",
-                ExternalConnectionName = "SelraLor.MockAmplifier"
+                ExternalConnectionName = "SybeTix.StratusConnection"
             };
             var setup = AmplifierSetup.NewBlankAmplifierSetup(description, "test");
             foreach (var input in inputs)
@@ -49,38 +123,42 @@ namespace ralvaTra.Signum.Amplifiers.Tests
         public void StratusDriver_CreatedByReflection_ConnectsToMockAmplifier_AndDeliversData()
         {
             AmplifierSetup setup = MockM48Setup();
-            // As 006 AmplifierProcessor creates the driver: by type name from the setup's assembly.
-            var amp = AssemblyLoader.GetAssemblyByName(setup.AmplifierAssemblyName).CreateInstance(setup.AmplifierNode) as IAmplifier;
-            Assert.NotNull(amp);
-            try
+            using (new MockAmplifierPeer())
             {
-                amp.GetType().GetMethod("SetConnection").Invoke(amp, new object[] { new AmplifierConnection { Address = "127.0.0.1", AmplifierId = AmplifierConstants.M48 } });
-                amp.SetupAmplifier(setup);
-
-                var watch = Stopwatch.StartNew();
-                while (!amp.IsConnected && watch.Elapsed < TimeSpan.FromSeconds(10))
+                // As 006 AmplifierProcessor creates the driver: by type name from the setup's assembly.
+                var amp = AssemblyLoader.GetAssemblyByName(setup.AmplifierAssemblyName).CreateInstance(setup.AmplifierNode) as IAmplifier;
+                Assert.NotNull(amp);
+                try
                 {
-                    amp.GetNextPacket();
-                    Thread.Sleep(20);
+                    // The amplifier's address comes from its stored connection (006: AmplifierConnection.Load); here this machine.
+                    amp.GetType().GetMethod("SetConnection").Invoke(amp, new object[] { new AmplifierConnection { Address = "127.0.0.1", AmplifierId = AmplifierConstants.M48 } });
+                    amp.SetupAmplifier(setup);
+
+                    var watch = Stopwatch.StartNew();
+                    while (!amp.IsConnected && watch.Elapsed < TimeSpan.FromSeconds(10))
+                    {
+                        amp.GetNextPacket();
+                        Thread.Sleep(20);
+                    }
+                    Assert.True(amp.IsConnected);
+
+                    amp.CheckAmplifierSetup();
+                    amp.SetInfo(new ExamInfo { ExamId = Guid.NewGuid() });
+                    amp.SetRecordingCommand(new RecordingCommand(RecordingModes.PC, AmplifierModes.Signal));
+
+                    StoragePacket data = null;
+                    watch.Restart();
+                    while (data == null && watch.Elapsed < TimeSpan.FromSeconds(15))
+                    {
+                        data = amp.GetNextPacket() as StoragePacket;
+                        Thread.Sleep(10);
+                    }
+                    Assert.NotNull(data);
                 }
-                Assert.True(amp.IsConnected);
-
-                amp.CheckAmplifierSetup();
-                amp.SetInfo(new ExamInfo { ExamId = Guid.NewGuid() });
-                amp.SetRecordingCommand(new RecordingCommand(RecordingModes.PC, AmplifierModes.Signal));
-
-                StoragePacket data = null;
-                watch.Restart();
-                while (data == null && watch.Elapsed < TimeSpan.FromSeconds(15))
+                finally
                 {
-                    data = amp.GetNextPacket() as StoragePacket;
-                    Thread.Sleep(10);
+                    amp.StopAll(false);
                 }
-                Assert.NotNull(data);
-            }
-            finally
-            {
-                amp.StopAll(false);
             }
         }
 

@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using ralvaTra.Signum.ViewModels.Acquire;
 using ralvaTra.Localization;
 using Toolbox.Utils;
 

@@ -10,6 +10,7 @@ using System.Windows.Media;
 
 namespace ralvaTra.Signum.Controls.CommonControls
 {
+	using Brushes = System.Windows.Media.Brushes;
 	/// <summary>
 	/// Interaction logic for ColorArrayView.xaml
 	/// </summary>

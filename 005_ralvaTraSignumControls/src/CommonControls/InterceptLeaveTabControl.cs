@@ -8,6 +8,7 @@ using ralvaTra.Signum.ViewModels;
 using ralvaTra.Signum.ViewModels.Settings;
 using ralvaTra.Localization;
 using Toolbox.Utils;
+using Toolbox.Utils.UITools;
 
 
 namespace ralvaTra.Signum.Controls.CommonControls

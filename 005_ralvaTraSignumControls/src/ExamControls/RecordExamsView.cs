@@ -14,7 +14,7 @@ namespace ralvaTra.Signum.Controls.ExamControls
             // Skipped in the designer so design mode shows the control without resolving the view
             // model from the Unity container.
             if (!System.ComponentModel.DesignerProperties.GetIsInDesignMode(this))
-                DataContext = Toolbox.Utils.UnityResolver.UnityContainer.Resolve<StartRecordViewModel>(new Microsoft.Practices.Unity.ResolverOverride[] { });
+                DataContext = Toolbox.Utils.UnityResolver.UnityContainer.Resolve<StartRecordViewModel>(new Unity.Resolution.ResolverOverride[] { });
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using Results = Toolbox.Utils.Results;
 using System.Windows.Input;
 using ralvaTra.Patient.ViewModels;
 using ralvaTra.Signum.ViewModels;

@@ -11,7 +11,6 @@ using ralvaTra.Patient.Data;
 using ralvaTra.Signum.Controls.TraceControls;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.ViewModels;
-using ralvaTra.Signum.ViewModels.Server;
 using ralvaTra.Signum.ViewModels.Transformations;
 using log4net;
 using Toolbox.PellaNix;
@@ -19,7 +18,6 @@ using Toolbox.Utils;
 using Toolbox.Utils.UITools;
 using Application = System.Windows.Application;
 using Point = System.Windows.Point;
-using MessageBox = ralvaTra.Patient.CommonUI.MessageBox;
 
 namespace ralvaTra.Signum.Controls.Overviews
 {

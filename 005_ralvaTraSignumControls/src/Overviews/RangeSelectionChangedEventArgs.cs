@@ -1,4 +1,3 @@
-using ralvaTra.Signum.ViewModels.Acquire;
 
 namespace ralvaTra.Signum.Controls.Overviews
 {
@@ -6,4 +5,11 @@ namespace ralvaTra.Signum.Controls.Overviews
     /// Handler for when selection changes in PatientOverview
     /// </summary>
     public delegate void RangeSelectionChangedEventHandler(object sender, RangeSelectionChangedEventArgs e);
+}
+
+namespace ralvaTra.Signum.Controls.Overviews
+{
+    public class RangeSelectionChangedEventArgs : System.EventArgs
+    {
+    }
 }

@@ -12,6 +12,7 @@ using ralvaTra.Signum.ViewModels;
 
 namespace ralvaTra.Signum.Controls.Overviews
 {
+    using Brushes = System.Windows.Media.Brushes;
     [TemplatePart(Name = ElementTimeScale, Type = typeof (Canvas))]
     public class TimeScale : OverviewItem
     {

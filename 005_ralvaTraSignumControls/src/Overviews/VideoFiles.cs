@@ -8,6 +8,7 @@ using ralvaTra.Signum.Data;
 
 namespace ralvaTra.Signum.Controls.Overviews
 {
+    using Brushes = System.Windows.Media.Brushes;
     public class VideoFiles : Events
     {
         static VideoFiles()

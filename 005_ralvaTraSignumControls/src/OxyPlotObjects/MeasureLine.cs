@@ -6,6 +6,7 @@ using System.Windows.Shapes;
 
 namespace ralvaTra.Signum.Controls.OxyPlotObjects
 {
+	using Brushes = System.Windows.Media.Brushes;
 	/// <summary>
 	/// Shape that draws a vertical measure line, a horizontal line at Y2, the height text at
 	/// mid-height and the duration text at mid-width.

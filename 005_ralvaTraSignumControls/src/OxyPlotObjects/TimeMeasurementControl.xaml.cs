@@ -15,6 +15,7 @@ using Toolbox.Utils;
 
 namespace ralvaTra.Signum.Controls.OxyPlotObjects
 {
+    using Brushes = System.Windows.Media.Brushes;
   /// <summary>
   /// Interaction logic for TimeMeasurementControl.xaml
   /// </summary>

@@ -72,6 +72,58 @@ namespace ralvaTra.Signum.Controls.Print
 				_dialog = new PrintDialog();
 		}
 
+		/// <summary>
+		/// The pages to print, sized to the printer's printable area in the selected orientation:
+		/// the pages the user chose in the dialog, or else the page shown in the reader.
+		/// </summary>
+		private PrintPaginator _GetPaginator(bool userPages)
+		{
+			_CheckDialog();
+			var vm = DataContext as PrintMainViewModel;
+			_dialog.PrintTicket.PageOrientation = vm.SelectedOrientation;
+			double width = _dialog.PrintableAreaWidth, height = _dialog.PrintableAreaHeight;
+			// The printable area is given upright; landscape swaps its sides.
+			var size = (vm.SelectedOrientation == System.Printing.PageOrientation.Landscape) == (width < height)
+				? new Size(height, width) : new Size(width, height);
+			var margin = new Size(20, 20);
+			if (_viewPaginator == null)
+				_viewPaginator = new PrintPaginator(vm, size, margin);
+			else
+				_viewPaginator.UpdateSize(size, margin);
+			_viewPaginator.CurrentPage = !userPages;
+			_viewPaginator.PageStart = userPages ? _dialog.PageRange.PageFrom : 1;
+			_viewPaginator.PageEnd = userPages ? _dialog.PageRange.PageTo : 1;
+			return _viewPaginator;
+		}
+
+		private void _PrintToSelectedPrinter()
+		{
+			_dialog.PrintDocument(_GetPaginator(_dialog.PageRangeSelection == PageRangeSelection.UserPages), "Signum");
+		}
+
+		/// <summary>
+		/// Writes the page shown in the reader to a temporary XPS file in the background, with a
+		/// progress window; _WriterCompleted then shows it in the viewer.
+		/// </summary>
+		private void _PrintPreview()
+		{
+			_PurgeXpsFile();
+			var paginator = _GetPaginator(false);
+			_xps = new XpsDocument(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xps"), FileAccess.ReadWrite);
+			XpsDocumentWriter writer = XpsDocument.CreateXpsDocumentWriter(_xps);
+			var progress = new Window
+			{
+				Content = new PrintPreviewInProgress { DataContext = writer, TotalPages = paginator.PageCount },
+				SizeToContent = SizeToContent.WidthAndHeight,
+				WindowStyle = WindowStyle.ToolWindow,
+				Owner = Window.GetWindow(this)
+			};
+			writer.WritingCompleted += (sender, e) => progress.Close();
+			writer.WritingCompleted += _WriterCompleted;
+			progress.Show();
+			writer.WriteAsync(paginator);
+		}
+
 		private void PrintClick(object sender, RoutedEventArgs e)
 		{
 			try

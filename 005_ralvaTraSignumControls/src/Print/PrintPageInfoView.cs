@@ -9,7 +9,7 @@ namespace ralvaTra.Signum.Controls.Print
 	/// Page-info header for printed pages, adding a page counter, patient and exam text to the base
 	/// page info; the extra text parts are optional in the template.
 	/// </summary>
-	[TemplatePart(Name = ElementPageInfo, Type = typeof(TextBlock))]
+	[TemplatePart(Name = ElementTextBlock, Type = typeof(TextBlock))]
 	[TemplatePart(Name = ElementPagesInfo, Type = typeof(TextBlock))]
 	[TemplatePart(Name = ElementPatientInfo, Type = typeof(TextBlock))]
 	[TemplatePart(Name = ElementExamInfo, Type = typeof(TextBlock))]

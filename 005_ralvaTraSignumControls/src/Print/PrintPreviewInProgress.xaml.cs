@@ -31,6 +31,17 @@ namespace ralvaTra.Signum.Controls.Print
 		}
 
 		/// <summary>
+		/// The data context is the writer printing the document; its progress moves the page counter.
+		/// </summary>
+		private void _PrintPreviewInProgressDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+		{
+			if (e.OldValue is System.Windows.Xps.XpsDocumentWriter oldWriter)
+				oldWriter.WritingProgressChanged -= _WritingProgressChanged;
+			if (e.NewValue is System.Windows.Xps.XpsDocumentWriter writer)
+				writer.WritingProgressChanged += _WritingProgressChanged;
+		}
+
+		/// <summary>
 		/// Ignores progress reports that would move the counter backwards.
 		/// </summary>
 		private void _WritingProgressChanged(object sender, WritingProgressChangedEventArgs e)

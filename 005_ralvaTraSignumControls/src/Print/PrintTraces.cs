@@ -1,9 +1,11 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
 using ralvaTra.Signum.Controls.TraceControls;
 using ralvaTra.Signum.Data.Packets;
+using DisplaySerieType = ralvaTra.Signum.Data.Packets.DisplaySerie.DisplayTypeFlag;
 using log4net;
 using Toolbox.Utils;
 
@@ -80,7 +82,7 @@ namespace ralvaTra.Signum.Controls.Print
 				int _W = (int) DisplayService.DisplayInfo.ScaledDisplaySize.Width;
 				foreach (DisplayPacket packet in packets)
 				{
-					var yPositions = DisplayService.GetAllYPositions(packet.TraceIndices);
+					var yPositions = DisplayService.GetAllYPositions(packet.TraceIndices.ToArray());
 					foreach (DisplaySerie serie in packet)
 					{
 						// Only series that are switched on and use poly-line display are printed.

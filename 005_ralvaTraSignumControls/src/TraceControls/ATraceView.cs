@@ -1,4 +1,3 @@
-using ralvaTra.Signum.ViewModels.Displays;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -10,6 +10,7 @@ using ralvaTra.Signum.Data;
 
 namespace ralvaTra.Signum.Controls.TraceControls
 {
+	using Brushes = System.Windows.Media.Brushes;
 	/// <TemplateParts>
 	///		<TemplatePart Name="PART_EventName" Type="TextBlock"/>
 	///		<TemplatePart Name="PART_Border" Type="Border"/>

@@ -12,7 +12,6 @@ using ralvaTra.Signum.ViewModels;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Controls.CommonControls;
 using System.Windows.Controls.Primitives;
-using Panel = ralvaTra.Signum.Data.Panel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -398,7 +397,7 @@ namespace ralvaTra.Signum.Controls.TraceControls
         private void _AnnotationButtonClick(object sender, System.Windows.RoutedEventArgs e)
         {
             var tempWindow = new TransparentDialog();
-            Window control;
+            System.Windows.Controls.UserControl control;
 
             if (_BaseEvent.EventMarker.EventTypeId == EventTypes.MonitoringInspectionEvent)  // MIC pressed
             {

@@ -6,6 +6,7 @@ using ralvaTra.Signum.Controls.Settings.MontageGroup;
 
 namespace ralvaTra.Signum.Controls.TraceControls
 {
+    using Brushes = System.Windows.Media.Brushes;
   [TemplatePart(Name = ElementImpedance, Type = typeof(System.Windows.Controls.TextBlock))]
   class ImpedanceLabel : SensorButton
   {

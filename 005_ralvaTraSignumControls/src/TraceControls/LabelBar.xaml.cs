@@ -419,7 +419,7 @@ namespace ralvaTra.Signum.Controls.TraceControls
                 if (packetCounter == 0 && labelAmountInTrace != montage.Traces.Count())
                     _packet_montage_change = true;
 
-                Dictionary<int, int> yPositions = DisplayService.GetAllYPositions(packet.TraceIndices);
+                Dictionary<int, int> yPositions = DisplayService.GetAllYPositions(packet.TraceIndices.ToArray());
 
                 // Series are deduplicated by Index, so each trace index gets exactly one label.
                 foreach (var serie in packet.GroupBy(p => p.Index).Select(g => g.First()))

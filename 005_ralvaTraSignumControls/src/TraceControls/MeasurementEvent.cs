@@ -6,6 +6,7 @@ using System.Windows.Media;
 
 namespace ralvaTra.Signum.Controls.TraceControls
 {
+    using Brushes = System.Windows.Media.Brushes;
     /// <summary>
     /// The template must supply both grids; the draw methods use them without null checks.
     /// </summary>

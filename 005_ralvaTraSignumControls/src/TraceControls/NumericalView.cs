@@ -1,5 +1,6 @@
 using ralvaTra.Patient.Data;
 using ralvaTra.Signum.Data;
+using Label = System.Windows.Controls.Label;
 using ralvaTra.Signum.Data.Packets;
 using log4net;
 using System;
@@ -66,7 +67,7 @@ namespace ralvaTra.Signum.Controls.TraceControls
             for (int j = 0; j < Packets.Count(); j++)
             {
                 var packet = Packets[j];
-                var yPositions = DisplayService.GetAllYPositions(packet.TraceIndices);
+                var yPositions = DisplayService.GetAllYPositions(packet.TraceIndices.ToArray());
 
                 foreach (DisplaySerie serie in packet)
                 {
@@ -128,7 +129,7 @@ namespace ralvaTra.Signum.Controls.TraceControls
 
         private SolidColorBrush _GetBrush(uint i)
         {
-            return new SolidColorBrush(Toolbox.Utils.UITools.LongToColor(i));
+            return new SolidColorBrush(Toolbox.Utils.UITools.UITools.LongToColor(i));
         }
 
         private void _Clear()

@@ -9,6 +9,7 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.Packets;
+using TimeSeriesDisplayType = ralvaTra.Signum.Data.Packets.DisplaySerie.DisplayTypeFlag;
 using PointF = System.Drawing.PointF;
 
 namespace ralvaTra.Signum.Controls.TraceControls

@@ -1,13 +1,12 @@
 using log4net;
 using Toolbox.PellaNix.ImageProc;
 using Toolbox.Utils;
-using Toolbox.Utils.Annotations;
+using Toolbox.Utils.UITools;
 using Toolbox.Utils.Interfaces;
 using Toolbox.VideoControl;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.Packets;
-using ralvaTra.Signum.Utils;
-using ralvaTra.Signum.Utils.DisplayInfo;
+using DisplayTypes = ralvaTra.Signum.Data.Packets.DisplaySerie.DisplayTypeFlag;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -17,7 +16,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using ralvaTra.Signum.Data.Events;
 
 namespace ralvaTra.Signum.Controls.TraceControls
 {
@@ -361,7 +359,7 @@ namespace ralvaTra.Signum.Controls.TraceControls
                         return;
                     }
 
-                    var allYPositions = DisplayService.GetAllYPositions(packet.TraceIndices);
+                    var allYPositions = DisplayService.GetAllYPositions(packet.TraceIndices.ToArray());
 
                     foreach (var displaySerie in packet)
                     {

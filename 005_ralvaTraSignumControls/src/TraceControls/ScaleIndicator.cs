@@ -1,4 +1,5 @@
 using ralvaTra.Signum.Data;
+using Label = System.Windows.Controls.Label;
 using ralvaTra.Signum.ViewModels;
 using log4net;
 using System;
@@ -15,6 +16,7 @@ using Toolbox.Utils;
 
 namespace ralvaTra.Signum.Controls.TraceControls
 {
+    using Brushes = System.Windows.Media.Brushes;
     /// <summary>
     /// Scaleindicator for showing voltage and time frequency
     /// </summary>

@@ -4,6 +4,7 @@ using System.Windows.Media;
 
 namespace ralvaTra.Signum.Controls.TraceControls
 {
+	using Brushes = System.Windows.Media.Brushes;
 	/// <summary>
 	/// Interaction logic for ScaleIndicatorContainer.xaml
 	/// </summary>

@@ -8,8 +8,8 @@ using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.Packets;
 using ralvaTra.Signum.ViewModels;
 using ralvaTra.Localization;
-using Toolbox.PellaNix.Filtering;
 using Toolbox.Utils;
+using Toolbox.Utils.UITools;
 using Toolbox.Utils.Interfaces;
 
 namespace ralvaTra.Signum.Controls.TraceControls

@@ -5,17 +5,16 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Toolbox.Utils;
 using ralvaTra.Signum.Data.Packets;
+using SignalType = ralvaTra.Signum.Data.Packets.DisplaySerie.DisplayTypeFlag;
 using System.Linq;
 using System.Windows.Threading;
 using System.Diagnostics.Contracts;
 using log4net;
 using System.Configuration;
 using System.Drawing;
-using Toolbox.Utils.Extensions;
 using Toolbox.Utils.UITools;
 using log4net.Repository.Hierarchy;
 using ralvaTra.Signum.Data;
-using Toolbox.PellaNix.Collections;
 using Image = System.Windows.Controls.Image;
 using Size = System.Windows.Size;
 
@@ -200,7 +199,7 @@ namespace ralvaTra.Signum.Controls.TraceControls
 
                 // Each trace's vertical pixel offset is rounded to the nearest whole pixel before
                 // drawing.
-                var y_pos = DisplayService.GetAllYPositions(dp.TraceIndices, y => (int)(Math.Round(DisplayService.DisplayInfo.ConvertToPixels(new PointF(0, y)).Y)));
+                var y_pos = DisplayService.GetAllYPositions(dp.TraceIndices.ToArray(), y => (int)(Math.Round(DisplayService.DisplayInfo.ConvertToPixels(new PointF(0, y)).Y)));
                 foreach (var serie in dp)
                 {
                     // Only traces that are switched on and of signal type are drawn; others leave

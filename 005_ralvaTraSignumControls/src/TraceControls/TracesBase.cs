@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using Toolbox.Utils.Extensions;
 using System.Windows.Threading;
 using Toolbox.Utils;
 using Toolbox.Utils.Interfaces;

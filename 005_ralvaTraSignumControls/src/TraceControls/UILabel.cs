@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.ViewModels;
-using Toolbox.Utils.Extensions;
 
 namespace ralvaTra.Signum.Controls.TraceControls
 {

@@ -6,6 +6,7 @@ using System.Windows.Media;
 
 namespace ralvaTra.Signum.Controls.TraceControls
 {
+    using Brushes = System.Windows.Media.Brushes;
     class VisibilityToBackgroundConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)

@@ -15,6 +15,7 @@ using ralvaTra.Patient.Data;
 using log4net;
 
 using Toolbox.Utils;
+using Toolbox.Utils.UITools;
 using ralvaTra.Server.DbVersionHelper;
 using ralvaTra.Patient.Controls;
 using ralvaTra.Localization;
@@ -27,6 +28,7 @@ using System.Windows.Media;
 
 namespace ralvaTra.Signum.Controls.TraceControls
 {
+    using Brushes = System.Windows.Media.Brushes;
     public partial class EventLayer : UserControl, INotifyPropertyChanged
     {
         private static ILog _logger = LogManager.GetLogger(typeof(EventLayer));

@@ -8,13 +8,13 @@ using Toolbox.Utils;
 
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.ViewModels;
-using ralvaTra.Signum.Controls.AudioControls;
 using log4net;
 using System.Windows.Threading;
 using ralvaTra.Signum.Controls.CommonControls;
 
 namespace ralvaTra.Signum.Controls.Transformations
 {
+	using Brushes = System.Windows.Media.Brushes;
     /// <summary>
     /// Uses GeneralTrend drawing with percent ranges. The maximum can be chosen from 10 to 1000 and
     /// the minimum from 0 to 500.

@@ -7,16 +7,17 @@ using System.Windows.Documents;
 using System.Windows.Media;
 
 using Toolbox.Utils;
+using Toolbox.Utils.UITools;
 
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.ViewModels;
-using ralvaTra.Signum.Controls.AudioControls;
 using log4net;
 using System.Windows.Threading;
 using ralvaTra.Signum.Controls.CommonControls;
 
 namespace ralvaTra.Signum.Controls.Transformations
 {
+	using Brushes = System.Windows.Media.Brushes;
     /// <summary>
     /// Draws one value trace with a lower and an upper confidence band. Each sample's line is
     /// coloured by its value through _GetColorForSampleLineLong.

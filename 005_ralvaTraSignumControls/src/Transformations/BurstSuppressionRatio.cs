@@ -6,11 +6,11 @@ using System.Windows.Controls;
 
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.ViewModels;
-using ralvaTra.Signum.Controls.Resources;
 using CommonControls = ralvaTra.Signum.Controls.CommonControls;
 
 using System.Xml.Serialization;
 using log4net;
+using Toolbox.Utils;
 using ralvaTra.Signum.Data.TransformationParams;
 
 namespace ralvaTra.Signum.Controls.Transformations

@@ -9,10 +9,10 @@ using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 
 using Toolbox.Utils;
+using Toolbox.Utils.UITools;
 
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.ViewModels;
-using ralvaTra.Signum.Controls.AudioControls;
 using log4net;
 using System.Threading.Tasks;
 using System.Windows.Threading;

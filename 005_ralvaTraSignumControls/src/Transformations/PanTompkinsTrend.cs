@@ -10,6 +10,7 @@ using ralvaTra.Signum.ViewModels;
 
 namespace ralvaTra.Signum.Controls.Transformations
 {
+    using Brushes = System.Windows.Media.Brushes;
     /// <summary>
     /// Trend display with grid lines at the scale ticks
     /// </summary>

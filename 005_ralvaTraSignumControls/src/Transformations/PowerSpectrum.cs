@@ -1,13 +1,9 @@
 using ralvaTra.Patient.Controls;
-using ralvaTra.Patient.Data.Models.Graph;
-using ralvaTra.Patient.ViewModels.Data;
 using ralvaTra.Signum.Data;
 using static ralvaTra.Signum.Data.Overview;
 using ralvaTra.Signum.Data.Packets;
 using ralvaTra.Signum.ViewModels;
-using ralvaTra.Signum.ViewModels.CustomDisplay;
 using static ralvaTra.Signum.ViewModels.ZoomProperties;
-using ralvaTra.Signum.ViewModels.ZoomProperty;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

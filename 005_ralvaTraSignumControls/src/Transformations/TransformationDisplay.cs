@@ -15,7 +15,6 @@ using ralvaTra.Localization;
 using ralvaTra.Signum.Controls.Overviews;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.Packets;
-using ralvaTra.Signum.Data.Template.Config;
 using ralvaTra.Signum.ViewModels;
 using log4net;
 using Toolbox.Utils;

@@ -9,6 +9,7 @@ using Toolbox.Utils;
 
 namespace ralvaTra.Signum.Controls.Transformations
 {
+    using Brushes = System.Windows.Media.Brushes;
     /// <summary>
     /// The amplitude axis is logarithmic: the overview maximum is stored as log10 of the µV value.
     /// </summary>

@@ -258,7 +258,7 @@ namespace ralvaTra.Signum.Controls.Video
         if (!_sizeChangedSinceFit)
           return;
 
-        var window = Toolbox.Utils.UITools.GetParentWindow(this);
+        var window = Toolbox.Utils.UITools.UITools.GetParentWindow(this);
         // The main window and maximized windows are never resized.
         if (Application.Current.MainWindow == window)
           return;

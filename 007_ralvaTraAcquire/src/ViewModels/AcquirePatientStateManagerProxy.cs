@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using ralvaTra.Acquire.ViewModels.Logics;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.Extensions;
@@ -37,6 +38,54 @@ namespace ralvaTra.Acquire.ViewModels
 		}
 
 		public Guid AutoStartExamId { get; set; }
+
+		/// <summary>
+		/// Set when this Acquire remote-controls another one: its recorder endpoint, the exam access code,
+		/// and the host (and DNS identity) of its reader and video services.
+		/// </summary>
+		public string AcquireRemoteEndpoint { get; set; }
+		public Guid AcquireAccessCode { get; set; }
+		public string RemoteAcquireServiceHost { get; set; }
+		public string RemoteAcquireIdentity { get; set; }
+
+		public bool ShouldBeDualConnection => _PatientClient.ShouldBeDualConnection();
+
+		public override bool IsDualConnection => _PatientClient?.IsDualDonnection() == true;
+
+		/// <summary>
+		/// Asks the patient client again whether the wanted remote (dual) connection is up.
+		/// </summary>
+		public bool CheckRefreshDualConnection()
+		{
+			return ShouldBeDualConnection && IsDualConnection;
+		}
+
+		/// <summary>
+		/// The Acquire patient client's id is its desktop server id.
+		/// </summary>
+		public override Guid? DesktopServerId => _PatientClient?.GetClientId();
+
+		public Bed GetBedById(Guid bedId)
+		{
+			return Beds?.FirstOrDefault(b => b.BedId == bedId);
+		}
+
+		/// <summary>
+		/// Completes when the state is (or next becomes) ready.
+		/// </summary>
+		public System.Threading.Tasks.Task GettingReadyTask
+		{
+			get
+			{
+				var ready = new System.Threading.Tasks.TaskCompletionSource<bool>();
+				Action onReady = null;
+				onReady = () => { Ready -= onReady; ready.TrySetResult(true); };
+				Ready += onReady;
+				if (IsReady)
+					onReady();
+				return ready.Task;
+			}
+		}
 
 		internal void FinalizeRecordingExams()
 		{

@@ -18,7 +18,7 @@ namespace ralvaTra.Acquire.ViewModels
         /// <summary>
         /// The base processor is told to listen on keep-alive packets as well.
         /// </summary>
-        public AcquireProcessorViewModelBase(MainViewModel main) : base(listenOnKeepAlivePackets: true)
+        public AcquireProcessorViewModelBase(MainViewModel main) : base(useInfoPackets: true)
         {
             MainViewModel = main;
         }

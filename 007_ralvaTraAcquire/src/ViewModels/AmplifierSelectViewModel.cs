@@ -9,9 +9,7 @@ using ralvaTra.Signum.Data.Packets;
 using ralvaTra.Acquire.ViewModels.Logics;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.ViewModels;
-using ralvaTra.Patient.ViewModels.DDUGrid;
 using ralvaTra.Signum.ViewModels;
-using ralvaTra.Signum.ViewModels.Global;
 using ralvaTra.Signum.ViewModels.Settings;
 using ralvaTra.Signum.ViewModels.Logics;
 using Toolbox.Utils;
@@ -21,7 +19,6 @@ using Toolbox.Utils.UITools;
 using VSHelper = ralvaTra.Signum.Data.VitalSignsHelpers.VShelper;
 using log4net;
 using System.Threading;
-using ralvaTra.Signum.ViewModels.Logics.Configuration;
 
 namespace ralvaTra.Acquire.ViewModels
 {

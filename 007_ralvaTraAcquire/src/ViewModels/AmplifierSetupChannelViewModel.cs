@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using ralvaTra.Patient.ViewModels.Configuration;
 using Toolbox.Utils;
 
 namespace ralvaTra.Acquire.ViewModels

@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using Label = ralvaTra.Signum.Data.Label;
 using System.Windows.Data;
 using ralvaTra.Patient.Data;
-using ralvaTra.Patient.ViewModels.Configuration;
 using ralvaTra.Signum.Data;
 using log4net;
 using Toolbox.Utils;

@@ -13,10 +13,7 @@ using Microsoft.Win32;
 using Toolbox.Utils;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.ViewModels.Logics;
-using ralvaTra.Patient.ViewModels.Logics.Windows;
-using ralvaTra.Patient.Data.Services;
 using ralvaTra.Patient.Extensions;
-using ralvaTra.Signum.Data.Services;
 
 namespace ralvaTra.Acquire.ViewModels
 {

@@ -15,8 +15,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
 using ralvaTra.Acquire.ViewModels.Logics;
-using ralvaTra.Licensing;
-using ralvaTra.Monitoring.Data;
 using ralvaTra.Monitoring.Domain;
 using ralvaTra.Monitoring.Domain.RC;
 using ralvaTra.Patient.Data;

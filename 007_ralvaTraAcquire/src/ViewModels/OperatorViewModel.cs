@@ -13,7 +13,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using ralvaTra.Acquire.ViewModels.Logics;
 using ralvaTra.Patient.Data;
-using ralvaTra.Patient.Data.CMS;
 using ralvaTra.Patient.Extensions;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.Packets;

@@ -173,8 +173,7 @@ namespace ralvaTra.Acquire.ViewModels
                         _logger.Debug("PerspectivesViewSource update triggered on IsProperlyRecording status changed");
                         // Starting or stopping a recording changes which perspectives the filter
                         // accepts, so the whole list is rebuilt and refiltered.
-                        PerspectivesViewSource.UpdateFrom(State.ConfigCache.Perspectives, incremental: false,
-                            filter: true, refresh: true);
+                        PerspectivesViewSource.UpdateFrom(State.ConfigCache.Perspectives, callRefresh: true);
 
                         this._SendPropertyChanged(nameof(IsConfigureButtonVisible));
                     }
@@ -216,8 +215,7 @@ namespace ralvaTra.Acquire.ViewModels
                         }
 
                         // A user change alters which perspectives IsUserAllowed accepts.
-                        PerspectivesViewSource.UpdateFrom(State.ConfigCache.Perspectives, incremental: false,
-                            filter: true, refresh: false);
+                        PerspectivesViewSource.UpdateFrom(State.ConfigCache.Perspectives, callRefresh: true);
                     }
                     catch (Exception exception)
                     {
@@ -750,8 +748,7 @@ namespace ralvaTra.Acquire.ViewModels
 
                 _DispatcherInvoke(() =>
                 {
-                    PerspectivesViewSource.UpdateFrom(State.ConfigCache.Perspectives, incremental: false,
-                        filter: false, refresh: true);
+                    PerspectivesViewSource.UpdateFrom(State.ConfigCache.Perspectives, callRefresh: true);
                 });
 
                 // notify the UI because Perspectives does not have a setter

@@ -6,7 +6,6 @@ using System.Windows;
 
 using ralvaTra.Acquire.ViewModels.Logics;
 using ralvaTra.Localization;
-using ralvaTra.Server.Config.ViewModels;
 using Toolbox.Utils;
 
 namespace ralvaTra.Acquire.ViewModels

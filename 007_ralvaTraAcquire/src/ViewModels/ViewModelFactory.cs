@@ -1,6 +1,5 @@
 using ralvaTra.Acquire.ViewModels.Logics;
 using ralvaTra.Signum.Data;
-using ralvaTra.Signum.ViewModels.Extended.Sessions;
 using ralvaTra.Signum.ViewModels;
 
 namespace ralvaTra.Acquire.ViewModels

@@ -1,12 +1,8 @@
 using ralvaTra.Acquire.ViewModels.Logics;
 using ralvaTra.Localization;
-using ralvaTra.Localization.ErrorsWarnings;
-using ralvaTra.Monitoring.Domain.Entities;
-using ralvaTra.Server.Config.ViewModels;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.MachineLearning.Data;
 using ralvaTra.Signum.ViewModels;
-using ralvaTra.Signum.ViewModels.Extended.Sessions;
 using ralvaTra.Signum.ViewModels.Helpers;
 using log4net;
 using System;

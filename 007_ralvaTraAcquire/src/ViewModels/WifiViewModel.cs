@@ -7,6 +7,7 @@ using System.Collections.ObjectModel;
 using System.Security;
 using System.Text;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using System.Windows;
 using System.Windows.Threading;
 using Toolbox.Utils;

@@ -13,7 +13,7 @@ using Color = System.Windows.Media.Color;
 using Timer = System.Timers.Timer;
 using System.Threading;
 using Toolbox.Utils;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Windows.Media.Animation;
 
 namespace ralvaTra.Monitoring.TeamMonitor.Controls

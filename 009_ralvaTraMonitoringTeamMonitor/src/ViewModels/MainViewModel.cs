@@ -1,8 +1,10 @@
 using System;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using System.Windows;
 using log4net;
 using Toolbox.Utils;
+using Toolbox.Utils.UITools;
 using Type = System.Type;
 
 using ralvaTra.Monitoring.TeamMonitor.Controls;

@@ -3,6 +3,7 @@ using System.Configuration;
 using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using System.Windows;
 using log4net;
 using Toolbox.Utils;
@@ -76,7 +77,7 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels
     {
       get
       {
-        return Display?.MonitoringType == Signum.Data.MonitoringDataTypeEnum.IntermittentEcg;
+        return Display?.MonitoringType == Signum.Data.MonitoringDataTypeEnum.Intermittent;
       }
     }
 
@@ -160,7 +161,7 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels
         {
           // Example: with 5 exams the list is forced to intermittent even if the server asked for
           // real time.
-          monitoringExams.RecordType = (int) Signum.Data.MonitoringDataTypeEnum.IntermittentEcg;
+          monitoringExams.RecordType = (int) Signum.Data.MonitoringDataTypeEnum.Intermittent;
         }
 
         Application.Current.Dispatcher?.Invoke(() =>

@@ -200,7 +200,7 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels
 				// Empty unless recording to the amplifier with a positive remaining size. For
 				// example, 999 gives "999MB", 1000 gives "1GB" and 2560 gives "2GB", because
 				// Math.Round rounds 2.5 to even.
-				if (_currentRecordingMode.HasFlag(RecordingModes.RecordToAmplifier) && AmplifierInternalStorageRemainingMB > 0)
+				if (_currentRecordingMode.HasFlag(RecordingModes.RecordingToAmplifier) && AmplifierInternalStorageRemainingMB > 0)
 					return (AmplifierInternalStorageRemainingMB <= 999) ? string.Format("{0}MB", AmplifierInternalStorageRemainingMB) : string.Format("{0}GB", (int)Math.Round(AmplifierInternalStorageRemainingMB / 1024.0));
 
 				return "";
@@ -245,7 +245,7 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels
 		public bool IsRecordingToFile
 		{
 			// Tests the file bit without touching the amplifier bit, which other packets maintain.
-			get { return ((int)_currentRecordingMode & (int)RecordingModes.RecordToFile) == (int)RecordingModes.RecordToFile; }
+			get { return ((int)_currentRecordingMode & (int)RecordingModes.RecordToPC) == (int)RecordingModes.RecordToPC; }
 			private set
 			{
 				// The guard skips notifications when nothing changed and keeps HasStartedRecording
@@ -254,11 +254,11 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels
 
 				if (value)
 				{
-					_currentRecordingMode |= RecordingModes.RecordToFile;
+					_currentRecordingMode |= RecordingModes.RecordToPC;
 					HasStartedRecording = true;
 				}
 				else
-					_currentRecordingMode &= ~RecordingModes.RecordToFile;
+					_currentRecordingMode &= ~RecordingModes.RecordToPC;
 
 				_SendPropertyChanged("IsRecordingToFile");
 				_SendPropertyChanged("IsProperlyRecording");
@@ -277,18 +277,18 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels
 
 		public bool IsRecordingToAmplifier
 		{
-			get { return ((int)_currentRecordingMode & (int)RecordingModes.RecordToAmplifier) == (int)RecordingModes.RecordToAmplifier; }
+			get { return ((int)_currentRecordingMode & (int)RecordingModes.RecordingToAmplifier) == (int)RecordingModes.RecordingToAmplifier; }
 			private set
 			{
 				if (value == IsRecordingToAmplifier) return;
 
 				if (value)
 				{
-					_currentRecordingMode |= RecordingModes.RecordToAmplifier;
+					_currentRecordingMode |= RecordingModes.RecordingToAmplifier;
 					HasStartedRecording = true;
 				}
 				else
-					_currentRecordingMode &= ~RecordingModes.RecordToAmplifier;
+					_currentRecordingMode &= ~RecordingModes.RecordingToAmplifier;
 
 				_SendPropertyChanged("IsRecordingToAmplifier");
 				_SendPropertyChanged("IsProperlyRecording");
@@ -317,12 +317,12 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels
 
 		public bool ShouldBeRecordingToFile
 		{
-			get { return DesiredRecordingMode.HasFlag(RecordingModes.RecordToFile); }
+			get { return DesiredRecordingMode.HasFlag(RecordingModes.RecordToPC); }
 		}
 
 		public bool ShouldBeRecordingToAmp
 		{
-			get { return DesiredRecordingMode.HasFlag(RecordingModes.RecordToAmplifier); }
+			get { return DesiredRecordingMode.HasFlag(RecordingModes.RecordingToAmplifier); }
 		}
 
 		public bool ShouldBeRecording
@@ -337,7 +337,7 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels
 				// When both targets are desired, only a missing file recording shows the overlay.
 				// A missing amplifier recording is ignored here, although IsProperlyRecording
 				// would be false.
-				if (DesiredRecordingMode == (RecordingModes.RecordToFile | RecordingModes.RecordToAmplifier))
+				if (DesiredRecordingMode == (RecordingModes.RecordToPC | RecordingModes.RecordingToAmplifier))
 					return ShouldBeRecordingToFile && !IsRecordingToFile;
 				return !IsProperlyRecording;
 			}
@@ -397,7 +397,7 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels
 			}
 			else if (packet.PacketType == ralvaTra.Signum.Data.InfoTypes.RecorderCommandInfo)
 			{
-				DesiredRecordingMode = (RecordingModes)((RecordingCommandInfo)((InfoPacket)packet).Info).RecordingMode;
+				DesiredRecordingMode = (RecordingModes)((RecordingCommandInfo)((InfoPacket)packet).Info).RecordingCommand.RecordingMode;
 				DisplayNotRecordingReceivedPackets |= DisplayNotRecordingOverlayRequiredPackets.RecordingCommandInfo;
 			}
 			else if (packet.PacketType == PacketTypes.RecordingStatus)

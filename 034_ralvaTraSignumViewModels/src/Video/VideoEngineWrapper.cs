@@ -26,6 +26,12 @@ namespace ralvaTra.Signum.ViewModels
         /// </summary>
         public string FileName { get; set; }
 
+        /// <summary>Length of the open video (the engine reports seconds); zero without an engine.</summary>
+        public System.TimeSpan Duration
+        {
+            get { return Engine == null ? System.TimeSpan.Zero : System.TimeSpan.FromSeconds(Engine.Duration()); }
+        }
+
         public string GetVideoFilePathOnServer()
         {
             return Path.Combine(ServerVideoPath ?? string.Empty, FileName);

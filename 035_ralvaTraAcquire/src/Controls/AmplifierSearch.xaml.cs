@@ -2,7 +2,7 @@ namespace ralvaTra.Acquire.Controls
 {
     using System.Windows;
     using System.Windows.Controls;
-    using Toolbox.Utils;
+    using Toolbox.Utils.UITools;
 
     /// <summary>
     /// Interaction logic for AmplifierSearch.xaml

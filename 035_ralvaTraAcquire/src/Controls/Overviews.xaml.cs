@@ -4,8 +4,7 @@ using System.Linq;
 
 using ralvaTra.Acquire.ViewModels;
 using ralvaTra.Signum.Data;
-using ralvaTra.Signum.Data.ContextTypes;
-using ralvaTra.Signum.Controls.Common;
+using static ralvaTra.Signum.Data.ContextTypes;
 using ralvaTra.Signum.Controls.TraceControls;
 using System.Windows;
 using System.Windows.Controls;
@@ -35,7 +34,7 @@ namespace ralvaTra.Acquire.Controls
                     return;
                 }
                 OverviewViewModel overviewviewmodel = base.DataContext as OverviewViewModel;
-                AllChannelControl accTemplate = overviewviewmodel.GetAllChannelControl();
+                ralvaTra.Signum.Data.AllChannelControl accTemplate = overviewviewmodel.GetAllChannelControl();
                 List<MontageTrace> traces = new List<MontageTrace>();
                 foreach (Tuple<int, UILabel> tuple in data.Labels) {
                     MontageTrace traceForDrop = tuple.Item2.Trace.Clone() as MontageTrace;
@@ -54,7 +53,7 @@ namespace ralvaTra.Acquire.Controls
                 Montage montage = new Montage("PSD", Guid.NewGuid(), MontageTypeId.OverviewMontage, traces.ToArray(), 0, null);
                 // The montage gets a clone of the template, not the instance the view model
                 // returned.
-                montage.AllChannelControl= accTemplate.Clone() as AllChannelControl;
+                montage.AllChannelControl= accTemplate.Clone() as ralvaTra.Signum.Data.AllChannelControl;
                 Overview newOverview;
                 overviewviewmodel.TransformationsViewModel.AddTransformation(Guid.Parse("F1055708-D257-4EA9-B3FD-A30DBB869E74"), montage, out newOverview);
             }

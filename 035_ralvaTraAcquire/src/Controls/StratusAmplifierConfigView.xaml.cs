@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using ralvaTra.Signum.ViewModels.Settings;
-using Toolbox.Utils;
+using Toolbox.Utils.UITools;
 
 namespace ralvaTra.Acquire.Controls
 {

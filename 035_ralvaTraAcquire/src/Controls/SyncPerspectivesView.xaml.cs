@@ -8,7 +8,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.ViewModels.Settings;
-using Toolbox.Utils;
+using Toolbox.Utils.UITools;
 
 namespace ralvaTra.Acquire.Controls
 {

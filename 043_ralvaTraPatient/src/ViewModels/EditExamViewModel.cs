@@ -126,6 +126,47 @@ namespace ralvaTra.Patient.ViewModels
         {
         }
 
+        /// <summary>
+        /// The exam's own id text (Exam.Id).
+        /// </summary>
+        public string IdOfExam => Exam?.Id;
+
+        /// <summary>
+        /// Saves the edited exam between _OnSaving and _OnSaved and reports Save.
+        /// </summary>
+        public virtual void ExecuteSave()
+        {
+            try
+            {
+                _OnSaving();
+                _PatientDataSource.UpdateExam(Exam);
+                _OnSaved();
+                _OnOperationCompleted(OperationCompletedEventArgs.OperationType.Save);
+            }
+            catch (Exception e)
+            {
+                State.Error = e;
+            }
+        }
+
+        protected virtual void _OnSaving()
+        {
+        }
+
+        protected virtual void _OnSaved()
+        {
+        }
+
+        /// <summary>
+        /// Drops the edits by reloading the exam and reports Cancel.
+        /// </summary>
+        public void ExecuteCancel()
+        {
+            if (Exam != null)
+                Exam = _PatientDataSource.GetExam(Exam.ExamId);
+            _OnOperationCompleted(OperationCompletedEventArgs.OperationType.Cancel);
+        }
+
         protected void _OnOperationCompleted(OperationCompletedEventArgs.OperationType type)
         {
             OperationCompleted?.Invoke(this, new OperationCompletedEventArgs(type));

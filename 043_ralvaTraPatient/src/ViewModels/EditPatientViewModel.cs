@@ -95,6 +95,21 @@ namespace ralvaTra.Patient.ViewModels
             set { _selectedPatientVisit = value; _SendPropertyChanged("SelectedPatientVisit"); }
         }
 
+        /// <summary>
+        /// Saves the edited patient (Patient).
+        /// </summary>
+        public virtual void ExecuteSavePatient()
+        {
+            try
+            {
+                _PatientDataSource.UpdatePatient(Patient);
+            }
+            catch (Exception e)
+            {
+                Error = e;
+            }
+        }
+
         public void SelectPatientAndVisitVisit(Patient patient, Visit visit)
         {
             _selectedPatient = patient;

@@ -62,6 +62,16 @@ namespace ralvaTra.Patient.ViewModels
             }
         }
 
+        /// <summary>
+        /// True once the application has started to close (SetClosing, called on exit).
+        /// </summary>
+        public bool IsClosing { get; private set; }
+
+        public void SetClosing()
+        {
+            IsClosing = true;
+        }
+
         public bool CanExit
         {
             get { return PreventFromExiting.Length == 0; }

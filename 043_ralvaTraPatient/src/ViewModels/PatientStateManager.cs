@@ -180,6 +180,10 @@ namespace ralvaTra.Patient.ViewModels
         public virtual bool IsDualConnection => false;
         public virtual bool IsDualConnectedAcquisition => false;
         public virtual bool IsDesktop => false;
+        /// <summary>
+        /// The id of the patient server on this workstation (Acquire desktop); none here.
+        /// </summary>
+        public virtual Guid? DesktopServerId => null;
 
         #endregion
 

@@ -118,6 +118,15 @@ namespace ralvaTra.Patient.ViewModels
             return messageBox.ShowYesNoQuestion(_LoadString("Confirm"), question) == MessageBoxResult.Yes;
         }
 
+        /// <summary>
+        /// Tells the user that the server refused a change for lack of privileges.
+        /// </summary>
+        protected void _ShowNotEnoughPrivileges()
+        {
+            _logger.Warn(_LoadString("InsufficientPrivilegesString"));
+            _GetService<IMessageBoxService>()?.ShowWarningMessage(_LoadString("InsufficientPrivilegesString"), _LoadString("InsufficientPrivilegesString"));
+        }
+
         protected void _DisplayInfoMessage(string caption, string message)
         {
             _logger.Info(caption + ": " + message);

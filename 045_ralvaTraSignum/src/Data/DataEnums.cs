@@ -95,7 +95,9 @@ namespace ralvaTra.Signum.Data
         Stop = 0,
         Forward = 1,
         // The names 034's players use.
-        Undefined = Stop, Pause = Stop, Play = Forward, paused = Stop, playing = Forward
+        Undefined = Stop, Pause = Stop, Play = Forward, paused = Stop, playing = Forward,
+        // The names 005's event layer uses.
+        Playing = Forward, Rewinding = Backward, Stopped = Stop
     }
     #endregion
 
@@ -189,7 +191,9 @@ namespace ralvaTra.Signum.Data
         [EnumMember(Value = "M")]
         Movement,
         // The names 034's hypnogram uses.
-        Awake = Wake, Rem = REM, NonRem1 = Stage1, NonRem2 = Stage2, NonRem3 = Stage3, Artefact = Movement, Undefined = Unknown
+        Awake = Wake, Rem = REM, NonRem1 = Stage1, NonRem2 = Stage2, NonRem3 = Stage3, Artefact = Movement, Undefined = Unknown,
+        // The names 005's hypnogram and sleep-stage layer use (its three sleep depths are N1..N3).
+        N1 = Stage1, N2 = Stage2, N3 = Stage3, Artifact = Movement, Sleep = Stage1, SleepLight = Stage2, SleepDeep = Stage3
     };
 	#endregion
 	
@@ -289,13 +293,19 @@ namespace ralvaTra.Signum.Data
         NotRecording = None,
         RecordToPC = PC,
         Standard = PC,
+        // What an amplifier setup records (007, 026): own bits; FENVEZA is data with video.
+        FENVEZAData = 0x100, VideoData = 0x200, FENVEZA = FENVEZAData | VideoData, FENVEZADataNoVideo = FENVEZAData,
+        NoData = 0x400, Impedance = 0x800, ExternalScale = 0x1000, LabMonitor = 0x2000, Modality = 0x4000,
     };
 
     public enum TimeScaleType
 	{
 		Elapsed,
 		TimeOfDay,
-		TimeLine
+		TimeLine,
+		// The names 005's time scale uses: seconds from the start, clock time.
+		Seconds = Elapsed,
+		Time = TimeOfDay
 	};
 
     public enum TimeBaseUnitType : uint

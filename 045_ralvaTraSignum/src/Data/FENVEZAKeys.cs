@@ -38,12 +38,12 @@ namespace ralvaTra.Signum.Data
             return NavigationKeys.Contains(key);
         }
 
-        public static bool IsEventShortcutKey(Key key)
+        public static bool IsEventShortcutKey(this Key key)
         {
             return EventShortcutKeys.Contains(key);
         }
 
-        public static int GetEventShortcutKeyIndex(Key key)
+        public static int GetEventShortcutKeyIndex(this Key key)
         {
             // Modifier state is read from the live keyboard, so the result depends on when this
             // runs, not only on the key passed in.
@@ -69,7 +69,7 @@ namespace ralvaTra.Signum.Data
             return IsAlphanumericKey(key, out character);
         }
 
-        public static bool IsAlphanumericKey(Key key, out char character)
+        public static bool IsAlphanumericKey(this Key key, out char character)
         {
             var res = false;
             string characterString = key.ToString();

@@ -132,9 +132,9 @@ namespace ralvaTra.Signum.Data
     public class Halfwaves
     {
         /// <summary>
-        /// Assigned only by the Serialized setter.
+        /// Filled by Add, or replaced by the Serialized setter.
         /// </summary>
-        private List<HalfwaveItem> _pairs;
+        private List<HalfwaveItem> _pairs = new List<HalfwaveItem>();
 
         public Halfwaves()
         {
@@ -142,6 +142,7 @@ namespace ralvaTra.Signum.Data
 
         public void Add(HalfwaveItem item)
         {
+            _pairs.Add(item);
         }
 
         public double[] Durations
@@ -318,6 +319,16 @@ namespace ralvaTra.Signum.Data
         }
 
         public double[] Samples { get; set; }
+
+        public int SampleCount
+        {
+            get { return Samples == null ? 0 : Samples.Length; }
+        }
+
+        public int HalfwaveCount
+        {
+            get { return Count; }
+        }
 
         public SamplingRate SamplesSamplingRate { get; set; }
 

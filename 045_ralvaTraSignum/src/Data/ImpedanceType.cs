@@ -23,7 +23,10 @@ public enum ImpedanceViewType
     // The names 007's impedance view model uses: no reference switch, actives, reference.
     None,
     Active = AllButRef,
-    Reference = Ref
+    Reference = Ref,
+    // The names 005's impedance head uses: reference link (reference greyed), active electrodes (all but the reference greyed).
+    REF_LINK = AllButRef,
+    ACTIVEELECTRODE = Ref
 }
 
 public enum InputType
@@ -34,5 +37,11 @@ public enum InputType
     // Where a montage trace's signal comes from (034's trace editor): recorded as is, or stored
     // as a derivation.
     Recorded,
-    StoredSignal
+    StoredSignal,
+    // The trace editor's cells (005): active label, reference label, display type; None before
+    // a new trace has started.
+    None = NA,
+    ActiveLabelName = Active,
+    ReferenceLabelName = Reference,
+    DisplayType
 }

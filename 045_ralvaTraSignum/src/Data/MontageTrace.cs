@@ -136,11 +136,13 @@ namespace ralvaTra.Signum.Data
         public Label Active
         {
             get { return _FindLabel(ActiveName); }
+            set { ActiveName = value?.Name; }
         }
 
         public Label Reference
         {
             get { return _FindLabel(ReferenceName); }
+            set { ReferenceName = value?.Name; }
         }
 
         /// <summary>
@@ -226,6 +228,20 @@ namespace ralvaTra.Signum.Data
 
         /// <summary>Where the trace's signal comes from; set by the trace editor.</summary>
         public InputType SelectedInputType { get; set; }
+
+        /// <summary>
+        /// The input the trace editor waits for next: the reference once the active is chosen
+        /// (a bipolar active takes none), otherwise Active, i.e. the trace is complete.
+        /// </summary>
+        public InputType NextInputType
+        {
+            get
+            {
+                if (SelectedInputType != InputType.Reference && Active != null && Active.Description?.Bipolar != true)
+                    return InputType.Reference;
+                return InputType.Active;
+            }
+        }
 
         /// <summary>
         /// Lets views read Active and Reference again after the labels changed.

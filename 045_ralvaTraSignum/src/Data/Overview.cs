@@ -27,7 +27,12 @@ namespace ralvaTra.Signum.Data
             // The y-axis scalings 034's trend items offer.
             FIXED,
             CONTINUOUS,
-            ZOOM_SCALE
+            ZOOM_SCALE,
+            // The names 005's spectra and asymmetry use (Db is the same log scaling).
+            Linear = None,
+            Sqrt = SquareRoot,
+            Log = Logarithmic,
+            Db = Logarithmic
         };
         private Dictionary<string, double> _extraParameters;
         private double _minValue;

@@ -23,7 +23,7 @@ namespace ralvaTra.Monitoring.CentralMonitor.ViewModels
 			DataSource = patientData;
 			PatientState = patientState;
 
-			double.TryParse(ConfigurationManager.AppSettings[ConfigHelper.MainWindowWidth], out _normalWidth);
+			if (double.TryParse(ConfigurationManager.AppSettings[ConfigHelper.MainWindowWidth], out var width)) _normalWidth = width;
 			MainWindowWidth = _normalWidth;
 
 			ExitCommand = new Command(() => true, _ExecuteExit);

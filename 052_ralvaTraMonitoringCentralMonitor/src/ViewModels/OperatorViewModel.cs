@@ -5,7 +5,6 @@ using ralvaTra.Monitoring.CentralMonitor.ViewModels.CentralMonitor;
 using ralvaTra.Monitoring.CentralMonitor.ViewModels.Utils;
 using ralvaTra.Monitoring.Domain;
 using Toolbox.Utils;
-using Toolbox.Utils.InputHandling;
 using Toolbox.Utils.UITools;
 using ralvaTra.Monitoring.CentralMonitor.ViewModels.Settings;
 

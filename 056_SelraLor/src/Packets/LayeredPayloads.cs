@@ -15,6 +15,8 @@ namespace SelraLor.Packets
         public DataHeader header;
         public byte[] data_array;
         public ushort GetPacketType() { return (ushort)StratusPacketTypes.Data; }
+        // Bit 0 of the flags: the catch-up reader (026) marks a packet whose CRC32 check failed.
+        public bool IsCrc32Bad { get { return (header.flags & 0x1) != 0; } }
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -24,6 +26,10 @@ namespace SelraLor.Packets
         public Int16 number_of_samples;
         public Byte data_type;
         public Byte flags;
+
+        // The wire header is 12 bytes (the four fields above; StratusPacketHelper: "data header 12") and carries
+        // no checksum: 0, which the catch-up reader takes as "no checksum sent".
+        public UInt32 crc32 { get { return 0; } }
 
         private const byte TELLERA_CatchupFlag = 0x01;
         public bool IsTELLERA_CatchupFlag() { return (flags & TELLERA_CatchupFlag) != 0; }

@@ -105,6 +105,20 @@ namespace Toolbox.Utils
             SelectedValue = null;
         }
 
+        /// <summary>
+        /// Drops the items below zero; a dropped selection moves to the first item left. True when
+        /// any item was dropped.
+        /// </summary>
+        public bool RemoveNegativeValues()
+        {
+            if (_items.RemoveAll(i => i.Value < 0) == 0)
+                return false;
+            if (_selectedValue != null && !_items.Contains(_selectedValue))
+                SelectedValue = _items.FirstOrDefault();
+            _SendPropertyChanged(_itemsPropertyName);
+            return true;
+        }
+
         public bool HasNext
         {
             get { return Next != null; }

@@ -7,6 +7,16 @@ namespace Toolbox.Utils.ExtensionMethods
 {
     public static class StringExtensions
     {
+        /// <summary>
+        /// result is value with only its letters and digits (e.g. "my-db 1" gives "mydb1"); true
+        /// when nothing had to be dropped.
+        /// </summary>
+        public static bool VerifyAlphaNumeric(this string value, out string result)
+        {
+            result = value == null ? null : new string(Array.FindAll(value.ToCharArray(), char.IsLetterOrDigit));
+            return result == value;
+        }
+
         public static bool EqualsOrdinalIgnoreCase(this string value, string other)
         {
             return string.Equals(value, other, StringComparison.OrdinalIgnoreCase);

@@ -23,7 +23,7 @@ namespace Toolbox.Utils.UITools
             public WaitCursor(string name, bool wait = true) : base(name, wait) { }
         }
 
-        public static Window GetParentWindow(DependencyObject element)
+        public static Window GetParentWindow(this DependencyObject element)
         {
             return Window.GetWindow(element);
         }

@@ -12,6 +12,7 @@ using ralvaTra.Signum.Data.Extensions;
 
 namespace ralvaTra.Signum.Controls.Settings.Calibration
 {
+    using Brushes = System.Windows.Media.Brushes;
     /// <summary>
     /// Canvas showing a ruler of RulerSize pixels split into NumberOfUnits units of UnitSizeInMM
     /// millimetres each. Dragging its end thumb changes RulerSize, which recalculates the

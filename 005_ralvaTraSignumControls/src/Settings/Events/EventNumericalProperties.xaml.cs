@@ -1,5 +1,4 @@
 using ralvaTra.Patient.CommonUI;
-using ralvaTra.Patient.Controls.Controls.Settings;
 using Unity;
 using System.Data;
 using System.Windows;

@@ -1,7 +1,3 @@
-using ralvaTra.Patient.ViewModels.Settings;
-using ralvaTra.Signum.ViewModels.ObservationWindow.Events;
-using ralvaTra.Signum.ViewModels.Settings.Events;
-using ralvaTra.Signum.ViewModels.Utils;
 using System.Windows;
 using System.Windows.Controls;
 

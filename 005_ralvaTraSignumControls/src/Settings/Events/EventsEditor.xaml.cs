@@ -1,6 +1,4 @@
 using ralvaTra.Patient.Controls;
-using ralvaTra.Patient.Controls.Controls;
-using ralvaTra.Signum.ViewModels.Settings.Events;
 using log4net;
 using System.Windows;
 using System.Windows.Controls;

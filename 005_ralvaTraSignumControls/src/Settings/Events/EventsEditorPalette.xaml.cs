@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ralvaTra.Signum.Controls.Extensions;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Controls.CommonControls;
 using ralvaTra.Signum.Controls.TraceControls;

@@ -7,6 +7,7 @@ namespace ralvaTra.Signum.Controls.Settings.MontageGroup
     using System.Windows.Shapes;
     using ralvaTra.Signum.Data;
     using Toolbox.Utils;
+    using Toolbox.Utils.UITools;
     using Toolbox.Utils.Interfaces;
 
     /// <summary>

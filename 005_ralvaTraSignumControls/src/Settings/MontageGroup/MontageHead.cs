@@ -8,8 +8,10 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using ralvaTra.Signum.Data;
+using InputType = ralvaTra.Signum.Data.InputType;
 using log4net;
 using Toolbox.Utils;
+using Toolbox.Utils.UITools;
 using Toolbox.Utils.Interfaces;
 
 namespace ralvaTra.Signum.Controls.Settings.MontageGroup
@@ -675,7 +677,7 @@ namespace ralvaTra.Signum.Controls.Settings.MontageGroup
             if (button.Sensor.Description.Bipolar)
                 reference = null;
 
-            var montageTrace = new MontageTrace(button.Sensor, reference, AllSensors);
+            var montageTrace = new MontageTrace(button.Sensor.Name, reference?.Name, AllSensors);
             montageTrace.SetDefaultProperties();
 
             // The order is needed. Adding the trace raises CollectionChanged, which draws its

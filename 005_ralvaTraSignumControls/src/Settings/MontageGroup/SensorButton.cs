@@ -431,7 +431,7 @@ namespace ralvaTra.Signum.Controls.Settings.MontageGroup
             catch (Exception ex)
             {
                 ServiceContainer.Current.GetService<IMessageBoxService>().ShowErrorMessage(
-                            Localization.Strings.MessageBoxErrorCaptionString,
+                            ralvaTra.Localization.Strings.MessageBoxErrorCaptionString,
                             ex.ToString(),
                             null);
             }    

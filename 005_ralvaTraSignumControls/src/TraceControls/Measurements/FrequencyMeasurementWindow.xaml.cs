@@ -58,8 +58,8 @@ namespace ralvaTra.Signum.Controls.TraceControls.Measurements
         {
             string fileName = ServiceContainer.Current.GetService<IFileDialogService>().ShowSaveFileDialog(filter: string.Empty,
                                                                             defaultExt: ".png",
-                                                                            defaultFileName: "frequencymeasurement.png",
-                                                                            initialDirectory: Environment.GetFolderPath(Environment.SpecialFolder.MyPictures),
+                                                                            selectedFilename: "frequencymeasurement.png",
+                                                                            initialDir: Environment.GetFolderPath(Environment.SpecialFolder.MyPictures),
                                                                             out bool accepted);
             // When the dialog is cancelled nothing is written.
             if (accepted)

@@ -10,6 +10,7 @@ using ralvaTra.Signum.Data.Packets;
 
 namespace ralvaTra.Signum.Controls.TraceControls.Measurements
 {
+    using Brushes = System.Windows.Media.Brushes;
     /// <summary>
     /// Interaction logic for HalfwaveAmplitudes.xaml
     /// </summary>

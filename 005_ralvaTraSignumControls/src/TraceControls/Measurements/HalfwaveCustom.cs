@@ -10,6 +10,7 @@ using Toolbox.Utils;
 
 namespace ralvaTra.Signum.Controls.TraceControls.Measurements
 {
+    using Brushes = System.Windows.Media.Brushes;
   /// <summary>
   /// Plots the sorted ratios of each halfwave amplitude to the amplitude of the next one.
   /// </summary>

@@ -9,6 +9,7 @@ using Toolbox.Utils;
 
 namespace ralvaTra.Signum.Controls.TraceControls.Measurements
 {
+    using Brushes = System.Windows.Media.Brushes;
   /// <summary>
   /// Plots halfwave slopes sorted ascending, each bar scaled to the largest slope.
   /// </summary>

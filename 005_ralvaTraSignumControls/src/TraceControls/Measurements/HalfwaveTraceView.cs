@@ -1,3 +1,4 @@
+using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.Packets;
 using Toolbox.Utils;
 using System.Linq;

@@ -12,6 +12,7 @@ using System.Windows.Media;
 
 namespace ralvaTra.Signum.Controls.TraceControls.Measurements
 {
+    using Brushes = System.Windows.Media.Brushes;
     [TemplatePart(Name = ElementCanvas, Type = typeof(Canvas))]
     public class MeasureTraceView : TraceView
     {

@@ -11,7 +11,6 @@ using System.Windows.Input;
 using VTKGUIWrapper;
 using ralvaTra.Signum.Controls.TraceControls.Panels;
 
-using Toolbox.Utils.Extensions;
 using ralvaTra.Signum.ViewModels;
 using ralvaTra.Localization;
 using log4net;

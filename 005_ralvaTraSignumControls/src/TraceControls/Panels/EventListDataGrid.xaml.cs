@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using ralvaTra.Signum.Data;
-using Toolbox.Utils.Extensions;
 using Toolbox.Utils;
 using log4net;
 using Toolbox.Utils.Interfaces;

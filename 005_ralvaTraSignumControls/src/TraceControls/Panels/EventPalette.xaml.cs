@@ -45,6 +45,8 @@ namespace ralvaTra.Signum.Controls.TraceControls.Panels
 
         #endregion
 
+        private EventLayer _layer;
+
         public void SetEventLayer(EventLayer layer)
         {
             _layer = layer;

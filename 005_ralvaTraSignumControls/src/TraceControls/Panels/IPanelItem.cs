@@ -4,9 +4,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
-using ralvaTra.Signum.ViewModels.Cardiogram;
 using ralvaTra.Patient.CommonUI;
-using ralvaTra.Signum.ViewModels.Visuals;
 using ralvaTra.Signum.Controls.Settings.MontageGroup;
 
 namespace ralvaTra.Signum.Controls.TraceControls.Panels

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Toolbox.PellaNix;
 using Toolbox.Utils;
-using Toolbox.Utils.Extensions;
 using Toolbox.VideoControl;
 
 namespace ralvaTra.Signum.Controls.TraceControls.Panels

@@ -1,4 +1,3 @@
-using ralvaTra.Patient.CommonUI.Helpers;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,7 +1,4 @@
 using ralvaTra.Patient.CommonUI;
-using ralvaTra.Patient.CommonUI.Helpers;
-using ralvaTra.Signum.Controls.Towers;
-using ralvaTra.Signum.Controls.TraceControls.DiagramControl;
 using ralvaTra.Signum.Controls.Video;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.ViewModels;

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
-using ralvaTra.Signum.Controls.TraceControls.DiagramControl;
 using ralvaTra.Signum.Controls.Video;
 using ralvaTra.Signum.ViewModels;
 using ralvaTra.Signum.ViewModels.Video;

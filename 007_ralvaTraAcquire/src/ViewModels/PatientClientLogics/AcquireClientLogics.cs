@@ -5,7 +5,6 @@ namespace ralvaTra.Acquire.ViewModels.PatientClientLogics {
 
     using ralvaTra.Acquire.ViewModels.Logics;
     using ralvaTra.Patient.Client.Logics;
-    using ralvaTra.Patient.Data.Extensions;
     using ralvaTra.Patient.Desktop.Logics;
     using ralvaTra.Signum.Data;
 

@@ -26,6 +26,8 @@ namespace ralvaTra.Acquire.ViewModels.PatientClientLogics
 			(_LoginState as AcquireLoginState).CheckPrivilegesForExamID = Guid.Empty;
 		}
 
+		private DualPatientData PatientData => (DualPatientData)_LoginState.PatientData;
+
 		public override string CheckLicensewWarning()
 		{
 			return PatientData.CheckNeedForLicenseWarning();
@@ -159,7 +161,7 @@ namespace ralvaTra.Acquire.ViewModels.PatientClientLogics
 
 		static string _GetPatientClientAcquireReaderServerUrl()
 		{
-			return new BindingsFactory(BindingsFactory.Schemes.NamedPipe, true).CreateReaderEndpointUri(Patient.Extensions.AccessApplicationTypes.MainClient.Id).ToString();
+			return new BindingsFactory(BindingsFactory.Schemes.NamedPipe, true).CreateReaderEndpointUri((int)Patient.Extensions.AccessApplicationTypes.MainClient).ToString();
 		}
 
 		bool _IsRecordingLocally(Guid examId)

@@ -12,7 +12,6 @@ using System.IO;
 using System.Linq;
 using Toolbox.Utils;
 using Toolbox.Utils.Interfaces;
-using Toolbox.Utils.Interfaces.FileTransfer;
 
 namespace ralvaTra.Acquire.ViewModels.PatientClientLogics
 {
@@ -385,7 +384,7 @@ namespace ralvaTra.Acquire.ViewModels.PatientClientLogics
                         {
                             continue;
                         }
-                        RecordingModes mode = exam.RecordingMode.HasValue ? exam.RecordingMode.Value : RecordingModes.FENVEZA;
+                        RecordingModes mode = exam.RecordingMode.HasValue ? (RecordingModes)exam.RecordingMode.Value : RecordingModes.FENVEZA;
                         // A remote path means the exam already has data on the server; modality
                         // recordings are never sent automatically.
                         if (exam.Path != null || mode == RecordingModes.Modality)

@@ -15,14 +15,12 @@ using Toolbox.Utils.Compression;
 using ralvaTra.Patient.Extensions;
 using System.Data.EntityClient;
 using ralvaTra.Patient.Server.Data;
-using ralvaTra.Acquire.ViewModels.Desktop;
+using ralvaTra.Patient.Desktop.Logics;
 using ralvaTra.Patient.Client.Logics;
-using ralvaTra.Patient.Licensing;
 using ralvaTra.Patient.Data;
 using System.Diagnostics;
 using System.Collections.Concurrent;
 using ralvaTra.Patient.Data.Exceptions;
-using System.Data.Entity.Validation;
 using ralvaTra.Signum.MachineLearning.Data;
 using System.Data;
 using System.Data.SqlClient;
@@ -2746,6 +2744,19 @@ namespace ralvaTra.Acquire.ViewModels.PatientClientLogics
 				{
 					return DesktopPatientData.GetEvaluationTimeLeft();
 				});
+		}
+
+		/// <summary>
+		/// A warning while this workstation's desktop server runs unactivated: the evaluation time
+		/// left, or that it has expired; null once activated.
+		/// </summary>
+		public string CheckNeedForLicenseWarning()
+		{
+			if (IsActivated())
+				return null;
+			TimeSpan left = GetEvaluationTimeLeft();
+			return left <= TimeSpan.Zero ? ralvaTra.Localization.Strings.EvaluationPeriodExpiredString
+				: ralvaTra.Localization.Strings.EvaluationPeriodTimeLeftString + ": " + left.Days;
 		}
 
 		public bool IsAllowed(string feature)

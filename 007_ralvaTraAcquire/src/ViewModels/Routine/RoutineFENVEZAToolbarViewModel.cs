@@ -1,4 +1,3 @@
-using ralvaTra.Acquire.ViewModels.Desktop;
 using ralvaTra.Acquire.ViewModels.Logics;
 using ralvaTra.Patient.Extensions;
 using System.ComponentModel;

@@ -6,8 +6,6 @@ namespace ralvaTra.Acquire.ViewModels.Routine {
     using System.Windows;
 
     using ralvaTra.Acquire.ViewModels.Logics;
-    using ralvaTra.Patient.CommonUI.Popups;
-    using ralvaTra.Patient.Data.Extensions;
     using ralvaTra.Signum.Data;
     using ralvaTra.Signum.ViewModels;
     using ralvaTra.Signum.ViewModels.Logics;

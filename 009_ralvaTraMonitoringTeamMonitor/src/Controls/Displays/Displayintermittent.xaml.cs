@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Toolbox.Utils;
+using Toolbox.Utils.UITools;
 using log4net;
 using ralvaTra.Monitoring.TeamMonitor.ViewModels.Displays;
 

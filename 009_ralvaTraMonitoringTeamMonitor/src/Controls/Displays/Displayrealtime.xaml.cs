@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using log4net;
 using Toolbox.Utils;
+using Toolbox.Utils.UITools;
 using ralvaTra.Monitoring.TeamMonitor.ViewModels.Displays;
 using ralvaTra.Monitoring.TeamMonitor.ViewModels.Thumbnails;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using ralvaTra.Monitoring.TeamMonitor.ViewModels.Thumbnails;
-using ralvaTra.Patient.CommonUI.Helpers;
 using ralvaTra.Patient.Data;
 using ralvaTra.Signum.Data;
 using ralvaTra.Localization;

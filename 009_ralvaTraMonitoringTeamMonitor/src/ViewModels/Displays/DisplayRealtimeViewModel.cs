@@ -45,7 +45,7 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels.Displays
         
         public DisplayRealtimeViewModel(MainViewModel mainViewModel) : base(mainViewModel)
         {
-            MonitoringType = MonitoringDataTypeEnum.Realtime;
+            MonitoringType = MonitoringDataTypeEnum.RealTime;
         }
 
         /// <summary>

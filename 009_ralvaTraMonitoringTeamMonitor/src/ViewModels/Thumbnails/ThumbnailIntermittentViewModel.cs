@@ -2,11 +2,11 @@ using System;
 using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using System.Windows;
 using ralvaTra.Monitoring.Domain;
 using ralvaTra.Monitoring.TeamMonitor.ViewModels.Displays;
 using ralvaTra.Patient.Data;
-using ralvaTra.Patient.ViewModels.WebAccess;
 using ralvaTra.Signum.Data;
 
 namespace ralvaTra.Monitoring.TeamMonitor.ViewModels.Thumbnails
@@ -250,7 +250,7 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels.Thumbnails
                     {
                         _logger.Info($"{ExamId} - RecorderProxy initialized");
                         RecorderProxy.StartRefresh(0);
-                        RecorderProxy.AddPostProcessor(StatusIndicatorViewModel);
+                        RecorderProxy.AddPostProcessor(StatusIndicatorViewModel, false);
                     }
                     else
                     {
@@ -289,7 +289,7 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels.Thumbnails
             {
                 Task.Run(() =>
                 {
-                    _AddUnsuccessfulAttempt(MonitoringResult.Unknown);
+                    _AddUnsuccessfulAttempt(MonitoringResult.AcquireExitedWithoutRequest);
                 });
             }
             

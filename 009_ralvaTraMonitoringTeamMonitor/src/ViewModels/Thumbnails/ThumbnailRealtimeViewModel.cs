@@ -6,6 +6,7 @@ using ralvaTra.Signum.Data.Packets;
 using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using System.ServiceModel;
 using System.Windows;
 using System.Linq;

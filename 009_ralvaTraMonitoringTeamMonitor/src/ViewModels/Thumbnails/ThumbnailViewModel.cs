@@ -2,7 +2,7 @@ using ralvaTra.Monitoring.Domain;
 using ralvaTra.Monitoring.TeamMonitor.ViewModels.Displays;
 using ralvaTra.Patient.Data;
 using ralvaTra.Signum.Data;
-using ralvaTra.Signum.RecorderServer.BAL;
+using ralvaTra.Signum.RecorderServer.Logics;
 using ralvaTra.Localization;
 using log4net;
 using System;
@@ -12,6 +12,7 @@ using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Input;
@@ -19,6 +20,7 @@ using System.Windows.Interop;
 using ralvaTra.Monitoring.Domain.CM;
 using Toolbox.Utils;
 using Toolbox.Utils.Interfaces;
+using Toolbox.Utils.Wcf;
 using ralvaTra.Signum.ViewModels;
 using Application = System.Windows.Application;
 
@@ -91,7 +93,7 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels.Thumbnails
                 var now = DateTime.UtcNow;
 
                 var monitoringLog = MonitoringLog.CreateMonitoringLog(Guid.NewGuid(), ExamId,
-                     loggedInUserId, now, (int)MonitoringResult.CMOperator);
+                     loggedInUserId, now, (int)MonitoringResult.OfflineInspectionComment);
 
                 // The status enums are stored as ints. The history view casts them back for
                 // display.
@@ -128,8 +130,8 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels.Thumbnails
             {
                 var monitoringLogs = MainViewModel.DataSource
                     .GetMonitoringLogs(ExamId)
-                    .Where(x => x.RecordType == (byte) MonitoringResult.None ||
-                                x.RecordType == (byte) MonitoringResult.CMOperator)
+                    .Where(x => x.RecordType == (byte) MonitoringResult.InspectionComment ||
+                                x.RecordType == (byte) MonitoringResult.OfflineInspectionComment)
                     .Select(x => new
                     {
                         x.ExamId,
@@ -567,12 +569,7 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels.Thumbnails
             _instanceGuid = Guid.NewGuid();
             _logger.Info($"{ExamId} - > InstanceGuid= {_instanceGuid}");
             var cmd = "Fenmerio.Acquire.Pro.exe";
-            var bindingsFactory = new BindingsFactory(MainViewModel.LoginViewModel.SelectedConnection.ConnectionScheme, true, false);
-            var imhBindingUri = bindingsFactory.CreateRemoteControlEndpointUri(MainViewModel.LoginViewModel.SelectedConnection.Port, true,
-                MainViewModel.LoginViewModel.SelectedConnection.Host);
-            // /r carries the exam id, /m the remote-control endpoint, and /cm the id of this
-            // tile's pipe endpoint.
-            var arguments = $@"/r{ExamId} /m{imhBindingUri.AbsoluteUri} /cm{_instanceGuid}";
+            var arguments = GetAcquireArguments(MainViewModel.LoginViewModel.SelectedConnection, ExamId, _instanceGuid);
             ProcessStartInfo psi = new ProcessStartInfo(cmd)
             {
                 Arguments = arguments,
@@ -598,6 +595,15 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels.Thumbnails
             _killProcessRequested = false;
 
             _KillAcquireIfFreeze();
+        }
+
+        public static string GetAcquireArguments(IConnection connection, Guid examId, Guid instanceGuid)
+        {
+            var bindingsFactory = new BindingsFactory(connection.ConnectionScheme, true, false);
+            var imhBindingUri = bindingsFactory.CreateRemoteControlEndpointUri(connection.Port, true, connection.Host);
+            // /r carries the exam id, /m the remote-control endpoint, and /cm the id of this
+            // tile's pipe endpoint.
+            return $@"/r{examId} /m{imhBindingUri.AbsoluteUri} /cm{instanceGuid}";
         }
 
         /*** Kill Acquire if after X time State is still Starting. */
@@ -634,7 +640,7 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels.Thumbnails
                     try
                     {
                         _logger.Info($"{ExamId} - > Kill Acquire due to not starting in 120 seconds");
-                        Task.Run(() => _AddUnsuccessfulAttempt(MonitoringResult.Timeout));
+                        Task.Run(() => _AddUnsuccessfulAttempt(MonitoringResult.AcquireNotResponse));
                         _KillAcquireProcess(true);
                     }
                     catch (Exception exception)
@@ -661,7 +667,7 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels.Thumbnails
                 if (_lastPing.Elapsed > _pingTimeout)
                 {
                     _logger.Info($"{ExamId} - > Kill Acquire due to not have Ping last {_pingTimeout.Seconds} seconds");
-                    Task.Run(() => _AddUnsuccessfulAttempt(MonitoringResult.Ping));
+                    Task.Run(() => _AddUnsuccessfulAttempt(MonitoringResult.AcquireStopPinging));
                     _KillAcquireProcess(true);
                 }
             }, TimeSpan.FromSeconds(1), _killIfStopPingingTokenSource.Token);

@@ -53,6 +53,19 @@ namespace ralvaTra.Patient.ViewModels.Admin
         }
 
         /// <summary>
+        /// The modality the file belongs to.
+        /// </summary>
+        public Modality Modality { get; set; }
+
+        /// <summary>
+        /// The record program's import flags: import the exam when recorded, import it while it records (online),
+        /// FENVEZA data only (no video).
+        /// </summary>
+        public bool ImportOnRecord { get; set; }
+        public bool OnlineImport { get; set; }
+        public bool FENVEZAOnly { get; set; }
+
+        /// <summary>
         /// False when there is no such file yet.
         /// </summary>
         public bool LoadFile(string fileName)
@@ -63,6 +76,10 @@ namespace ralvaTra.Patient.ViewModels.Admin
             RecordApplication = _helper.RecordNode.ApplicationPath;
             ReviewApplication = _helper.ReviewNode.ApplicationPath;
             ImportApplication = _helper.ImportNode.ApplicationPath;
+            var flags = (ModalityFlags)_helper.RecordNode.Flags;
+            ImportOnRecord = flags.HasFlag(ModalityFlags.ImportOnRecord);
+            OnlineImport = flags.HasFlag(ModalityFlags.OfflineOrOnlineImport);
+            FENVEZAOnly = flags.HasFlag(ModalityFlags.FENVEZAOnly);
             return true;
         }
 
@@ -72,6 +89,8 @@ namespace ralvaTra.Patient.ViewModels.Admin
             _helper.RecordNode.ApplicationPath = RecordApplication;
             _helper.ReviewNode.ApplicationPath = ReviewApplication;
             _helper.ImportNode.ApplicationPath = ImportApplication;
+            var flags = (ModalityFlags)_helper.RecordNode.Flags & ~(ModalityFlags.ImportOnRecord | ModalityFlags.OfflineOrOnlineImport | ModalityFlags.FENVEZAOnly);
+            _helper.RecordNode.Flags = (int)(flags | (ImportOnRecord ? ModalityFlags.ImportOnRecord : 0) | (OnlineImport ? ModalityFlags.OfflineOrOnlineImport : 0) | (FENVEZAOnly ? ModalityFlags.FENVEZAOnly : 0));
             _helper.Save();
         }
     }

@@ -147,6 +147,15 @@ namespace ralvaTra.Signum.Data.Packets
             return blockSize <= 0 ? 0 : (int)Math.Ceiling(exam.ExamDuration.TotalSeconds / blockSize);
         }
 
+        /// <summary>
+        /// The number of samples the serie holds for one segment: one block of blockSize seconds of
+        /// samples for each block the segment starts, e.g. 125 s in 30 s blocks at 2 Hz gives 5 * 60.
+        /// </summary>
+        public uint GetSamplesInSegment(Segment segment, double blockSize)
+        {
+            return blockSize <= 0 ? 0 : (uint)(Math.Ceiling(segment.Duration.TotalSeconds / blockSize) * (int)(SamplingRate * blockSize + 0.5));
+        }
+
         public override object Clone()
         {
             FloatSerie clone = (FloatSerie)MemberwiseClone();

@@ -33,6 +33,11 @@ namespace ralvaTra.Signum.Data.Packets
             get { return Payload.Series.Count; }
         }
 
+        public HalfwaveSerie this[int index]
+        {
+            get { return Payload.Series[index]; }
+        }
+
         public IEnumerator<HalfwaveSerie> GetEnumerator()
         {
             return Payload.Series.GetEnumerator();

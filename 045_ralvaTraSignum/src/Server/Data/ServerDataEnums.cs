@@ -6,12 +6,16 @@ namespace ralvaTra.Signum.Server.Data
 	public enum DatabaseAction
 	{
 		Create = 1,
-		Update = 2
+		Update = 2,
+		// The names 005's config views use.
+		None = 0,
+		CreateDatabase = Create
 	}
 
 	public enum DatabaseAuthentication
 	{
 		Windows = 0,
-		SQLServer = 1
+		SQLServer = 1,
+		WindowsAuthentication = Windows
 	}
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using Toolbox.Utils.Extensions;
 using WindowsDisplayAPI;
 
 namespace ralvaTra.Monitoring.CentralMonitor.ViewModels.Utils

@@ -20,6 +20,11 @@ namespace Toolbox.PellaNix
             Array.Clear(buffer, 0, buffer.Length);
         }
 
+        public static void Zero(this byte[] buffer)
+        {
+            Array.Clear(buffer, 0, buffer.Length);
+        }
+
         /// <summary>
         /// Standard deviation (as StdDev of one array) of each sample index across the arrays.
         /// </summary>

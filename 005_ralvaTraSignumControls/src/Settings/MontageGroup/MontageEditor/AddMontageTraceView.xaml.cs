@@ -3,7 +3,6 @@ using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider;
 using System.Windows.Controls;
 using ralvaTra.Patient.CommonUI;
-using ralvaTra.Signum.ViewModels.Settings.MontageGroup;
 
 namespace ralvaTra.Signum.Controls.Settings.MontageGroup.MontageEditor
 {

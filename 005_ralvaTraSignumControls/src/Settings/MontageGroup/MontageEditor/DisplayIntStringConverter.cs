@@ -1,5 +1,6 @@
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.DisplayTypes;
+using static ralvaTra.Signum.Controls.Settings.MontageGroup.MontageEditor.DisplayTypeNames;
 using System;
 using System.Globalization;
 using System.Linq;

@@ -1,4 +1,5 @@
 using ralvaTra.Signum.Data.DisplayTypes;
+using static ralvaTra.Signum.Controls.Settings.MontageGroup.MontageEditor.DisplayTypeNames;
 using System.Windows;
 using System.Windows.Controls;
 

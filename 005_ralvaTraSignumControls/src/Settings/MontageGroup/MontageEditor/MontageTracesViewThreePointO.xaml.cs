@@ -1,7 +1,7 @@
 using ralvaTra.Patient.CommonUI;
 using ralvaTra.Signum.Data;
+using InputType = ralvaTra.Signum.Data.InputType;
 using ralvaTra.Signum.ViewModels.Settings;
-using ralvaTra.Signum.ViewModels.Settings.MontageGroup;
 using log4net;
 using System;
 using System.Linq;

@@ -2,7 +2,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.Extensions;
-using ralvaTra.Signum.ViewModels.Settings.MontageGroup;
 
 namespace ralvaTra.Signum.Controls.Settings.MontageGroup.OtherSensorsEditor
 {

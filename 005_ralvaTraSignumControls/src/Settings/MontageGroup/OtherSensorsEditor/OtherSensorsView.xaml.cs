@@ -1,5 +1,4 @@
 using ralvaTra.Patient.CommonUI;
-using ralvaTra.Signum.ViewModels.Settings.MontageGroup;
 using System.Windows;
 using System.Windows.Automation.Peers;
 using System.Windows.Automation.Provider;

@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using ralvaTra.Signum.Data;
-using ralvaTra.Signum.ViewModels.Settings.MontageGroup;
 
 namespace ralvaTra.Signum.Controls.Settings.MontageGroup.SensorEditor
 {

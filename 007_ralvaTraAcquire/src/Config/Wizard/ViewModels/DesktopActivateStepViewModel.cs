@@ -14,12 +14,9 @@ using ralvaTra.Patient.Server.Logics.License;
 using ralvaTra.Patient.Server;
 using ralvaTra.Server.Config.Wizard.ViewModels;
 using System.Data.Objects;
-using ralvaTra.Server.Config.Wizard.Logics;
 using Toolbox.Utils;
 using Toolbox.Utils.UITools;
 using Toolbox.Utils.Interfaces;
-using ralvaTra.Signum.Server.Data;
-using ralvaTra.Server.Config.ViewModels;
 using ralvaTra.Server.DbVersionHelper;
 using ralvaTra.Signum.Data;
 
@@ -31,7 +28,7 @@ namespace ralvaTra.Acquire.Config.Wizard.ViewModels
     /// </summary>
     public class DesktopActivateStepViewModel : ActivateStepViewModel
     {
-        public override Uri ViewPath { get { return new Uri("pack://application:,,,/ralvaTra.Acquire.Controls;component/WizardPages/DesktopActivateStepPage.xaml"); } }
+        public override Uri ViewPath { get { return new Uri("pack://application:,,,/ralvaTra.Acquire.Controls;component/Config/Wizard/Pages/DesktopActivateStepPage.xaml"); } }
 
         public override string NextButtonText { get { return _LoadString("NextString"); } }
 

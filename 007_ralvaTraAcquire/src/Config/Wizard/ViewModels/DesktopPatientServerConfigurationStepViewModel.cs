@@ -6,7 +6,7 @@ namespace ralvaTra.Acquire.Config.Wizard.ViewModels
 {
 	public class DesktopPatientServerConfigurationStepViewModel : PatientServerConfigurationStepViewModel
 	{
-		public override Uri ViewPath { get { return new Uri("pack://application:,,,/ralvaTra.Acquire.Controls;component/WizardPages/DesktopPatientServerConfigurationStepPage.xaml"); } }
+		public override Uri ViewPath { get { return new Uri("pack://application:,,,/ralvaTra.Acquire.Controls;component/Config/Wizard/Pages/DesktopPatientServerConfigurationStepPage.xaml"); } }
 
 		/// <summary>
 		/// Port settings do not apply on a desktop install, so these members throw and the port

@@ -15,7 +15,7 @@ namespace ralvaTra.Acquire.Config.Wizard.ViewModels
 		#region props
 		public override Uri ViewPath
 		{
-			get { return new Uri("pack://application:,,,/ralvaTra.Acquire.Controls;component/WizardPages/DesktopStartPage.xaml"); }
+			get { return new Uri("pack://application:,,,/ralvaTra.Acquire.Controls;component/Config/Wizard/Pages/DesktopStartPage.xaml"); }
 		}
 
 		public bool UseDefaultSettings

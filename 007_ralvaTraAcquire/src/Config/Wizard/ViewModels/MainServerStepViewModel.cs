@@ -32,7 +32,7 @@ namespace ralvaTra.Acquire.Config.Wizard.ViewModels
 		private bool _confirmPasswordVisible;
 		private AcquireClientSource _patientClient;
 
-		public override Uri ViewPath { get { return new Uri("pack://application:,,,/ralvaTra.Acquire.Controls;component/WizardPages/MainServerStepPage.xaml"); } }
+		public override Uri ViewPath { get { return new Uri("pack://application:,,,/ralvaTra.Acquire.Controls;component/Config/Wizard/Pages/MainServerStepPage.xaml"); } }
 
 		public bool Standalone
 		{

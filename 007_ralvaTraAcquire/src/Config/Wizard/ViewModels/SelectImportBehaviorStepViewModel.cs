@@ -7,7 +7,6 @@ using ralvaTra.Patient.Data;
 using ralvaTra.Patient.Extensions;
 using ralvaTra.Patient.Server.Data;
 using ralvaTra.Patient.ViewModels.Admin;
-using ralvaTra.Server.Config.ViewModels;
 using ralvaTra.Server.Config.Wizard.ViewModels;
 using ralvaTra.Patient.Server.Config.ViewModels;
 using IODir = System.IO.Directory;
@@ -27,7 +26,7 @@ namespace ralvaTra.Acquire.Config.Wizard.ViewModels
 
         public override Uri ViewPath
         {
-            get { return new Uri(@"pack://application:,,,/ralvaTra.Acquire.Controls;component/WizardPages/SelectImportBehaviorStepPage.xaml"); }
+            get { return new Uri(@"pack://application:,,,/ralvaTra.Acquire.Controls;component/Config/Wizard/Pages/SelectImportBehaviorStepPage.xaml"); }
         }
 
         public bool IsAutomaticImportEnabled

@@ -22,7 +22,7 @@ namespace ralvaTra.Acquire.Config.Wizard.ViewModels
         {
             get
             {
-                return new System.Uri(@"pack://application:,,,/ralvaTra.Acquire.Controls;component/WizardPages/SelectNotchFrequencyStepPage.xaml");
+                return new System.Uri(@"pack://application:,,,/ralvaTra.Acquire.Controls;component/Config/Wizard/Pages/SelectNotchFrequencyStepPage.xaml");
             }
         }
 

@@ -2,13 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using ralvaTra.Acquire.Controls.Overview;
-using ralvaTra.Acquire.ViewModels.Routine.Teammonitor;
-using ralvaTra.Signum.Controls.Graphics;
 using ralvaTra.Signum.Controls.Overviews;
-using ralvaTra.Signum.ViewModels.Graphics;
-using ralvaTra.Signum.ViewModels.Overview;
-using ralvaTra.Signum.ViewModels.Streams.FENVEZA;
 
 namespace ralvaTra.Acquire.Controls.Routine.TeamMonitor
 {

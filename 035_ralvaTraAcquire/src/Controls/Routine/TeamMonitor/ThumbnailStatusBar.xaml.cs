@@ -1,10 +1,6 @@
 #nullable enable
 using System.Windows.Controls;
 
-using Localization;
-
-using Toolbox.Enums;
-
 namespace ralvaTra.Acquire.Controls.Routine.TeamMonitor
 {
 	/// <summary>

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using Toolbox.Utils;
 using Toolbox.Utils.UITools;
-using Toolbox.Utils.Settings;
 using ralvaTra.Server.DbVersionHelper;
 using Toolbox.Utils.ExtensionMethods;
 using Toolbox.Utils.Interfaces;

@@ -14,6 +14,7 @@ namespace ralvaTra.Signum.Amplifiers.ViewModels
 	using System.Linq;
 	using System.Windows;
 	using System.Windows.Data;
+	using DaisyChain = ralvaTra.Signum.Data.Packets.DaisyChainInfo;
 	
 
 	/// <summary>

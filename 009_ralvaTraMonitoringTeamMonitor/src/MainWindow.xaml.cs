@@ -1,0 +1,10 @@
+namespace ralvaTra.Monitoring.TeamMonitor
+{
+	public partial class MainWindow
+	{
+		public MainWindow()
+		{
+			InitializeComponent();
+		}
+	}
+}
