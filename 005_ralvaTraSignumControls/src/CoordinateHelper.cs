@@ -1,4 +1,4 @@
-using System;
+using Toolbox.Utils;
 using ralvaTra.Signum.Data;
 
 namespace ralvaTra.Signum.Controls
@@ -12,10 +12,7 @@ namespace ralvaTra.Signum.Controls
     {
         public static void GetCoordinates(Label label, double radius, out double x, out double y)
         {
-            double distance = radius * label.Azimuth / 90.0;
-            double direction = label.Longitude * Math.PI / 180.0;
-            x = distance * Math.Cos(direction);
-            y = distance * Math.Sin(direction);
+            Misc.PolarToChart(radius * label.Azimuth / 90.0, label.Longitude * Misc.DegToRad, out x, out y);
         }
     }
 }

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using ralvaTra.Localization;
+using ralvaTra.Patient.Common;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.ViewModels;
 using ralvaTra.Signum.Controls;
@@ -17,6 +18,7 @@ using log4net;
 using Toolbox.Utils;
 using Toolbox.Utils.Interfaces;
 using Toolbox.Utils.UITools;
+using Unity;
 
 namespace ralvaTra.Signum.Reader
 {

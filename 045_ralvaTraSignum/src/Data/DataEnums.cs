@@ -296,6 +296,11 @@ namespace ralvaTra.Signum.Data
         // What an amplifier setup records (007, 026): own bits; FENVEZA is data with video.
         FENVEZAData = 0x100, VideoData = 0x200, FENVEZA = FENVEZAData | VideoData, FENVEZADataNoVideo = FENVEZAData,
         NoData = 0x400, Impedance = 0x800, ExternalScale = 0x1000, LabMonitor = 0x2000, Modality = 0x4000,
+        // The names 026's setup view models use: the recording choices, a test signal, Signvue, EE511's bipolar mode and
+        // the Stratus analog / random-access modes (all of them = both; an empty mode is Undefined).
+        Undefined = None, Video = 0x8000, Amplifier_With_Video = Amplifier | Video,
+        TestSignal = 0x80000, ForSignvue = 0x100000, Bipolar_SingleSamplingRate = 0x200000,
+        Analog = 0x400000, RandomAccess = 0x800000, All = Analog | RandomAccess,
     };
 
     public enum TimeScaleType
