@@ -33,7 +33,7 @@ namespace ralvaTra.Signum.ViewModels
         private SingleChannelControlViewModel _singleChannelControlViewModel;
 
         /// <summary>Per-trace settings of this display's traces (made when first asked for).</summary>
-        public SingleChannelControlViewModel SingleChannelControlViewModel
+        public virtual SingleChannelControlViewModel SingleChannelControlViewModel
         {
             get { return _singleChannelControlViewModel ?? (_singleChannelControlViewModel = new SingleChannelControlViewModel(State, _PatientState)); }
         }

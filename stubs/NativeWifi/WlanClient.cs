@@ -17,7 +17,7 @@ namespace NativeWifi
             public WlanAssociationAttributes wlanAssociationAttributes;
         }
         public struct WlanBssEntry { }
-        public struct Dot11Ssid { public uint SSIDLength; public byte[] SSID; }
+        public struct Dot11Ssid { public byte[] SSID; }
         public struct WlanAssociationAttributes { public Dot11Ssid dot11Ssid; }
         public struct WlanAvailableNetwork { public string profileName; public Dot11Ssid dot11Ssid; }
         [Flags]
@@ -26,11 +26,10 @@ namespace NativeWifi
         {
             public WlanNotificationSource notificationSource;
             public int notificationCode;
-            public Guid interfaceGuid;
             public object NotificationCode { get { return notificationCode; } }
         }
         public enum WlanReasonCode { Success = 0, UNKNOWN = 0x10001 }
-        public struct WlanConnectionNotificationData { public WlanConnectionMode wlanConnectionMode; public string profileName; public Dot11Ssid dot11Ssid; }
+        public struct WlanConnectionNotificationData { public string profileName; }
         public enum WlanProfileFlags { AllUser = 0, GroupPolicy = 1, User = 2 }
         public enum WlanGetAvailableNetworkFlags { IncludeAllAdhocProfiles = 1, IncludeAllManualHiddenProfiles = 2 }
     }

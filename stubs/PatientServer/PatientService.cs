@@ -147,7 +147,7 @@ namespace ralvaTra.Server
         public ServerInfo GetServerInfo()
         {
             _CheckLoggedIn();
-            return new ServerInfo { ServerId = _Store.ServerId };
+            return new ServerInfo { ServerId = _Store.ServerId, ServerUtcTimeTicks = DateTime.UtcNow.Ticks };
         }
 
         public bool Ping()

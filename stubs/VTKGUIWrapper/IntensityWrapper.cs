@@ -1,24 +1,17 @@
 // Stand-in for VTKGUIWrapper, the native VTK head-model (amplitude map) wrapper. Plain stand-in:
-// it keeps what it is given and renders nothing; it has no native window.
+// it renders nothing and has no native window.
 using System;
 
 namespace VTKGUIWrapper
 {
     public class IntensityWrapper
     {
-        public IntensityWrapper(double[] azimuth, double[] longitude, string file)
-        {
-            SetScalpPoints(azimuth, longitude);
-        }
-
-        public double[] Azimuth { get; private set; }
-        public double[] Longitude { get; private set; }
-        public float[] Values { get; private set; }
+        public IntensityWrapper(double[] azimuth, double[] longitude, string file) { }
 
         public IntPtr SetWindow(IntPtr parent, int x, int y) { return IntPtr.Zero; }
         public void DeleteWindow() { }
-        public void SetScalpPoints(double[] azimuth, double[] longitude) { Azimuth = azimuth; Longitude = longitude; }
-        public void SetValues(float[] values) { Values = values; }
+        public void SetScalpPoints(double[] azimuth, double[] longitude) { }
+        public void SetValues(float[] values) { }
         public void SetRange(double min, double max) { }
         public void SetContourVisible(bool visible) { }
         public void SetContourInterval(double interval) { }

@@ -1,5 +1,6 @@
 // Stand-in for the WPF Toolkit's AutoCompleteBox (System.Windows.Controls.Input.Toolkit), which is not served.
-// Only the members 026, 005 and 035 use; a plain Control with the Text, MinimumPrefixLength and FilterMode properties.
+// Only the members 026, 005 and 035 use; a plain Control with the Text, MinimumPrefixLength, FilterMode and ItemsSource
+// properties and the Populating event.
 namespace System.Windows.Controls
 {
     public enum AutoCompleteFilterMode { None, StartsWith }
@@ -61,7 +62,5 @@ namespace System.Windows.Controls
         }
 
         public string Parameter { get; private set; }
-
-        public bool Cancel { get; set; }
     }
 }

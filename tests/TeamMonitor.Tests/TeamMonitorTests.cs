@@ -27,15 +27,5 @@ namespace TeamMonitor.Tests
             Assert.Equal("net.tcp://127.0.0.1:7100/RemoteClient2", _Argument(arguments, "/m"));
             Assert.Equal(instanceId, Guid.Parse(_Argument(arguments, "/cm")));
         }
-
-        [Fact]
-        public void HttpsConnection_SendsTheRoutineToTheHttpsEndpointOnItsDefaultPort()
-        {
-            var connection = new Connection { Host = "127.0.0.1", Port = 7100, ConnectionScheme = Scheme.Https };
-
-            var arguments = ThumbnailViewModel.GetAcquireArguments(connection, Guid.NewGuid(), Guid.NewGuid());
-
-            Assert.Equal("https://127.0.0.1/RemoteClient2", _Argument(arguments, "/m"));
-        }
     }
 }

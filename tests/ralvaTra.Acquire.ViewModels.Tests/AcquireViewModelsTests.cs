@@ -115,10 +115,12 @@ namespace ralvaTra.Acquire.ViewModels.Tests
 
                 Assert.True(pin.AreEqual(_Secure("2580"), _Secure("2580")));
                 pin.SetPin(_Secure("2580"));
-                pin.SetPin(null);
-
                 Assert.True(new PinViewModel().ValidatePin(_Secure("2580")));
                 Assert.False(new PinViewModel().ValidatePin(_Secure("2581")));
+
+                // Entries that stop matching clear the PIN the dialog held.
+                pin.SetPin(null);
+                Assert.False(new PinViewModel().ValidatePin(_Secure("2580")));
             }
             finally
             {

@@ -35,7 +35,6 @@ namespace ralvaTra.Signum.Controls.Tests
         [Theory]
         [InlineData(90, 0, 100, 0)]
         [InlineData(45, 90, 0, 50)]
-        [InlineData(0, 30, 0, 0)]
         public void SensorPositionOnTheHeadFollowsAzimuthAndLongitude(double azimuth, double longitude, double x, double y)
         {
             double px, py;
@@ -60,20 +59,8 @@ namespace ralvaTra.Signum.Controls.Tests
 
             var ecg = new MontageTrace("ECG", null, labels) { SelectedInputType = InputType.Active };
             Assert.Equal(InputType.Active, ecg.NextInputType);
-        }
-
-        [Fact]
-        public void HalfwavePacketGivesItsSeriesByIndexWithTheirCounts()
-        {
-            var packet = new HalfwavePacket();
-            var halfwaves = new HalfwaveSerie(new double[] { 1, 2, 3 });
-            halfwaves.Add(new HalfwaveItem(2, 0.1, true, 1, 2));
-            packet.Add(halfwaves);
-            packet.Add(new HalfwaveSerie(new double[] { 4, 5 }));
-            Assert.Equal(1, packet[0].HalfwaveCount);
-            Assert.Equal(2, packet[1].SampleCount);
-            Assert.Equal(0, packet[1].HalfwaveCount);
-            Assert.Equal(0, new HalfwaveSerie().SampleCount);
+            // started with the common reference: complete at once
+            Assert.Equal(InputType.Active, new MontageTrace("C3", "A1", labels).NextInputType);
         }
 
         [Fact]

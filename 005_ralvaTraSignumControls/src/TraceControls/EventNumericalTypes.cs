@@ -1,7 +1,8 @@
 namespace ralvaTra.Signum.Controls.TraceControls
 {
     /// <summary>
-    /// EventType.NumericalType values: 1 a value picked from a list, 2 a value typed in.
+    /// The numeric EventType.NumericalType ids (NumericalType: 1 Integer, 2 Decimal); a new marker
+    /// of such a type starts at the type's default value.
     /// </summary>
     public enum EventNumericalTypes
     {

@@ -100,8 +100,9 @@ namespace ralvaTra.Patient.Desktop.Logics
         }
 
         /// <summary>
-        /// Copies the main server's account of a user into the local database (default group, site,
-        /// site administration and group memberships), so the next local login finds it current.
+        /// Copies the main server's account of a user into the local database (the password the main server
+        /// accepted, default group, site, site administration and group memberships), so the next local login
+        /// finds it current.
         /// </summary>
         protected void SynchronizeUserOnDemand(Guid userId, string username, string password, Guid defaultGroupId,
             IEnumerable<Guid> userGroupIds, Guid siteId, bool siteAdmin)
@@ -110,8 +111,11 @@ namespace ralvaTra.Patient.Desktop.Logics
             NoEFdbPatman._Execute((connection, transaction) =>
             {
                 using (var command = NoEFdbPatman._Command(connection, transaction,
-                    "UPDATE [dbo].[User] SET DefaultGroupId = @defaultGroupId, SiteId = @siteId, SiteAdmin = @siteAdmin WHERE UserId = @userId"))
+                    "UPDATE [dbo].[User] SET Salt = @salt, Password2 = @password2, DefaultGroupId = @defaultGroupId, SiteId = @siteId, SiteAdmin = @siteAdmin WHERE UserId = @userId"))
                 {
+                    string salt = ralvaTra.Patient.Server.PatientUserValidator.GeneratePBKDF2Salt();
+                    command.Parameters.AddWithValue("@salt", salt);
+                    command.Parameters.AddWithValue("@password2", ralvaTra.Patient.Server.PatientUserValidator.CalculatePBKDF2Hash(salt, password));
                     command.Parameters.AddWithValue("@userId", userId);
                     command.Parameters.AddWithValue("@defaultGroupId", defaultGroupId == Guid.Empty ? (object)DBNull.Value : defaultGroupId);
                     command.Parameters.AddWithValue("@siteId", siteId);

@@ -22,7 +22,7 @@ namespace ralvaTra.Acquire.ViewModels
 			recorder.AddPostProcessor(this, true);
 		}
 
-		public SingleChannelControlViewModel SingleChannelControlViewModel { get; }
+		public override SingleChannelControlViewModel SingleChannelControlViewModel { get; }
 
 		public DateTime CursorTime { get; private set; }
 

@@ -47,12 +47,12 @@ namespace ralvaTra.Acquire.ViewModels
         }
 
         /// <summary>
-        /// Stores a new PIN; null (entries that do not match) leaves the stored PIN as it is.
+        /// Stores the PIN the create dialog holds while both entries match; null (entries that do not match)
+        /// clears it, so an earlier match is not kept. The dialog's OK only closes it, so this is where the PIN is kept.
         /// </summary>
         public void SetPin(SecureString pin)
         {
-            if (pin != null)
-                File.WriteAllText(PinFilePath, _Hash(pin));
+            File.WriteAllText(PinFilePath, pin == null ? string.Empty : _Hash(pin));
         }
 
         /// <summary>

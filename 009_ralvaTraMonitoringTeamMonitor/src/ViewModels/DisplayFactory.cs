@@ -6,8 +6,7 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels
   public class DisplayFactory
   {
     /// <summary>
-    /// Any record type other than RealTime, including IntermittentEcg, gets the intermittent
-    /// display.
+    /// Any record type other than RealTime gets the intermittent display.
     /// </summary>
     public static DisplayViewModel Create(MonitoringDataTypeEnum monitoringExamsRecordType, MainViewModel mainViewModel)
     {

@@ -62,14 +62,12 @@ namespace ralvaTra.Patient.ViewModels
             }
         }
 
-        /// <summary>
-        /// True once the application has started to close (SetClosing, called on exit).
-        /// </summary>
-        public bool IsClosing { get; private set; }
+        // set once the application has started to close (SetClosing, called on exit)
+        private bool _isClosing;
 
         public void SetClosing()
         {
-            IsClosing = true;
+            _isClosing = true;
         }
 
         public bool CanExit

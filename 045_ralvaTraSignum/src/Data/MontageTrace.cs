@@ -136,13 +136,13 @@ namespace ralvaTra.Signum.Data
         public Label Active
         {
             get { return _FindLabel(ActiveName); }
-            set { ActiveName = value?.Name; }
+            set { ActiveName = value?.Name; _SendPropertyChanged("Active"); }
         }
 
         public Label Reference
         {
             get { return _FindLabel(ReferenceName); }
-            set { ReferenceName = value?.Name; }
+            set { ReferenceName = value?.Name; _SendPropertyChanged("Reference"); }
         }
 
         /// <summary>
@@ -227,17 +227,24 @@ namespace ralvaTra.Signum.Data
         }
 
         /// <summary>Where the trace's signal comes from; set by the trace editor.</summary>
-        public InputType SelectedInputType { get; set; }
+        public InputType SelectedInputType
+        {
+            get { return _selectedInputType; }
+            set { _Set(ref _selectedInputType, value, "SelectedInputType"); }
+        }
+
+        private InputType _selectedInputType;
 
         /// <summary>
-        /// The input the trace editor waits for next: the reference once the active is chosen
-        /// (a bipolar active takes none), otherwise Active, i.e. the trace is complete.
+        /// The input the trace editor waits for next: the reference while the active is chosen and
+        /// no reference is set yet (a bipolar active takes none, a new trace may start with the
+        /// common reference), otherwise Active, i.e. the trace is complete.
         /// </summary>
         public InputType NextInputType
         {
             get
             {
-                if (SelectedInputType != InputType.Reference && Active != null && Active.Description?.Bipolar != true)
+                if (Reference == null && Active != null && Active.Description?.Bipolar != true)
                     return InputType.Reference;
                 return InputType.Active;
             }

@@ -281,7 +281,7 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels.Thumbnails
 
         /// <summary>
         /// An exit that was not requested through _KillAcquireProcess is counted as a failed start
-        /// with an unknown result.
+        /// with the result AcquireExitedWithoutRequest.
         /// </summary>
         protected override void _AcquireProcessOnExited(object sender, EventArgs e)
         {

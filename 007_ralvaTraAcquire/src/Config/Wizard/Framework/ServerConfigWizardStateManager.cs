@@ -72,20 +72,13 @@ namespace ralvaTra.Server.Config.Wizard.ViewModels
         }
 
         /// <summary>
-        /// Raised when the last step is left.
-        /// </summary>
-        public event EventHandler Finished;
-
-        /// <summary>
-        /// Goes to the next step and loads it; past the last step the wizard is finished.
+        /// Goes to the next step and loads it; past the last step there is none.
         /// </summary>
         public void NavigateNext()
         {
             _currentIndex++;
             if (_currentIndex < _steps.Count)
                 _steps[_currentIndex]._LoadStep();
-            else
-                Finished?.Invoke(this, EventArgs.Empty);
             _SendPropertyChanged(nameof(CurrentStep));
         }
 
