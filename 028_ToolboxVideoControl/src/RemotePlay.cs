@@ -74,24 +74,9 @@ namespace Toolbox.VideoControl
                     _logger.Warn("Failed to open " + url);
                     return false;
                 }
-                _ffmpeg.DecodeVideo(0);
-                orgWidth = _videoClient.Width();
-                orgHeight = _videoClient.Height();
-                renderWidth = _videoClient.RenderWidth();
-                renderHeight = _videoClient.RenderHeight();
-                _remoteVideoThread = new Thread(_ReadVideoStream) { Name = "ReadVideoStreamThread" };
+                _PrepareReading(ref orgWidth, ref orgHeight, ref renderWidth, ref renderHeight);
             }
             return true;
-        }
-
-        /// <summary>
-        /// Keeps the channel, so the same connection opens the next file.
-        /// </summary>
-        public void CloseSource()
-        {
-            var client = _videoClient;
-            _CloseSource();
-            _videoClient = client;
         }
 
         public void SaveToVideoFile(String fileName)
@@ -142,11 +127,6 @@ namespace Toolbox.VideoControl
         public void Ping()
         {
             _videoClient?.Ping();
-        }
-
-        public void SetChannel<T>(T channel) where T : class, IVideoService
-        {
-            _videoClient = (IVideoPlayService)(IVideoService)channel;
         }
     }
 }

@@ -99,6 +99,20 @@ namespace Toolbox.VideoControl
         }
 
         /// <summary>
+        /// Once the service streams: the decoder starts, the sizes come from the service and the
+        /// reader thread is prepared (Start runs it). Call under the lock.
+        /// </summary>
+        protected void _PrepareReading(ref int orgWidth, ref int orgHeight, ref int renderWidth, ref int renderHeight)
+        {
+            _ffmpeg.DecodeVideo(0);
+            orgWidth = _videoClient.Width();
+            orgHeight = _videoClient.Height();
+            renderWidth = _videoClient.RenderWidth();
+            renderHeight = _videoClient.RenderHeight();
+            _remoteVideoThread = new Thread(_ReadVideoStream) { Name = "ReadVideoStreamThread" };
+        }
+
+        /// <summary>
         /// Stops reading and streaming and drops the channel; the channel factory stays open.
         /// </summary>
         protected void _CloseSource()
@@ -117,6 +131,21 @@ namespace Toolbox.VideoControl
                 }
                 _videoClient = null;
             }
+        }
+
+        /// <summary>
+        /// Keeps the channel, so the same connection opens the next file.
+        /// </summary>
+        public void CloseSource()
+        {
+            var client = _videoClient;
+            _CloseSource();
+            _videoClient = client;
+        }
+
+        public void SetChannel<T>(T channel) where T : class, IVideoService
+        {
+            _videoClient = (I)(IVideoService)channel;
         }
 
         //==_ReadVideoStream============================================================================================

@@ -51,12 +51,7 @@ namespace Toolbox.VideoControl
                         _logger.Warn("Failed to start streaming video");
                         return false;
                     }
-                    _ffmpeg.DecodeVideo(0);
-                    orgWidth = _videoClient.Width();
-                    orgHeight = _videoClient.Height();
-                    renderWidth = _videoClient.RenderWidth();
-                    renderHeight = _videoClient.RenderHeight();
-                    _remoteVideoThread = new Thread(_ReadVideoStream) { Name = "ReadVideoStreamThread" };
+                    _PrepareReading(ref orgWidth, ref orgHeight, ref renderWidth, ref renderHeight);
                     _logger.Info("OpenSource returned: " + orgWidth + "x" + orgHeight + " --> " + renderWidth + "x" + renderHeight);
                 }
                 return true;
@@ -69,20 +64,8 @@ namespace Toolbox.VideoControl
             }
         }
 
-        public void CloseSource()
-        {
-            I client = _videoClient;
-            _CloseSource();
-            _videoClient = client;
-        }
-
         public void SaveToVideoFile(String fileName) { _videoClient.SaveToVideoFile(fileName); }
         public void SplitFile(String newFile) { _videoClient.SplitFile(newFile); }
         public void StopVideoSave() { _videoClient.StopVideoSave(); }
-
-        public void SetChannel<T>(T channel) where T : class, IVideoService
-        {
-            _videoClient = (I)(IVideoService)channel;
-        }
     }
 }
