@@ -9,14 +9,14 @@ using SelraLor.Packets;
 namespace SybeTix.Tests
 {
     /// <summary>
-    /// Serves the Stratus protocol on 127.0.0.1 (free port) for one client: each packet read goes
+    /// Serves the Stratus protocol on 127.0.0.1 (a free port unless one is given) for one client: each packet read goes
     /// to the connection's SendPacket, the reply goes back with the request's sequence id, and
     /// what the connection queues (status, data) is sent after it. With connection null nothing
     /// is answered.
     /// </summary>
     public sealed class StratusTestPeer : IDisposable
     {
-        readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+        readonly TcpListener _listener;
         readonly IStratusConnection _connection;
         readonly StratusCryptoHelper _crypto;
         readonly Thread _thread;
@@ -24,8 +24,9 @@ namespace SybeTix.Tests
 
         public int Port { get; }
 
-        public StratusTestPeer(IStratusConnection connection, StratusCryptoHelper crypto)
+        public StratusTestPeer(IStratusConnection connection, StratusCryptoHelper crypto, int port = 0)
         {
+            _listener = new TcpListener(IPAddress.Loopback, port);
             _connection = connection;
             _crypto = crypto;
             _listener.Start();
@@ -44,7 +45,8 @@ namespace SybeTix.Tests
                     var rx = new StratusRXBuffer(256 * 1024);
                     while (_run)
                     {
-                        if (rx.ReadFromNetworkStream(stream) > 0)
+                        // Reads only what has arrived, so queued data keeps flowing while the client is quiet.
+                        if (client.Available > 0 && rx.ReadFromNetworkStream(stream) > 0)
                         {
                             List<int> sizes = rx.GetPackets() ?? new List<int>();
                             int offset = 0;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using SelraLor;
 using ralvaTra.Patient.Extensions;
@@ -10,8 +8,6 @@ using ralvaTra.Signum.Amplifiers;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.Packets;
 using MissingData = SelraLor.Packets.MissingData;
-using Header = SelraLor.Packets.Header;
-using IStratusPacket = SelraLor.Packets.IStratusPacket;
 using Toolbox.Utils;
 using Xunit;
 
@@ -19,75 +15,6 @@ namespace ralvaTra.Signum.Amplifiers.Tests
 {
     public class StratusDriverTests
     {
-        /// <summary>
-        /// Serves SybeTix's MockAmplifier over the Stratus protocol on 127.0.0.1 at the amplifier's main port, for one client:
-        /// each request gets the mock's reply under the request's sequence id, then what the mock queued (status, data).
-        /// </summary>
-        sealed class MockAmplifierPeer : IDisposable
-        {
-            readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, SelraLor.Misc.StratusAmplifier_MainPort);
-            readonly MockAmplifier _mock = new MockAmplifier();
-            readonly StratusCryptoHelper _crypto;
-            volatile bool _run = true;
-
-            public MockAmplifierPeer()
-            {
-                var p = SybeTix.StratusAmplifierTools.GetStratusAmplifierConnectionParams();
-                _crypto = new StratusCryptoHelper(p.IV, p.KEY);
-                _listener.Start();
-                new Thread(_Serve) { IsBackground = true }.Start();
-            }
-
-            void _Serve()
-            {
-                try
-                {
-                    using (TcpClient client = _listener.AcceptTcpClient())
-                    {
-                        NetworkStream stream = client.GetStream();
-                        var rx = new StratusRXBuffer(256 * 1024);
-                        while (_run)
-                        {
-                            if (client.Available > 0 && rx.ReadFromNetworkStream(stream) > 0)
-                            {
-                                int offset = 0;
-                                foreach (int size in rx.GetPackets() ?? new List<int>())
-                                {
-                                    var request = StratusPacketHelper.Parse(rx.RxBuffer, offset, size, _crypto);
-                                    offset += size;
-                                    _Write(stream, _mock.SendPacket(request, 1), ((Header)request.GetHeader()).sequence_id);
-                                }
-                                rx.PopBytes(offset);
-                            }
-                            foreach (IStratusPacket p in _mock.Flush())
-                                _Write(stream, p, 0);
-                            Thread.Sleep(5);
-                        }
-                    }
-                }
-                catch (Exception)
-                {
-                    // Listener stopped or client gone: the peer ends.
-                }
-            }
-
-            void _Write(NetworkStream stream, IStratusPacket packet, byte sequenceId)
-            {
-                if (packet == null)
-                    return;
-                packet.SetHeader(new Header { packet_type = packet.GetPacketType(), sequence_id = sequenceId });
-                byte[] bytes = StratusPacketHelper.ToArray(packet, _crypto);
-                stream.Write(bytes, 0, bytes.Length);
-            }
-
-            public void Dispose()
-            {
-                _run = false;
-                _listener.Stop();
-                _mock.Dispose();
-            }
-        }
-
         /// <summary>
         /// A 4-input M48 setup whose connection is SybeTix's StratusConnection (the setup names the connection class,
         /// as the configured Stratus amplifiers do).
@@ -123,7 +50,10 @@ namespace ralvaTra.Signum.Amplifiers.Tests
         public void StratusDriver_CreatedByReflection_ConnectsToMockAmplifier_AndDeliversData()
         {
             AmplifierSetup setup = MockM48Setup();
-            using (new MockAmplifierPeer())
+            // SybeTix's MockAmplifier served at the amplifier's main port on this machine.
+            var p = SybeTix.StratusAmplifierTools.GetStratusAmplifierConnectionParams();
+            var mock = new MockAmplifier();
+            using (new SybeTix.Tests.StratusTestPeer(mock, new StratusCryptoHelper(p.IV, p.KEY), SelraLor.Misc.StratusAmplifier_MainPort))
             {
                 // As 006 AmplifierProcessor creates the driver: by type name from the setup's assembly.
                 var amp = AssemblyLoader.GetAssemblyByName(setup.AmplifierAssemblyName).CreateInstance(setup.AmplifierNode) as IAmplifier;
@@ -158,6 +88,7 @@ namespace ralvaTra.Signum.Amplifiers.Tests
                 finally
                 {
                     amp.StopAll(false);
+                    mock.Dispose();
                 }
             }
         }
