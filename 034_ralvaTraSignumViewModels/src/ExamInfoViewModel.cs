@@ -1,3 +1,4 @@
+using System;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.ViewModels;
 using Toolbox.Utils;
@@ -13,6 +14,9 @@ namespace ralvaTra.Signum.ViewModels
         public ExamInfoViewModel(ReaderStateManager state, IPatientData data, PatientStateManager patientState)
             : base(state, data, patientState)
         {
+            AmplifierSetupReadonlyViewModel = new AmplifierSetupEditViewModel(state);
+            // The opened exam's recorded setup (the review display's suppliers are open by then).
+            state.ExamOpened += () => AmplifierSetupReadonlyViewModel.SelectedAmplifierSetup = state.ReviewDisplay?.InfoManager?.AmplifierSetupCollection?.GetAmplifierSetup(DateTime.Now);
         }
 
         protected string _ExamInfoText;
@@ -37,7 +41,7 @@ namespace ralvaTra.Signum.ViewModels
         /// read-only when readOnly is set, and filled from the current exam.
         /// </summary>
         public ExamInfoViewModel(ReaderStateManager state, IPatientData data, PatientStateManager patientState, bool readOnly)
-            : base(state, data, patientState)
+            : this(state, data, patientState)
         {
             ExamViewModel = _CreateExamViewModel();
             PatientViewModel = _CreatePatientViewModel();

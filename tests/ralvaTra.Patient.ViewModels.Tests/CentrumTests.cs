@@ -4,6 +4,7 @@ using CentrumAPI;
 using ralvaTra.Patient.Client.Logics;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.Extensions;
+using ralvaTra.Signum.Data.Packets;
 using Xunit;
 using TaskStatus = Toolbox.Utils.Interfaces.TaskStatus;
 using TaskType = Toolbox.Utils.Interfaces.TaskType;
@@ -25,6 +26,13 @@ namespace ralvaTra.Patient.ViewModels.Tests
         public void NoInstanceWhenTheServerCannotBeReached()
         {
             Assert.Null(Centrum.CreateInstance("127.0.0.1", "api", "secret"));
+        }
+
+        [Fact]
+        public void TheConnectionCreateInstanceMakesPointsAtTheDefaultPort()
+        {
+            var connection = new ConnectionV1 { Host = "localhost", ConnectionScheme = Scheme.net_tcp, Identity = "localhost" };
+            Assert.Equal("net.tcp://localhost:" + BindingsFactory.DefaultTcpPort + "/PatientServiceUP", connection.LocationString);
         }
 
         [Fact]

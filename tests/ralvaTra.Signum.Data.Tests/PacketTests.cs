@@ -77,13 +77,16 @@ namespace ralvaTra.Signum.Data.Tests
             Assert.Equal(packet.SerializedData, back.SerializedData);
         }
 
-        [Fact]
-        public void SeveralPacketsRoundTripCompressedAndKeepTheirContent()
+        [Theory]
+        [InlineData(PacketCompression.DeflateStream)]
+        [InlineData(PacketCompression.Snappy)]
+        [InlineData(PacketCompression.BZip2)]
+        public void SeveralPacketsRoundTripCompressedAndKeepTheirContent(PacketCompression compression)
         {
             var storage = _Storage(new StoragePacket());
             var label = new Label("O1", new SeriesDescription(SeriesDescriptions.FENVEZA), null);
 
-            IPacket[] back = PacketSerializer.Deserialize(PacketSerializer.Serialize(new IPacket[] { storage, new InfoPacket(label) }, PacketCompression.DeflateStream), PacketCompression.DeflateStream);
+            IPacket[] back = PacketSerializer.Deserialize(PacketSerializer.Serialize(new IPacket[] { storage, new InfoPacket(label) }, compression), compression);
 
             var storageBack = (StoragePacket)back[0];
             Assert.Equal(_start, storageBack.Timestamp);

@@ -121,6 +121,7 @@ namespace ralvaTra.Signum.Controls.Toolbars
 		{
 			PART_FrequencyMeasurement.IsChecked = false;
 			PART_TimeDomainMeasurement.IsChecked = false;
+			PART_ClassificationExport.IsChecked = false;
 		}
 
 		private void _MeasurementClick(object sender, RoutedEventArgs e)
@@ -149,6 +150,7 @@ namespace ralvaTra.Signum.Controls.Toolbars
 				{
 					PART_FrequencyMeasurement.IsChecked = false;
 				}
+				PART_ClassificationExport.IsChecked = false;
 
 				if (PART_TimeDomainMeasurement.IsChecked.GetValueOrDefault(false))
 				{
@@ -169,11 +171,28 @@ namespace ralvaTra.Signum.Controls.Toolbars
 				{
 					PART_TimeDomainMeasurement.IsChecked = false;
 				}
+				PART_ClassificationExport.IsChecked = false;
 
 				if (PART_FrequencyMeasurement.IsChecked.GetValueOrDefault(false))
 				{
 					var freqDomain = State.ConfigCache.MeasurementTools.Single(s => s.MeasurementToolId == MeasurementTools.FrequencyMeasurement);
 					TraceInteraction.SelectedEventType = State.ConfigCache.EventTypes.Single(ev => ev.EventTypeId == freqDomain.EventTypeId);
+				}
+				else
+				{
+					TraceInteraction.SelectedEventType = null;
+				}
+			}
+			else if (sender == PART_ClassificationExport)
+			{
+				// The marked range opens ClassifactionExportWindow (TraceInteraction).
+				PART_TimeDomainMeasurement.IsChecked = false;
+				PART_FrequencyMeasurement.IsChecked = false;
+
+				if (PART_ClassificationExport.IsChecked.GetValueOrDefault(false))
+				{
+					var export = State.ConfigCache.MeasurementTools.Single(s => s.MeasurementToolId == MeasurementTools.ClassifactionExport);
+					TraceInteraction.SelectedEventType = State.ConfigCache.EventTypes.Single(ev => ev.EventTypeId == export.EventTypeId);
 				}
 				else
 				{

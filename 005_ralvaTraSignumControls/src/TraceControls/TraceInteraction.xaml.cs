@@ -378,6 +378,15 @@ namespace ralvaTra.Signum.Controls.TraceControls
 					valueTimeRight - valueTimeLeft);
 				window.Tag = State.InstanceId;
 			}
+			else if(tEventType == EventTypes.ClassifactionExport)
+			{
+				var window = new ClassifactionExportWindow(
+					State,
+					pair.SelectedTrace,
+					valueTimeLeft,
+					valueTimeRight - valueTimeLeft);
+				window.Tag = State.InstanceId;
+			}
 			else
 			{
 				// Other event types return before the cursor is restored.

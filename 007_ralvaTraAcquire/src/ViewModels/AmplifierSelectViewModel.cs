@@ -323,22 +323,7 @@ namespace ralvaTra.Acquire.ViewModels
         {
             // Amplifier view models are loaded by type name from the amplifiers assembly and built
             // with the config cache, perspective selector and recorder proxy.
-            Assembly asm = AssemblyLoader.GetAssemblyByName(AmplifierConstants.AmplifiersAssemblyName);
-            string viewModelName = AmplifierConstants.GetAmplifierViewModelTypeFromAmplifierId(amplifierId);
-            IAmplifierSetupViewModel newAmp = null;
-            if (asm != null)
-            {
-                Type t = asm.GetType(viewModelName);
-                if (t == null)
-                {
-                    _Logger.Error("Amplifier view model (" + viewModelName + ") not found in assembly (" + asm.FullName +")");
-                }
-                // When the type is not found, the error is logged but CreateInstance is still
-                // called with a null type.
-                newAmp = Activator.CreateInstance(t, State.ConfigCache, State.PerspectiveSelector, RecorderProxy) as IAmplifierSetupViewModel;
-            }
-
-            return newAmp;
+            return AmplifierSetupEditViewModel.CreateAmplifierSetupViewModel(amplifierId, State.ConfigCache, State.PerspectiveSelector, RecorderProxy);
         }
 
         private void _ProxyPropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -100,10 +100,13 @@ namespace ralvaTra.Signum.Server.Recorder
       {
         _lastActivity = DateTime.Now;
         _Compression = (PacketCompression)compressionMode;
-        if (amplifierSetup != null && amplifierSetup.Length > 0)
-          _Exam.WriteInfo(DateTime.Now, Tools.DataContractDeserialize<AmplifierSetup>(_Decompress(amplifierSetup)));
-        if (storagePacket != null && storagePacket.Length > 0)
-          _WritePackets(storagePacket);
+        // The first packet starts the recording with the setup (plain DataContract bytes, as the
+        // home recorder sends it); any further packets are written after it.
+        var packets = PacketSerializer.Deserialize(storagePacket, _Compression);
+        var first = (StoragePacket)packets[0];
+        _AddSegmentIfNecessary(first);
+        _Exam.StartRecording2(Tools.DataContractDeserialize<AmplifierSetup>(amplifierSetup), first);
+        _WritePackets(packets.Skip(1));
       });
     }
 
@@ -115,7 +118,12 @@ namespace ralvaTra.Signum.Server.Recorder
 
     public void Stop()
     {
-      _ErrorHandler(() => _Exam?.Refresh(RefreshTypes.All));
+      _ErrorHandler(() =>
+      {
+        if (_Exam != null && _Exam.IsRecording)
+          _Exam.StopRecording();
+        _Exam?.Refresh(RefreshTypes.All);
+      });
     }
 
     public void WritePacket(Guid packetType, byte[] packet)
@@ -123,7 +131,7 @@ namespace ralvaTra.Signum.Server.Recorder
       _ErrorHandler(() =>
       {
         _lastActivity = DateTime.Now;
-        _WritePackets(packet);
+        _WritePackets(PacketSerializer.Deserialize(packet, _Compression));
       });
     }
 
@@ -138,15 +146,14 @@ namespace ralvaTra.Signum.Server.Recorder
       _ErrorHandler(() =>
       {
         _lastActivity = DateTime.Now;
-        var settings = Tools.DataContractDeserialize(_Decompress(info),
+        // Infos come as plain DataContract bytes; the home recorder also sends infos it lacks (null).
+        var settings = Tools.DataContractDeserialize(info,
             InfoTypes.GetCacheTypeFromInfoType(infoType), false) as IInfoBase;
+        if (settings == null)
+          return;
         _Exam.WriteInfo(timestamp, settings);
+        _Exam.SaveInfoChanges();
       });
-    }
-
-    private byte[] _Decompress(byte[] data)
-    {
-      return _Compression == PacketCompression.NoCompression ? data : new Toolbox.Utils.Compression.CompressionLogics(10).Decompress(data, 0);
     }
 
     /// <summary>A file chunk of the exam's upload; chunk -1 with a checksum ends the file and verifies it.</summary>
@@ -194,14 +201,14 @@ namespace ralvaTra.Signum.Server.Recorder
       _PerformPatientServiceInfoAction(p => p.ServiceUpdateExamInfo2(accessCode, _AccessInfo.ExamInfo, false, properties));
     }
 
-    private void _WritePackets(byte[] serialized)
+    private void _WritePackets(IEnumerable<IPacket> packets)
     {
-      foreach (var packet in PacketSerializer.Deserialize(serialized, _Compression))
+      foreach (var packet in packets)
       {
         var storage = packet as StoragePacket;
         if (storage != null)
           _AddSegmentIfNecessary(storage);
-        _Exam.Append(packet);
+        _Exam.Write(packet);
       }
     }
 

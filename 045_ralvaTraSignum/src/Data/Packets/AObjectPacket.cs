@@ -84,6 +84,12 @@ namespace ralvaTra.Signum.Data.Packets
                 return new System.IO.Compression.DeflateStream(stream, mode);
             if (compression == PacketCompression.Gzip)
                 return new System.IO.Compression.GZipStream(stream, mode);
+            if (compression == PacketCompression.Snappy)
+                return new Snappier.SnappyStream(stream, mode);
+            if (compression == PacketCompression.BZip2)
+                return mode == System.IO.Compression.CompressionMode.Compress
+                    ? (System.IO.Stream)new ICSharpCode.SharpZipLib.BZip2.BZip2OutputStream(stream)
+                    : new ICSharpCode.SharpZipLib.BZip2.BZip2InputStream(stream);
             throw new NotSupportedException("Packet compression not supported: " + compression);
         }
     }

@@ -15,6 +15,15 @@ namespace ralvaTra.Signum.Data.Packets
     public class ConnectionV1 : Connection, IConnection, IInfoBase, IDataErrorInfo
     {
         /// <summary>
+        /// A new connection points at the patient server's default port until a port is set;
+        /// a deserialized one keeps its stored port (constructors don't run then).
+        /// </summary>
+        public ConnectionV1()
+        {
+            Port = BindingsFactory.DefaultTcpPort;
+        }
+
+        /// <summary>
         /// When set, choosing Https or Http also sets the port to that scheme's standard port.
         /// </summary>
         public bool SetPortOnConnectionScheme { get; set; }
