@@ -89,6 +89,17 @@ namespace ralvaTra.Signum.Controls {
             get { return _eventLayer; }
         }
 
+        /// <summary>
+        /// Closing Settings sets NoView, which the converter shows on the trace tab; the state is
+        /// set to Trace so that it says what is shown (trace keys and wheel paging check Trace).
+        /// </summary>
+        private void _TabSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var state = DataContext as SignumStateManager;
+            if (state != null && state.CurrentView == Data.SignumView.NoView)
+                state.CurrentView = Data.SignumView.Trace;
+        }
+
         protected override void OnKeyUp(KeyEventArgs e)
         {
             // hack to get around Defib view's key processing

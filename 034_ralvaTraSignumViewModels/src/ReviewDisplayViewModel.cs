@@ -135,6 +135,8 @@ namespace ralvaTra.Signum.ViewModels
             _suppliers.Add(supplier);
             SelectedSupplier = supplier;
             supplier.InfoManager.SetInfo(DisplayInfo);
+            // The exam's as-recorded amplifier setups, which the supplier fetched when it was made.
+            InfoManager.AmplifierSetupCollection = supplier.InfoManager.AmplifierSetupCollection;
             _ApplyDefaultPerspective();
         }
 

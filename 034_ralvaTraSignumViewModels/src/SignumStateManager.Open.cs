@@ -9,7 +9,8 @@ namespace ralvaTra.Signum.ViewModels
     {
         /// <summary>
         /// Opens the exam on the connected reader service (ConnectToReaderService comes first):
-        /// reads through a new ReadServiceProxy, loads the config cache from it, then announces
+        /// sets the packet compression, reads through a new ReadServiceProxy (which takes that
+        /// compression from the reader when it is built), loads the config cache from it, then announces
         /// the configuration and the opened exam (the displays open their suppliers) before the
         /// exam data is fetched, so the first page is read as soon as the segments are in.
         /// A refused access code is released and false returned.
@@ -17,7 +18,6 @@ namespace ralvaTra.Signum.ViewModels
         protected bool _Open(Guid accessCode)
         {
             _AccessCode = accessCode;
-            Reader = _CreateReadServiceProxy();
 
             nk.Debug("_Reader.Open()");
             if (!_Reader.Open(accessCode))
@@ -26,6 +26,8 @@ namespace ralvaTra.Signum.ViewModels
                 Reader = null;
                 return false;
             }
+            _SetCompression();
+            Reader = _CreateReadServiceProxy();
 
             if (_UseAbsoluteVideoPath())
             {
@@ -36,7 +38,6 @@ namespace ralvaTra.Signum.ViewModels
             ((IConfigCacheProxy)configCache).Initialize(_GetConfigCache(), false);
             ConfigCache = configCache;
 
-            _SetCompression();
             IsOpen = true;
             _PostLoaded(false);
             _PostExamOpened();

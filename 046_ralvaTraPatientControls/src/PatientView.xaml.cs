@@ -24,7 +24,7 @@ namespace ralvaTra.Patient.Controls
             InitializeComponent();
             if (!DesignerProperties.GetIsInDesignMode(this))
             {
-                PART_VisitList.DataContext = UnityResolver.UnityContainer.Resolve<VisitsViewModel>();
+                PART_VisitList.DataContext = UnityResolver.UnityContainer.Resolve<ExtendedVisitsViewModel>();
                 // VisitList and VisitProperties review the selected exam through this control.
                 ServiceContainer.Current.AddService(PART_WorkflowStateControl);
             }

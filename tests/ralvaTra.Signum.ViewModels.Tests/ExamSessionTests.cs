@@ -28,16 +28,27 @@ namespace ralvaTra.Signum.ViewModels.Tests
     }
 
     /// <summary>
-    /// A reader state joined to a reader as SignumStateManager._Open joins them (_Reader, then
-    /// Reader = a ReadServiceProxy on it).
+    /// A reader state joined to a reader as SignumStateManager._Open joins them (_Reader, its
+    /// packet compression as _SetCompression sets it, then Reader = a ReadServiceProxy on it).
     /// </summary>
     internal class SessionState : ReaderStateManager
     {
         public void Join(IReader reader)
         {
             _Reader = reader;
+            reader.SetPacketCompression((byte)PacketCompression.Snappy);
             Reader = new SessionReadServiceProxy(reader, this);
         }
+
+        /// <summary>Into events as the state's full constructor makes them.</summary>
+        public System.Threading.Tasks.Task RefreshEvents()
+        {
+            Events = Events ?? new EventCollection(true);
+            return _RefreshEvents();
+        }
+
+        /// <summary>The config cache, whose event types these take, is not initialized here.</summary>
+        protected override void _PopulateEventTypes(System.Collections.Generic.IEnumerable<EventMarker> markers) { }
     }
 
     /// <summary>
@@ -158,6 +169,49 @@ namespace ralvaTra.Signum.ViewModels.Tests
             // Fp2 - Fp1 = 1000 steps of 0.1 µV at every sample
             var trace = Assert.Single(packet);
             Assert.All(trace.Samples.Take(ExamFixture.Rate), v => Assert.Equal(100, v, 6));
+        }
+
+        /// <summary>
+        /// The supplier ReviewDisplayViewModel._ExamOpened opens, whose setups the display's info
+        /// manager takes (the display itself can't load under Mono: DisplayViewModelBase.OnMouseWheel
+        /// names PresentationCore's MouseWheelEventArgs).
+        /// </summary>
+        [Fact]
+        public void OpenedExamsSupplierHoldsTheRecordedAmplifierSetups()
+        {
+            var examId = Guid.NewGuid();
+            _Open(examId, ExamFixture.Write(_dir, examId));
+            var supplier = _state.Reader.NewDataSupplier(DataSupplierTypes.RawDataSupplier, ContextTypes.MontageTypeId.ReviewMontage);
+
+            var setup = supplier.InfoManager.AmplifierSetupCollection.GetAmplifierSetup(DateTime.Now);
+            Assert.Equal("test amplifier", setup.Amplifier.Name);
+            Assert.Equal(ExamFixture.Channels, setup.Channels.Select(c => c.Name));
+            // a refresh asks only for setups after the last one held
+            supplier.Refresh(RefreshTypes.All, null);
+            Assert.Single(supplier.InfoManager.AmplifierSetupCollection);
+        }
+
+        /// <summary>
+        /// With Snappy set (Join), replies come in the form the client reads them: plain to
+        /// GetExamData3 and GetInfo (the segments in _Open, later events, the display's as-recorded
+        /// montages), always compressed to GetExamData2, GetEventsChunk and GetConfigInfo.
+        /// </summary>
+        [Fact]
+        public void RefreshesReadTheRepliesInTheClientsForm()
+        {
+            var examId = Guid.NewGuid();
+            _Open(examId, ExamFixture.Write(_dir, examId));
+            var segments = Toolbox.Utils.Tools.DataContractDeserialize<Segments>(Assert.Single(_state.Reader.GetExamData2(new[] { InfoTypes.Segments })).Data);
+            Assert.Equal(_state.Segments.Select(s => s.StartTime), segments.Select(s => s.StartTime));
+
+            Assert.Contains(((IConfigCache)_state.Reader).GetConfigInfo(InfoTypes.EventTypeInfo).Cast<EventType>(), t => t.EventTypeId == EventTypes.Annotation);
+            _state.RefreshEvents().Wait(); // all, in chunks
+            Assert.Equal("eyes closed", Assert.Single(_state.Events).Annotation);
+            _state.RefreshEvents().Wait(); // those changed since
+            Assert.Single(_state.Events);
+
+            var supplier = _state.Reader.NewDataSupplier(DataSupplierTypes.RawDataSupplier, ExamFixture.DisplayId);
+            Assert.Equal(ExamFixture.Channels.Length, Assert.Single(supplier.InfoManager.AsRecordedMontage).Traces.Count);
         }
 
         [Fact]

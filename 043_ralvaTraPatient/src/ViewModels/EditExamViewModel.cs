@@ -4,6 +4,8 @@ using System.Threading;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.Extensions;
 using Toolbox.Utils;
+using Toolbox.Utils.Interfaces;
+using Toolbox.Utils.UITools;
 
 namespace ralvaTra.Patient.ViewModels
 {
@@ -26,6 +28,39 @@ namespace ralvaTra.Patient.ViewModels
         {
             _allowEmpty = allowEmpty;
             ExamWorkflowStateViewModel = new ExamWorkflowStateViewModel(source, state);
+            // The commands the workflow view model leaves to its owner; set before any exam, since
+            // setting Exam builds the workflow steps from them. Launches pass { exam, visit }.
+            var workflow = ExamWorkflowStateViewModel;
+            workflow.ReviewExamCommand = workflow.ReviewExamQuickCommand = new Command(() => Exam != null && Exam.CanReview, () => _Run(() => _GetService<ILaunchService>().LaunchReview(_LaunchStates())));
+            workflow.StartApplicationCommand = new Command(() => Exam != null, () => _Run(() => _GetService<ILaunchService>().LaunchApplication(_LaunchStates())));
+            workflow.CreateReportCommand = new Command(() => Exam != null, () => { CreateReportListViewModel(); if (ReportsListViewModel.CreateReportCommand.CanExecute(null)) ReportsListViewModel.CreateReportCommand.Execute(null); });
+            // Scheduling and importing are done in the main window's Schedule and Import views.
+            workflow.ScheduleExamCommand = new Command(() => Exam != null && _GetService<IPagingService>() != null, () => _GetService<IPagingService>().IsScheduleViewSelected = true);
+            workflow.NavigateToImportCommand = new Command(() => Exam != null && _GetService<IPagingService>() != null, () => _GetService<IPagingService>().IsImportViewSelected = true);
+        }
+
+        /// <summary>
+        /// The exam and its visit (loaded when none is set), as the launch service takes them.
+        /// </summary>
+        private object[] _LaunchStates()
+        {
+            return new object[] { Exam, Visit ?? _PatientDataSource.GetVisit(Exam.VisitId) };
+        }
+
+        /// <summary>
+        /// Runs the action under a wait cursor; failures go to State.Error.
+        /// </summary>
+        private void _Run(Action action)
+        {
+            try
+            {
+                using (new WaitCursor())
+                    action();
+            }
+            catch (Exception e)
+            {
+                State.Error = e;
+            }
         }
 
         public ExamWorkflowStateViewModel ExamWorkflowStateViewModel { get; private set; }

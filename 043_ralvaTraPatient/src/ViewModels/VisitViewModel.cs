@@ -1303,6 +1303,10 @@ namespace ralvaTra.Patient.ViewModels
                     this._SendPropertyChanged("SelectedExam");
 
                     this.ShowExamProperties = true;
+
+                    // History and clinical history read the exam's list row, which the Reader
+                    // hands over from its own exam list.
+                    this.EditExamViewModel.ExamWorkflowStateViewModel.ExamPatientView = this._PatientDataSource.GetExamPatientView(exam.ExamId);
                 }
             }
             catch (Exception error)

@@ -20,7 +20,10 @@ namespace ralvaTra.Signum.Server.Reader
 	/// The review service of one exam session (IReader): opens the exam of the access code, serves
 	/// its data through data suppliers (one per display), its infos and the configuration, and takes
 	/// the reviewer's changes when the access level allows them. Payloads are DataContract
-	/// serialized and compressed with the session's packet compression.
+	/// serialized; pages are packed with the session's packet compression, and the payloads the
+	/// client (034 ReadServiceProxy, the state managers) always decompresses, whatever that
+	/// compression (config infos, GetExamData2 items, event chunks), are always compressed. The
+	/// rest travels plain both ways.
 	/// </summary>
 	[ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, ConcurrencyMode = ConcurrencyMode.Multiple)]
 	public class Reader : SessionOwnerBase, IReader, IDisposable
@@ -83,12 +86,12 @@ namespace ralvaTra.Signum.Server.Reader
 
 		protected byte[] _Compress(byte[] data)
 		{
-			return _Compression == PacketCompression.NoCompression ? data : _compressionLogics.Compress(data);
+			return _compressionLogics.Compress(data);
 		}
 
 		protected byte[] _Decompress(byte[] data)
 		{
-			return _Compression == PacketCompression.NoCompression ? data : _compressionLogics.Decompress(data, 0);
+			return _compressionLogics.Decompress(data, 0);
 		}
 
 		protected void _CheckExam()
@@ -150,9 +153,11 @@ namespace ralvaTra.Signum.Server.Reader
 			return supplier;
 		}
 
+		/// <summary>In Gzip mode the client decompresses a page before deserializing it.</summary>
 		private byte[] _SerializePackets(IPacket[] packets)
 		{
-			return PacketSerializer.Serialize(packets, _Compression);
+			var data = PacketSerializer.Serialize(packets, _Compression);
+			return _Compression == PacketCompression.Gzip ? _Compress(data) : data;
 		}
 
 		private ConfigInfo _ToConfigInfo(Guid infoType, ISettingsInfo[] infos)
@@ -306,8 +311,11 @@ namespace ralvaTra.Signum.Server.Reader
 			_ErrorHandler(() =>
 			{
 				if (infoType == InfoTypes.UseAbsoluteVideoPath)
+				{
+					_useAbsoluteVideoPath = true;
 					return;
-				var settings = Tools.DataContractDeserialize(_Decompress(info), InfoTypes.GetCacheTypeFromInfoType(infoType), false) as ISettingsInfo;
+				}
+				var settings = Tools.DataContractDeserialize(info, InfoTypes.GetCacheTypeFromInfoType(infoType), false) as ISettingsInfo;
 				if (dataSupplierInstanceId == Guid.Empty)
 					_CheckExam();
 				else
@@ -319,9 +327,9 @@ namespace ralvaTra.Signum.Server.Reader
 		{
 			return _ErrorHandler(() =>
 			{
-				var montageTraces = Tools.DataContractDeserialize<MontageTrace[]>(_Decompress(traces));
+				var montageTraces = Tools.DataContractDeserialize<MontageTrace[]>(traces);
 				var montage = _GetSupplier(dataSupplierInstanceId).PrepareTransformation(transformationId, montageTraces);
-				return _Compress(Tools.DataContractSerialize(montage));
+				return Tools.DataContractSerialize(montage);
 			});
 		}
 
@@ -330,13 +338,19 @@ namespace ralvaTra.Signum.Server.Reader
 			return GetInfo(InfoTypes.AsRecordedMontageCollection, dataSupplierInstanceId, DateTime.MinValue);
 		}
 
+		/// <summary>
+		/// The as-recorded montages are the supplier's: those changed after date (the last one
+		/// DataSupplierProxy holds, which it appends them to; all when it holds none).
+		/// </summary>
 		public byte[] GetInfo(Guid infoType, Guid dataSupplierInstanceId, DateTime date)
 		{
 			return _ErrorHandler(() =>
 			{
 				_CheckExam();
+				if (infoType == InfoTypes.AsRecordedMontageCollection)
+					return Tools.DataContractSerialize(new AsRecordedMontageCollection(_GetSupplier(dataSupplierInstanceId).InfoManager.AsRecordedMontage.Where(m => date == DateTime.MinValue || m.ChangeTime > date)));
 				var info = _Exam.ReadInfo(infoType, Guid.Empty);
-				return info == null ? null : _Compress(Tools.DataContractSerialize(info, info.GetType(), false));
+				return info == null ? null : Tools.DataContractSerialize(info, info.GetType(), false);
 			});
 		}
 
@@ -357,26 +371,33 @@ namespace ralvaTra.Signum.Server.Reader
 
 		public byte[] GetExamData(Guid examDataType)
 		{
-			return _ErrorHandler(() =>
-			{
-				var data = _GetExamData(examDataType) as byte[];
-				return data == null ? null : _Compress(data);
-			});
+			return _ErrorHandler(() => _GetExamData(examDataType) as byte[]);
 		}
 
 		public ExamData[] GetExamData2(Guid[] examDataTypes)
 		{
-			return examDataTypes.Select(t => new ExamData { Type = t, Data = GetExamData(t) }).ToArray();
+			return examDataTypes.Select(t => new ExamData { Type = t, Data = _Compress(GetExamData(t)) }).ToArray();
 		}
 
+		/// <summary>
+		/// The as-recorded amplifier setups are no exam info (the exam holds them): those changed
+		/// after fromDate, uncompressed, as DataSupplierProxy reads and appends them.
+		/// </summary>
 		public byte[] GetExamData3(Guid examDataType, DateTime fromDate)
 		{
+			if (examDataType == InfoTypes.AmplifierSetupColection)
+				return _ErrorHandler(() => { _CheckExam(); return Tools.DataContractSerialize(new AsRecordedAmplifierSetupCollection(_Exam.GetAsRecordedAmplifierSetupCollection().Where(s => s.ChangeTime > fromDate))); });
 			return GetExamData(examDataType);
 		}
 
+		private bool _eventsChunkSent;
+
+		/// <summary>All events in one chunk, then null: the client reads chunks until null.</summary>
 		public byte[] GetEventsChunk()
 		{
-			return GetExamData(InfoTypes.EventCollectionInfo);
+			var chunk = _eventsChunkSent ? null : GetExamData2(new[] { InfoTypes.EventCollectionInfo })[0].Data;
+			_eventsChunkSent = chunk != null;
+			return chunk;
 		}
 
 		public virtual bool CanModify()
@@ -390,10 +411,12 @@ namespace ralvaTra.Signum.Server.Reader
 			{
 				if (!CanModify())
 					return;
-				var info = Tools.DataContractDeserialize(_Decompress(examData), InfoTypes.GetCacheTypeFromInfoType(examDataType), false) as IInfoBase;
-				var marker = info as EventMarker;
-				if (marker != null)
-					_WriteEvent(marker);
+				var info = Tools.DataContractDeserialize(examData, InfoTypes.GetCacheTypeFromInfoType(examDataType), false) as IInfoBase;
+				// several events come as one EventCollection
+				var markers = info as IEnumerable<EventMarker> ?? (info is EventMarker ? new[] { (EventMarker)info } : null);
+				if (markers != null)
+					foreach (var marker in markers)
+						_WriteEvent(marker);
 				else
 					_Exam.WriteInfo(DateTime.Now, info);
 			});
@@ -413,8 +436,11 @@ namespace ralvaTra.Signum.Server.Reader
 			{
 				if (!CanModify())
 					return;
-				var info = Tools.DataContractDeserialize(_Decompress(examData), InfoTypes.GetCacheTypeFromInfoType(examDataType), false) as IInfoBase;
-				_Exam.DeleteInfo(info);
+				// deleted events come as their ids, compressed: the exam deletes them when written
+				if (examDataType == InfoTypes.CompressedEventIds)
+					_Exam.WriteInfo(DateTime.Now, new CompressedDeleteEventGuids(examData));
+				else
+					_Exam.DeleteInfo(Tools.DataContractDeserialize(examData, InfoTypes.GetCacheTypeFromInfoType(examDataType), false) as IInfoBase);
 			});
 		}
 
@@ -501,7 +527,7 @@ namespace ralvaTra.Signum.Server.Reader
 			_ErrorHandler(() =>
 			{
 				_SetConfigData();
-				var settings = Tools.DataContractDeserialize(_Decompress(info), InfoTypes.GetCacheTypeFromInfoType(infoType), false) as ISettingsInfo;
+				var settings = Tools.DataContractDeserialize(info, InfoTypes.GetCacheTypeFromInfoType(infoType), false) as ISettingsInfo;
 				_OnConfigApplying(settings);
 				_ConfigData.Apply(settings);
 			});
@@ -536,7 +562,7 @@ namespace ralvaTra.Signum.Server.Reader
 			_ErrorHandler(() =>
 			{
 				_SetConfigData();
-				_ConfigData.Delete(Tools.DataContractDeserialize(_Decompress(info), InfoTypes.GetCacheTypeFromInfoType(infoType), false) as ISettingsInfo);
+				_ConfigData.Delete(Tools.DataContractDeserialize(info, InfoTypes.GetCacheTypeFromInfoType(infoType), false) as ISettingsInfo);
 			});
 		}
 
