@@ -135,6 +135,24 @@ namespace ralvaTra.Signum.Controls.Toolbars
 			}
 		}
 
+		/// <summary>
+		/// The checked tool's event type becomes the one new marks get; an unchecked tool clears it.
+		/// Single throws unless exactly one such tool and exactly one matching event type exist in
+		/// the config cache; _MeasurementClick turns that into _State.Error.
+		/// </summary>
+		private void _SelectToolEventType(ReaderStateManager State, ToggleButton tool, Guid measurementToolId)
+		{
+			if (tool.IsChecked.GetValueOrDefault(false))
+			{
+				var measurementTool = State.ConfigCache.MeasurementTools.Single(s => s.MeasurementToolId == measurementToolId);
+				TraceInteraction.SelectedEventType = State.ConfigCache.EventTypes.Single(ev => ev.EventTypeId == measurementTool.EventTypeId);
+			}
+			else
+			{
+				TraceInteraction.SelectedEventType = null;
+			}
+		}
+
 		private void _SelectMeasurementTool(object sender)
 		{
 			// Read once into a local, because _State recomputes from DataContext on every access.
@@ -152,18 +170,7 @@ namespace ralvaTra.Signum.Controls.Toolbars
 				}
 				PART_ClassificationExport.IsChecked = false;
 
-				if (PART_TimeDomainMeasurement.IsChecked.GetValueOrDefault(false))
-				{
-					// Single throws unless exactly one time tool and exactly one matching event
-					// type exist in the config cache; _MeasurementClick turns that into
-					// _State.Error.
-					var timeDomain = State.ConfigCache.MeasurementTools.Single(s => s.MeasurementToolId == MeasurementTools.TimeMeasurement);
-					TraceInteraction.SelectedEventType = State.ConfigCache.EventTypes.Single(ev => ev.EventTypeId == timeDomain.EventTypeId);
-				}
-				else
-				{
-					TraceInteraction.SelectedEventType = null;
-				}
+				_SelectToolEventType(State, PART_TimeDomainMeasurement, MeasurementTools.TimeMeasurement);
 			}
 			else if (sender == PART_FrequencyMeasurement)
 			{
@@ -173,15 +180,7 @@ namespace ralvaTra.Signum.Controls.Toolbars
 				}
 				PART_ClassificationExport.IsChecked = false;
 
-				if (PART_FrequencyMeasurement.IsChecked.GetValueOrDefault(false))
-				{
-					var freqDomain = State.ConfigCache.MeasurementTools.Single(s => s.MeasurementToolId == MeasurementTools.FrequencyMeasurement);
-					TraceInteraction.SelectedEventType = State.ConfigCache.EventTypes.Single(ev => ev.EventTypeId == freqDomain.EventTypeId);
-				}
-				else
-				{
-					TraceInteraction.SelectedEventType = null;
-				}
+				_SelectToolEventType(State, PART_FrequencyMeasurement, MeasurementTools.FrequencyMeasurement);
 			}
 			else if (sender == PART_ClassificationExport)
 			{
@@ -189,15 +188,7 @@ namespace ralvaTra.Signum.Controls.Toolbars
 				PART_TimeDomainMeasurement.IsChecked = false;
 				PART_FrequencyMeasurement.IsChecked = false;
 
-				if (PART_ClassificationExport.IsChecked.GetValueOrDefault(false))
-				{
-					var export = State.ConfigCache.MeasurementTools.Single(s => s.MeasurementToolId == MeasurementTools.ClassifactionExport);
-					TraceInteraction.SelectedEventType = State.ConfigCache.EventTypes.Single(ev => ev.EventTypeId == export.EventTypeId);
-				}
-				else
-				{
-					TraceInteraction.SelectedEventType = null;
-				}
+				_SelectToolEventType(State, PART_ClassificationExport, MeasurementTools.ClassifactionExport);
 			}
 			else if (sender == PART_ScaleIndicator)
 			{

@@ -392,11 +392,14 @@ namespace ralvaTra.Signum.Server.Reader
 
 		private bool _eventsChunkSent;
 
-		/// <summary>All events in one chunk, then null: the client reads chunks until null.</summary>
+		/// <summary>
+		/// All events in one chunk, then null: the client reads chunks until null; the next read
+		/// starts again with all events.
+		/// </summary>
 		public byte[] GetEventsChunk()
 		{
 			var chunk = _eventsChunkSent ? null : GetExamData2(new[] { InfoTypes.EventCollectionInfo })[0].Data;
-			_eventsChunkSent = chunk != null;
+			_eventsChunkSent = !_eventsChunkSent && chunk != null;
 			return chunk;
 		}
 
