@@ -62,9 +62,10 @@ namespace ralvaTra.Signum.RecorderServer.Logics
             _videoPath = System.IO.Path.GetDirectoryName(_path);
 
             // The config cache entry is moved from the previous access code to the new one before
-            // _AccessCode is overwritten; swapping these lines would pass the new code twice.
+            // _AccessCode is overwritten; swapping these lines would pass the new code twice. The
+            // session state is made anew for the new code and the recorder's path.
             ConfigCache.ChangeInstanceId(accessCode, _AccessCode);
-            _AccessCode = accessCode;
+            _InitState(accessCode);
             return base.Open(accessCode);
         }
 

@@ -798,6 +798,7 @@ namespace ralvaTra.Signum.FileFormats.Signum
 					return results;
 				}
 				
+				_continuousImpedanceStream.Position = 0;
 				var bytes = new byte[_continuousImpedanceStream.Length];
 				_continuousImpedanceStream.Read(bytes, 0, bytes.Length);
 				IPacket[] allPackets = PacketSerializer.Deserialize(bytes, PacketCompression.None);

@@ -40,6 +40,26 @@ namespace ralvaTra.Signum.ViewModels.Tests
             Reader = new SessionReadServiceProxy(reader, this);
         }
 
+        /// <summary>
+        /// As 007 HomeRecorderStateManager.Open2 on the proxy 007 MainViewModel._OpenState built
+        /// before it: the reader opened, then the shipped packet compression set (_SetCompression).
+        /// </summary>
+        public override bool Open2(ReadServiceProxy proxy, Guid accessCode, ConfigCacheProxy cache)
+        {
+            Reader = proxy;
+            _Reader = proxy.Reader;
+            ConfigCache = cache;
+            if (!_Reader.Open2(accessCode))
+                return false;
+            _SetCompression();
+            return true;
+        }
+
+        public void RefreshImpedance()
+        {
+            _RefreshImpedance();
+        }
+
         /// <summary>Into events as the state's full constructor makes them.</summary>
         public System.Threading.Tasks.Task RefreshEvents()
         {
@@ -153,6 +173,43 @@ namespace ralvaTra.Signum.ViewModels.Tests
                 Assert.Equal(new[] { "Fp1", "Fp2" }, packet.Select(s => s.Name));
                 Assert.Equal(0.1 * ExamFixture.Sample(1, page.Item2 * ExamFixture.Rate + 5), packet[1].Samples[5], 6);
             }
+        }
+
+        /// <summary>007's order: the proxy takes the packet mode of the unopened reader, the mode is set after Open2.</summary>
+        [Fact]
+        public void ProxyBuiltBeforeOpenReadsKnownSamples()
+        {
+            var examId = Guid.NewGuid();
+            var accessCode = Guid.NewGuid();
+            PatientServiceStandIn.Exams[accessCode] = Tuple.Create(examId, ExamFixture.Write(_dir, examId));
+            var proxy = new SessionReadServiceProxy(new ExamFileReader(accessCode), _state);
+            Assert.True(_state.Open2(proxy, accessCode, new ConfigCacheProxy(() => Enumerable.Empty<ralvaTra.Patient.Data.UserGroup>(), (a, b, c) => false)));
+            Assert.Equal(PacketCompression.Snappy, _state.Compression);
+            _state.RefreshSegments();
+
+            var packet = _Page(_Supplier(DataSupplierTypes.RawDataSupplier, new MontageTrace("Fp1"), new MontageTrace("Fp2")), ExamFixture.Start);
+            Assert.Equal(0.1 * ExamFixture.Sample(1, 5), packet[1].Samples[5], 6);
+        }
+
+        [Fact]
+        public void ImpedanceRefreshedTwiceHasNoRepeats()
+        {
+            var examId = Guid.NewGuid();
+            var path = ExamFixture.Write(_dir, examId);
+            var access = new SignumDataAccess();
+            access.Open(examId, path, false);
+            access.WriteInfo(DateTime.Now, new ContinuousImpedanceCollection(new[] { 0, 1 }.Select(s =>
+            {
+                var result = new ContinuousImpedanceResults(ExamFixture.Start.AddSeconds(s));
+                result.AddorUpdate("Fp1", 5 + s);
+                return result;
+            })));
+            access.Close();
+            _Open(examId, path);
+
+            _state.RefreshImpedance();
+            _state.RefreshImpedance();
+            Assert.Equal(new[] { ExamFixture.Start, ExamFixture.Start.AddSeconds(1) }, _state.ImpedanceCollection.Select(r => r.GetTime()));
         }
 
         [Fact]

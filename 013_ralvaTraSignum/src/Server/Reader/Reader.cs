@@ -20,10 +20,10 @@ namespace ralvaTra.Signum.Server.Reader
 	/// The review service of one exam session (IReader): opens the exam of the access code, serves
 	/// its data through data suppliers (one per display), its infos and the configuration, and takes
 	/// the reviewer's changes when the access level allows them. Payloads are DataContract
-	/// serialized; pages are packed with the session's packet compression, and the payloads the
-	/// client (034 ReadServiceProxy, the state managers) always decompresses, whatever that
-	/// compression (config infos, GetExamData2 items, event chunks), are always compressed. The
-	/// rest travels plain both ways.
+	/// serialized; pages are packed with the packet compression the client's proxy took, and the
+	/// payloads the client (034 ReadServiceProxy, the state managers) always decompresses, whatever
+	/// that compression (config infos, GetExamData2 items, event chunks), are always compressed.
+	/// The rest travels plain both ways.
 	/// </summary>
 	[ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, ConcurrencyMode = ConcurrencyMode.Multiple)]
 	public class Reader : SessionOwnerBase, IReader, IDisposable
@@ -40,6 +40,11 @@ namespace ralvaTra.Signum.Server.Reader
 		protected bool _useAbsoluteVideoPath;
 		protected string _videoPath;
 		protected readonly CompressionLogics _compressionLogics = new CompressionLogics(10);
+		/// <summary>
+		/// The packet mode set, and the mode pages are packed with: the one the client's proxy took
+		/// (GetPacketCompression), before Open and before a mode was set (007) or after (034).
+		/// </summary>
+		private PacketCompression _compression, _takenCompression;
 		private readonly ConcurrentDictionary<Guid, DataSupplier> _suppliers = new ConcurrentDictionary<Guid, DataSupplier>();
 		private readonly List<VideoStreamProxy> _videoStreams = new List<VideoStreamProxy>();
 
@@ -156,8 +161,8 @@ namespace ralvaTra.Signum.Server.Reader
 		/// <summary>In Gzip mode the client decompresses a page before deserializing it.</summary>
 		private byte[] _SerializePackets(IPacket[] packets)
 		{
-			var data = PacketSerializer.Serialize(packets, _Compression);
-			return _Compression == PacketCompression.Gzip ? _Compress(data) : data;
+			var data = PacketSerializer.Serialize(packets, _takenCompression);
+			return _takenCompression == PacketCompression.Gzip ? _Compress(data) : data;
 		}
 
 		private ConfigInfo _ToConfigInfo(Guid infoType, ISettingsInfo[] infos)
@@ -273,12 +278,12 @@ namespace ralvaTra.Signum.Server.Reader
 
 		public void SetPacketCompression(byte compression)
 		{
-			_Compression = (PacketCompression)compression;
+			_compression = (PacketCompression)compression;
 		}
 
 		public byte GetPacketCompression()
 		{
-			return (byte)_Compression;
+			return (byte)(_takenCompression = _compression);
 		}
 
 		public byte[] Read(DateTime start, TimeSpan duration, Guid dataSupplierInstanceId)
@@ -381,12 +386,26 @@ namespace ralvaTra.Signum.Server.Reader
 
 		/// <summary>
 		/// The as-recorded amplifier setups are no exam info (the exam holds them): those changed
-		/// after fromDate, uncompressed, as DataSupplierProxy reads and appends them.
+		/// after fromDate, uncompressed, as DataSupplierProxy reads and appends them. Impedances
+		/// are those taken after fromDate, video files those reaching past it, as the state
+		/// managers append them.
 		/// </summary>
 		public byte[] GetExamData3(Guid examDataType, DateTime fromDate)
 		{
 			if (examDataType == InfoTypes.AmplifierSetupColection)
 				return _ErrorHandler(() => { _CheckExam(); return Tools.DataContractSerialize(new AsRecordedAmplifierSetupCollection(_Exam.GetAsRecordedAmplifierSetupCollection().Where(s => s.ChangeTime > fromDate))); });
+			if (examDataType == InfoTypes.ContinuousImpedanceInfo)
+				return _ErrorHandler(() => { var all = _GetExamData(examDataType, false) as ContinuousImpedanceCollection; return all == null ? null : Tools.DataContractSerialize(new ContinuousImpedanceCollection(all.Where(r => r.GetTime() > fromDate))); });
+			if (examDataType == InfoTypes.VideoSyncInfo)
+				return _ErrorHandler(() =>
+				{
+					var sync = (_GetExamData(examDataType, false) as VideoSyncInfo)?.Copy();
+					if (sync == null)
+						return null;
+					foreach (var file in sync.VideoFiles.Where(f => f.FENVEZAEnd <= fromDate))
+						sync.Remove(file);
+					return Tools.DataContractSerialize(sync);
+				});
 			return GetExamData(examDataType);
 		}
 
