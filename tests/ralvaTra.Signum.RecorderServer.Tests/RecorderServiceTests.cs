@@ -69,5 +69,27 @@ namespace ralvaTra.Signum.RecorderServer.Tests
 
             Assert.Equal("EEG 12 (3)", next.Invoke(RecorderBuilder.GetInstance(), new object[] { "EEG 12 (2)" }));
         }
+
+        /// <summary>
+        /// A settings call for the amplifier on USB (StratusAmplifierUsbIp, this machine in App.config) is answered by
+        /// SybeTix's MockAmplifier served at the observation port of the config connection.
+        /// </summary>
+        [Fact]
+        public void AmplifierVersionFromTheSettingsServiceIsAnsweredByTheStratusPeer()
+        {
+            var p = SybeTix.StratusAmplifierTools.GetStratusAmplifierConnectionParams();
+            var mock = new SelraLor.MockAmplifier();
+            using (new SybeTix.Tests.StratusTestPeer(mock, new SelraLor.StratusCryptoHelper(p.IV, p.KEY), SelraLor.Misc.StratusAmplifier_ObservationPort))
+            {
+                try
+                {
+                    Assert.Equal("StatX24", new RecorderSerciveSettings().GetAmplifierVersion().amplifier_name);
+                }
+                finally
+                {
+                    mock.Dispose();
+                }
+            }
+        }
     }
 }

@@ -18,7 +18,8 @@ namespace SelraLor.Packets
         Wifi = wlan0,
         WiFi = wlan0,
         WIFI = wlan0,
-        ETHERNET_WIFI = 5,
+        // StratusAmpConnectionWorkThread's one address goes with USB only set, when ConnectionHelper takes only usb0.
+        ETHERNET_WIFI = usb0,
         C000_Subnet_Static = 6,
     }
 
