@@ -6,6 +6,7 @@ using System.Windows.Threading;
 using System.Threading;
 using ralvaTra.Patient.ViewModels;
 using Toolbox.Utils;
+using ralvaTra.Localization;
 
 
 namespace ralvaTra.Patient.Controls.CommonControls
@@ -24,7 +25,7 @@ namespace ralvaTra.Patient.Controls.CommonControls
 
 			if( dialog.ShowTransparentDialog( "ralvaTra.Patient.Controls.DownloadClientQuestion"
 											  , "ralvaTra.Patient.Controls"
-											  , null
+											  , message
 											  , 0.9 ).Value )
 			{
 				new Thread( new ThreadStart( () =>
@@ -54,7 +55,7 @@ namespace ralvaTra.Patient.Controls.CommonControls
 			// The upgrade prompt reuses the client-download question control.
 			return dialog.ShowTransparentDialog( "ralvaTra.Patient.Controls.DownloadClientQuestion"
 											   , "ralvaTra.Patient.Controls"
-											   , null
+											   , Strings.DoYouWantToDownloadAndInstallString
 											   , 0.9 ).Value;
 		}
 
@@ -64,7 +65,7 @@ namespace ralvaTra.Patient.Controls.CommonControls
 
 			return dialog.ShowTransparentDialog( "ralvaTra.Patient.Controls.DownloadUpdateQuestion"
 											   , "ralvaTra.Patient.Controls"
-											   , null
+											   , Strings.DoYouWantToDownloadAndInstallString
 											   , 0.9 ).Value;
 		}
 	}

@@ -8,10 +8,18 @@ namespace ralvaTra.Patient.Controls.PatientViewControls.MySettings {
     using ralvaTra.Patient.ViewModels;
     using ralvaTra.Patient.ViewModels.Admin;
     using Toolbox.Utils;
+    using Unity;
 
     public partial class EditMySettingsView: UserControl {
         public EditMySettingsView () {
             InitializeComponent();
+            if (!DesignerProperties.GetIsInDesignMode(this)) {
+                DataContext = UnityResolver.UnityContainer.Resolve<MySettingsViewModel>();
+            }
+        }
+
+        void _SaveClick (Object sender, RoutedEventArgs e) {
+            (DataContext as MySettingsViewModel)?.ExecuteSave();
         }
 
         void _ResetPasswordClick (Object sender, RoutedEventArgs e) {

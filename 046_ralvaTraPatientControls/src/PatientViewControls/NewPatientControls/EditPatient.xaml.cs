@@ -28,5 +28,15 @@ namespace ralvaTra.Patient.Controls.PatientViewControls.NewPatientControls
                 this.DataContext = UnityResolver.UnityContainer.Resolve<EditPatientViewModel>();
             }
         }
+
+        private void _SaveClick(object sender, RoutedEventArgs e)
+        {
+            (this.DataContext as EditPatientViewModel)?.ExecuteSavePatient();
+        }
+
+        private void _ClearClick(object sender, RoutedEventArgs e)
+        {
+            (this.DataContext as EditPatientViewModel)?.ExecuteClear();
+        }
     }
 }

@@ -28,6 +28,16 @@ namespace ralvaTra.Patient.Controls.PatientViewControls.PatientListControls
             DataContextChanged += _DataContextChanged;
         }
 
+        private void _SaveClick(object sender, RoutedEventArgs e)
+        {
+            (DataContext as EditExamViewModel)?.ExecuteSave();
+        }
+
+        private void _CancelClick(object sender, RoutedEventArgs e)
+        {
+            (DataContext as EditExamViewModel)?.ExecuteCancel();
+        }
+
         private void _DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // Handlers attach whenever the new context is an EditExamViewModel. Any other context
