@@ -58,7 +58,9 @@ namespace Toolbox.Utils
 
         #region ICommand Members
 
-        public InputGestureCollection InputGestures { get; set; }
+        // kept as object so that the class loads where WPF is missing (Mono)
+        private object _inputGestures;
+        public InputGestureCollection InputGestures { get { return (InputGestureCollection)_inputGestures; } set { _inputGestures = value; } }
         private static log4net.ILog _logger = log4net.LogManager.GetLogger(typeof(Command));
         public bool CanExecute(object parameter)
         {
