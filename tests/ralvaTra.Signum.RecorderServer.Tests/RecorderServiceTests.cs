@@ -1,11 +1,16 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using ralvaTra.Patient.Extensions;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.Packets;
+using ralvaTra.Signum.FileFormats.Tests;
 using ralvaTra.Signum.RecorderServer.Logics;
+using ralvaTra.Signum.Server;
+using Toolbox.Utils;
 using Xunit;
 
 namespace ralvaTra.Signum.RecorderServer.Tests
@@ -68,6 +73,44 @@ namespace ralvaTra.Signum.RecorderServer.Tests
             var next = typeof(RecorderBuilder).GetMethod("_GetUniqueExamId", BindingFlags.NonPublic | BindingFlags.Instance);
 
             Assert.Equal("EEG 12 (3)", next.Invoke(RecorderBuilder.GetInstance(), new object[] { "EEG 12 (2)" }));
+        }
+
+        /// <summary>
+        /// The recorder's reader opens the file the recorder writes (RecordedPath of the exam info in
+        /// the recorder's info manager) and serves its segments. An empty config cache (no database)
+        /// stands under the reader's first access code, as 007's Config.Initialize makes one there
+        /// before Open2; Open moves it to the new code.
+        /// </summary>
+        [Fact]
+        public void RecorderReaderOpensTheFileTheRecorderWrites()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "recorder_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var examId = Guid.NewGuid();
+            var infoManager = new ExtendedInfoManager(ContextTypes.MontageTypeId.ReviewMontage);
+            infoManager.SetInfo(new ExamInfo { ExamId = examId, RecordedPath = ExamFixture.Write(dir, examId) });
+            var infoManagerField = typeof(RecorderBuilder).GetField("_infoManager", BindingFlags.NonPublic | BindingFlags.Instance);
+            infoManagerField.SetValue(RecorderBuilder.GetInstance(), infoManager);
+            try
+            {
+                using (var reader = new RecorderReader())
+                {
+                    var code = (Guid)typeof(SessionOwnerBase).GetProperty("_AccessCode", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(reader);
+                    var cache = (ConfigCache)Activator.CreateInstance(typeof(ConfigCache), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { code }, null);
+                    var items = typeof(ConfigCache).GetField("_cacheItems", BindingFlags.NonPublic | BindingFlags.Instance);
+                    items.SetValue(cache, Activator.CreateInstance(items.FieldType));
+                    ((ConcurrentDictionary<Guid, ConfigCache>)typeof(ConfigCache).GetField("_instances", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[code] = cache;
+
+                    Assert.True(reader.Open(Guid.NewGuid()));
+                    var segments = Tools.DataContractDeserialize<Segments>(reader.GetExamData(InfoTypes.Segments));
+                    Assert.Equal(new[] { ExamFixture.Start, ExamFixture.SecondSegment }, segments.Select(s => s.StartTime));
+                }
+            }
+            finally
+            {
+                infoManagerField.SetValue(RecorderBuilder.GetInstance(), null);
+                Directory.Delete(dir, true);
+            }
         }
 
         /// <summary>
