@@ -17,7 +17,7 @@ namespace ralvaTra.Patient.ViewModels.Tests
         /// data with 025 types that hold WPF colours (Bed), which do not load under Mono, so it is
         /// made without running them; the test sets the lists it needs and refreshes load nothing.
         /// </summary>
-        private class AdminState : PatientStateManager
+        internal class AdminState : PatientStateManager
         {
             public static AdminState Create()
             {

@@ -17,6 +17,7 @@ namespace ralvaTra.Patient.ViewModels
         public EditPatientViewModel(IPatientData source, PatientStateManager state) : base(source, state, true)
         {
             PermissionViewModel = new PermissionViewModel(source, state);
+            Patient = new Patient();
             _SubscribeToRefreshProperty();
         }
 
