@@ -252,10 +252,15 @@ namespace ralvaTra.Patient.Client.Logics
         {
             try
             {
+              // WebClient posts its progress and completion reports to the thread pool, so they
+              // may run in either order; the lock and the file's length keep the result final.
+              lock (_task)
+              {
                 _task.DateCompleted = DateTime.UtcNow;
-                // A download that reports no progress counts as failed even without an error, for
+                string received = _unzip ? Path.ChangeExtension(_dest, BrandHelper.GetBrand().GetFENVEZAZipFileExtension()) : _dest;
+                // A download that received no bytes counts as failed even without an error, for
                 // example when the body was empty.
-                if (e.Error == null && _task.Progress > 0)
+                if (e.Error == null && File.Exists(received) && new FileInfo(received).Length > 0)
                 {
                     _task.Progress = 1;
                     _task.TaskStatus = TaskStatus.Complete;
@@ -288,6 +293,7 @@ namespace ralvaTra.Patient.Client.Logics
                 // The task state is published before Finished fires, so listeners see the final
                 // status.
                 ClientLogics.TaskManager.UpdateTask(_task);
+              }
                 _webClient.Dispose();
                 // Finished is raised before the unpacking, so listeners may run before _dest holds
                 // the extracted recording.
@@ -317,6 +323,11 @@ namespace ralvaTra.Patient.Client.Logics
         {
             try
             {
+              lock (_task)
+              {
+                // A report that runs after the completion leaves the final status as it is.
+                if (_task.TaskStatus == TaskStatus.Complete || _task.TaskStatus == TaskStatus.CompletedWithErrors)
+                    return;
                 // TotalBytesToReceive is -1 when the server sends no length, which makes this
                 // ratio negative.
                 _task.Progress = (double)e.BytesReceived / e.TotalBytesToReceive;
@@ -325,6 +336,7 @@ namespace ralvaTra.Patient.Client.Logics
                 _task.TaskBitrate = e.BytesReceived / (DateTime.UtcNow - _task.DateStarted).TotalSeconds;
                 _task.TaskStatus = TaskStatus.RunningOnClient;
                 ClientLogics.TaskManager.UpdateTask(_task);
+              }
             }
             catch (Exception ex)
             {
