@@ -252,48 +252,48 @@ namespace ralvaTra.Patient.Client.Logics
         {
             try
             {
-              // WebClient posts its progress and completion reports to the thread pool, so they
-              // may run in either order; the lock and the file's length keep the result final.
-              lock (_task)
-              {
-                _task.DateCompleted = DateTime.UtcNow;
                 string received = _unzip ? Path.ChangeExtension(_dest, BrandHelper.GetBrand().GetFENVEZAZipFileExtension()) : _dest;
-                // A download that received no bytes counts as failed even without an error, for
-                // example when the body was empty.
-                if (e.Error == null && File.Exists(received) && new FileInfo(received).Length > 0)
+                // WebClient posts its progress and completion reports to the thread pool, so they
+                // may run in either order; the lock and the file's length keep the result final.
+                lock (_task)
                 {
-                    _task.Progress = 1;
-                    _task.TaskStatus = TaskStatus.Complete;
-                    _task.TaskMessage = $"Downloading exam to {Path.GetFileName(_dest)} completed successfully on {_task.DateCompleted:d} at {_task.DateCompleted:t}";
-                    _logger.Info($"File download completed. Source: {_source}, Dest: {_dest}");
-                }
-                else
-                {
-                    _task.TaskStatus = TaskStatus.CompletedWithErrors;
-                    _task.TaskMessage = $"Downloading exam to {Path.GetFileName(_dest)} failed on {_task.DateCompleted:d} at {_task.DateCompleted:t}";
-                    if (e.Error != null)
+                    _task.DateCompleted = DateTime.UtcNow;
+                    // A download that received no bytes counts as failed even without an error, for
+                    // example when the body was empty.
+                    if (e.Error == null && File.Exists(received) && new FileInfo(received).Length > 0)
                     {
-                        _task.TaskInfoString = e.Error.Message;
-                        if (e.Error.InnerException != null)
-                        {
-                            _task.TaskInfoString += $": {e.Error.InnerException.Message}";
-                        }
-
-                        if (e.Error is WebException ex)
-                        {
-                            _logger.Warn($"Downloading failed. Source: {_source}", ex);
-                        }
+                        _task.Progress = 1;
+                        _task.TaskStatus = TaskStatus.Complete;
+                        _task.TaskMessage = $"Downloading exam to {Path.GetFileName(_dest)} completed successfully on {_task.DateCompleted:d} at {_task.DateCompleted:t}";
+                        _logger.Info($"File download completed. Source: {_source}, Dest: {_dest}");
                     }
                     else
                     {
-                        _task.TaskInfoString = "Unknown error... Please try again.";
-                    }
-                }
+                        _task.TaskStatus = TaskStatus.CompletedWithErrors;
+                        _task.TaskMessage = $"Downloading exam to {Path.GetFileName(_dest)} failed on {_task.DateCompleted:d} at {_task.DateCompleted:t}";
+                        if (e.Error != null)
+                        {
+                            _task.TaskInfoString = e.Error.Message;
+                            if (e.Error.InnerException != null)
+                            {
+                                _task.TaskInfoString += $": {e.Error.InnerException.Message}";
+                            }
 
-                // The task state is published before Finished fires, so listeners see the final
-                // status.
-                ClientLogics.TaskManager.UpdateTask(_task);
-              }
+                            if (e.Error is WebException ex)
+                            {
+                                _logger.Warn($"Downloading failed. Source: {_source}", ex);
+                            }
+                        }
+                        else
+                        {
+                            _task.TaskInfoString = "Unknown error... Please try again.";
+                        }
+                    }
+
+                    // The task state is published before Finished fires, so listeners see the final
+                    // status.
+                    ClientLogics.TaskManager.UpdateTask(_task);
+                }
                 _webClient.Dispose();
                 // Finished is raised before the unpacking, so listeners may run before _dest holds
                 // the extracted recording.
@@ -301,7 +301,7 @@ namespace ralvaTra.Patient.Client.Logics
 
                 if (_unzip)
                 {
-                    string tempFile = Path.ChangeExtension(_dest, BrandHelper.GetBrand().GetFENVEZAZipFileExtension());
+                    string tempFile = received;
                     // StaticInfo.xml is read without a password and gives the name of the
                     // recording inside the protected archive.
                     ZippedSignumStaticInfo staticInf = Tools.DataContractDeserialize<ZippedSignumStaticInfo>(Zipper.Unzip(tempFile, null, "StaticInfo.xml"));
@@ -323,20 +323,20 @@ namespace ralvaTra.Patient.Client.Logics
         {
             try
             {
-              lock (_task)
-              {
-                // A report that runs after the completion leaves the final status as it is.
-                if (_task.TaskStatus == TaskStatus.Complete || _task.TaskStatus == TaskStatus.CompletedWithErrors)
-                    return;
-                // TotalBytesToReceive is -1 when the server sends no length, which makes this
-                // ratio negative.
-                _task.Progress = (double)e.BytesReceived / e.TotalBytesToReceive;
-                // Bytes per second since the task was created; the wait for the server counts
-                // toward it, so early values read low.
-                _task.TaskBitrate = e.BytesReceived / (DateTime.UtcNow - _task.DateStarted).TotalSeconds;
-                _task.TaskStatus = TaskStatus.RunningOnClient;
-                ClientLogics.TaskManager.UpdateTask(_task);
-              }
+                lock (_task)
+                {
+                    // A report that runs after the completion leaves the final status as it is.
+                    if (_task.TaskStatus == TaskStatus.Complete || _task.TaskStatus == TaskStatus.CompletedWithErrors)
+                        return;
+                    // TotalBytesToReceive is -1 when the server sends no length, which makes this
+                    // ratio negative.
+                    _task.Progress = (double)e.BytesReceived / e.TotalBytesToReceive;
+                    // Bytes per second since the task was created; the wait for the server counts
+                    // toward it, so early values read low.
+                    _task.TaskBitrate = e.BytesReceived / (DateTime.UtcNow - _task.DateStarted).TotalSeconds;
+                    _task.TaskStatus = TaskStatus.RunningOnClient;
+                    ClientLogics.TaskManager.UpdateTask(_task);
+                }
             }
             catch (Exception ex)
             {
