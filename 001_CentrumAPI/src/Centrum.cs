@@ -830,15 +830,15 @@ namespace CentrumAPI
             // every monitored exam arrive through the single TaskUpdated handler.
             _myServiceCallback.MonitorExam(examId);
 
-            // Failures from starting the export are caught here and not rethrown, so the caller
-            // gets no signal and no completion callback for a failed start.
+            // Failures from starting the export are passed on to the caller, since no completion
+            // callback follows a failed start.
             try
             {
                 _clientSource.Export(examId, destLocation, password, includeVideo, includeAttachments, anonimize, fileformatId);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string x = ex.ToString();
+                throw;
             }
         }
 
