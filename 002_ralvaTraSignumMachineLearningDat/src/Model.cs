@@ -303,8 +303,7 @@ namespace ralvaTra.Signum.MachineLearning.Data
 
         private ModelType _modelType;
         /// <summary>
-        /// Setting a related type copies its key into ModelTypeId directly. Going through the field
-        /// skips ReportPropertyChanging and ReportPropertyChanged for ModelTypeId.
+        /// Setting a related type copies its key through ModelTypeId, so the key change is reported.
         /// </summary>
         public ModelType ModelType
         {
@@ -317,10 +316,13 @@ namespace ralvaTra.Signum.MachineLearning.Data
                 // A null value leaves ModelTypeId unchanged and only clears the reference.
                 if (value != null && value.ModelTypeId != this._ModelTypeId)
                 {
-                    this._ModelTypeId = value.ModelTypeId;
+                    this.ModelTypeId = value.ModelTypeId;
                 }
                 this._modelType = value;
-                this.ReportPropertyChanged("ModelType");
+                if (EntityState == System.Data.EntityState.Detached)
+                {
+                    this.ReportPropertyChanged("ModelType");
+                }
 
                 // Clearing the type also clears ExtraData, so type-specific settings never outlive
                 // their type.
@@ -344,7 +346,7 @@ namespace ralvaTra.Signum.MachineLearning.Data
                     return;
                 }
                 // Any other non-null type throws, but only after the field and ModelTypeId are
-                // already updated and the change is reported.
+                // already updated and, while detached, the change is reported.
                 throw new NotImplementedException();
             }
         }
@@ -365,7 +367,7 @@ namespace ralvaTra.Signum.MachineLearning.Data
             {
                 if (value != null && value.ProblemId != this._ProblemId)
                 {
-                    this._ProblemId = value.ProblemId;
+                    this.ProblemId = value.ProblemId;
                 }
                 this._problem = value;
 
@@ -398,11 +400,14 @@ namespace ralvaTra.Signum.MachineLearning.Data
             {
                 _extraData = value;
 
-                // A null value always reports a change, whatever the entity state, and skips the
+                // A null value reports a change while detached, and skips the
                 // key copy below.
                 if(value == null)
                 {
-                    this.ReportPropertyChanged("ExtraData");
+                    if (EntityState == System.Data.EntityState.Detached)
+                    {
+                        this.ReportPropertyChanged("ExtraData");
+                    }
                     return;
                 }
 
@@ -431,7 +436,10 @@ namespace ralvaTra.Signum.MachineLearning.Data
                 Int32.TryParse(value, out blockSize);
                 this.BlockSize = blockSize;
                 // Second notification after the one raised by the BlockSize setter itself.
-                this.ReportPropertyChanged("BlockSize");
+                if (EntityState == System.Data.EntityState.Detached)
+                {
+                    this.ReportPropertyChanged("BlockSize");
+                }
             }
         }
 
@@ -449,7 +457,10 @@ namespace ralvaTra.Signum.MachineLearning.Data
                 int offset = 0;
                 Int32.TryParse(value, out offset);
                 this.Offset = offset;
-                this.ReportPropertyChanged("Offset");
+                if (EntityState == System.Data.EntityState.Detached)
+                {
+                    this.ReportPropertyChanged("Offset");
+                }
             }
         }
 
@@ -463,13 +474,16 @@ namespace ralvaTra.Signum.MachineLearning.Data
             set
             {
                 // Same key-copy rule as ModelType: only a non-null, different value updates
-                // SourceTypeId, and that field write reports no change for SourceTypeId itself.
+                // SourceTypeId, through its setter, so the key change is reported.
                 if (value != null && value.SourceTypeId != this._SourceTypeId)
                 {
-                    this._SourceTypeId = value.SourceTypeId;
+                    this.SourceTypeId = value.SourceTypeId;
                 }
                 this._sourceType = value;
-                this.ReportPropertyChanged("SourceType");
+                if (EntityState == System.Data.EntityState.Detached)
+                {
+                    this.ReportPropertyChanged("SourceType");
+                }
             }
         }
 
@@ -482,13 +496,13 @@ namespace ralvaTra.Signum.MachineLearning.Data
 
         private double _estimationProgress;
         /// <summary>
-        /// Runtime-only value. It reports a change on every set, but is neither mapped nor a data
+        /// Runtime-only value. It reports a change on every set while detached, but is neither mapped nor a data
         /// member.
         /// </summary>
         public double EstimationProgress
         {
             get { return _estimationProgress; }
-            set { _estimationProgress = value; this.ReportPropertyChanged("EstimationProgress"); }
+            set { _estimationProgress = value; if (EntityState == System.Data.EntityState.Detached) this.ReportPropertyChanged("EstimationProgress"); }
         }
 
         #endregion
