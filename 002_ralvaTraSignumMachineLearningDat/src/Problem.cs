@@ -110,8 +110,8 @@ namespace ralvaTra.Signum.MachineLearning.Data
         [DataMember]
         private FeatureCalculator _featureCalculator;
         /// <summary>
-        /// Assigning a calculator copies its key straight into the field, so no change is reported
-        /// for FeatureCalculatorId. A null value keeps the old key.
+        /// Assigning a calculator sets its key through FeatureCalculatorId, so the change is reported.
+        /// A null value keeps the old key.
         /// </summary>
         public FeatureCalculator FeatureCalculator
         {
@@ -123,10 +123,10 @@ namespace ralvaTra.Signum.MachineLearning.Data
             {
                 if (value != null && value.FeatureCalculatorId != this._FeatureCalculatorId)
                 {
-                    this._FeatureCalculatorId = value.FeatureCalculatorId;
+                    this.FeatureCalculatorId = value.FeatureCalculatorId;
                 }
                 this._featureCalculator = value;
-                this.ReportPropertyChanged("FeatureCalculator");
+                this.OnPropertyChanged("FeatureCalculator");
             }
         }
         #endregion
