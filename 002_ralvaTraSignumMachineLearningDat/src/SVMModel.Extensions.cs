@@ -279,6 +279,7 @@ namespace ralvaTra.Signum.MachineLearning.Data
                 this.Nu = nu;
                 // The Nu setter already raised this notification, so it is raised twice per
                 // assignment.
+                ReportPropertyChanging("Nu");
                 ReportPropertyChanged("Nu");
             }
         }
@@ -294,6 +295,7 @@ namespace ralvaTra.Signum.MachineLearning.Data
                 // Unparsable text becomes a degree of 0.
                 int.TryParse(value, out degree);
                 Degree = degree;
+                ReportPropertyChanging("Degree");
                 ReportPropertyChanged("Degree");
             }
         }
@@ -308,6 +310,7 @@ namespace ralvaTra.Signum.MachineLearning.Data
                 double gamma = 0.0;
                 double.TryParse(value, out gamma);
                 Gamma = gamma;
+                ReportPropertyChanging("Gamma");
                 ReportPropertyChanged("Gamma");
             }
         }
@@ -322,6 +325,7 @@ namespace ralvaTra.Signum.MachineLearning.Data
                 double coef0 = 0.0;
                 double.TryParse(value, out coef0);
                 Coef0 = coef0;
+                ReportPropertyChanging("Coef0");
                 ReportPropertyChanged("Coef0");
             }
         }
@@ -335,6 +339,7 @@ namespace ralvaTra.Signum.MachineLearning.Data
                 double c =0.0;
                 double.TryParse(value, out c);
                 C = c;
+                ReportPropertyChanging("C");
                 ReportPropertyChanged("C");
             }
         }
@@ -351,6 +356,7 @@ namespace ralvaTra.Signum.MachineLearning.Data
                 double epsilon = 0.001;
                 double.TryParse(value, out epsilon);
                 Epsilon = epsilon;
+                ReportPropertyChanging("Epsilon");
                 ReportPropertyChanged("Epsilon");
             }
         }
@@ -366,6 +372,7 @@ namespace ralvaTra.Signum.MachineLearning.Data
                 int cacheSize = 100;
                 int.TryParse(value, out cacheSize);
                 CacheSize = cacheSize;
+                ReportPropertyChanging("CacheSize");
                 ReportPropertyChanged("CacheSize");
             }
         }
