@@ -62,6 +62,7 @@ namespace SelraLor
         private DataType _dataType;
         private Configuration _config;
         private bool _roundUp;
+        private readonly object _tickLock = new object();
 
         public Generator(SDKAmplifiers amplifier_type, ulong sampleCounter, int samlpingRate, int channelCount, DataType dataType,  uint? totalGenerationLength = null, double sendSpeedMultiplier = 1.0)
         {
@@ -108,13 +109,29 @@ namespace SelraLor
             AutoResetEvent autoEvent = new AutoResetEvent(true);
             // The first tick fires immediately, then every _timeBetweenData ms on a thread-pool
             // thread.
-            _timer = new Timer(_Timer_Elapsed, autoEvent, 0, _timeBetweenData);
+            _timer = new Timer(_TimerTick, autoEvent, 0, _timeBetweenData);
             _watch = new Stopwatch();
             _watch.Start();
         }
 
         public event EventHandler<EventDataArgs> DataReady;
         
+        private void _TimerTick(object state)
+        {
+            // A tick that arrives while the previous one is still running is skipped. The next
+            // tick makes up the samples from the measured interval.
+            if (!Monitor.TryEnter(_tickLock))
+                return;
+            try
+            {
+                _Timer_Elapsed(state);
+            }
+            finally
+            {
+                Monitor.Exit(_tickLock);
+            }
+        }
+
         private void _Timer_Elapsed(object sender)
         {
             int coutToSend;
