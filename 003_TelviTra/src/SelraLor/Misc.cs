@@ -143,8 +143,20 @@ namespace SelraLor
                         configParams["SubnetMask"] = new string[] { nicInfo.SubnetMask };
                         // EnableStatic turns DHCP off on the adapter and uses the first element of
                         // each array.
-                        mo.InvokeMethod("EnableStatic", configParams, null);
-                        bResult = true;
+                        using (var outParams = mo.InvokeMethod("EnableStatic", configParams, null))
+                        {
+                            // 0 is success and 1 is success with a reboot required.
+                            uint ret = Convert.ToUInt32(outParams["ReturnValue"]);
+                            if (ret == 0 || ret == 1)
+                            {
+                                bResult = true;
+                            }
+                            else
+                            {
+                                _logger.Error("ConfigureUsbNic - EnableStatic returned " + ret);
+                                errstr = "Failed to set IP address on " + nicInfo.Description;
+                            }
+                        }
                     }
             }
             catch (Exception ex)
