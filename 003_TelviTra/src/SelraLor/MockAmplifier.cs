@@ -506,8 +506,8 @@ namespace SelraLor
             info.segments.Add(lastOpenSegment);
             _state.WriteDataSegmentInfoToFile(info);
 
-            // The not-started marker is set only in memory here and is not written to the segment
-            // file.
+            // The not-started marker is also written to the segment file, so a restart does not
+            // reopen the closed segment.
             if (alsoStartNewAfter == 0)
             {
                 DataSegment notStartedSegment;
@@ -515,6 +515,7 @@ namespace SelraLor
                 notStartedSegment.sample_counter = UInt64.MaxValue - 1;
                 notStartedSegment.segment_length = 0;
                 _state.CurrentDataSegment = notStartedSegment;
+                _state.WriteCurrentDataSegmentToFile();
             }
             else
             {

@@ -246,9 +246,15 @@ namespace SelraLor
                 segmentInfo = new DataSegmentInfo();
 
             // The current-segment file holds at most one segment, and a count of exactly 1 marks
-            // an open segment. Its length becomes LatestSampleCounter minus its start: a start of
-            // 1000 and a latest of 6000 give 5000.
+            // an open segment or the not-started marker. An open segment's length becomes
+            // LatestSampleCounter minus its start: a start of 1000 and a latest of 6000 give 5000.
             var lastSegment = ReadWriteToFile.ReadPacket<DataSegmentInfo>(FN_currentDataSegment, new DataSegmentInfo());
+
+            // The not-started marker means the last segment was closed and is already in the list.
+            if (lastSegment.header.segment_count == 1 && lastSegment.segments[0].sample_counter == UInt64.MaxValue - 1)
+            {
+                return segmentInfo;
+            }
 
             DataSegment newSegment;
             if(lastSegment.header.segment_count == 1)
