@@ -118,11 +118,12 @@ namespace SelraLor
             {
                 try
                 {
-                    // Writes from offset 0 without truncating. A shorter array leaves the tail of
-                    // the previous contents, which a later read includes.
+                    // Writes from offset 0, then sets the file length to the array length so no
+                    // tail of the previous contents remains.
                     using (FileStream f = File.Open(filename, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None))
                     {
                         f.Write(data_array, 0, data_array.Length);
+                        f.SetLength(data_array.Length);
                         return true;
                     }
                 }
