@@ -343,6 +343,7 @@ namespace SelraLor
                         }
 
                         expected_item_payload_sizes += ssuItem.payload_size;
+                        expected_item_payload_offset += ssuItem.payload_size;
 
                         ssu_items.Add(ssuItem);
                     }
