@@ -78,7 +78,7 @@ namespace SelraLor
 
             bytes.AddRange(Serialize<THeader>(header));
 
-            foreach (var item in items)
+            foreach (var item in items ?? new TItem[0])
                 bytes.AddRange(Serialize<TItem>(item));
 
             return bytes.ToArray();
@@ -174,7 +174,9 @@ namespace SelraLor
         public static T Deserialize<T>(byte[] buffer)
             where T : struct
         {
-            IntPtr ptr = Marshal.AllocHGlobal(buffer.Length);
+            int size = Math.Max(buffer.Length, Marshal.SizeOf<T>());
+            IntPtr ptr = Marshal.AllocHGlobal(size);
+            Marshal.Copy(new byte[size], 0, ptr, size);
             Marshal.Copy(buffer, 0, ptr, buffer.Length);
             T structure = Marshal.PtrToStructure<T>(ptr);
             Marshal.FreeHGlobal(ptr);
