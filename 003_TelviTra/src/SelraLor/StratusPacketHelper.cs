@@ -178,9 +178,9 @@ namespace SelraLor
                     var headerSize = Marshal.SizeOf(typeof(ReceiveSerialDataHeader));
                     var receiveSerialDataHeader =
                         Deserialize<ReceiveSerialDataHeader>(payload.Take(headerSize).ToArray());
-                    // Everything after the header is kept, including any padding bytes added for
-                    // encryption, since this type does not strip payload_padding.
-                    data = payload.Skip(headerSize).ToArray();
+                    // Everything after the header is kept, except the trailing padding bytes added
+                    // for encryption, as counted in payload_padding.
+                    data = payload.Skip(headerSize).Take(payload.Length - headerSize - header.payload_padding).ToArray();
                     var receiveSerialData = new ReceiveSerialData
                     {
                         header = receiveSerialDataHeader,
@@ -194,7 +194,7 @@ namespace SelraLor
                 {
                     var headerSize = Marshal.SizeOf(typeof(SendSerialDataHeader));
                     var sendSerialDataHeader = Deserialize<SendSerialDataHeader>(payload.Take(headerSize).ToArray());
-                    data = payload.Skip(headerSize).ToArray();
+                    data = payload.Skip(headerSize).Take(payload.Length - headerSize - header.payload_padding).ToArray();
                     var sendSerialData = new SendSerialData
                     {
                         header = sendSerialDataHeader,
@@ -549,7 +549,7 @@ namespace SelraLor
                 {
                     var headerSize = Marshal.SizeOf(typeof (FileTransferDataHeader));
                     var fileTransferHeader = Deserialize<FileTransferDataHeader>(payload.Take(headerSize).ToArray());
-                    data = payload.Skip(headerSize).ToArray();
+                    data = payload.Skip(headerSize).Take(payload.Length - headerSize - header.payload_padding).ToArray();
                     var fileTransferData = new FileTransferData
                     {
                         header = fileTransferHeader,
