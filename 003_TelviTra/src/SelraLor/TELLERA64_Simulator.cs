@@ -94,6 +94,8 @@ namespace SelraLor
         protected uint _patientButtonEventBegin;
         protected uint _patientButtonEventEnd;
 
+        private readonly object _samplingLock = new object();
+
         public TELLERA64_Simulator(int telegram_port, int data_port)
         {
             _logger.Debug("ctor called");
@@ -141,16 +143,18 @@ namespace SelraLor
                 var localDateTime = DateTime.UtcNow;
                 var elapsedTime = (localDateTime - _startTime);
 
-                // Elapsed TimeSpan ticks are divided by the same factor. For example, 5 s is
-                // 50,000,000 ticks, and 50,000,000 / 10,000 gives 5000 samples.
-                _lastDataSampleCounter = (uint)(elapsedTime.Ticks / _conv_factor);
+                // Elapsed time is converted to Stopwatch ticks and divided by the same factor. For
+                // example, 5 s is 50,000,000 ticks at 10 MHz, and 50,000,000 / 10,000 gives 5000 samples.
+                long elapsedStopwatchTicks = (long)(elapsedTime.TotalSeconds * Stopwatch.Frequency);
+                _lastDataSampleCounter = (uint)(elapsedStopwatchTicks / _conv_factor);
 
-                // Integer division by the block size, so 5000 samples / 3 gives block 1666.
-                _last_block_number = (uint)(_lastDataSampleCounter / _data_points_per_block);
+                // Integer division by the block size, and block numbers step by 2, so 5000 samples
+                // / 3 gives 1666 blocks and block number 3332.
+                _last_block_number = (uint)(_lastDataSampleCounter / _data_points_per_block * 2);
 
                 // The data thread adds this offset to _dataTimer's elapsed ticks, so its sample
                 // counter continues from the pre-restart elapsed time.
-                _PLR_ticks = elapsedTime.Ticks;
+                _PLR_ticks = elapsedStopwatchTicks;
 
                 // The generator must be initialised before the data thread asks for samples,
                 // because its per-channel period table is created here.
@@ -349,12 +353,15 @@ namespace SelraLor
                     return;
                 }
 
+                lock (_samplingLock)
+                {
                 _sampling_rate = (uint)sampling_rate;
                 _patientId = msg.patient_id;
                 _conv_factor = Stopwatch.Frequency / _sampling_rate;
 
                 _startTime = DateTime.UtcNow;
                 _stopTime = DateTime.MinValue;
+                _PLR_ticks = 0;
                 _dataTimer.Restart();
 
                 _lastDataSampleCounter = 0;
@@ -365,6 +372,7 @@ namespace SelraLor
                 // _isSampling is set only after the counters, timer and generator are ready. The
                 // data thread checks this flag before it generates any data.
                 _isSampling = true;
+                }
                 _UpdateAndSaveSimulatorState(SimulatorStateChange.StartSampling);
             }
         }
@@ -467,10 +475,13 @@ namespace SelraLor
 
                         // The sample number is (resume offset + ticks since start or restart) /
                         // ticks per sample, truncated to 32 bits.
+                        lock (_samplingLock)
+                        {
                         var currentSampleCounter = (UInt32)((_PLR_ticks + _dataTimer.ElapsedTicks) / _conv_factor);
                         if (_isSampling && currentSampleCounter > _lastDataSampleCounter)
                         {
                             _GenerateDataPackets(currentSampleCounter);
+                        }
                         }
                     }
                 }
