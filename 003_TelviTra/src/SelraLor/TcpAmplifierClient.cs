@@ -364,6 +364,9 @@ namespace SelraLor
 					_tcpClient.Close();
 				}
 
+				// Drops any partial packet left over from the old link.
+				_rxBuffer = new StratusRXBuffer(256 * 1024);
+
 				_tcpClient = tcpConnectionHelper.TransferTcpClient();
 				_isTcpConnected = true;
 				// Restarts the silence timer so the new link is not judged lost from the old
