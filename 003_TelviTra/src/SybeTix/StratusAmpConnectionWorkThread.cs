@@ -56,6 +56,12 @@ namespace SybeTix
             {
                 string connectionType = connection.GetType().ToString();
 
+                if (null != _workThreadHandle)
+                {
+                    _shouldRun = false;
+                    Helpers.WaitForThreadExitOrAbort(ref _workThreadHandle, 25, 500);
+                }
+
                 if (null != _connection)
                 {
                     _logger.Debug("Connect - dispose existing connection.");
@@ -95,6 +101,12 @@ namespace SybeTix
             catch (Exception e)
             {
                 _logger.Error("Connect failed. Error: ", e);
+
+                if (ReferenceEquals(_connection, connection))
+                {
+                    _connection.Dispose();
+                    _connection = null;
+                }
             }
 
             return false;
@@ -157,13 +169,12 @@ namespace SybeTix
 
                 IStratusPacket ret = null;
                 Stopwatch sw = Stopwatch.StartNew();
-                // Whatever response is currently in _current_response is taken, without checking
-                // which request it belongs to.
+                // Only the response that belongs to this request is taken.
                 while (sw.ElapsedMilliseconds < timeout_mS)
                 {
                     lock (_lock_currentPacketToSend)
                     {
-                        if (null != _current_response)
+                        if (null != _current_response && ReferenceEquals(_current_response, toSend))
                         {
                             ret = _current_response.ResponsePkt;
                             _current_response = null;
