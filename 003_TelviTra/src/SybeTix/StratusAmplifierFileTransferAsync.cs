@@ -251,7 +251,7 @@ namespace SybeTix
 
         private void _AddIPaddress(XmlNodeList address)
         {
-            string ip = address[0].InnerText;
+            string ip = address[0]?.InnerText;
             if (!string.IsNullOrWhiteSpace(ip) && ip != "0.0.0.0")
             {
                 IPaddresses.Add(ip);
@@ -293,6 +293,7 @@ namespace SybeTix
                 {
                     _logger.Error("Can't connect to amplifier to upload file.");
                     TransferErrorMessage = "Can't connect to amplifier to upload file.";
+                    return;
                 }
 
                 // this way we can call CancelTransfer()...
