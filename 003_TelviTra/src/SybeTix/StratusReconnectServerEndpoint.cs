@@ -63,6 +63,7 @@ namespace SybeTix
                 byte[] bytes = new byte[8192];
                 using (var socket = _listenerSocket.EndAccept(result))
                 {
+                    _listenerSocket.BeginAccept(_ProcessConnection, _listenerSocket);
                     int bytes_received;
                     while ((bytes_received = socket.Receive(bytes)) > 0)
                     {
