@@ -104,6 +104,7 @@ namespace TelviTra
                 _logger.Debug($"Connect - timeout {timeout_mS} ms");
                 // Closes any earlier connections before a new work thread takes them over.
                 _TCP_Connections.Close();
+                _shouldRun = true;
                 _workThreadHandle = new Thread(_TELLERA_Comms_WorkThread);
                 _workThreadHandle.Name = "EMSworkThread";
                 _workThreadHandle.Priority = ThreadPriority.AboveNormal;
@@ -145,6 +146,7 @@ namespace TelviTra
                 _logger.Debug("Disposing");
                 _shouldRun = false;
                 Helpers.WaitForThreadExitOrAbort(ref _workThreadHandle, 50, 300);
+                _state.Disposing();
             }
             catch (Exception ex)
             {
@@ -348,7 +350,6 @@ namespace TelviTra
             {
                 _logger.Debug("finally called");
                 _TCP_Connections.Close();
-                _state.Disposing();
             }
             _logger.Info("_TELLERA_Comms_WorkThread ends");
         }
