@@ -218,6 +218,7 @@ namespace TelviTra
 			catch (Exception ex)
 			{
 				_logger.Error(String.Format("_StartListen - for amplifier {0} failed.", AmplifierNumber), ex);
+				Close();
 			}
 			return false;
 		}
