@@ -52,6 +52,11 @@ namespace Toolbox.VideoService
             {
                 lock ( _lockOut )
                 {
+                    if ( _out != null )
+                    {
+                        _service.RemoveClient( _out );
+                        _out = null;
+                    }
                     _out = _service.AddClient();
                     if ( _out == null ) return false;
                     _ffmpeg.StartEngine();
