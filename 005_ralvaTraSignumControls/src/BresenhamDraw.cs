@@ -283,7 +283,11 @@ namespace ralvaTra.Signum.Controls
                 for (int y = y1; y < y2; y++)
                 {
                     // set pixel 
-                    map[y * width + x] = 0xFF000000 | (uint)((map[y * width + x] * (1 - opacity)) + (opacity * color));
+                    uint old = map[y * width + x];
+                    uint r = (uint)(((old >> 16) & 0xFF) * (1 - opacity) + ((color >> 16) & 0xFF) * opacity);
+                    uint g = (uint)(((old >> 8) & 0xFF) * (1 - opacity) + ((color >> 8) & 0xFF) * opacity);
+                    uint b = (uint)((old & 0xFF) * (1 - opacity) + (color & 0xFF) * opacity);
+                    map[y * width + x] = 0xFF000000 | (r << 16) | (g << 8) | b;
                 }
             }
         }
