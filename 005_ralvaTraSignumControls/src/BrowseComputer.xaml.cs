@@ -199,11 +199,14 @@ namespace ralvaTra.Signum.Controls
         private void _FileSystemChanged(object sender, FileSystemEventArgs e)
         {
             // if we have expanded folder refresh folder items
-            if (_activeItems.ContainsKey(e.FullPath))
+            this.Dispatcher.Invoke(() =>
             {
-                var folderItem = _activeItems[e.FullPath];
-                this.Dispatcher.Invoke(() => _RefreshSubItems(folderItem, e.FullPath), System.Windows.Threading.DispatcherPriority.ApplicationIdle);
-            }
+                if (_activeItems.ContainsKey(e.FullPath))
+                {
+                    var folderItem = _activeItems[e.FullPath];
+                    _RefreshSubItems(folderItem, e.FullPath);
+                }
+            }, System.Windows.Threading.DispatcherPriority.ApplicationIdle);
         }
 
         /// <summary>
