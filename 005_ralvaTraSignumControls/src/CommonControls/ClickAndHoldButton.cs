@@ -20,8 +20,8 @@ namespace ralvaTra.Signum.Controls.CommonControls
         public ClickAndHoldButton()
         {
             _clickHoldTimer = new DispatcherTimer(DispatcherPriority.Input);
-            // The interval is read once here, so a HoldTime set later in XAML or by binding does
-            // not affect it; the default is 1 second.
+            // The interval is read again from HoldTime on each press, so a HoldTime set later in
+            // XAML or by binding applies; the default is 1 second.
             _clickHoldTimer.Interval = TimeSpan.FromSeconds(HoldTime);
             _clickHoldTimer.Tick += new EventHandler(_ClickHoldTimerTick);
         }
@@ -74,6 +74,8 @@ namespace ralvaTra.Signum.Controls.CommonControls
         /// </summary>
         protected override void OnPreviewMouseDown(MouseButtonEventArgs e)
         {
+            _clickAndHoldExecuted = false;
+            _clickHoldTimer.Interval = TimeSpan.FromSeconds(HoldTime);
             _clickHoldTimer.Start();
 
             base.OnPreviewMouseDown(e);
