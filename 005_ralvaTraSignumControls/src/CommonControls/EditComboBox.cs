@@ -209,7 +209,7 @@ namespace ralvaTra.Signum.Controls.CommonControls
                     if (this.AutoLimits)
                     {
                         // Requires ItemsSource to be a ValueWithUnit[] with at least one non-NaN
-                        // item. Otherwise the cast or Max throws, the catch below swallows it, and
+                        // item. Otherwise the cast or Max throws, the catch below logs it, and
                         // nothing is committed.
                         double upperLimitByValue =  (ItemsSource as ValueWithUnit[])
                             .Where(s => !double.IsNaN(s.Value))
@@ -277,8 +277,10 @@ namespace ralvaTra.Signum.Controls.CommonControls
 
                     _textbox.SelectAll();
                 }
-                catch
+                catch (Exception exception)
                 {
+                    _logger.Error(exception);
+                    _textbox.GetBindingExpression(TextBox.TextProperty).UpdateTarget();
                     
                 }
      
@@ -354,7 +356,8 @@ namespace ralvaTra.Signum.Controls.CommonControls
             try
             {
                 base.OnPropertyChanged(e);
-                if (e.Property == EditComboBox.ItemsSourceProperty)
+                if (e.Property == EditComboBox.ItemsSourceProperty ||
+                    (e.Property == FrameworkElement.DataContextProperty && ItemsSource != null))
                 {
                     // Edit items are only built once a DataContext exists.
                     if (this.DataContext == null)
