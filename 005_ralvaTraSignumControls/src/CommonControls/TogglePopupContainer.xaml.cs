@@ -211,7 +211,10 @@ namespace ralvaTra.Signum.Controls.CommonControls
                 _PopupTimer.Stop();
             };
 
-            State = PopupState.Pending;
+            if (State == PopupState.Closed)
+            {
+                State = PopupState.Pending;
+            }
 
             _PopupTimer.Start();
 
