@@ -22,11 +22,11 @@ namespace ralvaTra.Signum.Controls
 
 
         /// <summary>
-        /// Assumes the item is an EventType; any other item makes the cast null and throws.
+        /// Expects the item to be an EventType; any other item gets the normal event template.
         /// </summary>
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
-            if ((item as EventType).IsDuration)
+            if ((item as EventType)?.IsDuration == true)
             {
                 return DurationEventTemplate;
             }
