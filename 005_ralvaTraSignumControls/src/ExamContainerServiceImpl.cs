@@ -406,7 +406,7 @@ namespace ralvaTra.Signum.Controls {
             TabItem currentItem = _topTab.SelectedItem as TabItem;
             // Only the selected exam's trace view receives keys; an invisible tab control passes
             // the key on by returning false.
-            if (currentItem == null || currentItem.Content == null || _notExamTabs.Contains(currentItem.Content)) {
+            if (currentItem == null || currentItem.Content == null || _notExamTabs.Contains(currentItem)) {
                 return false;
             }
 
@@ -495,7 +495,7 @@ namespace ralvaTra.Signum.Controls {
 
         public void OnMouseWheel(MouseWheelEventArgs e) {
             TabItem currentItem = _topTab.SelectedItem as TabItem;
-            if (currentItem == null || currentItem.Content == null || _notExamTabs.Contains(currentItem.Content)) {
+            if (currentItem == null || currentItem.Content == null || _notExamTabs.Contains(currentItem)) {
                 return;
             }
 
