@@ -34,6 +34,8 @@ namespace ralvaTra.Signum.Controls.Overviews
 		    {
 		        if (e.Property == StateProperty)
 		        {
+		            if (e.OldValue is SignumStateManager && ((SignumStateManager) e.OldValue).ZoomScale != null)
+		                ((SignumStateManager)e.OldValue).ZoomScale.ZoomPropertiesChanged -= _ZoomPropertiesChanged;
 		            if (State != null)
 		            {
 		                // Removing first keeps one subscription when the same manager is assigned
@@ -105,11 +107,11 @@ namespace ralvaTra.Signum.Controls.Overviews
 		        if (sizeInfo != null && sizeInfo.NewSize != null)
 		        {
 		            var foo = sizeInfo.NewSize.Height;
+		            base.OnRenderSizeChanged(sizeInfo);
 		            // System is telling us that the Overview is visible
 		            if (sizeInfo.NewSize.Height >= 1 && sizeInfo.NewSize.Height<=2)
 		                return;
 		            // DataOverview is visible
-		            base.OnRenderSizeChanged(sizeInfo);
 		            _Draw();
 		        }
 		    }
