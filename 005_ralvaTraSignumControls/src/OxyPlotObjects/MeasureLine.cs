@@ -59,14 +59,14 @@ namespace ralvaTra.Signum.Controls.OxyPlotObjects
 
 				// FormattedText is built on every geometry request, using the current thread
 				// culture.
-				FormattedText text = new FormattedText(HeightString,
+				FormattedText text = new FormattedText(HeightString ?? string.Empty,
 				Thread.CurrentThread.CurrentCulture,
 				FlowDirection.LeftToRight,
 				new Typeface("Verdana"),
 				11,
 				Brushes.OrangeRed);
 
-				FormattedText duration = new FormattedText(DurationString,
+				FormattedText duration = new FormattedText(DurationString ?? string.Empty,
 				Thread.CurrentThread.CurrentCulture,
 				FlowDirection.LeftToRight,
 				new Typeface("Verdana"),
