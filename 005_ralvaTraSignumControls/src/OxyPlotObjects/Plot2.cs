@@ -54,22 +54,22 @@ namespace ralvaTra.Signum.Controls.OxyPlotObjects
 
     protected override void _PostMouseDownAction()
     {
-      // Zooming lasts for one press. Clearing it also clears measuring through OnPropertyChanged.
+      // Zooming lasts for one press. Clearing it leaves measuring as it is.
       IsZooming = false;
       base._PostMouseDownAction();
     }
 
     /// <summary>
-    /// Any change to either mode clears the other. This stops after one step because setting an
-    /// unchanged value raises no change.
+    /// Turning either mode on clears the other. Clearing a mode clears nothing, so this stops
+    /// after one step.
     /// </summary>
     protected override void OnPropertyChanged( DependencyPropertyChangedEventArgs e )
     {
-      if ( e.Property == IsZoomingProperty )
+      if ( e.Property == IsZoomingProperty && (bool)e.NewValue )
       {
         IsMeasuring = false;
       }
-      else if ( e.Property == IsMeasuringProperty )
+      else if ( e.Property == IsMeasuringProperty && (bool)e.NewValue )
       {
         IsZooming = false;
       }
