@@ -86,6 +86,7 @@ namespace ralvaTra.Signum.Controls.OxyPlotObjects
     /// </summary>
     protected override void OnRenderSizeChanged( SizeChangedInfo sizeInfo )
     {
+      base.OnRenderSizeChanged( sizeInfo );
       if ( TimeMeasurementInfo == null )
         return;
 
@@ -157,6 +158,11 @@ namespace ralvaTra.Signum.Controls.OxyPlotObjects
       minY = Math.Min( max, minY );
 
       double rangeY = maxY - minY;
+      if ( rangeY == 0 )
+      {
+        PART_Serie.Children.Clear();
+        return; // no amplitude range to scale
+      }
       DisplayInfo gridInfo = new DisplayInfo();
       _UpdateAspectRatio( ref height, ref width, rangeY, gridInfo );
 
