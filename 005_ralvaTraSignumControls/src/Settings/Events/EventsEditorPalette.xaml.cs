@@ -209,7 +209,7 @@ namespace ralvaTra.Signum.Controls.Settings.Events
         /// </summary>
         protected override void _PerformDragDrop(DataObject data)
         {
-            var deShown = DragDrop.DoDragDrop(this, data, DragDropEffects.Move);
+            var deShown = DragDrop.DoDragDrop(this, data, DragDropEffects.Move | DragDropEffects.Copy);
 
             if ((deShown & DragDropEffects.Move) != 0)
             {
@@ -222,12 +222,12 @@ namespace ralvaTra.Signum.Controls.Settings.Events
         }
 
         /// <summary>
-        /// Double-clicks are handled here as well as in OnPreviewMouseDoubleClick, so both paths
-        /// run _HandleDoubleClick for the same gesture.
+        /// Non-left double-clicks are handled here; left double-clicks are left to
+        /// OnPreviewMouseDoubleClick so _HandleDoubleClick runs once for that gesture.
         /// </summary>
         protected override void OnPreviewMouseDown(MouseButtonEventArgs e)
         {
-            if (e.ClickCount == 2)
+            if (e.ClickCount == 2 && e.ChangedButton != MouseButton.Left)
             {
                 this._HandleDoubleClick(e);
             }
