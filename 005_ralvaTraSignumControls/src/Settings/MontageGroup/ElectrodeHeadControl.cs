@@ -50,6 +50,7 @@ namespace ralvaTra.Signum.Controls.Settings.MontageGroup
         protected List<SensorButton> _uiHeadSensorButtons = new List<SensorButton>();
         protected List<SensorButton> _uiOtherSensorButtons = new List<SensorButton>();
         protected List<SensorButton> _uiReferenceSensorButtons = new List<SensorButton>();
+        private List<ReferenceButton> _combinationReferenceButtons = new List<ReferenceButton>();
         #endregion
         protected PropertyInitializationManager _propertyManager = new PropertyInitializationManager();
 
@@ -288,11 +289,15 @@ namespace ralvaTra.Signum.Controls.Settings.MontageGroup
                 }
                 else if (e.Property == NonHeadLabelsProperty)
                 {
+                    // The handler is moved from the old collection to the new one.
+                    if (e.OldValue != null)
+                    {
+                        (e.OldValue as ObservableCollection<Label>).CollectionChanged -= _NonHeadLabelsCollectionChanged;
+                    }
                     if (NonHeadLabels == null)
                     {
                         return;
                     }
-                    // The handler is attached without detaching it from a previous collection.
                     NonHeadLabels.CollectionChanged += _NonHeadLabelsCollectionChanged;
                     if (_propertyManager.PropertiesInitialized)
                     {
@@ -301,6 +306,10 @@ namespace ralvaTra.Signum.Controls.Settings.MontageGroup
                 }
                 else if (e.Property == ReferenceLabelsProperty)
                 {
+                    if (e.OldValue != null)
+                    {
+                        (e.OldValue as ObservableCollection<Label>).CollectionChanged -= _ReferenceLabelsCollectionChanged;
+                    }
                     if (ReferenceLabels == null)
                     {
                         return;
@@ -513,6 +522,11 @@ namespace ralvaTra.Signum.Controls.Settings.MontageGroup
                     _headCanvas.Children.Remove(button);
                 }
                 _uiHeadSensorButtons.Clear();
+                foreach (ReferenceButton referenceButton in _combinationReferenceButtons)
+                {
+                    _referencePanel.Children.Remove(referenceButton);
+                }
+                _combinationReferenceButtons.Clear();
                 var items = ItemsSource;
                 // The overlap hook sees the whole collection before any head button is created.
                 _FindOverlappingItems(items);
@@ -537,6 +551,19 @@ namespace ralvaTra.Signum.Controls.Settings.MontageGroup
             {
                 return;
             }
+            if (_uiOtherSensorButtons != null)
+            {
+                foreach (SensorButton button in _uiOtherSensorButtons)
+                {
+                    _OnRemoveSensorButton(button);
+                    _headlessPanel.Children.Remove(button);
+                    if (_sourcesPanel != null)
+                    {
+                        _sourcesPanel.Children.Remove(button);
+                    }
+                }
+                _uiOtherSensorButtons.Clear();
+            }
             // With no off-head labels the panel is collapsed and nothing is rebuilt.
             if (_uiOtherSensorButtons == null || NonHeadLabels == null || NonHeadLabels.Count == 0)
             {
@@ -544,12 +571,6 @@ namespace ralvaTra.Signum.Controls.Settings.MontageGroup
                 return;
             }
             _headlessPanel.Visibility = Visibility.Visible;
-            foreach (SensorButton button in _uiOtherSensorButtons)
-            {
-                _OnRemoveSensorButton(button);
-                _headlessPanel.Children.Remove(button);
-            }
-            _uiOtherSensorButtons.Clear();
             foreach (Label label in NonHeadLabels)
             {
                 _AddLabelToNonHead(label);
@@ -579,12 +600,13 @@ namespace ralvaTra.Signum.Controls.Settings.MontageGroup
                 return;
             }
             // A combination label also gets a ReferenceButton in the reference panel. That button
-            // is not tracked in any list, so redraws never remove it.
+            // is tracked in its own list, so a head redraw removes it.
             if (item.SeriesDescriptionId == SeriesDescriptions.FENVEZACombination)
             {
                 ReferenceButton referenceButton = new ReferenceButton();
                 referenceButton.Sensor = item;
                 _referencePanel.Children.Add(referenceButton);
+                _combinationReferenceButtons.Add(referenceButton);
             }
             // An azimuth or longitude of -1 means the label has no position on the head, so no
             // head button is made.
@@ -676,6 +698,7 @@ namespace ralvaTra.Signum.Controls.Settings.MontageGroup
             }
             if (_headlessPanel != null)
             {
+                _headlessPanel.Visibility = Visibility.Visible;
                 _headlessPanel.Children.Add(button);
             }
         }
@@ -726,6 +749,10 @@ namespace ralvaTra.Signum.Controls.Settings.MontageGroup
             {
                 _OnRemoveSensorButton(button);
                 _headlessPanel.Children.Remove(button);
+                if (_sourcesPanel != null)
+                {
+                    _sourcesPanel.Children.Remove(button);
+                }
                 _uiOtherSensorButtons.Remove(button);
             }
         }
