@@ -279,7 +279,7 @@ namespace ralvaTra.Signum.Controls.Settings.MontageGroup
             // Asin only yields -90 to 90 degrees, so leftward lines are mirrored to 180 minus the
             // angle to cover the full circle. For example, a line pointing straight left gives 0,
             // which becomes 180.
-            double rotationAngle = Math.Asin((Y2 - Y1) / length) * 180.0 / Math.PI;
+            double rotationAngle = length > 0.0 ? Math.Asin((Y2 - Y1) / length) * 180.0 / Math.PI : 0.0;
 
             if (X2 < X1)
             {
