@@ -58,6 +58,7 @@ namespace ralvaTra.Signum.Controls.Settings.MontageGroup.MontageEditor
         public MontageTracesViewThreePointO()
         {
             InitializeComponent();
+            PART_DataGrid.CurrentCellChanged += _PARTDataGridCurrentCellChanged;
         }	
         #endregion
 
@@ -85,6 +86,10 @@ namespace ralvaTra.Signum.Controls.Settings.MontageGroup.MontageEditor
         private void _PARTDataGridSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             SelectedMontageTraces = DataGridHelper.GetTypedSelectedItemsAsArray<MontageTrace>(PART_DataGrid);
+            if (_currentChannel != null)
+            {
+                _currentChannel.PropertyChanged -= CurrentChannelPropertyChanged;
+            }
             _currentChannel = PART_DataGrid.SelectedItem as MontageTrace;
             if (_currentChannel != null)
             {
@@ -117,6 +122,25 @@ namespace ralvaTra.Signum.Controls.Settings.MontageGroup.MontageEditor
             {
                 // With no single selected trace, every cell leaves edit mode.
                 DataGridHelper.UneditAllCells(PART_DataGrid);
+            }
+        }
+
+        /// <summary>
+        /// Saves the label of the new current cell when it is one of the two label columns.
+        /// </summary>
+        private void _PARTDataGridCurrentCellChanged(object sender, EventArgs e)
+        {
+            var trace = PART_DataGrid.CurrentItem as MontageTrace;
+            if (trace != null && PART_DataGrid.CurrentCell.IsValid)
+            {
+                if (PART_DataGrid.CurrentCell.Column.DisplayIndex == 0)
+                {
+                    _previousLabelName = trace.ActiveName;
+                }
+                else if (PART_DataGrid.CurrentCell.Column.DisplayIndex == 1)
+                {
+                    _previousLabelName = trace.ReferenceName;
+                }
             }
         }
 
