@@ -54,6 +54,7 @@ namespace ralvaTra.Signum.Controls.Settings.MontageGroup.MontageEditor
 
             _bulletToolTip.Closed += _BulletToolTipClosed;
             _bulletToolTip.Opened += _BulletToolTipOpened;
+            _Draw();
             base.OnApplyTemplate();
         }
 
