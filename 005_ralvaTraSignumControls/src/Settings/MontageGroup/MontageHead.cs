@@ -237,6 +237,10 @@ namespace ralvaTra.Signum.Controls.Settings.MontageGroup
                 // update borders of head sensor buttons
                 if (e.Property == MontageTracesProperty)
                 {
+                    var oldTraces = e.OldValue as ObservableCollection<MontageTrace>;
+                    if (oldTraces != null)
+                        oldTraces.CollectionChanged -= _MontageTracesCollectionChanged;
+
                     _ResetMontage();
 
                     if (MontageTraces == null)
@@ -303,6 +307,12 @@ namespace ralvaTra.Signum.Controls.Settings.MontageGroup
 
                 if (e.Property == SelectedTracesProperty)
                 {
+                    var oldSelected = e.OldValue as MontageTrace[];
+                    if (oldSelected != null)
+                        foreach (var oldTrace in oldSelected)
+                            if (oldTrace != null)
+                                oldTrace.PropertyChanged -= _SelectedTracePropertyChanged;
+
                     if (e.NewValue != null)
                     {
                         // Only the sensors of the selected traces end up checked. The common
@@ -454,6 +464,9 @@ namespace ralvaTra.Signum.Controls.Settings.MontageGroup
             if (e.PropertyName == "Active")
             {
                 _UpdateActive(trace.Active);
+                // A bipolar active takes no reference, so an existing reference is cleared by name.
+                if (trace.Active != null && trace.Active.Description.Bipolar && trace.Reference != null)
+                    trace.ReferenceName = string.Empty;
                 // A bipolar active has no arrow. Otherwise an arrow is created if none is in
                 // progress.
                 if (trace.Active != null && trace.Active.Description.Bipolar)
@@ -1023,10 +1036,6 @@ namespace ralvaTra.Signum.Controls.Settings.MontageGroup
                 return;
 
             _activeButton.IsChecked = true;
-
-            // A bipolar active takes no reference, so an existing reference is cleared by name.
-            if (item.Description.Bipolar && CurrentChannel.Reference != null)
-                CurrentChannel.ReferenceName = string.Empty;
         }
 
         /// <summary>
