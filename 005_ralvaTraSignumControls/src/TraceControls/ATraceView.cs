@@ -231,6 +231,7 @@ namespace ralvaTra.Signum.Controls.TraceControls
 
       if (!IsVisible)
       {
+        base.OnRenderSizeChanged(sizeInfo);
         return;
       }
 

@@ -197,6 +197,7 @@ namespace ralvaTra.Signum.Controls.TraceControls.Panels
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
             _DrawEvents();
+            base.OnRenderSizeChanged(sizeInfo);
         }
 
         protected override void OnPreviewMouseRightButtonDown(MouseButtonEventArgs e)

@@ -31,6 +31,7 @@ namespace ralvaTra.Signum.Controls.TraceControls.Panels
             {
                 (Content as UserControl).Width = Math.Max(0, sizeInfo.NewSize.Width - 20);
             }
+            base.OnRenderSizeChanged(sizeInfo);
         }
     }
 }
