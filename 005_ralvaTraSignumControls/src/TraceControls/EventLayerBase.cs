@@ -117,7 +117,7 @@ namespace ralvaTra.Signum.Controls.TraceControls
                 else
                 {
                     // Widens only; a short marker keeps its measured width.
-                    if ((end - start) > control.ActualWidth)
+                    if ((end - start) > control.DesiredSize.Width)
                     {
                         control.Width = end - start;
                     }
