@@ -210,18 +210,15 @@ namespace ralvaTra.Signum.Controls.TraceControls
       if (e.Property == ImpedanceResultsProperty)
       {
         var impedanceResults = this.ImpedanceResults;
-        if (impedanceResults == null)
-        {
-          // Skips base.OnPropertyChanged when results become null.
-          return;
-        }
+        // With no results every label shows "-" and stays unchecked.
+        double threshold = impedanceResults != null ? impedanceResults.Threshold : 0;
 
         foreach (var sensor in _AllSensorButtons)
         {
           var impLabel = sensor as ImpedanceLabel;          
           if (impLabel != null)
           {
-            _SetCheckBasedOnThreashold(impLabel, impedanceResults.Threshold);
+            _SetCheckBasedOnThreashold(impLabel, threshold);
             _SetColor(impLabel);
             _SetVisibility(impLabel);            
           }
