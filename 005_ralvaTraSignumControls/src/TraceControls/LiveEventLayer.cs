@@ -77,7 +77,8 @@ namespace ralvaTra.Signum.Controls.TraceControls
                         // reseed.
                         if (_ongoingEvents.IsEmpty)
                             foreach (EventMarker eventMarker in Events.SourceCollection)
-                                if (eventMarker.IsLive && eventMarker.EventType.IsDuration)
+                                if (eventMarker.IsLive && eventMarker.EventType != null &&
+                                    eventMarker.EventType.IsDuration)
                                     _ongoingEvents.TryAdd(eventMarker.EventId,
                                         new EventContainer
                                             {EventMarker = eventMarker});
@@ -142,9 +143,13 @@ namespace ralvaTra.Signum.Controls.TraceControls
 
                     // A repeated EventId gets a fresh container without a control, so the draw
                     // pass draws it again.
-                    if (_ongoingEvents.ContainsKey(eventMarker.EventId))
+                    if (_ongoingEvents.TryGetValue(eventMarker.EventId, out var existing))
+                    {
+                        if (existing.ContentControl != null)
+                            Children.Remove(existing.ContentControl);
                         _ongoingEvents[eventMarker.EventId] = new EventContainer
                             {EventMarker = eventMarker};
+                    }
                     else
                         _ongoingEvents.TryAdd(eventMarker.EventId, new EventContainer
                             {EventMarker = eventMarker});
