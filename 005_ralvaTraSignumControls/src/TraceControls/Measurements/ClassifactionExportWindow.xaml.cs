@@ -30,6 +30,11 @@ namespace ralvaTra.Signum.Controls.TraceControls.Measurements
 			model = state.ViewModels.ClassificationExportViewModel;
 			model.ExportSucceeded += this.Close;
 			model.ExportFailed += this.Close;
+			this.Closed += (sender, e) =>
+			{
+				model.ExportSucceeded -= this.Close;
+				model.ExportFailed -= this.Close;
+			};
 			this.DataContext = model;
 
 			this.Show();
