@@ -90,6 +90,10 @@ namespace ralvaTra.Signum.Controls.TraceControls.Measurements
         protected virtual void _DrawData(HalfwaveSerie serie)
         {
             var orderedArray = serie.Halfwaves.HalfwaveItems.OrderBy(o => o.Amplitude).ToArray();
+            if (orderedArray.Length == 0)
+            {
+                return;
+            }
             var max = orderedArray.Max(h => h.Amplitude);
             for (int i = 0; i < orderedArray.Length; ++i)
             {

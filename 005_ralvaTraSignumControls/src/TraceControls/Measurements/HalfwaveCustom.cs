@@ -29,8 +29,10 @@ namespace ralvaTra.Signum.Controls.TraceControls.Measurements
         customs.Add(serie.Halfwaves.HalfwaveItems[i].Amplitude / serie.Halfwaves.HalfwaveItems[i + 1].Amplitude);
       }
       customs.Sort();
+      if (customs.Count == 0)
+        return;
 
-      // Last throws on an empty list, so fewer than two halfwaves make this fail. Bars are scaled
+      // Fewer than two halfwaves leave nothing to draw. Bars are scaled
       // to the largest ratio, e.g. ratios 0.5, 1, 2 give heights of a quarter, half and full.
       double max = customs.Last();
       for (int i = 0; i < customs.Count; ++i)

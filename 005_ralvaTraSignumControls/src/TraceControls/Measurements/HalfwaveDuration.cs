@@ -18,8 +18,10 @@ namespace ralvaTra.Signum.Controls.TraceControls.Measurements
     protected override void _DrawData(HalfwaveSerie serie)
     {
       var orderedArray = serie.Halfwaves.HalfwaveItems.OrderBy(o => o.Duration).ToArray();
-      // The maximum is the last element of the sorted array; Max throws when there are no
-      // halfwaves.
+      // With no halfwaves there is nothing to draw. The maximum is the last element of the
+      // sorted array.
+      if (orderedArray.Length == 0)
+        return;
       var max = orderedArray.Max(h => h.Duration);
       for (int i = 0; i < orderedArray.Length; ++i)
       {
