@@ -69,8 +69,10 @@ namespace ralvaTra.Signum.Controls.TraceControls.Measurements
       double trace_max = serie.Samples.Max();
       double trace_min = serie.Samples.Min();
       // Maps the sample range onto the rect height, e.g. a range of 200 over 100 pixels gives 2
-      // per pixel. A flat trace gives 0 here and the division below becomes infinite.
+      // per pixel. A flat trace gives 0 here, so one value per pixel is used instead.
       double valuePerPixel = (trace_max - trace_min) / dataRectInt.Height;
+      if (valuePerPixel == 0)
+        valuePerPixel = 1;
 
       int[] XPoints = new int[serie.SampleCount];
       int[] YPoints = new int[serie.SampleCount];
