@@ -27,8 +27,8 @@ namespace ralvaTra.Signum.Controls.TraceControls.Measurements
 
         static MeasureTraceView()
         {
-            DefaultStyleKeyProperty.OverrideMetadata(typeof(HalfwaveTraceView),
-                new FrameworkPropertyMetadata(typeof(HalfwaveTraceView)));
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(MeasureTraceView),
+                new FrameworkPropertyMetadata(typeof(MeasureTraceView)));
         }
 
         public MeasureTraceView()
@@ -83,9 +83,13 @@ namespace ralvaTra.Signum.Controls.TraceControls.Measurements
             double maxValue = serie.Samples.Max();
             double minValue = serie.Samples.Min();
 
-            // This is data units per pixel. If all samples are equal it is zero, and the divisions
-            // below then give infinity or NaN.
+            // This is data units per pixel. If all samples are equal it is zero, and one is used
+            // instead so that the divisions below stay finite.
             double yfactor = (maxValue - minValue) / (double)dataRectInt.Height;
+            if (yfactor == 0)
+            {
+                yfactor = 1;
+            }
 
             // data to pixel-array
             int[] vx = new int[serie.SampleCount];
@@ -121,7 +125,7 @@ namespace ralvaTra.Signum.Controls.TraceControls.Measurements
                 double runningLongx = 0;
                 bool flip = false;
 
-                double halfHeight = -minValue;
+                double halfHeight = -minValue / yfactor;
 
                 // Starts at 1 because each pass draws the preceding halfwave, which means the last
                 // halfwave is never drawn.
@@ -153,7 +157,7 @@ namespace ralvaTra.Signum.Controls.TraceControls.Measurements
                     lineAmpl.StrokeThickness = 1;
                     lineAmpl.Stroke = Brushes.Red;
                     lineAmpl.X1 = lastX;
-                    lineAmpl.Y1 = lastY;
+                    lineAmpl.Y1 = _canvas.ActualHeight - (int)(halfHeight + lastY + 0.5);
                     lineAmpl.X2 = lastX;
                     // Falling halfwaves step the level one way and rising halfwaves the other, and
                     // the amplitude is converted to pixels with the same yfactor as the trace.
@@ -162,7 +166,7 @@ namespace ralvaTra.Signum.Controls.TraceControls.Measurements
                     runningLongx += lastHalfwave.Duration;
 
                     lastX = (int)(lineLong.X2 + 0.5);
-                    lastY = (int)(lineAmpl.Y2 + 0.5);
+                    lastY = (int)Math.Round(lastY + (lastHalfwave.Amplitude * (lastHalfwave.Falling ? +1 : -1)) / yfactor);
 
                     _canvas.Children.Add(lineLong);
                     _canvas.Children.Add(lineAmpl);
