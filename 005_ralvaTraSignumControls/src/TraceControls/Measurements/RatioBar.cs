@@ -40,11 +40,35 @@ namespace ralvaTra.Signum.Controls.TraceControls.Measurements
       base.OnApplyTemplate();
 
       _panel = GetTemplateChild(ElementPanel) as StackPanel;
+      DrawBorders();
+    }
+
+    protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
+    {
+      base.OnRenderSizeChanged(sizeInfo);
+
+      if (sizeInfo.HeightChanged)
+      {
+        DrawBorders();
+      }
     }
 
     protected void DrawBorders()
     {
+      foreach (Border old in _borders)
+      {
+        Panel parent = old.Parent as Panel;
+        if (parent != null)
+        {
+          parent.Children.Remove(old);
+        }
+      }
       _borders.Clear();
+
+      if (BarItems == null || _panel == null)
+      {
+        return;
+      }
 
       // Starting from Epsilon keeps the division finite when every value is zero, so each item
       // then reads 0%.
@@ -69,6 +93,7 @@ namespace ralvaTra.Signum.Controls.TraceControls.Measurements
         border.Background = item.Color;
         border.ToolTip = item.Label + ": " + xString + "%";
 
+        _borders.Add(border);
         _panel.Children.Add(border);
       }
     }
