@@ -75,6 +75,8 @@ namespace ralvaTra.Signum.Controls.TraceControls
             _drawingTimer.Interval = TimeSpan.FromMilliseconds(5);
             _drawingTimer.IsEnabled = true;
             _drawingTimer.Start();
+            Loaded += (s, e) => _drawingTimer.Start();
+            Unloaded += (s, e) => _drawingTimer.Stop();
         }
 
         #endregion
@@ -88,9 +90,8 @@ namespace ralvaTra.Signum.Controls.TraceControls
             {
                 var res = new List<DisplayPacket>();
                 DisplayPacket[] tmp;
-                // OnlinePackets must be set before the first tick, because a null queue throws
-                // here and the exception is not caught.
-                while (OnlinePackets.TryDequeue(out tmp))
+                // Until OnlinePackets is set, nothing is dequeued on a tick.
+                while (OnlinePackets != null && OnlinePackets.TryDequeue(out tmp))
                 {
                     res.AddRange(tmp);
 
@@ -253,6 +254,7 @@ namespace ralvaTra.Signum.Controls.TraceControls
                                                 {
                                                     _lastPoints = null;
                                                     _canvas.Children.Clear();
+                                                    _currentCanvases.ForEach(c => { c.Children.Clear(); _canvas.Children.Add(c); });
                                                 }
                                                 else if (!(points.First().X > points.Last().X))
                                                 {
