@@ -275,6 +275,8 @@ namespace ralvaTra.Signum.Controls.TraceControls
             _drawingTimer.Interval = TimeSpan.FromMilliseconds(50);
             _drawingTimer.IsEnabled = true;
             _drawingTimer.Start();
+            Loaded += (s, e) => _drawingTimer.Start();
+            Unloaded += (s, e) => _drawingTimer.Stop();
         }
 
         private int _isDrawing = 0;
