@@ -63,7 +63,7 @@ namespace ralvaTra.Signum.Controls.TraceControls
         {
             if (e.Property.Name == "DataContext")
             {
-                if (e.NewValue != null)
+                if (e.NewValue is DisplayViewModelBase)
                 {
                     ((NotifyPropertyChanged)(DataContext as DisplayViewModelBase)).PropertyChanged += vm_PropertyChanged;
                 }
