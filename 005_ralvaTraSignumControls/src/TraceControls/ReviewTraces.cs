@@ -372,7 +372,7 @@ namespace ralvaTra.Signum.Controls.TraceControls
                 if(mousePosition.X - barWidth > PART_Traces.ActualWidth * 0.5)
                 {
                     //next minute block
-                    _DisplayService.OnKeyDown(Key.Next, Key.LeftCtrl, false);
+                    _DisplayService.OnKeyDown(Key.Next, Key.LeftCtrl, true);
                     Keyboard.Focus(this);//Regain keyboard focus
                     e.Handled = true;
                     return;
