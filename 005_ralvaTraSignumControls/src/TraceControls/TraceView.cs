@@ -137,8 +137,10 @@ namespace ralvaTra.Signum.Controls.TraceControls
                 // not rebuilt then, because _bitmap is no longer null.
                 if (_image == null) //Control not loaded yet!
                     return;
-                _image.Source = _bitmap;
             }
+
+            if (_image != null && _image.Source != _bitmap)
+                _image.Source = _bitmap;
 
             int size = dataRectInt.Width * dataRectInt.Height;
 
