@@ -103,7 +103,7 @@ namespace ralvaTra.Signum.Controls.Transformations
                 line.X2 = _imageUnder.ActualWidth;
                 // Ticks are measured up from the canvas bottom. Example: height 200 over 0..2000
                 // ms gives 0.1 px per ms, so tick 1000 lands at y 100.
-                line.Y1 = _imageUnder.ActualHeight - tick * unit2pixels;
+                line.Y1 = _imageUnder.ActualHeight - (tick - _tickBar.Minimum) * unit2pixels;
                 line.Y2 = line.Y1;
                 _imageUnder.Children.Add(line);
             }
