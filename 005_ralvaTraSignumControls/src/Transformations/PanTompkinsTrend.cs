@@ -107,7 +107,7 @@ namespace ralvaTra.Signum.Controls.Transformations
                 line.X2 = _imageUnder.ActualWidth;
                 // Ticks are measured up from the canvas bottom. Example: height 250 over 0..250
                 // bpm gives 1 px per bpm, so tick 100 lands at y 150.
-                line.Y1 = _imageUnder.ActualHeight - tick * unit2pixels;
+                line.Y1 = _imageUnder.ActualHeight - (tick - _tickBar.Minimum) * unit2pixels;
                 line.Y2 = line.Y1;
                 _imageUnder.Children.Add(line);
             }
