@@ -276,6 +276,11 @@ namespace ralvaTra.Signum.Controls.Transformations
             {
                 lock (_calculateLock)
                 {
+                    if (forceReset)
+                    {
+                        _lastSegment = 0;
+                        _lastSample = 0;
+                    }
                     lock (TransformationData)
                     {
                         if (TransformationData.Count == 0)
@@ -376,6 +381,7 @@ namespace ralvaTra.Signum.Controls.Transformations
                             else
                             {
                                 _lastSegment = n;
+                                break;
                             }
                             blockBase += blocks;
                         }
