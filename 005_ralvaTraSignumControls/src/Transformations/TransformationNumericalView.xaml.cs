@@ -53,9 +53,13 @@ namespace ralvaTra.Signum.Controls.Transformations
             {
                 if (e.Property == OverviewsProperty)
                 {
-                    // Children are cleared but RowDefinitions are kept, so rows added by a later
-                    // rebuild go after the old, empty ones.
+                    // Children and RowDefinitions are both cleared, so a rebuild starts from row zero.
                     this.PART_Items.Children.Clear();
+                    this.PART_Items.RowDefinitions.Clear();
+
+                    var oldOverviews = e.OldValue as ObservableCollection<ralvaTra.Signum.Data.Overview>;
+                    if (oldOverviews != null)
+                        oldOverviews.CollectionChanged -= new NotifyCollectionChangedEventHandler(_OverviewsCollectionChanged);
 
                     if (Overviews == null)
                     {
@@ -138,6 +142,11 @@ namespace ralvaTra.Signum.Controls.Transformations
             {
                 try
                 {
+                    if (e.Action == NotifyCollectionChangedAction.Reset)
+                    {
+                        PART_Items.Children.Clear();
+                        PART_Items.RowDefinitions.Clear();
+                    }
                     // New items are always appended at the end, whatever their DisplayOrder.
                     if (e.NewItems != null)
                     {
