@@ -84,6 +84,11 @@ namespace ralvaTra.Signum.Controls.Transformations
                 if (e.Property == OverviewsProperty)
                 {
                     this.PART_Items.Children.Clear();
+                    this.PART_Items.RowDefinitions.Clear();
+
+                    var oldOverviews = e.OldValue as ObservableCollection<ralvaTra.Signum.Data.Overview>;
+                    if (oldOverviews != null)
+                        oldOverviews.CollectionChanged -= new NotifyCollectionChangedEventHandler(_OverviewsCollectionChanged);
 
                     if (Overviews == null)
                     {
@@ -176,6 +181,11 @@ namespace ralvaTra.Signum.Controls.Transformations
             {
                 try
                 {
+                    if (e.Action == NotifyCollectionChangedAction.Reset)
+                    {
+                        PART_Items.Children.Clear();
+                        PART_Items.RowDefinitions.Clear();
+                    }
                     if (e.NewItems != null)
                     {
                         foreach (Overview item in e.NewItems)
