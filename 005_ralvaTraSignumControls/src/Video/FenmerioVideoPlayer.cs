@@ -229,7 +229,10 @@ namespace ralvaTra.Signum.Controls.Video
 
                     lock (_positionLock)
                     {
-                        _settingPosition = null;
+                        if (_newSeekSet == false)
+                        {
+                            _settingPosition = null;
+                        }
                     }
                 }
                 catch (Exception ex)
