@@ -75,6 +75,8 @@ namespace ralvaTra.Signum.Controls.Video
       // cast yield null and the next line throws.
       if (e.Property == FrameworkElement.DataContextProperty && e.NewValue != null)
       {
+        if (_Model != null)
+          _Model.Disposed -= this._ModelDisposed;
         _Model = e.NewValue as VideoPlayViewModel;
         _Model.Disposed += this._ModelDisposed;
       }
@@ -371,7 +373,10 @@ namespace ralvaTra.Signum.Controls.Video
       }
       catch (Exception ex)
       {
-        _Model.State.Error = ex;
+        if (_Model == null)
+          _logger.Error(ex);
+        else
+          _Model.State.Error = ex;
       }
     }
   }
