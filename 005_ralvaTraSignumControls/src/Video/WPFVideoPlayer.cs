@@ -269,7 +269,7 @@ namespace ralvaTra.Signum.Controls.Video
             {
                 get { return _PerformFuncThreadSafe(() => _element.Position); }
                 // Play followed by Pause makes the element render the frame at the new position
-                // while staying paused.
+                // while staying paused; playback then resumes if it was running.
                 set
                 {
                     _PerformActionThreadSafe(() =>
@@ -277,6 +277,8 @@ namespace ralvaTra.Signum.Controls.Video
                         _element.Position = value;
                         _element.Play();
                         _element.Pause();
+                        if (IsPlaying)
+                            _element.Play();
                     });
                 }
             }
