@@ -255,9 +255,9 @@ namespace ralvaTra.Signum.Config.Controls
                         // runs in list order, e.g. index 2 runs folders 0, 1 and 2.
                         for (int ix = 0; ix <= selectedVersionIx; ++ix)
                         {
-                            // The path is relative, so it resolves against the process's current
-                            // directory.
-                            using (var sr = File.OpenText(string.Format("{0}\\Schema.sql", versions[ix])))
+                            // The path resolves against the folder of the executing assembly,
+                            // where the version folders are searched.
+                            using (var sr = File.OpenText(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), versions[ix], "Schema.sql")))
                             {
                                 var script = sr.ReadToEnd();
                                 // A failure here leaves the new database in place with the earlier
@@ -313,7 +313,7 @@ namespace ralvaTra.Signum.Config.Controls
                 }
                 else
                 {
-                    security = string.Format("User ID={0};Password={1}", DBUserName, DBPassword);
+                    security = new SqlConnectionStringBuilder { UserID = DBUserName ?? string.Empty, Password = DBPassword ?? string.Empty }.ConnectionString;
                 }
 
                 // For example Server=srv;Integrated Security=SSPI.
