@@ -137,7 +137,8 @@ namespace ralvaTra.Signum.RecorderServer.Logics
 		/// </summary>
 		private void _OnImpedanceModeTimeout(object state)
 		{
-			if (_currentRecordingCommand.Record && _amplifier.AmplifierStatus.Mode == AmplifierModes.Impedance)
+			IAmplifier amplifier = _amplifier;
+			if (_currentRecordingCommand.Record && amplifier != null && amplifier.AmplifierStatus.Mode == AmplifierModes.Impedance)
 			{
 				_infoManager.SetInfo(_preImpedanceModeCommand);
 			}
