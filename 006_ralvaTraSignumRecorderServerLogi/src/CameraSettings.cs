@@ -276,12 +276,17 @@ namespace ralvaTra.Signum.RecorderServer.Logics
 				{
 					var newSetting = currentSettings.SingleOrDefault(s => s.CameraKey == cam.CameraKey);
 					
-					// A Deleted model with no stored match falls through and is created as a new
+					// A Deleted model with no stored match is dropped and not created as a new
 					// setting.
 					if (newSetting != null && cam.Deleted)
 					{
 						settingsToDelete.Add(newSetting);
 						currentSettings.Remove(newSetting);
+						continue;
+					}
+
+					if (cam.Deleted)
+					{
 						continue;
 					}
 
