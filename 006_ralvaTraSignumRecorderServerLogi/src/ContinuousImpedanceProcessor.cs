@@ -172,7 +172,10 @@ namespace ralvaTra.Signum.RecorderServer.Logics
 					{
 						impedanceResults.AddorUpdate(storagePacket[k].Name, unphysical[k] ? -_impedanceCalculator.GetOutputResistanceInKOhm() : (double)impedances.Values[k]);
 					}
-					_impedanceResults.Add(impedanceResults);
+					lock (_impedanceResults)
+					{
+						_impedanceResults.Add(impedanceResults);
+					}
 					_SetupImpedanceEventTimer();
 				}
 			}
