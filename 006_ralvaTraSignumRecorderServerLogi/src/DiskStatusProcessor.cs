@@ -131,8 +131,9 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                         diskStatusPacket.Critical = true;
                         // This needs an earlier recording command to supply the amplifier mode. If
                         // no RecorderCommandInfo has arrived, _currentRecordingCommand is still
-                        // null here.
-                        _infoManager.SetInfo(new RecordingCommandInfo(RecordingModes.Stop, _currentRecordingCommand.AmplifierMode));
+                        // null here and no stop command can be built.
+                        if (_currentRecordingCommand != null)
+                            _infoManager.SetInfo(new RecordingCommandInfo(RecordingModes.Stop, _currentRecordingCommand.AmplifierMode));
                     }
                     else if (diskStatusPacket.FreeDiskSpace < _warningThreshold)
                     {
