@@ -121,12 +121,17 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                     // The packet is peeked, processed and only then dequeued, so the queue stays
                     // non-empty while the last packet is being written; a waiter in
                     // _WaitWhilePacketQueueNotEmpty therefore cannot return before that write has
-                    // finished.
+                    // finished. A packet that throws is dequeued too.
                     while (_packetQueue.TryPeek(out packet))
                     {
-                        _ProcessPacketInQue(packet);
-
-                        _packetQueue.TryDequeue(out packet);
+                        try
+                        {
+                            _ProcessPacketInQue(packet);
+                        }
+                        finally
+                        {
+                            _packetQueue.TryDequeue(out packet);
+                        }
                     }
                     lock (_fileLockObject)
                     {
@@ -144,9 +149,8 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                     Console.WriteLine("Error in write thread loop: " + ex);
 
                     _logger.Error("Error in write thread function", ex);
-                    // A failing packet is not dequeued, so the next pass retries the same packet;
-                    // a packet that always throws will repeat this error every 10 ms and block
-                    // everything queued behind it.
+                    // The failing packet has already been dequeued, so the error is reported once
+                    // and the packets queued behind it are still written.
                     _PushToPostProcessors(new IssuePacket(new IssuePacketHeader(ex)));
                 }
                 finally
@@ -170,15 +174,24 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                 Guid id = Guid.NewGuid();
                 _file = new FENVEZAExam(id, "ralvaTra.Signum.FileFormats.Signum", "ralvaTra.Signum.FileFormats.Signum.SignumDataAccessWithVerification", ConfigCache.GetInstance(id));
 
-                string folder = Path.GetDirectoryName(exam.RecordedPath);
-                if (!Directory.Exists(folder))
+                try
                 {
-                    Directory.CreateDirectory(folder);
+                    string folder = Path.GetDirectoryName(exam.RecordedPath);
+                    if (!Directory.Exists(folder))
+                    {
+                        Directory.CreateDirectory(folder);
+                    }
+
+                    _CheckRecordFromFile(exam);
+
+                    _file.Create(exam.ExamId, exam.RecordedBy, exam.RecordedPath, FileOptions.WriteThrough | FileOptions.RandomAccess);
                 }
-
-                _CheckRecordFromFile(exam);
-
-                _file.Create(exam.ExamId, exam.RecordedBy, exam.RecordedPath, FileOptions.WriteThrough | FileOptions.RandomAccess);
+                catch
+                {
+                    _file.Dispose();
+                    _file = null;
+                    throw;
+                }
             }
         }
 
@@ -536,7 +549,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
 
         private void _OnContinuousImpedancePacket(ContinuousImpedancePacket packet)
         {
-            if (_recordingCommand.RecordToPC)
+            if (_recordingCommand != null && _recordingCommand.RecordToPC)
             {
                 lock (_fileLockObject)
                 {
@@ -1130,6 +1143,8 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                 _file = new FENVEZAExam(id, "ralvaTra.Signum.FileFormats.Signum", "ralvaTra.Signum.FileFormats.Signum.SignumDataAccessWithVerification", ConfigCache.GetInstance(id));
                 if (!_file.Open(examId, path, false, FileOptions.WriteThrough | FileOptions.RandomAccess))
                 {
+                    _file.Dispose();
+                    _file = null;
                     throw new Exception("unable to open file");
                 }
             }
