@@ -197,11 +197,18 @@ namespace ralvaTra.Signum.RecorderServer.Logics
         {
             _logger.Debug("Pinging " + ip);
             var pingSender = new Ping();
-            // Send uses the default timeout and can throw on a bad address. Inside the wait loop,
-            // such an exception ends the waiting task.
-            PingReply reply = pingSender.Send(ip);
-            _logger.Debug("Ping result: " + reply.Status.ToString());
-            return reply.Status == IPStatus.Success;
+            // Send uses the default timeout. An address that cannot be pinged counts as no answer.
+            try
+            {
+                PingReply reply = pingSender.Send(ip);
+                _logger.Debug("Ping result: " + reply.Status.ToString());
+                return reply.Status == IPStatus.Success;
+            }
+            catch (Exception ex)
+            {
+                _logger.Debug("Ping failed for " + ip, ex);
+                return false;
+            }
         }
 
         public void SetVideoSettings(CameraSetting[] cameraSettings)
@@ -516,9 +523,9 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                                 if (String.IsNullOrEmpty(e.Data))
                                     return;
 
-                                // The output is lower-cased, so a configured success text with
-                                // capital letters never matches.
-                                if (e.Data.ToLower().Contains(_stepOneSuccessMessage))
+                                // The output and the configured success text are both lower-cased
+                                // before they are compared.
+                                if (e.Data.ToLower().Contains(_stepOneSuccessMessage.ToLower()))
                                     _failed = false;
 
                                 _logger.Info(e.Data);
