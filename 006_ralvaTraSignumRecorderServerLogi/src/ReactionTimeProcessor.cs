@@ -96,15 +96,18 @@ namespace ralvaTra.Signum.RecorderServer.Logics
 					return;
 				}
 
-				// The ASIO control panel runs on its own STA thread and is not joined. _AsioOut is
-				// cleared afterwards, so the next Play builds a fresh device.
+				// The ASIO control panel runs on its own STA thread and is not joined. The existing
+				// device is released first and the panel device is disposed afterwards, so the next
+				// Play builds a fresh device.
 				var t1 = new Thread(new ThreadStart(() =>
 				{
 					try
 					{
-						_AsioOut = new AsioOut(0);
-						_AsioOut.ShowControlPanel();
-						_AsioOut = null;
+						_ResetASIO();
+						using (var panelAsioOut = new AsioOut(0))
+						{
+							panelAsioOut.ShowControlPanel();
+						}
 					}
 					catch (Exception ee)
 					{
@@ -133,8 +136,8 @@ namespace ralvaTra.Signum.RecorderServer.Logics
 			if (_AsioOut != null)
 			{
 				_AsioOut.Dispose();
-				// Assumes a reader exists whenever _AsioOut does. After the control-panel path
-				// that need not hold.
+				// Assumes a reader exists whenever _AsioOut does. Play creates the reader before
+				// the device.
 				_AudioFileReader.Dispose();
 				_AudioFileReader = null;
 				_AsioOut = null;
@@ -150,7 +153,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
 			}
 			if (packetIn.PacketType == InfoTypes.EventInfo)
 			{
-				if (_IsBeeping)
+				if (_IsBeeping && _rsEvent != null)
 				{
 					var eventMarker = (EventMarker)((InfoPacket)packetIn).Info;
 					if (eventMarker.EventTypeId == EventTypes.PatientEvent)
@@ -342,7 +345,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
 			var duration = stopTime - startTime;
 			var eventMarker = new EventMarker(startTime, duration, EventTypes.ResponseTime, null, "System");
 			// Reuses the live event's id so the update replaces it. This requires _rsEvent to be
-			// non-null, which a patient event with no open event would violate.
+			// non-null; every caller checks it first.
 			eventMarker.EventId = _rsEvent.EventId;
 			var infoPacket = new InfoPacket(eventMarker);
 
