@@ -358,7 +358,8 @@ namespace ralvaTra.Signum.RecorderServer.Logics
             if (montageInfo != null)
             {
                 var acInfo = _infoManager.GetInfo(InfoTypes.AllChannelInfo, TimeTools.Now) as AllChannelControl;
-                acInfo.NotchFrequencyEnum = notchFrequencyInfo.NotchFrequency;
+                if (acInfo != null && notchFrequencyInfo != null)
+                    acInfo.NotchFrequencyEnum = notchFrequencyInfo.NotchFrequency;
                 montageInfo.AllChannelControl = acInfo;
                 receiver.AddToQueue(new InfoPacket(montageInfo));
             }
