@@ -107,17 +107,23 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                     {
                         // Adapters are matched by exact description and must be IP-enabled. If
                         // several match, each gets the same static address, and success is true if
-                        // any call was made.
+                        // any call succeeded.
                         foreach (ManagementObject managementObject in objectCollection.Cast<ManagementObject>().Where(mo => (bool)mo["IPEnabled"] && (string)mo["Description"] == nicInfo.Description))
                         {
                             using (var managementBaseObject = managementObject.GetMethodParameters("EnableStatic"))
                             {
                                 managementBaseObject["IPAddress"] = new string[] { nicInfo.IPV4address };
                                 managementBaseObject["SubnetMask"] = new string[] { nicInfo.SubnetMask };
-                                // The result of EnableStatic is not inspected. Success means only
-                                // that the call was issued without an exception.
-                                managementObject.InvokeMethod("EnableStatic", managementBaseObject, null);
-                                success = true;
+                                // The result of EnableStatic is inspected. Zero means success and
+                                // one means success with a restart required.
+                                using (var result = managementObject.InvokeMethod("EnableStatic", managementBaseObject, null))
+                                {
+                                    uint returnValue = Convert.ToUInt32(result["ReturnValue"]);
+                                    if (returnValue == 0 || returnValue == 1)
+                                        success = true;
+                                    else
+                                        errstr = "Failed to set IP address on " + nicInfo.Description + ", error code " + returnValue;
+                                }
                             }
                         }
                     }
@@ -600,10 +606,10 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                 string files = _filelist_to_string(fileList);
                 _logger.Info("DownloadFilesAsync - Amp.IPV4=" + IPV4address + ", filelist=" + files);
 
-                // The transfer object is created once, and the address is recorded only at that
-                // time. Later calls with a different address reuse the first amplifier's transfer
-                // object.
-                if (_transferAsync == null)
+                // The transfer object is created on first use, and the address is recorded at that
+                // time. A call with a different address creates a new transfer object for that
+                // amplifier.
+                if (_transferAsync == null || !_transferAsync.IPaddresses.Contains(IPV4address))
                 {
                     _transferAsync = new StratusAmplifierFileTransferAsync();
                     _transferAsync.IPaddresses.Add(IPV4address);
@@ -645,7 +651,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                 string files = _filelist_to_string(fileList);
                 _logger.Info("UploadFilesAsync - Amp.IPV4=" + IPV4address + ", filelist=" + files);
 
-                if (_transferAsync == null)
+                if (_transferAsync == null || !_transferAsync.IPaddresses.Contains(IPV4address))
                 {
                     _transferAsync = new StratusAmplifierFileTransferAsync();
                     _transferAsync.IPaddresses.Add(IPV4address);
