@@ -853,7 +853,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                         _StartNewCameraStreams(v,0);
                     }
                 
-                    if (v.Camera2 != null)
+                    if (v.Camera2 != null && _currentVideoDescription.Camera2 != null)
                     {
                         var new2 = v.Camera2.CameraAddress;
                         old1 = _currentVideoDescription.Camera2.CameraAddress;
