@@ -20,6 +20,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
     {
         private object _hostLock = new object();
         private int _openHostTaskRunning;
+        private int _openHostGeneration;
 
         /// <summary>
         /// WCF Host
@@ -206,25 +207,28 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                 return;
             }
 
-            // This only reads the counter atomically by swapping it with itself; another call can
-            // still pass between this read and the increment in the task, so two retry tasks may
-            // start.
-            var openedHost = Interlocked.Exchange(ref _openHostTaskRunning, _openHostTaskRunning);
+            // The counter is claimed atomically with this task's generation before the task
+            // starts, so only one retry task can run for it.
+            var generation = Interlocked.Increment(ref _openHostGeneration);
 
-            if (openedHost == 0)
+            if (Interlocked.CompareExchange(ref _openHostTaskRunning, generation, 0) == 0)
             {
                 Task.Run(() =>
                 {
-                    Interlocked.Increment(ref _openHostTaskRunning);
-                    // The loop keeps retrying once a second until a host opens or shutdown sets
-                    // the counter to 0.
-                    while (Interlocked.Exchange(ref _openHostTaskRunning, _openHostTaskRunning) > 0)
+                    // The loop keeps retrying once a second until a host opens or shutdown changes
+                    // the counter.
+                    while (true)
                     {
-                        if (_CreateAndOpenHost())
+                        lock (_hostLock)
                         {
-                            // Taking it back to 0 lets a later open start a new retry task.
-                            Interlocked.Decrement(ref _openHostTaskRunning);
-                            return;
+                            if (Interlocked.CompareExchange(ref _openHostTaskRunning, 0, 0) != generation)
+                                return;
+                            if (_CreateAndOpenHost())
+                            {
+                                // Taking it back to 0 lets a later open start a new retry task.
+                                Interlocked.CompareExchange(ref _openHostTaskRunning, 0, generation);
+                                return;
+                            }
                         }
                         Thread.Sleep(1000);
                     }
