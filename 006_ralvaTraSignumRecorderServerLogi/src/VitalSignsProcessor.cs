@@ -150,6 +150,8 @@ namespace ralvaTra.Signum.RecorderServer.Logics
 
         private void _OnStoragePacket(StoragePacket storagePacket, bool isInsertZeroData)
         {
+            AStorageSerie sampleCounterSerie = null;
+            AStorageSerie eventSerie = null;
             try
             {
                 if (_currentAmplifierSetup == null)
@@ -167,7 +169,6 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                     return;
                 }
 
-                AStorageSerie sampleCounterSerie = null;
                 // The trailing series are peeled off in a fixed order, SampleCounter first and
                 // then Event, so that the vital-signs channels can be inserted after the signal
                 // series and the two are re-appended afterwards in reverse, keeping Event before
@@ -181,7 +182,6 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                     serieCount = storagePacket.Count;
                 }
 
-                AStorageSerie eventSerie = null;
                 candidateSampleCounter = storagePacket[serieCount - 1];
                 if (candidateSampleCounter.Name == "Event")
                 {
@@ -264,6 +264,16 @@ namespace ralvaTra.Signum.RecorderServer.Logics
             catch (Exception ex)
             {
                 _logger.Error("Error in _OnStoragePacket.", ex);
+                if (eventSerie != null && !storagePacket.Items.Contains(eventSerie))
+                {
+                    eventSerie.Index = (short)storagePacket.Count;
+                    storagePacket.Add(eventSerie);
+                }
+                if (sampleCounterSerie != null && !storagePacket.Items.Contains(sampleCounterSerie))
+                {
+                    sampleCounterSerie.Index = (short)storagePacket.Count;
+                    storagePacket.Add(sampleCounterSerie);
+                }
             }
         }
         #endregion
