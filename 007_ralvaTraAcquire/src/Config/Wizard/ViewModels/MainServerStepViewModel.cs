@@ -269,7 +269,7 @@ namespace ralvaTra.Acquire.Config.Wizard.ViewModels
 								// name, and is inserted when neither matches; when a server bed
 								// differs, the local row is deleted and the recorder id points to
 								// the server bed.
-								var examSpace = AddOrGetBedFromServer(localExamSpace);
+								var examSpace = AddOrGetBedFromServer(localExamSpace) ?? localExamSpace;
 								if (!examSpace.Equals(localExamSpace))
 								{
 									context.Beds.DeleteObject(localExamSpace);
@@ -449,7 +449,7 @@ namespace ralvaTra.Acquire.Config.Wizard.ViewModels
 			}
 			catch (Exception ex)
 			{
-				// Any failure returns null here, which the caller uses without a null check.
+				// Any failure returns null here; the caller then keeps the local bed.
 				_logger.Error("Failed updating Exam Space", ex);
 				return null;
 			}
