@@ -149,9 +149,11 @@ namespace ralvaTra.Acquire.Config.Wizard.ViewModels
                     {
                         var onlineBehavior    = sec.GetOnlineImportBehavior();
                         // The database value wins over the file-derived mode. The Database flag
-                        // maps to FENVEZAAndVideo and anything else maps to Off, so FENVEZAOnly is never
-                        // restored from here.
-                        OnlineTransferBehavior = onlineBehavior.HasFlag(ImportBehavior.Database) ? OnlineTransferBehaviorModes.FENVEZAAndVideo  : OnlineTransferBehaviorModes.Off;
+                        // keeps a file-derived FENVEZAOnly mode and otherwise maps to FENVEZAAndVideo;
+                        // anything else maps to Off.
+                        OnlineTransferBehavior = onlineBehavior.HasFlag(ImportBehavior.Database)
+                            ? (OnlineTransferBehavior == OnlineTransferBehaviorModes.FENVEZAOnly ? OnlineTransferBehaviorModes.FENVEZAOnly : OnlineTransferBehaviorModes.FENVEZAAndVideo)
+                            : OnlineTransferBehaviorModes.Off;
                     }
                 }
                 catch (Exception loadBehaviorError)
