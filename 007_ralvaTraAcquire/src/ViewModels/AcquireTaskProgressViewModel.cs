@@ -114,7 +114,7 @@ namespace ralvaTra.Acquire.ViewModels
                             CurrentExamTransferTask.Status, CurrentExamTransferTask.ShortDescriptionLocalized);
                     }
 
-                    TooLongSinceStatusLastUpdated = CurrentTransferringExamId != Guid.Empty && CurrentExamTransferTask != null &&
+                    TooLongSinceStatusLastUpdated = CurrentTransferringExamId != Guid.Empty &&
                                                     DateTime.Now - _statusLastUpdated > _maxTimeSinceLastUpdated;
                 }), Array.Empty<object>());
             }
