@@ -100,8 +100,8 @@ namespace ralvaTra.Acquire.ViewModels
                     _recordingModesViewSource.Filter += 
                         (sender, e) =>
                         {
-                            // With no setup selected, no recording mode is offered.
-                            if (SelectedSetup == null)
+                            // With no setup or no amplifier selected, no recording mode is offered.
+                            if (SelectedSetup == null || SelectedSetup.Amplifier == null)
                             {
                                 e.Accepted = false;
                                 return;
