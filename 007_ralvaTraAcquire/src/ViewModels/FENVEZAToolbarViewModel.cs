@@ -543,8 +543,9 @@ namespace ralvaTra.Acquire.ViewModels
                 {
                     MontagesViewSource.UpdateFrom(e.UpdatedPerspective.Montages, false, false, true);
                     // Reads the selector's current perspective rather than e.UpdatedPerspective
-                    // and assumes an acquire montage is set.
-                    MontagesViewSource.MoveCurrentTo(PerspectiveSelector.Perspective.AcquireMontage.MontageId, false);
+                    // and only moves when an acquire montage is set.
+                    if (PerspectiveSelector.Perspective.AcquireMontage != null)
+                        MontagesViewSource.MoveCurrentTo(PerspectiveSelector.Perspective.AcquireMontage.MontageId, false);
                 });
             if (e.Changed.HasFlag(PerspectiveChangedProperties.AcquireMontage))
             {
@@ -576,7 +577,7 @@ namespace ralvaTra.Acquire.ViewModels
             var ci = MontagesViewSource.GetCurrentItem();
             // Only reacts when the user picked a different montage, so a selection echoed back
             // from _PerspectiveUpdated does not set it again.
-            if (ci != null && PerspectiveSelector.Perspective.AcquireMontage.MontageId != ci.Id)
+            if (ci != null && PerspectiveSelector.Perspective.AcquireMontage?.MontageId != ci.Id)
             {
                 var montage = PerspectiveSelector.Perspective.Montages.FirstOrDefault(m => m.MontageId == ci.Id);
                 if (montage != null)
