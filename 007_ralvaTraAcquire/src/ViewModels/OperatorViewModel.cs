@@ -938,7 +938,14 @@ namespace ralvaTra.Acquire.ViewModels
                 _isStartingRecording = true;
                 _SendPropertyChanged("ImpedanceModeAllowed");
                 
-                _StartRecording();
+                try
+                {
+                    _StartRecording();
+                }
+                finally
+                {
+                    _isStartingRecording = false;
+                }
             }
             catch (Exception ex)
             {
