@@ -434,12 +434,13 @@ namespace ralvaTra.Acquire.ViewModels
                                 continue;
                             }
 
-                            // Only the first packet's length is checked to decide whether anything
+                            // Every packet's length is checked to decide whether anything
                             // changed. For example, sent lengths of 100 and 50 with current
-                            // lengths of 100 and 80 skip the channel.
+                            // lengths of 100 and 50 skip the channel.
                             var fs = p.Value[0];
                             var channelDataLength = alreadySentChannelData.Count > 0 ? alreadySentChannelData[0] : 0;
-                            if (fs?.Samples?.Length == channelDataLength)
+                            if (fs?.Samples?.Length == channelDataLength
+                                && p.Value.Select(a => a?.Samples?.Length ?? 0).SequenceEqual(alreadySentChannelData))
                             {
                                 continue;
                             }
