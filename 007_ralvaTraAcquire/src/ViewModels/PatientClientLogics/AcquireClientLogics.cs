@@ -74,7 +74,7 @@ namespace ralvaTra.Acquire.ViewModels.PatientClientLogics {
                 if (!isLocal) {
                     // Unzips unless the destination extension is the FENVEZA zip format, which is kept
                     // as downloaded.
-                    var exportTask = base._CreateExamExport(examId, destLocation,
+                    var exportTask = _CreateExamExport(examId, destLocation,
                                                        !Patient.Data.FixedFileformats.IsFenmerioFENVEZAZip(Path.GetExtension(destLocation)),
                                                        taskId, source);
                     // Server access is released only after the download task finishes, and only
