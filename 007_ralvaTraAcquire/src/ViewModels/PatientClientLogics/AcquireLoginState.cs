@@ -333,6 +333,7 @@ namespace ralvaTra.Acquire.ViewModels.PatientClientLogics
                                 if(ex.Message.StartsWith("PasswordExpired"))
                                 {
                                     _logger.Info($"Password for user ({username}) expired on server.");
+                                    Logout();
                                     throw new UnauthorizedAccessException("PasswordExpiredString");
                                 }
                             }
@@ -726,6 +727,7 @@ namespace ralvaTra.Acquire.ViewModels.PatientClientLogics
                 if(_remoteLoginState.PatientData.IsPasswordExpired())
                 {
                     _logger.Warn($"_Login - PasswordExpired");
+                    _remoteLoginState.Logout();
                     throw new UnauthorizedAccessException("PasswordExpired");
                 }
 
