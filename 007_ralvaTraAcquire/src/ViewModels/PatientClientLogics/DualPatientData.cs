@@ -1017,9 +1017,9 @@ namespace ralvaTra.Acquire.ViewModels.PatientClientLogics
 		{
 			_ErrorHandler(() =>
 			{
-				// A patient owned by this machine is deleted locally without a sync. GetPatient
-				// returning null throws here.
-				if (DesktopPatientData.GetPatient(patientId).ServerId == _desktopServerId)
+				// A patient owned by this machine is deleted locally without a sync. A patient
+				// missing locally is deleted on the server.
+				if (DesktopPatientData.GetPatient(patientId)?.ServerId == _desktopServerId)
 				{
 					DesktopPatientData.DeletePatient(patientId);
 					return;
@@ -3139,6 +3139,7 @@ namespace ralvaTra.Acquire.ViewModels.PatientClientLogics
 				}
 				catch (AbandonedMutexException ex)
 				{
+					_lockisheld = true;
 					_logger.Error(ex);
 				}
 				_logger.Info("Synchronize: Global mutex acquired");
@@ -3249,7 +3250,7 @@ namespace ralvaTra.Acquire.ViewModels.PatientClientLogics
 			}
 			finally
 			{
-				// The mutex is released only when WaitOne returned true in this call, because
+				// The mutex is released only when this call acquired it, because
 				// ReleaseMutex throws if the thread does not own the mutex.
 				if (_lockisheld && _globalSyncMutex != null)
 				{
