@@ -597,16 +597,31 @@ namespace ralvaTra.Acquire.ViewModels
 
             _xpsPackage = System.IO.Packaging.Package.Open(stm);
             _logger.Debug("Package Opened");
-            // The name must form a valid absolute URI for Uri to accept it. Otherwise the
-            // constructor throws, and the caller logs the error.
-            _xpsPackageUri = new Uri(name);
-            System.IO.Packaging.PackageStore.AddPackage(_xpsPackageUri, _xpsPackage);
-            _logger.Debug("Package added");
-            _xpsDocument = new XpsDocument(_xpsPackage, System.IO.Packaging.CompressionOption.Normal, _xpsPackageUri.ToString());
-            _logger.Debug("Document Created");
-            var result = _xpsDocument.GetFixedDocumentSequence();
-            _logger.Debug("FixedDocumentSequence received");
-            _helpPage = result;
+            bool packageAdded = false;
+            try
+            {
+                // The name must form a valid absolute URI for Uri to accept it. Otherwise the
+                // constructor throws, and the caller logs the error.
+                _xpsPackageUri = new Uri(name);
+                System.IO.Packaging.PackageStore.AddPackage(_xpsPackageUri, _xpsPackage);
+                packageAdded = true;
+                _logger.Debug("Package added");
+                _xpsDocument = new XpsDocument(_xpsPackage, System.IO.Packaging.CompressionOption.Normal, _xpsPackageUri.ToString());
+                _logger.Debug("Document Created");
+                var result = _xpsDocument.GetFixedDocumentSequence();
+                _logger.Debug("FixedDocumentSequence received");
+                _helpPage = result;
+            }
+            catch
+            {
+                if (packageAdded) PackageStore.RemovePackage(_xpsPackageUri);
+                _xpsDocument?.Close();
+                _xpsPackage.Close();
+                _xpsPackage = null;
+                _xpsPackageUri = null;
+                _xpsDocument = null;
+                throw;
+            }
         } 
 
         private void _MainViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
