@@ -68,7 +68,11 @@ namespace ralvaTra.Acquire.ViewModels
             _channelFactory.Credentials.UserName.Password = string.Empty;
             _channelFactory.Credentials.ServiceCertificate.Authentication.CertificateValidationMode = System.ServiceModel.Security.X509CertificateValidationMode.Custom;
             _channelFactory.Credentials.ServiceCertificate.Authentication.CustomCertificateValidator = new RemoteControlCertificateValidator();
-            ServicePointManager.ServerCertificateValidationCallback += (object securityMode, X509Certificate cert, X509Chain chain, System.Net.Security.SslPolicyErrors sslerror) => { return true; };
+            _channelFactory.Credentials.ServiceCertificate.SslCertificateAuthentication = new System.ServiceModel.Security.X509ServiceCertificateAuthentication
+            {
+                CertificateValidationMode = System.ServiceModel.Security.X509CertificateValidationMode.Custom,
+                CustomCertificateValidator = new RemoteControlCertificateValidator()
+            };
 
             _engine.PrepareVideoDisplay(_channelFactory.CreateChannel());
             _engine.Start();
