@@ -95,6 +95,8 @@ namespace ralvaTra.Acquire.ViewModels.Routine
 
         async Task _ExecuteSave()
         {
+            var savingExam = Exam;
+            var previousNotes = savingExam?.Notes;
             try
             {
                 Exam.Notes = EditingExamNotes;
@@ -114,6 +116,8 @@ namespace ralvaTra.Acquire.ViewModels.Routine
             catch (Exception ex)
             {
                 _logger.Error("Could not save Exam notes.", ex);
+                if (savingExam != null) savingExam.Notes = previousNotes;
+                _SendPropertyChanged(nameof(UnsavedChanges));
             }
         }
 
@@ -185,7 +189,11 @@ namespace ralvaTra.Acquire.ViewModels.Routine
                 Exam = exam;
             }
             else
+            {
+                _editingExamNotes = null;
                 Exam = null;
+                _SendPropertyChanged(nameof(EditingExamNotes));
+            }
             // Resets the working copy, so any unsaved edit is lost whenever the exam is reloaded.
             EditingExamNotes = Exam?.Notes;
         }
