@@ -45,6 +45,7 @@ namespace ralvaTra.Acquire.ViewModels.Routine
             catch (Exception ex)
             {
                 _logger.Error(ex);
+                Error = ex;
             }
         }
     }
