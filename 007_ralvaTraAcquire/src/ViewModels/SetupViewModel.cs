@@ -277,7 +277,7 @@ namespace ralvaTra.Acquire.ViewModels
             get { return this._selectedPerspective; }
             set
             {
-                if (RecorderProxy.HasStartedRecording && this._selectedPerspective != null)
+                if (RecorderProxy.HasStartedRecording && this._selectedPerspective != null && value != null)
                 {
                     // Always prevent user from changing perspective from one implying a different AmplifierSampleSize.
                     if (_selectedPerspective.AmplifierSetup.DataSampleSize !=
