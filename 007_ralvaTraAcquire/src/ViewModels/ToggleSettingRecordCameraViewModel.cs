@@ -96,8 +96,10 @@ namespace ralvaTra.Acquire.ViewModels
                 using (new WaitCursor(false))
                 {
                     // The description is cloned and changed, then sent whole through SetInfo, so
-                    // the proxy's current object is never changed in place. A null description
-                    // makes the clone step fail before the camera check.
+                    // the proxy's current object is never changed in place. Without a description
+                    // there is nothing to clone, and the request is dropped.
+                    if (RecorderProxy.VideoDescription == null)
+                        return;
                     VideoDescription newVideoDescription = Tools.Clone(RecorderProxy.VideoDescription);
                     CameraDescription c1Setting = newVideoDescription.Camera1;
                     // Without a Camera1 description there is nothing to send, and the request is
@@ -121,6 +123,8 @@ namespace ralvaTra.Acquire.ViewModels
             {
                 using (new WaitCursor(false))
                 {
+                    if (RecorderProxy.VideoDescription == null)
+                        return;
                     VideoDescription newVideoDescription = Tools.Clone(RecorderProxy.VideoDescription);
                     CameraDescription c2Setting = newVideoDescription.Camera2;
                     if (c2Setting == null)
