@@ -131,12 +131,14 @@ namespace ralvaTra.Acquire.ViewModels
 
 
         /// <summary>
-        /// Shared by the constructor and Reset. The PTZ and record-toggle view models are created
-        /// only once, so on Reset their index and settings from the first call stay in place.
+        /// Shared by the constructor and Reset. The PTZ view model is created only once, so on Reset
+        /// its index and settings from the first call stay in place; the record-toggle view model
+        /// is recreated when the index changes.
         /// </summary>
         private void _initialize(VideoView videoView, int index, bool hidePtz, 
                                  Orientation ptzOrientation, bool allowPoppingOut, bool showHorizontalControlsAboveVideo = false, CameraSetStatusEnum status = CameraSetStatusEnum.em_CameraSetStatus_Default)
         {
+            bool indexChanged = Index != index;
             VideoView = videoView;
             Index = index;
 
@@ -154,8 +156,9 @@ namespace ralvaTra.Acquire.ViewModels
                 };
             }
 
-            if (ToggleSettingRecordCameraViewModel == null)
+            if (ToggleSettingRecordCameraViewModel == null || indexChanged)
             {
+                ToggleSettingRecordCameraViewModel?.Dispose();
                 ToggleSettingRecordCameraViewModel = new ToggleSettingRecordCameraViewModel(MainViewModel, RecorderProxy, index);
             }
 
