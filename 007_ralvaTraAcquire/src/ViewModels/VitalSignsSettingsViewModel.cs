@@ -120,10 +120,12 @@ namespace ralvaTra.Acquire.ViewModels
                   }
                 }
 
-                // Status is asked for again now that panels exist, so their own handlers can
-                // receive the connection state.
+                // Status and settings are asked for again now that panels exist, so their own
+                // handlers can receive the connection state and configuration.
                 VitalSignsCommand cmd1 = new VitalSignsCommand(VitalSignsDeviceSlot.VS_ALL, VitalSignsDeviceType.VS_UNKNOWN_DEVICE, VitalSignsCmd.GetStatus, "");
                 RecorderProxy.SetInfo(cmd1);
+                VitalSignsCommand cmd2 = new VitalSignsCommand(VitalSignsDeviceSlot.VS_ALL, VitalSignsDeviceType.VS_UNKNOWN_DEVICE, VitalSignsCmd.GetSettings, "");
+                RecorderProxy.SetInfo(cmd2);
               }
             }
           }
@@ -308,7 +310,7 @@ namespace ralvaTra.Acquire.ViewModels
         VS_DevicesTN.Add(new VS_DeviceTypeAndName(VitalSignsDeviceType.VS_EGOS600));
       }
       // The null-conditional lets a missing amplifier setup skip the extra ports here;
-      // UpdateAvailableSerialPorts reads AmplifierId without it.
+      // UpdateAvailableSerialPorts reads AmplifierId the same way.
       if (AmplifierConstants.IsStratusAmplifier(_recorderProxy.AmplifierSetup?.AmplifierId))
       {
         _SetStratusAmpAdditionalPorts();
@@ -338,10 +340,13 @@ namespace ralvaTra.Acquire.ViewModels
           case VS_ConnStateChangeType.VS_SETTINGS:
             // Backing fields are written directly so values reported by the recorder are not sent
             // back as a Connect command.
-            _selected_VS_Device = e.DeviceType;
-            _vs_SerialPort = e.SerialPort;
-            _SendPropertyChanged(nameof(Selected_VS_Device));
-            _SendPropertyChanged(nameof(VS_SerialPort));
+            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+            {
+              _selected_VS_Device = e.DeviceType;
+              _vs_SerialPort = e.SerialPort;
+              _SendPropertyChanged(nameof(Selected_VS_Device));
+              _SendPropertyChanged(nameof(VS_SerialPort));
+            }));
             break;
           case VS_ConnStateChangeType.VS_OPEN_COM_PORT_ERROR:
             VS_ComOpenError = _GetSerialErrorString(e.SerialIO_Error, e.SerialErrorMessage);
@@ -400,7 +405,7 @@ namespace ralvaTra.Acquire.ViewModels
 
     public void UpdateAvailableSerialPorts()
     {
-      if (AmplifierConstants.IsStratusAmplifier(_recorderProxy.AmplifierSetup.AmplifierId))
+      if (AmplifierConstants.IsStratusAmplifier(_recorderProxy.AmplifierSetup?.AmplifierId))
         _SetStratusAmpAdditionalPorts();
       if (_serialPorts.UpdateSerialPortsList())
         _SendPropertyChanged(nameof(AvailableSerialPorts));
