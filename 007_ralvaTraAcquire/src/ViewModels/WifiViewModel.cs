@@ -153,8 +153,17 @@ namespace ralvaTra.Acquire.ViewModels
                         var key = _enterKey.Key;
                         if (string.IsNullOrEmpty(key))
                         {
-                            // No profile required, make sure the name of the network is correct.
-                            SelectedNetwork.Interface.Connect(NativeWifi.Wlan.WlanConnectionMode.Profile, Wlan.Dot11BssType.Any, networkName);
+                            // A network with no saved profile is joined as an open network through a
+                            // temporary profile, so no profile is required or stored; otherwise the
+                            // saved profile is used; make sure the name of the network is correct.
+                            if (string.IsNullOrEmpty(SelectedNetwork.ProfileName))
+                            {
+                                string openXml = String.Format(@"<?xml version=""1.0""?><WLANProfile xmlns=""http://www.microsoft.com/networking/WLAN/profile/v1""><name>{1}</name><SSIDConfig><SSID><hex>{0}</hex><name>{1}</name></SSID></SSIDConfig><connectionType>ESS</connectionType><connectionMode>auto</connectionMode><MSM><security><authEncryption><authentication>open</authentication><encryption>none</encryption><useOneX>false</useOneX></authEncryption></security></MSM></WLANProfile>",
+                                ssidHex, SecurityElement.Escape(networkName));
+                                SelectedNetwork.Interface.Connect(NativeWifi.Wlan.WlanConnectionMode.TemporaryProfile, Wlan.Dot11BssType.Any, openXml);
+                            }
+                            else
+                                SelectedNetwork.Interface.Connect(NativeWifi.Wlan.WlanConnectionMode.Profile, Wlan.Dot11BssType.Any, networkName);
                         }
                         else
                         {
@@ -253,10 +262,13 @@ namespace ralvaTra.Acquire.ViewModels
             }
         }
 
+        readonly object _refreshLock = new object();
+
         private void _RefreshNetworkList()
         {
             Task.Factory.StartNew(() =>
             {
+                lock (_refreshLock)
                 try
                 {
                     // Invoke, rather than BeginInvoke, makes the clear finish before scanning, so
