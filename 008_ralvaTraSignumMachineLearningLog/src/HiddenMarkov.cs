@@ -219,8 +219,11 @@ namespace ralvaTra.Signum.MachineLearning.Logics {
 				sums[row] = sum;
 			});
 			Parallel.ForEach(rows, (row) => {
+				// A row that was never left sums to zero and stays all zero.
+				if (sums[row] == 0) {
+					return;
+				}
 				for (int k = 0; k < noClasses; k++) {
-					// A row that was never left sums to zero and turns into NaN.
 					transitionMatrix[row, k] /= sums[row];
 				}
 			});
