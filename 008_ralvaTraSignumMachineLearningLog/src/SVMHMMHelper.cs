@@ -34,7 +34,7 @@ namespace ralvaTra.Signum.MachineLearning.Logics
             svm_hmm_learn.StartInfo = new ProcessStartInfo(
                 @"svm_hmm_learn.exe",
                 string.Format(CultureInfo.InvariantCulture,
-                    "-c {0} -e {1:0.0} \"{2}\" \"{3}\"", C, e, trainingSetPath, modelPath));
+                    "-c {0} -e {1} \"{2}\" \"{3}\"", C, e, trainingSetPath, modelPath));
             // Starts the executable directly rather than through the shell.
             svm_hmm_learn.StartInfo.UseShellExecute = false;
             svm_hmm_learn.Start();
