@@ -127,6 +127,7 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels.Displays
             if (e.PropertyName == nameof(ThumbnailIntermittentViewModel.IsUnpinned))
             {
                 _SendPropertyChanged(nameof(AnyOnAnotherScreen));
+                _SendPropertyChanged(nameof(ShowAcquireContainer));
                 _SendPropertyChanged(nameof(StatusMessage));
             }
         }
