@@ -186,9 +186,13 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels
         }
         catch (Exception ex)
         {
-          // State is never assigned in this class; if it is null here, the catch itself throws a
-          // NullReferenceException.
-          State.Error = ex;
+          // State is never assigned in this class, so the error is logged and only stored when
+          // State exists.
+          (_logger).Error(ex);
+          if (State != null)
+          {
+            State.Error = ex;
+          }
         }
       });
     }

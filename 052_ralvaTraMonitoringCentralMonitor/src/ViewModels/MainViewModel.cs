@@ -152,7 +152,11 @@ namespace ralvaTra.Monitoring.CentralMonitor.ViewModels
 			}
 			catch (Exception ex)
 			{
-				State.Error = ex;
+				// State is never assigned in this class, so the error is logged and only stored
+				// when State exists.
+				_logger.Error(ex);
+				if (State != null)
+					State.Error = ex;
 			}
 		}
 
