@@ -214,7 +214,7 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels.Thumbnails
         }
         
         /// <summary>
-        /// Retries forever on any failure except an exception whose message is
+        /// Retries until the ping token is cancelled on any failure except an exception whose message is
         /// "InsufficientPrivilegesString"; there is no delay between attempts, so a persistent
         /// failure loops at full speed. Started from InitExamData on a pool thread.
         /// </summary>
@@ -222,7 +222,7 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels.Thumbnails
         {
             _logger.Info($"{ExamId} - > RunRecorderProxy");
             
-            while (true)
+            while (!_pingCancellationToken.IsCancellationRequested)
             {
                 try
                 {
@@ -239,8 +239,13 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels.Thumbnails
                     var identity = MainViewModel.PatientState.GetServerIdentity();
                     var endpointAddress = new EndpointAddress(remoteControlEndpointUri, new DnsEndpointIdentity(identity));
                 
-                    // A new proxy is created on each retry and the handler is attached to each
-                    // one, while Dispose detaches it only from the last assigned proxy.
+                    // A new proxy is created on each retry; the previous one is detached and
+                    // disposed first.
+                    if (RecorderProxy != null)
+                    {
+                        RecorderProxy.ConnectionFailed -= _RecorderProxyOnConnectionFailed;
+                        RecorderProxy.Dispose();
+                    }
                     RecorderProxy = new ThumbnailRecorderProxy(accessInfo.AccessCode, endpointAddress);
                     RecorderProxy.ConnectionFailed += _RecorderProxyOnConnectionFailed;
                 
