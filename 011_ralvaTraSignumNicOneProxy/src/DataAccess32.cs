@@ -99,7 +99,7 @@ namespace ralvaTra.Signum.NicOneProxy
                     _logger.Debug("Read - returned packet of length: " + packet.SerializedData?.Length);
                     // SerializedData may itself be null; the earlier log line allows for that with
                     // the null-conditional operator.
-                    storagePacket = packet.SerializedData;
+                    storagePacket = packet.SerializedData ?? new byte[0];
                 }
                 else
                 {
