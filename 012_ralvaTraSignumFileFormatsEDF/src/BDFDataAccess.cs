@@ -386,6 +386,7 @@ namespace ralvaTra.Signum.FileFormats.EDF
 
                     // Extract impedance data
                     List<double[]> impData = new List<double[]>();
+                    List<StorageSerieInt> impSignals = new List<StorageSerieInt>();
                     foreach (StorageSerieInt signal in data)
                     {
                         // Since the impedance measurement is done by the FENVEZA amplifier, only add
@@ -398,13 +399,17 @@ namespace ralvaTra.Signum.FileFormats.EDF
                             data2.Convert_32s(signal.Samples, signal.Resolution, signal.Offset);
 
                             impData.Add(data2);
+                            impSignals.Add(signal);
                         }
                     }
 
-                    double[] sampleSet = new double[data.Count];
-                    for (int i = 0; i < data[0].Count; i++)
+                    // The calculator takes only the channels kept above.
+                    calc.Configure(impData.Count, impedanceFENVEZAInfo.MaxSamplingRate);
+
+                    double[] sampleSet = new double[impData.Count];
+                    for (int i = 0; impData.Count > 0 && i < impData[0].Length; i++)
                     {
-                        for (int impIdx = 0; impIdx < data.Count; impIdx++)
+                        for (int impIdx = 0; impIdx < impData.Count; impIdx++)
                         {
                             sampleSet[impIdx] = impData[impIdx][i];
                         }
@@ -416,11 +421,11 @@ namespace ralvaTra.Signum.FileFormats.EDF
                             // Each impedance value is floored at 0.01 before it is stored per
                             // channel name. Later result sets for the same channel replace earlier
                             // ones.
-                            for (int impIdx = 0; impIdx < data.Count; impIdx++)
+                            for (int impIdx = 0; impIdx < impData.Count; impIdx++)
                             {
                                 result.Values[impIdx] = Math.Max(0.01, result.Values[impIdx]);
 
-                                results.AddorUpdate(data[impIdx].Name, result.Values[impIdx]);
+                                results.AddorUpdate(impSignals[impIdx].Name, result.Values[impIdx]);
                             }
                         }
                     }
