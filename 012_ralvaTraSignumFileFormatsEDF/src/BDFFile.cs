@@ -78,7 +78,11 @@ namespace ralvaTra.Signum.FileFormats.EDF
                         int bufferIdx = 0;
                         for (int i = 0; i < Header.NumberOfSignalsInDataRecord; i++)
                         {
-                            if (i == idxOfAnnotations) continue;
+                            if (i == idxOfAnnotations)
+                            {
+                                bufferIdx += 3 * Header.SampleCount[i];
+                                continue;
+                            }
 
                             // Loop through each 24 bit (3 byte) sample for a signal
                             for (int k = 0; k < Header.SampleCount[i]; k++)
@@ -88,10 +92,10 @@ namespace ralvaTra.Signum.FileFormats.EDF
                                 byte sign = (buffer2[bufferIdx + 2] & 0x80) != 0x00 ? (byte)0xff : (byte)0x00;
                                 int value = System.BitConverter.ToInt32(new byte[] { buffer2[bufferIdx], buffer2[bufferIdx + 1], buffer2[bufferIdx + 2], sign }, 0);
 
-                                // data is indexed by header signal index i here, while _Read fills
-                                // it by packet position. The two only match when the annotation
-                                // signal comes after every data signal.
-                                data[i][k + j * Header.SampleCount[i]] = value;
+                                // data is indexed by packet position, as _Read fills it, so
+                                // signals after the annotation signal move down by one.
+                                int dataIdx = (idxOfAnnotations >= 0 && i > idxOfAnnotations) ? i - 1 : i;
+                                data[dataIdx][k + j * Header.SampleCount[i]] = value;
 
                                 bufferIdx += 3;
                             }
