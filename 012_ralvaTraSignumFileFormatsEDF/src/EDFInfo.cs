@@ -139,8 +139,8 @@ namespace ralvaTra.Signum.FileFormats.EDF
                 if (Header != null)
                 {
                     string str = Header.SignalCount;
-                    // Only the first two characters are parsed, so "128" reads as 12.
-                    int uptoLength = Math.Min(2, str.Length);
+                    // The whole field is parsed, so "128" reads as 128.
+                    int uptoLength = str.Length;
                     if (!int.TryParse(str.Substring(0, uptoLength), out val))
                         return -1;
                 }

@@ -111,9 +111,8 @@ namespace ralvaTra.Signum.FileFormats.EDF.Trackit
             _duration = Encoding.ASCII.GetString( _buffer, offset, EDF_HEADER_DURATION_SIZE ).Trim();
             offset += EDF_HEADER_DURATION_SIZE;
             _signalcount = Encoding.ASCII.GetString( _buffer, offset, EDF_HEADER_SIGNALCOUNT_SIZE ).Trim();
-            // Only the first two characters of the signal count are parsed; a trailing line ending
-            // in the four-byte field would break Int32.Parse.
-            var eidx = Math.Min(_signalcount.Length, EDF_HEADER_SIGNALCOUNT_SIZE-2); //skip possible line endings
+            // The whole trimmed field is parsed, so "128" reads as 128; Trim drops any line ending.
+            var eidx = Math.Min(_signalcount.Length, EDF_HEADER_SIGNALCOUNT_SIZE);
             ChannelCount = Int32.Parse(_signalcount.Substring(0, eidx));
         }
 
