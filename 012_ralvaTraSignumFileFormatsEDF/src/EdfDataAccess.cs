@@ -554,32 +554,35 @@ namespace ralvaTra.Signum.FileFormats.EDF
           }
 
           List<double[]> lsed = new List<double[]>();
+          List<string> lsedNames = new List<string>();
           foreach (StorageSerieShort item in copyPacket)
           {
-            // Only channels at the base rate are converted. The loop below indexes lsed by packet
-            // channel, so it assumes every channel matched.
+            // Only channels at the base rate are converted; lsed and lsedNames are indexed
+            // alike and the calculator is configured for their count.
             if (item.SamplingRate == copyPacket.BaseSamplingRate)
             {
               var lee = new double[item.Count];
               lee.Convert(item.Samples, item.Resolution, item.Offset);
               lsed.Add(lee);
+              lsedNames.Add(item.Name);
             }
           }
-          var em = new double[copyPacket.Count];
-          for (int t = 0; t < copyPacket[0].Count; t++)
+          calc.Configure(lsed.Count, edfheaderinfo.MaxSamplingRate);
+          var em = new double[lsed.Count];
+          for (int t = 0; lsed.Count > 0 && t < lsed[0].Length; t++)
           {
-            for (int i = 0; i < copyPacket.Count; i++)
+            for (int i = 0; i < lsed.Count; i++)
             {
               em[i] = lsed[i][t];
             }
             if (calc.Add(em))
             {
               var resimp = calc.GetResults();
-              for (int i = 0; i < copyPacket.Count; i++)
+              for (int i = 0; i < lsed.Count; i++)
               {
                 // Impedance values are clamped to at least 0.01.
                 resimp.Values[i] = Math.Max(0.01, resimp.Values[i]);
-                impRes.AddorUpdate(copyPacket[i].Name, resimp.Values[i]);
+                impRes.AddorUpdate(lsedNames[i], resimp.Values[i]);
               }
             }
           }
