@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Toolbox.Utils.ExtensionMethods;
 
 namespace ralvaTra.Signum.FileFormats.EDF
@@ -122,7 +123,8 @@ namespace ralvaTra.Signum.FileFormats.EDF
                 {
                     // TryParse writes its default into _startDate on failure, so the fallback to
                     // the current time is needed.
-                    if (arr.Length > 1 && !DateTime.TryParse(arr[1], out _startDate))
+                    if (arr.Length > 1 && !DateTime.TryParse(arr[1], EdfHelper.FormatProvider, DateTimeStyles.None, out _startDate)
+                        && !DateTime.TryParse(arr[1], out _startDate))
                         _startDate = DateTime.Now;
                     if (arr.Length > 2)
                     {
