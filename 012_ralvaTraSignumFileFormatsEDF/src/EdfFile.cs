@@ -852,7 +852,7 @@ namespace ralvaTra.Signum.FileFormats.EDF
         /// <param name="data"></param>
         internal void AppendFrame(short[][] data)
         {
-            lock (_stream)
+            lock (_headerLock)
             {
                 _stream.Position = _stream.Length;
 
