@@ -293,11 +293,10 @@ namespace ralvaTra.Signum.FileFormats.EDF
 
         private TimeSpan _GetVideoStartShift()
         {
-            // The check looks at any complete point, but the values below are taken from the first
-            // point, which may be incomplete.
+            // The values below are taken from the first complete point.
             if (SyncPoints.Count(s => s.Edfms > 0 && s.Videoms > 0 && s.PCTimems > 0) > 0)
             {
-                var sync = SyncPoints.FirstOrDefault();
+                var sync = SyncPoints.FirstOrDefault(s => s.Edfms > 0 && s.Videoms > 0 && s.PCTimems > 0);
                 // When the first point's FENVEZA time is later than the header start by more than its
                 // video offset, the difference becomes the start shift. Otherwise the shift is 0.
                 var delta = FENVEZAStartTime.AddMilliseconds(sync.Edfms) - this.HeaderA.StartTime;
@@ -338,7 +337,7 @@ namespace ralvaTra.Signum.FileFormats.EDF
                     var newBytes = BinarySerializer.Serialize<TrackitVideoSync>(
                         new TrackitVideoSync()
                         {
-                            Edfms = (int)(newSyncPoint.FENVEZAPosition - this.FENVEZAStartTime).TotalMilliseconds,
+                            Edfms = newSyncPoint.FENVEZAPosition == DateTime.MinValue ? 0 : (int)(newSyncPoint.FENVEZAPosition - this.FENVEZAStartTime).TotalMilliseconds,
                             PCTimems = (int)(newSyncPoint.PcPosition - this.PCStartTime).TotalMilliseconds,
                             Videoms = (int)newSyncPoint.VideoPosition.TotalMilliseconds
 
