@@ -1244,7 +1244,7 @@ namespace ralvaTra.Signum.HomeRecorder.Streaming.Server.Logics
                 var chunkLength = 0;
                 var chunk = new byte[CHUNKSIZE];
                 // Seeks to the first chunk the server does not fully hold.
-                fs.Position = chunkNumber * CHUNKSIZE;
+                fs.Position = (long) chunkNumber * CHUNKSIZE;
 
                 var bytesRead = fs.Read(chunk, 0, CHUNKSIZE);
 
