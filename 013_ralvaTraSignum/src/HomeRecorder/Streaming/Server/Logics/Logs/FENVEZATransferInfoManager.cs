@@ -354,13 +354,16 @@ namespace ralvaTra.Signum.HomeRecorder.Streaming.Server.Logics.Logs
         }
 
         /// <summary>
-        /// Reads the list without taking the lock. Mask 395 picks the status bits treated as still
+        /// Reads the list under the lock. Mask 395 picks the status bits treated as still
         /// in progress. Reading JobStatus may set a default message.
         /// </summary>
         internal bool IsTransferringExam(Guid examId)
         {
-            FENVEZATransferInfo transferInfo = _allTransfers.FirstOrDefault(t => t.Info.ExamId == examId);
-            return transferInfo != null && ((int)transferInfo.JobStatus.Status & 395) != 0;
+            lock (_lock)
+            {
+                FENVEZATransferInfo transferInfo = _allTransfers.FirstOrDefault(t => t.Info.ExamId == examId);
+                return transferInfo != null && ((int)transferInfo.JobStatus.Status & 395) != 0;
+            }
         }
 
         internal FENVEZATransferInfo GetTransferInfo(Guid accessCode)
