@@ -150,9 +150,8 @@ namespace ralvaTra.Signum.HomeRecorder.Streaming.Server.Logics
 
 		protected override void _OnRefresh(RefreshTypes refreshType)
 		{
-			// Exact equality, so the cache is only dropped when all five flags are set together,
-			// not for a partial refresh.
-			if (refreshType == (RefreshTypes.Analysis | RefreshTypes.Scoring | RefreshTypes.Events | RefreshTypes.Labels | RefreshTypes.EventTypes))
+			// The cache is dropped whenever the Events flag is set, including for a partial refresh.
+			if ((refreshType & RefreshTypes.Events) == RefreshTypes.Events)
 			{
 				lock (_eventsLock)
 				{
