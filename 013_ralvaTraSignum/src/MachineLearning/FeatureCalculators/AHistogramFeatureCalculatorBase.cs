@@ -40,8 +40,8 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
 
         /// <summary>
         /// Each wave is a run of negative samples followed by a run of non-negative ones. Its
-        /// height is max - min and its duration is the run length in seconds. min and max are never
-        /// reset, so they accumulate over the whole signal.
+        /// height is max - min and its duration is the run length in seconds. min and max are
+        /// reset at the start of each wave.
         /// </summary>
         protected void _CountWaves(double[] data, SamplingRate samplingRate, HistogramContainer histo)
         {
@@ -53,6 +53,8 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
             while (index < count)
             {
                 var indexStart = index;
+                min = 0.0;
+                max = 0.0;
                 while (index < count && data[index] < 0)
                     min = Math.Min(min, data[index++]);
                 while (index < count && data[index] >= 0)
