@@ -126,7 +126,7 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
             s1.Alloc(serie2.Count);
             p.Filter = f;
             p.FilterSerie(serie2, s1);
-            var sd2 = serie2.Samples;
+            var sd2 = s1.Samples;
 
             var x = sd1.CrossCorrelation(sd2, Order);
             x.NormalizeL2();
@@ -149,7 +149,7 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
             s1.Alloc(serie2.Count);
             p.Filter = f;
             p.FilterSerie(serie2, s1);
-            var sd2 = serie2.Samples;
+            var sd2 = s1.Samples;
 
             var dp = sd1.DotProd(sd2);
             var n1 = sd1.NormL2();
