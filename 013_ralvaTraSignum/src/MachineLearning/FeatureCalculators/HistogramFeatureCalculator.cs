@@ -128,7 +128,7 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
 			buffer.Alloc(eog2.Count);
 			filterProcessor.Filter = _filter5;
 			filterProcessor.FilterSerie(eog2, buffer);
-			double[] e2 = (double[])eog2.Samples;
+			double[] e2 = (double[])buffer.Samples;
 
 			// num / (d1 * d2) is the cosine similarity of the two eye signals and lies in [-1, 1].
 			double num = e1.DotProd(e2);
@@ -363,7 +363,7 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
 			buffer.Alloc(eog2.Count);
 			filterProcessor.Filter = _filter4;
 			filterProcessor.FilterSerie(eog2, buffer);
-			double[] e2 = (double[])eog2.Samples;
+			double[] e2 = (double[])buffer.Samples;
 
 			double num = e1.DotProd(e2);
 			double d1 = e1.NormL2();
