@@ -80,7 +80,7 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
                 filtered.Alloc(yEogSerie.Count);
                 filter.Filter = _eogFilter;
                 filter.FilterSerie(yEogSerie, filtered);
-                var ySignal = yEogSerie.Samples;
+                var ySignal = filtered.Samples;
                 // Pearson correlation over n samples: n*Σxy - ΣxΣy divided by the product of both
                 // spread terms. Flat input gives a zero denominator and rho becomes NaN or
                 // infinity.
