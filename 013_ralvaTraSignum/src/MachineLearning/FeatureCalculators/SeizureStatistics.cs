@@ -51,13 +51,13 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
             // features below; the ratios themselves are not added to the result.
             var ratios = amplitudes.Clone() as double[];
             ratios.Div(durations);
-            features.Add(amplitudes.Average());
+            features.Add(amplitudes.Length > 0 ? amplitudes.Average() : double.NaN);
             features.Add(amplitudes.Median(0.1));
             features.Add(am_median);
             features.Add(amplitudes.Median(0.9));
             
             var d_median = durations.Median();
-            features.Add(durations.Average());
+            features.Add(durations.Length > 0 ? durations.Average() : double.NaN);
             features.Add(durations.Median(0.1));
             features.Add(d_median);
             features.Add(durations.Median(0.9));
