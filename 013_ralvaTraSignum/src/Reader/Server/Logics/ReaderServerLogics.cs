@@ -343,7 +343,7 @@ namespace ralvaTra.Signum.Reader.Server.Logics
         }
 
         /// <summary>
-        /// Only the reader and video hosts are closed here; a Close failure falls back to Abort so
+        /// The reader, importer and video hosts are closed here; a Close failure falls back to Abort so
         /// the host is not left half-open.
         /// </summary>
         protected override void _Stop()
@@ -358,6 +358,18 @@ namespace ralvaTra.Signum.Reader.Server.Logics
                 _logger.Error("Error while closing Reader Host:", e);
                 if (_readerHost != null)
                     _readerHost.Abort();
+            }
+
+            try
+            {
+                if (_importerHost != null)
+                    _importerHost.Close();
+            }
+            catch (Exception e)
+            {
+                _logger.Error("Error while closing Importer Host:", e);
+                if (_importerHost != null)
+                    _importerHost.Abort();
             }
 
             _CloseVideoStreamHost();
