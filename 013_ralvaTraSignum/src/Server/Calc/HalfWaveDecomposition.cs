@@ -29,6 +29,10 @@ namespace ralvaTra.Signum.Server.Calc
         /// </summary>
         private double _finalSample;
         /// <summary>
+        /// Number of samples in the previous block.
+        /// </summary>
+        private int _previousSamples;
+        /// <summary>
         /// The decomposer starts initially in rising mode 
         /// </summary>
         private bool _rising;
@@ -47,9 +51,10 @@ namespace ralvaTra.Signum.Server.Calc
             // Indices are relative to the current block; earlier extremes are shifted below so
             // their positions stay comparable.
             var ix = 0;
-            // Moves stored sample positions back by this block's length, so older extremes get
+            // Moves stored sample positions back by the previous block's length, so older extremes get
             // negative indices.
-            _UpdateExtremes(samples);
+            _UpdateExtremes(_previousSamples);
+            _previousSamples = samples;
             // On the first block, sample 0 seeds the first extreme. This needs at least two
             // samples because data[1] is read.
             if (!_exOne.Valid)
@@ -74,7 +79,10 @@ namespace ralvaTra.Signum.Server.Calc
                     if (ix < samples - 1)
                         _Extreme(data[ix], ix);
                     else
+                    {
                         _rising = true;
+                        _finalSample = data[ix];
+                    }
                 }
             }
             else //falling
@@ -82,6 +90,15 @@ namespace ralvaTra.Signum.Server.Calc
                 if (_finalSample < data[ix])
                 {
                     _Extreme(_finalSample, ix - 1);
+                    while (ix < samples - 1 && data[ix] <= data[ix + 1]) ix++;
+                    if (ix < samples - 1)
+                        _Extreme(data[ix], ix);
+                    else
+                    {
+                        _rising = true;
+                        _finalSample = data[ix];
+                        return;
+                    }
                 }
             }
 
@@ -195,7 +212,7 @@ namespace ralvaTra.Signum.Server.Calc
             _lowerHz = 0;
 
             // Defaults to 256 Hz and a ratio of 0.4, both replaceable by the setters.
-            _samplingRate = 256;
+            SamplingRate = 256;
             _ratio = 0.4;
 
         }
