@@ -562,7 +562,7 @@ namespace ralvaTra.Signum.Server.Calc
 
         private bool _NeedsToInitializeButNeedsMoreSamples()
         {
-            if (!_isInitialized && _peakBuffer.Count < _initializationPeriod_index)
+            if (!_isInitialized && _peakBuffer.Count < _initializationPeriod_index + _indexMark_25ms)
             {
                 string warning = "Not enough elements in buffer to initialize.";
                 _logger.Debug(warning);
