@@ -109,7 +109,7 @@ namespace ralvaTra.Signum.Server
                 // With useblocksize false the whole series is one block, e.g. 2560 samples at 256
                 // Hz gives a 10 second block.
                 if (!useblocksize)
-                    blocksz = (int)(serie.Samples.Length / (double)serie.SamplingRate);
+                    blocksz = Math.Max(1, (int)(serie.Samples.Length / (double)serie.SamplingRate));
 
                 int overlap = 0;
 
@@ -275,11 +275,6 @@ namespace ralvaTra.Signum.Server
                     // 40.
                     Progress = (int)((tProcessedSeconds.TotalSeconds / recSecs.TotalSeconds) * 100);
                 }
-
-                // The supplier is closed only on normal completion, not on the early returns or on
-                // an exception.
-                if (classifySupplier != null)
-                    classifySupplier.Close();
             }
             catch (Exception ex)
             {
@@ -289,6 +284,10 @@ namespace ralvaTra.Signum.Server
             }
             finally
             {
+                // The supplier is closed on normal completion, on the early returns and on an
+                // exception.
+                if (classifySupplier != null)
+                    classifySupplier.Close();
                 classifySupplier = null;
             }
         }
