@@ -296,10 +296,10 @@ namespace ralvaTra.Signum.Server
 		private void _UpdateGlobalParameters(ralvaTra.Signum.Data.Parameters.GlobalParameters globalParameters)
 		{
 			_logger.Info("_UpdateGlobalParameters");
-			ObjectContext.Parameters.SingleOrDefault(p => p.ParameterId == ParameterIds.OnlineImportBehaviour).Value = ((int)globalParameters.OnlineImportBehaviour).ToString();
-			ObjectContext.Parameters.SingleOrDefault(p => p.ParameterId == ParameterIds.NotchFrequency).Value = ((int)globalParameters.NotchFrequency).ToString();
+			SetParameter(ParameterIds.OnlineImportBehaviour, "OnlineImportBehaviour", ((int)globalParameters.OnlineImportBehaviour).ToString());
+			SetParameter(ParameterIds.NotchFrequency, "NotchFrequency", ((int)globalParameters.NotchFrequency).ToString());
 			SetLockedModeVisibility(globalParameters.LockedModeVisibility);
-			ObjectContext.Parameters.SingleOrDefault(p => p.ParameterId == ParameterIds.IsEncevisActive).Value = globalParameters.SpikeAndSeizureDetectionEnabled.ToString();
+			SetParameter(ParameterIds.IsEncevisActive, "IsEncevisActive", globalParameters.SpikeAndSeizureDetectionEnabled.ToString());
 		}
 
 		private void _SavePhoticProgramInfo(ISettingsInfo item, CacheItemState cacheItemState)
