@@ -31,7 +31,8 @@ namespace ralvaTra.Signum.Server.Data {
 
             // The cast truncates toward zero, so times before StartTime give a negative id rounded
             // toward zero, not down.
-            int DataIdNetSample = (int)(timeDiff / factor);
+            int DataIdNetSample = (int)((decimal)(time - StartTime).Ticks * baseDatabaseDenominator
+                / ((decimal)BaseDenominator * TimeSpan.TicksPerSecond));
 
             var decimalFactor = factor / (double)BaseNumerator;
 
