@@ -538,11 +538,12 @@ namespace ralvaTra.Signum.Server.Data {
         /// <summary>
         /// Enum values are narrowed to the stored column types. The display type goes to a short
         /// and the polarity to an int, so each display-type value must fit in a short. Sensitivity
-        /// is not copied by this constructor, while ToMontageDisplayParameter reads it.
+        /// is copied by this constructor, and ToMontageDisplayParameter reads it.
         /// </summary>
         public MontageDisplayParameter(ralvaTra.Signum.Data.MontageDisplayParameter montageDisplayParameter)
         {
             this.Baseline = montageDisplayParameter.BaseLine;
+            this.Sensitivity = montageDisplayParameter.Sensitivity;
             this.Deflection = montageDisplayParameter.Deflection;
             this.DisplayType = (short)montageDisplayParameter.DisplayType;
             this.GraticuleIncrement = montageDisplayParameter.GraticuleIncrement;
