@@ -180,6 +180,7 @@ namespace ralvaTra.Signum.Server.Data
         {
             this.Special = trace.Special;
             this.Name = trace.Name;
+            this.Index = trace.Index;
             // The color keeps only its low 24 bits. For example, 0xFF336699 is stored as 0x336699,
             // and the top byte is not restored when reading back.
             this.Color = (int)trace.Color & 0xFFFFFF;
