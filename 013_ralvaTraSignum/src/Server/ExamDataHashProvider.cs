@@ -80,10 +80,11 @@ namespace ralvaTra.Signum.Server
                     supp.StartContinuousRead(timeSpan, TimeSpan.Zero);
 
                     IPacket[] packets;
+                    var finalized = false;
 
                     var sw = Stopwatch.StartNew();
 
-                    while (supp.GetNext(out packets))
+                    while (!finalized && supp.GetNext(out packets))
                     {
                         var dataPackets = packets.OfType<DataPacket>();
                         foreach (var dataPacket in dataPackets)
@@ -96,9 +97,8 @@ namespace ralvaTra.Signum.Server
 
                             var data = dataPacket.SerializedData;
 
-                            // A packet after the final block calls TransformFinalBlock again on a
-                            // hash that is already finished. If no final block is ever reached,
-                            // sha256.Hash below is not valid.
+                            // Reading stops after the final block. If no final block is reached,
+                            // an empty final block is applied after the loop.
                             if (supp.Progress < 1 && dataPacket.Timestamp < endTime)
                             {
                                 _logger.DebugFormat("Progress = {0:P2}. Transforming block of length {1}.", supp.Progress, data.Length);
@@ -108,8 +108,15 @@ namespace ralvaTra.Signum.Server
                             {
                                 _logger.DebugFormat("Progress = {0:P2}. Transforming final block of length {1}.", supp.Progress, data.Length);
                                 sha256.TransformFinalBlock(data, 0, data.Length);
+                                finalized = true;
+                                break;
                             }
                         }
+                    }
+
+                    if (!finalized)
+                    {
+                        sha256.TransformFinalBlock(new byte[0], 0, 0);
                     }
 
                     var hashString = Convert.ToBase64String(sha256.Hash);

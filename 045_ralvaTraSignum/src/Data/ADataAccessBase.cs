@@ -1635,6 +1635,7 @@ namespace ralvaTra.Signum.Data
 
                 var runningPos = segments.DateTime2RecordedSeconds(startTime);
                 var endPos = segments.DateTime2RecordedSeconds(endTime);
+                var finalized = false;
 
                 // The hash walks recorded seconds, skipping gaps. Each read is capped at the end
                 // of the segment that contains the current position. For example, with a 10 s
@@ -1662,7 +1663,7 @@ namespace ralvaTra.Signum.Data
                         var bytes = packet.SerializedData;
                         // The final packet must go through TransformFinalBlock, because Hash is
                         // only valid afterwards. If the last read does not yield a StoragePacket,
-                        // the final block is never called.
+                        // an empty final block is applied after the loop.
                         if (runningPos < endPos)
                         {
                             sha256.TransformBlock(bytes, 0, bytes.Length, bytes, 0);
@@ -1670,10 +1671,13 @@ namespace ralvaTra.Signum.Data
                         else
                         {
                             sha256.TransformFinalBlock(bytes, 0, bytes.Length);
+                            finalized = true;
                         }
                     }
                 }
 
+                if (!finalized)
+                    sha256.TransformFinalBlock(new byte[0], 0, 0);
                 str = Convert.ToBase64String(sha256.Hash);
             }
             return str;
