@@ -26,7 +26,7 @@ namespace ralvaTra.Signum.Server.Operations
         {
             // sink collected all the feature vectors, we only need to pass them along into the database
 
-            _supplier.StartContinuousRead(Tools.FromSeconds(30), Tools.FromSeconds(_overlap));
+            _supplier.StartContinuousRead(Tools.FromSeconds(_blockSize), Tools.FromSeconds(_overlap));
 
             IPacket[] pcks;
             while (_supplier.GetNext(out pcks))
