@@ -81,6 +81,7 @@ namespace ralvaTra.Signum.Server
             if (!String.IsNullOrEmpty(DbConnectionString))
                 arguments += $" -db \"{Convert.ToBase64String(Encoding.UTF8.GetBytes(DbConnectionString))}\"";
 
+            Error = null;
             var psi = new ProcessStartInfo("Signum.Optima.Detector.exe", arguments);
             psi.CreateNoWindow = true;
             psi.UseShellExecute = false;
@@ -112,9 +113,9 @@ namespace ralvaTra.Signum.Server
                         {
                             return;
                         }
-                        // Any other stderr line throws on the stream-reading thread, not on the
-                        // caller of RunDetection.
-                        throw new Exception(data);
+                        // Any other stderr line is recorded and thrown on the caller of
+                        // RunDetection once the process has been stopped.
+                        Error = data;
                     };
                 process.OutputDataReceived += (sender, args) =>
                     {
@@ -154,6 +155,11 @@ namespace ralvaTra.Signum.Server
                 // text gives a TimeSpan, not minutes.
                 while (!process.WaitForExit(5000))
                 {
+                    if (Error != null)
+                    {
+                        process.Kill();
+                        break;
+                    }
                     var timeSinceProgressChanged = DateTime.Now - lastProgressChangedTime;
                     if (timeSinceProgressChanged > WaitForProgressTimeout)
                     {
@@ -165,6 +171,8 @@ namespace ralvaTra.Signum.Server
                 // The wait with no timeout lets the asynchronous output handlers finish after
                 // exit.
                 process.WaitForExit();
+                if (Error != null)
+                    throw new Exception(Error);
             }
         }
 
