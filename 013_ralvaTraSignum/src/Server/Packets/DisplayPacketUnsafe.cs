@@ -81,7 +81,7 @@ namespace ralvaTra.Signum.Server.Packets
 					var newDisplaySerie = new DisplaySerieUnsafe();
 					newDisplaySerie.FromDataSerie(firstpoint, dataSerie, trace, dispParam, display);
 					newDisplaySerie.SeriesDescriptionId = dataSerie.SeriesDescriptionId;
-					Add(newDisplaySerie);
+					this[displayPacketCount] = newDisplaySerie;
 					displayPacketCount++;
 				}
 				if ((displayType & DisplayTypeEnum.Numeric) == (DisplayTypeEnum.Numeric))
@@ -93,7 +93,7 @@ namespace ralvaTra.Signum.Server.Packets
 					var newDisplaySerie = new NumericalDisplaySerieUnsafe();
 					newDisplaySerie.FromDataSerie(firstpoint, dataSerie, trace, dispParam, display);
 					newDisplaySerie.SeriesDescriptionId = dataSerie.SeriesDescriptionId;
-					Add(newDisplaySerie);
+					this[displayPacketCount] = newDisplaySerie;
 					displayPacketCount++;
 				}
 				if (displayType == DisplayTypeEnum.Off)
@@ -116,7 +116,7 @@ namespace ralvaTra.Signum.Server.Packets
 			var newDisplaySerie = new DisplaySerieUnsafe();
 			newDisplaySerie.FromDataSerie(myfirstpoint, serie, trace, dispParam, display);
 			newDisplaySerie.SeriesDescriptionId = serie.SeriesDescriptionId;
-			Add(newDisplaySerie);
+			this[displayPacketCount] = newDisplaySerie;
 			displayPacketCount++;
 			return displayPacketCount;
 		}
