@@ -285,6 +285,10 @@ namespace ralvaTra.Signum.Server.Processors
             }
             else if (e.InfoType == InfoTypes.LabelInfo)
             {
+                if (_labelCollection != null)
+                {
+                    _labelCollection.LabelsChanged -= _LabelsChanged;
+                }
                 _labelCollection = e.Info as LabelCollection;
                 _labelCollection.LabelsChanged += _LabelsChanged;
                 if(_montage != null)
@@ -314,7 +318,7 @@ namespace ralvaTra.Signum.Server.Processors
                 {
                     if(_labelCollection != null)
                     {
-                        _labelCollection.Clear();
+                        _labelCollection.LabelsChanged -= _LabelsChanged;
                     }
                     if (_sources != null)
                     {
