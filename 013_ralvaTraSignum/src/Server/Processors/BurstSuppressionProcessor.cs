@@ -162,7 +162,7 @@ namespace ralvaTra.Signum.Server.Processors
                 for (int i = 0; i < nsamples; i++)
                 {
                     double sum = 0;
-                    if (_tmpBuffer.Length < dataSeries.Count)
+                    if (_tmpBuffer.Length != dataSeries.Count)
                     {
                         _tmpBuffer = new double[dataSeries.Count];
                     }
