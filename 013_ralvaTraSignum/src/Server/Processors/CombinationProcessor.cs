@@ -147,11 +147,11 @@ namespace ralvaTra.Signum.Server.Processors
                                 // calculating, so every slice is combined with the montage valid
                                 // for its own time range.
                                 _ExtractCombinationLabels(montage);
+                                _acc = montage.AllChannelControl;
                                 _GenerateFilters();
                                 var clonedDataForCombinationProcess = dataCloned.Clone() as DataPacket;
 
                                 infoSegmentList.Add(new InfoPacket(montage));
-                                _acc = montage.AllChannelControl;
                                 infoSegmentList.Add(new InfoPacket(montage.AllChannelControl));
                                 infoSegmentList.Add(_CalculatePacket(dataCloned, clonedDataForCombinationProcess));
                             }
@@ -457,10 +457,12 @@ namespace ralvaTra.Signum.Server.Processors
                 {
                     param = conf.GetParameter(Config.Data.ParameterIds.NumberOfStandardDeviations);
                 }
-                // An unparsable or empty parameter yields 0. The value 2 is used only when reading
-                // the configuration throws.
-                int.TryParse(param, out int deviationNumber);
-                return deviationNumber;
+                // An unparsable or empty parameter, or a failure reading the configuration,
+                // yields the value 2.
+                if (int.TryParse(param, out int deviationNumber))
+                {
+                    return deviationNumber;
+                }
             }
             catch (Exception ex)
             {
@@ -501,6 +503,7 @@ namespace ralvaTra.Signum.Server.Processors
                     // again.
                     if (_labelCollection != null && _labelCollection.Equals(info as LabelCollection))
                         return;
+                    if (_labelCollection != null) _labelCollection.LabelsChanged -= _LabelsChanged;
                     _labelCollection = info as LabelCollection;
                     _labelCollection.LabelsChanged += _LabelsChanged;
                     if (_montage != null)
@@ -767,9 +770,12 @@ namespace ralvaTra.Signum.Server.Processors
 
             if (_infoManager.InAsRecorded && !_infoManager.IsAsRecordedModified)
             {
-                foreach (var filter in _filters)
+                lock (_filters)
                 {
-                    filter.Reset();
+                    foreach (var filter in _filters)
+                    {
+                        filter.Reset();
+                    }
                 }
             }
         }
@@ -780,10 +786,10 @@ namespace ralvaTra.Signum.Server.Processors
             {
                 if (disposing)
                 {
-                    // Collections are emptied on explicit disposal. The fields are nulled even if
-                    // base disposal throws.
+                    // The own list is emptied and the shared labels are let go on explicit
+                    // disposal. The fields are nulled even if base disposal throws.
                     if (_combinationLabels != null) _combinationLabels.Clear();
-                    if (_labelCollection != null) _labelCollection.Clear();
+                    if (_labelCollection != null) _labelCollection.LabelsChanged -= _LabelsChanged;
                 }
                 base.Dispose(disposing);
             }
