@@ -143,6 +143,10 @@ namespace ralvaTra.Signum.Server.Processors
 					while (label.SeriesDescriptionId == SeriesDescriptions.FENVEZAReference)
 					{
 						label = labels.GetLabel(combinations[++index].LabelName);
+						if (label == null)
+						{
+							return;
+						}
 					}
 					var chName = labels.GetLabel(combinations[index].LabelName).Name;
 					var serieIn = dataIn.Find(chName) as DataSerie;
