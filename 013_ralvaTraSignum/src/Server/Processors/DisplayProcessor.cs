@@ -150,9 +150,8 @@ namespace ralvaTra.Signum.Server.Processors
 				
 
                 dataList.FromDataPacket(_lastPacketEnd, dataIn, _montage, _displayInfo, _accInfo);
-                // The freshly fetched display info is passed here, which may be null even when a
-                // stored one was used for building.
-                var newDictionaryLastEnd = dataList.GetLastPoints(displateInfo);
+                // The display info used for building is passed here as well.
+                var newDictionaryLastEnd = dataList.GetLastPoints(_displayInfo);
 				if (_lastPacketEnd != null && _lastPacketEnd.Count > 0)
 				{
 					// Traces no longer in the output are dropped so stale end points do not carry
@@ -232,7 +231,7 @@ namespace ralvaTra.Signum.Server.Processors
 			{
 				List<FloatDataPacket> floats = new List<FloatDataPacket>();
 
-				foreach (var pDta in _GetCurrentPageData())
+				foreach (var pDta in _GetCurrentPageData() ?? new List<DataPacket>())
 				{
 					var f = FloatDataPacket.FromDataPacket(pDta);
 					floats.Add(f);
@@ -252,7 +251,7 @@ namespace ralvaTra.Signum.Server.Processors
 		{
 			List<FloatDataPacket> floats = new List<FloatDataPacket>();
 
-			foreach (var pDta in _GetCurrentPageData())
+			foreach (var pDta in _GetCurrentPageData() ?? new List<DataPacket>())
 			{
 				var f = FloatDataPacket.FromDataPacket(pDta);
 				floats.Add(f);
