@@ -151,8 +151,8 @@ namespace ralvaTra.Signum.Server.Processors
 
             double t = (x2 - x1).TotalSeconds;
             double slope = (y2 - y1) / t;
-            // The offset is taken as (x1 - now), which is zero or negative.
-            interp[j] = y1 + slope * (x1 - now).TotalSeconds;
+            // The offset is taken as (now - x1), which is zero or positive.
+            interp[j] = y1 + slope * (now - x1).TotalSeconds;
         }
 
         private static Iir64f _InitializeFilter()
