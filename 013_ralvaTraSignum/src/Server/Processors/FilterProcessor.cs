@@ -183,9 +183,12 @@ namespace ralvaTra.Signum.Server.Processors
 
         protected virtual void _CheckAndResetFiltersAfterProcessing()
         {
-            foreach (var tmpFilterSingleChannel in _filters)
+            lock (_filtersLock)
             {
-                tmpFilterSingleChannel.Reset();
+                foreach (var tmpFilterSingleChannel in _filters)
+                {
+                    tmpFilterSingleChannel.Reset();
+                }
             }
         }
 
