@@ -76,8 +76,8 @@ namespace ralvaTra.Signum.Server.Processors
         for (int i = 0; i < dataIn.Count; i++)
         {
           DataSerie dataSerie = new DataSerie();
-          // The description of every output series is copied from the first input series.
-          dataSerie.CopyDescriptionFrom(dataIn[0]);
+          // The description of every output series is copied from its own input series.
+          dataSerie.CopyDescriptionFrom(dataIn[i]);
           dataSerie.SamplingRate = new SamplingRate(_panTompkinsCalculators[i].GetOutputSamplingRate());
           dataSerie.FirstX = 1.0 / _panTompkinsCalculators[i].GetOutputSamplingRate();
 
@@ -117,8 +117,8 @@ namespace ralvaTra.Signum.Server.Processors
     }
 
     /// <summary>
-    /// Rebuilds all calculators when none exist or any input sampling rate differs from the one a
-    /// calculator was built for.
+    /// Rebuilds all calculators when none exist, a series has no calculator, or any input sampling
+    /// rate differs from the one a calculator was built for.
     /// </summary>
     private void _AllocateCalculator(DataPacket dataIn)
     {
@@ -126,11 +126,13 @@ namespace ralvaTra.Signum.Server.Processors
 
       if (_panTompkinsCalculators != null && _panTompkinsCalculators.Count != 0)
       {
-        // Assumes the packet has no more series than there are calculators; more would index past
-        // the list.
+        // A packet with more series than there are calculators forces a rebuild.
         for (int i = 0; i < dataIn.Count; i++)
         {
-          doAlloc = dataIn[i].SamplingRate != _panTompkinsCalculators[i].GetInputSamplingRate();
+          var inRate = (int)(dataIn[i].SamplingRate + 0.5);
+          if (inRate == 0)
+            inRate = (int)(dataIn.BaseSamplingRate + 0.5);
+          doAlloc = i >= _panTompkinsCalculators.Count || inRate != _panTompkinsCalculators[i].GetInputSamplingRate();
 
           if (doAlloc == true)
           {
