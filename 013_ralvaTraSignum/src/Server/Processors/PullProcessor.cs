@@ -104,12 +104,16 @@ namespace ralvaTra.Signum.Server.Processors
                     { 
                         throw new NotSupportedException("two or more processors with leftmargin not supported"); 
                     }
+
+                    leftMargin = _processor.LeftMargin;
+                }
+                if (_processor.Delay > TimeSpan.Zero)
+                {
                     if (delay > TimeSpan.Zero && _processor.Delay > TimeSpan.Zero)
                     {
                         throw new NotSupportedException("two or more processors with delay not supported");
                     }
 
-                    leftMargin = _processor.LeftMargin;
                     delay = _processor.Delay;
                 }
 
