@@ -4,8 +4,7 @@ using Toolbox.PellaNix.SignalProc;
 namespace ralvaTra.Signum.Server.Processors
 {
 	/// <summary>
-	/// Runs the IIR high-pass over the whole Samples array of the in-place series instead of only
-	/// the first Count samples.
+	/// Runs the IIR high-pass over only the first Count samples of the in-place series.
 	/// </summary>
 	public class ReviewFilterSingleChannel : FilterSingleChannel
 	{
@@ -19,7 +18,7 @@ namespace ralvaTra.Signum.Server.Processors
 		protected override void _IIRHighPassSamples(DataSerie serieOut)
 		{
 			// Filter in place
-			_iirHighPass.Filter(serieOut.Samples, serieOut.Samples.Length);
+			_iirHighPass.Filter(serieOut.Samples, serieOut.Count);
 		}
 	}
 }
