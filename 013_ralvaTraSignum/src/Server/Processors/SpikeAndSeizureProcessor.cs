@@ -81,7 +81,7 @@ namespace ralvaTra.Signum.Server.Processors
 
         protected override void Dispose(bool disposing)
         {
-            if (_disposed)
+            if (_disposed && !_isOn)
             {
                 return;
             }
@@ -156,7 +156,10 @@ namespace ralvaTra.Signum.Server.Processors
         private void _ProcessDataPacket(DataPacket dataPacket)
         {
             var serie = FloatDataPacket.FromDataPacket(dataPacket).GetSeries(_EEGorEKG) as FloatDataPacket;
-            _ProcessFloatPacket(serie);
+            lock (_pluginLock)
+            {
+                _ProcessFloatPacket(serie);
+            }
         }
 
         private void _ProcessStoragePacket(StoragePacket storagePacket)
@@ -222,7 +225,10 @@ namespace ralvaTra.Signum.Server.Processors
                 {
                     _logger.Error("Encevis loop failed", e);
                     _StopPlugins();
-                    break;
+                    if (cancellationToken.IsCancellationRequested)
+                    {
+                        break;
+                    }
                 }
                 finally
                 {
@@ -269,7 +275,10 @@ namespace ralvaTra.Signum.Server.Processors
                 ralvaTra.Signum.Server.Packets.DataPacketUnsafe.FromStoragePacket(dataPacket, storage);
 
                 var serie = (FloatDataPacket.FromDataPacket(dataPacket)).GetSeries(_EEGorEKG) as FloatDataPacket;
-                _ProcessFloatPacket(serie, forceReset: _bufferReset);
+                lock (_pluginLock)
+                {
+                    _ProcessFloatPacket(serie, forceReset: _bufferReset);
+                }
                 // Only the first packet after a reset forces the restart. Later packets reuse the
                 // running plugins.
                 _bufferReset = false;
@@ -433,8 +442,7 @@ namespace ralvaTra.Signum.Server.Processors
             spikeResults = new List<string>();
             seizureResults = new List<string>();
 
-            // Each read is expected to lower NumResults. If a read keeps throwing, this loop does
-            // not end.
+            // Each read is expected to lower NumResults. A read that throws ends its loop.
             while (_epiSpike.NumResults != 0)
             {
                 try
@@ -444,6 +452,7 @@ namespace ralvaTra.Signum.Server.Processors
                 catch (Exception e)
                 {
                     _logger.Error("Error reading spike results: " + e.Message);
+                    break;
                 }
             }
 
@@ -456,6 +465,7 @@ namespace ralvaTra.Signum.Server.Processors
                 catch (Exception e)
                 {
                     _logger.Error("Error reading seizure results: " + e.Message);
+                    break;
                 }
             }
         }
@@ -607,9 +617,9 @@ namespace ralvaTra.Signum.Server.Processors
                 _Stop();
             }
 
-            // On the async path _isOn is still false here, so with shouldThrow set this throws
-            // even while the connection is pending.
-            if (!_isOn && _shouldThrow)
+            // On the async path _isOn is still false here, so only the synchronous path throws
+            // when shouldThrow is set.
+            if (!async && !_isOn && _shouldThrow)
             {
                 throw new Exception("Encevis is turned off.");
             }
@@ -812,6 +822,7 @@ namespace ralvaTra.Signum.Server.Processors
         private volatile bool _isOn;
         private bool _shouldThrow;
         private volatile bool _isConfiguring;
+        private readonly object _pluginLock = new object();
 
         private ConcurrentQueue<IPacket> _outputPackets = new ConcurrentQueue<IPacket>();
         private ConcurrentQueue<StoragePacket> _storage = new ConcurrentQueue<StoragePacket>();
