@@ -97,13 +97,11 @@ namespace ralvaTra.Signum.Server.Processors
 
                     dataOut.Add(serieOut);
 
-                    
-                    // The same dataOut is added on every pass, so packetsOut holds the one packet
-                    // repeated once per channel.
-                    dataOut.Timestamp = dataIn.Timestamp;
-                    allDataOut.Add(dataOut);
-
                 }
+
+                // One output packet holds all channels.
+                dataOut.Timestamp = dataIn.Timestamp;
+                allDataOut.Add(dataOut);
 
                 packetsOut = allDataOut.ToArray();
 
@@ -132,7 +130,10 @@ namespace ralvaTra.Signum.Server.Processors
             {
                 for (int i = 0; i < dataIn.Count; i++)
                 {
-                    allocate = dataIn[i].SamplingRate != _aFENVEZACalculators[i].GetInputSamplingRate();
+                    var inRate = (int)(dataIn[i].SamplingRate + 0.5);
+                    if (inRate == 0)
+                        inRate = (int)(dataIn.BaseSamplingRate + 0.5);
+                    allocate = inRate != _aFENVEZACalculators[i].GetInputSamplingRate();
                     if (allocate)
                     {
                         break;
