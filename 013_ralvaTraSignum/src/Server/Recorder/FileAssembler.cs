@@ -31,7 +31,7 @@ namespace ralvaTra.Signum.Server.Recorder
         {
             try
             {
-                if (chunkNo != 0 && !_filesBeingUploaded.ContainsKey(fileId))
+                if (chunkNo != 0 && !_filesBeingUploaded.ContainsKey(fileId) && File.Exists(_GetTempFilePath(fileId)))
                 {
                     _ResumeUpload(fileId, chunk.Length);
                 }
@@ -148,6 +148,13 @@ namespace ralvaTra.Signum.Server.Recorder
             if (!destinationPath.StartsWith(_examPath))
             {
                 destinationPath = Path.Combine(_examPath, destinationPath);
+            }
+
+            string examRoot = Path.GetFullPath(_examPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            destinationPath = Path.GetFullPath(destinationPath);
+            if (!destinationPath.StartsWith(examRoot, StringComparison.OrdinalIgnoreCase))
+            {
+                throw new ArgumentException("Destination path must be inside the exam folder");
             }
 
             if (! _filesBeingUploaded.ContainsKey(fileId))
