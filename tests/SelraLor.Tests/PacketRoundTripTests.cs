@@ -70,14 +70,10 @@ namespace SelraLor.Tests
         [MemberData(nameof(LayeredPayloads))]
         public void Payload_EncryptedAndPadded_ComesBackEqual(IPayload payload)
         {
-            // Raw-byte payloads other than Data keep the cipher padding (003 does not strip it),
-            // so only their leading bytes are the original.
+            // Raw-byte payloads come back without the cipher padding.
             var crypto = new StratusCryptoHelper(Bytes(16, 5), Bytes(32, 6));
             var parsed = _RoundTrip(payload, crypto).GetPayload();
 
-            if (parsed is ReceiveSerialData rsd) { rsd.data_array = rsd.data_array.Take(((ReceiveSerialData)payload).data_array.Length).ToArray(); }
-            if (parsed is SendSerialData ssd) { ssd.data_array = ssd.data_array.Take(((SendSerialData)payload).data_array.Length).ToArray(); }
-            if (parsed is FileTransferData ftd) { ftd.file_data = ftd.file_data.Take(((FileTransferData)payload).file_data.Length).ToArray(); }
             AssertSameFields(payload, parsed);
         }
 
@@ -144,6 +140,34 @@ namespace SelraLor.Tests
 
             Assert.Null(rx.GetPackets());
             Assert.Equal(0, rx.RxLength);
+        }
+
+        [Fact]
+        public void SecureSoftwareUpdate_TwoFilesWritten_LoadBack()
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString());
+            System.IO.Directory.CreateDirectory(dir);
+            try
+            {
+                var signature = Bytes(256, 8);
+                var writer = new SecureSoftwareUpdateHelper(Bytes(16, 5), Bytes(32, 6));
+                writer.SetParameters(FileType.FILE_TYPE_SECURE_UPDATE, signature);
+                for (int i = 0; i < 2; i++)
+                {
+                    string source = System.IO.Path.Combine(dir, "f" + i);
+                    System.IO.File.WriteAllBytes(source, Bytes(100, i));
+                    Assert.True(writer.AddFile(source, "/dest/f" + i));
+                }
+                string ssu = System.IO.Path.Combine(dir, "update.ssu");
+                Assert.True(writer.CreateOutputFile(ssu));
+
+                var reader = new SecureSoftwareUpdateHelper(Bytes(16, 5), Bytes(32, 6));
+                Assert.True(reader.LoadAndParseFile(ssu, signature), reader.LastError);
+            }
+            finally
+            {
+                System.IO.Directory.Delete(dir, true);
+            }
         }
 
         private static StratusPacket _Packet(IPayload payload)

@@ -187,5 +187,46 @@ namespace SybeTix.Tests
                 endpoint.Dispose();
             }
         }
+
+        [Fact]
+        public void ReconnectEndpoint_AfterAConnectionClosedWithoutData_AcceptsTheNext()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            var p = StratusAmplifierTools.GetStratusAmplifierConnectionParams();
+            var crypto = ZeroKeyCrypto();
+            var endpoint = new StratusReconnectServerEndpoint(p.IV, p.KEY);
+            endpoint.Start(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, port));
+            try
+            {
+                using (var first = new System.Net.Sockets.TcpClient())
+                {
+                    first.Connect(System.Net.IPAddress.Loopback, port);
+                }
+                var status = Packet(new NetworkStatusInfo { network_infos = new List<NetworkStatusItem>() });
+                var versionPacket = Packet(new AmplifierVersionInfo());
+                status.SetHeader(new Header { packet_type = status.GetPacketType() });
+                versionPacket.SetHeader(new Header { packet_type = versionPacket.GetPacketType() });
+                byte[] bytes = StratusPacketHelper.ToArray(status, crypto).Concat(StratusPacketHelper.ToArray(versionPacket, crypto)).ToArray();
+
+                using (var amp = new System.Net.Sockets.TcpClient())
+                {
+                    amp.Connect(System.Net.IPAddress.Loopback, port);
+                    amp.GetStream().Write(bytes, 0, bytes.Length);
+                    amp.ReceiveTimeout = 3000;
+                    var reply = new byte[256];
+                    int n = amp.GetStream().Read(reply, 0, reply.Length);
+
+                    Assert.IsType<Ack>(StratusPacketHelper.Parse(reply, 0, n, crypto).GetPayload());
+                }
+            }
+            finally
+            {
+                endpoint.Dispose();
+            }
+        }
     }
 }

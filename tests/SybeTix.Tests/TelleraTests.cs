@@ -214,5 +214,52 @@ namespace SybeTix.Tests
                 }
             }
         }
+
+        [Fact]
+        public void Amplifier_ConnectAfterAFailedConnect_Connects()
+        {
+            int port = FreePortPair();
+            var amplifier = new TELLERA_Amplifiers_main(1, (uint)port, 1, HeadBoxType.Numerical, new System.Collections.Concurrent.ConcurrentQueue<StratusPacket>());
+            try
+            {
+                Assert.False(amplifier.Connect(300));
+                using (new FakeTelleraAmplifier(port))
+                {
+                    Assert.True(amplifier.Connect(10000));
+                }
+            }
+            finally
+            {
+                amplifier.Disposing();
+            }
+        }
+
+        [Fact]
+        public void Client_TelegramPortBusyOnce_ListensAgainAndConnects()
+        {
+            int port = FreePortPair();
+            var client = new TELLERA_TCP_Client(0, (uint)port, 100);
+            var blocker = new TcpListener(IPAddress.Any, port + 1);
+            blocker.Start();
+            Assert.False(client.TryConnect());
+            blocker.Stop();
+            try
+            {
+                Assert.False(client.TryConnect());
+                using (var data = new TcpClient())
+                using (var telegram = new TcpClient())
+                {
+                    data.Connect(IPAddress.Loopback, port);
+                    telegram.Connect(IPAddress.Loopback, port + 1);
+                    bool connected = false;
+                    for (int i = 0; i < 20 && !connected; i++) { connected = client.TryConnect(); Thread.Sleep(50); }
+                    Assert.True(connected);
+                }
+            }
+            finally
+            {
+                client.Close();
+            }
+        }
     }
 }

@@ -32,6 +32,14 @@ namespace ralvaTra.Signum.Controls.Tests
             Assert.Equal(0u, map[0 * 4 + 1]);
         }
 
+        [Fact]
+        public void HalfTransparentRectangleBlendsEachColourChannel()
+        {
+            var map = new[] { 0xFF404040u };
+            BresenhamDraw.Rectangle(map, 1, 1, 0, 0, 1, 1, 0x80808080u);
+            Assert.Equal(0xFF606060u, map[0]);
+        }
+
         [Theory]
         [InlineData(90, 0, 100, 0)]
         [InlineData(45, 90, 0, 50)]

@@ -89,6 +89,16 @@ namespace ralvaTra.Signum.MachineLearning.Tests
         }
 
         [Fact]
+        public void TransitionRowOfAStateNeverLeftHoldsNoNaN()
+        {
+            double[] steady;
+            // class 1 appears only last, so nothing ever leaves it
+            var transitions = HiddenMarkov.EstimateTransitionMatrix(new List<int> { 0, 0, 0, 1 }, out steady);
+
+            Assert.Equal(new[] { 0.0, 0.0 }, new[] { transitions[1, 0], transitions[1, 1] });
+        }
+
+        [Fact]
         public void ModelExportedToXmlAndImportedPredictsTheSame()
         {
             var trained = SVMHelper.Train(Clusters(15), 0.5, 10, 0);

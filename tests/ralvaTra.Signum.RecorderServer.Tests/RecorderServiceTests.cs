@@ -65,6 +65,23 @@ namespace ralvaTra.Signum.RecorderServer.Tests
         }
 
         /// <summary>
+        /// Critically low disk space before any recording command: the status is flagged critical
+        /// and passed on.
+        /// </summary>
+        [Fact]
+        public void CriticalDiskStatusBeforeAnyRecordingCommandIsPassedOn()
+        {
+            var processor = new DiskStatusProcessor(2000, 1000, new DiskStatusSource());
+            var receiver = new ServerDataReceiver();
+            processor.AddPostProcessor(receiver, false);
+
+            processor.Push(new DiskStatusPacket(500, false, false, 0));
+
+            Assert.True(Assert.IsType<DiskStatusPacket>(Assert.Single(receiver.GetPacketsInQueue())).Critical);
+            processor.Dispose();
+        }
+
+        /// <summary>
         /// A split exam gets the next number after the one in its id.
         /// </summary>
         [Fact]

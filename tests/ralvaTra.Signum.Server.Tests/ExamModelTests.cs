@@ -43,5 +43,15 @@ namespace ralvaTra.Signum.Server.Tests
                     conceptual.NavigationProperties.Select(n => n.Name + ":" + n.RelationshipType.Name).OrderBy(n => n));
             }
         }
+
+        [Fact]
+        public void DataIdOfATimeOnABlockBorderIsTheNextBlock()
+        {
+            // 10 data ids per second, 256 samples each: 0.3 s is the start of data id 3
+            var block = new Datablock { StartTime = new System.DateTime(2024, 1, 1), BaseDenominator = 1, BaseNumerator = 256 };
+            short column;
+            Assert.Equal(3, block.DataIdFromDateTime(block.StartTime.AddTicks(3000000), 10, out column));
+            Assert.Equal(0, column);
+        }
     }
 }

@@ -56,7 +56,7 @@ namespace ralvaTra.Signum.Server.Tests
         {
             var until = DateTime.Now.AddSeconds(20);
             var status = assembler.GetVerifyStatus(fileId);
-            while (status == VerificationStatus.Busy && DateTime.Now < until)
+            while ((status == VerificationStatus.Busy || status == 0) && DateTime.Now < until)
             {
                 Thread.Sleep(50);
                 status = assembler.GetVerifyStatus(fileId);
@@ -86,6 +86,19 @@ namespace ralvaTra.Signum.Server.Tests
 
             Assert.Equal(VerificationStatus.Failed, _Wait(assembler, fileId));
             Assert.False(File.Exists(Path.Combine(_examPath, "exam.e")));
+        }
+
+        [Fact]
+        public void AFileAlreadyInPlaceIsVerifiedWhenFinishedAgainAfterARestart()
+        {
+            var path = Path.Combine(_examPath, "exam.e");
+            File.WriteAllBytes(path, _Content());
+            var assembler = new FileAssembler(_examPath);
+            var fileId = Guid.NewGuid();
+
+            assembler.AddChunkToFile(fileId, -1, new byte[0], Tools.GetChecksum(path, FileShare.Read), "exam.e");
+
+            Assert.Equal(VerificationStatus.Succeeded, _Wait(assembler, fileId));
         }
     }
 }

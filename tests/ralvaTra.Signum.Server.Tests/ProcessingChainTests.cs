@@ -96,5 +96,17 @@ namespace ralvaTra.Signum.Server.Tests
             var page = Assert.IsAssignableFrom<DisplayPacket>(Assert.Single(shown));
             Assert.Single(page);
         }
+
+        [Fact]
+        public void ASerieMissingFromTheMontageIsStillShown()
+        {
+            var display = new DisplayProcessor();
+            SetInfos(display);
+
+            IPacket[] shown;
+            Assert.True(display.Process(SignalTests.Sine(10, 40, Rate, 0.5), out shown));
+            var page = Assert.IsAssignableFrom<DisplayPacket>(Assert.Single(shown));
+            Assert.Equal("C0", Assert.Single(page).Name);
+        }
     }
 }

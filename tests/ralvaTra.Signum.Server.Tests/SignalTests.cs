@@ -54,5 +54,71 @@ namespace ralvaTra.Signum.Server.Tests
 
             Assert.True(slow < 0.1 * 31.8, "0.3 Hz gave " + slow);
         }
+
+        [Fact]
+        public void AeegOfTwoChannelsComesAsOnePacket()
+        {
+            using (var processor = new aFENVEZAProcessor())
+            {
+                IPacket[] output;
+                Assert.True(processor.Process(Sine(10, 50, 256, 20, 2), out output));
+                Assert.Equal(2, ((DataPacket)Assert.Single(output)).Count);
+            }
+        }
+
+        [Fact]
+        public void HeartRateFollowsAPacketWithMoreChannels()
+        {
+            using (var processor = new PanTompkinsProcessor())
+            {
+                IPacket[] output;
+                Assert.True(processor.Process(Sine(1, 500, 256, 4), out output));
+                Assert.True(processor.Process(Sine(1, 500, 256, 4, 2), out output));
+                Assert.Equal(2, ((DataPacket)Assert.Single(output)).Count);
+            }
+        }
+
+        [Fact]
+        public void EnvelopeRisesBetweenRisingPeaks()
+        {
+            // a 4 Hz trend whose peaks come every 2 s, each 10 higher than the one before
+            var packet = Sine(0, 0, 4, 60);
+            for (int i = 0; i < 240; i++)
+                packet[0].Samples[i] = 10 * (i / 8) * (i % 8) / 7.0;
+            using (var processor = new EnvelopeProcessor())
+            {
+                IPacket[] output;
+                Assert.True(processor.Process(packet, out output));
+                var envelope = ((DataPacket)Assert.Single(output))[0].Samples;
+                // once settled, a straight line from peak to peak: 5 higher each second
+                for (int second = 10; second < 50; second++)
+                    Assert.InRange(envelope[second + 1] - envelope[second], 4.5, 5.5);
+            }
+        }
+
+        [Fact]
+        public void HalfWavesKeepTheirDurationAcrossBlockBorders()
+        {
+            // a 4 Hz triangle at 256 Hz, lows at 16 + 64k and highs at 48 + 64k, fed in blocks
+            // that end at a low, mid-rise, at a high and at the end
+            var data = Enumerable.Range(0, 512).Select(n => Math.Abs((n + 16) % 64 - 32) - 16.0).ToArray();
+            var decompose = new ralvaTra.Signum.Server.Calc.HwDecompose();
+            int start = 0;
+            foreach (var length in new[] { 17, 14, 18, 463 })
+            {
+                decompose.Add(data.Skip(start).Take(length).ToArray(), length);
+                start += length;
+            }
+            double amplitude, duration;
+            Assert.True(decompose.GetNextHalfWave(out amplitude, out duration));
+            int count = 0;
+            while (decompose.GetNextHalfWave(out amplitude, out duration))
+            {
+                Assert.Equal(32, amplitude);
+                Assert.Equal(0.125, duration, 9);
+                count++;
+            }
+            Assert.True(count >= 10);
+        }
     }
 }
