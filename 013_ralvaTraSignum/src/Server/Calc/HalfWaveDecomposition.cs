@@ -65,6 +65,14 @@ namespace ralvaTra.Signum.Server.Calc
                 ix++;
             }
 
+            // A low at the block border makes the previous block's last sample an extreme, at
+            // index -1, and the walk goes on upwards below.
+            if (!_rising && _finalSample < data[ix])
+            {
+                _Extreme(_finalSample, ix - 1);
+                _rising = true;
+            }
+
             if (_rising)
             {
                 // A direction change at the block border makes the previous block's last sample an
@@ -82,22 +90,6 @@ namespace ralvaTra.Signum.Server.Calc
                     {
                         _rising = true;
                         _finalSample = data[ix];
-                    }
-                }
-            }
-            else //falling
-            {
-                if (_finalSample < data[ix])
-                {
-                    _Extreme(_finalSample, ix - 1);
-                    while (ix < samples - 1 && data[ix] <= data[ix + 1]) ix++;
-                    if (ix < samples - 1)
-                        _Extreme(data[ix], ix);
-                    else
-                    {
-                        _rising = true;
-                        _finalSample = data[ix];
-                        return;
                     }
                 }
             }
