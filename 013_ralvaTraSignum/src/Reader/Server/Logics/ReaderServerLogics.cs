@@ -348,31 +348,24 @@ namespace ralvaTra.Signum.Reader.Server.Logics
         /// </summary>
         protected override void _Stop()
         {
-            try
-            {
-                if (_readerHost != null)
-                    _readerHost.Close();
-            }
-            catch (Exception e)
-            {
-                _logger.Error("Error while closing Reader Host:", e);
-                if (_readerHost != null)
-                    _readerHost.Abort();
-            }
-
-            try
-            {
-                if (_importerHost != null)
-                    _importerHost.Close();
-            }
-            catch (Exception e)
-            {
-                _logger.Error("Error while closing Importer Host:", e);
-                if (_importerHost != null)
-                    _importerHost.Abort();
-            }
-
+            _CloseHost(_readerHost, "Reader");
+            _CloseHost(_importerHost, "Importer");
             _CloseVideoStreamHost();
+        }
+
+        private void _CloseHost(ServiceHost host, string name)
+        {
+            try
+            {
+                if (host != null)
+                    host.Close();
+            }
+            catch (Exception e)
+            {
+                _logger.Error("Error while closing " + name + " Host:", e);
+                if (host != null)
+                    host.Abort();
+            }
         }
 
         public override string ServerName => "Signum.Reader.Server";
