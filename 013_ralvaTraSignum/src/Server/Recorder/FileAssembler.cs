@@ -143,19 +143,25 @@ namespace ralvaTra.Signum.Server.Recorder
         }
 
 
+        protected string _GetPathInExamFolder(string fileName)
+        {
+            // The trailing separator keeps a sibling folder with the same prefix from passing the
+            // check. For example, "C:\exam2\x" does not start with "C:\exam\".
+            var basePath = Path.GetFullPath(string.IsNullOrEmpty(_examPath) ? "." : _examPath)
+                .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            // GetFullPath resolves any ".." segments before the containment check, so a relative
+            // name cannot leave the exam folder.
+            var fullPath = Path.GetFullPath(fileName.StartsWith(_examPath) ? fileName : Path.Combine(_examPath, fileName));
+            if (!fullPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
+            {
+                throw new ArgumentException("File path must be located inside the exam folder");
+            }
+            return fullPath;
+        }
+
         private void _CloseFileAndVerify(Guid fileId, string md5Checksum, string destinationPath)
         {
-            if (!destinationPath.StartsWith(_examPath))
-            {
-                destinationPath = Path.Combine(_examPath, destinationPath);
-            }
-
-            string examRoot = Path.GetFullPath(_examPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            destinationPath = Path.GetFullPath(destinationPath);
-            if (!destinationPath.StartsWith(examRoot, StringComparison.OrdinalIgnoreCase))
-            {
-                throw new ArgumentException("Destination path must be inside the exam folder");
-            }
+            destinationPath = _GetPathInExamFolder(destinationPath);
 
             if (! _filesBeingUploaded.ContainsKey(fileId))
             {
