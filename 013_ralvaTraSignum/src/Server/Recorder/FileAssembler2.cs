@@ -228,6 +228,7 @@ namespace ralvaTra.Signum.Server.Recorder
                 if (_verifications.ContainsKey(fileId))
                 {
                     _logger.InfoFormat("file {0} has already been verified", destinationPath);
+                    _CloseFile(fileId, destinationPath);
                     return;
                 }
 
