@@ -11,10 +11,10 @@ using ralvaTra.Signum.Config.Data;
 namespace ralvaTra.Signum.Server.Video
 {
 	/// <summary>
-	/// Multiple concurrency lets calls on one session overlap; only ReadVideoPacket2 takes a lock,
-	/// so other members can race with a restart.
+	/// Single concurrency runs the calls of one session one at a time, so no member can race
+	/// with a restart.
 	/// </summary>
-	[ServiceBehavior( ConcurrencyMode = ConcurrencyMode.Multiple , InstanceContextMode = InstanceContextMode.PerSession )]
+	[ServiceBehavior( ConcurrencyMode = ConcurrencyMode.Single , InstanceContextMode = InstanceContextMode.PerSession )]
 	public class VideoStreamProxy: IVideoPlayService , IVideoService
 	{
 		private static ILog _logger = LogManager.GetLogger( typeof(VideoStreamProxy) );
@@ -464,10 +464,10 @@ namespace ralvaTra.Signum.Server.Video
 				_CloseAll();
 				_StartAll();
 				// A file is reopened and streaming resumed only if one was opened earlier.
-				// OpenSource may itself restart once more on failure.
+				// The reopen does not restart again on failure.
 				if ( _url.Count() > 0 )
 				{
-					OpenSource( _url );
+					_OpenSource( _url , false );
 					StartStreamingVideo();
 				}
 			}
