@@ -264,6 +264,9 @@ namespace ralvaTra.Patient.ViewModels.Admin {
                 if (MessageTypes.FirstOrDefault(u => u.MessageTypeId == this.SelectedMessageType.MessageTypeId) == null) {
                     this.SelectedMessageType = MessageTypes.FirstOrDefault();
                 }
+                _setupSegments = null;
+                _SendPropertyChanged("SetupSegments");
+                _SendPropertyChanged("SetupComponents");
             }
         }
 
@@ -482,8 +485,8 @@ namespace ralvaTra.Patient.ViewModels.Admin {
                 return null;
             }
             // The first pairing's child index decides the mode. A -1 child is matched only by
-            // containers with ChildIndex ≤0. Other cases fall through to First, which throws when
-            // nothing matches.
+            // containers with ChildIndex ≤0. Other cases fall through to FirstOrDefault, which
+            // returns null when nothing matches.
             if (paired[0].ChildCompositeIndex == -1) {
                 if (cc.ChildIndex <= 0) {
                     return paired.FirstOrDefault();
@@ -491,7 +494,7 @@ namespace ralvaTra.Patient.ViewModels.Admin {
             } else {
                 return paired.FirstOrDefault(u => u.ChildCompositeIndex == cc.ChildIndex);
             }
-            return ss.Where(u => u.ChildCompositeIndex == cc.ChildIndex).Where(i => i.ParentCompositeIndex == cc.ParentIndex).First();
+            return ss.Where(u => u.ChildCompositeIndex == cc.ChildIndex).Where(i => i.ParentCompositeIndex == cc.ParentIndex).FirstOrDefault();
         }
         private int _GetIndex(int index) {
             return Math.Max(index - 1, -1);
