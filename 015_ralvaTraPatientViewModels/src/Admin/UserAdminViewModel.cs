@@ -299,9 +299,9 @@ namespace ralvaTra.Patient.ViewModels.Admin
             {
             return false;
             }
-          // The editor is open only for a user not yet in Users, meaning a new one. Existing users
-          // are shown read-only here.
-          return NotLoggedInUser && Users.Count(u =>u.UserId == SelectedUser.UserId) == 0;
+          // The editor is open for a new user and for any existing user except the signed-in one,
+          // which is shown read-only here.
+          return NotLoggedInUser;
           }
       }
 
