@@ -212,7 +212,7 @@ namespace ralvaTra.Patient.ViewModels.Admin
         /// </summary>
         private void _OnFilterUsers(object sender, FilterEventArgs e)
         {
-            var wildcard = FilterViewModel.FilterText;
+            var wildcard = FilterViewModel.FilterText?.ToLower();
             var show = true;
 
             if (FilterByUserGroup != null && FilterByUserGroup.Id != Guid.Empty)
@@ -225,8 +225,8 @@ namespace ralvaTra.Patient.ViewModels.Admin
             {
                 var user = e.Item as User;
 
-                // The user fields are lowered but the filter text is not, so text containing
-                // capitals matches nothing. Email may be null and is checked first.
+                // The user fields and the filter text are both lowered, so matching ignores
+                // case. Email may be null and is checked first.
                 show &= (user.Name.ToLower().Contains(wildcard) ||
                         user.Login.ToLower().Contains(wildcard) ||
                         (user.Email != null && user.Email.ToLower().Contains(wildcard)) ||
