@@ -287,9 +287,9 @@ namespace ralvaTra.Patient.ViewModels
                         _cancellation.Cancel();
                         // The old token is cancelled and given a short pause so its split
                         // detection and background task can observe it before it is disposed and
-                        // replaced.
+                        // replaced; its continuation may already have disposed and cleared it.
                         Thread.Sleep(500);
-                        _cancellation.Dispose();
+                        _cancellation?.Dispose();
                     }
                     // One token is shared by the exit action, the background task and split
                     // detection. Any of them may cancel it, and whichever finishes last disposes
@@ -390,6 +390,7 @@ namespace ralvaTra.Patient.ViewModels
 
             var examId = currentExam.ExamId;
             var examPath = string.Empty;
+            var ownCancellation = _cancellation;
             // Only the low byte of the record node flags is kept when converting to ModalityFlags.
             var flags = (ModalityFlags)(byte)_helper.Modality.RecordNode.Flags;
 
@@ -602,7 +603,7 @@ namespace ralvaTra.Patient.ViewModels
                                                                     }
                                                                     finally
                                                                     {
-                                                                        if (_cancellation != null)
+                                                                        if (_cancellation != null && ReferenceEquals(_cancellation, ownCancellation))
                                                                         {
                                                                             _cancellation.Dispose();
                                                                             _cancellation = null;
