@@ -154,6 +154,9 @@ namespace ralvaTra.Patient.ViewModels
             {
                 using (new WaitCursor(false))
                 {
+                    Exam exam = Exam;
+                    var scheduledDate = exam.ScheduledDate;
+
                     Exam.WorkflowStateId = FixedWorkflowStates.Initiated;
                     // Initiating turns a scheduled exam into a current one, so the scheduled date
                     // is cleared.
@@ -163,6 +166,11 @@ namespace ralvaTra.Patient.ViewModels
                     // subscriber, only the exam's in-memory state changes.
                     if (InitateExam != null)
                         InitateExam();
+
+                    // A refused initiate resets the workflow state, so the scheduled date is
+                    // restored as well.
+                    if (exam.WorkflowStateId == Guid.Empty)
+                        exam.ScheduledDate = scheduledDate;
                 }
             }
             catch (Exception e)
@@ -379,6 +387,7 @@ namespace ralvaTra.Patient.ViewModels
                 if (!haveUserGroupAccess)
                 {
                     _messageBox.ShowErrorMessage(_LoadString("NewPatientString"), _LoadString("UserGroupAccessError"), null);
+                    this.NewExamViewModel.Exam.WorkflowStateId = Guid.Empty;
                     return;
                 }
 
@@ -387,6 +396,7 @@ namespace ralvaTra.Patient.ViewModels
                 if (string.IsNullOrEmpty(this.NewExamViewModel.Exam.Id) || string.IsNullOrWhiteSpace(this.NewExamViewModel.Exam.Id))
                 {
                     _messageBox.ShowErrorMessage(_LoadString("NewPatientString"), _LoadString("EnterExamIdError"), null);
+                    this.NewExamViewModel.Exam.WorkflowStateId = Guid.Empty;
                     return;
                 }
 
