@@ -103,9 +103,8 @@ namespace ralvaTra.Patient.ViewModels
                 // a token to cancel.
                 _cancellation = new CancellationTokenSource();
                 int recorderProcessId = _StartRecorder(visit, exam);
-                // A process id of 0 means the launch failed. Then no worker starts, no logout
-                // block is added, and the finished event is never fired, yet the method still
-                // returns true.
+                // A process id of 0 means the launch failed. Then no worker starts, the exam is
+                // moved back to Scheduled, the finished event is fired and false is returned.
                 if (recorderProcessId != 0)
                 {
                     _logger.Info("add prevent exit");
@@ -118,6 +117,13 @@ namespace ralvaTra.Patient.ViewModels
                     //and also monitor if it changes
                     Task.Run(() => { _PostLaunchRecorderActionsAsync(patientId, examId, recorderProcessId); });
                 }
+                else
+                {
+                    _logger.Error("StartRecording - Nic1 Recorder could not be started. ExamId: " + examId.ToString());
+                    _MoveExamBackToScheduledWorkflowState(examId);
+                    _FireFinishedEvent();
+                    return false;
+                }
             }
             catch (Exception ex)
             {
@@ -125,8 +131,8 @@ namespace ralvaTra.Patient.ViewModels
                 _FireFinishedEvent();
                 _State.Error = ex;
             }
-            // Returns true on every path, failure included; callers learn of failure through
-            // _State.Error and the finished event.
+            // Returns true on every path except a failed launch, exceptions included; callers learn
+            // of those failures through _State.Error and the finished event.
             return true;
         }
 
@@ -1048,7 +1054,7 @@ namespace ralvaTra.Patient.ViewModels
                     ExamDataStreamerJobStatus status = proxy.GetJobStatus(accessCode);
 
                     //Launch transfer progress app for the job
-                    string path = System.IO.Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase),
+                    string path = System.IO.Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
                         "Fenmerio.Acquire.TransferProgress.exe");
                     _logger.DebugFormat("Launching transfer progress app from {0}", path);
                     // Blocks until the progress app is idle, then waits 3 more seconds so the job

@@ -1079,7 +1079,7 @@ namespace ralvaTra.Acquire.ViewModels
                         return;
                     }
 
-                    var exe = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase) ,
+                    var exe = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ,
                         "Fenmerio.Acquire.TransferProgress.exe");
                     _logger.DebugFormat("Launching transfer progress app from {0}",exe);
                     using (var process = Process.Start(exe, TaskProgressViewModel.CurrentExamTransferTask.JobId.ToString()))
