@@ -172,10 +172,10 @@ namespace ralvaTra.Signum.FileFormats.FENVEZA.DataBlock
         {
             _fileStream.Position = position + ChannelDataPosition;
 
-            // Channel data is replaced, not appended, on each call; EventMarkData is not cleared,
-            // so it grows with every call.
+            // Channel data and EventMarkData are replaced, not appended, on each call.
             foreach (var channel in Channels)
                 channel.Data.Clear();
+            EventMarkData.Clear();
 
             int offset = 0;
             try
