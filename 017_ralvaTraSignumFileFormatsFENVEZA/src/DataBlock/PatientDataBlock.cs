@@ -192,17 +192,17 @@ namespace ralvaTra.Signum.FileFormats.FENVEZA.DataBlock
                 Height = FenvezaHelper.ReadBytes<string>(_fileStream, _fileStream.Position + _heightNameBytes, _heihtDataBytes, CharacterType.ASCII);
                 Weight = FenvezaHelper.ReadBytes<string>(_fileStream, _fileStream.Position + _weightNameBytes, _weightDataBytes, CharacterType.ASCII);
 
-                PatientCondition = FenvezaHelper.ReadBytes<string>(_fileStream, _fileStream.Position + _patientConditionNameBytes, _patientConditionDataBytes, CharacterType.ASCII);
-                SeizureType = FenvezaHelper.ReadBytes<string>(_fileStream, _fileStream.Position + _seizuTypeNameBytes, _seizuTypeDataBytes, CharacterType.ASCII);
-                SleepDisorder = FenvezaHelper.ReadBytes<string>(_fileStream, _fileStream.Position + _sleepDisorderNameBytes, _sleepDisorderDataBytes, CharacterType.ASCII);
-                MedicalHistory = FenvezaHelper.ReadBytes<string>(_fileStream, _fileStream.Position + _medicalHistoryNameBytes, _medicalHistoryDataBytes, CharacterType.ASCII);
-                Medication = FenvezaHelper.ReadBytes<string>(_fileStream, _fileStream.Position + _medicationNameBytes, _medicationDataBytes, CharacterType.ASCII);
+                PatientCondition = FenvezaHelper.ReadBytes<string>(_fileStream, _fileStream.Position + _patientConditionNameBytes, _patientConditionDataBytes, Encoding);
+                SeizureType = FenvezaHelper.ReadBytes<string>(_fileStream, _fileStream.Position + _seizuTypeNameBytes, _seizuTypeDataBytes, Encoding);
+                SleepDisorder = FenvezaHelper.ReadBytes<string>(_fileStream, _fileStream.Position + _sleepDisorderNameBytes, _sleepDisorderDataBytes, Encoding);
+                MedicalHistory = FenvezaHelper.ReadBytes<string>(_fileStream, _fileStream.Position + _medicalHistoryNameBytes, _medicalHistoryDataBytes, Encoding);
+                Medication = FenvezaHelper.ReadBytes<string>(_fileStream, _fileStream.Position + _medicationNameBytes, _medicationDataBytes, Encoding);
 
                 Operator = FenvezaHelper.ReadBytes<string>(_fileStream, _fileStream.Position + _operatorNameBytes, _operatorDataBytes, Encoding);
                 var date = FenvezaHelper.ReadBytes<string>(_fileStream, _fileStream.Position + _dateNameBytes, _dateDataBytes, CharacterType.ASCII);
                 Date = FenvezaHelper.GetDateTimeValue(date, DateTimePatterns.yyyyMMdd);
 
-                Comment = FenvezaHelper.ReadBytes<string>(_fileStream, _fileStream.Position + _commentNameBytes, _commentDataBytes, CharacterType.ASCII);
+                Comment = FenvezaHelper.ReadBytes<string>(_fileStream, _fileStream.Position + _commentNameBytes, _commentDataBytes, Encoding);
                 EditDate = FenvezaHelper.ReadBytes<string>(_fileStream, _fileStream.Position + _editDateNameBytes, _editDateDataBytes, CharacterType.ASCII);
                 var startTime = FenvezaHelper.ReadBytes<string>(_fileStream, _fileStream.Position + _startTimeNameBytes, _startTimeDataBytes, CharacterType.ASCII);
                 StartTime = FenvezaHelper.GetTimeSpanValue(startTime, DateTimePatterns.hhmmss);
