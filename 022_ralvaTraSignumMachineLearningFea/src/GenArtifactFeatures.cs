@@ -69,7 +69,7 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
                 _durations[i] = artifacts[i].Item2;
             }
 
-            var median=_amplitudes.Median();
+            var median=_amplitudes.DefaultIfEmpty().ToArray().Median();
             // Amplitudes are scaled by their median, so the median artifact has amplitude 1 and
             // the features do not depend on signal gain.
             _amplitudes.DivC(median);
@@ -84,16 +84,16 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
             //amplitudes
             features[0] = _amplitudes.Mean();
             features[1] = _amplitudes.Kurtosis();
-            features[2] = _amplitudes.Max();
+            features[2] = _amplitudes.DefaultIfEmpty().Max();
 
             //durations
             features[3] = _durations.Mean();
-            features[4] = _durations.Max();
+            features[4] = _durations.DefaultIfEmpty().Max();
 
             //slopes
-            features[5] = _slopes.Median();
+            features[5] = _slopes.DefaultIfEmpty().ToArray().Median();
             features[6] = _slopes.Kurtosis();
-            features[7] = _slopes.Max();
+            features[7] = _slopes.DefaultIfEmpty().Max();
 
             //power
             features[8] = spectrum.BandPower(0,2) / totalPower;
