@@ -18,7 +18,7 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
         public HeartRateFeatures()
         {
             Version = 1;
-            Dimension = 2;
+            Dimension = 6;
         }
         public override Guid FeatureCalculatorId => Data.FeatureCalculators.HeartRateFeatures;
 
@@ -73,7 +73,7 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
                 var highdurationmedian = halfwaveenergies.ToArray().Median(0.75) / absampmedian;
                 var highAmpMedian = halfwaveslopes.ToArray().Median(0.75) / slopemedian;
 
-                // Returns six values in this order, while Dimension is 2.
+                // Returns six values in this order, matching Dimension.
                 return new[] {lowdurationmedian, lowAmpMedian, highdurationmedian, highAmpMedian, amppeakness, slopepeakness};
             }
         }
