@@ -19,7 +19,7 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
         public SeizureFeatures()
         {
             Version = 1;
-            Dimension = 3;
+            Dimension = 2;
         }
 
         /// <summary>
@@ -191,7 +191,7 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
             var absampmedian = halfwaveenergies.ToArray().Median();
             var slopemedian = halfwaveslopes.ToArray().Median();
 
-            // Returns two values while Dimension is 3.
+            // Returns two values, matching Dimension.
             return new[] {absampmedian, slopemedian};
         }
 
