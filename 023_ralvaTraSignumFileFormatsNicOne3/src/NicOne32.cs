@@ -108,18 +108,36 @@ namespace ralvaTra.Signum.FileFormats.NicOne32
                     }
                     catch
                     {
+                        (_pipe as ICommunicationObject)?.Abort();
                     }
                     System.Threading.Thread.Sleep(1000);
                 }
                 // If all attempts fail, _pipe still holds the last proxy, which is not null, so
                 // Open is called on it and its exception lands in the catch below.
-                if (_pipe != null) return _pipe.Open(examId, path, readOnly);
+                if (_pipe != null && _pipe.Open(examId, path, readOnly)) return true;
             }
             catch (Exception ex)
             {
                 _logger.Info(ex);
             }
+            (_pipe as ICommunicationObject)?.Abort();
+            _KillProxyProcess();
             return false;
+        }
+
+        private void _KillProxyProcess()
+        {
+            if (_nicOneProxyProcess == null) return;
+            try
+            {
+                if (!_nicOneProxyProcess.HasExited) _nicOneProxyProcess.Kill();
+            }
+            catch (Exception ex)
+            {
+                _logger.Info("Kill of Signum.NicOneProxy.exe failed", ex);
+            }
+            _nicOneProxyProcess.Dispose();
+            _nicOneProxyProcess = null;
         }
         public override bool IsReadOnly
         {
