@@ -54,7 +54,8 @@ namespace ralvaTra.Signum.FileFormats.Signum
 				Duration = seg.ExamDuration;
 				
 				var vsi = signumFile.ReadVideoSyncInfo( VideoStreamType.NORMAL );
-				vsi.VideoPath = Path.GetDirectoryName( path );
+				if( vsi != null )
+					vsi.VideoPath = Path.GetDirectoryName( path );
 				// The video folder is taken to be the directory holding the recording file.
 				HasVideo = vsi != null && vsi.VideoFileCount > 0 && _AnyVideoFileExistsAndIsNotEmpty( vsi );
 
@@ -63,7 +64,8 @@ namespace ralvaTra.Signum.FileFormats.Signum
 				// Video file names are resolved against the recording's directory, and the next
 				// line keeps only paths that exist, so FileList may hold just the recording
 				// itself.
-				files.AddRange( vsi.VideoFiles.Select( f => Path.Combine( Path.GetDirectoryName( stream.Name ), f.VideoFileName ) ) );
+				if( vsi != null )
+					files.AddRange( vsi.VideoFiles.Select( f => Path.Combine( Path.GetDirectoryName( stream.Name ), f.VideoFileName ) ) );
 				FileList = files.Where( f => File.Exists( f ) ).ToArray();
 
 				return true;
