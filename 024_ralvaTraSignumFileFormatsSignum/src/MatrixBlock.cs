@@ -48,9 +48,9 @@ namespace ralvaTra.Signum.FileFormats.Signum
 			if (matrixFrame < 0 || matrixFrame >= this.MatrixCount)
 				return false;
 
-			// The product is int before widening, so large frame counts times frame size can
+			// The product is computed as long, so large frame counts times frame size do not
 			// overflow.
-			streamPos = (matrixFrame * this.MatrixFrameSize + this.StartMatrixStreamPos);
+			streamPos = ((long)matrixFrame * this.MatrixFrameSize + this.StartMatrixStreamPos);
 			return true;
 		}
 	} //MatrixBlock
