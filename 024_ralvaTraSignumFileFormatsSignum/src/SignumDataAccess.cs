@@ -754,10 +754,13 @@ namespace ralvaTra.Signum.FileFormats.Signum
                         destAccess.CopyFrom(srcAccessToAppend, 0xFFFF, copyProg);
                         var newVSI  = srcAccessToAppend.ReadInfo(InfoTypes.VideoSyncInfo) as VideoSyncInfo;
                         // Video files of the appended recording are added to the destination list
-                        // and the whole list is written back. This assumes the appended file has
-                        // video sync info.
-                        foreach (VideoFile videoFile in newVSI.VideoFiles)
-                            VSI.Add(videoFile);
+                        // and the whole list is written back. This only applies when there is
+                        // video sync info, when either side has any.
+                        if (VSI == null)
+                            VSI = newVSI;
+                        else if (newVSI != null)
+                            foreach (VideoFile videoFile in newVSI.VideoFiles)
+                                VSI.Add(videoFile);
                         destAccess.WriteInfo(DateTime.Now, VSI);
                     }
                 }
