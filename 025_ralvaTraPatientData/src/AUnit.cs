@@ -17,15 +17,23 @@ public abstract class AUnit : INotifyPropertyChanged
 
     /// <summary>
     /// Handlers run later, queued on the dispatcher of the calling thread, not before this method
-    /// returns. They receive the old value in ExtendedPropertyChangedEventArgs.
+    /// returns; if the calling thread has no dispatcher they run synchronously on it.
+    /// They receive the old value in ExtendedPropertyChangedEventArgs.
     /// </summary>
     protected void _SendPropertyChanged(string propertyName, object oldValue)
     {
         if (this.PropertyChanged != null)
         {
             var ext = new ExtendedPropertyChangedEventArgs(propertyName, oldValue);
-            Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
-            dispatcher.BeginInvoke(this.PropertyChanged, this, ext);
+            Dispatcher dispatcher = Dispatcher.FromThread(System.Threading.Thread.CurrentThread);
+            if (dispatcher != null)
+            {
+                dispatcher.BeginInvoke(this.PropertyChanged, this, ext);
+            }
+            else
+            {
+                this.PropertyChanged(this, ext);
+            }
         }
     }
 

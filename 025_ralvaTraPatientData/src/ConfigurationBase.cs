@@ -83,9 +83,13 @@ namespace ralvaTra.Patient.Data
             {
                 var args = new PropertyChangedEventArgs(propertyName);
                 // Handlers are queued at ApplicationIdle on the calling thread's dispatcher, so
-                // they run later and never inside this setter.
-                Dispatcher.CurrentDispatcher.BeginInvoke(PropertyChanged,
-                    DispatcherPriority.ApplicationIdle, this, args);
+                // they run later and never inside this setter; a thread without a dispatcher
+                // runs them synchronously.
+                var dispatcher = Dispatcher.FromThread(System.Threading.Thread.CurrentThread);
+                if (dispatcher == null)
+                    PropertyChanged(this, args);
+                else
+                    dispatcher.BeginInvoke(PropertyChanged, DispatcherPriority.ApplicationIdle, this, args);
             }
         }
 
@@ -125,7 +129,11 @@ namespace ralvaTra.Patient.Data
                 // Built here rather than inside the queued call, so the handler gets the changes
                 // as they stood at Apply or Save time.
                 var arg = new BaseConfigChangedEventArgs<T>(Changes);
-                Dispatcher.CurrentDispatcher.BeginInvoke(ConfigChanged, DispatcherPriority.ApplicationIdle, this, arg);
+                var dispatcher = Dispatcher.FromThread(System.Threading.Thread.CurrentThread);
+                if (dispatcher == null)
+                    ConfigChanged(this, arg);
+                else
+                    dispatcher.BeginInvoke(ConfigChanged, DispatcherPriority.ApplicationIdle, this, arg);
             }
         }
 
@@ -134,8 +142,13 @@ namespace ralvaTra.Patient.Data
         /// are therefore not recorded as pending edits.
         /// </summary>
         protected void _NotifyReverted() {
-            if (Reverted != null) {
-                var op = Dispatcher.CurrentDispatcher.BeginInvoke(Reverted, DispatcherPriority.ApplicationIdle, this,
+            var dispatcher = Dispatcher.FromThread(System.Threading.Thread.CurrentThread);
+            if (Reverted != null && dispatcher == null) {
+                Reverted(this, EventArgs.Empty);
+                _reverting = false;
+            }
+            else if (Reverted != null) {
+                var op = dispatcher.BeginInvoke(Reverted, DispatcherPriority.ApplicationIdle, this,
                     EventArgs.Empty);
                 op.Completed += (sender, e) => { _reverting = false; };
             }
