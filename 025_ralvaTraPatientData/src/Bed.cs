@@ -220,12 +220,12 @@ namespace ralvaTra.Patient.Data
             }
             set
             {
-                // Assigning an exam type copies its ExamTypeId straight into the backing field
-                // without raising change notices for DefaultExamTypeId. A null value clears only
+                // Assigning an exam type copies its ExamTypeId through the DefaultExamTypeId
+                // setter, which raises its change notices. A null value clears only
                 // the reference and keeps the previous id.
                 if(null!=value && value.ExamTypeId!=_DefaultExamTypeId)
                 {
-                    _DefaultExamTypeId = value.ExamTypeId;
+                    DefaultExamTypeId = value.ExamTypeId;
                 }
                 _defaultExamType = value;
                 OnPropertyChanged("DefaultExamType");
@@ -362,6 +362,11 @@ namespace ralvaTra.Patient.Data
             }
             return true;
 
+        }
+
+        public override int GetHashCode()
+        {
+            return _BedId.GetHashCode();
         }
         #endregion
 

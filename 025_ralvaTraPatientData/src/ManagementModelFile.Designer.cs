@@ -328,6 +328,11 @@ namespace ralvaTra.Patient.Data {
             return true;
         }
 
+        public override int GetHashCode()
+        {
+            return _WorkflowStateId.GetHashCode();
+        }
+
         public Guid UniqueId
         {
             get
