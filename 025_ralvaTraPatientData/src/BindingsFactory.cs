@@ -452,7 +452,7 @@ public class BindingsFactory
         {
             case Schemes.NetTcp:
                 binding = _CreateNetTcpBinding(name, receiveTimeout, sendTimeout, SecurityMode.Message, MessageCredentialType.UserName);
-                binding = _FixClockSkew(binding, true, _client);
+                binding = _FixClockSkew(binding, false, _client);
                 break;
             case Schemes.Https:
                 binding = _CreateHttpBinding(name, receiveTimeout, sendTimeout);
