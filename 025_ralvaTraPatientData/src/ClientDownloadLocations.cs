@@ -4,7 +4,7 @@ namespace ralvaTra.Patient.Data
 {
     public static class ClientDownloadLocations
     {
-        public const String iFENVEZAClientLinkFormat = "http://www.vendor-downloads.example/ieeg/downloads/clients/{0}/fullclientsetup.msi";
+        public const String iFENVEZAClientLinkFormat = "https://www.vendor-downloads.example/ieeg/downloads/clients/{0}/fullclientsetup.msi";
 
         public static String GetClientSetupLink(int majorVersion)
         {
