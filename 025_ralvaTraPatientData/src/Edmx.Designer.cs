@@ -484,7 +484,7 @@ namespace ralvaTra.Patient.Data {
             get { return _role; }
             set {
                 if (value != null && value.RoleId != _RoleId) {
-                    _RoleId = value.RoleId;
+                    RoleId = value.RoleId;
                 }
                 _role = value;
                 OnPropertyChanged("Role");
@@ -499,7 +499,7 @@ namespace ralvaTra.Patient.Data {
                 if (_site != value) {
                     if (value != null) {
                         if (value.SiteId != _SiteId) {
-                            _SiteId = value.SiteId;
+                            SiteId = value.SiteId;
                         }
                     }
                     _site = value;
@@ -971,12 +971,11 @@ namespace ralvaTra.Patient.Data {
             set {
                 if (value != null) {
                     if (value.MonitoringTypeId != _MonitoringTypeId) {
-                        _MonitoringTypeId = value.MonitoringTypeId;
+                        MonitoringTypeId = value.MonitoringTypeId;
                     }
                 }
                 _monitoringType = value;
-                OnPropertyChanged("RecordedBy");
-                OnPropertyChanged("RecordedById");
+                OnPropertyChanged("MonitoringType");
             }
         }
 
