@@ -257,8 +257,20 @@ namespace ralvaTra.Patient.Data
         /// </summary>
         private void _UserGroupsCollectionChanged(object sender, global::System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
-            // A Reset event, which Clear() raises, carries neither NewItems nor OldItems, so
-            // clearing UserGroups leaves every ReportType2UserGroup row in place.
+            // A Move event only changes the order of groups, so the link rows stay as they are.
+            if (e.Action == global::System.Collections.Specialized.NotifyCollectionChangedAction.Move)
+                return;
+        
+            // A Reset event, which Clear() raises, carries neither NewItems nor OldItems, so the
+            // link rows are matched against the groups left in the collection instead.
+            if (e.Action == global::System.Collections.Specialized.NotifyCollectionChangedAction.Reset)
+            {
+                var remaining = (global::System.Collections.Generic.IEnumerable<UserGroup>)sender;
+                foreach (var rel in ReportType2UserGroup.Where(r => !remaining.Any(g => g.UserGroupId == r.UserGroupId)).ToList())
+                    ReportType2UserGroup.Remove(rel);
+                return;
+            }
+        
             if (e.NewItems != null)
             {
                 foreach (UserGroup grp in e.NewItems)

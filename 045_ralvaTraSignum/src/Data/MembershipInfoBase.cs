@@ -110,6 +110,13 @@ namespace ralvaTra.Signum.Data
         /// </summary>
         private void _UserGroupsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            // A Move only reorders the groups, so the ids stay as they are.
+            if (e.Action == NotifyCollectionChangedAction.Move)
+                return;
+            // A Reset, which Clear() raises, carries no items, so the ids are matched against the
+            // groups left in the collection instead.
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+                _permittedUserGroupIds.RemoveAll(id => !((ObservableCollection<ralvaTra.Patient.Data.UserGroup>)sender).Any(g => g.UserGroupId == id));
             if (e.NewItems != null)
             {
                 foreach (ralvaTra.Patient.Data.UserGroup g in e.NewItems)
