@@ -1061,10 +1061,10 @@ namespace ralvaTra.Patient.Data
             get { return _examType; }
             set
             {
-                // The id is kept in step with the assigned object, but the backing field is
-                // written directly. EF change tracking is not told about the ExamTypeId change.
+                // The id is kept in step with the assigned object through the ExamTypeId setter,
+                // so EF change tracking is told about the change.
                 if (value != null && value.ExamTypeId != this._ExamTypeId)
-                    _ExamTypeId = value.ExamTypeId;
+                    ExamTypeId = value.ExamTypeId;
                 if (Object.Equals(this._examType, value))
                     return;
                 this._examType = value;
@@ -1099,7 +1099,7 @@ namespace ralvaTra.Patient.Data
                     return;
                 // Assigning null keeps the old AssignedToId. Only a non-null user updates the id.
                 if (value != null && value.UserId != this._AssignedToId)
-                    _AssignedToId = value.UserId;
+                    AssignedToId = value.UserId;
                 _assignedTo = value;
                 this.OnPropertyChanged("AssignedTo");
                 this.OnPropertyChanged("AssignedToId");
@@ -1116,7 +1116,7 @@ namespace ralvaTra.Patient.Data
             set
             {
                 if (value != null && value.UserId != this._SecretaryId)
-                    _SecretaryId = value.UserId;
+                    SecretaryId = value.UserId;
                 _secretary = value;
                 this.OnPropertyChanged("Secretary");
                 this.OnPropertyChanged("SecretaryId");
@@ -1130,7 +1130,7 @@ namespace ralvaTra.Patient.Data
             set
             {
                 if (value != null && value.UserId != this._RecordedById)
-                    _RecordedById = value.UserId;
+                    RecordedById = value.UserId;
                 _recordedBy = value;
                 this.OnPropertyChanged("RecordedBy");
                 this.OnPropertyChanged("RecordedById");
@@ -1147,7 +1147,7 @@ namespace ralvaTra.Patient.Data
             set
             {
                 if (value != null && value.UserId != this._PhysicianId)
-                    _PhysicianId = value.UserId;
+                    PhysicianId = value.UserId;
                 _physician = value;
                 this.OnPropertyChanged("Physician");
                 this.OnPropertyChanged("PhysicianId");
@@ -1164,7 +1164,7 @@ namespace ralvaTra.Patient.Data
             set
             {
                 if (value != null && value.BedId != _BedId)
-                    _BedId = value.BedId;
+                    BedId = value.BedId;
                 _bed = value;
                 this.OnPropertyChanged("Bed");
                 this.OnPropertyChanged("BedId");
@@ -1213,7 +1213,7 @@ namespace ralvaTra.Patient.Data
             set
             {
                 if (value != null && value.UserId != this.CreatedById)
-                    _CreatedById = value.UserId;
+                    CreatedById = value.UserId;
                 _createdBy = value;
                 OnPropertyChanged("CreatedBy");
                 OnPropertyChanged("CreatedById");
@@ -1368,7 +1368,7 @@ namespace ralvaTra.Patient.Data
             this.RecordingMode = exam.RecordingMode;
             this.IsDataGenertedFromFile = exam.IsDataGenertedFromFile;
             this.VerificationStatus = exam.VerificationStatus;
-            this.MonitoringUserGroupId = exam.MonitoringGroupId;
+            this.MonitoringUserGroupId = exam.MonitoringGroupId ?? (other != null ? other.MonitoringUserGroupId : null);
             this.HasSleepLicense = exam.HasSleepLicense;
             this.VerificationFlags = exam.VerificationFlags;
         }
