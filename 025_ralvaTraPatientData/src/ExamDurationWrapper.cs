@@ -15,13 +15,16 @@ namespace ralvaTra.Patient.Data
         #region IComparable Members
 
         /// <summary>
-        /// A missing duration sorts first. The result is -1 when only this lacks a duration, and 1
-        /// whenever obj is null, of another type, or lacks a duration.
+        /// A missing duration sorts first. The result is -1 when only this lacks a duration, 0 when both
+        /// lack one, and 1 whenever obj is null, of another type, or is the only one lacking a duration.
         /// </summary>
         public int CompareTo(object obj)
         {
-            if (obj == null || !(obj is ExamDurationWrapper) || !(obj as ExamDurationWrapper).Duration.HasValue)
+            if (obj == null || !(obj is ExamDurationWrapper))
                 return 1;
+
+            if (!(obj as ExamDurationWrapper).Duration.HasValue)
+                return Duration.HasValue ? 1 : 0;
 
             if (!Duration.HasValue)
                 return -1;
