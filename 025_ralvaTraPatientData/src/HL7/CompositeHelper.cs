@@ -243,12 +243,12 @@ namespace ralvaTra.Patient.Data.HL7
                 if (child != null) 
                 { 
                     container.LastCompositeId = child.CompositeId;
-                    container.CompositeDesc = child.Description;
+                    container.CompositeDesc = container.CompositeDesc + "^" + child.Description;
                 }
                 if (grandchild != null) 
                 { 
                     container.LastCompositeId = grandchild.CompositeId;
-                    container.CompositeDesc = grandchild.Description;
+                    container.CompositeDesc = container.CompositeDesc + "^" + grandchild.Description;
                 }
                 return container;
             }
