@@ -169,11 +169,14 @@ namespace ralvaTra.Patient.Data
 		}
 
 		/// <summary>
-		/// Saves again whenever the object is finalized, which includes discarded instances.
+		/// Saves again when the current instance is finalized.
 		/// </summary>
 		~LocalUIConfiguration()
 		{
-			this.Save();
+			if (ReferenceEquals(this, _current))
+			{
+				this.Save();
+			}
 		}
 
 		public void Save()
