@@ -152,7 +152,7 @@ namespace ralvaTra.Patient.Data
                     // TemplateExists looks only at the file name, so a rooted path outside the
                     // root is still seeded from the template of the same name.
                     if (TemplateExists(_path))
-                        CopyTemplate(_path);
+                        File.Copy(Path.Combine(_TemplateRoot, Path.GetFileName(_path)), _path);
                     else
                     {
                         _logger.Info("Template file does nto exist");
