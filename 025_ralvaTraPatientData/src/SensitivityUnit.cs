@@ -27,7 +27,20 @@ namespace ralvaTra.Patient.Data
         public SensitivityUnit(SensitivityUnits unitType)
         {
             Unit = unitType;
-            UserConfiguration.CurrentConfiguration.ConfigChanged += new EventHandler<BaseConfigChangedEventArgs<UserConfigPropertiesChanged>>(_CurrentConfigurationConfigChanged);
+            // The subscription to the static configuration holds this instance only weakly, and
+            // the handler removes itself once the instance has been collected.
+            var config = UserConfiguration.CurrentConfiguration;
+            var weakSelf = new WeakReference(this);
+            EventHandler<BaseConfigChangedEventArgs<UserConfigPropertiesChanged>> handler = null;
+            handler = (sender, e) =>
+            {
+                var self = weakSelf.Target as SensitivityUnit;
+                if (self == null)
+                    config.ConfigChanged -= handler;
+                else
+                    self._CurrentConfigurationConfigChanged(sender, e);
+            };
+            config.ConfigChanged += handler;
         }
 
         void _CurrentConfigurationConfigChanged(object sender, BaseConfigChangedEventArgs<UserConfigPropertiesChanged> e)
