@@ -258,9 +258,9 @@ namespace ralvaTra.Patient.Data
 
             if (MinimumNumberOfNumericalDigits > 0)
             {
-                // The count must be contiguous: with a minimum of 2, "a12b" passes but "1a2b"
-                // fails, since the pattern needs a run of at least that many digits.
-                p = @"[0-9]{" + MinimumNumberOfNumericalDigits + "," + password.Length + "}";
+                // The digits are counted anywhere in the password: with a minimum of 2, both
+                // "a12b" and "1a2b" pass.
+                p = @"(?:[0-9][^0-9]*){" + MinimumNumberOfNumericalDigits + "," + password.Length + "}";
                 try
                 {
                     v = new RegexStringValidator(p);
@@ -273,9 +273,9 @@ namespace ralvaTra.Patient.Data
             }
             if (MinimumNumberOfCapitalLetters > 0)
             {
-                // As with digits, the capitals must come as one run: with a minimum of 2, "ABx"
-                // passes but "AxB" fails.
-                p = @"[A-Z]{" + MinimumNumberOfCapitalLetters + "," + password.Length + "}";
+                // As with digits, the capitals are counted anywhere: with a minimum of 2, both
+                // "ABx" and "AxB" pass.
+                p = @"(?:[A-Z][^A-Z]*){" + MinimumNumberOfCapitalLetters + "," + password.Length + "}";
                 try
                 {
                     v = new RegexStringValidator(p);
@@ -288,9 +288,9 @@ namespace ralvaTra.Patient.Data
             }
             if (MinimumNumberOfSpecialCharacters > 0)
             {
-                // Special characters must also form a run; the set covers ASCII punctuation except
+                // Special characters are also counted anywhere; the set covers ASCII punctuation except
                 // the square brackets.
-                p = @"[!""#$%&'()*+,./:;<=>?@\^_`{|}~-]{" + MinimumNumberOfSpecialCharacters + "," + password.Length + "}";
+                p = @"(?:[!""#$%&'()*+,./:;<=>?@\^_`{|}~-][^!""#$%&'()*+,./:;<=>?@\^_`{|}~-]*){" + MinimumNumberOfSpecialCharacters + "," + password.Length + "}";
                 try
                 {
                     v = new RegexStringValidator(p);
