@@ -273,6 +273,8 @@ namespace ralvaTra.Patient.Data
         {
             get
             {
+                if (!ScheduledDate.HasValue)
+                    return string.Empty;
                 if (ScheduleItemExpectedDuration.TotalSeconds > 0)
                 {
                     DateTime dtStart = ScheduledDate.Value;
@@ -290,7 +292,7 @@ namespace ralvaTra.Patient.Data
         /// </summary>
         public string ScheduleItemDescription
         {
-            get { return Id + "\n" + PatientFullName + "\n" + ExamType.ExamTypeName + "\n" + Bed.BedName; }
+            get { return Id + "\n" + PatientFullName + "\n" + (ExamType != null ? ExamType.ExamTypeName : "") + "\n" + (Bed != null ? Bed.BedName : ""); }
             set { }
         }
 
@@ -690,7 +692,7 @@ namespace ralvaTra.Patient.Data
             {
                 if (value != null && value.ModalityId != this._ModalityId)
                 {
-                    this._ModalityId = value.ModalityId;
+                    this.ModalityId = value.ModalityId;
                 }
                 _modality = value;
                 OnPropertyChanged("Modality");
@@ -709,7 +711,7 @@ namespace ralvaTra.Patient.Data
                 {
                     if (value.PerspectiveId != this._DefaultPerspectiveId)
                     {
-                        this._DefaultPerspectiveId = value.PerspectiveId;
+                        this.DefaultPerspectiveId = value.PerspectiveId;
                     }
                 }
                 _perspective = value;
@@ -730,7 +732,7 @@ namespace ralvaTra.Patient.Data
                 {
                     if (value.PerspectiveId != this._AcquisitionPerspectiveId)
                     {
-                        this._AcquisitionPerspectiveId = value.PerspectiveId;
+                        this.AcquisitionPerspectiveId = value.PerspectiveId;
                     }
                 }
                 _AquisitionPerspective = value;
@@ -751,7 +753,7 @@ namespace ralvaTra.Patient.Data
                 {
                     if (value.MonitoringTypeId != this._MonitoringTypeId)
                     {
-                        this._MonitoringTypeId = value.MonitoringTypeId;
+                        this.MonitoringTypeId = value.MonitoringTypeId;
                     }
                 }
                 _monitoringType = value;
@@ -891,6 +893,11 @@ namespace ralvaTra.Patient.Data
                 return false;
 
             return true;
+        }
+
+        public override int GetHashCode()
+        {
+            return _ExamTypeId.GetHashCode();
         }
 
         public Guid UniqueId
