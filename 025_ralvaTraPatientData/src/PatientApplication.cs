@@ -154,12 +154,12 @@ namespace ralvaTra.Patient.Data
 			get { return _patientApplicationType; }
 			set
 			{
-				// Keeps the foreign key aligned with the assigned type. The field is written
-				// directly, so no change report goes out for PatientApplicationTypeId. Null clears
+				// Keeps the foreign key aligned with the assigned type through the
+				// PatientApplicationTypeId setter, which reports the change. Null clears
 				// the reference but keeps the id.
 				if (value != null && value.PatientApplicationTypeId != this._PatientApplicationTypeId)
 				{
-					this._PatientApplicationTypeId = value.PatientApplicationTypeId;
+					this.PatientApplicationTypeId = value.PatientApplicationTypeId;
 				}
 				this._patientApplicationType = value;
 				OnPropertyChanged("PatientApplicationType");
@@ -170,9 +170,7 @@ namespace ralvaTra.Patient.Data
 		{
 			get
 			{
-				var result = new byte[16];
-				BitConverter.GetBytes(_PatientApplicationTypeId).CopyTo(result, 0);
-				return new Guid(result);
+				return _ApplicationId;
 			}
 			set { throw new NotImplementedException(); }
 		}
