@@ -1,6 +1,8 @@
 using System;
 using System.Data.Objects.DataClasses;
 using System.Runtime.Serialization;
+using System.Security.Cryptography;
+using System.Text;
 using System.Xml.Serialization;
 
 namespace ralvaTra.Patient.Data
@@ -134,15 +136,13 @@ namespace ralvaTra.Patient.Data
         {
            get
            {
-               // String.GetHashCode yields only 32 bits, so different ids can collide. On .NET
-               // Framework the hash is not guaranteed stable across versions or platforms.
-               var head = ReportCalculatorId.GetHashCode();
-               var tail = new byte[16];
-               // Only the first 4 of 16 bytes are filled and the other 12 stay zero. For example,
-               // hash 0x01020304 gives bytes 04 03 02 01 (little-endian) followed by twelve zero
-               // bytes.
-               BitConverter.GetBytes(head).CopyTo(tail, 0);
-               return new Guid(tail);
+               // A 128-bit MD5 digest of the UTF-8 id gives the same Guid on every runtime and
+               // platform, and fills all 16 bytes.
+               using (var md5 = MD5.Create())
+               {
+                   var tail = md5.ComputeHash(Encoding.UTF8.GetBytes(ReportCalculatorId));
+                   return new Guid(tail);
+               }
            }
            set
            {
