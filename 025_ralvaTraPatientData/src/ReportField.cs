@@ -2,6 +2,8 @@ using System;
 using System.ComponentModel;
 using System.Data.Objects.DataClasses;
 using System.Runtime.Serialization;
+using System.Security.Cryptography;
+using System.Text;
 using System.Xml.Serialization;
 
 namespace ralvaTra.Patient.Data
@@ -208,11 +210,11 @@ namespace ralvaTra.Patient.Data
         {
            get
            {
-               // Uses the backing field, so a null ReportFieldId throws NullReferenceException.
-               // Only 4 bytes of the hash are placed, and the other 12 stay zero.
-               var head = _ReportFieldId.GetHashCode();
-               var tail = new byte[16];
-               BitConverter.GetBytes(head).CopyTo(tail, 0);
+               // Uses the backing field, so a null ReportFieldId throws ArgumentNullException.
+               // All 16 bytes come from an MD5 digest of the UTF-8 ReportFieldId.
+               var head = Encoding.UTF8.GetBytes(_ReportFieldId);
+               byte[] tail;
+               using (var md5 = MD5.Create()) { tail = md5.ComputeHash(head); }
                return new Guid(tail);
            }
            set
