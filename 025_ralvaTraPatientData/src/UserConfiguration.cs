@@ -76,6 +76,7 @@ namespace ralvaTra.Patient.Data
             usersetting.SensitivityUnit = (int)_selectedSensitivityUnit.Unit;
             usersetting.PaperspeedUnit = (int)SelectedPaperspeedUnit.Unit;
             usersetting.TimelinePosition = (int)SelectedTimelinePosition;
+            usersetting.NotchFilterFrequency = (int)SelectedNotchFilterFrequency;
         }
 
         /// <summary>
