@@ -14,9 +14,9 @@ namespace ralvaTra.Patient.Server.Data
         {
             get
             {
-                // Throws if InstanceName is null; only whitespace counts as no instance. For
+                // A null or whitespace-only InstanceName counts as no instance. For
                 // example, "db1" and "SQLEXPRESS" give "db1\SQLEXPRESS".
-                if (InstanceName.Trim().Length > 0)
+                if (InstanceName != null && InstanceName.Trim().Length > 0)
                     return ServerName + "\\" + InstanceName;
                 return ServerName;
             }
