@@ -197,6 +197,7 @@ namespace ralvaTra.Signum.Server.Data
             // singleton.
             lock (_singletonLock)
             {
+                for (var tries = 0; ; tries++)
                 try
                 {
                     using (new WaitCursor("_LoadSettings", false))
@@ -255,6 +256,7 @@ namespace ralvaTra.Signum.Server.Data
                             throw;
                         }
                     }
+                    return;
                 }
                 catch (FileNotFoundException)
                 {
@@ -263,20 +265,17 @@ namespace ralvaTra.Signum.Server.Data
                 }
                 catch (IOException fex)
                 {
-                    // On a sharing conflict the reload is retried on a new thread, which blocks on
-                    // the lock until this call releases it; the caller returns without waiting for
-                    // the result.
+                    // On a sharing conflict the reload is retried on this thread up to 10 times in
+                    // total, then the error is rethrown.
                     Thread.Sleep(100);  //Wait before loading setting
                     _logger.Error("Not getting access to the SettingsFile because it is used by another thread... happens i.e. when calling ConnectionsStringHelper", fex);
-                    new Thread(_LoadSettings).Start();
-                    Thread.Sleep(10);
+                    if (tries >= 9)
+                        throw;
                 }
                 catch (Exception ex)
                 {
                     _logger.Error(ex);
-                    // Any other failure deletes the settings file, so the next load starts from
-                    // defaults.
-                    File.Delete(SettingsFilePath);
+                    // Any other failure is rethrown and the settings file is left in place.
                     throw;
                 }
             }

@@ -219,6 +219,7 @@ namespace ralvaTra.Patient.Server.Data
         {
             // Takes the singleton lock, so it cannot run while Current is being created.
             lock (_singletonLock)
+                for (var tries = 0; ; tries++)
                 try
                 {
                     using (new WaitCursor("_LoadSettings"))
@@ -282,24 +283,24 @@ namespace ralvaTra.Patient.Server.Data
                             _logger.Error(ex);
                             throw;
                         }
+                    return;
                 }
                 catch (FileNotFoundException)
                 {
+                    return;
                 }
                 catch (IOException e)
                 {
                     Thread.Sleep(100);
                     _logger.Error("Not getting access to the SettingsFile because it is used by another thread... happens i.e. when calling ConnectionsStringHelper", e);
-                    // On a sharing conflict, retries on a new background thread and returns
-                    // without waiting, so the fields may still be stale when this method returns.
-                    new Thread(_LoadSettings).Start();
-                    Thread.Sleep(10);
+                    // On a sharing conflict, retries on this thread up to 10 times in total,
+                    // then rethrows.
+                    if (tries >= 9)
+                        throw;
                 }
                 catch (Exception)
                 {
-                    // On any other failure the settings file is deleted, so the next Current read
-                    // falls back to defaults.
-                    File.Delete(SettingsFilePath);
+                    // Any other failure is rethrown and the settings file is left in place.
                     throw;
                 }
         }
