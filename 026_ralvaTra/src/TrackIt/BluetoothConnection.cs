@@ -21,12 +21,12 @@ namespace TrackIt
         }
         private static readonly ILog _logger = LogManager.GetLogger(typeof(BluetoothConnection));
         /// <summary>
-        /// Only logs the name: the address stays 0, so Open on an instance built this way targets
-        /// address zero.
+        /// Logs the name and stores the device address that Open connects to.
         /// </summary>
         public BluetoothConnection(BluetoothDeviceInfo device)
         {
             _logger.Info("Creating BluetoothDeviceInfo for device name: '" + device.DeviceName + "'");
+            _deviceAddress = device.DeviceAddress.ToUInt64();
         }
 
         public BluetoothConnection(string address)
