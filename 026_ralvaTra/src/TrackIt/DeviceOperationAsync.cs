@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using System.Threading;
 
@@ -12,6 +13,9 @@ namespace TrackIt
         Completed _completed;
 
         ManualResetEvent _wait = new ManualResetEvent(false);
+
+        // Error thrown by the last work function, or null if it finished without one.
+        public Exception Error { get; private set; }
 
         public DeviceOperationAsync(Completed completed)
         {
@@ -51,8 +55,9 @@ namespace TrackIt
                 _wait.Set();
             };
 
-            _bw.RunWorkerCompleted += delegate
+            _bw.RunWorkerCompleted += delegate(object sender, RunWorkerCompletedEventArgs e)
             {
+                Error = e.Error;
                 // Cleared before the callback so CancelOperation on a finished operation does
                 // nothing.
                 _bw = null;
