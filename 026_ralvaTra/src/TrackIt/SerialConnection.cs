@@ -89,6 +89,11 @@ namespace TrackIt
                 var commProp = _serialPort.BaseStream.GetType().GetField("commProp", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_serialPort.BaseStream);
                 commProp.GetType().GetField("dwMaxBaud", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(commProp, 230400);
                 _serialPort.BaseStream.GetType().GetField("commProp", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(_serialPort.BaseStream, commProp);
+                // A searched port must answer the Trackit heartbeat. A named port is taken as
+                // configured (the WiFENVEZA module on it does not speak the Trackit protocol).
+                if (_port.Length == 0)
+                    return _CheckIfTrackitPort();
+                _serialPort.DataReceived += _serialPort_DataReceived;
                 return true;
             }
             catch (Exception e)
@@ -126,7 +131,7 @@ namespace TrackIt
                         }
                         else
                         {
-                            return false;
+                            break;
                         }
                     }
                 }
@@ -189,7 +194,7 @@ namespace TrackIt
 
         public bool IsOpened()
         {
-            return _serialPort.IsOpen;
+            return _serialPort != null && _serialPort.IsOpen;
         }
 
         public UInt32 Read(byte[] buffer, UInt32 limit)
