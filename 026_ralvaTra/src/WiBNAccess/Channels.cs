@@ -312,8 +312,8 @@ namespace WiBNAccess
             relChannels.Add(Channel.F8);
             relChannels.Add(Channel.F8_C4);
             relChannels.Add(Channel.F8_T4);
-            // F8 is listed with LH even though its other entries are right-hemisphere channels.
-            relChannels.Add(Channel.LH);
+            // F8 is listed with RH like its other right-hemisphere entries.
+            relChannels.Add(Channel.RH);
             Channels.mDictRelatedChannels.Add(Channel.F8, relChannels);
 
             relChannels = new List<Channel>();
@@ -347,13 +347,14 @@ namespace WiBNAccess
             Channels.mDictRelatedChannels.Add(Channel.T6, relChannels);
 
             relChannels = new List<Channel>();
+            relChannels.Add(Channel.F7_C3);
             relChannels.Add(Channel.F7);
             relChannels.Add(Channel.C3);
             relChannels.Add(Channel.LH);
             Channels.mDictRelatedChannels.Add(Channel.F7_C3, relChannels);
 
             relChannels = new List<Channel>();
-            relChannels.Add(Channel.F7_C3);
+            relChannels.Add(Channel.F7_T3);
             relChannels.Add(Channel.F7);
             relChannels.Add(Channel.T3);
             relChannels.Add(Channel.LH);
@@ -367,6 +368,7 @@ namespace WiBNAccess
             Channels.mDictRelatedChannels.Add(Channel.F8_C4, relChannels);
 
             relChannels = new List<Channel>();
+            relChannels.Add(Channel.F8_T4);
             relChannels.Add(Channel.F8);
             relChannels.Add(Channel.T4);
             relChannels.Add(Channel.RH);
