@@ -164,7 +164,7 @@ namespace WiBNAccess.TxAdapters
 					return Read_Result.PortNotOpen;
 	
 				mNumBytesRead = (int)mSerialPort.Read(buff, (uint)buff.Length);
-				return Read_Result.DataRead;
+				return mNumBytesRead > 0 ? Read_Result.DataRead : Read_Result.NoDataAvailable;
 			}
 			catch(Exception ex)
 			{
@@ -185,10 +185,13 @@ namespace WiBNAccess.TxAdapters
 			SoltezaLogger.AddLineFlush(String.Format("TxAdaptComPortV2.ReOpen {0}", mComPortString));
 			// The one-second pause blocks the reader's thread each time a reopen happens.
 			Thread.Sleep(1000);
-			if(mSerialPort != null)
-				mSerialPort.Close();
-			// Runs even when mSerialPort is null; Read then calls it on PortNull, where this
-			// throws.
+			// With no link there is nothing to reopen; Read keeps reporting PortNull.
+			if(mSerialPort == null)
+			{
+				errMsg = "";
+				return false;
+			}
+			mSerialPort.Close();
 			mSerialPort.Open();
 			if(!mSerialPort.IsOpened())
 				mSerialPort.Open();
