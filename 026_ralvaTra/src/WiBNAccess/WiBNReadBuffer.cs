@@ -353,11 +353,18 @@ namespace WiBNAccess
             }
             catch (Exception ex)
             {
+                // The bad packet is dropped before the error is signalled, so a throwing handler
+                // can't make the same packet fail again on every call.
+                if (mNumBytes >= mMsgLen)
+                {
+                    Buffer.BlockCopy(mBuffer, mMsgLen, mBuffer, 0, mNumBytes - mMsgLen);
+                    mNumBytes -= mMsgLen;
+                }
                 SignalReadBufferError(secs_elapsed, String.Format("WiBNReadBuffer.GetNextRecordV3 Exception: {0}", ex.Message), true);
+                return 0;
             }
 
-            // Every path that reaches this line returns kDataPointsPerBlock, including the catch
-            // path.
+            // Every path that reaches this line returns kDataPointsPerBlock.
             return (int)kDataPointsPerBlock;
         }
 
