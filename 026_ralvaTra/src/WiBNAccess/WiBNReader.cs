@@ -673,8 +673,10 @@ namespace WiBNAccess
 					else if(rangeAvg < Int16.MinValue)
 						rangeAvg = Int16.MinValue;
 
+					// Sent on the electrode's own id: in impedance mode WiFENVEZAAmplifier reads the
+					// average from that channel's buffer. The time is in ms, like the data points.
 					if(OnSetDataPoint != null)
-						OnSetDataPoint((short)chId, secs, (short)rangeAvg);
+						OnSetDataPoint((short)chId, secs * 1000.0, (short)rangeAvg);
 					if(OnSetImpedance != null)
 						OnSetImpedance(secs, impedanceBits);
 				}
@@ -782,8 +784,8 @@ namespace WiBNAccess
 		//---------------------------------------
 		public void SetSampleRate(int sampleRate)
 		{
-			// Integer division: 256 samples/s gives 3, not 3.90625, and a rate of zero throws.
-			mMilliSecsPerDataPoint = 1000/sampleRate;
+			// Floating-point division: 256 samples/s gives 3.90625.
+			mMilliSecsPerDataPoint = 1000.0/sampleRate;
 			if(mWiBNReadBuffer != null)
 				mWiBNReadBuffer.MilliSecsPerDataPoint = (uint)mMilliSecsPerDataPoint;
 		}
@@ -873,6 +875,7 @@ namespace WiBNAccess
 		//Stop Thread
 		public void StopRecording(bool userRequested)
 		{
+			mUserRequestedStopRecording = userRequested;
 			if(mTxAdapter != null)
 				mTxAdapter.Close();
 
