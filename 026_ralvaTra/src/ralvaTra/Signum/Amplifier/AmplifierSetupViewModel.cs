@@ -1128,6 +1128,7 @@ namespace ralvaTra.Signum.Amplifier
             PolyInputs.Clear();
             PolyAcDcInputs.Clear();
             AuxInputs.Clear();
+            XpodInputs.Clear();
         }
 
         protected virtual void _SetPossibleInputs()
