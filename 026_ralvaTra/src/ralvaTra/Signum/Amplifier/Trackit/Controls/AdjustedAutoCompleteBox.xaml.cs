@@ -130,17 +130,21 @@ namespace ralvaTra.Signum.Amplifier.Trackit.Controls
 
 					// The first item's container gives the row height; this assumes its first
 					// visual child is a Border.
-					var element = VisualTreeHelper.GetChild(((ListBoxItem)(_listBox.ItemContainerGenerator.ContainerFromItem(item))), 0);
+					var container = _listBox.ItemContainerGenerator.ContainerFromItem(item) as ListBoxItem;
+					var element = container != null && VisualTreeHelper.GetChildrenCount(container) > 0 ? VisualTreeHelper.GetChild(container, 0) : null;
 					var border = element as Border;
 
-					var itemHeight = border.ActualHeight;
+					if (border != null)
+					{
+						var itemHeight = border.ActualHeight;
 
-					// Example: a list 200 high with rows 18 high gives floor(11.1) = 11 rows per
-					// page.
-					var numVisibleItems = (int)Math.Floor(_listBox.ActualHeight / itemHeight);
-					// Moves only if a full page fits below, so it never goes past the last item.
-					if (_listBox.SelectedIndex + numVisibleItems < _listBox.Items.Count)
-						_listBox.SelectedIndex = _listBox.SelectedIndex + numVisibleItems;
+						// Example: a list 200 high with rows 18 high gives floor(11.1) = 11 rows per
+						// page.
+						var numVisibleItems = (int)Math.Floor(_listBox.ActualHeight / itemHeight);
+						// Moves only if a full page fits below, so it never goes past the last item.
+						if (_listBox.SelectedIndex + numVisibleItems < _listBox.Items.Count)
+							_listBox.SelectedIndex = _listBox.SelectedIndex + numVisibleItems;
+					}
 				}
 			}
 			if (e.Key == Key.Left && _listBox != null)
@@ -149,14 +153,18 @@ namespace ralvaTra.Signum.Amplifier.Trackit.Controls
 				{
 					var item = _listBox.Items[0];
 
-					var element = VisualTreeHelper.GetChild((ListBoxItem)(_listBox.ItemContainerGenerator.ContainerFromItem(item)), 0);
+					var container = _listBox.ItemContainerGenerator.ContainerFromItem(item) as ListBoxItem;
+					var element = container != null && VisualTreeHelper.GetChildrenCount(container) > 0 ? VisualTreeHelper.GetChild(container, 0) : null;
 					var border = element as Border;
-					var itemHeight = border.ActualHeight;
+					if (border != null)
+					{
+						var itemHeight = border.ActualHeight;
 
-					var numVisibleItems = (int)Math.Floor(_listBox.ActualHeight / itemHeight);
-					
-					if (_listBox.SelectedIndex >= numVisibleItems)
-						_listBox.SelectedIndex = _listBox.SelectedIndex - numVisibleItems;
+						var numVisibleItems = (int)Math.Floor(_listBox.ActualHeight / itemHeight);
+						
+						if (_listBox.SelectedIndex >= numVisibleItems)
+							_listBox.SelectedIndex = _listBox.SelectedIndex - numVisibleItems;
+					}
 				}
 			}
 			// Typing any key other than Tab or Shift switches to prefix filtering; losing focus
