@@ -32,9 +32,9 @@ namespace ralvaTra.Signum.Amplifier.Trackit
         {
             get
             {
-                // After Dispose has set _photic to null, reading this throws
-                // NullReferenceException.
-                return _photic.IsConnected;
+                // After Dispose has set _photic to null, this reports false.
+                TrackitPhoticDevice photic = _photic;
+                return photic != null && photic.IsConnected;
             }
         }
 
@@ -265,7 +265,11 @@ namespace ralvaTra.Signum.Amplifier.Trackit
             }
             // Runs on every exit, whether the item timed out, was paused or lost the device, so
             // the lamp never keeps flashing past its item.
-            _photic.StopFlashing();
+            TrackitPhoticDevice photic = _photic;
+            if (photic != null)
+            {
+                photic.StopFlashing();
+            }
 
             if (this.FinishProcessingPhoticProgramItem != null)
             {
@@ -301,7 +305,7 @@ namespace ralvaTra.Signum.Amplifier.Trackit
 
         /// <summary>
         /// Can be called more than once. After the first call _photic is null and later calls
-        /// return. Members that touch _photic then throw.
+        /// return. IsConnected then reports false; other members that touch _photic throw.
         /// </summary>
         public void Dispose()
         {
