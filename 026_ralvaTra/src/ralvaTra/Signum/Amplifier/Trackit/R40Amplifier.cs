@@ -684,9 +684,9 @@ namespace ralvaTra.Signum.Amplifier.Trackit
             for (int i = 0; i < _GetOnChannelCount(); ++i)
             {
                 int hardwardChannel = _amplifierSetup.OnChannels[i].HardwareChannel;
-                // Ref is the minimum over hardware channels 23–55, taking values by on-channel
+                // Ref is the minimum over hardware channels 24–55, taking values by on-channel
                 // position.
-                if (hardwardChannel >= 23 && hardwardChannel <= 55)
+                if (hardwardChannel >= 24 && hardwardChannel <= 55)
                 {
                     if (refValue > refData.Values[i])
                     {
