@@ -167,7 +167,7 @@ namespace ralvaTra.Signum.Amplifier.Trackit.ViewModels
                     _SendPropertyChanged(nameof(IsDCFilterComboEnabled));
                     return;
                 }
-                if (DCFilterValue == value)
+                if (SelectedSetup == null || DCFilterValue == value)
                     return;
 
                 string warningString = _GetDualWithDC_NotSupportedString(value, _selectedSetup.RecordingMode) ??
