@@ -263,14 +263,15 @@ namespace ralvaTra.Signum.Amplifier.Trackit.ViewModels
                 {
                     using (var systemSubkey = masterKey.OpenSubKey("SYSTEM", false))
                     {
-                        // OpenSubKey returns null for a missing key, and this chain is not
-                        // guarded, so a missing key throws out of the method.
+                        // OpenSubKey returns null for a missing key; a missing BTHENUM key
+                        // leaves the Bluetooth list empty.
                         using (var currentControlSetSubKey = systemSubkey.OpenSubKey("CurrentControlSet", false))
                         {
                             using (var enumSubKey = currentControlSetSubKey.OpenSubKey("Enum", false))
                             {
                                 using (var bthenumSubKey = enumSubKey.OpenSubKey("BTHENUM", false))
                                 {
+                                    if (bthenumSubKey != null)
                                     foreach (var deviceModule in bthenumSubKey.GetSubKeyNames()) //One module for all bluetooth devices
                                     {
                                         // Errors for one device module are logged and the loop
