@@ -551,7 +551,7 @@ namespace ralvaTra.Signum.Amplifier.Trackit.ViewModels
                     if (ch == null)
                     {
                         //get the AmplifierInput from selectedsetup
-                        AmplifierInput input = _selectedSetup.Amplifier.AmplifierInputs.FirstOrDefault(i=>i.HardwareChannel == chItem.HardwareChannel);
+                        AmplifierInput input = _selectedSetup?.Amplifier.AmplifierInputs.FirstOrDefault(i=>i.HardwareChannel == chItem.HardwareChannel);
                         _AddVitalSignsChannelViewModel(input);
                     }
                 }
@@ -559,7 +559,7 @@ namespace ralvaTra.Signum.Amplifier.Trackit.ViewModels
                 {
                     if (ch != null)
                     {
-                        ChannelDescription vsCh = _selectedSetup.Channels.FirstOrDefault((ch) => ch.HardwareChannel == chItem.HardwareChannel);
+                        ChannelDescription vsCh = _selectedSetup?.Channels.FirstOrDefault((ch) => ch.HardwareChannel == chItem.HardwareChannel);
                         bool hasLabel = vsCh != null && (!string.IsNullOrEmpty(vsCh.LabelName));
                         // Hiding removes only inputs without a label in the setup. Labelled inputs
                         // stay listed, as when the list is first built.
