@@ -415,6 +415,7 @@ namespace ralvaTra.Signum.Amplifier.Trackit
                 _logger.Info("RecordingMode == RecordingModes.PC");
                 ResetTime();
                 _ResetAllReady();
+                _samplesInBuffer = 0;
             }
         }
 
