@@ -116,6 +116,7 @@ namespace ralvaTra.Signum.Amplifiers {
 
                             // The wait buffer is drained even when catchup failed, so live packets
                             // held during catchup still reach the headbox queue.
+                            lock (_catchupWaitBufferLock) {
                             try {
                                 _EmptyCatchupWaitBuff();
                             } catch (Exception ex) {
@@ -128,6 +129,7 @@ namespace ralvaTra.Signum.Amplifiers {
                             _logger.Debug("Catchup finished. Clear _OnlyToScreenAndBuffer and _EmptyingCatchupWaitBuffer flags.");
                             Interlocked.Exchange(ref _onlyToScreenAndBuffer, 0);
                             Interlocked.Exchange(ref _emptyingCatchupWaitBuffer, 0);
+                            }
                         });
                     } else {
                         // This branch runs only when a catchup is active, and that requires a
@@ -167,12 +169,14 @@ namespace ralvaTra.Signum.Amplifiers {
             // Impedance data always goes straight through. Other live data during catchup goes
             // twice: to the live view only (SkipFile), and into the wait buffer, which is written
             // to file after the recovered samples.
-            if (_onlyToScreenAndBuffer == 0 || isImpevendata) {
-                _AddDataToQueue(d);
-            } else {
-                d.PathThroughProcess = StratusHeadboxData.DataPathThroughProcessEnum.SkipFile;
-                _waitingForCatchupQueue.Enqueue(d);
-                _skipFileQueue.Enqueue(d);
+            lock (_catchupWaitBufferLock) {
+                if (_onlyToScreenAndBuffer == 0 || isImpevendata) {
+                    _AddDataToQueue(d);
+                } else {
+                    d.PathThroughProcess = StratusHeadboxData.DataPathThroughProcessEnum.SkipFile;
+                    _waitingForCatchupQueue.Enqueue(d);
+                    _skipFileQueue.Enqueue(d);
+                }
             }
 
 
@@ -312,7 +316,7 @@ namespace ralvaTra.Signum.Amplifiers {
                         countGapsInCatchupQueue = _gapsInCatchupList.GetGapCount();
                         _logger.Debug("countGapsInCatchupQueue: " + countGapsInCatchupQueue);
                     }
-                } while (countGapsInCatchupQueue > 0);
+                } while (countGapsInCatchupQueue > 0 && _IsKeepGoingWithCatchup());
             } catch (Exception ex) {
                 _logger.Error("Catchup failed", ex);
             }
@@ -389,16 +393,17 @@ namespace ralvaTra.Signum.Amplifiers {
         /// </summary>
         /// <returns>true if buffer size is ok</returns>
         private bool _IsWaitingForCatchupDataBufferSizeOK() {
-            // Each queued item is one packet, but it is compared against a sample limit. This
-            // assumes at most one sample per packet.
-            int countSamples = _waitingForCatchupQueue.Count();
+            // Each queued item is one packet, so the samples of all queued packets are summed
+            // before comparing against the sample limit.
+            int countPackets = _waitingForCatchupQueue.Count();
+            int countSamples = _waitingForCatchupQueue.Sum(x => (int)x.Data.header.number_of_samples);
             //Check time accumulated in buffer
             if (countSamples > _settings.MaxTimeLengthCatchupBuffer * _stratusDataHelper.SamplingRate) {
                 return false;
             }
 
             //Check size accumulated in buffer
-            if ((80 + _stratusDataHelper.ExpectedBytesPerSample) * countSamples > _settings.MaxSizeCatchupBuffer) {
+            if (80 * countPackets + _stratusDataHelper.ExpectedBytesPerSample * countSamples > _settings.MaxSizeCatchupBuffer) {
                 return false;
             }
 
@@ -644,6 +649,7 @@ namespace ralvaTra.Signum.Amplifiers {
         private bool _testThrowingAwayDataPackages = false;
         private int _onlyToScreenAndBuffer = 0;
         private int _emptyingCatchupWaitBuffer = 0;
+        private readonly object _catchupWaitBufferLock = new object();
         private long? _latestSampleCounterReceived = null;
         private long _latestReceivedCatchupSampleCounter = 0;
 
