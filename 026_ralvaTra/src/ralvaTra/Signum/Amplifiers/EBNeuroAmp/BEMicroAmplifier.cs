@@ -630,6 +630,7 @@ namespace ralvaTra.Signum.Amplifiers.EBNeuroAmp
                     if (newrate != _lastRate)
                     {
                         _lastRate = newrate;
+                        int previousItem = _photicitemPlaying;
                         // On the first rate change, the item is found by matching frequency. If no
                         // item has that frequency, IndexOf gives -1, and no item event is raised.
                         if (_photicitemPlaying < 0)
@@ -655,9 +656,9 @@ namespace ralvaTra.Signum.Amplifiers.EBNeuroAmp
                         }
                         else if (StartProcessingPhoticProgramItem != null && _photicitemPlaying>=0)
                         {
-                            // The finished event is raised for the first item with a non-zero
-                            // frequency, not for the item that was playing before.
-                            PhoticProgramItem pppi = _photicProgram.Items.FirstOrDefault(x => x.Frequency > 0);
+                            // The finished event is raised for the item that was playing before,
+                            // if any.
+                            PhoticProgramItem pppi = previousItem >= 0 ? _photicProgram.Items.ElementAt(previousItem) : null;
                             if (pppi != null)
                             {
                                 FinishProcessingPhoticProgramItem(pppi);
