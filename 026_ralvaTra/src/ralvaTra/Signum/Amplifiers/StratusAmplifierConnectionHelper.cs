@@ -104,15 +104,16 @@ namespace ralvaTra.Signum.Amplifiers
             if (_Update(connection) || dif >= TimeSpan.FromSeconds(60))
             {
                 _ResetAttemptCounts();
+                _attemptCount = 0;
                 newCon = _GetBestConnection();
             }
             else
             {
                 // The current connection is kept for about ten calls in a row before moving on;
-                // the counter stops at 10 here, so every later call asks for the next connection.
+                // once the counter reaches 10, every later call asks for the next connection.
                 if (_attemptCount < 10)
                 {
-                    _attemptCount++;
+                    // still within the attempt budget; the attempt is counted below.
                 }
                 else
                 {
