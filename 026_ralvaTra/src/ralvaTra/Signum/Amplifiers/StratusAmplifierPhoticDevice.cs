@@ -25,6 +25,8 @@ namespace ralvaTra.Signum.Amplifiers
 
         volatile bool _pauseProgram = false;
         volatile bool _isPhoticFlashing = false;
+        readonly object _playLock = new object();
+        int _playRequest = 0;
         volatile int _photicitemPlaying = -1;
 
         #endregion
@@ -124,8 +126,11 @@ namespace ralvaTra.Signum.Amplifiers
         /// </summary>
         public void StopNow()
         {
+            // A play still waiting to start is cancelled too.
+            Interlocked.Increment(ref this._playRequest);
             this._pauseProgram = true;
             this._photicDeviceCallBack.SendPhoticCommandToAmplifier(0);
+            this._isPhoticFlashing = false;
             IsPlayingPhoticProgram = false;
         }
         /// <summary>
@@ -143,6 +148,7 @@ namespace ralvaTra.Signum.Amplifiers
         {
             // Frequencies above 255 do not fit in a byte and wrap when cast.
             this._photicDeviceCallBack.SendPhoticCommandToAmplifier((byte)frequency);
+            this._isPhoticFlashing = (byte)frequency != 0;
         }
 
         /// <summary>
@@ -195,11 +201,25 @@ namespace ralvaTra.Signum.Amplifiers
             // The flag is the current play state, so false starts playing and true pauses.
             if (!isPlayingPhoticProgram)
             {
-                this._pauseProgram = false;
+                int request = Interlocked.Increment(ref this._playRequest);
+                // Any running play ends first; only the latest request plays.
+                this._pauseProgram = true;
                 try
                 {
                     // launch asynchronous call to function.
-                    Task.Factory.StartNew(ProcessLoadedPhoticProgram);
+                    Task.Factory.StartNew(() =>
+                    {
+                        lock (this._playLock)
+                        {
+                            if (request != this._playRequest)
+                            {
+                                return;
+                            }
+                            this._pauseProgram = false;
+                            this._photicitemPlaying = currentPlayingPhoticProgramItem;
+                            ProcessLoadedPhoticProgram();
+                        }
+                    });
                 }
                 catch (Exception ex)
                 {
@@ -208,6 +228,7 @@ namespace ralvaTra.Signum.Amplifiers
             }
             else
             {
+                Interlocked.Increment(ref this._playRequest);
                 this._pauseProgram = true;
             }
         }
@@ -217,6 +238,7 @@ namespace ralvaTra.Signum.Amplifiers
         /// </summary>
         public void ResetLoadedPhoticProgram()
         {
+            Interlocked.Increment(ref this._playRequest);
             this._pauseProgram = true;
             this._photicitemPlaying = 0;
             this._photicProgramPlayPos = 0;
