@@ -794,7 +794,7 @@ namespace ralvaTra.Signum.Amplifiers
                         val = (dataArray[ptr] << 8) | dataArray[ptr + 1];
                         if ((dataArray[ptr] & negativeValueCompare) > 0)
                         {
-                            val = -1 * (rangeThreshold - val);
+                            val = -1 * (65536 - val);
                         }
                         output.Add(val);
                         break;
