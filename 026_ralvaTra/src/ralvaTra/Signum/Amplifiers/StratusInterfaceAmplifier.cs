@@ -665,7 +665,7 @@ namespace ralvaTra.Signum.Amplifiers
                 case EventTypeEnum.ButtonTrigger:
 
                     //if we are not set up already then we assume
-                    if (_amplifierSetup == null || (_amplifierSetup.RecordingMode & RecordingModes.RecordToPC) > RecordingModes.NotRecording)
+                    if (_amplifierSetup == null || (_amplifierSetup.RecordingMode & RecordingModes.RecordToPC) > RecordingModes.NotRecording || _examInfo == null)
                     {
                         EventMarker evmPC = new EventMarker(TimeTools.Now, TimeSpan.Zero, EventTypes.PatientEvent, null, "System", true);
                         info = new InfoPacket(evmPC);
