@@ -145,6 +145,12 @@ namespace ralvaTra.Signum.Amplifiers.ViewModels
 				if (RecorderProxy?.DaisyChain != null)
 				{
 					_moduleCount = RecorderProxy.DaisyChain.ModuleCount;
+					// The proxy raises this on its refresh timer's thread; the views belong to the UI thread.
+					_DispatcherBeginInvoke(() =>
+					{
+						_fenvezaInputsViewSource.View?.Refresh();
+						_polyInputsViewSource.View?.Refresh();
+					});
 				}
 			}
 		}
