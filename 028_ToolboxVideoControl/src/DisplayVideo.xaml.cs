@@ -123,8 +123,11 @@ namespace Toolbox.VideoControl {
       object sender,
       DependencyPropertyChangedEventArgs e) {
       _logger.Debug("DataContext Changed: " + e.NewValue);
-      // A new DataContext feed is subscribed here, but the previous feed is not unsubscribed, so
-      // it keeps raising FrameReady into this control.
+      // The previous feed is unsubscribed and the new DataContext feed is subscribed here, so only
+      // the current feed raises FrameReady into this control.
+      if (e.OldValue is VideoImageFeed oldFeed) {
+        oldFeed.FrameReady -= _FrameReady;
+      }
       if ((DataContext != null) && (DataContext is VideoImageFeed)) {
         (DataContext as VideoImageFeed).FrameReady += _FrameReady;
         // The forced frame is queued on the dispatcher so it arrives after the binding change has
@@ -332,6 +335,9 @@ namespace Toolbox.VideoControl {
         VideoImageFeed.FrameReady -= _FrameReady;
       }
       DataContextChanged -= DisplayVideo_DataContextChanged;
+      if (DataContext is VideoImageFeed dataFeed) {
+        dataFeed.FrameReady -= _FrameReady;
+      }
       if (_host != null) {
         _host.Dispose();
         _host = null;
