@@ -491,10 +491,11 @@ namespace Toolbox.VideoControl {
           System.Drawing.Imaging.ImageLockMode.ReadOnly,
           System.Drawing.Imaging.PixelFormat.Format24bppRgb);
 
-        var bytes = data.Stride * data.Height;
-        // Copying Stride*Height bytes assumes the stride equals width*3, which holds only when
-        // width*3 is a multiple of 4. Otherwise the count is larger than byteArray.
-        Marshal.Copy(data.Scan0, byteArray, 0, bytes);
+        var bytes = width * 3;
+        // Rows are copied one at a time, since the stride may include padding beyond width*3.
+        for (int row = 0; row < height; row++) {
+          Marshal.Copy(IntPtr.Add(data.Scan0, row * data.Stride), byteArray, row * bytes, bytes);
+        }
         // Unlock the bits.
         bitmap.UnlockBits(data);
       }
