@@ -81,7 +81,8 @@ namespace Toolbox.VideoControl
                         // caller may hold while it drives the wrapper.
                         new System.Threading.Thread(() =>
                         {
-                            this.Stop();
+                            try { this.Stop(); }
+                            catch (Exception ex) { _logger.Error("Error in FFEvent: ", ex); }
                         }).Start();
                     }
                     else if (msg == FFMessageType.FF_END_OF_FILE) // EOF shows up.
@@ -90,7 +91,8 @@ namespace Toolbox.VideoControl
                         // a separate thread so the wrapper's callback is never blocked by Stop.
                         new System.Threading.Thread(() =>
                         {
-                            this.Stop();
+                            try { this.Stop(); }
+                            catch (Exception ex) { _logger.Error("Error in FFEvent: ", ex); }
                         }).Start();
                     }
                 }
