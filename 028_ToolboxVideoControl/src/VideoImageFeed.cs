@@ -887,6 +887,11 @@ namespace Toolbox.VideoControl
                 try
                 {
                     //
+                    // Release the audio device of an earlier stream
+                    //
+                    _CloseAndCleanupAudio();
+
+                    //
                     // Create new SDL Audio
                     //
                     string processDescription = ProcessHelper.GetCurrentProcessName();
