@@ -37,7 +37,7 @@ namespace ralvaTra.Patient.Extensions
 					return null;
 
 				var template = StringLoader.LoadString(MessageResourceKey);
-				var args = MessageParams;
+				var args = MessageParams ?? new string[0];
 
 				// Params fill {0}, {1} in order; key "X" with params ["3"] and template "{0} left"
 				// gives "3 left". Too few params throw FormatException.
