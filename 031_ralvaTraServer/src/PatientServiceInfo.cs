@@ -68,8 +68,9 @@ namespace ralvaTra.Server
             lock(_factoryLock)
             {
                 // Only an opened factory is reused; one that is faulted or closed is replaced.
-                // While a cached factory is open, namedPipeName is ignored.
-                if(_channelFactory != null && _channelFactory.State == CommunicationState.Opened)
+                // A cached factory is reused only while it points at the requested pipe.
+                if(_channelFactory != null && _channelFactory.State == CommunicationState.Opened
+                    && _channelFactory.Endpoint.Address.Uri == (namedPipeName != null ? new Uri(NamedPipeBaseAddress+namedPipeName) : _PatientServiceAddress))
                     return _channelFactory;
                     
                 var binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.Transport);
