@@ -101,8 +101,8 @@ namespace ralvaTra.Signum.ViewModels
             {
                 // Clamped to [0, PacketDuration - SelectedDuration]; e.g. with 20 s of data and an
                 // 8 s range, 15 s becomes 12 s.
-                _selectedStartTime = Tools.Max(TimeSpan.Zero, value);
-                _selectedStartTime = Tools.Min(_selectedStartTime, PacketDuration - SelectedDuration);
+                _selectedStartTime = Tools.Min(value, PacketDuration - SelectedDuration);
+                _selectedStartTime = Tools.Max(TimeSpan.Zero, _selectedStartTime);
 
                 // When the value was clamped, a different value is sent first and then the clamped
                 // one, so a binding that kept the rejected input sees a change and re-reads the
@@ -235,7 +235,12 @@ namespace ralvaTra.Signum.ViewModels
                                     exportMontage.Traces.Add(newTrace);
                                 }
                             }
+                            Packets = null;
                             Read(eventMarker.StartTime, eventMarker.Duration, exportMontage);
+                            if (Packets == null)
+                            {
+                                continue;
+                            }
                             // The whole packet read for the event is exported, overriding the 8 s
                             // range set by Read.
                             SelectedDuration = _Packet.Duration;
