@@ -82,8 +82,20 @@ namespace ralvaTra.Signum.ViewModels
 
 					var endpoints = readerStateManager.VideoEndpointsHelper.Endpoints[streamNo];
 					_videoFilesInStream = readerStateManager.VideoSyncInfo.VideoFiles.Where(v => v.StreamNo == streamNo).OrderBy(d => d.FENVEZAStart).ToArray();
-					// Forces absolute video paths process-wide before any engine is created.
-					ConfigurationManager.AppSettings["UseAbsoluteVideoPath"] = "true";
+					// Forces absolute video paths process-wide before any engine is created. Where the
+					// settings cannot be made writable the failure is only logged, so the engines are
+					// still created.
+					try
+					{
+						typeof(System.Collections.Specialized.NameObjectCollectionBase)
+							.GetField("_readOnly", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+							.SetValue(ConfigurationManager.AppSettings, false);
+						ConfigurationManager.AppSettings["UseAbsoluteVideoPath"] = "true";
+					}
+					catch (Exception ex)
+					{
+						_logger.Warn("Could not force absolute video paths.", ex);
+					}
 					_dns = readerStateManager.VideoEndpointsHelper.DnsIdentity;
 
 					foreach (var endpoint in endpoints)
