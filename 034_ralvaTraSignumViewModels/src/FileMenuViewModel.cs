@@ -224,9 +224,9 @@ namespace ralvaTra.Signum.ViewModels
 				if (((ReaderStateManager)State).PendingChanges)
 				{
 					MessageBoxResult result = Toolbox.Utils.ServiceContainer.Current.GetService<IMessageBoxService>().ShowYesNoQuestion(_LoadString("PendingChangesString"), _LoadString("SaveChangesToExamQuestion") + " " + _LoadString("MustSelectYesToPruneString"));
-					// Cancel aborts the prune; No prunes without saving, so unsaved changes are
-					// not kept in the pruned exam.
-					if (result == MessageBoxResult.Cancel)
+					// Any answer other than Yes aborts the prune, so unsaved changes are never
+					// left out of the pruned exam.
+					if (result != MessageBoxResult.Yes)
 					{
 						return;
 					}
