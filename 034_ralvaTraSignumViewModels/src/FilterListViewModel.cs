@@ -218,6 +218,20 @@ namespace ralvaTra.Signum.ViewModels
         /// </summary>
         private void _SourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                // Keep "All" at index 0 and rebuild the rest from the current source contents.
+                while (AvailableFilters.Count > 1)
+                {
+                    AvailableFilters.RemoveAt(AvailableFilters.Count - 1);
+                }
+                foreach (var info in _filterSource.OrderBy(f => f.Name))
+                {
+                    AvailableFilters.Add(new FilterItemViewModel<T>(info));
+                }
+                return;
+            }
+
             if (e.NewItems != null)
             {
                 foreach (T info in e.NewItems)
