@@ -91,7 +91,7 @@ namespace ralvaTra.Signum.ViewModels
         /// Changing the height rebuilds the bar list before notifying, so bound views get bars
         /// built for the new height.
         /// </summary>
-        public int BandPowerPlotHeight { get { return _bandPowerPlotHeight; } set { if (value != _bandPowerPlotHeight) { _bandPowerPlotHeight = value; CreateBandPowerModel(); _SendPropertyChanged("PlotBPModelHeight"); _SendPropertyChanged("BandPowerPlotHeight"); } } }
+        public int BandPowerPlotHeight { get { return _bandPowerPlotHeight; } set { if (value != _bandPowerPlotHeight) { _bandPowerPlotHeight = value; CreateBandPowerModel(); _SendPropertyChanged("BandPowerBarHeight"); _SendPropertyChanged("SpectralEdgeLabelHeight"); _SendPropertyChanged("BandPowerPlotHeight"); } } }
 
         private double _spectralEdgeThreshold = 0;
         /// <summary>
@@ -216,6 +216,7 @@ namespace ralvaTra.Signum.ViewModels
                 // properties.
                 SpectralEdgeThreshold = 0.8;
                 SpectralEdgeFrequency = _packet[0].SpectralEdge(SpectralEdgeThreshold);
+                _SendPropertyChanged("SpectralEdgeFrequency"); _SendPropertyChanged("SpectralEdgeFrequencyString"); _SendPropertyChanged("SpectralEdgeLabelHeight");
 
                 DCPower = _packet[0].DCPower();
                 // Band power from 0 Hz includes the DC bin, which is reported separately.
