@@ -231,6 +231,12 @@ namespace ralvaTra.Signum.ViewModels
                     throw new NotImplementedException("More than one package is not supported in halfwave decomposition!");
 
                 _SendPropertyChanged("Packets");
+                foreach (var name in new[] {
+                    nameof(MedianAmplitude25), nameof(MedianAmplitude50), nameof(MedianAmplitude75), nameof(MedianAmplitude100),
+                    nameof(MedianDuration25), nameof(MedianDuration50), nameof(MedianDuration75), nameof(MedianDuration100),
+                    nameof(MedianSlope25), nameof(MedianSlope50), nameof(MedianSlope75), nameof(MedianSlope100),
+                    nameof(MedianRatio25), nameof(MedianRatio50), nameof(MedianRatio75), nameof(MedianRatio100) })
+                    _SendPropertyChanged(name);
             }
             catch (Exception e)
             {
