@@ -273,6 +273,12 @@ namespace ralvaTra.Signum.ViewModels
             double nepochs = 0;
             ConfusionMatrix cm = new ConfusionMatrix(5);
 
+            if (SleepStages == null)
+            {
+                messages.ShowWarningMessage("Warning", "Unable to compute accuracy because the hypnogram is not shown", null);
+                return;
+            }
+
             // Only epochs present in both sequences count; extra epochs on either side are
             // ignored.
             for (int k = 0; k < SleepStages.Count; k++)
@@ -290,8 +296,11 @@ namespace ralvaTra.Signum.ViewModels
                         nepochs++;
                         
                         // The matrix is 5 by 5, so every remaining training stage and every
-                        // compared automatic stage must cast to 0 through 4.
-                        cm.Add((int) expected, (int) actual);
+                        // automatic stage added to it must cast to 0 through 4.
+                        if (!(actual == SleepStage.Artefact || actual == SleepStage.Undefined))
+                        {
+                            cm.Add((int) expected, (int) actual);
+                        }
 
                         if (actual == expected)
                         {
