@@ -433,11 +433,14 @@ namespace ralvaTra.Signum.ViewModels.Logics
                 {
                     // Closing is also marshalled to the UI thread, and only a window that is still
                     // visible is closed.
-                    if (w is System.Windows.Window && ((System.Windows.Window)w).IsVisible)
+                    if (w is System.Windows.Window)
                     {
                         System.Windows.Application.Current.Dispatcher.Invoke(()=> 
                         {
-                            ((System.Windows.Window)w).Close();
+                            if (((System.Windows.Window)w).IsVisible)
+                            {
+                                ((System.Windows.Window)w).Close();
+                            }
                         });
                     }
                 }
@@ -508,8 +511,8 @@ namespace ralvaTra.Signum.ViewModels.Logics
 
         private void _PopulateMembershipItems()
         {
-            // This covers items from both the cache and editable sides of every modifiable type
-            // that supports memberships. _getUserGroups is called once for each such item.
+            // This covers the editable items of every modifiable type that supports memberships.
+            // _getUserGroups is called once for each such item.
             foreach(var item in _modifiableCacheObjects.SelectMany(c => c).Where(c => c is IMembershipInfo))
             {
                 ((IMembershipInfo)item).PopulateUserGroups(_getUserGroups());
@@ -1193,7 +1196,10 @@ namespace ralvaTra.Signum.ViewModels.Logics
                         if (overview.Montage != null)
                         {
                             var existingMontage = MontagesEditable.FirstOrDefault(x => x.MontageId == overview.Montage.MontageId);
-                            MontagesEditable.Add(overview.Montage);
+                            if (existingMontage == null)
+                            {
+                                MontagesEditable.Add(overview.Montage);
+                            }
                         }
                     }
                 }
