@@ -166,8 +166,8 @@ namespace ralvaTra.Signum.ViewModels.Logics
 
 		public override IEnumerator<T> GetEnumerator()
 		{
-			// Editor items come first; a cache item appears again unless equal to an editor item.
-			return this._editorCollection.Union(CacheCollection).GetEnumerator();
+			// The editor holds clones of the cache items plus all edits, so it alone is enumerated.
+			return ((IEnumerable<T>)this._editorCollection).GetEnumerator();
 		}
 
 		public override void Replace(ISettingsInfo existingInfo, ISettingsInfo newInfo, bool setModfied)
