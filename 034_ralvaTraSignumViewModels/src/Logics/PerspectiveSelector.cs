@@ -848,6 +848,8 @@ namespace ralvaTra.Signum.ViewModels.Logics
         {
             lock(_perspectiveLock)
             {
+                _usingSetMethod++;
+
                 try
                 {
                     _perspective.PanelItems = panelItems;
@@ -855,6 +857,10 @@ namespace ralvaTra.Signum.ViewModels.Logics
                 catch
                 {
                     throw new InvalidOperationException("Could not set panel items");
+                }
+                finally
+                {
+                    _usingSetMethod--;
                 }
             }
         }
