@@ -163,6 +163,7 @@ namespace ralvaTra.Signum.ViewModels.Logics
             _compareOnly = true;
             CompareResults = true;
             CompareMsg = "";
+            LabelSeriesDescriptionChanges = "";
             foreach (var perspectiveId in perspectiveIds)
             {
                 var perspective = _srcConfig.PerspectivesEditable.FirstOrDefault(p => p.PerspectiveId == perspectiveId);
