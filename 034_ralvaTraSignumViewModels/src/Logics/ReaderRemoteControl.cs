@@ -169,6 +169,23 @@ namespace ralvaTra.Signum.ViewModels.Logics
                 return;
             }
             _logger.Debug(String.Format("({0}) Channel Error:", GetHashCode()), ex);
+            lock (_channelLock)
+            {
+                // Drop the current channel so the next access creates a new one.
+                var communicationObject = _channel as ICommunicationObject;
+                if (communicationObject != null)
+                {
+                    try
+                    {
+                        communicationObject.Abort();
+                    }
+                    catch (Exception abortEx)
+                    {
+                        _logger.Debug(abortEx);
+                    }
+                }
+                _channel = null;
+            }
             Thread.Sleep(5000);
         }
 
