@@ -50,9 +50,9 @@ namespace ralvaTra.Signum.ViewModels.Logics
                 if (_lastKnownAmplifierStatus == null)
                     raiseEvent = true;
                 var asp = packetIn as AmplifierStatusPacket;
-                // The cast to object makes this a reference comparison, so a status that is a
-                // different instance with equal content still counts as a change.
-                if (!raiseEvent && (object)_lastKnownAmplifierStatus.AmplifierStatus != (object)asp.AmplifierStatus)
+                // The statuses are compared by value, so only a status with different content
+                // counts as a change.
+                if (!raiseEvent && !object.Equals(_lastKnownAmplifierStatus.AmplifierStatus, asp.AmplifierStatus))
                     raiseEvent = true;
 
                 // Stored before the event is raised, so the last known status is updated even when
