@@ -122,7 +122,7 @@ namespace ralvaTra.Signum.ViewModels
                         _patientStatus.HasFlag(PatientStatusInspection.DrowsyAlert))
                         _patientStatus &= (PatientStatusInspection)~(int)PatientStatusInspection.NonStandard;
                 }
-                else if (absValue.HasFlag(PatientStatusInspection.NonStandard))
+                else if (value < 0 && absValue.HasFlag(PatientStatusInspection.NonStandard))
                     // Also if unchecking non-standard then also artifact should be removed.
                     _patientStatus &= (PatientStatusInspection)~(int)PatientStatusInspection.Artifact;
 
