@@ -121,7 +121,7 @@ namespace ralvaTra.Signum.ViewModels
         {
             _logger.Debug("ReaderStateManager created");
             // These subscriptions are removed in _ClearEvents and matched there. The config
-            // subscription is static-lived.
+            // subscription is removed in Dispose.
             _Proxy.StaticDataRefreshed += _StaticDataRefreshed;
             _reviewLicenseClient = new ReviewLicenseClient(proxy.LicenseClient);
             PerspectiveChanged += _PerspectiveChanged;
@@ -238,9 +238,9 @@ namespace ralvaTra.Signum.ViewModels
                                                           Application.Current.MainWindow);
                     } 
                 
-                    // Only a No answer aborts the close, and it returns false. Yes saves first.
+                    // Only a Cancel answer aborts the close, and it returns false. Yes saves first.
                     // Any other answer carries on closing without saving.
-                    if (res == MessageBoxResult.No)
+                    if (res == MessageBoxResult.Cancel)
                     {
                         _closing = false;
                         return false;
@@ -1430,6 +1430,7 @@ namespace ralvaTra.Signum.ViewModels
         #endregion //Perspective
         public override void Dispose()
         {
+            UserConfiguration.CurrentConfiguration.ConfigChanged -= CurrentConfiguration_ConfigChanged;
             ViewModels?.Dispose();
             // Disposed before the base class, so the view models can still reach state held by the
             // base while they shut down.

@@ -1188,6 +1188,7 @@ namespace ralvaTra.Signum.ViewModels {
 			_montageGroupViewModel = null;
 
 			UserConfiguration.UserSettingsLoaded -= _UserConfigurationUserSettingsLoaded;
+			UserConfiguration.CurrentConfiguration.ConfigChanged -= _CurrentConfigurationConfigChanged;
 		}
 
 	}
