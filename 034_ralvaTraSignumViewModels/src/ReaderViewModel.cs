@@ -290,8 +290,18 @@ namespace ralvaTra.Signum.ViewModels
 
         readerState.ReaderParams.Copy(readerParams);
 
-        // If the connection fails, _Connect throws and the access code is not released here.
-        _Connect(url, ai, readerState);
+        // If the connection fails, _Connect throws; the access code is released and the reader
+        // state disposed before the error is passed on.
+        try
+        {
+          _Connect(url, ai, readerState);
+        }
+        catch
+        {
+          _PatientData.ReleaseAccess(ai.AccessCode);
+          (readerState as IDisposable)?.Dispose();
+          throw;
+        }
 
         // try to open connection
         if (!readerState.Open(ai.AccessCode))
@@ -512,9 +522,16 @@ namespace ralvaTra.Signum.ViewModels
 
               // Goes through ILaunchService from the container, because this nested class has no
               // reference to its outer instance.
-              ServiceContainer.Current
-                .GetService<ILaunchService>()
-                .LaunchReview(exam, readerParams);
+              try
+              {
+                ServiceContainer.Current
+                  .GetService<ILaunchService>()
+                  .LaunchReview(exam, readerParams);
+              }
+              catch (Exception exp)
+              {
+                _logger.Error("Exam could not be opened from pipe request.", exp);
+              }
             }
           }).Start();
         }
