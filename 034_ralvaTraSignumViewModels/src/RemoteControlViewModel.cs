@@ -52,15 +52,18 @@ namespace ralvaTra.Signum.ViewModels
         /// </summary>
         private void _ExecuteToggleImpedanceMode()
         {
+            var remoteControl = _remoteControl;
+            if (remoteControl == null)
+                return;
             if (IsImpedanceMode)
-                _remoteControl.PushCommandAsync(new RemoteCommand
+                remoteControl.PushCommandAsync(new RemoteCommand
                 {
                     CommandTypeId = RemoteCommandTypes.StartLECA,
                     CommandTimestamp = DateTime.Now,
                     CommandData = new byte[0]
                 });
             else
-                _remoteControl.PushCommandAsync(new RemoteCommand
+                remoteControl.PushCommandAsync(new RemoteCommand
                 {
                     CommandTypeId = RemoteCommandTypes.StartImpedance,
                     CommandTimestamp = DateTime.Now,
