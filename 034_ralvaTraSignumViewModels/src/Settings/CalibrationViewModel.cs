@@ -146,6 +146,7 @@ namespace ralvaTra.Signum.ViewModels.Settings {
 
             _calibrationParameter.PixelSize.PropertyChanged -= _PixelSizePropertyChanged;
 
+            State.ConfigLoaded -= _ConfigLoaded;
             State.ExamClosed -= _ExamClosed;
             State.ExamOpened -= _ExamOpened;
 

@@ -159,6 +159,11 @@ namespace ralvaTra.Signum.ViewModels.Settings {
             CalibrationViewModel = null;
             UserConfigurationViewModel = null;
 
+            if (State != null)
+            {
+                State.ConfigLoaded -= _ConfigLoaded;
+            }
+
             if (State?.ConfigCache != null)
             {
                 State.ConfigCache.ConfigCacheStatusChanged -= _ConfigCacheStatusChanged;

@@ -62,6 +62,16 @@ namespace ralvaTra.Signum.ViewModels.Settings
                 new EventHandler<ConfigCacheEventArgs>(_ConfigCacheStatusChanged);
         }
 
+        public override void Dispose()
+        {
+            State.ConfigLoaded -= _ConfigLoaded;
+            if (State.ConfigCache != null)
+            {
+                State.ConfigCache.ConfigCacheStatusChanged -= _ConfigCacheStatusChanged;
+            }
+            base.Dispose();
+        }
+
 
         //must be in GUI thread
         private void _ConfigCacheStatusChanged(object sender, ConfigCacheEventArgs e)

@@ -43,6 +43,16 @@ namespace ralvaTra.Signum.ViewModels.Settings
             State.ConfigCache.ConfigCacheStatusChanged += _ConfigCacheStatusChanged;
         }
 
+        public override void Dispose()
+        {
+            State.ConfigLoaded -= _ConfigLoaded;
+            if (State.ConfigCache != null)
+            {
+                State.ConfigCache.ConfigCacheStatusChanged -= _ConfigCacheStatusChanged;
+            }
+            base.Dispose();
+        }
+
         private void _GroupVmPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(SelectedLabelSystem))

@@ -42,6 +42,12 @@ namespace ralvaTra.Signum.ViewModels.Settings
                 OtherSensorsViewSource = UITools.CreateSortedViewSource("Name", _FilterNonFENVEZALabels, State.ConfigCache.LabelsEditable, null);
             });
         }
+
+        public override void Dispose()
+        {
+            State.ConfigLoaded -= _ConfigLoaded;
+            base.Dispose();
+        }
         #endregion //Constructors
 
         #region ConfigCacheStatusChanged
