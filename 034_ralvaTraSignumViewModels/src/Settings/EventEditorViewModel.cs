@@ -48,6 +48,18 @@ namespace ralvaTra.Signum.ViewModels.Settings
             RefreshUI();
         }
 
+        public override void Dispose()
+        {
+            State.ConfigLoaded -= _ConfigLoaded;
+            State.ExamOpened -= _StateExamOpened;
+            State.ExamClosing -= _ExamClosing;
+            if (State.ConfigCache != null)
+            {
+                State.ConfigCache.ConfigCacheStatusChanged -= _ConfigCacheStatusChanged;
+            }
+            base.Dispose();
+        }
+
         private void _ConfigCacheStatusChanged(object sender, ConfigCacheEventArgs e)
         {
             try
@@ -260,10 +272,9 @@ namespace ralvaTra.Signum.ViewModels.Settings
         {
             _DispatcherInvoke(() =>
             {
-                // Max throws InvalidOperationException on an empty palette list, so adding assumes
-                // at least one palette exists. If the highest order is already int.MaxValue, the
-                // new palette wraps to order 0 instead of overflowing.
-                var orderMax = State.ConfigCache.EventPalettesEditable.Max(p => p.Order);
+                // With no palettes the new palette gets order 0. If the highest order is already
+                // int.MaxValue, the new palette wraps to order 0 instead of overflowing.
+                var orderMax = State.ConfigCache.EventPalettesEditable.Select(p => p.Order).DefaultIfEmpty(-1).Max();
                 // Example: with orders 0, 1 and 4 the new palette gets order 5, one past the
                 // largest, even if that leaves gaps.
                 var newOrderInt = orderMax < int.MaxValue ? orderMax + 1 : 0;
