@@ -263,15 +263,16 @@ namespace ralvaTra.Signum.ViewModels.Settings
 
         /// <summary>
         /// A weight set to zero removes the item from the selected reference's combination. The
-        /// handler stays attached to items that were selected earlier, so it uses
-        /// SelectedCombinationItem, not the sender.
+        /// handler stays attached to items that were selected earlier, so it checks the sender,
+        /// not SelectedCombinationItem.
         /// </summary>
         private void _selectedCombinationItem_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName.Equals("Weight") && SelectedCombinationItem.Weight == 0)
+            var item = sender as LabelCombinationItem;
+            if (e.PropertyName.Equals("Weight") && item != null && item.Weight == 0 && Items != null)
             {
                 // Remove item if weight is zero        
-                Items.Remove(SelectedCombinationItem);
+                Items.Remove(item);
             }
         }
 
