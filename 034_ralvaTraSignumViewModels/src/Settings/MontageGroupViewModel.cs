@@ -50,6 +50,12 @@ namespace ralvaTra.Signum.ViewModels.Settings
         #region Properties
         public override void Dispose()
         {
+            State.ConfigLoaded -= _ConfigLoaded;
+            if (State.ConfigCache != null)
+            {
+                State.ConfigCache.ConfigCacheStatusChanged -= _ConfigCacheStatusChanged;
+                AllLabels.CollectionChanged -= _AllLabelsCollectionChanged;
+            }
             base.Dispose();
 
             // The base is disposed first, then each child view model. The references are cleared
@@ -118,7 +124,9 @@ namespace ralvaTra.Signum.ViewModels.Settings
         {
             // These subscriptions wait until a config is loaded, because ConfigCache and AllLabels
             // are null before then.
+            State.ConfigCache.ConfigCacheStatusChanged -= _ConfigCacheStatusChanged;
             State.ConfigCache.ConfigCacheStatusChanged += _ConfigCacheStatusChanged;
+            AllLabels.CollectionChanged -= _AllLabelsCollectionChanged;
             AllLabels.CollectionChanged += _AllLabelsCollectionChanged;
 
             RefreshUI();
@@ -233,6 +241,11 @@ namespace ralvaTra.Signum.ViewModels.Settings
 
         private void _SetSelectedLabelSystem(LabelSystem value)
         {
+            if (_selectedLabelSystem != null)
+            {
+                _selectedLabelSystem.FENVEZALabels.CollectionChanged -= _SystemLabelsCollectionChanged;
+                _selectedLabelSystem.ReferenceLabels.CollectionChanged -= _ReferencesCollectionChanged;
+            }
             _selectedLabelSystem = value;
             // Populate runs before the handlers are attached, so any changes it makes to FENVEZALabels
             // or ReferenceLabels do not reach _SystemLabelsCollectionChanged or
