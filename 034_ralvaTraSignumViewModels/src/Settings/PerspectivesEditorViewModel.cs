@@ -65,7 +65,9 @@ namespace ralvaTra.Signum.ViewModels.Settings
         
         private void _ConfigLoaded()
         {
+            State.ConfigCache.ConfigCacheStatusChanged -= _ConfigCacheStatusChanged;
             State.ConfigCache.ConfigCacheStatusChanged += _ConfigCacheStatusChanged;
+            UserConfiguration.CurrentConfiguration.ConfigChanged -= _CurrentConfigurationConfigChanged;
             UserConfiguration.CurrentConfiguration.ConfigChanged += _CurrentConfigurationConfigChanged;
 
             // Items must exist before their units are updated on the next lines.
@@ -611,7 +613,7 @@ namespace ralvaTra.Signum.ViewModels.Settings
 
         private bool _CanRemoveMontageFromPerspective()
         {
-            var selectedMontage = MontagesInPerspectiveViewSource.GetCurrentItem();
+            var selectedMontage = MontagesInPerspectiveViewSource?.GetCurrentItem();
             // The perspective's current montage cannot be removed; change it first.
             return _selectedPerspective != null && selectedMontage != null &&
                    _selectedPerspective.Montages.Count(m => m.MontageId == selectedMontage.Id) > 0 &&
@@ -1091,6 +1093,14 @@ namespace ralvaTra.Signum.ViewModels.Settings
             State.ConfigLoaded -= _ConfigLoaded;
             State.PropertyChanged -= _StatePropertyChanged;
             _PatientState.Ready -= _OnPatientStateReady;
+            if (State.ConfigCache != null)
+            {
+                State.ConfigCache.ConfigCacheStatusChanged -= _ConfigCacheStatusChanged;
+            }
+            if (UserConfiguration.CurrentConfiguration != null)
+            {
+                UserConfiguration.CurrentConfiguration.ConfigChanged -= _CurrentConfigurationConfigChanged;
+            }
 
             UserGroupsAssociationsViewModel.Dispose();
             UserGroupsAssociationsViewModel = null;
