@@ -397,12 +397,13 @@ namespace ralvaTra.Signum.ViewModels.Settings
                 // The child editors are notified before the unsaved-changes check.
                 OnSettingsEditorClosing();
 
-                // ConfigurationViewModel.IsChanged is not checked here, unlike in CanApply, so a
-                // change held only there closes the view without a prompt.
+                // ConfigurationViewModel.IsChanged is checked here as in CanApply, so a change
+                // held only there also prompts before closing.
                 if (
                     State.ConfigCache.IsChanged ||
                     UserConfiguration.CurrentConfiguration.PendingChanges ||
-                    LocalConfiguration.CurrentConfiguration.PendingChanges)
+                    LocalConfiguration.CurrentConfiguration.PendingChanges ||
+                    ConfigurationViewModel.IsChanged)
                 {
                     ShowSaveChangesDialog = true;
                 }
