@@ -171,9 +171,8 @@ namespace ralvaTra.Signum.ViewModels.Settings
                             new_eth1Addr,
                             new_usbAddr);
 
-                        // SaveAmpToUseSettings returns null when it succeeds, so this Length check
-                        // throws in that case; the throw is caught by the catch inside the lambda.
-                        if (error.Length > 0)
+                        // SaveAmpToUseSettings returns null when it succeeds, which counts as success.
+                        if (!string.IsNullOrEmpty(error))
                         {
                             _logger.Error("SaveAmpToUseSettings failed. Error: " + error);
                         }
@@ -273,8 +272,7 @@ namespace ralvaTra.Signum.ViewModels.Settings
                     connUpdate.Eth1IPV4address));
 
                 // Runs after the blocking dispatcher call and regardless of whether the store
-                // update succeeded. A null result throws on Length, which the outer catch logs,
-                // and the file below is then skipped.
+                // update succeeded. A null or empty result means success.
                 string result = SaveAmpToUseSettings(
                     connUpdate.AmplifierName,
                     connUpdate.SerialNumber,
@@ -283,7 +281,7 @@ namespace ralvaTra.Signum.ViewModels.Settings
                     connUpdate.Eth1IPV4address,
                     connUpdate.USB_IPV4address);
 
-                if (result.Length > 0)
+                if (!string.IsNullOrEmpty(result))
                 {
                     _logger.Error("SaveAmpToUseSettings failed. Error: " + result);
                 }
@@ -385,13 +383,14 @@ namespace ralvaTra.Signum.ViewModels.Settings
         }
 
         /// <summary>
-        /// Each call overwrites the current settings connection without closing the previous one. A
+        /// Each call closes the current settings connection before opening a new one. A
         /// null result from Connect counts as failure.
         /// </summary>
         public bool TryOpenRecorderServiceSettingsConnection()
         {
             try
             {
+                Close();
                 _stratusAmpSettings = RecorderServiceSettingsConnectionHelper.Connect();
                 if (_stratusAmpSettings == null)
                 {
