@@ -1154,7 +1154,7 @@ namespace ralvaTra.Signum.ViewModels.Settings
                         else
                         {
                             AmpNetworkStatusInfo ampnwSts2 = _stratusAmpConfigHelper.GetAmplifierNetworkStatus();
-                            if (ampnwSts2.GetConnectionStatus() != ConnectionStatus.FAILED)
+                            if (ampnwSts2.GetConnectionStatus() == ConnectionStatus.FAILED)
                             {
                                 string msgstr = Strings.AmplifierUnableToGetNetwInfoString;
                                 _logger.Error(msgstr);
@@ -1262,7 +1262,7 @@ namespace ralvaTra.Signum.ViewModels.Settings
                 {
                     // updated amplifier network info  - we must update amp cache on signum
                     AmpNetworkStatusInfo ampnwSts3 = _stratusAmpConfigHelper.GetAmplifierNetworkStatus();
-                    if (ampnwSts3.GetConnectionStatus() != ConnectionStatus.FAILED)
+                    if (ampnwSts3.GetConnectionStatus() == ConnectionStatus.FAILED)
                     {
                         string msgstr = Strings.AmplifierUnableToGetNetwInfoString;
                         _logger.Error(msgstr);
@@ -1502,12 +1502,18 @@ namespace ralvaTra.Signum.ViewModels.Settings
         private void _CancelDownload()
         {
             _WaitUntilStopTimer();
-            _stratusAmpConfigHelper.CancelFileTransfer();
-            // The short pause gives the amplifier time to process the cancel before the status is
-            // read back.
-            System.Threading.Thread.Sleep(100);
-            _UpdateAmplifierStatus();
-            _statusTimer.Start();
+            try
+            {
+                _stratusAmpConfigHelper.CancelFileTransfer();
+                // The short pause gives the amplifier time to process the cancel before the status is
+                // read back.
+                System.Threading.Thread.Sleep(100);
+                _UpdateAmplifierStatus();
+            }
+            finally
+            {
+                _statusTimer.Start();
+            }
         }
 
         private void _RefreshFirmwareUI()
@@ -1843,10 +1849,18 @@ namespace ralvaTra.Signum.ViewModels.Settings
                 uint iparamVal;
                 if (UInt32.TryParse(paramVal, out iparamVal))
                 {
-                    // Setting IsChecked raises PropertyChanged, and the handler sends the mask
-                    // back to the amplifier, so a refresh can trigger set packets.
-                    foreach (CheckboxSetting i in LogFlagsItems)
-                        i.IsChecked = (iparamVal & i.ItemId) != 0;
+                    // Setting IsChecked raises PropertyChanged. The handler is held off while the
+                    // boxes are refreshed, so a refresh sends no set packets.
+                    _IsInitializingUI = true;
+                    try
+                    {
+                        foreach (CheckboxSetting i in LogFlagsItems)
+                            i.IsChecked = (iparamVal & i.ItemId) != 0;
+                    }
+                    finally
+                    {
+                        _IsInitializingUI = false;
+                    }
                 }
             }
         }
