@@ -406,7 +406,8 @@ namespace ralvaTra.Signum.ViewModels.Settings
                     if (RemoteConfig.PerspectivesEditable.Count > RemotePerspectives.Count)
                     {
                         var idsInRemotePerspectives = new HashSet<Guid>(RemotePerspectives.Select(item => item.PerspectiveId));
-                        foreach (var item in RemoteConfig.PerspectivesEditable.Where(item => !idsInRemotePerspectives.Contains(item.PerspectiveId)))
+                        foreach (var item in RemoteConfig.PerspectivesEditable.Where(item => !idsInRemotePerspectives.Contains(item.PerspectiveId)
+                                     && selectedServerPerspectivesIds.Contains(item.PerspectiveId)))
                         {
                             RemotePerspectives.Add(item);
                         }
