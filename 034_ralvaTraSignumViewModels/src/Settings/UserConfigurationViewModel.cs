@@ -77,6 +77,7 @@ namespace ralvaTra.Signum.ViewModels.Settings
         {
             // The cache handler is attached only once configuration has loaded, so cache changes
             // before that never reach the exam type list.
+            State.ConfigCache.ConfigCacheStatusChanged -= _ConfigCacheStatusChanged;
             State.ConfigCache.ConfigCacheStatusChanged += _ConfigCacheStatusChanged;
             _UpdatePerspectiveForExamTypes();
         }
@@ -323,6 +324,14 @@ namespace ralvaTra.Signum.ViewModels.Settings
                 _PatientState.StaticDataRefreshed -= _PatientStateOnStaticDataRefreshed;
             if (State?.ConfigCache != null)
                 State.ConfigCache.ConfigCacheStatusChanged -= _ConfigCacheStatusChanged;
+            if (State != null)
+            {
+                State.ConfigLoaded -= _ConfigLoaded;
+                State.PropertyChanged -= CurrentNotchFrequency_PropertyChanged;
+            }
+            if (UserConfiguration.CurrentConfiguration != null)
+                UserConfiguration.CurrentConfiguration.PropertyChanged -= _CurrentConfigurationPropertyChanged;
+            UserConfiguration.UserSettingsLoaded -= _UserConfigurationUserSettingsLoaded;
             base.Dispose();
         }
     }
