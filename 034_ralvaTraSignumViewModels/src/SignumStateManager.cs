@@ -159,9 +159,11 @@ namespace ralvaTra.Signum.ViewModels
             }
 
             PerspectiveChanged -= _PerspectiveChanged;
-            // _Proxy is dereferenced without a null check; the constructor with an optional proxy
-            // can leave it null.
-            _Proxy.LoginViewModel.PropertyChanged -= _PatientStateLoginViewModelPropertyChanged;
+            // The constructor with an optional proxy can leave _Proxy null.
+            if (_Proxy != null && _Proxy.LoginViewModel != null)
+            {
+                _Proxy.LoginViewModel.PropertyChanged -= _PatientStateLoginViewModelPropertyChanged;
+            }
             ConfigCache = null;
             Events = null;
             PlayerManager = null;
