@@ -1440,6 +1440,10 @@ namespace ralvaTra.Signum.ViewModels
             {
                 try
                 {
+                    if (!Equals(_selectedTransformation, value))
+                    {
+                        _needToRegenerate = true;
+                    }
                     _selectedTransformation = value;
                 }
                 catch (Exception ex)
