@@ -128,10 +128,12 @@ namespace ralvaTra.Signum.ViewModels
                                     _SendDataChanged(false);
 
                                     var step = segments.Step(progress, shortestinterval);
-                                    // A MinValue step leaves progress unchanged, so the same
-                                    // interval is read again on the next pass.
+                                    // A MinValue step advances progress by the duration just read,
+                                    // so the same interval is not read again on the next pass.
                                     if (step != DateTime.MinValue)
                                         progress = step;
+                                    else
+                                        progress = progress + shortestinterval;
                                     Thread.Sleep(1000);
                                 }
                             }
