@@ -37,6 +37,10 @@ namespace ralvaTra.Signum.ViewModels.Video
         public override void Dispose()
         {
             StopPlay();
+            State.ExamOpened -= _ExamOpened;
+            State.Refresh -= _RefreshVideoSync;
+            _manager.PlayerStopped -= _PlayerManagerPlayerStopped;
+            _manager.Unsubscribe(this);
             Interlocked.Exchange(ref _continueSeekThread, 0L);
             // Join waits at most one second; the seek thread sleeps 50–100 ms per pass, so it
             // normally ends in that time.
@@ -75,7 +79,7 @@ namespace ralvaTra.Signum.ViewModels.Video
 
         public void StopPlay()
         {
-            _Logger.Debug("StopPlay Called");
+            _logger.Debug("StopPlay Called");
             Pause();
             _SendPlayerStopped();
         }
@@ -100,7 +104,7 @@ namespace ralvaTra.Signum.ViewModels.Video
                 {
                     // Looks up the previous file from one second before the current file's start,
                     // so the current file itself is not found.
-                    if (_VideoSyncInfo.GetPreviousVideoFile(_currentVideoFile.FENVEZAStart.Subtract(TimeSpan.FromMilliseconds(1000)), out videofile))
+                    if (_currentVideoFile != null && _VideoSyncInfo.GetPreviousVideoFile(_currentVideoFile.FENVEZAStart.Subtract(TimeSpan.FromMilliseconds(1000)), out videofile))
                     {
                         _SkipToVideoFile(videofile, true, true);
                     }
@@ -377,7 +381,10 @@ namespace ralvaTra.Signum.ViewModels.Video
         private void _Stepping(object sender, StepEventArgs e)
         {
             _logger.Debug("_Stepping");
-            _Step(sender as VideoPlayViewModel, e.Units);
+            lock (_playTimerLock)
+            {
+                _Step(sender as VideoPlayViewModel, e.Units);
+            }
         }
 
 
@@ -401,7 +408,10 @@ namespace ralvaTra.Signum.ViewModels.Video
 
         private void _StartPlay(object sender, EventArgs e)
         {
-            _StartPlay2(sender, null);
+            lock (_playTimerLock)
+            {
+                _StartPlay2(sender, null);
+            }
         }
 
         private void _StartPlay2(object sender, DateTime? pos)
@@ -848,8 +858,9 @@ namespace ralvaTra.Signum.ViewModels.Video
                 return false;
             int current_segment;
             bool isEndOfSegments;
-            // The end-of-segments flag stops any skip; otherwise all players pause before moving
-            // to the next segment's start.
+            // GetLastSegment sets the flag while the position lies inside a segment (end included),
+            // which stops any skip; in a gap all players pause before moving to the next segment's
+            // start.
             segments.GetLastSegment(_manager.Position, out current_segment, out isEndOfSegments);
             if (isEndOfSegments)
                 return false;
