@@ -413,7 +413,12 @@ namespace ralvaTra.Signum.ViewModels.Video
             // Unlike the other events, this one is posted to the WPF dispatcher and runs later on
             // the UI thread. CurrentUrl is read when it runs, not when playback started.
             if (VideoFilePlaybackStarted != null)
-                Application.Current.Dispatcher.BeginInvoke(new Action(() => VideoFilePlaybackStarted(_videoPlayer.CurrentUrl)));
+                Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    var handler = VideoFilePlaybackStarted;
+                    if (handler != null && _videoPlayer != null)
+                        handler(_videoPlayer.CurrentUrl);
+                }));
         }
 
         private void _SendVideoFileOpened()
