@@ -153,6 +153,8 @@ namespace ralvaTra.Signum.ViewModels.Video
             try
             {
                 // Exceptions from disposing are swallowed, so Dispose never throws.
+                State.ExamOpened -= _ExamOpened;
+                ((ReaderStateManager) State).PropertyChanged -= _StatePropertyChanged;
                 if (DualVideoPlayViewModel != null)
                     DualVideoPlayViewModel.Dispose();
             }
