@@ -57,7 +57,7 @@ namespace ralvaTra.Acquire.Controls
                 // the content control.
                 Dispatcher.Invoke( () =>
                                    {
-                                       PART_AmpSetup.Content = ( this.DataContext as AmplifierSelectViewModel ).SelectedAmplifier.SetupViewControl;
+                                       PART_AmpSetup.Content = ( this.DataContext as AmplifierSelectViewModel )?.SelectedAmplifier?.SetupViewControl;
                                    } );
             }
             catch (Exception ex)
