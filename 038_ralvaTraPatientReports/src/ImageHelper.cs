@@ -179,7 +179,8 @@ namespace ralvaTra.Patient.Reports
             Byte[] buffer = null;
             if (stream != null && stream.Length > 0)
             {
-                using (BinaryReader br = new BinaryReader(stream))
+                stream.Position = 0;
+                using (BinaryReader br = new BinaryReader(stream, System.Text.Encoding.UTF8, true))
                     buffer = br.ReadBytes((Int32)stream.Length);
             }
 
