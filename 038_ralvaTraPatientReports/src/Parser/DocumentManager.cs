@@ -248,8 +248,11 @@ namespace ralvaTra.Patient.Reports.Parser
 							{
 								if (val != null)
 								{
-									double dval = Convert.ToDouble(val);
-									values.Add(dval);
+									double dval;
+									if (double.TryParse(val, out dval))
+									{
+										values.Add(dval);
+									}
 								}
 							}
 						}
@@ -352,7 +355,7 @@ namespace ralvaTra.Patient.Reports.Parser
 			if (properties == null)
 				return;
 
-			ReportName = properties.Name;
+			ReportName = properties.ReportName;
 			Title = properties.ReportTitle;
 
 			// The section is removed from whichever parent holds it, a FlowDocument or a Section.
