@@ -163,7 +163,7 @@ namespace ralvaTra.Patient.Reports.Parser
 				}
 				else if (i + 1 == (keys.Length))
 				{
-					if (svigi_back)
+					if (svigi_back && !_followsGroup(thisone, val))
 					{
 						thisone = thisone + _makeVariable(_PlusMinus(val));
 					}
@@ -171,6 +171,10 @@ namespace ralvaTra.Patient.Reports.Parser
 					{
 						thisone += val;
 					}
+				}
+				else if (_followsGroup(thisone, val))
+				{
+					thisone += val;
 				}
 				else
 				{
@@ -205,23 +209,46 @@ namespace ralvaTra.Patient.Reports.Parser
 
 				//1) minus
 				char[] minus = new char[] { '-' };
-				string[] minifikeys = val.Split(minus, StringSplitOptions.RemoveEmptyEntries);
+				string[] minifikeys = val.Split(minus, StringSplitOptions.None);
 				double minval = 0;
+				string pending = "";
+				bool negate = false;
+				int start = 0;
 
 				for (int j = 0; j < minifikeys.Length; j++)
 				{
-					string minifikey = minifikeys[j].Trim();
-					if (minifikey.Length == 0)
-						continue;
-
-					if (j == 0)
+					if (pending.Length == 0)
+						start = j;
+					string minifikey = pending + minifikeys[j].Trim();
+					pending = "";
+					// A minus right after * or / negates the following factor.
+					if ((minifikey.EndsWith("*") || minifikey.EndsWith("/")) && j + 1 < minifikeys.Length)
 					{
-						minval = _MultiplyDiv(minifikey);
+						pending = minifikey;
+						negate = !negate;
+						continue;
+					}
+					// An empty part after the first comes from "--": the following term is negative.
+					if (minifikey.Length == 0)
+					{
+						if (j > 0)
+							negate = !negate;
+						continue;
+					}
+
+					double part = _MultiplyDiv(minifikey);
+					if (negate)
+						part = -part;
+					negate = false;
+
+					if (start == 0)
+					{
+						minval = part;
 					}
 					else
 					{
 
-						minval = minval - _MultiplyDiv(minifikey);
+						minval = minval - part;
 					}
 				}
 
@@ -266,7 +293,7 @@ namespace ralvaTra.Patient.Reports.Parser
 
 					if (j == 0)
 					{
-						minval = _GetValue(minifikey);
+						minval = (i == 0) ? _GetValue(minifikey) : totalVal / _GetValue(minifikey);
 					}
 					else
 					{
@@ -281,7 +308,7 @@ namespace ralvaTra.Patient.Reports.Parser
 				else
 				{
 					// Division by zero gives infinity or NaN rather than an exception.
-					totalVal = totalVal / minval;
+					totalVal = minval;
 				}
 
 			}
@@ -310,6 +337,13 @@ namespace ralvaTra.Patient.Reports.Parser
 				// ArgumentOutOfRangeException.
 				return Values[index - 1];
 			}
+		}
+
+		private bool _followsGroup(string thisone, string val)
+		{
+			// True when val carries on after a closing bracket, as "*3" in "(a)*3".
+			string ops = "+-*/";
+			return thisone.Length > 0 && ops.IndexOf(val[0]) >= 0 && ops.IndexOf(thisone[thisone.Length - 1]) < 0;
 		}
 
 	}
