@@ -140,6 +140,7 @@ namespace ralvaTra.Patient.Reports.Parser
 			doc.Blocks.Add(para);
 			rtb.Document = doc;
 			uicontainer.Child = rtb;
+			uicontainer.Tag = ilfree;
 		}
 
         /* Add custom controls */
@@ -187,6 +188,7 @@ namespace ralvaTra.Patient.Reports.Parser
 				doc.Blocks.Add(para);
 				rtb.Document = doc;
 				uicontainer.Child = rtb; // change control.
+				uicontainer.Tag = ilfree;
 			}
 		}
 			
@@ -267,9 +269,13 @@ namespace ralvaTra.Patient.Reports.Parser
 							// document.
 							return;
 						}
-						// The first inline is the copy placed by _AddRichTextBox, but it is null
-						// if the user removed it while editing.
-						var orgInline = para.Inlines.FirstInline as InlineField;
+						// The first inline is the copy placed by _AddRichTextBox; if the user
+						// removed it while editing, the field kept on the container is used.
+						var orgInline = para.Inlines.FirstInline as InlineField ?? container.Tag as InlineField;
+						if (orgInline == null)
+						{
+							return;
+						}
 						var contents = GetFlowDocumentContent(rtb.Document);
 						var il = _Clone(orgInline);
 						// TextRange.Text ends with a paragraph break "\r\n", so two characters are
