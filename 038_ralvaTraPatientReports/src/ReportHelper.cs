@@ -354,6 +354,7 @@ namespace ralvaTra.Patient.Reports
                     xpsSerializationManager.SaveAsXaml(paginator);
                     xpsSerializationManager.Commit();
                 }
+                package.Close();
                 return mem.ToArray();
             }
         }
