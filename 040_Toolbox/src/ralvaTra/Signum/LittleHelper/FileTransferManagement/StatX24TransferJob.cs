@@ -133,9 +133,10 @@ namespace ralvaTra.Signum.LittleHelper.FileTransferManagement
 					}
 				};
 
-				// Standard output is redirected but never read, so a tool that writes a lot may
-				// block on a full pipe.
+				// Standard output is redirected and read asynchronously, so the tool cannot block
+				// on a full pipe.
 				process.Start();
+				process.BeginOutputReadLine();
 				process.WaitForExit();
 				exitCode = process.ExitCode;
 			}
