@@ -59,7 +59,15 @@ namespace ralvaTra.Signum.LittleHelper.Video
 					// A video stream must be present; if none is found, videoStream is null and
 					// reading "duration" throws. Every stream needs a "codec_type" key.
 					Dictionary<string, object> videoStream = streamList.FirstOrDefault(x => x["codec_type"].ToString().Equals("video", StringComparison.OrdinalIgnoreCase));
-					if (!Double.TryParse(videoStream["duration"].ToString(), System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out videoDuration))
+					string durationText = videoStream.TryGetValue("duration", out object durationValue) ? durationValue?.ToString() : null;
+					if (durationText == null)
+					{
+						if (!TryReadTagDuration(videoStream, out videoDuration))
+						{
+							videoDuration = 0;
+						}
+					}
+					else if (!Double.TryParse(durationText, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out videoDuration))
 					{
 						// An unparsable duration gives 0.
 						videoDuration = 0;
@@ -105,6 +113,25 @@ namespace ralvaTra.Signum.LittleHelper.Video
 					return nb_frames;
 			}
 			return 0;
+		}
+
+		private static bool TryReadTagDuration(Dictionary<string, object> stream, out double seconds)
+		{
+			seconds = 0;
+			if (!stream.TryGetValue("tags", out object tagsValue) || !(tagsValue is Newtonsoft.Json.Linq.JObject tags))
+				return false;
+			string text = tags["DURATION"]?.ToString();
+			if (text == null)
+				return false;
+			string[] parts = text.Split(':');
+			if (parts.Length != 3)
+				return false;
+			if (!int.TryParse(parts[0], System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out int hours)
+				|| !int.TryParse(parts[1], System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out int minutes)
+				|| !Double.TryParse(parts[2], System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out double secs))
+				return false;
+			seconds = hours * 3600 + minutes * 60 + secs;
+			return true;
 		}
 	}
 }
