@@ -41,6 +41,7 @@ namespace ralvaTra.Patient.Client.Logics
         #region Private members
 
         private ChannelFactory<IPatientData> _currentChannel;
+        private static RemoteCertificateValidationCallback _sslValidationCallback;
         private ChannelFactory<IFileStream> _fileTransferChannel;
 
         private string _connectedUser;
@@ -543,7 +544,8 @@ namespace ralvaTra.Patient.Client.Logics
                 channel.Credentials.UserName.UserName = username;
                 channel.Credentials.UserName.Password = password;;
 
-                RemoteCertificateValidationCallback prev = ServicePointManager.ServerCertificateValidationCallback;
+                // The callback added by the previous connect is taken out, so callbacks do not pile up.
+                RemoteCertificateValidationCallback prev = ServicePointManager.ServerCertificateValidationCallback - _sslValidationCallback;
                 RemoteCertificateValidationCallback callback = delegate(object SecurityMode, X509Certificate cert, X509Chain chain, System.Net.Security.SslPolicyErrors sslerror)
                 {
                     try
@@ -561,6 +563,7 @@ namespace ralvaTra.Patient.Client.Logics
                 // in the process. For a multicast delegate with a return value, the caller gets
                 // the last delegate's result, so this validator decides.
                 ServicePointManager.ServerCertificateValidationCallback = prev + callback;
+                _sslValidationCallback = callback;
 
                 foreach (OperationDescription op in channel.Endpoint.Contract.Operations)
                 {
@@ -807,7 +810,7 @@ namespace ralvaTra.Patient.Client.Logics
                 // After an unexpected error the task completes normally with false rather than
                 // faulting.
                 return _isConnected;
-            }, cancellationToken);
+            });
         }
 
         /// <summary>

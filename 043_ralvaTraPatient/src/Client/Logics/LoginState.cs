@@ -41,6 +41,7 @@ namespace ralvaTra.Patient.Client.Logics
         private const int FILESTREAM_RESILIENTPROXY_TIMEOUT_SECS = 15;
         private delegate IPatientData ConnectToPatientData(string clientId, IConnection connection, string username, string password, Binding custom, FenmerioClientCertificateValidator validator, string dnsIdentity, out ChannelFactory<IPatientData> channel);
         private ChannelFactory<IPatientData> _currentChannel;
+        private static RemoteCertificateValidationCallback _sslValidationCallback;
 
         private ChannelFactory<IFileStream> _fileTransferChannel;
         private string _connectedUser;
@@ -585,7 +586,9 @@ namespace ralvaTra.Patient.Client.Logics
 
                 // This callback is process-wide in ServicePointManager. Transport certificates
                 // with policy errors pass only if the same validator accepts them.
-                ServicePointManager.ServerCertificateValidationCallback += delegate (object SecurityMode, X509Certificate cert, X509Chain chain, SslPolicyErrors sslerror)
+                if (_sslValidationCallback != null)
+                    ServicePointManager.ServerCertificateValidationCallback -= _sslValidationCallback;
+                _sslValidationCallback = delegate (object SecurityMode, X509Certificate cert, X509Chain chain, SslPolicyErrors sslerror)
                 {
                     if (sslerror == SslPolicyErrors.None)
                         return true;
@@ -601,6 +604,7 @@ namespace ralvaTra.Patient.Client.Logics
                         return false;
                     }
                 };
+                ServicePointManager.ServerCertificateValidationCallback += _sslValidationCallback;
 
                 foreach (OperationDescription op in foo.Endpoint.Contract.Operations)
                 {
@@ -876,7 +880,7 @@ namespace ralvaTra.Patient.Client.Logics
 
                     return _isConnected;
 
-                }, cancellationToken);
+                });
         }
 
         /// <summary>

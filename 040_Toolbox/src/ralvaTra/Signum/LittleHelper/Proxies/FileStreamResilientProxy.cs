@@ -20,6 +20,9 @@ namespace ralvaTra.Signum.LittleHelper.Proxies
 	/// </summary>
 	public class FileStreamResilientProxy : AResilientProxyBase<IFileStream, ProxyParameters>, IFileStream
 	{
+		// The handler the last factory added, removed before the next one is added.
+		private static RemoteCertificateValidationCallback _certificateValidationCallback;
+
 		#region Constructors
 
 		/// <summary>
@@ -63,10 +66,14 @@ namespace ralvaTra.Signum.LittleHelper.Proxies
 				var thumbprint = _parameters?.ServerCertificateThumbprint;
 				// ServicePointManager.ServerCertificateValidationCallback is process-wide, so this
 				// handler also takes part in TLS checks for other HTTP connections in the process.
-				ServicePointManager.ServerCertificateValidationCallback += delegate(object SecurityMode, X509Certificate cert, X509Chain chain, SslPolicyErrors sslerror)
+				// The previous factory's handler is removed first, so handlers do not pile up.
+				if (_certificateValidationCallback != null)
+					ServicePointManager.ServerCertificateValidationCallback -= _certificateValidationCallback;
+				_certificateValidationCallback = delegate(object SecurityMode, X509Certificate cert, X509Chain chain, SslPolicyErrors sslerror)
 				                                                           {
 					                                                           return _IsServerCertificateAccepted(cert, sslerror, thumbprint);
 				                                                           };
+				ServicePointManager.ServerCertificateValidationCallback += _certificateValidationCallback;
 			}
 
 
