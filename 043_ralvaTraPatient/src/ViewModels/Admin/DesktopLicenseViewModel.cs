@@ -116,6 +116,8 @@ namespace ralvaTra.Patient.ViewModels.Admin
                 // changed only through the dispatcher.
                 ThreadStart ts = delegate
                 {
+                    try
+                    {
                     using (new WaitCursor())
                     {
                         LicensedFeature[] availableFeatures = _PatientDataSource.GetAvailableFeatures();
@@ -140,6 +142,11 @@ namespace ralvaTra.Patient.ViewModels.Admin
                                     Features.Add(f);
                                 }
                             });
+                    }
+                    }
+                    catch
+                    {
+                        return;
                     }
                 };
                 new Thread(ts).Start();

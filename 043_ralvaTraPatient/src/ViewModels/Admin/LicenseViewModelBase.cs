@@ -104,6 +104,10 @@ namespace ralvaTra.Patient.ViewModels.Admin
 					ProductForOrder[] products = null;
 					_getOrderProductsThread = new System.Threading.Thread(() =>
 					{
+						// A failed fetch, e.g. an unreachable server, is reported instead of ending the
+						// process on this worker thread; an abort from a newer pick is not reported.
+						try
+						{
 						using (new WaitCursor(false))
 						{
 							// The worker reads _selectedOrder when it runs, so if the selection
@@ -124,6 +128,11 @@ namespace ralvaTra.Patient.ViewModels.Admin
 									_CreateOrderDoc();
 								}
 							}));
+						}
+						}
+						catch (Exception ex) when (!(ex is System.Threading.ThreadAbortException))
+						{
+							State.Error = ex;
 						}
 					});
 
