@@ -58,7 +58,7 @@ namespace ralvaTra.Patient.ViewModels.Admin.Report {
         public FlowDocument BuildFlowDocument(byte[] template) {
             // Returns null for a missing or empty template or a word-only type, and an image-free
             // document is never built in that case.
-            if(template == null || template.Length == 0 || _selectedReportType.IsWordOnly.Value) {
+            if(template == null || template.Length == 0 || _selectedReportType.IsWordOnly.GetValueOrDefault(false)) {
                 return null;
             }
             DocumentManager m = new DocumentManager();
