@@ -40,6 +40,7 @@ namespace ralvaTra.Patient.ViewModels {
         private int _totalPages;
         private int _currentPageIndex;
         private int _pagesPerSection;
+        private int _configuredPagesPerSection;
         private int _itemsPerPage;
 
         #endregion fields
@@ -126,10 +127,13 @@ namespace ralvaTra.Patient.ViewModels {
                 _totalPages = value;
                 _SendPropertyChanged(nameof(TotalPages));
 
-                // Shrinks the section so it never holds more buttons than there are pages, e.g. 3
+                // Uses the configured section size but never more buttons than there are pages, e.g. 3
                 // pages with a section size of 10 gives 3.
-                if (PagesPerSection > _totalPages)
-                    PagesPerSection = _totalPages;
+                var sectionSize = Math.Min(_configuredPagesPerSection, _totalPages);
+                if (_pagesPerSection != sectionSize) {
+                    _pagesPerSection = sectionSize;
+                    _SendPropertyChanged(nameof(PagesPerSection));
+                }
 
                 _SendPropertyChanged(nameof(VisiblePages));
             }
@@ -154,6 +158,7 @@ namespace ralvaTra.Patient.ViewModels {
         public int PagesPerSection {
             get { return _pagesPerSection; }
             set {
+                _configuredPagesPerSection = value;
                 _pagesPerSection = value;
                 _SendPropertyChanged(nameof(PagesPerSection));
             }
