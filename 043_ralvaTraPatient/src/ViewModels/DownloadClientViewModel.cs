@@ -56,6 +56,12 @@ namespace ralvaTra.Patient.ViewModels
 			if (DownloadCompleted != null)
 				DownloadCompleted(this, EventArgs.Empty);
 
+			if (e.Cancelled || e.Error != null)
+			{
+				_logger.Error("Client download did not complete", e.Error);
+				return;
+			}
+
 			var wait = new AutoResetEvent(false);
 			Application.Current.Dispatcher.Invoke(
 				() =>
