@@ -342,10 +342,9 @@ namespace ralvaTra.Patient.ViewModels
                 TaskItem item = tasks.SingleOrDefault(t => t.TaskItemId == this.DeleteFilesTaskId) as TaskItem;
                 if (item != null)
                 {
-                    // Assumes the not-started timer exists. A matching item can only be found
-                    // after the start call set both the ID and this timer, unless an update slips
-                    // in between those two steps.
-                    _taskNotStartedTimeout.Stop();
+                    // The not-started timer may not exist yet when an update slips in between the
+                    // start call setting the ID and creating this timer.
+                    _taskNotStartedTimeout?.Stop();
                     if (this.FetchTasks == null)
                     {
                         _logger.Info("DeleteLocalExamData Task on exam: " + Exam.ExamId + ". Added to UI.");
