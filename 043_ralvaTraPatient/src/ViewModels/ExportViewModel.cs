@@ -413,11 +413,12 @@ namespace ralvaTra.Patient.ViewModels
 					return;
 				}
 				_GetService<IMessageBoxService>().ShowWarningMessage(Strings.DataExportCaptionString, Strings.DataExportWarningString);
+				bool overwriteExisting = false;
 				if (File.Exists(_destPath))
 				{
 					if (_GetService<IMessageBoxService>().ShowYesNoQuestion(_LoadString("FileExistsString"), _LoadString("FileExistsOverwriteQuestionString")) == MessageBoxResult.Yes)
 					{
-						File.Delete(_destPath);
+						overwriteExisting = true;
 					}
 					else
 					{
@@ -433,6 +434,10 @@ namespace ralvaTra.Patient.ViewModels
 				}
 				else
 				{
+					if (overwriteExisting)
+					{
+						File.Delete(_destPath);
+					}
 					// Result is set before the export call.
 					Result = true;
 					// EDF and Fenmerio formats go through Export. The self-contained option goes
