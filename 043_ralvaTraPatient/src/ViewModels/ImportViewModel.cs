@@ -375,6 +375,7 @@ namespace ralvaTra.Patient.ViewModels
 
                 ExamDataImportInfo importInfo = null;
                 bool buildPruneInfo = false;
+                Guid importVisitId = Guid.Empty;
                 using (new WaitCursor())
                 {
                     IPruneInfo[] pruneInfos = null;
@@ -470,16 +471,17 @@ namespace ralvaTra.Patient.ViewModels
 
                     // Clears only after the hand-over, because _Clear nulls ExamToImport and
                     // ImportPath, which the steps above read.
+                    importVisitId = (ExamToImport != null) ? ExamToImport.VisitId : Guid.Empty;
                     _Clear();
                 }
                 // Runs outside the WaitCursor block, so the busy cursor is gone while the dialog
                 // is open. The form is already cleared by now; the dialog works from the
-                // importInfo captured above.
+                // importInfo and visit id captured above.
                 if (buildPruneInfo)
                 {
                     try
                     {
-                        using (var fetchExamDataDialogViewModel = new FetchExamDataDialogViewModel(_PatientDataSource, State, importInfo, (ExamToImport != null) ? ExamToImport.VisitId : Guid.Empty))
+                        using (var fetchExamDataDialogViewModel = new FetchExamDataDialogViewModel(_PatientDataSource, State, importInfo, importVisitId))
                         {
                             _GetService<IDialogService>().ShowTransparentDialog("ralvaTra.Patient.Controls.PatientViewControls.PatientListControls.FetchExamDataDialog",
                              "ralvaTra.Patient.Controls", fetchExamDataDialogViewModel, dialogOpacity: 1.0);
@@ -686,7 +688,7 @@ namespace ralvaTra.Patient.ViewModels
                     // Transcoding counts as required when the modality names a target format other
                     // than the one matching the file's extension. The flag goes to the space check
                     // together with both sizes.
-                    bool isTranscodeRequired = modality.TargetFileFormatId != null && modality.TargetFileFormatId != exportFormat.FileFormatId;
+                    bool isTranscodeRequired = modality.TargetFileFormatId != null && (exportFormat == null || modality.TargetFileFormatId != exportFormat.FileFormatId);
 
                     return _PatientDataSource.CanImportFile((ulong)mainFileLength, totalFileLength, isTranscodeRequired);
                 }
