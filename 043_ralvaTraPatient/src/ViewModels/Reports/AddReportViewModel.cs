@@ -31,8 +31,8 @@ namespace ralvaTra.Patient.ViewModels.Reports
             SelectedReportType = 
                 ReportTypes.FirstOrDefault(r => r.ReportTypeId == new Guid("125b7eea-cc41-43c1-9a5e-5fe04f0cd2bc")) ??
                     ReportTypes.FirstOrDefault();
-            // The setter above set the name and marked it changed, so the flag is reset here. This
-            // lets later type picks still fill in the name.
+            // The setter above set the name and already cleared the flag; it is reset here too so
+            // later type picks still fill in the name.
             _nameChanged = false;
             _model = model;
 
@@ -112,6 +112,7 @@ namespace ralvaTra.Patient.ViewModels.Reports
                 if(!_nameChanged && _selectedReportType != null)
                 {
                     ReportName = _selectedReportType.Name;
+                    _nameChanged = false;
                 }
                 _SendPropertyChanged("SelectedReportType");
             }
@@ -124,8 +125,8 @@ namespace ralvaTra.Patient.ViewModels.Reports
             {
                 _reportName = value;
                 _SendPropertyChanged("ReportName");
-                // Every write marks the name as changed, including the one made by the type
-                // setter.
+                // Every write marks the name as changed; the type setter clears the flag again
+                // after copying the type's name.
                 _nameChanged = true;
             }
         }
