@@ -147,6 +147,7 @@ namespace ralvaTra.Patient.ViewModels.Reports
 
     static private void _InsertPictureToField(object objField, object objApp, string imagePath)
     {
+      _InvokeMethod(objField, "Select", null);
       var selection = _GetProperty(objApp, "Selection");
       var inlineShapes = _GetProperty(selection, "InlineShapes");
 
@@ -183,7 +184,7 @@ namespace ralvaTra.Patient.ViewModels.Reports
       }
       catch (Exception)
       {
-
+        throw;
       }
     }
 
