@@ -448,9 +448,10 @@ namespace ralvaTra.Patient.ViewModels
             if (hint == RefreshHint.Users)
                 Exam = null;
 
-            // Types and reports are refreshed only when every bit of All is present in the hint.
-            // ReportTypes alone from RefreshReportTypes does this only if it covers those bits.
-            if ((hint & RefreshHint.All) == RefreshHint.All)
+            // Types and reports are refreshed when every bit of All is present in the hint, or
+            // when the hint carries ReportTypes, as RefreshReportTypes passes.
+            if ((hint & RefreshHint.All) == RefreshHint.All ||
+                (hint & RefreshHint.ReportTypes) == RefreshHint.ReportTypes)
             {
                 _SendPropertyChanged("ReportTypes");
                 _FetchReports();
