@@ -28,6 +28,7 @@ namespace ralvaTra.Patient.ViewModels
     public PatientStateManager State { get; private set; }
 
     bool _populating;
+    private readonly object _refreshLock = new object();
     Exam _currentExam;
     int _pageSize;
     int _currentIndex;
@@ -208,14 +209,17 @@ namespace ralvaTra.Patient.ViewModels
     }
 
     /// <summary>
-    /// Runs the refresh on a new background thread each call; several refreshes may run at once,
-    /// and errors are reported through State.Error inside _Refresh.
+    /// Runs the refresh on a new background thread each call; overlapping refreshes run one after
+    /// another, and errors are reported through State.Error inside _Refresh.
     /// </summary>
     private void _RefreshAsync()
     {
       Thread thread = new Thread(() =>
       {
-        _Refresh();
+        lock (_refreshLock)
+        {
+          _Refresh();
+        }
       });
       thread.Start();
     }
@@ -471,6 +475,8 @@ namespace ralvaTra.Patient.ViewModels
           {
             return;
           }
+          Guid selectedId = SelectedScheduleItem.ScheduleItemId;
+          EditExamViewModel.Exam = null;
           Thread thread = new Thread(() =>
           {
             try
@@ -479,19 +485,22 @@ namespace ralvaTra.Patient.ViewModels
               // time.
               lock (this)
               {
-                EditExamViewModel.Exam = null;
                 using (new WaitCursor(true))
                 {
-                  // Reads SelectedScheduleItem again on this thread, so a selection changed
-                  // meanwhile loads the newer item.
-                  Exam currentExam = _PatientDataSource.GetExam(SelectedScheduleItem.ScheduleItemId);
+                  // Loads the item selected when the load started; a selection changed
+                  // meanwhile starts its own load.
+                  Exam currentExam = _PatientDataSource.GetExam(selectedId);
                   _PopulateExam(currentExam);
-                  _currentExam = currentExam;
-                  EditExamViewModel.Exam = currentExam;
 
-                  // Command states are requeried on the UI thread so buttons reflect the newly
-                  // loaded exam.
-                  Action action = () => CommandManager.InvalidateRequerySuggested();
+                  // The exam is applied and command states are requeried on the UI thread so
+                  // buttons reflect the newly loaded exam.
+                  Action action = () =>
+                  {
+                    if (SelectedScheduleItem == null || SelectedScheduleItem.ScheduleItemId != selectedId) return;
+                    _currentExam = currentExam;
+                    EditExamViewModel.Exam = currentExam;
+                    CommandManager.InvalidateRequerySuggested();
+                  };
                   Application.Current.Dispatcher.Invoke(action);
                 }
               }
