@@ -375,6 +375,10 @@ namespace ralvaTra.Patient.ViewModels.Services
                 }
                 param = parametersExecutable + " ";
             }
+            // Same routine-to-pro mapping as in _CanRunProcess, so the checked file is the one started.
+            int routineIndex = executable.ToLower().IndexOf("fenmerio.acquire.routine.exe");
+            if (routineIndex >= 0)
+                executable = executable.Substring(0, routineIndex) + "fenmerio.acquire.pro.exe";
             param = param + parameters;
             string path = "";
             if (!string.IsNullOrEmpty(_Exam.Path))
