@@ -361,6 +361,7 @@ namespace ralvaTra.Patient.ViewModels
                     {
                         //if its already in the list - update the task
                         _UpdateTask(task);
+                        if (task == tasks.Last()) _UpdateLists();
                     }
                 }
             }
