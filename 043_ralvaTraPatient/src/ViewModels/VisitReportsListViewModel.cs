@@ -51,8 +51,9 @@ namespace ralvaTra.Patient.ViewModels
 
         protected override void _RefreshProperty(LocalServiceHint hint, Guid uniqueId)
         {
-            // HasFlag with a combined mask is true only when all three flags are set on the hint.
-            if (hint.HasFlag(LocalServiceHint.Create | LocalServiceHint.Update | LocalServiceHint.FileChanged))
+            // True when the hint is one of the three values; LocalServiceHint is a plain enum, not
+            // flags, so the values are compared, not their bits.
+            if (hint == LocalServiceHint.Create || hint == LocalServiceHint.Update || hint == LocalServiceHint.FileChanged)
             { 
                 _FetchReports();               
             }
