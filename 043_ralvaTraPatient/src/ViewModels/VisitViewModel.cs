@@ -1603,7 +1603,7 @@ namespace ralvaTra.Patient.ViewModels
                     if(SelectedExam != null &&
                        SelectedExam.ExamId == uniqueId)
                     {
-                        SelectedExam = examToUpdate;
+                        this._UpdateSelectedExam(examToUpdate);
                     }
                 }
 
