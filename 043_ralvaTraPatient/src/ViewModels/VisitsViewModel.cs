@@ -109,7 +109,13 @@ namespace ralvaTra.Patient.ViewModels
         {
             _filterChanged = true;
 
-            // Every filter change is saved at once and starts a refresh with the page reset.
+            // While SupressSearch is set, the caller saves and refreshes once the batch is done.
+            if (Filter.SupressSearch)
+            {
+                return;
+            }
+
+            // Every other filter change is saved at once and starts a refresh with the page reset.
             _searchFilter = VisitViewFilter2SearchFilter(Filter);
             _PatientDataSource.UpdateSearchFilter(_searchFilter);
             this.ExecuteRefresh();
