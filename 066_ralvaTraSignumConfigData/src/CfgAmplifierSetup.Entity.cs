@@ -20,8 +20,8 @@ namespace ralvaTra.Signum.Config.Data
         #region Factory Method
         /// <summary>
         /// Parameterless constructor for Entity Framework materialization and for the static
-        /// factory. No amplifier is attached, so ConvertToInfo and Update fail until CfgAmplifier
-        /// is loaded.
+        /// factory. No amplifier is attached, so ConvertToInfo fails and Update skips its amplifier
+        /// checks until CfgAmplifier is loaded.
         /// </summary>
         public CfgAmplifierSetup()
         {
@@ -76,15 +76,15 @@ namespace ralvaTra.Signum.Config.Data
                 AmplifierId = setup.AmplifierId;
 
             // Both checks run before any field is written, so a rejected setup leaves this row
-            // unchanged. The rate check reads CfgAmplifier, so the related amplifier must be
-            // loaded here too.
-            if ((double) setup.CommonSamplingRate > CfgAmplifier.MaxSamplingRate)
+            // unchanged. They read CfgAmplifier and are skipped when it is not loaded, as on a
+            // fresh entity built by the converting constructor.
+            if (CfgAmplifier != null && (double) setup.CommonSamplingRate > CfgAmplifier.MaxSamplingRate)
                 throw new NotSupportedException(string.Format("The sampling rate {0} is not supported by this amplifier (max {1})",setup.CommonSamplingRate,CfgAmplifier.MaxSamplingRate));
 
             // The requested mode passes only if every one of its flag bits is in the supported
             // mask. For example, a mask of 5 (bits 1 and 4) accepts mode 1, mode 4 or mode 5, but
             // rejects mode 2 or mode 3. Mode 0 always passes, because 5 & 0 is 0.
-            if ((CfgAmplifier.SupportedRecordingModes & (int)setup.RecordingMode) !=  (int)setup.RecordingMode)
+            if (CfgAmplifier != null && (CfgAmplifier.SupportedRecordingModes & (int)setup.RecordingMode) !=  (int)setup.RecordingMode)
                 throw new Exception(string.Format(
                     "Invalid recording mode. The supported modes are {0}",(RecordingModes) CfgAmplifier.SupportedRecordingModes));
 

@@ -22,8 +22,8 @@ namespace ralvaTra.Signum.Config.Data
         
         /// <summary>
         /// The id is set before Update so that new child inputs created in Update get the correct
-        /// parent id. Update also reads CfgAmplifier, which is not set on a fresh entity, so this
-        /// constructor relies on that reference being available through the relationship manager.
+        /// parent id. Update also reads CfgAmplifier, which is not set on a fresh entity, so the
+        /// recording mode check is skipped when that reference is not available.
         /// </summary>
         public CfgAmplifierSetup(AmplifierSetup setup)
         {
@@ -91,9 +91,9 @@ namespace ralvaTra.Signum.Config.Data
             // Bitmask check: every bit of the requested mode must be present in the amplifier's
             // SupportedRecordingModes. For example, with supported 0b0101 and requested 0b0100 the
             // AND gives 0b0100, which passes; requested 0b0110 gives 0b0100, which is not 0b0110,
-            // so it throws. A request of 0 always passes. CfgAmplifier must already be loaded or
-            // attached, or this line throws before any field is changed.
-            if ((CfgAmplifier.SupportedRecordingModes & (int)setup.RecordingMode) != (int)setup.RecordingMode)
+            // so it throws. A request of 0 always passes. The check only runs when CfgAmplifier is
+            // loaded or attached.
+            if (CfgAmplifier != null && (CfgAmplifier.SupportedRecordingModes & (int)setup.RecordingMode) != (int)setup.RecordingMode)
             {
                 throw new Exception(string.Format("Invalid recording mode. The supported modes are {0}", (RecordingModes)CfgAmplifier.SupportedRecordingModes));
             }
