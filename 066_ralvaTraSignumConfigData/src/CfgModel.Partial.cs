@@ -103,27 +103,35 @@ namespace ralvaTra.Signum.Config.Data
         {
             // The constructor receives EventEditType.None, but the object initializer runs after
             // the constructor, so the EditType line below replaces it with the stored value.
-            return new EventType(_EventTypeId, _Abbrevation, _Description, _Duration, (uint)_Color, EventType.EventEditType.None)
+            var eventType = new EventType(_EventTypeId, _Abbrevation, _Description, _Duration, (uint)_Color, EventType.EventEditType.None)
             {
                 Annotation = _Annotation,
-                DefaultValue = _DefaultValue,
                 EditType = (EventType.EventEditType)_EditType,
                 EventCategory = _EventCategoryId,
                 EventPriority = _EventPriorityId,
                 Hidden = _Hidden,
                 IsDuration = _Duration,
-                NumericalMax = _NumericalMax,
-                NumericalMin = _NumericalMin,
                 NumericalType = _NumericalType,
                 QuickDuration = _QuickInsertDuration,
                 SensorName = _SensorName,
                 Enumeration = _Enumeration,
+                LinkToMontage = _LinkToMontage.ToString(),
                 IsPrune = _Prune,
                 PruneType = (PruneTypes)(_PruneType ?? 0),
                 KeepSecondsBefore = _KeepSecondsBefore??0,
                 KeepSecondsAfter = _KeepSecondsAfter??0,
                 IsContext = _Context
             };
+            // A fresh object has the range 0..0, so a stored range below 0 sets its min first, or
+            // the max would be rejected against the old min. The default value goes in last.
+            if (_NumericalMax < 0)
+            {
+                eventType.NumericalMin = _NumericalMin;
+            }
+            eventType.NumericalMax = _NumericalMax;
+            eventType.NumericalMin = _NumericalMin;
+            eventType.DefaultValue = _DefaultValue;
+            return eventType;
         } 
         #endregion
 

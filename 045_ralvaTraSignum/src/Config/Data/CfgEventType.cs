@@ -80,15 +80,14 @@ namespace ralvaTra.Signum.Config.Data {
         {
             // The constructor receives EditType All, but the initializer then overwrites EditType
             // with the stored value, so the stored one wins.
-            return new EventType(_EventTypeId, _Abbrevation, _Description, _Duration, _Color, ralvaTra.Signum.Data.EventType.EventEditType.All)
+            var eventType = new EventType(_EventTypeId, _Abbrevation, _Description, _Duration, _Color, ralvaTra.Signum.Data.EventType.EventEditType.All)
             { Annotation = _Annotation, EditType = (EventType.EventEditType)_EditType, 
               EventCategory = _EventCategoryId, 
               EventPriority = _EventPriorityId, Hidden = _Hidden, IsDuration = _Duration, 
-              NumericalMax = _NumericalMax, NumericalMin = _NumericalMin, 
-              DefaultValue = _DefaultValue, 
               NumericalType = _NumericalType, 
               QuickDuration = _QuickInsertDuration, 
               SensorName = _SensorName, Enumeration = _Enumeration, 
+              LinkToMontage = _LinkToMontage.ToString(), 
               IsPrune = _Prune, PruneType = (ralvaTra.Patient.Data.PruneTypes)(_PruneType.HasValue ? _PruneType.Value : 0), 
               KeepSecondsBefore = _KeepSecondsBefore.HasValue ? _KeepSecondsBefore.Value : 0.0, 
               KeepSecondsAfter = _KeepSecondsAfter.HasValue ? _KeepSecondsAfter.Value : 0.0, 
@@ -96,6 +95,16 @@ namespace ralvaTra.Signum.Config.Data {
               Episode = _Episode, 
               SeriesDescriptionId = _SeriesDescriptionId 
             };
+            // A fresh object has the range 0..0, so a stored range below 0 sets its min first, or
+            // the max would be rejected against the old min. The default value goes in last.
+            if (_NumericalMax < 0)
+            {
+                eventType.NumericalMin = _NumericalMin;
+            }
+            eventType.NumericalMax = _NumericalMax;
+            eventType.NumericalMin = _NumericalMin;
+            eventType.DefaultValue = _DefaultValue;
+            return eventType;
         }
 
         /// <summary>
