@@ -351,10 +351,9 @@ namespace ralvaTra.Signum.Config.Data
             // collection holds exactly cfg's items. The items added are the same objects cfg
             // holds; they are not copies.
             CfgLabelCombinations.Clear();
-            // The loop enumerates cfg's collection while adding its items here. If an item can
-            // belong to only one label, adding it may remove it from cfg's collection during
-            // enumeration.
-            foreach(CfgLabelCombination c in cfg.CfgLabelCombinations)
+            // The loop enumerates a copy of cfg's collection, because an item belongs to only one
+            // label and adding it here removes it from cfg's collection.
+            foreach(CfgLabelCombination c in cfg.CfgLabelCombinations.ToList())
             {
                 CfgLabelCombinations.Add(c);   
             }
@@ -378,12 +377,11 @@ namespace ralvaTra.Signum.Config.Data
         }
 
         /// <summary>
-        /// The hash code still comes from the base object while Equals compares by Name. Two labels
-        /// that are equal can therefore have different hashes.
+        /// The hash code comes from Name, the value Equals compares.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return this.Name == null ? 0 : this.Name.GetHashCode();
         }
     }
 

@@ -521,7 +521,7 @@ namespace ralvaTra.Signum.Config.Data
             // The combination set is replaced, not merged. The result holds exactly the
             // combinations of cfg.
             this.CfgLabelCombinations.Clear();
-            foreach (var comb in cfg.CfgLabelCombinations)
+            foreach (var comb in new System.Collections.Generic.List<CfgLabelCombination>(cfg.CfgLabelCombinations))
             {
                 this.CfgLabelCombinations.Add(comb);
             }
@@ -546,7 +546,7 @@ namespace ralvaTra.Signum.Config.Data
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return this.Name == null ? 0 : this.Name.GetHashCode();
         }
     }
 }
