@@ -177,6 +177,11 @@ namespace ralvaTra.Signum.Config.Data
                 TraceId = Guid.NewGuid();
                 MontageId = montage.MontageId;
                 Name = trace.Name;
+                Index = trace.Index;
+                Color = (int)trace.Color;
+                DisplayOn = trace.On;
+                VisibleOn = trace.Visible;
+                AudioOn = trace.Audio;
                 Special = trace.Special;
 
                 foreach (TraceCombination comb in trace.Combinations)
@@ -186,8 +191,21 @@ namespace ralvaTra.Signum.Config.Data
                 }
                 FilterGroupId = null;
                 var param = new CfgMontageDisplayParameter();
-                param.Initialize(trace.MontageDisplayParameter);
+                if (trace.MontageDisplayParameter == null)
+                {
+                    param.CreateDefault();
+                    param.TraceId = TraceId;
+                }
+                else
+                {
+                    param.Initialize(trace.MontageDisplayParameter);
+                }
                 CfgMontageDisplayParameter = param;
+                if (trace.Special)
+                {
+                    FilterGroupId = Guid.NewGuid();
+                    CfgFilterGroup = new CfgFilterGroup(trace.SpecialFilters, FilterGroupId.Value);
+                }
             }
         }
 
