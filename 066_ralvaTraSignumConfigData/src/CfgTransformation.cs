@@ -49,6 +49,12 @@ namespace ralvaTra.Signum.Config.Data
             MinLabels = trans.MinLabels;
             MaxLabels = trans.MaxLabels;
             PreFilterGroupId = trans.PreFilterGroupId;
+            // Guid.Empty marks a transformation without a pre-filter group; none is attached.
+            if (trans.PreFilterGroupId == Guid.Empty)
+            {
+                PreFilterGroupId = null;
+                return;
+            }
             // The group key is set to the same PreFilterGroupId as the foreign key column, so the
             // transformation and its group point at the same id.
             CfgFilterGroup.FilterGroupId = trans.PreFilterGroupId;

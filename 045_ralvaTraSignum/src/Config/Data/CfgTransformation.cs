@@ -84,10 +84,16 @@ namespace ralvaTra.Signum.Config.Data
             this.Overlap = trans.Overlap;
             this.MinLabels = trans.MinLabels;    
             this.MaxLabels = trans.MaxLabels;
-            // A null PreFilterGroupId means the transformation has no pre-filter group in storage.
+            // A null PreFilterGroupId means the transformation has no pre-filter group in storage;
+            // the runtime object marks that with Guid.Empty.
             this.PreFilterGroupId = trans.PreFilterGroupId;
             // LastUpdated is copied as given and is not refreshed here.
             this.LastUpdated = trans.LastUpdated;
+            if (trans.PreFilterGroupId == Guid.Empty)
+            {
+                this.PreFilterGroupId = null;
+                return;
+            }
             
             // Reuses a related group if one is already attached and creates a new, empty group
             // only when none is. This keeps one group per transformation.
