@@ -126,12 +126,12 @@ namespace ralvaTra.Signum.Data
         }
 
         /// <summary>
-        /// Hashes only the identifier, which Equals never compares, so two equal settings with
-        /// different identifiers land in different hash buckets.
+        /// Hashes only the filter count, which Equals requires to match, because sensitivity and
+        /// deflection are compared with a tolerance and cannot be hashed consistently.
         /// </summary>
         public override int GetHashCode()
         {
-            return _allChannelControlId.GetHashCode();
+            return Filters.Count;
         }
 
         public double Sensitivity
