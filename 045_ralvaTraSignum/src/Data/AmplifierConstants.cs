@@ -1041,9 +1041,9 @@ namespace ralvaTra.Signum.Data
 
             // With a symmetric range (min = -max), this reduces to max / (digital_max -
             // digital_min), because digital_max + digital_min = -1. Example, 16-bit ADS1299: 5859
-            // / 65535 ≈ 0.0894 uV. The products are formed in Int32 before the conversion to
-            // double.
-            return ((double)(digital_max * out_physical_min_16s_uV - digital_min * out_physical_max_16s_uV)) / ((double)(digital_max - digital_min));
+            // / 65535 ≈ 0.0894 uV. The products are formed in double so that they cannot
+            // overflow.
+            return ((double)digital_max * out_physical_min_16s_uV - (double)digital_min * out_physical_max_16s_uV) / ((double)(digital_max - digital_min));
         }
 
         #region TELLERA
@@ -1142,7 +1142,7 @@ namespace ralvaTra.Signum.Data
             else if (amplifierId == TelviTraSleep_32)
                 return TelviTraSleepAmplifierSetupViewModelType;
             else if (amplifierId == TelviTraFENVEZA)
-                return TelviTra32AmplifierSetupViewModelType;
+                return TelviTraFENVEZAAmplifierSetupViewModelType;
 
             else
                 return GeneralAmplifierSetupViewModelType;

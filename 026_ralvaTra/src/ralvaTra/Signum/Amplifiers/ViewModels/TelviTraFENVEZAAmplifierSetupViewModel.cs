@@ -4,7 +4,7 @@ using ralvaTra.Signum.ViewModels.Logics;
 namespace ralvaTra.Signum.Amplifiers.ViewModels
 {
     /// <summary>
-    /// TELLERA FENVEZA: the TELLERA (Siena) setup; AmplifierConstants gives this amplifier the TELLERA 32 setup.
+    /// TELLERA FENVEZA: the TELLERA (Siena) setup; AmplifierConstants gives this amplifier this view model.
     /// </summary>
     public class TelviTraFENVEZAAmplifierSetupViewModel : TelviTraAmplifierSetupViewModel
     {
