@@ -309,7 +309,8 @@ namespace ralvaTra.Signum.Data
             if (channel.AmplifierInputId == inputId &&
                 channel.LabelName == inputLabel &&
                 channel.InputReference == referenceLabel &&
-                ((channel.UseCommonSamplingRate == usecommonsamplingrate && CommonSamplingRate == channel.SamplingRate) || (samplingRate == channel.SamplingRate)) &&
+                channel.UseCommonSamplingRate == usecommonsamplingrate &&
+                (usecommonsamplingrate ? CommonSamplingRate == channel.SamplingRate : samplingRate == channel.SamplingRate) &&
                 channel.On == on)
             {
                 return;
@@ -482,7 +483,7 @@ namespace ralvaTra.Signum.Data
                  Name != rhs.Name ||
                  TemplateFlags != rhs.TemplateFlags ||
                  !(Amplifier == null && rhs.Amplifier == null || Amplifier.Equals(rhs.Amplifier)) ||
-                 !Channels.SequenceEqual(rhs.Channels) ||
+                 !(Channels == null && rhs.Channels == null || Channels.SequenceEqual(rhs.Channels)) ||
                  ContinuousImpedanceOn != rhs.ContinuousImpedanceOn ||
                  HighImpedanceThreshold != rhs.HighImpedanceThreshold ||
                  ImpedanceThreshold != rhs.ImpedanceThreshold)
