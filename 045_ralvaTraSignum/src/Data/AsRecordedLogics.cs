@@ -13,6 +13,7 @@ namespace ralvaTra.Signum.Data
         private Montage _modifiedAsRecordeMontage;
         private AllChannelControl _allChannelControl;
         private NotchFrequency _notchFrequency;
+        private bool _hasNotchFrequency;
 
       
         public AsRecordedLogics()
@@ -54,7 +55,7 @@ namespace ralvaTra.Signum.Data
 
         /// <summary>
         /// A cached edited montage is returned as is. When only channel settings were changed, the
-        /// recorded montage is fetched once and cached.
+        /// recorded montage is fetched for the requested time and display.
         /// </summary>
         protected override Montage _GetMontage(DateTime dateTime, Guid displayId)
         {
@@ -62,7 +63,7 @@ namespace ralvaTra.Signum.Data
             {
                 if (_modifiedAsRecordeMontage == null)
                 {
-                    _modifiedAsRecordeMontage = _asRecorded.GetMontage(dateTime,displayId, true);
+                    return _asRecorded.GetMontage(dateTime,displayId, true);
                 }
                 return _modifiedAsRecordeMontage;
             }
@@ -87,7 +88,10 @@ namespace ralvaTra.Signum.Data
             {
                 allChControl = _asRecorded.GetAllChannelControl(dateTime, displayId);
             }
-            allChControl.NotchFrequencyEnum = _notchFrequency;
+            if (_hasNotchFrequency)
+            {
+                allChControl.NotchFrequencyEnum = _notchFrequency;
+            }
             return allChControl;
         }
 
@@ -117,6 +121,7 @@ namespace ralvaTra.Signum.Data
                 if (_allChannelControl != null)
                 {
                     _notchFrequency = _allChannelControl.NotchFrequencyEnum;
+                    _hasNotchFrequency = true;
                 }
                 return true;
             }
