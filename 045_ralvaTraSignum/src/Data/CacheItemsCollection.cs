@@ -219,6 +219,11 @@ namespace ralvaTra.Signum.Data
           // For a montage, a trailing trace that has no name is dropped before it is stored.
           _Fix(item);
           this.Items.Add(item as T);
+          var addedSs = item as INotifyPropertyChanged;
+          if (addedSs != null)
+          {
+            addedSs.PropertyChanged += _OnItemPropertyChanged;
+          }
         }
       }
       foreach (var item in modified)
@@ -227,8 +232,18 @@ namespace ralvaTra.Signum.Data
         if (existingItem != null)
         {
           this.Items.Remove(existingItem as T);
+          var oldSs = existingItem as INotifyPropertyChanged;
+          if (oldSs != null)
+          {
+            oldSs.PropertyChanged -= _OnItemPropertyChanged;
+          }
           // A modified item goes to the end of the list and does not take the old item's position.
           this.Items.Add(item as T);
+          var newSs = item as INotifyPropertyChanged;
+          if (newSs != null)
+          {
+            newSs.PropertyChanged += _OnItemPropertyChanged;
+          }
         }
       }
       foreach (var item in removed)
@@ -237,6 +252,11 @@ namespace ralvaTra.Signum.Data
         if (existingItem != null)
         {
           this.Items.Remove(existingItem as T);
+          var removedSs = existingItem as INotifyPropertyChanged;
+          if (removedSs != null)
+          {
+            removedSs.PropertyChanged -= _OnItemPropertyChanged;
+          }
         }
       }
     }
