@@ -327,12 +327,14 @@ namespace ralvaTra.Signum.Data
                     //check resolution automatically
                     if (!resolutionMatch)
                     {
-                        // The switch changes cameraSetting itself and is kept even when the preset
-                        // is then skipped, so later presets are compared against the switched
+                        // The switch changes cameraSetting itself and is undone when the preset
+                        // is then skipped, so later presets are compared against the original
                         // resolution.
+                        var originalResolution = cameraSetting.CameraResolution.CameraResolution;
                         cameraSetting.CameraResolution.SwitchToSupportedResolution(cameraSetting.CameraStreamString);
                         if(!(cameraSetting.CameraResolution.CameraVerticalResolution == CameraCombinedQualityDict[qualityEnum].VerticalResolution))
                         {
+                            cameraSetting.CameraResolution.CameraResolution = originalResolution;
                             continue;
                         }
                     }
