@@ -138,7 +138,7 @@ namespace ralvaTra.Signum.Data
         protected bool Equals(CameraSetting other)
         {
             return CameraGuid.Equals(other.CameraGuid) &&
-                   string.Equals(CameraKey, other.CameraKey) &&
+                   string.Equals(CameraKey, other.CameraKey) && string.Equals(CameraIP, other.CameraIP) &&
                    string.Equals(Username, other.Username) && Password == other.Password &&
                    string.Equals(CameraStreamString, other.CameraStreamString) && CameraResolution.CameraResolution == other.CameraResolution.CameraResolution &&
                    CameraBitrate == other.CameraBitrate && string.Equals(CameraOSDName, other.CameraOSDName) && TCPEnabled == other.TCPEnabled &&
