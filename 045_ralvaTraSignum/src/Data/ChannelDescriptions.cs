@@ -64,13 +64,15 @@ namespace ralvaTra.Signum.Data
 		{
 			// Only channels that are on are counted, so two setups that differ only in channels
 			// switched off still count as equivalent.
-			if (a.Count(x => x.On) != b.Count(x => x.On)) return false;
-			// The loop compares by position, a[i] against b[i], over the first N entries where N
-			// is the count of channels that are on. Channel order therefore matters, and off
-			// channels placed first shift what gets compared.
-			for (int i = 0; i < a.Count(x => x.On); i++)
+			var onA = a.Where(x => x.On).ToList();
+			var onB = b.Where(x => x.On).ToList();
+			if (onA.Count != onB.Count) return false;
+			// The loop compares the channels that are on by position, the i-th on channel of a
+			// against the i-th on channel of b. The order of channels that are on therefore matters,
+			// while off channels are not compared.
+			for (int i = 0; i < onA.Count; i++)
 			{
-				if (!new RecordingEquivalentChannelDescriptionsComparer().Equals(a[i], b[i])) return false;
+				if (!new RecordingEquivalentChannelDescriptionsComparer().Equals(onA[i], onB[i])) return false;
 			}
 			return true;
 		}
