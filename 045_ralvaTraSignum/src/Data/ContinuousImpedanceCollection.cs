@@ -15,7 +15,7 @@ namespace ralvaTra.Signum.Data
     public class ContinuousImpedanceCollection : ACollectionBase<ContinuousImpedanceResults>, IInfoBase
     {
         private static ILog _logger = LogManager.GetLogger(typeof(ContinuousImpedanceCollection));
-        private Guid _uniqueId;
+        private Guid _uniqueId = Guid.NewGuid();
 
         // 정상적인 생성자
         public ContinuousImpedanceCollection()
