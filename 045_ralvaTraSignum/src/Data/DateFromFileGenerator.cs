@@ -53,6 +53,7 @@ namespace ralvaTra.Signum.Data
             if (_elapsedFileTime == null || timesinceGenerationStart >= _totalFileTimeSeconds)
 			{
 				ResetRecordFromFile(segments);
+				timesinceGenerationStart = _elapsedFileTime.Elapsed;
 			}
 
 			// Position already delivered, in recorded seconds: 1280 samples at 256 Hz is 5 s.
