@@ -496,8 +496,9 @@ namespace ralvaTra.Signum.Data
                 }
 
                 _startTime = value;
-                // Only the start cache is reset here.
+                // Both caches are reset here, since the end follows the start.
                 _effectiveStartTime = DateTime.MinValue;
+                _effectiveEndTime = DateTime.MinValue;
 
                 _SendPropertyChanged("StartTime");
                 _SendPropertyChanged("EffectiveStartTime");
@@ -920,6 +921,8 @@ namespace ralvaTra.Signum.Data
             _activeSensor = activeSensor;
             _referenceSensor = referenceSensor;
             _measureBox = box;
+            _effectiveStartTime = DateTime.MinValue;
+            _effectiveEndTime = DateTime.MinValue;
 
             // Raises one catch-all "EventMarker" notification instead of one per property.
             _SendPropertyChanged("EventMarker");
