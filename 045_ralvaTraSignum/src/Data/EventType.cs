@@ -795,8 +795,16 @@ namespace ralvaTra.Signum.Data
             // NumericalMax, NumericalMin and DefaultValue are each checked against this instance's
             // current bounds at the moment of assignment. A value outside those bounds is kept
             // unchanged and an error message box is shown.
-            NumericalMax = other._numericalMax;
-            NumericalMin = other._numericalMin;
+            if (other._numericalMax < _numericalMin)
+            {
+                NumericalMin = other._numericalMin;
+                NumericalMax = other._numericalMax;
+            }
+            else
+            {
+                NumericalMax = other._numericalMax;
+                NumericalMin = other._numericalMin;
+            }
             DefaultValue = other._defaultValue;
             // NumericalType is assigned after Enumeration, which has already cleared the cached
             // list. The list is rebuilt lazily for the new type.
