@@ -216,6 +216,12 @@ namespace ralvaTra.Signum.Data
         {
             get
             {
+                var filter = Filters.FirstOrDefault(x => x.FilterTypeId == NotchId);
+                if (filter != null)
+                {
+                    return filter.Upper;
+                }
+
                 return _notchFrequency;
             }
             // No change notification is sent. An existing notch entry gets both edges set to the
@@ -265,6 +271,11 @@ namespace ralvaTra.Signum.Data
                 else
                 {
                     var filter = Filters.FirstOrDefault(x => x.FilterTypeId == NotchId);
+                    // The entry's frequency is kept, so switching notch on again uses it.
+                    if (filter != null)
+                    {
+                        _notchFrequency = filter.Upper;
+                    }
                     // Remove(null) when no notch exists simply returns false with List<T>, but the
                     // change is still notified.
                     Filters.Remove(filter);
