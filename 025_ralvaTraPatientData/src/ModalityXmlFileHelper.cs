@@ -65,9 +65,9 @@ namespace ralvaTra.Patient.Data
             String fileName = Path.GetFileName(pathOrFileName);
             if (!TemplateExists(fileName))
                 throw new InvalidOperationException(String.Format("The specified template ({0}) does not exist", fileName));
-            // The copy target is in the system's own root, so on an acquire system source and
-            // target are the same file and File.Copy fails.
-            File.Copy(Path.Combine(_TemplateRoot, fileName), Path.Combine(_Root, fileName));
+            // The copy target is the given path, a name resolving in the system's own root, so on
+            // an acquire system source and target are the same file and File.Copy fails.
+            File.Copy(Path.Combine(_TemplateRoot, fileName), Path.Combine(_Root, pathOrFileName));
         }
 
         /// <summary>
@@ -152,7 +152,7 @@ namespace ralvaTra.Patient.Data
                     // TemplateExists looks only at the file name, so a rooted path outside the
                     // root is still seeded from the template of the same name.
                     if (TemplateExists(_path))
-                        File.Copy(Path.Combine(_TemplateRoot, Path.GetFileName(_path)), _path);
+                        CopyTemplate(_path);
                     else
                     {
                         _logger.Info("Template file does nto exist");
