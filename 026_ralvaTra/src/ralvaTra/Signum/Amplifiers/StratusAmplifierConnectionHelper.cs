@@ -111,11 +111,7 @@ namespace ralvaTra.Signum.Amplifiers
             {
                 // The current connection is kept for about ten calls in a row before moving on;
                 // once the counter reaches 10, every later call asks for the next connection.
-                if (_attemptCount < 10)
-                {
-                    // still within the attempt budget; the attempt is counted below.
-                }
-                else
+                if (_attemptCount >= 10)
                 {
                     ConnectionType tp = _GetNextConnection(newCon);
                     if (newCon != tp)
