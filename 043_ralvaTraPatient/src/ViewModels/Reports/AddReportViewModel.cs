@@ -31,9 +31,6 @@ namespace ralvaTra.Patient.ViewModels.Reports
             SelectedReportType = 
                 ReportTypes.FirstOrDefault(r => r.ReportTypeId == new Guid("125b7eea-cc41-43c1-9a5e-5fe04f0cd2bc")) ??
                     ReportTypes.FirstOrDefault();
-            // The setter above set the name and already cleared the flag; it is reset here too so
-            // later type picks still fill in the name.
-            _nameChanged = false;
             _model = model;
 
             AddReportCommand = new Command(CanAddReport, ExecuteAddReport);
