@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Threading;
+using ralvaTra.Signum.Data.Packets;
 using ralvaTra.Signum.Server.Recorder;
 using Toolbox.Utils;
 using Toolbox.Utils.Interfaces;
@@ -99,6 +100,25 @@ namespace ralvaTra.Signum.Server.Tests
             assembler.AddChunkToFile(fileId, -1, new byte[0], Tools.GetChecksum(path, FileShare.Read), "exam.e");
 
             Assert.Equal(VerificationStatus.Succeeded, _Wait(assembler, fileId));
+        }
+
+        [Fact]
+        public void ARepeatedFinalizeLeavesTheVerifiedFileClosed()
+        {
+            var assembler = new FileAssembler2(_examPath);
+            var fileId = Guid.NewGuid();
+            var checksum = VideoPacket.FileLengthString + "1000";
+            assembler.AddChunkToFile(fileId, 0, new byte[1000], null, "video.avi");
+            assembler.AddChunkToFile(fileId, -1, new byte[0], checksum, "video.avi");
+            Assert.Equal(VerificationStatus.Succeeded, _Wait(assembler, fileId));
+
+            // the client repeats the finalize call
+            assembler.AddChunkToFile(fileId, -1, new byte[0], checksum, "video.avi");
+
+            // nothing holds the file open any more
+            using (File.Open(Path.Combine(_examPath, "video.avi"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+            }
         }
     }
 }
