@@ -203,9 +203,9 @@ namespace ralvaTra.Signum.Data
         {
             try
             {
-                // Holds only the read lock yet writes the dictionary in the redirect branches, so
+                // Holds the write lock because the redirect branches write the dictionary, so
                 // a refreshed montage replaces the stored one for every later reader.
-                _lock.EnterReadLock();
+                _lock.EnterWriteLock();
 
                 // As-recorded mode takes priority over the input montage flag.
                 if (_asRecorded.InAsRecorded && infoType == InfoTypes.MontageInfo)
@@ -235,7 +235,7 @@ namespace ralvaTra.Signum.Data
             }
             finally
             {
-                _lock.ExitReadLock();
+                _lock.ExitWriteLock();
             }
         }
 
