@@ -97,7 +97,7 @@ namespace ralvaTra.Signum.Data
 
         public Guid InfoType => InfoTypes.LabelCombinationInfo;
 
-        public string UniqueId => Items.Select((LabelCombinationItem l) => l.LabelName).Aggregate((string current,string next) => current + "_" + next);
+        public string UniqueId => string.Join("_", Items.Select((LabelCombinationItem l) => l.LabelName));
 
         public string Name => CombinationLabelName;
 
