@@ -42,11 +42,14 @@ namespace ralvaTra.Signum.Data
                 if (value == null)
                     return;
                 // Assigning an equal or null collection is ignored, so no notification fires. Note
-                // that an assigned collection is not hooked to the change handler.
+                // that an assigned collection is hooked to the change handler in place of the old one.
                 if (_userGroups != null && _userGroups.SequenceEqual(value))
                      return;
 
+                if (_userGroups != null)
+                    _userGroups.CollectionChanged -= _UserGroupsCollectionChanged;
                 _userGroups = value;
+                _userGroups.CollectionChanged += _UserGroupsCollectionChanged;
                 _SendPropertyChanged("UserGroups");
 
                 if (_userGroups != null)
