@@ -100,13 +100,15 @@ namespace ralvaTra.Signum.Data
                 return false;
             }
 
-            if (DisplayNumerical != overview.DisplayNumerical)
+            if (DisplayNumerical != overview.DisplayNumerical ||
+                NotchFilterOnTrend != overview.NotchFilterOnTrend)
             {
                 return false;
             }
 
             if (!Tools.IsEqualHelper(LowPass, overview.LowPass) ||
                 !Tools.IsEqualHelper(HighPass, overview.HighPass) ||
+                !Tools.IsEqualHelper(NotchFrequencyOnTrend, overview.NotchFrequencyOnTrend) ||
                 !Tools.IsEqualHelper(NumericalDisplayColor, overview.NumericalDisplayColor) ||
                 !Tools.IsEqualHelper(ViewPortion, overview.ViewPortion) ||
                 !Tools.IsEqualHelper(BlockSize, overview.BlockSize) ||
