@@ -23,7 +23,7 @@ namespace ralvaTra.Signum.Data
         public new OverviewSetup Clone() { return (OverviewSetup)base.Clone(); }
 
         /// <summary>
-        /// Change handlers for this collection are attached in the constructor.
+        /// Change handlers for this collection are attached in the constructor and after deserialization.
         /// </summary>
         [DataMember]
         protected ObservableCollection<Overview> _overviews;
@@ -65,6 +65,16 @@ namespace ralvaTra.Signum.Data
             _overviews = new ObservableCollection<Overview>();
             // Subscribing here lets overviews added later be hooked up by the handler below.
             _overviews.CollectionChanged += _overviews_CollectionChanged;
+        }
+
+        [OnDeserialized]
+        private void OnDeserializedOverviewSetup(StreamingContext context)
+        {
+            if (_overviews == null)
+                return;
+            _overviews.CollectionChanged += _overviews_CollectionChanged;
+            foreach (Overview over in _overviews)
+                over.PropertyChanged += Overview_PropertyChanged;
         }
         /// <summary>
         /// Keeps the per-overview subscriptions in step with the collection: added overviews are
