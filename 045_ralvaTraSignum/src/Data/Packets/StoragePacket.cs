@@ -286,8 +286,7 @@ namespace ralvaTra.Signum.Data.Packets
         /// </summary>
         protected override IPacketItem ConstructItem(int index, byte[] buffer, ref int pos)
         {
-            StorageSerieHeader headerTemplate = (StorageSerieHeader)Marshal.PtrToStructure(
-                Marshal.UnsafeAddrOfPinnedArrayElement(buffer, pos), typeof(StorageSerieHeader));
+            StorageSerieHeader headerTemplate = HeaderMarshal.Read<StorageSerieHeader>(buffer, pos);
 
             AStorageSerie res;
 

@@ -68,8 +68,16 @@ namespace ralvaTra.Signum.Data.Packets
 			{
 				throw new ArgumentOutOfRangeException("headerStart");
 			}
-			var headerPtr = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(serialized, headerStart);
-			this._header = (TimeSerieHeader)System.Runtime.InteropServices.Marshal.PtrToStructure(headerPtr, typeof(TimeSerieHeader));
+			var handle = System.Runtime.InteropServices.GCHandle.Alloc(serialized, System.Runtime.InteropServices.GCHandleType.Pinned);
+			try
+			{
+				var headerPtr = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(serialized, headerStart);
+				this._header = (TimeSerieHeader)System.Runtime.InteropServices.Marshal.PtrToStructure(headerPtr, typeof(TimeSerieHeader));
+			}
+			finally
+			{
+				handle.Free();
+			}
 			return System.Runtime.InteropServices.Marshal.SizeOf(typeof(TimeSerieHeader));
 		}
 
@@ -81,8 +89,16 @@ namespace ralvaTra.Signum.Data.Packets
 
 			// Writes the header straight into the array; the caller must leave room for the full
 			// header size at headerStart.
-			var target = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(serialized, headerStart);
-			System.Runtime.InteropServices.Marshal.StructureToPtr(_header, target, false);
+			var handle = System.Runtime.InteropServices.GCHandle.Alloc(serialized, System.Runtime.InteropServices.GCHandleType.Pinned);
+			try
+			{
+				var target = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(serialized, headerStart);
+				System.Runtime.InteropServices.Marshal.StructureToPtr(_header, target, false);
+			}
+			finally
+			{
+				handle.Free();
+			}
 			return System.Runtime.InteropServices.Marshal.SizeOf(typeof(TimeSerieHeader));
 		}
 		public virtual void Pad(double frontSecs, double backSecs)
