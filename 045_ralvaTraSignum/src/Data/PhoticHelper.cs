@@ -154,10 +154,14 @@ namespace ralvaTra.Signum.Data
                     var rci = (RecordingCommandInfo) info;
                     _currentRecordingCommand = rci.RecordingCommand;
 
-                    // Ending a recording stops the device, but an open flashing annotation is left
-                    // as it is.
+                    // Ending a recording closes an open flashing annotation and stops the device.
                     if (!_currentRecordingCommand.Record)
                     {
+                        if (_isPhoticAnnotationEventOngoing)
+                        {
+                            _SendPhoticAnnotationEvent(_currentPhoticAnnotationString, close: true);
+                            _isPhoticAnnotationEventOngoing = false;
+                        }
                         if (_photicDevice != null)
                             Stop();
                     }
@@ -269,7 +273,7 @@ namespace ralvaTra.Signum.Data
         {
             // On connection loss the loaded program is started at item 0; a reconnect only
             // refreshes the status.
-            if (!_photicDevice.IsConnected)
+            if (_photicDevice != null && !_photicDevice.IsConnected)
                 _photicDevice.StartPauseLoadedPhoticProgram(true, 0);
             
             _UpdatePhoticStatus();
@@ -315,7 +319,7 @@ namespace ralvaTra.Signum.Data
             // An item with frequency 0 opens no annotation; if one is open, the later branch still
             // closes it and opens a new one labelled "0 Hz.".
             if (photicProgramItem.Frequency > 0
-                && _currentRecordingCommand.Record
+                && _currentRecordingCommand?.Record == true
                 && !_isPhoticAnnotationEventOngoing)
             {
                 _currentPhoticAnnotationString = string.Format("{0} Hz.", photicProgramItem.Frequency);
@@ -341,7 +345,7 @@ namespace ralvaTra.Signum.Data
             // Closes the annotation only while recording; an item whose frequency is 0 leaves it
             // open.
             if (photicProgramItem.Frequency > 0
-                && _currentRecordingCommand.Record
+                && _currentRecordingCommand?.Record == true
                 && _isPhoticAnnotationEventOngoing)
             {
                 _currentPhoticAnnotationString = string.Format("{0} Hz.", photicProgramItem.Frequency);
@@ -353,9 +357,8 @@ namespace ralvaTra.Signum.Data
 
         private void _StartFlashingAnnotationEvent(int flashAtFrequency)
         {
-            // Both branches read the recording command, so a flashing command that comes before
-            // any recording command throws a null reference.
-            if (_currentRecordingCommand.Record && !_isPhoticAnnotationEventOngoing)
+            // No annotation opens while not recording, nor before any recording command.
+            if (_currentRecordingCommand?.Record == true && !_isPhoticAnnotationEventOngoing)
             {
                 _currentPhoticAnnotationString = string.Format("{0} Hz.", flashAtFrequency);
                 _SendPhoticAnnotationEvent(_currentPhoticAnnotationString);
@@ -373,7 +376,7 @@ namespace ralvaTra.Signum.Data
 
         private void _StopFlashingAnnotationEvent()
         {
-            if (_currentRecordingCommand.Record && _isPhoticAnnotationEventOngoing)
+            if (_currentRecordingCommand?.Record == true && _isPhoticAnnotationEventOngoing)
             {
                 // The label passed on close is not used, because closing reuses the event opened
                 // before.
