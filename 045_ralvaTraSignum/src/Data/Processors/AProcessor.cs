@@ -209,15 +209,25 @@ namespace ralvaTra.Signum.Data.Processors
         }
 
         /// <summary>
-        /// Only the first packet the preprocessor returns is passed on; any others are dropped.
+        /// Every packet the preprocessor returns is processed in order and the outputs are joined.
         /// </summary>
         public bool Process(IPacket packetIn, out IPacket[] packetsOut)
         {
             IPacket p = packetIn;
             if (_preProcessor != null)
             {
-                _preProcessor.Process(p, out packetsOut);
-                p = packetsOut[0];
+                IPacket[] prePackets;
+                _preProcessor.Process(p, out prePackets);
+                var results = new List<IPacket>();
+                bool processed = true;
+                foreach (IPacket pre in prePackets)
+                {
+                    IPacket[] outs;
+                    processed &= _Process(pre, out outs);
+                    results.AddRange(outs);
+                }
+                packetsOut = results.ToArray();
+                return processed;
             }
             return _Process(p, out packetsOut);
         }
