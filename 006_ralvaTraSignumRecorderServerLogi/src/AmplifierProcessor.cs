@@ -672,7 +672,14 @@ namespace ralvaTra.Signum.RecorderServer.Logics
 				catch (Exception ex)
 				{
 					_logger.Error(ex);
-					_PushToPostProcessors(new IssuePacket(new IssuePacketHeader(ex)));
+					try
+					{
+						_PushToPostProcessors(new IssuePacket(new IssuePacketHeader(ex)));
+					}
+					catch (Exception issueException)
+					{
+						_logger.Error(issueException);
+					}
 				}
 			}
 		}

@@ -151,7 +151,14 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                     _logger.Error("Error in write thread function", ex);
                     // The failing packet has already been dequeued, so the error is reported once
                     // and the packets queued behind it are still written.
-                    _PushToPostProcessors(new IssuePacket(new IssuePacketHeader(ex)));
+                    try
+                    {
+                        _PushToPostProcessors(new IssuePacket(new IssuePacketHeader(ex)));
+                    }
+                    catch (Exception issueException)
+                    {
+                        _logger.Error("Error in write thread function", issueException);
+                    }
                 }
                 finally
                 {
