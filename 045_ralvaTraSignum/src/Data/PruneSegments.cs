@@ -11,7 +11,13 @@ namespace ralvaTra.Signum.Data
         /// <summary>
         /// A typed copy of the segments is kept alongside the base _elements list.
         /// </summary>
-        private readonly List<PruneSegment> _allSegments;
+        private List<PruneSegment> _allSegments;
+
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            _allSegments = _elements?.OfType<PruneSegment>().ToList() ?? new List<PruneSegment>();
+        }
 
         public PruneSegments(IEnumerable<PruneSegment> segments)
         {
