@@ -35,9 +35,9 @@ namespace ralvaTra.Signum.Data
         hashCode = (hashCode * 397) ^ obj.Bipolar.GetHashCode();
         hashCode = (hashCode * 397) ^ obj.HardwareChannel.GetHashCode();
         hashCode = (hashCode * 397) ^ (obj.InputReference != null ? obj.InputReference.GetHashCode() : 0);
-        // LabelName is hashed with case taken into account, although Equals ignores case, so
-        // labels that differ only in case can hash differently.
-        hashCode = (hashCode * 397) ^ (obj.LabelName != null ? obj.LabelName.GetHashCode() : 0);
+        // LabelName is hashed ignoring case, as Equals compares it ignoring case, so
+        // labels that differ only in case hash the same.
+        hashCode = (hashCode * 397) ^ (obj.LabelName != null ? StringComparer.OrdinalIgnoreCase.GetHashCode(obj.LabelName) : 0);
         hashCode = (hashCode * 397) ^ obj.Offset.GetHashCode();
         hashCode = (hashCode * 397) ^ (obj.PhysicalDimension != null ? obj.PhysicalDimension.GetHashCode() : 0);
         hashCode = (hashCode * 397) ^ (obj.PreFilter != null ? obj.PreFilter.GetHashCode() : 0);
