@@ -102,9 +102,8 @@ namespace ralvaTra.Signum.Data
 							catch (Exception ex)
 							{
 								_logger.Error("Error processing command", ex);
-								// Rethrowing ends the processing thread, so no later commands are
-								// processed after one failure.
-								throw ex;
+								// The failure is logged and later commands are still processed.
+								continue;
 							}
 						}
 					}
