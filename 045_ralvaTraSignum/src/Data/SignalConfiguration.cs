@@ -66,7 +66,13 @@ namespace ralvaTra.Signum.Data
 
         public override int GetHashCode()
         {
- 	        return base.GetHashCode();
+            unchecked
+            {
+                int hash = Type.GetHashCode();
+                hash = hash * 31 + (Frequency == 0 ? 0 : Frequency.GetHashCode());
+                hash = hash * 31 + (Amplitude == 0 ? 0 : Amplitude.GetHashCode());
+                return hash;
+            }
         }
     }
 }
