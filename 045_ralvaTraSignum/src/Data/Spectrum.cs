@@ -71,14 +71,17 @@ namespace ralvaTra.Signum.Data
             // Round to nearest bin
             int startBin = (int)(lowerBound / _freqRes + 0.5);
             // And round up to nearest bin edge, where 1 means the edge
-            double startRest = 0.5 - (lowerBound - _freqRes * startBin) / _freqRes; //  number between 0 and 0.5
+            double startRest = 0.5 - (lowerBound - _freqRes * startBin) / _freqRes; //  number between 0 and 1
             int endBin = (int)(upperBound / _freqRes + 0.5);
             double endRest = 0.5 + (upperBound - _freqRes * endBin) / _freqRes; // same for end
 
-            // startRest and endRest feed no result; the sum covers whole bins from startBin up to,
-            // but not including, endBin.
+            // startRest and endRest weight the partial edge bins; whole bins strictly between
+            // startBin and endBin are summed in full.
             if (startBin >= _bins) // none of the requested data is present
                 return 0;
+
+            if (startBin == 0) // the DC bin has no part below 0 Hz, so it counts whole
+                startRest = 1;
 
             if (endBin >= _bins) // only run to end of data
             {
@@ -90,11 +93,12 @@ namespace ralvaTra.Signum.Data
             {
                 // Avoids counting twice
                 // if this one is inplace startBin will cover the value
-                startRest = startRest + endRest - 1; // will result in <= 0. Minus is to cancel positive value added to startBin later
+                startRest = startRest + endRest - 1; // the share of this one bin that the band covers
                 endRest = 0;
             }
 
-            return _data.GetRange(startBin, endBin - startBin).Sum();
+            return startRest * _data[startBin] + endRest * _data[endBin]
+                + _data.GetRange(startBin + 1, Math.Max(0, endBin - startBin - 1)).Sum();
         }
 
         /// <summary>
