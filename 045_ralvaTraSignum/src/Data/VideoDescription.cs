@@ -213,7 +213,7 @@ namespace ralvaTra.Signum.Data
             unchecked
             {
                 var hashCode = VideoFileSplitTimeMins.GetHashCode();
-                hashCode = (hashCode * 397) ^ (CameraDescriptions?.GetHashCode() ?? 0);
+                hashCode = (hashCode * 397) ^ (CameraDescriptions?.Aggregate(0, (h, c) => (h * 397) ^ (c?.GetHashCode() ?? 0)) ?? 0);
                 return hashCode;
             }
         }
