@@ -452,7 +452,7 @@ namespace ralvaTra.Signum.Data
             if (videoDuration < TimeSpan.Zero)
                 return DateTime.MinValue;
             if (videoDuration == TimeSpan.Zero)
-                return _listVideoSync.First().FENVEZAPosition;
+                return _listVideoSync.Count == 0 ? DateTime.MinValue : _listVideoSync.First().FENVEZAPosition;
 
             // Compares at millisecond precision so that a position differing only by rounding
             // still matches its point.
