@@ -345,15 +345,15 @@ namespace ralvaTra.Signum.Data.VitalSignsHelpers
         }
         public static bool IsICPchannel(int hardwareChannel)
         {
-            return (hardwareChannel == 1059 || hardwareChannel == 1060);
+            return (hardwareChannel == 1061 || hardwareChannel == 1062);
         }
         public static bool IsICP_SystolicChannel(int hardwareChannel)
         {
-            return (hardwareChannel == 1059);
+            return (hardwareChannel == 1061);
         }
         public static bool IsICP_DiastolicChannel(int hardwareChannel)
         {
-            return (hardwareChannel == 1060);
+            return (hardwareChannel == 1062);
         }
         /// <summary>
         /// Gets static number of device channels and static starting base channel ID for device type
