@@ -404,6 +404,7 @@ namespace ralvaTra.Signum.Server
                 // per event that still exists in storage.
                 if (settings is CompressedDeleteEventGuids)
                 {
+                    List<EventMarker> _toDelete = new List<EventMarker>();
                     try
                     {
                         _dataAccessLock.EnterReadLock();
@@ -415,16 +416,20 @@ namespace ralvaTra.Signum.Server
                             EventMarker _old_marker = _dataAccess.ReadInfo(InfoTypes.EventInfo, _id) as EventMarker;
                             if (_old_marker != null)
                             {
-                                DeleteInfo(_old_marker);
+                                _toDelete.Add(_old_marker);
                             }
                         }
-                        // Returning skips pushing the delete list item onto the queue.
-                        return;
                     }
                     finally
                     {
                         _dataAccessLock.ExitReadLock();
                     }
+                    foreach (EventMarker _old_marker in _toDelete)
+                    {
+                        DeleteInfo(_old_marker);
+                    }
+                    // Returning skips pushing the delete list item onto the queue.
+                    return;
                 }
 
                 lock (_changeQueue)
@@ -472,7 +477,7 @@ namespace ralvaTra.Signum.Server
                     List<string> _l = new List<string>();
                     foreach (InfoChangeItem _item in _changeQueue)
                     {
-                        if(!_l.Contains(_item.NewInfo.UniqueId))
+                        if(_item.NewInfo is EventMarker && !_l.Contains(_item.NewInfo.UniqueId))
                         {
                             switch (_item.ChangeType)
                             {
@@ -508,7 +513,15 @@ namespace ralvaTra.Signum.Server
         public override IConfigCache Config
         {
             get { return _configCache; }
-            set { base.Config = value; }
+            set
+            {
+                if (_configCache != null)
+                {
+                    _configCache.ConfigCacheChanged -= _ConfigCacheChanged;
+                }
+                _SetAndSubscribeConfig(value);
+                base.Config = value;
+            }
         }
 
         /// <summary>
