@@ -1032,9 +1032,8 @@ namespace ralvaTra.Signum.Config.Data
                 var montage = info as Montage;
                 this.MontageId = montage.MontageId;
                 this.Name = montage.Name;
-                // Index is always reset to 0 here, unlike the Montage constructor, which copies
-                // montage.Index.
-                this.Index = 0;
+                // Index is copied, as in the Montage constructor.
+                this.Index = montage.Index;
                 this.DisplayId = montage.DisplayId;
                 var cfgTraces = new List<CfgTrace>();
                 foreach (MontageTrace item in montage.Traces)

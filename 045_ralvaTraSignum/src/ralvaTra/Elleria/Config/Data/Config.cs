@@ -726,9 +726,9 @@ namespace ralvaTra.Signum.Config.Data {
                 ralvaTra.Signum.Data.Montage montage = info as ralvaTra.Signum.Data.Montage;
                 this.MontageId = montage.MontageId;
                 this.Name = montage.Name;
-                // Index is reset to 0 instead of copied from the settings object, unlike the
-                // constructor that takes a Montage, which keeps montage.Index.
-                this.Index = 0;
+                // Index is copied from the settings object, as in the constructor that takes a
+                // Montage, which also keeps montage.Index.
+                this.Index = montage.Index;
                 this.DisplayId = montage.DisplayId;
                 this.UserId = montage.UserId;
                 this.LabelSystemId = montage.LabelSystemId;
