@@ -75,9 +75,15 @@ namespace ralvaTra.Signum.Data {
                     Close();
                     _examPath = path;
                     _examId = examId;
-                    // The backend is created only when none exists. If one is already there, this
-                    // returns true without opening the new path, while ExamPath and ExamId are
-                    // still updated.
+                    // A backend left from an earlier open is released first, so a new one is
+                    // created and opens the new path.
+                    if ( _dataAccess != null ) {
+                        try {
+                            _dataAccessLock.EnterWriteLock();
+                            _dataAccess.Dispose();
+                        } finally { _dataAccessLock.ExitWriteLock(); }
+                        _dataAccess = null;
+                    }
                     if ( _dataAccess == null ) {
                         _dataAccess = Activator.CreateInstance( _typeOfDataAccess ) as IDataAccess;
                         _dataAccessLock = ( _dataAccess as ADataAccessBase ).GetDataAccessLock();
@@ -148,8 +154,8 @@ namespace ralvaTra.Signum.Data {
                         } catch (Exception ex) {
                             _logger.Error( ex );
                         }
-                        // The backend stays allocated after Close. Only Dispose releases it, and
-                        // the next Open reuses it.
+                        // The backend stays allocated after Close. Dispose or the next Open
+                        // releases it.
                         _dataAccess.Close();
                     } catch (Exception ex) {
                         _logger.Error( ex );
@@ -184,8 +190,8 @@ namespace ralvaTra.Signum.Data {
             if (rawLabels != null && rawLabels.Length > 0) {
                 // Cached overview data is used only when the first label names an overview stored
                 // in segment 0. Any other label goes straight to the data access under a read
-                // lock. The indexer throws if segment 0 has no entry while other segments do.
-                if (_transformations.Count > 0 && _transformations[0].ContainsKey(rawLabels[0].Name)) {
+                // lock, as does any read when segment 0 has no entry.
+                if (_transformations.Count > 0 && _transformations.TryGetValue(0, out var segmentZero) && segmentZero.ContainsKey(rawLabels[0].Name)) {
                     //Transformation data
                     _GetTransformationData( dateTime, duration, rawLabels, out packet );
                 }
@@ -292,9 +298,9 @@ namespace ralvaTra.Signum.Data {
                     int numSamplesNeeded = Math.Min( transformationsLeftInBuffer, (int) ( count * blockstep * sr + 0.5 ) );
 
 
-                    // GetRange throws if the start index is beyond this series' count. Only the
+                    // A series that ends before the start index yields no samples. Only the
                     // first series was checked against the start index above.
-                    var samples = serie.GetRange( (int) idxStartPoint, numSamplesNeeded ).ToArray();
+                    var samples = serie.GetRange( Math.Min( (int) idxStartPoint, serie.Count ), numSamplesNeeded ).ToArray();
                     var inSeconds = Math.Ceiling( numSamplesNeeded / (double) sr ); // seconds
                     var dataserie = new FloatSerie {
                         Name = rawLabels[0].Name,
@@ -1005,8 +1011,8 @@ namespace ralvaTra.Signum.Data {
                     return 0;
                 }
 
-                // This throws if the backend does not implement IDataAccess2.
-                return (_dataAccess as IDataAccess2).SampleSize;
+                // This is 0 if the backend does not implement IDataAccess2.
+                return (_dataAccess as IDataAccess2)?.SampleSize ?? 0;
             }
         }
 
