@@ -132,6 +132,7 @@ namespace ralvaTra.Signum.Data
 			CatchupInProgress = source.CatchupInProgress;
 			SecMissingInCatchup = source.SecMissingInCatchup;
 			IsDataGenerated = source.IsDataGenerated;
+			DaisyChainCRC = source.DaisyChainCRC;
 			UsingExternalPower = source.UsingExternalPower;
 			StatusError = source.StatusError;
 			ImpedanceType = source.ImpedanceType;
