@@ -324,6 +324,10 @@ namespace ralvaTra.Signum.Data
                 switch (nic.GetNetworkType())
                 {
                     case Toolbox.Utils.SelraLor.AmpNetworkType.WiFi:
+                        if (string.IsNullOrWhiteSpace(nws.wifi_ssid) || !nws.IsWifiConnected())
+                        {
+                            break;
+                        }
                         // WiFi entries are matched by SSID, so a new SSID creates a new entry
                         // instead of overwriting the previous network's entry.
                         dbNic = this.UnitInfoItems.FirstOrDefault(u => !u.IsDeleted && u.GetNetworkType() == AmplifierUnitInfoItem.NetworkType.WiFi && u.WifiSSID == nws.wifi_ssid);
