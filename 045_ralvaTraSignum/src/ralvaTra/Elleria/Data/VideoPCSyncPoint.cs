@@ -75,7 +75,7 @@ namespace ralvaTra.Signum.Data
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         public object Clone()
         {
-            return new VideoPCSyncPoint();
+            return MemberwiseClone();
         }
 
 
