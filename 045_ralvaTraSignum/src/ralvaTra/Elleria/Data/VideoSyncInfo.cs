@@ -180,13 +180,12 @@ namespace ralvaTra.Signum.Data
             get
             {
                 long total = 0;
-                string videopath = VideoPath;
                 foreach (VideoFile file in VideoFiles)
                 {
                     try
                     {
                         // Files whose size cannot be read add nothing to the total.
-                        System.IO.FileInfo fi = new System.IO.FileInfo(Path.Combine(videopath, file.VideoFileName));
+                        System.IO.FileInfo fi = new System.IO.FileInfo(_GetLocalVideoSource(file));
                         total += fi.Length;
                     }
                     catch
@@ -353,13 +352,13 @@ namespace ralvaTra.Signum.Data
             var file = _videoFiles.Find(x => x.VideoFileName == videoFileName && x.StreamNo == streamNo);
             if (file == null)
             {
-                file = new VideoFile(videoFileName, 0);
+                file = new VideoFile(videoFileName, streamNo);
                 file.CollectionChanged += _FileCollectionChanged;
                 file.VideoSegmentId = Guid.NewGuid();
                 file.Subfolder = subfolder;
                 _videoFiles.Add(file);
             }
-            var syncpoint = new VideoFENVEZASyncPoint(fenvezaPosition, true, DateTime.MinValue, videoPosition, videoFileName, 0);
+            var syncpoint = new VideoFENVEZASyncPoint(fenvezaPosition, true, DateTime.MinValue, videoPosition, videoFileName, streamNo);
             file.Add(syncpoint);
         }
 
@@ -471,7 +470,7 @@ namespace ralvaTra.Signum.Data
         {
             var orderedVideoFiles = this._OrderedVideoFiles;
             var videoFiles = orderedVideoFiles;
-            next = videoFiles.FirstOrDefault(x => x.FENVEZAStart < fenvezaPosition);            
+            next = videoFiles.LastOrDefault(x => x.FENVEZAStart < fenvezaPosition);            
             return next!=null;
         }
 
