@@ -92,15 +92,19 @@ namespace ralvaTra.Signum.Data
 
 
         /// <summary>
-        /// Only the pruned segments are carried into the clone. Entries that are not PruneSegment
+        /// The pruned segments and both flags are carried into the clone. Entries that are not PruneSegment
         /// are dropped by OfType, and a null list stays null.
         /// </summary>
         public object Clone()
         {
+            VirtualPruneInfo clone;
             if (_prunedSegments != null)
-                return new VirtualPruneInfo(new PruneSegments(_prunedSegments.OfType<PruneSegment>()));
+                clone = new VirtualPruneInfo(new PruneSegments(_prunedSegments.OfType<PruneSegment>()));
             else
-                return new VirtualPruneInfo((PruneSegments)null);
+                clone = new VirtualPruneInfo((PruneSegments)null);
+            clone._undoPrune = _undoPrune;
+            clone._canVirtualPrune = _canVirtualPrune;
+            return clone;
         }
         #endregion
     }
