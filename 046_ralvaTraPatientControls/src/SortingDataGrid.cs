@@ -35,7 +35,7 @@ namespace ralvaTra.Patient.Controls
         {   
             // Raised first so the handler can call SetCurrentSort before the stored column and
             // direction are read below.
-            NeedSortingUpdate(this, new StringEventArgs { Value = eventArgs.Column.SortMemberPath });
+            NeedSortingUpdate?.Invoke(this, new StringEventArgs { Value = eventArgs.Column.SortMemberPath });
 
             // The clicked column is not sorted itself. SingleOrDefault throws if two columns share
             // the stored sort path.
