@@ -1,5 +1,6 @@
 using log4net;
 using System;
+using System.Globalization;
 using System.IO.Ports;
 using System.Text;
 using System.Threading;
@@ -64,7 +65,7 @@ namespace ArticSun_Data
             double d = 0;
             // Despite the name, this holds whether the parse succeeded, not whether the value is
             // zero.
-            bool bZeros = double.TryParse(col, out d);
+            bool bZeros = double.TryParse(col, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d);
             param.TimeStamp = TimeStampPC;
             param.Value = d;
             ushort us = 0;
