@@ -793,9 +793,9 @@ namespace CMSData
                             MECIF_CONNECT_RSP connectRsp
                                 = new MECIF_CONNECT_RSP(message);
                             newState = CMS_ConnectState.S10_ConnectParSrvRspRcvd;
-                            // The reported window size is kept only when ReturnValue is not zero.
+                            // The reported window size is kept only when ReturnValue is zero.
                             // Otherwise the previous window size remains.
-                            if (connectRsp.ReturnValue != 0)
+                            if (connectRsp.ReturnValue == 0)
                             {
                                 _cmsState.WindowSize =
                                      connectRsp.WindowSize;
