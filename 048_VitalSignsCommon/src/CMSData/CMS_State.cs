@@ -738,6 +738,7 @@ namespace CMSData
                             _TX_REQ = _ExpectedRSP = _RX_RSP = MECIF_req_rsp.UNDEFINED;
                             _TX_FrameCount = _RX_FrameCount = 0;
                             _TX_Counter = 0;
+                            return CMS_LogicResult.RX_RightRSP;
                         }
                         return _IsExpectedRSP ? CMS_LogicResult.RX_RightRSP : CMS_LogicResult.RX_WrongRSP;
                     }
