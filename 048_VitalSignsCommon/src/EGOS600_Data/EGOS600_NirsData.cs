@@ -183,8 +183,10 @@ namespace EGOS600_Data
 
             DateTime timeStamp = DateTime.UtcNow;
             byte alarmByte = buffer[6];
-            _chData[0].SetAlarmStatus((EGOS600_AlarmStatus)((int)alarmByte & 0x0f), timeStamp);
-            _chData[1].SetAlarmStatus((EGOS600_AlarmStatus)(((int)alarmByte & 0xf0) >> 4), timeStamp);
+            if (ChannelCount > 0)
+                _chData[0].SetAlarmStatus((EGOS600_AlarmStatus)((int)alarmByte & 0x0f), timeStamp);
+            if (ChannelCount > 1)
+                _chData[1].SetAlarmStatus((EGOS600_AlarmStatus)(((int)alarmByte & 0xf0) >> 4), timeStamp);
             if (ChannelCount > 2)
             {
                 alarmByte = buffer[7];
