@@ -1,5 +1,6 @@
 using log4net;
 using System;
+using System.Globalization;
 using VitalSignsCommon;
 
 namespace GiraffeIncubator_Interface
@@ -53,13 +54,12 @@ namespace GiraffeIncubator_Interface
                 // field is used.
                 if (dataCols.Length < 17)
                     return false;
-                // The single-character flag columns are checked for length only; because the
-                // letter tests are joined with &&, the whole letter clause is true only if none of
-                // the three columns holds an accepted letter.
+                // The single-character flag columns 12 and 13 are checked for length only; columns
+                // 7, 8 and 9 must each hold one of their accepted letters.
                 if (!dataCols[0].StartsWith("HYB_") ||
                     dataCols[7].Length != 1 || dataCols[8].Length != 1 || dataCols[9].Length != 1 ||
                     dataCols[12].Length != 1 || dataCols[13].Length != 1 ||
-                    (dataCols[7][0] != 'P' && dataCols[7][0] != 'N' && dataCols[8][0] != 'O' && dataCols[8][0] != 'N' && dataCols[9][0] != 'C' && dataCols[9][0] != 'N'))
+                    (dataCols[7][0] != 'P' && dataCols[7][0] != 'N') || (dataCols[8][0] != 'O' && dataCols[8][0] != 'N') || (dataCols[9][0] != 'C' && dataCols[9][0] != 'N'))
                 {
                     return false;
                 }
@@ -99,7 +99,7 @@ namespace GiraffeIncubator_Interface
         public void SetParam(SpiNumericData param, string col)
         {
             double val = 0f;
-            bool validData = double.TryParse(col, out val);
+            bool validData = double.TryParse(col, NumberStyles.Float, CultureInfo.InvariantCulture, out val);
             param.TimeStamp = TimeStamp;
             param.Value = val;
             ushort status = 0;
