@@ -362,30 +362,30 @@ namespace MDS_Data
         {
             double result = 0;
             // These four bit patterns are reserved values, not numbers: 0x007FFFFF and 0x00800000
-            // give NaN, 0x00800002 gives +infinity, and 0x007FFFFE gives -infinity. They must be
+            // give NaN, 0x007FFFFE gives +infinity, and 0x00800002 gives -infinity. They must be
             // tested before decoding, because otherwise they would decode as ordinary large
             // mantissas.
             if (fvalue == 0x007FFFFF || fvalue == 0x00800000)
             {
                 result = double.NaN;
             }
-            else if (fvalue == 0x00800002)
+            else if (fvalue == 0x007FFFFE)
             {
                 result = double.PositiveInfinity;
             }
-            else if (fvalue == 0x007FFFFE)
+            else if (fvalue == 0x00800002)
             {
                 result = double.NegativeInfinity;
             }
             else
             {
-                // The top byte is a signed base-10 exponent and the low 24 bits are an unsigned
+                // The top byte is a signed base-10 exponent and the low 24 bits are a signed
                 // mantissa. For example, 0xFF000123 gives exponent -1 and mantissa 291, which
                 // decodes to 29.1.
                 uint exponent_u = (fvalue >> 24);
-                // Shifting left 8 and then right 8 on a uint clears the exponent byte without sign
-                // extension, so the mantissa is always read as 0 to 16777215.
-                uint mantissa_u = ((uint)(fvalue << 8) >> 8);
+                // Shifting left 8 and then right 8 on an int drops the exponent byte with sign
+                // extension, so the mantissa is read as -8388608 to 8388607.
+                int mantissa_u = ((int)(fvalue << 8) >> 8);
                 // The cast to sbyte makes exponent bytes 0x80 to 0xFF negative, from -128 to -1.
                 // Without it, 0xFF would be read as 255 rather than -1.
                 decimal dex = Convert.ToDecimal((sbyte)exponent_u);
