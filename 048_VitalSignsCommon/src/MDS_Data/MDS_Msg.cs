@@ -30,8 +30,8 @@ namespace MDS_Data
 
         private const int FLOATTYPE_NAN = 0x007FFFFF;
         private const int FLOATTYPE_NRES = 0x00800000;
-        private const int FLOATTYPE_NEGINF = 0x007FFFFE;
-        private const int FLOATTYPE_POSINF = 0x00800002;
+        private const int FLOATTYPE_NEGINF = 0x00800002;
+        private const int FLOATTYPE_POSINF = 0x007FFFFE;
 
         private static ILog _logger = LogManager.GetLogger(typeof(MDS_Msg));
 
