@@ -443,9 +443,10 @@ namespace MDS_Data
             _lastSetIsSubscribedCall = DateTime.MinValue;
             _timeOfLastError = DateTime.MinValue;
             _typeOfLastError = RemoteOpErrors.NONE;
-            // _isNuPriorityListUsed is not cleared here, which can leave numerics marked as used
-            // after a reset.
-            _isPriorityListCmdsSent = _isWavePriorityListUsed = _isWavePriorityListUsed = false;
+            // The used flags follow the subscription list, which a reset keeps.
+            _isPriorityListCmdsSent = false;
+            _isNuPriorityListUsed = _subscribedToList.Any((d) => ((int)d < 0x20000));
+            _isWavePriorityListUsed = _subscribedToList.Any((d) => ((int)d > 0x20000));
             _isNuPriorityListConfirmed = _isWavePriorityListConfirmed = false;
         }
 
