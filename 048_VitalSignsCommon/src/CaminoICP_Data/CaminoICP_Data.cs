@@ -1,5 +1,6 @@
 using log4net;
 using System;
+using System.Globalization;
 using System.IO.Ports;
 using System.Text;
 using System.Threading;
@@ -35,7 +36,7 @@ namespace CaminoICP_Data
                 if (!DateTime.TryParse(dataCols[0], out DateTime tICP))
                     return false;
                 TimeStampICP = tICP;
-                if (!double.TryParse(dataCols[1], out double v))
+                if (!double.TryParse(dataCols[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double v))
                     return false;
                 MeanICP = v;
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using VitalSignsCommon;
 
@@ -165,7 +166,7 @@ namespace NIRS_Data
 
             // Only rSO2 must parse. Status and alarm limits fall back to 0 when they fail to
             // parse.
-            if(double.TryParse(dataCols[colOffset+1], out rSO2))
+            if(double.TryParse(dataCols[colOffset+1], NumberStyles.Float, CultureInfo.InvariantCulture, out rSO2))
                 RSO2 = rSO2;
             else
                 return false;
@@ -179,10 +180,10 @@ namespace NIRS_Data
             BaseLine = dataCols[colOffset + 4];
             AUC = dataCols[colOffset + 5];
 
-            double.TryParse(dataCols[colOffset + 6], out upperAlarmLimit);
+            double.TryParse(dataCols[colOffset + 6], NumberStyles.Float, CultureInfo.InvariantCulture, out upperAlarmLimit);
             UAL = upperAlarmLimit;
 
-            double.TryParse(dataCols[colOffset + 7], out lowerAlarmLimit);
+            double.TryParse(dataCols[colOffset + 7], NumberStyles.Float, CultureInfo.InvariantCulture, out lowerAlarmLimit);
             LAL = lowerAlarmLimit;
             
             A = dataCols[colOffset + 8];
