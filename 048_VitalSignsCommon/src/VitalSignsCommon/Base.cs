@@ -621,9 +621,9 @@ namespace VitalSignsCommon
                     }
                     catch (Exception ex)
                     {
-                        // Other read failures are swallowed, and bytesRead still holds the
-                        // requested count, not the number actually read.
+                        // Other read failures are swallowed, and no bytes are reported as read.
                         _logger.Error("_ReadToBuffer failed.", ex);
+                        bytesRead = 0;
                     }
                 }
             }
