@@ -6,7 +6,7 @@ namespace VitalSignsCommon
     /// <summary>
     /// <para>Class containing all the serial IO settings that will be used - nomince defaults to 38400,
     /// so is a member SerialIOsettings and can be changed to support (VS, NIRS)</para>
-    /// <para>All Vital Signs controls use No Parity, 8-data bits, no stop bits, no handshaking,
+    /// <para>All Vital Signs controls use No Parity, 8-data bits, one stop bit, no handshaking,
     /// not DTR nor RTS enables.  Hence this is the default (current as of 2015)</para>
     /// <para>Changing to a new serial parametersl - make sure to set them before opening serial port.
     /// If serial port is open, close it and re-open it</para>
@@ -27,9 +27,8 @@ namespace VitalSignsCommon
             // only affects ports created after it is made.
             Parity = Parity.None;
             DataBits = 8;
-            // StopBits.None is kept as the stored value. SerialPort rejects it when assigned, and
-            // Open reports that as an invalid name or property error.
-            StopBits = StopBits.None;
+            // StopBits.One is used because SerialPort rejects StopBits.None when it is assigned.
+            StopBits = StopBits.One;
             Handshake = Handshake.None;
             DtrEnable = false;
             RtsEnable = false;
