@@ -62,7 +62,7 @@ namespace VitalSignsCommon
         /// <summary>
         /// True if the buffer is within one character full of the end of the buffer and needs flushing
         /// </summary>
-        public bool IsFull { get { return _readBufferOffset == BufferSize - 1; } }
+        public bool IsFull { get { return _readBufferOffset >= BufferSize - 1; } }
 
         #endregion
         #region member functions
