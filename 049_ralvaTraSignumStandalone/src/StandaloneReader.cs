@@ -267,11 +267,14 @@ namespace ralvaTra.Signum.Standalone
                 var perspectivesInfo = results.Single(i => i.InfoType == InfoTypes.PerspectiveInfo);
                 var perspectives = Tools.DataContractDeserialize<Perspective[]>(_Decompress(perspectivesInfo.Info));
                 // Every perspective is pointed at the full merged montage list. montages is only
-                // set when MontageInfo was requested too, so requesting perspectives alone fails
-                // here.
-                foreach (var perspective in perspectives)
+                // set when MontageInfo was requested too; otherwise the perspectives keep their
+                // montage ids.
+                if (montages != null)
                 {
-                    perspective.MontageIds = montages.Select(m => m.MontageId).ToArray();
+                    foreach (var perspective in perspectives)
+                    {
+                        perspective.MontageIds = montages.Select(m => m.MontageId).ToArray();
+                    }
                 }
                 perspectivesInfo.Info = _Compress(Tools.DataContractSerialize(perspectives));
             }   
