@@ -54,24 +54,25 @@ namespace ReportIssue
                 {
                     // The +1 skips the one character after the header, e.g. "SUBJECT: Crash"
                     // yields "Crash". The headers must appear in the order SUBJECT, MESSAGE,
-                    // ERROR_DETAIL. Otherwise a Substring length goes negative and throws.
-                    index += subjectHeader.Length + 1;
+                    // ERROR_DETAIL. Otherwise a section may come out empty or hold the text of
+                    // another.
+                    index = Math.Min(index + subjectHeader.Length + 1, validInp.Length);
                     int index2 = validInp.IndexOf(messageHeader);
                     int index3 = validInp.IndexOf(detailHeader);
                     if (index2 > 0)
                     {
                         // The length stops one character before "MESSAGE:", which drops the
                         // separator that ends the subject line.
-                        subject = validInp.Substring(index, index2 - index - 1);
-                        index2 += messageHeader.Length + 1;
+                        subject = validInp.Substring(index, Math.Max(0, index2 - index - 1));
+                        index2 = Math.Min(index2 + messageHeader.Length + 1, validInp.Length);
                         if (index3 < 0)
                         {
                             message = validInp.Substring(index2);
                         }
                         else
                         {
-                            message = validInp.Substring(index2, index3 - index2 - 1);
-                            index3 += detailHeader.Length + 1;
+                            message = validInp.Substring(index2, Math.Max(0, index3 - index2 - 1));
+                            index3 = Math.Min(index3 + detailHeader.Length + 1, validInp.Length);
                             detail = validInp.Substring(index3);
                         }
                     }
