@@ -79,7 +79,7 @@ namespace ReportIssue
                 TextBox fromTextBox = (TextBox)FindName("From");
                 fromTextBox.Text = fromAddress;
 
-                // Created once per window. Send_Click and the send worker keep adding to this same
+                // Created once per window. Send_Click and the send worker reuse this same
                 // message.
                 _email = new MimeMessage();
 
@@ -172,7 +172,9 @@ namespace ReportIssue
                 _bodyBuilder.TextBody = messageBody;
 
                 // send the e-mail
-                _email.To.AddRange(new List<InternetAddress> { MailboxAddress.Parse("support@helpdesk.example") });
+                _email.To.Clear();
+                // An empty To box keeps the support address as before.
+                _email.To.AddRange(new List<InternetAddress> { MailboxAddress.Parse(string.IsNullOrWhiteSpace(toAddress) ? "support@helpdesk.example" : toAddress) });
                 _email.Subject = subject;
                 // This body is rebuilt on the worker once the zip has been attached.
                 _email.Body = _bodyBuilder.ToMessageBody();
@@ -288,13 +290,24 @@ namespace ReportIssue
                     smtp.Connect(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], int.Parse(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]), MailKit.Security.SecureSocketOptions.SslOnConnect);
                     smtp.Authenticate("noreply@mailer.example", "<SMTP_PASSWORD>");
 
+                    _email.From.Clear();
                     _email.From.Add(MailboxAddress.Parse("noreply@mailer.example"));
                     // ToMessageBody builds from the attachments present at call time, so the body
                     // has to be rebuilt after the zip is added.
-                    _bodyBuilder.Attachments.Add(_zipFileName);
-                    _email.Body = _bodyBuilder.ToMessageBody();
+                    MimeEntity zipAttachment = string.IsNullOrEmpty(_zipFileName) ? null : _bodyBuilder.Attachments.Add(_zipFileName);
+                    try
+                    {
+                        _email.Body = _bodyBuilder.ToMessageBody();
 
-                    smtp.Send(_email);
+                        smtp.Send(_email);
+                    }
+                    finally
+                    {
+                        if (zipAttachment != null)
+                        {
+                            _bodyBuilder.Attachments.Remove(zipAttachment);
+                        }
+                    }
                 }
             }
             catch (Exception ex)
@@ -822,7 +835,13 @@ namespace ReportIssue
             }
 
             // Delete folder
-            Directory.Delete(tempFolder);
+            try
+            {
+                Directory.Delete(tempFolder, true);
+            }
+            catch (Exception)
+            {
+            }
 
             return zipfile;
         }
