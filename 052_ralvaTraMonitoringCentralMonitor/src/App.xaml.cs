@@ -108,7 +108,7 @@ namespace ralvaTra.Monitoring.CentralMonitor
 		void SetMonitorStartupPosition(Window window, Screen screen)
 		{
 			window.WindowState = WindowState.Normal;
-			window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+			window.WindowStartupLocation = WindowStartupLocation.Manual;
 			window.Top = screen.WorkingArea.Top;
 			window.Left = screen.WorkingArea.Left;
 		}
