@@ -79,6 +79,10 @@ namespace ralvaTra.Monitoring.CentralMonitor.Controls.SettingsView
 
         private void _InitGrid(int panelsCount)
         {
+            MonitorGrid.Children.Clear();
+            MonitorGrid.RowDefinitions.Clear();
+            MonitorGrid.ColumnDefinitions.Clear();
+
             // Each column gets an equal star share of 100, for example 3 columns get 33.33 each;
             // the Auto branch never runs because index stays below panelsCount.
             for (var index = 0; index < panelsCount; index++)
