@@ -244,15 +244,23 @@ namespace ralvaTra.Monitoring.CentralMonitor.ViewModels.CentralMonitor
                 throw new FenmerioException("Stop previous session before starting");
             State = AcquireState.Starting;
             _LoadingProgressMessage();
-            var patient = _GetExamByBedName(ExamSpace);
-            if (patient == null)
+            try
             {
-                Message = $"Acquire exam is not available{Environment.NewLine}Bed name: {ExamSpace}";
-                State = AcquireState.ExamNotFound;
-                return;
+                var patient = _GetExamByBedName(ExamSpace);
+                if (patient == null)
+                {
+                    Message = $"Acquire exam is not available{Environment.NewLine}Bed name: {ExamSpace}";
+                    State = AcquireState.ExamNotFound;
+                    return;
+                }
+                _UpdatePatientInformation(patient);
+                _RunAcquire(patient.ExamId);
             }
-            _UpdatePatientInformation(patient);
-            _RunAcquire(patient.ExamId);
+            catch
+            {
+                State = AcquireState.Stopped;
+                throw;
+            }
 
 
             // Started is set only by IAmReady after the recorder calls back, so this waits until
@@ -293,6 +301,11 @@ namespace ralvaTra.Monitoring.CentralMonitor.ViewModels.CentralMonitor
 
         public async Task StopAsync()
         {
+            if (_process == null || State < AcquireState.Starting)
+            {
+                State = AcquireState.Stopped;
+                return;
+            }
             try
             {
                 _process.Kill();
@@ -358,15 +371,17 @@ namespace ralvaTra.Monitoring.CentralMonitor.ViewModels.CentralMonitor
                     if (!IsPinned)
                         break;
                     _process.Refresh();
+                    var size = Application.Current.Dispatcher.Invoke(() => new Size(AcquireContainer.ActualWidth, AcquireContainer.ActualHeight));
                     // The -7 offset and +14 size push the window border past the container edges;
                     // a 300 by 200 container gives a 314 by 214 window at -7,-7.
-                    MoveWindow(_originalWindowHandle, -7, -7, (int)Math.Round(AcquireContainer.ActualWidth) + 14,
-                        (int)Math.Round(AcquireContainer.ActualHeight) + 14, true);
+                    MoveWindow(_originalWindowHandle, -7, -7, (int)Math.Round(size.Width) + 14,
+                        (int)Math.Round(size.Height) + 14, true);
                 }
 
             }).ContinueWith(task =>
             {
-                _logger.Error(task.Exception);
+                if (task.IsFaulted)
+                    _logger.Error(task.Exception);
             });
         }
 
@@ -489,12 +504,14 @@ namespace ralvaTra.Monitoring.CentralMonitor.ViewModels.CentralMonitor
 
         private void _LoadingProgressMessage()
         {
+            Message = Localization.Strings.TeamMonitorStartingStatusMessageString;
             Task.Run(async () =>
             {
-                Message = Localization.Strings.TeamMonitorStartingStatusMessageString;
                 while (State == AcquireState.Starting)
                 {
                     await Task.Delay(750);
+                    if (State != AcquireState.Starting)
+                        break;
                     // Adds a dot every 750 ms and resets once the text passes 9 characters, while
                     // State stays Starting.
                     if (Message.Length > 9)
