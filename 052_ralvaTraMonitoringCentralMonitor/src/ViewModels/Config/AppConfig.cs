@@ -115,7 +115,7 @@ namespace ralvaTra.Monitoring.CentralMonitor.ViewModels.Config
         /// <returns></returns>
         public List<ThumbnailConfigElement> Thumbnails(string monitorUid)
         {
-            return Thumbnails().FindAll(x => x.MonitorUID == monitorUid);
+            return Thumbnails()?.FindAll(x => x.MonitorUID == monitorUid) ?? new List<ThumbnailConfigElement>();
         }
 
         /// <summary>
@@ -128,7 +128,7 @@ namespace ralvaTra.Monitoring.CentralMonitor.ViewModels.Config
         public ThumbnailConfigElement Thumbnails(string monitorUid, int positionX, int positionY)
         {
             // Returns null when no cell matches, so callers must check.
-            return Thumbnails().Find(x => x.PositionX == positionX && x.PositionY == positionY && x.MonitorUID == monitorUid);
+            return Thumbnails()?.Find(x => x.PositionX == positionX && x.PositionY == positionY && x.MonitorUID == monitorUid);
         }
 
         private void _ReadSettings()
