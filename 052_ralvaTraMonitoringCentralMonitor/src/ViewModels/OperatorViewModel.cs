@@ -158,9 +158,12 @@ namespace ralvaTra.Monitoring.CentralMonitor.ViewModels
 
 		public override void Dispose()
 		{
-			foreach (var viewModel in _displays)
+			if (_displays != null)
 			{
-				viewModel.Dispose();
+				foreach (var viewModel in _displays)
+				{
+					viewModel.Dispose();
+				}
 			}
 			SettingsViewModel?.Dispose();
 		}
