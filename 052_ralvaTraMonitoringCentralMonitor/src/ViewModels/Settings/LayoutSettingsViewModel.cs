@@ -180,9 +180,9 @@ namespace ralvaTra.Monitoring.CentralMonitor.ViewModels.Settings
             foreach (MonitorSetupViewModel monitorSetupViewModel in monitorSettings)
             {
                 List<SettingsCellInfo> cells = new List<SettingsCellInfo>();
-                // Every new monitor receives copies of all cells of every old monitor, each
-                // keeping its original MonitorUID.
-                foreach (MonitorSetupViewModel oldMonitor in Monitors)
+                // Every new monitor receives copies of the cells of the old monitor with the same
+                // MonitorUID.
+                foreach (MonitorSetupViewModel oldMonitor in Monitors.Where(m => m.MonitorUID == monitorSetupViewModel.MonitorUID))
                 {
                     foreach (SettingsCellInfo oldCell in oldMonitor.MonitorCells)
                     {
