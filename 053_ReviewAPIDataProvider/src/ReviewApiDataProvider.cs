@@ -64,7 +64,12 @@ namespace ReviewAPI.DataProvider
                     AccessId = _accessCode
                 };
                 // Restricts the result to events of the OriginalFenveza analysis session.
-                grpcRequest.AnalysisSessionIds.Add(_reviewAnalysisSessionId.Value);
+                var analysisSessionId = _reviewAnalysisSessionId.Value;
+                if (analysisSessionId == null)
+                {
+                    return;
+                }
+                grpcRequest.AnalysisSessionIds.Add(analysisSessionId);
                 var eventList = client.GetEvents(grpcRequest, Metadata);
                 foreach (var item in eventList.Events)
                 {
