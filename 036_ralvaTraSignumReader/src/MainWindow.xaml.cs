@@ -89,7 +89,7 @@ namespace ralvaTra.Signum.Reader
                         };
                         // DataContext is passed as the thread argument, so the loop above does not
                         // block window loading.
-                        new Thread(launch).Start(DataContext);
+                        new Thread(launch) { IsBackground = true }.Start(DataContext);
                     }
                 }
             }

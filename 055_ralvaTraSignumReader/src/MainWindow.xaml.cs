@@ -97,6 +97,7 @@ namespace ralvaTra.Signum.Reader
                         });
 						// DataContext is read once, here, and handed to the thread as its
 						// argument.
+						thread.IsBackground = true;
 						thread.Start(this.DataContext);
 					}
 				}
