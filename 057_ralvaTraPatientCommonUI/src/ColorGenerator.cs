@@ -18,15 +18,18 @@ namespace ralvaTra.Patient.CommonUI
 
         public Color GetColor(int index)
         {
-            // Only one 360 is subtracted, so for index 24 and above the step stays at 360 or more
-            // and the hue is not wrapped into range.
+            // The step is reduced below 360, and the rotated hue is wrapped back into range.
             var step = 30*index;
             if (step >= 360)
             {
-                step -= 360;
+                step %= 360;
             }
             var hsb = RgbToHsb(_baseColor);
             hsb.H += step;
+            if (hsb.H >= 360)
+            {
+                hsb.H -= 360;
+            }
             var color = HsbToRgb(hsb);
             // Indices 0 to 11 return the plain hue rotation; from 12 on, brightness is shifted so
             // repeats of the same hue stay distinguishable.
