@@ -19,9 +19,9 @@ namespace ralvaTra.Patient.CommonUI.CustomControls
         None = 0b_0000_0000,
         DoubleClick = 0b_0000_0001,
         SpaceBar = 0b_0000_0010,
-        F2 = 0b_0000_0011,
+        F2 = 0b_0000_0100,
         DoubleClickOrSpaceBar = 0b_0000_0011,
-        All = 0b_0000_0011
+        All = 0b_0000_0111
     }
 
     public enum CloseEditModeOptions
@@ -29,9 +29,9 @@ namespace ralvaTra.Patient.CommonUI.CustomControls
         None = 0b0000_0000,
         Enter = 0b0000_0001,
         FocusLost = 0b0000_0010,
-        Esc = 0b0000_0011,
+        Esc = 0b0000_0100,
         EnterOrFocusLost = 0b0000_0011,
-        All = 0b0000_0011
+        All = 0b0000_0111
     }
 
     /// <summary>
