@@ -17,12 +17,12 @@ namespace ralvaTra.Patient.CommonUI.CustomControls
         }
 
         /// <summary>
-        /// Bindings without an explicit source resolve against this control.
+        /// Bindings inside this control's content without an explicit source resolve against this control.
         /// </summary>
         public BlinkingEllipse()
         {
             InitializeComponent();
-            DataContext = this;
+            ((FrameworkElement)Content).DataContext = this;
 
             IsBlinking = false;
         }
