@@ -186,7 +186,7 @@ namespace ralvaTra.Patient.CommonUI.ScheduleControls
 				var header = dependentObject as DataGridColumnHeader;
 				// Display index 0 is the time column. Week column n shows Headers[n], so the
 				// display index also indexes Headers.
-				if (header.Column.DisplayIndex == 0)
+				if (header.Column == null || header.Column.DisplayIndex == 0)
 				{
 					return;
 				}
