@@ -86,15 +86,19 @@ namespace ralvaTra.Patient.CommonUI
                 child = v as T;
                 if (child == null)
                 {
-                    // The limit is applied to each subtree separately and not to what has already
-                    // been collected, so the returned list can exceed maxNumberToReturn.
+                    // Each subtree is given only what remains of the limit after what has already
+                    // been collected.
                     // Descendants of a matching child are never searched.
-                    children.AddRange(GetAllVisualChildren<T>(v, maxNumberToReturn));
+                    children.AddRange(GetAllVisualChildren<T>(v, maxNumberToReturn > 0 ? maxNumberToReturn - children.Count : 0));
+                    if ((maxNumberToReturn > 0) && (children.Count >= maxNumberToReturn))
+                    {
+                        break;
+                    }
                 }
                 if (child != null)
                 {
                     children.Add(child);
-                    // The limit is checked only after a direct match is added.
+                    // The limit is checked after a direct match is added and after each subtree.
                     if ((maxNumberToReturn > 0) && (children.Count >= maxNumberToReturn))
                     {
                         break;
