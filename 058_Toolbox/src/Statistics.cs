@@ -7,10 +7,10 @@ internal class Statistics
 
         // Byte sizes are clamped so that a size too large for 32 bits reaches bjz as uint.MaxValue
         // instead of wrapping around.
-        uint matrixElements = (uint)(dim * dim);
+        long matrixElements = (long)dim * dim;
         uint matrixBytes;
         if (matrixElements <= maxElements)
-            matrixBytes = matrixElements * sizeof(double);
+            matrixBytes = (uint)(matrixElements * sizeof(double));
         else
             matrixBytes = uint.MaxValue;
         Module1.bjz(matrixBytes);
