@@ -23,13 +23,20 @@ namespace Toolbox.PellaNix.SignalProc
         }
 
         /// <summary>
-        /// Pointers are not nulled after freeing, so a second Dispose passes the same addresses
-        /// again.
+        /// Pointers are nulled after freeing, so a second Dispose frees nothing again.
         /// </summary>
         private void FreeBuffers()
         {
-            NativeMethods.FreeArray(_coeffs);
-            NativeMethods.FreeArray(_reverseCoeffs);
+            if (_coeffs != null)
+            {
+                NativeMethods.FreeArray(_coeffs);
+                _coeffs = null;
+            }
+            if (_reverseCoeffs != null)
+            {
+                NativeMethods.FreeArray(_reverseCoeffs);
+                _reverseCoeffs = null;
+            }
             GC.KeepAlive(this);
         }
 
