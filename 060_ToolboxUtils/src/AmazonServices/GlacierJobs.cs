@@ -232,17 +232,18 @@ namespace Toolbox.Utils.AmazonServices {
             Exception e = null;
 
             _logger.Info("DownloadingArchive " + job.DestPath);
-            string path = Path.GetDirectoryName(job.DestPath);
-            if (!Directory.Exists(path)) {
-                Directory.CreateDirectory(path);
-            }
-
-            // A missing file forces a fresh start at offset 0.
-            if (!File.Exists(job.DestPath)) {
-                job.ReadPosition = 0;
-            }
 
             try {
+                string path = Path.GetDirectoryName(job.DestPath);
+                if (!Directory.Exists(path)) {
+                    Directory.CreateDirectory(path);
+                }
+
+                // A missing file forces a fresh start at offset 0.
+                if (!File.Exists(job.DestPath)) {
+                    job.ReadPosition = 0;
+                }
+
                 // Chunk
                 _UpdateMessage("Downloading data. Download started at " + DateTime.Now.ToLongTimeString() + " " + DateTime.Now.ToShortDateString());
                 _DownloadChunksWithRetry(job, length, client);
@@ -280,7 +281,7 @@ namespace Toolbox.Utils.AmazonServices {
                 do {
                     try {
                         _DownloadNextChunk(job, archiveSize, client, partSize, writer);
-                        _UpdateProgress((int)Math.Floor((100.0 * (job.ReadPosition - 1) / archiveSize)));
+                        _UpdateProgress((int)Math.Floor((100.0 * job.ReadPosition / archiveSize)));
 
                         // The reset makes the limit 120 consecutive failures on one chunk; the
                         // 121st is rethrown.
