@@ -57,6 +57,8 @@ namespace Toolbox.Utils.BarCodes {
 
             int encodedLength = encodedStrip.Length;
 
+            this.PART_Canvas.Children.Clear();
+
             double Left = 10;
             int Top = 10;
             // Bars alternate black and white, starting with black, one per character of
