@@ -36,10 +36,10 @@ namespace Toolbox.Utils.Converters
 
             // lower|upper
             string[] borders = (parameter as string).Split('|');
-            // The bounds are parsed with the current thread culture, not the binding culture, so
-            // the decimal separator follows the machine's settings.
-            double lower = double.Parse(borders.First());
-            double upper = double.Parse(borders.Last());
+            // The bounds are literals of the XAML parameter, so they are parsed with the invariant
+            // culture whatever the machine's or the binding's decimal separator.
+            double lower = double.Parse(borders.First(), CultureInfo.InvariantCulture);
+            double upper = double.Parse(borders.Last(), CultureInfo.InvariantCulture);
 
             // The lower bound is inclusive and the upper bound exclusive: 10 is outside "0|10".
             return lower <= value2 && value2 < upper;
