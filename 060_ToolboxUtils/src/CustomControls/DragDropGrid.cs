@@ -890,6 +890,9 @@ namespace Toolbox.Utils.CustomControls
 			// The highest column in the file plus one must equal the current column count,
 			// otherwise the file is ignored and nothing changes.
 			Array.Sort<UIElementOrderWidth>(tempUIElementOrderWidth, (x, y) => x.columnRow.CompareTo(y.columnRow));
+			if (tempUIElementOrderWidth.Length == 0) {
+				return;
+			}
 			int maxColumnNumberInLoadFile = tempUIElementOrderWidth.Max(x => x.columnRow) + 1;
 			if (maxColumnNumberInLoadFile != ColumnDefinitions.Count) {
 				//cant deal with it at the moment
@@ -902,7 +905,7 @@ namespace Toolbox.Utils.CustomControls
 				Expander expander = item as Expander;
 				if (expander != null) {
 					UIElementOrderWidth tempUIElementWidthOrder = tempUIElementOrderWidth.FirstOrDefault(x => x.headerString == expander.Header.ToString());
-					if (tempUIElementWidthOrder.columnRow >= 0)
+					if (tempUIElementOrderWidth.Any(x => x.headerString == expander.Header.ToString()) && tempUIElementWidthOrder.columnRow >= 0)
 					{
 						Grid.SetColumn(expander, tempUIElementWidthOrder.columnRow);
 					}
@@ -918,7 +921,7 @@ namespace Toolbox.Utils.CustomControls
 				if (expander != null)
 				{
 					UIElementOrderWidth tempUIElementWidthOrder = tempUIElementOrderWidth.FirstOrDefault(x => x.headerString == expander.Header.ToString());
-					if (tempUIElementWidthOrder.columnRow >= 0)
+					if (tempUIElementOrderWidth.Any(x => x.headerString == expander.Header.ToString()) && tempUIElementWidthOrder.columnRow >= 0)
 					{
 						expander.IsExpanded = !tempUIElementWidthOrder.collapsed;
 					}
@@ -931,7 +934,7 @@ namespace Toolbox.Utils.CustomControls
 				if (expander != null)
 				{
 					UIElementOrderWidth tempUIElementWidthOrder = tempUIElementOrderWidth.FirstOrDefault(x => x.headerString == expander.Header.ToString());
-					if (tempUIElementWidthOrder.columnRow >= 0)
+					if (tempUIElementOrderWidth.Any(x => x.headerString == expander.Header.ToString()) && tempUIElementWidthOrder.columnRow >= 0)
 					{
 						if (expander.IsExpanded)
 						{
@@ -984,7 +987,7 @@ namespace Toolbox.Utils.CustomControls
 			stream = (MemoryStream) xmlWriter.BaseStream;
 
 			System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
-			String xmlString = encoding.GetString(stream.GetBuffer());
+			String xmlString = encoding.GetString(stream.GetBuffer(), 0, (int)stream.Length);
 			File.WriteAllText(file, xmlString);
 		}
 
