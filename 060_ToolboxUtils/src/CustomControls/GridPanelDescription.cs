@@ -20,7 +20,7 @@ namespace Toolbox.Utils.CustomControls
             Grid grid = Element as Grid;
             if (grid != null)
             {
-                return Description + " - " + Name;
+                return Name;
             }
             else
             {
@@ -143,7 +143,7 @@ namespace Toolbox.Utils.CustomControls
 
                     // The caption is cached at the moment of hiding so that Description stays
                     // available while the panel is hidden.
-                    if(!_visible )
+                    if(!_visible && Element is Expander)
                     {
                         _oldDescription = _GetDescriptionFromControl();
                     }
@@ -173,9 +173,13 @@ namespace Toolbox.Utils.CustomControls
         }
         public IEnumerable<EventHandler> GetVisibilityChangedHandlers()
         {
-            // GetInvocationList is called directly on the event field, which is null when no
-            // handler is attached.
-            return VisibilityChanged.GetInvocationList().Select(d => (EventHandler)d);
+            // The event field is null when no handler is attached; that gives an empty sequence.
+            EventHandler handler = VisibilityChanged;
+            if (handler == null)
+            {
+                return Enumerable.Empty<EventHandler>();
+            }
+            return handler.GetInvocationList().Select(d => (EventHandler)d);
         }
 
     }
