@@ -48,7 +48,10 @@ namespace Toolbox.Utils
             var cryptoStream = new CryptoStream(memoryStream, desCrypto.CreateDecryptor(key, iv),
                                                 CryptoStreamMode.Read);
             var decryptedBytes = new byte[encrypted.Length];
-            cryptoStream.Read(decryptedBytes, 0, decryptedBytes.Length);
+            int total = 0, read;
+            while ((read = cryptoStream.Read(decryptedBytes, total, decryptedBytes.Length - total)) > 0)
+                total += read;
+            Array.Resize(ref decryptedBytes, total);
             return decryptedBytes;
         }
         private static byte[] Transform(byte[] input, ICryptoTransform cryptoTransform)
