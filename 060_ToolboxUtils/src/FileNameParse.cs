@@ -26,11 +26,13 @@ namespace Toolbox.Utils
             // remove file extension
             char[] charSeperators = { '.' };
             strs = FileName.Split(charSeperators);
-            if(strs.Length == 2)
+            if(strs.Length >= 2)
             {
-                Extension = strs[1];
-                FileNameNaked = strs[0];
+                Extension = strs[strs.Length - 1];
+                FileNameNaked = string.Join(".", strs, 0, strs.Length - 1);
             }
+            else
+                FileNameNaked = FileName;
         }
 
         public string FileName { get; set; }
