@@ -55,7 +55,7 @@ namespace Toolbox.Utils
 
             for (int i = 0; i < 4; i ++)
             {
-                if (!Int32.TryParse(iplist[i], out b[i]))
+                if (!Int32.TryParse(iplist[i], out b[i]) || b[i] < 0 || b[i] > 255)
                     return (uint)0;
             }
 

@@ -38,8 +38,7 @@ namespace SelraLor
         }
 
         /// <summary>
-        /// Returns 0 for anything that is not four integer parts; parts are not range checked, so
-        /// values above 255 spill into the neighbouring byte.
+        /// Returns 0 for anything that is not four integer parts from 0 to 255.
         /// </summary>
         public static uint GetIPaddressU32(string ip)
         {
@@ -50,7 +49,7 @@ namespace SelraLor
             int[] v = new int[4];
             for (int i = 0; i < 4; i++)
             {
-                if (!int.TryParse(p[i], out v[i]))
+                if (!int.TryParse(p[i], out v[i]) || v[i] < 0 || v[i] > 255)
                 {
                     return 0;
                 }
