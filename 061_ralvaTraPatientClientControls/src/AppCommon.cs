@@ -259,7 +259,7 @@ namespace ralvaTra.Patient.Client.Controls
         //----------------------------------------------------------
         private static void _EndAllOtherPatientClients()
         {
-            KillProcessByName("Patient.Client");
+            KillProcessByName("Patient.Client.exe");
         }
 
         //----------------------------------------------------------
