@@ -159,10 +159,12 @@ namespace ralvaTra.Patient.Client.Logics
             if (File.Exists(idPath))
             {
                 string idString = File.ReadLines(idPath).FirstOrDefault();
-                // A failed TryParse sets clientId to Guid.Empty; in that case shouldSave stays
-                // true and Empty is written and returned, not the Guid made above.
-                if (!string.IsNullOrEmpty(idString) && Guid.TryParse(idString, out clientId))
+                // A failed TryParse leaves clientId as the Guid made above; shouldSave stays
+                // true and that new Guid is written and returned.
+                Guid storedId;
+                if (!string.IsNullOrEmpty(idString) && Guid.TryParse(idString, out storedId))
                 {
+                    clientId = storedId;
                     shouldSave = false;
                 }
             }
@@ -358,6 +360,10 @@ namespace ralvaTra.Patient.Client.Logics
         /// </summary>
         private void _InitiateShutdownSequence()
         {
+            // A countdown that is already running is kept as it is
+            if (_shutdownTimer != null && _shutdownTimer.Enabled)
+                return;
+
             // Stop the activity timer and start a countdown timer
             if (_activityTimer != null)
                 _activityTimer.Enabled = false;

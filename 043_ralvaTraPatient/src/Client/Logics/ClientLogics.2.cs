@@ -133,8 +133,9 @@ namespace ralvaTra.Patient.Client.Logics
             if (File.Exists(filename))
             {
                 var id = File.ReadLines(filename).FirstOrDefault();
-                if (!string.IsNullOrEmpty(id) && Guid.TryParse(id, out cid))
+                if (!string.IsNullOrEmpty(id) && Guid.TryParse(id, out var storedId))
                 {
+                    cid = storedId;
                     createClientId = false;
                 }
             }
@@ -334,6 +335,11 @@ namespace ralvaTra.Patient.Client.Logics
 
         private void _InitiateShutdownSequence()
         {
+            // A countdown that is already running is kept as it is.
+            if (_shutdownTimer != null && _shutdownTimer.Enabled)
+            {
+                return;
+            }
             if (_activityTimer != null)
             {
                 _activityTimer.Enabled = false;
