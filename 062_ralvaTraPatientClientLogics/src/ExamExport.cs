@@ -116,7 +116,7 @@ namespace ralvaTra.Patient.Client.Logics
 
         /// <summary>
         /// Runs once the archive download ends, successfully or not. The task counts as finished
-        /// only if no error occurred and at least one progress report arrived (Progress &gt; 0). A
+        /// only if no error occurred and at least one progress report arrived (Progress is nonzero). A
         /// download that reports no progress is marked failed even without an error.
         /// </summary>
         void _DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
@@ -124,11 +124,33 @@ namespace ralvaTra.Patient.Client.Logics
             try
             {
                 _task.DateCompleted = DateTime.Now;
-                if (e.Error == null && _task.Progress > 0.0)
+                if (e.Error == null && _task.Progress != 0.0)
                 {
-                    _task.Progress = 1.0;
-                    _task.TaskStatus = TaskStatus.Finished;
-                    _task.TaskMessage = string.Format("Downloading exam to {0} completed successfully on {1:d} at {1:t}", _dest, _task.DateCompleted);
+                    try
+                    {
+                        // When unzip is requested, the file named in StaticInfo.xml is extracted to
+                        // _dest before the task is reported finished, and then the archive is removed.
+                        if (_unzip)
+                        {
+                            var zip = Path.ChangeExtension(_dest, ".ieegz");
+                            var staticinfo = Tools.DataContractDeserialize<ZippedSignumStaticInfo>(Zipper.Unzip(zip, null, "StaticInfo.xml"));
+                            using (var fs = File.Create(_dest))
+                            {
+                                Zipper.Unzip(zip, null, staticinfo.FENVEZAFileName, fs);
+                            }
+                            File.Delete(zip);
+                        }
+                        _task.Progress = 1.0;
+                        _task.TaskStatus = TaskStatus.Finished;
+                        _task.TaskMessage = string.Format("Downloading exam to {0} completed successfully on {1:d} at {1:t}", _dest, _task.DateCompleted);
+                    }
+                    catch (Exception unzipExc)
+                    {
+                        _logger.Error(unzipExc);
+                        _task.TaskStatus = TaskStatus.Failed;
+                        _task.TaskMessage = string.Format("Downloading exam to {0} failed on {1:d} at {1:t}", _dest, _task.DateCompleted);
+                        _task.TaskInfoString = unzipExc.Message;
+                    }
                 }
                 else
                 {
@@ -143,20 +165,6 @@ namespace ralvaTra.Patient.Client.Logics
                 _webClient.Dispose();
 
                 Finished?.Invoke();
-
-                // Unzipping happens after Finished is raised, so listeners see the task finished
-                // before the recording file exists at _dest. The file named in StaticInfo.xml is
-                // extracted to _dest, and then the archive is removed.
-                if (_unzip)
-                {
-                    var zip = Path.ChangeExtension(_dest, ".ieegz");
-                    var staticinfo = Tools.DataContractDeserialize<ZippedSignumStaticInfo>(Zipper.Unzip(zip, null, "StaticInfo.xml"));
-                    using (var fs = File.Create(_dest))
-                    {
-                        Zipper.Unzip(zip, null, staticinfo.FENVEZAFileName, fs);
-                    }
-                    File.Delete(zip);
-                }
             }
             catch (Exception exc)
             {

@@ -262,10 +262,34 @@ namespace ralvaTra.Patient.Client.Logics
                     // example when the body was empty.
                     if (e.Error == null && File.Exists(received) && new FileInfo(received).Length > 0)
                     {
-                        _task.Progress = 1;
-                        _task.TaskStatus = TaskStatus.Complete;
-                        _task.TaskMessage = $"Downloading exam to {Path.GetFileName(_dest)} completed successfully on {_task.DateCompleted:d} at {_task.DateCompleted:t}";
-                        _logger.Info($"File download completed. Source: {_source}, Dest: {_dest}");
+                        try
+                        {
+                            // With unzip on, the recording is extracted to _dest before the task
+                            // is reported complete, and then the archive is removed.
+                            if (_unzip)
+                            {
+                                // StaticInfo.xml is read without a password and gives the name of
+                                // the recording inside the protected archive.
+                                ZippedSignumStaticInfo staticInf = Tools.DataContractDeserialize<ZippedSignumStaticInfo>(Zipper.Unzip(received, null, "StaticInfo.xml"));
+                                using (var file = File.Create(_dest))
+                                {
+                                    Zipper.Unzip(received, ZippedExamInfoProvider.Password, staticInf.FENVEZAFileName, file);
+                                }
+
+                                File.Delete(received);
+                            }
+                            _task.Progress = 1;
+                            _task.TaskStatus = TaskStatus.Complete;
+                            _task.TaskMessage = $"Downloading exam to {Path.GetFileName(_dest)} completed successfully on {_task.DateCompleted:d} at {_task.DateCompleted:t}";
+                            _logger.Info($"File download completed. Source: {_source}, Dest: {_dest}");
+                        }
+                        catch (Exception unzipEx)
+                        {
+                            _logger.Error(unzipEx);
+                            _task.TaskStatus = TaskStatus.CompletedWithErrors;
+                            _task.TaskMessage = $"Downloading exam to {Path.GetFileName(_dest)} failed on {_task.DateCompleted:d} at {_task.DateCompleted:t}";
+                            _task.TaskInfoString = unzipEx.Message;
+                        }
                     }
                     else
                     {
@@ -295,23 +319,7 @@ namespace ralvaTra.Patient.Client.Logics
                     ClientLogics.TaskManager.UpdateTask(_task);
                 }
                 _webClient.Dispose();
-                // Finished is raised before the unpacking, so listeners may run before _dest holds
-                // the extracted recording.
                 Finished?.Invoke();
-
-                if (_unzip)
-                {
-                    string tempFile = received;
-                    // StaticInfo.xml is read without a password and gives the name of the
-                    // recording inside the protected archive.
-                    ZippedSignumStaticInfo staticInf = Tools.DataContractDeserialize<ZippedSignumStaticInfo>(Zipper.Unzip(tempFile, null, "StaticInfo.xml"));
-                    using (var file = File.Create(_dest))
-                    {
-                        Zipper.Unzip(tempFile, ZippedExamInfoProvider.Password, staticInf.FENVEZAFileName, file);
-                    }
-
-                    File.Delete(tempFile);
-                }
             }
             catch (Exception ex)
             {
