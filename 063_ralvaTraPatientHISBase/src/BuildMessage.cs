@@ -275,7 +275,7 @@ namespace ralvaTra.Patient.HISBase
 						}
 						else
 						{
-							subs[id] = _AddSplitters(a, old) + simpleMain[a.SimpleFieldId];
+							subs[id] = _AddSplitters(a) + simpleMain[a.SimpleFieldId];
 						}
 					}
 					else
