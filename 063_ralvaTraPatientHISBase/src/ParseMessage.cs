@@ -456,7 +456,7 @@ namespace ralvaTra.Patient.HISBase
                 MessageType = _GetMessageType(_vMSH[8]);
                 MessageControlId = _vMSH[9];
                 EventType = _GetEventType(_vMSH[8]);
-                SendAck = _SendAck(_vMSH[14]);
+                SendAck = _vMSH.Length > 14 && _SendAck(_vMSH[14]);
 
                 IsOutMessage = _IsOutMessage(_vMSH[2]);
 
