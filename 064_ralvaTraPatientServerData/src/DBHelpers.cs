@@ -27,7 +27,7 @@ namespace ralvaTra.Patient.Server.Data
         {
             get
             {
-                if (InstanceName.Trim().Length > 0)
+                if (InstanceName != null && InstanceName.Trim().Length > 0)
                     return ServerName + "\\" + InstanceName;
                 else
                     return ServerName;
