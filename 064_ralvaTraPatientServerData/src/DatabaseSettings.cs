@@ -467,6 +467,8 @@ namespace ralvaTra.Patient.Server.Data
             _LoadSettings();
         }
 
+        int _loadRetries;
+
         void _LoadSettings()
         {
             lock (_singletonLock)
@@ -518,8 +520,14 @@ namespace ralvaTra.Patient.Server.Data
                             AgeInMonths = tmp.AgeInMonths;
                             SizeInMB = tmp.SizeInMB;
                             DumpFolder = tmp.DumpFolder;
+                            RequiresAuthentication = tmp.RequiresAuthentication;
+                            SQLPassword = tmp.SQLPassword;
+                            HISSQLPassword = tmp.HISSQLPassword;
+                            MLPassword = tmp.MLPassword;
+                            EmailServerPassword = tmp.EmailServerPassword;
 
                             _DecryptPasswords(this);
+                            _loadRetries = 0;
                         }
                         catch (Exception ex)
                         {
@@ -537,7 +545,13 @@ namespace ralvaTra.Patient.Server.Data
                     Thread.Sleep(100);
                     _logger.Error("Not getting access to the SettingsFile because it is used by another thread... happens i.e. when calling ConnectionsStringHelper", ioe);
 
-                    new Thread(_LoadSettings).Start();
+                    if (++_loadRetries < 10)
+                        _LoadSettings();
+                    else
+                    {
+                        _loadRetries = 0;
+                        _logger.Error("Unable to open settings file");
+                    }
                     Thread.Sleep(10);
                 }
                 catch (Exception e)
