@@ -24,6 +24,11 @@ namespace ralvaTra.Server.Logics.Common
         /// client's callback.
         /// </summary>
         protected static IServerAdminCallback _callbackClient;
+        /// <summary>
+        /// The instance whose handler is currently attached, so only one handler forwards
+        /// console messages to the shared callback.
+        /// </summary>
+        private static AdminHost _attachedHost;
         #endregion
 
         #region Lifecycle
@@ -31,7 +36,12 @@ namespace ralvaTra.Server.Logics.Common
         public AdminHost()
         {
             _currentServerLogics = UnityResolver.UnityContainer.Resolve<ServerLogicsBase>();
+            if (_attachedHost != null)
+            {
+                _attachedHost._currentServerLogics.ConsoleMessageReady -= _attachedHost._ConsoleMessageReady;
+            }
             _currentServerLogics.ConsoleMessageReady += _ConsoleMessageReady;
+            _attachedHost = this;
         }
 
         #endregion

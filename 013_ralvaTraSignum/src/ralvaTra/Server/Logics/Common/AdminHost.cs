@@ -24,6 +24,8 @@ namespace ralvaTra.Server.Logics.Common
         /// previous one for all instances.
         /// </summary>
         protected static IServerAdminCallback _callbackClient;
+        // The instance whose handler is attached, so only one handler forwards console messages.
+        private static AdminHost _attachedHost;
         private ILog _logger = LogManager.GetLogger(typeof(ServerLogicsBase));
 
         #endregion
@@ -42,8 +44,11 @@ namespace ralvaTra.Server.Logics.Common
         public AdminHost()
         {
             _currentServerLogics = UnityResolver.UnityContainer.Resolve<ServerLogicsBase>();
-	       // Each instance adds its own handler. Unsubscribe removes only this instance's handler.
+	       // The previous instance's handler is removed first, so one handler forwards each message.
+	       if (_attachedHost != null)
+	           _attachedHost._currentServerLogics.ConsoleMessageReady -= _attachedHost._ConsoleMessageReady;
 	       _currentServerLogics.ConsoleMessageReady += _ConsoleMessageReady;
+	       _attachedHost = this;
 
         }
 
