@@ -57,6 +57,7 @@ namespace ralvaTra.Signum.Config.Data
             }
             // The group key is set to the same PreFilterGroupId as the foreign key column, so the
             // transformation and its group point at the same id.
+            CfgFilterGroup = new CfgFilterGroup();
             CfgFilterGroup.FilterGroupId = trans.PreFilterGroupId;
             // When trans.Filters is empty, the group gets no filters.
             foreach (Filter f in trans.Filters)
