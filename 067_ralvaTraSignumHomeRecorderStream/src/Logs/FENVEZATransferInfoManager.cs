@@ -372,10 +372,13 @@ namespace ralvaTra.Signum.HomeRecorder.Streaming.Server.Logics.Logs
         /// </summary>
         internal bool IsTransferringExam(Guid examId)
         {
-            // This read takes no lock and uses the first job for the exam only. It goes through
+            // This read takes _lock and uses the first job for the exam only. It goes through
             // JobStatus, which may set the pending message on that job.
-            var existingPendingTransfer = _allTransfers.FirstOrDefault(t => t.Info.ExamId == examId);
-            return existingPendingTransfer != null && ((int)existingPendingTransfer.JobStatus.Status & (FENVEZATransferStatus.ReadyForTransfer | FENVEZATransferStatus.TransferStarted | FENVEZATransferStatus.Pending)) != 0;
+            lock (_lock)
+            {
+                var existingPendingTransfer = _allTransfers.FirstOrDefault(t => t.Info.ExamId == examId);
+                return existingPendingTransfer != null && ((int)existingPendingTransfer.JobStatus.Status & (FENVEZATransferStatus.ReadyForTransfer | FENVEZATransferStatus.TransferStarted | FENVEZATransferStatus.Pending)) != 0;
+            }
         }
 
         internal FENVEZATransferInfo GetTransferInfo(Guid accessCode)
@@ -416,9 +419,8 @@ namespace ralvaTra.Signum.HomeRecorder.Streaming.Server.Logics.Logs
                 {
                     return;
                 }
-                // CompletedVideos must be non-null. GetTransferInfo normalizes it, but it is not
-                // normalized here.
-                var videos = existingItem.CompletedVideos.ToList();
+                // A null CompletedVideos, as read from files that lack the field, counts as empty.
+                var videos = (existingItem.CompletedVideos ?? new string[0]).ToList();
                 videos.Add(localPath);
                 existingItem.CompletedVideos = videos.ToArray(); ;
                 existingItem.CurrentVideoPath = null;

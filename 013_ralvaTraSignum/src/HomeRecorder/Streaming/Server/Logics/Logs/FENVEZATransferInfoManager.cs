@@ -398,9 +398,8 @@ namespace ralvaTra.Signum.HomeRecorder.Streaming.Server.Logics.Logs
                 {
                     return;
                 }
-                // Relies on CompletedVideos not being null. GetTransferInfo sets it to an empty
-                // array when it was missing.
-                List<string> successful = item.CompletedVideos.ToList();
+                // A null CompletedVideos, as read from files that lack the field, counts as empty.
+                List<string> successful = (item.CompletedVideos ?? new string[] { }).ToList();
                 successful.Add(localPath);
                 item.CompletedVideos = successful.ToArray();
                 item.CurrentVideoPath = null;
