@@ -146,7 +146,7 @@ namespace ralvaTra.Signum.Server.Data
             _LoadSettings();	
 	    }
 
-		private void _LoadSettings()
+		private void _LoadSettings(int tries = 0)
 		{
 			lock (_singletonLock)
 			{
@@ -178,11 +178,13 @@ namespace ralvaTra.Signum.Server.Data
 							this.ConfigDatabaseName = tmp.ConfigDatabaseName;
 							this.ConfigAuthentication = tmp.ConfigAuthentication;
 							this.ConfigSQLUserName = tmp.ConfigSQLUserName;
+							this.ConfigSQLPassword = tmp.ConfigSQLPassword;
 
 							this.FENVEZADataServerName = tmp.FENVEZADataServerName;
 							this.FENVEZADataDatabaseName = tmp.FENVEZADataDatabaseName;
 							this.FENVEZADataAuthentication = tmp.FENVEZADataAuthentication;
 							this.FENVEZADataSQLUserName = tmp.FENVEZADataSQLUserName;
+							this.FENVEZADataSQLPassword = tmp.FENVEZADataSQLPassword;
 
 						    ReaderServerIntranetPortNumber = tmp.ReaderServerIntranetPortNumber;
 						    ReaderServerInternetPortNumber = tmp.ReaderServerInternetPortNumber;
@@ -209,9 +211,9 @@ namespace ralvaTra.Signum.Server.Data
 					System.Threading.Thread.Sleep(100);
 					var logDatabase = log4net.LogManager.GetLogger(typeof(DatabaseSettings));
 					logDatabase.Error("Not getting access to the SettingsFile because it is used by another thread... happens i.e. when calling ConnectionsStringHelper", ex);
-					Thread newThread = new Thread(new ThreadStart(_LoadSettings));
-					newThread.Start();
-					System.Threading.Thread.Sleep(10);
+					if (tries >= 9)
+						throw;
+					_LoadSettings(tries + 1);
 				}
 				catch (Exception ex)
 				{
