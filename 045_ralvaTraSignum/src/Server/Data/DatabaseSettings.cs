@@ -227,27 +227,27 @@ namespace ralvaTra.Signum.Server.Data
                             MemoryStream memoryStream =
                                     new MemoryStream(encoding.GetBytes(rawText));
 
-                            // Only connection names, authentication, user names and ports are
-                            // copied; passwords are decrypted in place on this instance
-                            // afterwards.
+                            // Connection names, authentication, user names, passwords and ports
+                            // are copied; passwords are decrypted on this instance afterwards.
                             var settings = xmlSerializer.Deserialize(memoryStream) as DatabaseSettings;
 
                             ConfigServerName = settings.ConfigServerName;
                             ConfigDatabaseName = settings.ConfigDatabaseName;
                             ConfigAuthentication = settings.ConfigAuthentication;
                             ConfigSQLUserName = settings.ConfigSQLUserName;
+                            ConfigSQLPassword = settings.ConfigSQLPassword;
 
                             FENVEZADataServerName = settings.FENVEZADataServerName;
                             FENVEZADataDatabaseName = settings.FENVEZADataDatabaseName;
                             FENVEZADataAuthentication = settings.FENVEZADataAuthentication;
                             FENVEZADataSQLUserName = settings.FENVEZADataSQLUserName;
+                            FENVEZADataSQLPassword = settings.FENVEZADataSQLPassword;
 
                             ReaderServerIntranetPortNumber = settings.ReaderServerIntranetPortNumber;
                             ReaderServerInternetPortNumber = settings.ReaderServerInternetPortNumber;
                             RecorderServerIntranetPortNumber = settings.RecorderServerIntranetPortNumber;
                             RecorderServerInternetPortNumber = settings.RecorderServerInternetPortNumber;
-                            // The passwords decrypted here are this instance's own values, which
-                            // SaveSettings has just encrypted, not the values read from the file.
+                            // The passwords decrypted here are the values read from the file.
                             _DecryptPasswords(this);
                         }
                         catch (Exception ex)
@@ -345,8 +345,15 @@ namespace ralvaTra.Signum.Server.Data
                 finally
                 {
                     // Runs even when saving failed, so this instance is reloaded from whatever
-                    // file is on disk and the passwords are decrypted again.
-                    _LoadSettings();
+                    // file is on disk, or without a file its passwords are decrypted again.
+                    if (File.Exists(SettingsFilePath))
+                    {
+                        _LoadSettings();
+                    }
+                    else
+                    {
+                        _DecryptPasswords(this);
+                    }
                 }
             }
         }

@@ -212,8 +212,8 @@ namespace ralvaTra.Patient.Server.Data
         public static bool IsFenmerioNetwork = false;
 
         /// <summary>
-        /// Copies selected fields from the file into this instance. Passwords, except the three
-        /// that are decrypted, and RequiresAuthentication are not copied.
+        /// Copies selected fields from the file into this instance, passwords included.
+        /// RequiresAuthentication is not copied.
         /// </summary>
         private void _LoadSettings()
         {
@@ -240,6 +240,7 @@ namespace ralvaTra.Patient.Server.Data
                             DatabaseName = tmp.DatabaseName;
                             Authentication = tmp.Authentication;
                             SQLUserName = tmp.SQLUserName;
+                            SQLPassword = tmp.SQLPassword;
                             HISServerName = tmp.HISServerName;
                             HISDatabaseName = tmp.HISDatabaseName;
                             HISAuthentication = tmp.HISAuthentication;
@@ -248,6 +249,7 @@ namespace ralvaTra.Patient.Server.Data
                             FenmerioSalesServerAddress = tmp.FenmerioSalesServerAddress;
                             UseAlternateLicensePort = tmp.UseAlternateLicensePort;
                             HISSQLUserName = tmp.HISSQLUserName;
+                            HISSQLPassword = tmp.HISSQLPassword;
                             PatientServicePort = tmp.PatientServicePort;
                             DNSIdentity = "Fenmerio Sales";
 
@@ -261,20 +263,20 @@ namespace ralvaTra.Patient.Server.Data
                             EmailServerPort = tmp.EmailServerPort;
                             RequiresSSL = tmp.RequiresSSL;
                             EmailServerUserName = tmp.EmailServerUserName;
+                            EmailServerPassword = tmp.EmailServerPassword;
                             EmailServerRequiresAuthentication = tmp.EmailServerRequiresAuthentication;
 
                             MLServerName = tmp.MLServerName;
                             MLDatabaseName = tmp.MLDatabaseName;
                             MLUserName = tmp.MLUserName;
+                            MLPassword = tmp.MLPassword;
                             MLAuthentication = tmp.MLAuthentication;
 
                             AgeInMonths = tmp.AgeInMonths;
                             SizeInMB = tmp.SizeInMB;
                             DumpFolder = tmp.DumpFolder;
 
-                            // Decrypts this instance's own password fields as they stand, because
-                            // passwords are not copied from tmp. After SaveSettings they hold the
-                            // text it encrypted.
+                            // Decrypts the passwords just copied from the file.
                             _DecryptPasswords(this);
 
                         }
@@ -382,9 +384,16 @@ namespace ralvaTra.Patient.Server.Data
                 }
                 finally
                 {
-                    // Runs even when saving fails. It restores the decrypted passwords from the
-                    // values this instance now holds.
-                    _LoadSettings();
+                    // Runs even when saving fails. It reloads the fields and the decrypted
+                    // passwords from the file on disk, or without a file decrypts this instance's.
+                    if (File.Exists(SettingsFilePath))
+                    {
+                        _LoadSettings();
+                    }
+                    else
+                    {
+                        _DecryptPasswords(this);
+                    }
                 }
             }
         }
