@@ -736,6 +736,7 @@ namespace ralvaTra.Patient.Client.Logics
                     Binding binding = null;
                     ChannelFactory<IPatientData> channel = null;
                     IPatientData service = null;
+                    IFileStream fileTransfer = null;
                     bool success = false;
                     while (!success)
                     {
@@ -754,7 +755,11 @@ namespace ralvaTra.Patient.Client.Logics
                                 success = service.Connected();
                                 IsLoggedIn = true;
                                 if (success)
+                                {
+                                    fileTransfer = _CreateUserPasswordFileTransferChannel(_connectedConnection, binding);
+                                    fileTransfer.Ping();
                                     break;
+                                }
                             }
                         }
                         catch (Exception ex)
@@ -765,13 +770,13 @@ namespace ralvaTra.Patient.Client.Logics
                             // do not pile up across retries.
                             _CloseCommunicationObject(service as ICommunicationObject, timeout);
                             _CloseCommunicationObject(channel, timeout);
+                            _CloseCommunicationObject(fileTransfer as ICommunicationObject, timeout);
+                            success = false;
                         }
                         await Task.Delay(5000, cancellationToken);
                     }
 
                     _currentChannel = channel;
-                    IFileStream fileTransfer = _CreateUserPasswordFileTransferChannel(_connectedConnection, binding);
-                    fileTransfer.Ping();
                     FileTransfer = fileTransfer;
                     PatientData = service;
                     ((ICommunicationObject)PatientData).Faulted += _PatientDataFaulted;

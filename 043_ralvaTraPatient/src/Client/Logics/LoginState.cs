@@ -794,6 +794,7 @@ namespace ralvaTra.Patient.Client.Logics
                         Binding binding = null;
                         ChannelFactory<IPatientData> channel = null;
                         IPatientData service = null;
+                        IFileStream fTransfer = null;
                         PatientData = null;
 
                         bool connected = false;
@@ -823,7 +824,12 @@ namespace ralvaTra.Patient.Client.Logics
                                         out service);
                                     connected = service.Connected();
                                     IsLoggedIn = true;
-                                    if (connected) break;
+                                    if (connected)
+                                    {
+                                        fTransfer = _CreateUserPasswordFileTransferChannel(_connectedConnection, binding);
+                                        fTransfer.Ping();
+                                        break;
+                                    }
                                 }
                             }
                             catch (Exception e)
@@ -834,6 +840,8 @@ namespace ralvaTra.Patient.Client.Logics
                                 // timeout so retries do not pile up open objects.
                                 _CloseCommunicationObject(service as ICommunicationObject, timeout);
                                 _CloseCommunicationObject(channel, timeout);
+                                _CloseCommunicationObject(fTransfer as ICommunicationObject, timeout);
+                                connected = false;
                             }
 
                             await Task.Delay(5000, cancellationToken);
@@ -841,8 +849,6 @@ namespace ralvaTra.Patient.Client.Logics
 
                         _currentChannel = channel;
 
-                        IFileStream fTransfer = _CreateUserPasswordFileTransferChannel(_connectedConnection, binding);
-                        fTransfer.Ping();
                         FileTransfer = fTransfer;
 
                         PatientData = service;
@@ -855,8 +861,8 @@ namespace ralvaTra.Patient.Client.Logics
                     catch (OperationCanceledException) { throw; }
                     catch(Exception e)
                     {
-                        // Any other failure after the loop, such as the file-transfer ping, ends
-                        // this run with false. The retry loop is not re-entered.
+                        // Any other failure after the loop ends this run with false. The retry
+                        // loop is not re-entered.
                         _logger.Error("Failed to reconnect", e);
                         _CloseCommObjects();
                     }
