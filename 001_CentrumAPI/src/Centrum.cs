@@ -832,14 +832,7 @@ namespace CentrumAPI
 
             // Failures from starting the export are passed on to the caller, since no completion
             // callback follows a failed start.
-            try
-            {
-                _clientSource.Export(examId, destLocation, password, includeVideo, includeAttachments, anonimize, fileformatId);
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            _clientSource.Export(examId, destLocation, password, includeVideo, includeAttachments, anonimize, fileformatId);
         }
 
 

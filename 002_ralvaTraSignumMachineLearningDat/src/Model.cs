@@ -400,18 +400,11 @@ namespace ralvaTra.Signum.MachineLearning.Data
             {
                 _extraData = value;
 
-                // A null value reports a change while detached, and skips the
-                // key copy below.
-                if(value == null)
+                // A null value skips the key copy.
+                if (value != null)
                 {
-                    if (EntityState == System.Data.EntityState.Detached)
-                    {
-                        this.ReportPropertyChanged("ExtraData");
-                    }
-                    return;
+                    (_extraData as IModel).ModelId = ModelId;
                 }
-
-                (_extraData as IModel).ModelId = ModelId;
 
                 if (EntityState == System.Data.EntityState.Detached)
                 {

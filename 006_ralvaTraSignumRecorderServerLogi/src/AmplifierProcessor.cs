@@ -672,14 +672,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
 				catch (Exception ex)
 				{
 					_logger.Error(ex);
-					try
-					{
-						_PushToPostProcessors(new IssuePacket(new IssuePacketHeader(ex)));
-					}
-					catch (Exception issueException)
-					{
-						_logger.Error(issueException);
-					}
+					_TryPushIssue(ex);
 				}
 			}
 		}

@@ -276,17 +276,15 @@ namespace ralvaTra.Signum.RecorderServer.Logics
 				{
 					var newSetting = currentSettings.SingleOrDefault(s => s.CameraKey == cam.CameraKey);
 					
-					// A Deleted model with no stored match is dropped and not created as a new
-					// setting.
-					if (newSetting != null && cam.Deleted)
-					{
-						settingsToDelete.Add(newSetting);
-						currentSettings.Remove(newSetting);
-						continue;
-					}
-
+					// A Deleted model is removed when stored; with no stored match it is dropped and not
+					// created as a new setting.
 					if (cam.Deleted)
 					{
+						if (newSetting != null)
+						{
+							settingsToDelete.Add(newSetting);
+							currentSettings.Remove(newSetting);
+						}
 						continue;
 					}
 

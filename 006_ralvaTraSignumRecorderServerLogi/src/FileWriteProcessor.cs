@@ -151,14 +151,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                     _logger.Error("Error in write thread function", ex);
                     // The failing packet has already been dequeued, so the error is reported once
                     // and the packets queued behind it are still written.
-                    try
-                    {
-                        _PushToPostProcessors(new IssuePacket(new IssuePacketHeader(ex)));
-                    }
-                    catch (Exception issueException)
-                    {
-                        _logger.Error("Error in write thread function", issueException);
-                    }
+                    _TryPushIssue(ex);
                 }
                 finally
                 {

@@ -247,29 +247,22 @@ namespace ralvaTra.Signum.RecorderServer.Logics
                         storagePacket.Add(ser);
                     }
                 }
-
-                if (eventSerie != null)
-                {
-                    // Event and SampleCounter are re-indexed after the inserted channels, because
-                    // their earlier indices now belong to vital-signs series.
-                    eventSerie.Index = (short)serieCount++;
-                    storagePacket.Add(eventSerie);
-                }
-                if (sampleCounterSerie != null)
-                {
-                    sampleCounterSerie.Index = (short)serieCount++;
-                    storagePacket.Add(sampleCounterSerie);
-                }
             }
             catch (Exception ex)
             {
                 _logger.Error("Error in _OnStoragePacket.", ex);
-                if (eventSerie != null && !storagePacket.Items.Contains(eventSerie))
+            }
+            finally
+            {
+                // Event and SampleCounter are re-indexed after the inserted channels, because
+                // their earlier indices now belong to vital-signs series; this also runs when an
+                // error left the packet half-built.
+                if (eventSerie != null)
                 {
                     eventSerie.Index = (short)storagePacket.Count;
                     storagePacket.Add(eventSerie);
                 }
-                if (sampleCounterSerie != null && !storagePacket.Items.Contains(sampleCounterSerie))
+                if (sampleCounterSerie != null)
                 {
                     sampleCounterSerie.Index = (short)storagePacket.Count;
                     storagePacket.Add(sampleCounterSerie);

@@ -84,6 +84,10 @@ namespace ralvaTra.Signum.FileFormats.EDF
                                 continue;
                             }
 
+                            // data is indexed by packet position, as _Read fills it, so
+                            // signals after the annotation signal move down by one.
+                            int dataIdx = (idxOfAnnotations >= 0 && i > idxOfAnnotations) ? i - 1 : i;
+
                             // Loop through each 24 bit (3 byte) sample for a signal
                             for (int k = 0; k < Header.SampleCount[i]; k++)
                             {
@@ -92,9 +96,6 @@ namespace ralvaTra.Signum.FileFormats.EDF
                                 byte sign = (buffer2[bufferIdx + 2] & 0x80) != 0x00 ? (byte)0xff : (byte)0x00;
                                 int value = System.BitConverter.ToInt32(new byte[] { buffer2[bufferIdx], buffer2[bufferIdx + 1], buffer2[bufferIdx + 2], sign }, 0);
 
-                                // data is indexed by packet position, as _Read fills it, so
-                                // signals after the annotation signal move down by one.
-                                int dataIdx = (idxOfAnnotations >= 0 && i > idxOfAnnotations) ? i - 1 : i;
                                 data[dataIdx][k + j * Header.SampleCount[i]] = value;
 
                                 bufferIdx += 3;

@@ -140,8 +140,7 @@ namespace ralvaTra.Signum.FileFormats.EDF
                 {
                     string str = Header.SignalCount;
                     // The whole field is parsed, so "128" reads as 128.
-                    int uptoLength = str.Length;
-                    if (!int.TryParse(str.Substring(0, uptoLength), out val))
+                    if (!int.TryParse(str, out val))
                         return -1;
                 }
                 return val;

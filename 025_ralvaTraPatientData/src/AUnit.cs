@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Windows.Threading;
@@ -46,6 +47,27 @@ public abstract class AUnit : INotifyPropertyChanged
         {
             this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
+    }
+
+    /// <summary>
+    /// Raises UnitString when the given setting changes. The subscription to the static
+    /// configuration holds this instance only weakly, and the handler removes itself once the
+    /// instance has been collected.
+    /// </summary>
+    protected void _RaiseUnitStringOnConfigChange(UserConfigPropertiesChanged change)
+    {
+        var config = UserConfiguration.CurrentConfiguration;
+        var weakSelf = new WeakReference(this);
+        EventHandler<BaseConfigChangedEventArgs<UserConfigPropertiesChanged>> handler = null;
+        handler = (sender, e) =>
+        {
+            var self = weakSelf.Target as AUnit;
+            if (self == null)
+                config.ConfigChanged -= handler;
+            else if (e.Changes.ContainsKey(change))
+                self._SendPropertyChanged("UnitString");
+        };
+        config.ConfigChanged += handler;
     }
 }
 

@@ -142,15 +142,17 @@ namespace ralvaTra.Patient.Data
         /// are therefore not recorded as pending edits.
         /// </summary>
         protected void _NotifyReverted() {
-            var dispatcher = Dispatcher.FromThread(System.Threading.Thread.CurrentThread);
-            if (Reverted != null && dispatcher == null) {
-                Reverted(this, EventArgs.Empty);
-                _reverting = false;
-            }
-            else if (Reverted != null) {
-                var op = dispatcher.BeginInvoke(Reverted, DispatcherPriority.ApplicationIdle, this,
-                    EventArgs.Empty);
-                op.Completed += (sender, e) => { _reverting = false; };
+            if (Reverted != null) {
+                var dispatcher = Dispatcher.FromThread(System.Threading.Thread.CurrentThread);
+                if (dispatcher == null) {
+                    Reverted(this, EventArgs.Empty);
+                    _reverting = false;
+                }
+                else {
+                    var op = dispatcher.BeginInvoke(Reverted, DispatcherPriority.ApplicationIdle, this,
+                        EventArgs.Empty);
+                    op.Completed += (sender, e) => { _reverting = false; };
+                }
             }
             else {
                 _reverting = false;

@@ -31,26 +31,7 @@ namespace ralvaTra.Patient.Data
         public PaperspeedUnit(PaperspeedUnits unitType)
         {
             Unit = unitType;
-            // The subscription to the static configuration holds this instance only weakly, and
-            // the handler removes itself once the instance has been collected.
-            var config = UserConfiguration.CurrentConfiguration;
-            var weakSelf = new WeakReference(this);
-            EventHandler<BaseConfigChangedEventArgs<UserConfigPropertiesChanged>> handler = null;
-            handler = (sender, e) =>
-            {
-                var self = weakSelf.Target as PaperspeedUnit;
-                if (self == null)
-                    config.ConfigChanged -= handler;
-                else
-                    self._CurrentConfigurationConfigChanged(sender, e);
-            };
-            config.ConfigChanged += handler;
-        }
-
-        void _CurrentConfigurationConfigChanged(object sender, BaseConfigChangedEventArgs<UserConfigPropertiesChanged> e)
-        {
-            if (e.Changes.ContainsKey(UserConfigPropertiesChanged.PaperspeedUnit))
-                _SendPropertyChanged("UnitString");
+            _RaiseUnitStringOnConfigChange(UserConfigPropertiesChanged.PaperspeedUnit);
         }
 
         public PaperspeedUnits Unit

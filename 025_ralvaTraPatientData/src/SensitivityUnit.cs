@@ -27,26 +27,7 @@ namespace ralvaTra.Patient.Data
         public SensitivityUnit(SensitivityUnits unitType)
         {
             Unit = unitType;
-            // The subscription to the static configuration holds this instance only weakly, and
-            // the handler removes itself once the instance has been collected.
-            var config = UserConfiguration.CurrentConfiguration;
-            var weakSelf = new WeakReference(this);
-            EventHandler<BaseConfigChangedEventArgs<UserConfigPropertiesChanged>> handler = null;
-            handler = (sender, e) =>
-            {
-                var self = weakSelf.Target as SensitivityUnit;
-                if (self == null)
-                    config.ConfigChanged -= handler;
-                else
-                    self._CurrentConfigurationConfigChanged(sender, e);
-            };
-            config.ConfigChanged += handler;
-        }
-
-        void _CurrentConfigurationConfigChanged(object sender, BaseConfigChangedEventArgs<UserConfigPropertiesChanged> e)
-        {
-            if (e.Changes.ContainsKey(UserConfigPropertiesChanged.SensitivityUnit))
-                _SendPropertyChanged("UnitString");
+            _RaiseUnitStringOnConfigChange(UserConfigPropertiesChanged.SensitivityUnit);
         }
 
         public SensitivityUnits Unit

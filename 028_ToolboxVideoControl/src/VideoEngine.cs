@@ -74,21 +74,12 @@ namespace Toolbox.VideoControl
                 // back into the wrapper that raised it.
                 try
                 {
-                    if (msg == FFMessageType.FF_CONNECTION_FAILED)
+                    // End of file is handled like a failed connection.
+                    if (msg == FFMessageType.FF_CONNECTION_FAILED || msg == FFMessageType.FF_END_OF_FILE)
                     {
                         // Stop is run on a new thread rather than inline, so the callback returns
                         // to the wrapper without waiting on this engine's lock, which another
                         // caller may hold while it drives the wrapper.
-                        new System.Threading.Thread(() =>
-                        {
-                            try { this.Stop(); }
-                            catch (Exception ex) { _logger.Error("Error in FFEvent: ", ex); }
-                        }).Start();
-                    }
-                    else if (msg == FFMessageType.FF_END_OF_FILE) // EOF shows up.
-                    {
-                        // End of file is handled like a failed connection: playback is stopped on
-                        // a separate thread so the wrapper's callback is never blocked by Stop.
                         new System.Threading.Thread(() =>
                         {
                             try { this.Stop(); }

@@ -69,8 +69,9 @@ namespace ralvaTra.Server
             {
                 // Only an opened factory is reused; one that is faulted or closed is replaced.
                 // A cached factory is reused only while it points at the requested pipe.
+                Uri uri = namedPipeName != null ? new Uri(NamedPipeBaseAddress+namedPipeName) : _PatientServiceAddress;
                 if(_channelFactory != null && _channelFactory.State == CommunicationState.Opened
-                    && _channelFactory.Endpoint.Address.Uri == (namedPipeName != null ? new Uri(NamedPipeBaseAddress+namedPipeName) : _PatientServiceAddress))
+                    && _channelFactory.Endpoint.Address.Uri == uri)
                     return _channelFactory;
                     
                 var binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.Transport);
@@ -84,11 +85,7 @@ namespace ralvaTra.Server
                 binding.ReaderQuotas.MaxBytesPerRead = int.MaxValue - 1;
                 binding.ReaderQuotas.MaxStringContentLength = int.MaxValue - 1;
                 binding.ReaderQuotas.MaxDepth = int.MaxValue - 1;
-                EndpointAddress address;
-                if(namedPipeName != null)
-                    address = new EndpointAddress(new Uri(NamedPipeBaseAddress+namedPipeName));
-                else
-                    address = new EndpointAddress(_PatientServiceAddress);
+                var address = new EndpointAddress(uri);
                 // Caches the new factory for later calls while still under the lock.
                 return _channelFactory = new ChannelFactory<IPatientServiceInfo>(binding, address);
             }

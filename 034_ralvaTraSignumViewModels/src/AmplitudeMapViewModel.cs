@@ -669,9 +669,9 @@ namespace ralvaTra.Signum.ViewModels
             var pk = _amplitudeMapData[0];
             // Packet items must line up one to one with the montage traces and the channel
             // indexes, or indexing below would be misaligned.
-            if (pk.Count != _selectedMontage.VisibleTraces.Count())
+            if (pk.Count != _selectedMontage.Traces.Count(t => t.Visible))
             {
-                _Logger.WarnFormat("The number of traces = {0}, in packet is not the same as the number of traces in the Montage {1}", pk.Items.Count, _selectedMontage.VisibleTraces.Count());
+                _Logger.WarnFormat("The number of traces = {0}, in packet is not the same as the number of traces in the Montage {1}", pk.Items.Count, _selectedMontage.Traces.Count(t => t.Visible));
                 return;
             }
 

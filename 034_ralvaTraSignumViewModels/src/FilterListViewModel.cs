@@ -142,10 +142,7 @@ namespace ralvaTra.Signum.ViewModels
             // "All" goes first and must stay at index 0, since the handler and the constructor
             // look it up by position.
             AvailableFilters.Add(new FilterItemViewModel<T>(new AllInfo()));
-            foreach (var info in filterSource.OrderBy(f => f.Name))
-            {
-                AvailableFilters.Add(new FilterItemViewModel<T>(info));
-            }
+            _AddSourceFilters();
 
             // Set last, so the "All" handler selects every entry already added.
             AvailableFilters[0].IsSelected = true;
@@ -153,6 +150,14 @@ namespace ralvaTra.Signum.ViewModels
 
         #endregion
         #region Private Methods
+
+        private void _AddSourceFilters()
+        {
+            foreach (var info in _filterSource.OrderBy(f => f.Name))
+            {
+                AvailableFilters.Add(new FilterItemViewModel<T>(info));
+            }
+        }
 
         private void _FiltersCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -225,10 +230,7 @@ namespace ralvaTra.Signum.ViewModels
                 {
                     AvailableFilters.RemoveAt(AvailableFilters.Count - 1);
                 }
-                foreach (var info in _filterSource.OrderBy(f => f.Name))
-                {
-                    AvailableFilters.Add(new FilterItemViewModel<T>(info));
-                }
+                _AddSourceFilters();
                 return;
             }
 

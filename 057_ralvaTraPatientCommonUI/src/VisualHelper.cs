@@ -90,19 +90,15 @@ namespace ralvaTra.Patient.CommonUI
                     // been collected.
                     // Descendants of a matching child are never searched.
                     children.AddRange(GetAllVisualChildren<T>(v, maxNumberToReturn > 0 ? maxNumberToReturn - children.Count : 0));
-                    if ((maxNumberToReturn > 0) && (children.Count >= maxNumberToReturn))
-                    {
-                        break;
-                    }
                 }
                 if (child != null)
                 {
                     children.Add(child);
-                    // The limit is checked after a direct match is added and after each subtree.
-                    if ((maxNumberToReturn > 0) && (children.Count >= maxNumberToReturn))
-                    {
-                        break;
-                    }
+                }
+                // The limit is checked after a direct match is added and after each subtree.
+                if ((maxNumberToReturn > 0) && (children.Count >= maxNumberToReturn))
+                {
+                    break;
                 }
             }
             return children;

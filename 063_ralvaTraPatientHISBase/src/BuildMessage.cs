@@ -267,16 +267,9 @@ namespace ralvaTra.Patient.HISBase
 					// appended to that field with separators placed between them.
 					if (id != i)
 					{
-						if (a == all[0])
-						{
-							// The first row gets its separators counted from position 1. For
-							// example, ParentIndex 3 and ChildIndex 1 give "^^".
-							subs[id] = _AddSplitters(a) + simpleMain[a.SimpleFieldId];
-						}
-						else
-						{
-							subs[id] = _AddSplitters(a) + simpleMain[a.SimpleFieldId];
-						}
+						// Each new field gets its separators counted from position 1. For
+						// example, ParentIndex 3 and ChildIndex 1 give "^^".
+						subs[id] = _AddSplitters(a) + simpleMain[a.SimpleFieldId];
 					}
 					else
 					{

@@ -467,9 +467,7 @@ namespace ralvaTra.Patient.Server.Data
             _LoadSettings();
         }
 
-        int _loadRetries;
-
-        void _LoadSettings()
+        void _LoadSettings(int tries = 0)
         {
             lock (_singletonLock)
             {
@@ -527,7 +525,6 @@ namespace ralvaTra.Patient.Server.Data
                             EmailServerPassword = tmp.EmailServerPassword;
 
                             _DecryptPasswords(this);
-                            _loadRetries = 0;
                         }
                         catch (Exception ex)
                         {
@@ -545,14 +542,10 @@ namespace ralvaTra.Patient.Server.Data
                     Thread.Sleep(100);
                     _logger.Error("Not getting access to the SettingsFile because it is used by another thread... happens i.e. when calling ConnectionsStringHelper", ioe);
 
-                    if (++_loadRetries < 10)
-                        _LoadSettings();
+                    if (tries < 9)
+                        _LoadSettings(tries + 1);
                     else
-                    {
-                        _loadRetries = 0;
                         _logger.Error("Unable to open settings file");
-                    }
-                    Thread.Sleep(10);
                 }
                 catch (Exception e)
                 {

@@ -515,7 +515,6 @@ namespace SelraLor
                 notStartedSegment.sample_counter = UInt64.MaxValue - 1;
                 notStartedSegment.segment_length = 0;
                 _state.CurrentDataSegment = notStartedSegment;
-                _state.WriteCurrentDataSegmentToFile();
             }
             else
             {
@@ -525,8 +524,8 @@ namespace SelraLor
                 currentSegment.segment_length = 0;
                 currentSegment.sample_counter = (endAt + (ulong)alsoStartNewAfter);
                 _state.CurrentDataSegment = currentSegment;
-                _state.WriteCurrentDataSegmentToFile();
             }
+            _state.WriteCurrentDataSegmentToFile();
         }
 
         /// <summary>

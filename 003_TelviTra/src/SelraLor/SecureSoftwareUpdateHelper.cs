@@ -304,7 +304,6 @@ namespace SelraLor
 
                     // parse SSU file item headers 
                     uint expected_item_payload_sizes = 0;
-                    uint expected_item_payload_offset = (uint)ssuMinimumFileSize;
                     var ssu_items = new List<SecureSoftwareUpdateFileItem>();
 
                     for (int i = 0; i < ssuHeader.num_files; i++)
@@ -327,6 +326,7 @@ namespace SelraLor
                             return false;
                         }
 
+                        uint expected_item_payload_offset = (uint)ssuMinimumFileSize + expected_item_payload_sizes;
                         if (expected_item_payload_offset != ssuItem.file_offset)
                         {
                             LastError = $"LoadAndParseFile - '{pathname}' file offset invalid." + $" item {i} - offset is: {ssuItem.file_offset} but should be {expected_item_payload_offset}.";
@@ -343,7 +343,6 @@ namespace SelraLor
                         }
 
                         expected_item_payload_sizes += ssuItem.payload_size;
-                        expected_item_payload_offset += ssuItem.payload_size;
 
                         ssu_items.Add(ssuItem);
                     }

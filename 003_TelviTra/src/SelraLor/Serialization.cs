@@ -174,13 +174,7 @@ namespace SelraLor
         public static T Deserialize<T>(byte[] buffer)
             where T : struct
         {
-            int size = Math.Max(buffer.Length, Marshal.SizeOf<T>());
-            IntPtr ptr = Marshal.AllocHGlobal(size);
-            Marshal.Copy(new byte[size], 0, ptr, size);
-            Marshal.Copy(buffer, 0, ptr, buffer.Length);
-            T structure = Marshal.PtrToStructure<T>(ptr);
-            Marshal.FreeHGlobal(ptr);
-            return structure;
+            return StratusPacketHelper.Deserialize<T>(buffer);
         }
         #endregion
 

@@ -365,7 +365,7 @@ namespace SelraLor
 				}
 
 				// Drops any partial packet left over from the old link.
-				_rxBuffer = new StratusRXBuffer(256 * 1024);
+				_rxBuffer.Clear();
 
 				_tcpClient = tcpConnectionHelper.TransferTcpClient();
 				_isTcpConnected = true;

@@ -56,18 +56,7 @@ namespace SybeTix
             {
                 string connectionType = connection.GetType().ToString();
 
-                if (null != _workThreadHandle)
-                {
-                    _shouldRun = false;
-                    Helpers.WaitForThreadExitOrAbort(ref _workThreadHandle, 25, 500);
-                }
-
-                if (null != _connection)
-                {
-                    _logger.Debug("Connect - dispose existing connection.");
-
-                    _connection.Dispose();
-                }
+                Close();
 
                 _logger.Debug("Connect - on IP: " + IPV4address + " - connection object type: " + connectionType);
 

@@ -20,9 +20,6 @@ namespace ralvaTra.Signum.Controls.CommonControls
         public ClickAndHoldButton()
         {
             _clickHoldTimer = new DispatcherTimer(DispatcherPriority.Input);
-            // The interval is read again from HoldTime on each press, so a HoldTime set later in
-            // XAML or by binding applies; the default is 1 second.
-            _clickHoldTimer.Interval = TimeSpan.FromSeconds(HoldTime);
             _clickHoldTimer.Tick += new EventHandler(_ClickHoldTimerTick);
         }
 
@@ -75,6 +72,8 @@ namespace ralvaTra.Signum.Controls.CommonControls
         protected override void OnPreviewMouseDown(MouseButtonEventArgs e)
         {
             _clickAndHoldExecuted = false;
+            // The interval is read from HoldTime on each press, so a HoldTime set later in
+            // XAML or by binding applies; the default is 1 second.
             _clickHoldTimer.Interval = TimeSpan.FromSeconds(HoldTime);
             _clickHoldTimer.Start();
 

@@ -46,10 +46,6 @@ namespace ralvaTra.Signum.Controls.Overviews
 		                // the next zoom change.
 		                State.ZoomScale.SendUpdate();
 		            }
-		            else if (e.OldValue != null && e.OldValue is SignumStateManager && ((SignumStateManager) e.OldValue).ZoomScale != null)
-		            {
-		                ((SignumStateManager)e.OldValue).ZoomScale.ZoomPropertiesChanged -= _ZoomPropertiesChanged;
-		            }
 		        }
 	            if (e.Property == VisibilityProperty && (Visibility)e.NewValue == Visibility.Visible)
 	            {

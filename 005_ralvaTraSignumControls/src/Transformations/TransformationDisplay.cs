@@ -314,12 +314,11 @@ namespace ralvaTra.Signum.Controls.Transformations
             serieSegments.GetLastSegment(startTime, out firstSegment, out endSegment2);
             int lastSegment;
             serieSegments.GetLastSegment(endTime, out lastSegment, out endSegment2);
-            // Holds the last y value drawn. Each new segment's polyline starts there, which joins
-            // segments; the first one of each trace starts at 0.
-            var preMa = 0.0;
             for (var i = 0; i < samples; i++)
             {
-                preMa = 0.0;
+                // Holds the last y value drawn. Each new segment's polyline starts there, which
+                // joins segments; the first one of each trace starts at 0.
+                var preMa = 0.0;
                 for (var segmentIndex = firstSegment; segmentIndex <= lastSegment; segmentIndex++)
                 {
                     double startPixel, pixelsPrSample, sampleRate;

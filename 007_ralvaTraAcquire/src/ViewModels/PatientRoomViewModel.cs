@@ -614,15 +614,20 @@ namespace ralvaTra.Acquire.ViewModels
             }
             catch
             {
-                if (packageAdded) PackageStore.RemovePackage(_xpsPackageUri);
-                _xpsDocument?.Close();
-                _xpsPackage.Close();
-                _xpsPackage = null;
-                _xpsPackageUri = null;
-                _xpsDocument = null;
+                _CloseHelpPackage(packageAdded);
                 throw;
             }
         } 
+
+        private void _CloseHelpPackage(bool removeFromStore)
+        {
+            if (removeFromStore) PackageStore.RemovePackage(_xpsPackageUri);
+            _xpsDocument?.Close();
+            _xpsPackage.Close();
+            _xpsPackage = null;
+            _xpsPackageUri = null;
+            _xpsDocument = null;
+        }
 
         private void _MainViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -841,12 +846,7 @@ namespace ralvaTra.Acquire.ViewModels
             _StopTimers();
             if (_xpsPackage != null)
             {
-                PackageStore.RemovePackage(_xpsPackageUri);
-                _xpsDocument.Close();
-                _xpsPackage.Close();
-                _xpsPackage = null;
-                _xpsPackageUri = null;
-                _xpsDocument = null;
+                _CloseHelpPackage(true);
             }
             WifiViewModel.Dispose();
             base.Dispose();

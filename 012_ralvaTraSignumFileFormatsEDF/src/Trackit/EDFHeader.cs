@@ -112,8 +112,7 @@ namespace ralvaTra.Signum.FileFormats.EDF.Trackit
             offset += EDF_HEADER_DURATION_SIZE;
             _signalcount = Encoding.ASCII.GetString( _buffer, offset, EDF_HEADER_SIGNALCOUNT_SIZE ).Trim();
             // The whole trimmed field is parsed, so "128" reads as 128; Trim drops any line ending.
-            var eidx = Math.Min(_signalcount.Length, EDF_HEADER_SIGNALCOUNT_SIZE);
-            ChannelCount = Int32.Parse(_signalcount.Substring(0, eidx));
+            ChannelCount = Int32.Parse(_signalcount);
         }
 
         /// <summary>

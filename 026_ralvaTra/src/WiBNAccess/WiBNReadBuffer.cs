@@ -342,14 +342,7 @@ namespace WiBNAccess
                 mLastBlockNum = blockNum;
                 mDtLastBlockReceived = DateTime.Now;
 
-                // shift buffer
-                for (int i = mMsgLen; i < mNumBytes; ++i)
-                {
-                    mBuffer[i - mMsgLen] = mBuffer[i];
-                    // Zeroing the vacated bytes keeps later hex dumps from showing old data.
-                    mBuffer[i] = 0;  // for hex dump only
-                }
-                mNumBytes -= mMsgLen;
+                DropPacket();
             }
             catch (Exception ex)
             {
@@ -357,8 +350,7 @@ namespace WiBNAccess
                 // can't make the same packet fail again on every call.
                 if (mNumBytes >= mMsgLen)
                 {
-                    Buffer.BlockCopy(mBuffer, mMsgLen, mBuffer, 0, mNumBytes - mMsgLen);
-                    mNumBytes -= mMsgLen;
+                    DropPacket();
                 }
                 SignalReadBufferError(secs_elapsed, String.Format("WiBNReadBuffer.GetNextRecordV3 Exception: {0}", ex.Message), true);
                 return 0;
@@ -368,6 +360,18 @@ namespace WiBNAccess
             return (int)kDataPointsPerBlock;
         }
 
+        //=========================================================================================
+        private void DropPacket()
+        {
+            // shift buffer
+            for (int i = mMsgLen; i < mNumBytes; ++i)
+            {
+                mBuffer[i - mMsgLen] = mBuffer[i];
+                // Zeroing the vacated bytes keeps later hex dumps from showing old data.
+                mBuffer[i] = 0;  // for hex dump only
+            }
+            mNumBytes -= mMsgLen;
+        }
         //=========================================================================================
         private void SignalReadBufferError(uint secsElapsed, string errMsg, bool notifyUser)
         {

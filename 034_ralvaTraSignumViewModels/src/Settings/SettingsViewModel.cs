@@ -261,10 +261,7 @@ namespace ralvaTra.Signum.ViewModels.Settings
 
             // Any pending change in the cache, user or local configuration, or the configuration
             // view model enables Apply; this also feeds ISaveApplyDiscardViewModel.IsChanged.
-            return State.ConfigCache.IsChanged ||
-                   UserConfiguration.CurrentConfiguration.PendingChanges ||
-                   LocalConfiguration.CurrentConfiguration.PendingChanges ||
-                   ConfigurationViewModel.IsChanged;
+            return _HasPendingChanges();
         }
 
         private bool _CanRevert()
@@ -279,6 +276,11 @@ namespace ralvaTra.Signum.ViewModels.Settings
                 return false;
             }
 
+            return _HasPendingChanges();
+        }
+
+        private bool _HasPendingChanges()
+        {
             return State.ConfigCache.IsChanged ||
                    UserConfiguration.CurrentConfiguration.PendingChanges ||
                    LocalConfiguration.CurrentConfiguration.PendingChanges ||
@@ -397,13 +399,9 @@ namespace ralvaTra.Signum.ViewModels.Settings
                 // The child editors are notified before the unsaved-changes check.
                 OnSettingsEditorClosing();
 
-                // ConfigurationViewModel.IsChanged is checked here as in CanApply, so a change
-                // held only there also prompts before closing.
-                if (
-                    State.ConfigCache.IsChanged ||
-                    UserConfiguration.CurrentConfiguration.PendingChanges ||
-                    LocalConfiguration.CurrentConfiguration.PendingChanges ||
-                    ConfigurationViewModel.IsChanged)
+                // The same test as CanApply, so a change held only in ConfigurationViewModel
+                // also prompts before closing.
+                if (_HasPendingChanges())
                 {
                     ShowSaveChangesDialog = true;
                 }

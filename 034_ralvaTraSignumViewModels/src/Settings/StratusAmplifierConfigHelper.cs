@@ -399,13 +399,9 @@ namespace ralvaTra.Signum.ViewModels.Settings
             }
             catch (Exception ex)
             {
-                // The field is assigned only when Connect returns, so if Connect throws this
-                // branch can only close a connection left from an earlier call.
-                if (_stratusAmpSettings != null)
-                {
-                    RecorderServiceSettingsConnectionHelper.Close(_stratusAmpSettings);
-                    _stratusAmpSettings = null;
-                }
+                // The field is assigned only when Connect returns; this Close matters only when
+                // the Close at the top of the try threw.
+                Close();
                 _logger.Info("Unable to connect to Recorder Server Service, will retry. Error: ", ex);
                 return false;
             }

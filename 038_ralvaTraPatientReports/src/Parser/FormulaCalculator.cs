@@ -293,6 +293,7 @@ namespace ralvaTra.Patient.Reports.Parser
 
 					if (j == 0)
 					{
+						// Division by zero gives infinity or NaN rather than an exception.
 						minval = (i == 0) ? _GetValue(minifikey) : totalVal / _GetValue(minifikey);
 					}
 					else
@@ -301,15 +302,7 @@ namespace ralvaTra.Patient.Reports.Parser
 					}
 				}
 
-				if (i == 0)
-				{
-					totalVal = minval;
-				}
-				else
-				{
-					// Division by zero gives infinity or NaN rather than an exception.
-					totalVal = minval;
-				}
+				totalVal = minval;
 
 			}
 

@@ -448,10 +448,9 @@ namespace ralvaTra.Patient.ViewModels
             if (hint == RefreshHint.Users)
                 Exam = null;
 
-            // Types and reports are refreshed when every bit of All is present in the hint, or
-            // when the hint carries ReportTypes, as RefreshReportTypes passes.
-            if ((hint & RefreshHint.All) == RefreshHint.All ||
-                (hint & RefreshHint.ReportTypes) == RefreshHint.ReportTypes)
+            // Types and reports are refreshed when the hint carries ReportTypes, which All and
+            // RefreshReportTypes both do.
+            if ((hint & RefreshHint.ReportTypes) == RefreshHint.ReportTypes)
             {
                 _SendPropertyChanged("ReportTypes");
                 _FetchReports();

@@ -109,13 +109,7 @@ namespace ralvaTra.Patient.ViewModels
         {
             _filterChanged = true;
 
-            // While SupressSearch is set, the caller saves and refreshes once the batch is done.
-            if (Filter.SupressSearch)
-            {
-                return;
-            }
-
-            // Every other filter change is saved at once and starts a refresh with the page reset.
+            // Every filter change is saved at once and starts a refresh with the page reset.
             _searchFilter = VisitViewFilter2SearchFilter(Filter);
             _PatientDataSource.UpdateSearchFilter(_searchFilter);
             this.ExecuteRefresh();

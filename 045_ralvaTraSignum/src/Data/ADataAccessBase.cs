@@ -1635,7 +1635,6 @@ namespace ralvaTra.Signum.Data
 
                 var runningPos = segments.DateTime2RecordedSeconds(startTime);
                 var endPos = segments.DateTime2RecordedSeconds(endTime);
-                var finalized = false;
 
                 // The hash walks recorded seconds, skipping gaps. Each read is capped at the end
                 // of the segment that contains the current position. For example, with a 10 s
@@ -1661,23 +1660,13 @@ namespace ralvaTra.Signum.Data
                     if (packet is StoragePacket)
                     {
                         var bytes = packet.SerializedData;
-                        // The final packet must go through TransformFinalBlock, because Hash is
-                        // only valid afterwards. If the last read does not yield a StoragePacket,
-                        // an empty final block is applied after the loop.
-                        if (runningPos < endPos)
-                        {
-                            sha256.TransformBlock(bytes, 0, bytes.Length, bytes, 0);
-                        }
-                        else
-                        {
-                            sha256.TransformFinalBlock(bytes, 0, bytes.Length);
-                            finalized = true;
-                        }
+                        // Every packet is hashed as a block. Hash is only valid after
+                        // TransformFinalBlock, so an empty final block is applied after the loop.
+                        sha256.TransformBlock(bytes, 0, bytes.Length, bytes, 0);
                     }
                 }
 
-                if (!finalized)
-                    sha256.TransformFinalBlock(new byte[0], 0, 0);
+                sha256.TransformFinalBlock(new byte[0], 0, 0);
                 str = Convert.ToBase64String(sha256.Hash);
             }
             return str;

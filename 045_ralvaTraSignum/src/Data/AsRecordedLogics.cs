@@ -54,23 +54,12 @@ namespace ralvaTra.Signum.Data
 
 
         /// <summary>
-        /// A cached edited montage is returned as is. When only channel settings were changed, the
-        /// recorded montage is fetched for the requested time and display.
+        /// A cached edited montage is returned as is. Otherwise the recorded montage is fetched for
+        /// the requested time and display.
         /// </summary>
         protected override Montage _GetMontage(DateTime dateTime, Guid displayId)
         {
-            if (IsAsRecordedModified)
-            {
-                if (_modifiedAsRecordeMontage == null)
-                {
-                    return _asRecorded.GetMontage(dateTime,displayId, true);
-                }
-                return _modifiedAsRecordeMontage;
-            }
-            else
-            {
-                return _asRecorded.GetMontage(dateTime, displayId,true);
-            }
+            return _modifiedAsRecordeMontage ?? _asRecorded.GetMontage(dateTime, displayId, true);
         }
 
         /// <summary>

@@ -740,7 +740,7 @@ namespace CMSData
                             _TX_Counter = 0;
                             return CMS_LogicResult.RX_RightRSP;
                         }
-                        return _IsExpectedRSP ? CMS_LogicResult.RX_RightRSP : CMS_LogicResult.RX_WrongRSP;
+                        return CMS_LogicResult.RX_WrongRSP;
                     }
                     // No RSP yet - has it been too long?
                     if (currentFramecount - _TX_FrameCount > 9)

@@ -445,8 +445,6 @@ namespace MDS_Data
             _typeOfLastError = RemoteOpErrors.NONE;
             // The used flags follow the subscription list, which a reset keeps.
             _isPriorityListCmdsSent = false;
-            _isNuPriorityListUsed = _subscribedToList.Any((d) => ((int)d < 0x20000));
-            _isWavePriorityListUsed = _subscribedToList.Any((d) => ((int)d > 0x20000));
             _isNuPriorityListConfirmed = _isWavePriorityListConfirmed = false;
         }
 

@@ -152,11 +152,8 @@ namespace ralvaTra.Monitoring.CentralMonitor.ViewModels
 			}
 			catch (Exception ex)
 			{
-				// State is never assigned in this class, so the error is logged and only stored
-				// when State exists.
+				// State is never assigned, so the error is only logged.
 				_logger.Error(ex);
-				if (State != null)
-					State.Error = ex;
 			}
 		}
 

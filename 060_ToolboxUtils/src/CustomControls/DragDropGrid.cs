@@ -904,8 +904,9 @@ namespace Toolbox.Utils.CustomControls
 			foreach (UIElement item in childrenUIElements) {
 				Expander expander = item as Expander;
 				if (expander != null) {
-					UIElementOrderWidth tempUIElementWidthOrder = tempUIElementOrderWidth.FirstOrDefault(x => x.headerString == expander.Header.ToString());
-					if (tempUIElementOrderWidth.Any(x => x.headerString == expander.Header.ToString()) && tempUIElementWidthOrder.columnRow >= 0)
+					int found = Array.FindIndex(tempUIElementOrderWidth, x => x.headerString == expander.Header.ToString());
+					UIElementOrderWidth tempUIElementWidthOrder = found >= 0 ? tempUIElementOrderWidth[found] : default(UIElementOrderWidth);
+					if (found >= 0 && tempUIElementWidthOrder.columnRow >= 0)
 					{
 						Grid.SetColumn(expander, tempUIElementWidthOrder.columnRow);
 					}
@@ -920,8 +921,9 @@ namespace Toolbox.Utils.CustomControls
 				Expander expander = item as Expander;
 				if (expander != null)
 				{
-					UIElementOrderWidth tempUIElementWidthOrder = tempUIElementOrderWidth.FirstOrDefault(x => x.headerString == expander.Header.ToString());
-					if (tempUIElementOrderWidth.Any(x => x.headerString == expander.Header.ToString()) && tempUIElementWidthOrder.columnRow >= 0)
+					int found = Array.FindIndex(tempUIElementOrderWidth, x => x.headerString == expander.Header.ToString());
+					UIElementOrderWidth tempUIElementWidthOrder = found >= 0 ? tempUIElementOrderWidth[found] : default(UIElementOrderWidth);
+					if (found >= 0 && tempUIElementWidthOrder.columnRow >= 0)
 					{
 						expander.IsExpanded = !tempUIElementWidthOrder.collapsed;
 					}
@@ -933,8 +935,9 @@ namespace Toolbox.Utils.CustomControls
 				Expander expander = item as Expander;
 				if (expander != null)
 				{
-					UIElementOrderWidth tempUIElementWidthOrder = tempUIElementOrderWidth.FirstOrDefault(x => x.headerString == expander.Header.ToString());
-					if (tempUIElementOrderWidth.Any(x => x.headerString == expander.Header.ToString()) && tempUIElementWidthOrder.columnRow >= 0)
+					int found = Array.FindIndex(tempUIElementOrderWidth, x => x.headerString == expander.Header.ToString());
+					UIElementOrderWidth tempUIElementWidthOrder = found >= 0 ? tempUIElementOrderWidth[found] : default(UIElementOrderWidth);
+					if (found >= 0 && tempUIElementWidthOrder.columnRow >= 0)
 					{
 						if (expander.IsExpanded)
 						{

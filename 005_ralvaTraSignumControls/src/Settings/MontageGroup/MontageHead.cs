@@ -464,13 +464,16 @@ namespace ralvaTra.Signum.Controls.Settings.MontageGroup
             if (e.PropertyName == "Active")
             {
                 _UpdateActive(trace.Active);
-                // A bipolar active takes no reference, so an existing reference is cleared by name.
-                if (trace.Active != null && trace.Active.Description.Bipolar && trace.Reference != null)
-                    trace.ReferenceName = string.Empty;
                 // A bipolar active has no arrow. Otherwise an arrow is created if none is in
                 // progress.
                 if (trace.Active != null && trace.Active.Description.Bipolar)
+                {
+                    // A bipolar active takes no reference, so an existing reference is cleared
+                    // by name.
+                    if (trace.Reference != null)
+                        trace.ReferenceName = string.Empty;
                     _RemoveCurrentArrow();
+                }
                 else if (_currentArrow == null)
                     _AddMontageArrow(trace);
 

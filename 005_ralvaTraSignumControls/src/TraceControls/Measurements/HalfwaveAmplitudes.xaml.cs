@@ -79,6 +79,11 @@ namespace ralvaTra.Signum.Controls.TraceControls.Measurements
             // With more than one series the last one is plotted, while the trace view draws the
             // first series as its main one.
             var serie = hwp.Count == 1 ? hwp.First() : hwp.Last();
+            // With no halfwaves there is nothing to draw, for this class and every subclass.
+            if (serie.HalfwaveCount == 0)
+            {
+                return;
+            }
 
             _DrawData(serie);
         }
@@ -90,10 +95,6 @@ namespace ralvaTra.Signum.Controls.TraceControls.Measurements
         protected virtual void _DrawData(HalfwaveSerie serie)
         {
             var orderedArray = serie.Halfwaves.HalfwaveItems.OrderBy(o => o.Amplitude).ToArray();
-            if (orderedArray.Length == 0)
-            {
-                return;
-            }
             var max = orderedArray.Max(h => h.Amplitude);
             for (int i = 0; i < orderedArray.Length; ++i)
             {

@@ -18,10 +18,7 @@ namespace ralvaTra.Signum.Controls.TraceControls.Measurements
     protected override void _DrawData(HalfwaveSerie serie)
     {
       var orderedArray = serie.Halfwaves.HalfwaveItems.OrderBy(o => o.Duration).ToArray();
-      // With no halfwaves there is nothing to draw. The maximum is the last element of the
-      // sorted array.
-      if (orderedArray.Length == 0)
-        return;
+      // The maximum is the last element of the sorted array.
       var max = orderedArray.Max(h => h.Duration);
       for (int i = 0; i < orderedArray.Length; ++i)
       {

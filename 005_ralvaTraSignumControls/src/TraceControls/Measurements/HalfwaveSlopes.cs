@@ -18,8 +18,6 @@ namespace ralvaTra.Signum.Controls.TraceControls.Measurements
     protected override void _DrawData(HalfwaveSerie serie)
     {
       var orderedArray = serie.Halfwaves.HalfwaveItems.OrderBy(o => o.Slope).ToArray();
-      if (orderedArray.Length == 0)
-        return;
       // A zero or negative largest slope makes the scaling invalid or flips the bars.
       var max = orderedArray.Max(h => h.Slope);
       for (int i = 0; i < orderedArray.Length; ++i)

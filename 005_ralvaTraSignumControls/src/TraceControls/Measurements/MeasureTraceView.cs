@@ -161,12 +161,13 @@ namespace ralvaTra.Signum.Controls.TraceControls.Measurements
                     lineAmpl.X2 = lastX;
                     // Falling halfwaves step the level one way and rising halfwaves the other, and
                     // the amplitude is converted to pixels with the same yfactor as the trace.
-                    lineAmpl.Y2 = _canvas.ActualHeight - (int)(halfHeight + lastY + ((lastHalfwave.Amplitude * (lastHalfwave.Falling ? +1 : -1)) / yfactor) + 0.5);
+                    double step = (lastHalfwave.Amplitude * (lastHalfwave.Falling ? +1 : -1)) / yfactor;
+                    lineAmpl.Y2 = _canvas.ActualHeight - (int)(halfHeight + lastY + step + 0.5);
 
                     runningLongx += lastHalfwave.Duration;
 
                     lastX = (int)(lineLong.X2 + 0.5);
-                    lastY = (int)Math.Round(lastY + (lastHalfwave.Amplitude * (lastHalfwave.Falling ? +1 : -1)) / yfactor);
+                    lastY = (int)Math.Round(lastY + step);
 
                     _canvas.Children.Add(lineLong);
                     _canvas.Children.Add(lineAmpl);

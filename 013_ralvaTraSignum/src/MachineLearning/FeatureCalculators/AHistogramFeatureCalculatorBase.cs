@@ -46,15 +46,13 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
         protected void _CountWaves(double[] data, SamplingRate samplingRate, HistogramContainer histo)
         {
             var index = 0;
-            var min = 0.0;
-            var max = 0.0;
             var count = data.Length;
 
             while (index < count)
             {
                 var indexStart = index;
-                min = 0.0;
-                max = 0.0;
+                var min = 0.0;
+                var max = 0.0;
                 while (index < count && data[index] < 0)
                     min = Math.Min(min, data[index++]);
                 while (index < count && data[index] >= 0)

@@ -18,12 +18,15 @@ namespace ralvaTra.Signum.Server.Packets
       _name = data.Name;
 
       _header.SamplingRate = data.SamplingRate;
-      _header.Color = trace != null ? trace.Color : _header.Color;
       _header.DisplayType = (short)displayParameter.DisplayType;
       _header.NumDecPlaces = displayParameter.NumDecPlaces;
       _header.ShowUnits = displayParameter.ShowUnits;
       _header.UpdatePeriod = displayParameter.UpdatePeriod;
-      _header.On = trace != null ? trace.On : _header.On;
+      if (trace != null)
+      {
+        _header.Color = trace.Color;
+        _header.On = trace.On;
+      }
       _header.Count = data.Count;
       _header.DisplayWidthPixels = (int)display.ScaledDisplaySize.Width;
       _header.FirstPoint = firstpoint;

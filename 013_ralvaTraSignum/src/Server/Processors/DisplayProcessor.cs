@@ -213,7 +213,7 @@ namespace ralvaTra.Signum.Server.Processors
 		{
 			if (_currentPageQueue == null)
 			{
-				return null;
+				return new List<DataPacket>();
 			}
 			List<DataPacket> currentPageData = new List<DataPacket>();
 			while (_currentPageQueue.TryDequeue(out DataPacket data))
@@ -231,7 +231,7 @@ namespace ralvaTra.Signum.Server.Processors
 			{
 				List<FloatDataPacket> floats = new List<FloatDataPacket>();
 
-				foreach (var pDta in _GetCurrentPageData() ?? new List<DataPacket>())
+				foreach (var pDta in _GetCurrentPageData())
 				{
 					var f = FloatDataPacket.FromDataPacket(pDta);
 					floats.Add(f);
@@ -251,7 +251,7 @@ namespace ralvaTra.Signum.Server.Processors
 		{
 			List<FloatDataPacket> floats = new List<FloatDataPacket>();
 
-			foreach (var pDta in _GetCurrentPageData() ?? new List<DataPacket>())
+			foreach (var pDta in _GetCurrentPageData())
 			{
 				var f = FloatDataPacket.FromDataPacket(pDta);
 				floats.Add(f);

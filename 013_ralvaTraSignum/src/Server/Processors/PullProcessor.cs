@@ -109,7 +109,7 @@ namespace ralvaTra.Signum.Server.Processors
                 }
                 if (_processor.Delay > TimeSpan.Zero)
                 {
-                    if (delay > TimeSpan.Zero && _processor.Delay > TimeSpan.Zero)
+                    if (delay > TimeSpan.Zero)
                     {
                         throw new NotSupportedException("two or more processors with delay not supported");
                     }

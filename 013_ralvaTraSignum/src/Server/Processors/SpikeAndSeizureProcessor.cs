@@ -156,10 +156,7 @@ namespace ralvaTra.Signum.Server.Processors
         private void _ProcessDataPacket(DataPacket dataPacket)
         {
             var serie = FloatDataPacket.FromDataPacket(dataPacket).GetSeries(_EEGorEKG) as FloatDataPacket;
-            lock (_pluginLock)
-            {
-                _ProcessFloatPacket(serie);
-            }
+            _ProcessFloatPacket(serie);
         }
 
         private void _ProcessStoragePacket(StoragePacket storagePacket)
@@ -275,10 +272,7 @@ namespace ralvaTra.Signum.Server.Processors
                 ralvaTra.Signum.Server.Packets.DataPacketUnsafe.FromStoragePacket(dataPacket, storage);
 
                 var serie = (FloatDataPacket.FromDataPacket(dataPacket)).GetSeries(_EEGorEKG) as FloatDataPacket;
-                lock (_pluginLock)
-                {
-                    _ProcessFloatPacket(serie, forceReset: _bufferReset);
-                }
+                _ProcessFloatPacket(serie, forceReset: _bufferReset);
                 // Only the first packet after a reset forces the restart. Later packets reuse the
                 // running plugins.
                 _bufferReset = false;
@@ -287,36 +281,39 @@ namespace ralvaTra.Signum.Server.Processors
 
         private void _ProcessFloatPacket(FloatDataPacket packet, bool forceReset = false)
         {
-            // Empty or zero-length packets are dropped before any plugin start or gap tracking, so
-            // they never move _previousTime.
-            if (packet.Duration <= TimeSpan.Zero || packet.Count == 0)
+            lock (_pluginLock)
             {
-                return;
+                // Empty or zero-length packets are dropped before any plugin start or gap tracking,
+                // so they never move _previousTime.
+                if (packet.Duration <= TimeSpan.Zero || packet.Count == 0)
+                {
+                    return;
+                }
+
+                var needsReset = false;
+                // Non-short-circuit OR. Both operands are plain bools, so the result matches ||.
+                if (!_pluginsRunning | forceReset)
+                {
+                    _RestartPlugins(packet);
+                    needsReset = true;
+                }
+
+                _HandleGaps(packet, needsReset);
+
+                // Stores this packet's end so the next packet's gap can be measured against it.
+                _previousTime = packet.Timestamp;
+                _previousDuration = packet.Duration;
+
+                _PrepareData(packet, out var dimensions, out var data);
+                _logger.Info($"Sending data with timestamp {packet.Timestamp}");
+                // Both plugins get the same buffer, so their results stay aligned in time.
+                _encevis.SendData(_epiSpike, data, dimensions, "float");
+                _encevis.SendData(_neuroTrend, data, dimensions, "float");
+
+                _ReadResults(out var spikeResults, out var seizureResults);
+
+                _MakeEvents(spikeResults, seizureResults);
             }
-
-            var needsReset = false;
-            // Non-short-circuit OR. Both operands are plain bools, so the result matches ||.
-            if (!_pluginsRunning | forceReset)
-            {
-                _RestartPlugins(packet);
-                needsReset = true;
-            }
-
-            _HandleGaps(packet, needsReset);
-
-            // Stores this packet's end so the next packet's gap can be measured against it.
-            _previousTime = packet.Timestamp;
-            _previousDuration = packet.Duration;
-
-            _PrepareData(packet, out var dimensions, out var data);
-            _logger.Info($"Sending data with timestamp {packet.Timestamp}");
-            // Both plugins get the same buffer, so their results stay aligned in time.
-            _encevis.SendData(_epiSpike, data, dimensions, "float");
-            _encevis.SendData(_neuroTrend, data, dimensions, "float");
-
-            _ReadResults(out var spikeResults, out var seizureResults);
-
-            _MakeEvents(spikeResults, seizureResults);
         }
 
         private void _StartPlugins(FloatDataPacket packet)

@@ -157,34 +157,27 @@ namespace ralvaTra.Patient.ViewModels.Reports
 
     private void _FillPreDefinedTable(object table, List<List<InlineFieldContract>> objectCollection)
     {
-      try
+      var rows = _GetProperty(table, "Rows");
+      var lastRow = _GetProperty(rows, "Last");
+      var headerCells = _GetListProperty(lastRow, "Cells").Select(s => _GetCellText(s)).ToList();
+      var originalLastRow = _GetProperty(rows, "Last");
+      var totalCount = objectCollection.Count;
+      for (var i = 0; i < totalCount; i++)
       {
-        var rows = _GetProperty(table, "Rows");
-        var lastRow = _GetProperty(rows, "Last");
-        var headerCells = _GetListProperty(lastRow, "Cells").Select(s => _GetCellText(s)).ToList();
-        var originalLastRow = _GetProperty(rows, "Last");
-        var totalCount = objectCollection.Count;
-        for (var i = 0; i < totalCount; i++)
+        var itemCollection = objectCollection[i];
+        if (i < totalCount - 1)
         {
-          var itemCollection = objectCollection[i];
-          if (i < totalCount - 1)
-          {
-            _InvokeMethod(rows, "Add", new object[] { originalLastRow });
-          }
-          var itemRow = _GetListProperty(table, "Rows")[i+1];
-          var count = 0;
-          var itemCells = _GetListProperty(itemRow, "Cells");
-          foreach (var header in headerCells)
-          {
-            var text = itemCollection.FirstOrDefault(o => o.FieldName == header)?.Value ?? "";
-            _SetCellText(itemCells[count], text);
-            count++;
-          }
+          _InvokeMethod(rows, "Add", new object[] { originalLastRow });
         }
-      }
-      catch (Exception)
-      {
-        throw;
+        var itemRow = _GetListProperty(table, "Rows")[i+1];
+        var count = 0;
+        var itemCells = _GetListProperty(itemRow, "Cells");
+        foreach (var header in headerCells)
+        {
+          var text = itemCollection.FirstOrDefault(o => o.FieldName == header)?.Value ?? "";
+          _SetCellText(itemCells[count], text);
+          count++;
+        }
       }
     }
 

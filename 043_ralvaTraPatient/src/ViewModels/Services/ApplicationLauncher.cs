@@ -314,12 +314,7 @@ namespace ralvaTra.Patient.ViewModels.Services
             // Schematic support for Fenmerio Pro.
             // Currently Fenmerio Pro cannot use routine versions, so mapping is done here so that we for example do not need two seperate 
             // plugins in a spatial product.
-            string routineText = "fenmerio.acquire.routine.exe";
-            // The match ignores case. Everything after the match is replaced, so the path ends at
-            // the pro executable name.
-            int routineIndex = executable.ToLower().IndexOf(routineText);
-            if (routineIndex >= 0)
-                executable = executable.Substring(0, routineIndex) + "fenmerio.acquire.pro.exe";
+            executable = _MapRoutineToPro(executable);
 
             if (!File.Exists(executable))
             {
@@ -333,6 +328,14 @@ namespace ralvaTra.Patient.ViewModels.Services
 
 
             return status == LaunchServiceStatus.OK;
+        }
+
+        private static string _MapRoutineToPro(string executable)
+        {
+            // The match ignores case. Everything after the match is replaced, so the path ends at
+            // the pro executable name.
+            int routineIndex = executable.ToLower().IndexOf("fenmerio.acquire.routine.exe");
+            return routineIndex >= 0 ? executable.Substring(0, routineIndex) + "fenmerio.acquire.pro.exe" : executable;
         }
 
         /// <summary>
@@ -376,9 +379,7 @@ namespace ralvaTra.Patient.ViewModels.Services
                 param = parametersExecutable + " ";
             }
             // Same routine-to-pro mapping as in _CanRunProcess, so the checked file is the one started.
-            int routineIndex = executable.ToLower().IndexOf("fenmerio.acquire.routine.exe");
-            if (routineIndex >= 0)
-                executable = executable.Substring(0, routineIndex) + "fenmerio.acquire.pro.exe";
+            executable = _MapRoutineToPro(executable);
             param = param + parameters;
             string path = "";
             if (!string.IsNullOrEmpty(_Exam.Path))

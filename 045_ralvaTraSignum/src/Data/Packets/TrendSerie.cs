@@ -68,16 +68,7 @@ namespace ralvaTra.Signum.Data.Packets
 			{
 				throw new ArgumentOutOfRangeException("headerStart");
 			}
-			var handle = System.Runtime.InteropServices.GCHandle.Alloc(serialized, System.Runtime.InteropServices.GCHandleType.Pinned);
-			try
-			{
-				var headerPtr = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(serialized, headerStart);
-				this._header = (TimeSerieHeader)System.Runtime.InteropServices.Marshal.PtrToStructure(headerPtr, typeof(TimeSerieHeader));
-			}
-			finally
-			{
-				handle.Free();
-			}
+			this._header = HeaderMarshal.Read<TimeSerieHeader>(serialized, headerStart);
 			return System.Runtime.InteropServices.Marshal.SizeOf(typeof(TimeSerieHeader));
 		}
 
@@ -89,17 +80,7 @@ namespace ralvaTra.Signum.Data.Packets
 
 			// Writes the header straight into the array; the caller must leave room for the full
 			// header size at headerStart.
-			var handle = System.Runtime.InteropServices.GCHandle.Alloc(serialized, System.Runtime.InteropServices.GCHandleType.Pinned);
-			try
-			{
-				var target = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(serialized, headerStart);
-				System.Runtime.InteropServices.Marshal.StructureToPtr(_header, target, false);
-			}
-			finally
-			{
-				handle.Free();
-			}
-			return System.Runtime.InteropServices.Marshal.SizeOf(typeof(TimeSerieHeader));
+			return HeaderMarshal.Write(_header, serialized, headerStart);
 		}
 		public virtual void Pad(double frontSecs, double backSecs)
 		{

@@ -343,6 +343,21 @@ namespace ralvaTra.Signum.Data.Processors
             }
         }
 
+        /// <summary>
+        /// Reports the exception downstream as an IssuePacket; a failure to push it is only logged.
+        /// </summary>
+        protected void _TryPushIssue(Exception ex)
+        {
+            try
+            {
+                _PushToPostProcessors(new IssuePacket(new IssuePacketHeader(ex)));
+            }
+            catch (Exception issueException)
+            {
+                _GetLogger().Error(issueException);
+            }
+        }
+
         // for testing purposes
         private bool _ObjectWasLocked(object x)
         {

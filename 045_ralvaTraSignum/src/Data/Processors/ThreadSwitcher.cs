@@ -80,14 +80,7 @@ namespace ralvaTra.Signum.Data.Processors
                     _logger.Error(e);
                     // The pause keeps a repeating error from flooding the log in a tight loop.
                     Thread.Sleep(100);
-                    try
-                    {
-                        _PushToPostProcessors(new IssuePacket(new IssuePacketHeader(e)));
-                    }
-                    catch (Exception issueException)
-                    {
-                        _logger.Error(issueException);
-                    }
+                    _TryPushIssue(e);
                 }
             }
         }

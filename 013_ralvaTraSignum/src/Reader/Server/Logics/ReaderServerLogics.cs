@@ -348,24 +348,9 @@ namespace ralvaTra.Signum.Reader.Server.Logics
         /// </summary>
         protected override void _Stop()
         {
-            _CloseHost(_readerHost, "Reader");
-            _CloseHost(_importerHost, "Importer");
+            _readerHost.CloseCommunicationObject();
+            _importerHost.CloseCommunicationObject();
             _CloseVideoStreamHost();
-        }
-
-        private void _CloseHost(ServiceHost host, string name)
-        {
-            try
-            {
-                if (host != null)
-                    host.Close();
-            }
-            catch (Exception e)
-            {
-                _logger.Error("Error while closing " + name + " Host:", e);
-                if (host != null)
-                    host.Abort();
-            }
         }
 
         public override string ServerName => "Signum.Reader.Server";

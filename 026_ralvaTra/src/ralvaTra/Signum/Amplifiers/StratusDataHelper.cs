@@ -782,7 +782,6 @@ namespace ralvaTra.Signum.Amplifiers
         protected void _Convert(byte[] dataArray, int array_start, int array_length, List<int> output, int channelCount, ChannelDescriptions channelDescriptions)
         {
             var ptr = array_start;
-            int rangeThreshold = _sampleSizeBytes == 2 ? 65536 : 16777216;
             byte negativeValueCompare = 128; //0b1000_0000;
             for (var j = 0; j < channelCount; j++)
             {
@@ -802,7 +801,7 @@ namespace ralvaTra.Signum.Amplifiers
                         val = (dataArray[ptr] << 16) | (dataArray[ptr + 1] << 8) | dataArray[ptr + 2];
                         if ((dataArray[ptr] & negativeValueCompare) > 0)
                         {
-                            val = -1 * (rangeThreshold - val);
+                            val = -1 * (16777216 - val);
                         }
                         output.Add(val);
                         break;

@@ -84,36 +84,33 @@ namespace ralvaTra.Signum.Data {
                         } finally { _dataAccessLock.ExitWriteLock(); }
                         _dataAccess = null;
                     }
-                    if ( _dataAccess == null ) {
-                        _dataAccess = Activator.CreateInstance( _typeOfDataAccess ) as IDataAccess;
-                        _dataAccessLock = ( _dataAccess as ADataAccessBase ).GetDataAccessLock();
+                    _dataAccess = Activator.CreateInstance( _typeOfDataAccess ) as IDataAccess;
+                    _dataAccessLock = ( _dataAccess as ADataAccessBase ).GetDataAccessLock();
+                    try {
+                        _dataAccessLock.EnterWriteLock();
+                        // Config is set and the hook runs before the file check, so a derived
+                        // class sees the new backend even when the file turns out to be
+                        // missing.
+                        _dataAccess.Config = Config;
+                        _OnDataAccessCreated();
+
+                        if ( !File.Exists( path ) ) {
+                            throw new FileNotFoundException( "The file: " + path + "\ncould not be found" );
+                        }
+                        bool open;
                         try {
-                            _dataAccessLock.EnterWriteLock();
-                            // Config is set and the hook runs before the file check, so a derived
-                            // class sees the new backend even when the file turns out to be
-                            // missing.
-                            _dataAccess.Config = Config;
-                            _OnDataAccessCreated();
-
-                            if ( !File.Exists( path ) ) {
-                                throw new FileNotFoundException( "The file: " + path + "\ncould not be found" );
+                            if ( fileOptions != null && _dataAccess is IDataAccess2 ) {
+                                open = ( _dataAccess as IDataAccess2 ).Open( examId, path, readOnly, fileOptions.Value );
                             }
-                            bool open;
-                            try {
-                                if ( fileOptions != null && _dataAccess is IDataAccess2 ) {
-                                    open = ( _dataAccess as IDataAccess2 ).Open( examId, path, readOnly, fileOptions.Value );
-                                }
-                                else {
-                                    open = _dataAccess.Open( examId, path, readOnly );
-                                }
-                            } catch {
-                                open = false;
+                            else {
+                                open = _dataAccess.Open( examId, path, readOnly );
                             }
-                            return open;
+                        } catch {
+                            open = false;
+                        }
+                        return open;
 
-                        } finally { _dataAccessLock.ExitWriteLock(); }
-                    }
-                    return true;
+                    } finally { _dataAccessLock.ExitWriteLock(); }
                 }
             } catch (Exception ex) {
                 _logger.Error(ex);
@@ -191,7 +188,7 @@ namespace ralvaTra.Signum.Data {
                 // Cached overview data is used only when the first label names an overview stored
                 // in segment 0. Any other label goes straight to the data access under a read
                 // lock, as does any read when segment 0 has no entry.
-                if (_transformations.Count > 0 && _transformations.TryGetValue(0, out var segmentZero) && segmentZero.ContainsKey(rawLabels[0].Name)) {
+                if (_transformations.TryGetValue(0, out var segmentZero) && segmentZero.ContainsKey(rawLabels[0].Name)) {
                     //Transformation data
                     _GetTransformationData( dateTime, duration, rawLabels, out packet );
                 }

@@ -300,11 +300,6 @@ namespace ralvaTra.Patient.Server.Data
                     if (tries >= 9)
                         throw;
                 }
-                catch (Exception)
-                {
-                    // Any other failure is rethrown and the settings file is left in place.
-                    throw;
-                }
         }
 
 

@@ -62,10 +62,8 @@ namespace ralvaTra.Signum.LittleHelper.Video
 					string durationText = videoStream.TryGetValue("duration", out object durationValue) ? durationValue?.ToString() : null;
 					if (durationText == null)
 					{
-						if (!TryReadTagDuration(videoStream, out videoDuration))
-						{
-							videoDuration = 0;
-						}
+						// A missing or unreadable tag duration gives 0.
+						TryReadTagDuration(videoStream, out videoDuration);
 					}
 					else if (!Double.TryParse(durationText, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out videoDuration))
 					{

@@ -393,13 +393,14 @@ namespace ralvaTra.Signum.HomeRecorder.Streaming.Server.Logics.Logs
         {
             lock (_lock)
             {
-                FENVEZATransferInfo item = _allTransfers.SingleOrDefault(f => f.AccessCode == accessCode);
+                // GetTransferInfo takes the same (re-entrant) lock and turns a null CompletedVideos,
+                // as read from files that lack the field, into an empty array.
+                FENVEZATransferInfo item = GetTransferInfo(accessCode);
                 if (item == null)
                 {
                     return;
                 }
-                // A null CompletedVideos, as read from files that lack the field, counts as empty.
-                List<string> successful = (item.CompletedVideos ?? new string[] { }).ToList();
+                List<string> successful = item.CompletedVideos.ToList();
                 successful.Add(localPath);
                 item.CompletedVideos = successful.ToArray();
                 item.CurrentVideoPath = null;

@@ -120,19 +120,22 @@ namespace ralvaTra.Signum.Amplifier.Trackit.Controls
 			base.OnPreviewMouseLeftButtonDown(e);
 		}
 
+		// The first item's container gives the row height, read from its first visual child
+		// when that is a Border; otherwise null.
+		private Border _GetFirstItemBorder()
+		{
+			var container = _listBox.ItemContainerGenerator.ContainerFromItem(_listBox.Items[0]) as ListBoxItem;
+			var element = container != null && VisualTreeHelper.GetChildrenCount(container) > 0 ? VisualTreeHelper.GetChild(container, 0) : null;
+			return element as Border;
+		}
+
 		protected override void OnKeyDown(KeyEventArgs e)
 		{
 			if (e.Key == Key.Right && _listBox != null)
 			{
 				if (_listBox.HasItems && _listBox.ItemContainerGenerator.Status == GeneratorStatus.ContainersGenerated)
 				{
-					var item = _listBox.Items[0];
-
-					// The first item's container gives the row height; this assumes its first
-					// visual child is a Border.
-					var container = _listBox.ItemContainerGenerator.ContainerFromItem(item) as ListBoxItem;
-					var element = container != null && VisualTreeHelper.GetChildrenCount(container) > 0 ? VisualTreeHelper.GetChild(container, 0) : null;
-					var border = element as Border;
+					var border = _GetFirstItemBorder();
 
 					if (border != null)
 					{
@@ -151,11 +154,7 @@ namespace ralvaTra.Signum.Amplifier.Trackit.Controls
 			{
 				if (_listBox.HasItems && _listBox.ItemContainerGenerator.Status == GeneratorStatus.ContainersGenerated)
 				{
-					var item = _listBox.Items[0];
-
-					var container = _listBox.ItemContainerGenerator.ContainerFromItem(item) as ListBoxItem;
-					var element = container != null && VisualTreeHelper.GetChildrenCount(container) > 0 ? VisualTreeHelper.GetChild(container, 0) : null;
-					var border = element as Border;
+					var border = _GetFirstItemBorder();
 					if (border != null)
 					{
 						var itemHeight = border.ActualHeight;
