@@ -3,7 +3,7 @@ using Xunit;
 
 namespace SybeTix.Tests
 {
-    public class Mends49DTests
+    public class AmplifierIpTests
     {
         [Fact]
         public void AmplifierIpWithOctetOutsideByteRangeIsInvalid()

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ralvaTra.Patient.Data.Tests
 {
-    public class Mends47PatientDataTests
+    public class SettingsAndPasswordPolicyTests
     {
         [Fact]
         public void CopyToStoresTheNotchFilterFrequency()
@@ -30,7 +30,7 @@ namespace ralvaTra.Patient.Data.Tests
     }
 
     [Collection("DatabaseSettings")]
-    public class Mends47DatabaseSettingsTests
+    public class DatabaseSettingsReloadTests
     {
         [Fact]
         public void ReloadingAnUnreadableSettingsFileKeepsTheFile()

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ralvaTra.Signum.Data.Tests
 {
-    public class Mends49A2SignumDataTests
+    public class SpectrumMonitorAndVideoStartTests
     {
         [Fact]
         public void BandPowerCountsTheLastBinAndTheShareOfASingleBin()

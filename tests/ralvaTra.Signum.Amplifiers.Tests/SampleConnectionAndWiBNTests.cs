@@ -9,7 +9,7 @@ using Xunit;
 
 namespace ralvaTra.Signum.Amplifiers.Tests
 {
-    public class Mends47GroupBTests
+    public class SampleConnectionAndWiBNTests
     {
         class MixedBitsDataHelper : StratusDataHelper
         {

@@ -6,7 +6,7 @@ using Ids = ralvaTra.Signum.MachineLearning.Data.FeatureCalculators;
 
 namespace ralvaTra.Signum.MachineLearning.Tests
 {
-    public class Mends47FeatureTests
+    public class ArtifactFeatureTests
     {
         [Fact]
         public void GenArtifactFeaturesOfAFlatSignalWithoutArtifacts()

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace ralvaTra.Signum.ViewModels.Tests
 {
-    public class Mends47StateAndRemoteControlTests
+    public class StateAndRemoteControlTests
     {
         [Fact]
         public void TogglingImpedanceModeWithoutARemoteSessionDoesNothing()

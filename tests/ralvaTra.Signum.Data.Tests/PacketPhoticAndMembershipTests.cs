@@ -11,7 +11,7 @@ using Xunit;
 
 namespace ralvaTra.Signum.Data.Tests
 {
-    public class Mends49A1Tests
+    public class PacketPhoticAndMembershipTests
     {
         [Fact]
         public void CombinationWithoutItemsHasAnEmptyUniqueId()

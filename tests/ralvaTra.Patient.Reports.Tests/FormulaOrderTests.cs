@@ -3,7 +3,7 @@ using Xunit;
 
 namespace ralvaTra.Patient.Reports.Tests
 {
-    public class Mends47GFormulaTests
+    public class FormulaOrderTests
     {
         [Fact]
         public void DivisionThenMultiplicationIsEvaluatedLeftToRight()

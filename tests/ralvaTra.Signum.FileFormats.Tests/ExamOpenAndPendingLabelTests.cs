@@ -8,11 +8,11 @@ using Xunit;
 
 namespace ralvaTra.Signum.FileFormats.Tests
 {
-    public class Mends49A3Tests : IDisposable
+    public class ExamOpenAndPendingLabelTests : IDisposable
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "mends49a3_" + Guid.NewGuid().ToString("N"));
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "exam_open_" + Guid.NewGuid().ToString("N"));
 
-        public Mends49A3Tests()
+        public ExamOpenAndPendingLabelTests()
         {
             Directory.CreateDirectory(_dir);
         }

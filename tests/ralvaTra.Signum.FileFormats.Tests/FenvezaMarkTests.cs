@@ -5,9 +5,9 @@ using Xunit;
 
 namespace ralvaTra.Signum.FileFormats.Tests
 {
-    public class Mends47FenvezaTests : IDisposable
+    public class FenvezaMarkTests : IDisposable
     {
-        private readonly string _file = Path.Combine(Path.GetTempPath(), "nk47_" + Guid.NewGuid().ToString("N"));
+        private readonly string _file = Path.Combine(Path.GetTempPath(), "marks_" + Guid.NewGuid().ToString("N"));
 
         public void Dispose()
         {

@@ -9,11 +9,11 @@ namespace ralvaTra.Patient.ViewModels.Tests
     /// <summary>
     /// Logout while a reconnect is being cancelled.
     /// </summary>
-    public class Mends47LoginStateTests
+    public class LoginStateReconnectTests
     {
         private class LoggedInState : LoginState
         {
-            public LoggedInState() : base("mends47 " + Guid.NewGuid())
+            public LoggedInState() : base("reconnect " + Guid.NewGuid())
             {
                 IsLoggedIn = true;
             }
@@ -39,7 +39,7 @@ namespace ralvaTra.Patient.ViewModels.Tests
     }
 
     [Collection(ViewModelsFirst.Collection)]
-    public class Mends47DataPagerTests
+    public class DataPagerTests
     {
         [Fact]
         public void ALongerListAfterAShortOneGetsTheFullSectionOfPageButtons()

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace ralvaTra.Signum.ViewModels.Tests
 {
-    public class Mends47CacheAndFilterTests
+    public class CacheAndFilterTests
     {
         [Fact]
         public void ModifiableCacheObjectNoLongerListsAnItemDeletedInTheEditor()

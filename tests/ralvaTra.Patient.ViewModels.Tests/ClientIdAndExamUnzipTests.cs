@@ -18,7 +18,7 @@ namespace ralvaTra.Patient.ViewModels.Tests
     /// <summary>
     /// The client keeps one identity across runs, stored in the ClientId file.
     /// </summary>
-    public class Mends49EClientIdTests
+    public class ClientIdTests
     {
         [Fact]
         public void AClientIdFileThatHoldsNoGuidGetsANewIdNotTheEmptyOne()
@@ -39,16 +39,16 @@ namespace ralvaTra.Patient.ViewModels.Tests
     /// <summary>
     /// An export downloaded as an archive is unpacked to the chosen file.
     /// </summary>
-    public class Mends49EExamExportTests
+    public class ExamUnzipTests
     {
         private readonly ClientLogics _logics;
         private readonly Guid _examId = Guid.NewGuid();
         private readonly Guid _serverTaskId = Guid.NewGuid();
 
-        public Mends49EExamExportTests()
+        public ExamUnzipTests()
         {
             TestFolders.Use();
-            _logics = new PatientClientSource("export49 " + Guid.NewGuid()).ClientLogics;
+            _logics = new PatientClientSource("export " + Guid.NewGuid()).ClientLogics;
         }
 
         [Fact]

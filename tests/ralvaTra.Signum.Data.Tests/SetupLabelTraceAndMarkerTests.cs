@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ralvaTra.Signum.Data.Tests
 {
-    public class Mends47SignumDataTests
+    public class SetupLabelTraceAndMarkerTests
     {
         [Fact]
         public void TwoFreshAmplifierSetupsCompareWithoutThrowing()

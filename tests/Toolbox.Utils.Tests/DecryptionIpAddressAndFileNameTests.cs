@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Toolbox.Utils.Tests
 {
-    public class Mends49DTests
+    public class DecryptionIpAddressAndFileNameTests
     {
         [Fact]
         public void TripleDesByteDecryptGivesBackExactlyThePlainBytes()

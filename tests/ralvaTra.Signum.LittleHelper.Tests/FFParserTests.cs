@@ -3,7 +3,7 @@ using Xunit;
 
 namespace ralvaTra.Signum.LittleHelper.Tests
 {
-	public class Mends47GFFParserTests
+	public class FFParserTests
 	{
 		[Fact]
 		public void MatroskaVideoStreamDurationComesFromItsTags()

@@ -11,11 +11,11 @@ using Xunit;
 
 namespace ralvaTra.Signum.Standalone.Tests
 {
-    public class Mends49CTests : IDisposable
+    public class StandalonePerspectiveTests : IDisposable
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "standalone49_" + Guid.NewGuid().ToString("N"));
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "standalone_" + Guid.NewGuid().ToString("N"));
 
-        public Mends49CTests()
+        public StandalonePerspectiveTests()
         {
             Directory.CreateDirectory(_dir);
         }

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace VitalSignsCommon.Tests
 {
-    public class Mends49BTests
+    public class DeviceDataParsingTests
     {
         // IEEE 11073 FLOAT-Type: signed 8-bit exponent, signed 24-bit mantissa, reserved infinities.
         [Theory]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace ralvaTra.Signum.Data.Tests
 {
-    public class Mends49A3Tests
+    public class VideoSyncPointTests
     {
         private static readonly DateTime Start = new DateTime(2024, 1, 2, 10, 0, 0);
 
@@ -39,7 +39,7 @@ namespace ralvaTra.Signum.Data.Tests
         }
     }
 
-    public class Mends49A3DatabaseSettingsTests
+    public class DatabaseSettingsPasswordTests
     {
         [Fact]
         public void ReloadTakesThePasswordsFromTheFile()
