@@ -75,7 +75,7 @@ namespace ralvaTra.Signum.NicOneProxy
         public event EventHandler<EventArgs> ChannelClosed;
         #region Privates
 
-        private ClientTrackerChannelInitializer _ctci;
+        private ClientTrackerChannelInitializer _channelInitializer;
         #endregion
 
         private void _SendChannelClosed()
@@ -99,15 +99,15 @@ namespace ralvaTra.Signum.NicOneProxy
         /// </summary>
         public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
         {
-            if (_ctci != null)
+            if (_channelInitializer != null)
             {
                 _logger.Fatal("More than one client tried to connect!");
                 throw new InvalidOperationException("More than one client tried to connect!");
             }
-            _ctci = new ClientTrackerChannelInitializer();
-            _ctci.ChannelClosed += _ChannelClosed;
-            endpointDispatcher.ChannelDispatcher.ChannelInitializers.Add(_ctci);
-            endpointDispatcher.DispatchRuntime.InstanceContextInitializers.Add(_ctci);
+            _channelInitializer = new ClientTrackerChannelInitializer();
+            _channelInitializer.ChannelClosed += _ChannelClosed;
+            endpointDispatcher.ChannelDispatcher.ChannelInitializers.Add(_channelInitializer);
+            endpointDispatcher.DispatchRuntime.InstanceContextInitializers.Add(_channelInitializer);
         }
 
         private void _ChannelClosed(object sender, EventArgs e)

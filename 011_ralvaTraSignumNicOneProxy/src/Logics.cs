@@ -60,13 +60,13 @@ namespace ralvaTra.Signum.NicOneProxy
                 // create endpoint behavior derived class which will instantiate
                 // a custom CLientChannelInitializer which can register for the
                 // Channel.Closed event
-                ClientTrackerEndpointBehavior etcb = new ClientTrackerEndpointBehavior();
+                ClientTrackerEndpointBehavior trackerBehavior = new ClientTrackerEndpointBehavior();
                 // The client closing or faulting its channel ends the whole process; this helper
                 // serves one client per run.
-                etcb.ChannelClosed += _ChannelClosed;
+                trackerBehavior.ChannelClosed += _ChannelClosed;
 
                 // add new behavior to endpoint behavior collection
-                endpoint.Behaviors.Add(etcb);
+                endpoint.Behaviors.Add(trackerBehavior);
 
                 // Subscribed before Open so that a fault during or after opening also stops the
                 // poll loop.

@@ -107,12 +107,12 @@ namespace ralvaTra.Signum.NicOneProxy
                 }
 
                 _logger.Info("Creating Logics");
-                Logics l = new Logics(examId);
+                Logics logics = new Logics(examId);
                 _logger.Info("Calling Logics.Start");
-                l.Start(bindingType);
+                logics.Start(bindingType);
                 _logger.Info("Logics.Start done");
 
-                while (l.IsRunning)
+                while (logics.IsRunning)
                 {
                     Thread.Sleep(10);
                 }
@@ -185,10 +185,10 @@ namespace ralvaTra.Signum.NicOneProxy
         /// </summary>
         private static string AddToFileName(string pathname, string addToFilename)
         {
-            var WOpath = System.IO.Path.GetFileNameWithoutExtension(pathname);
+            var fileNameWithoutExtension = System.IO.Path.GetFileNameWithoutExtension(pathname);
             var dir = System.IO.Path.GetDirectoryName(pathname);
-            var fext = System.IO.Path.GetExtension(pathname);
-            return System.IO.Path.Combine(dir, WOpath + addToFilename + fext);
+            var extension = System.IO.Path.GetExtension(pathname);
+            return System.IO.Path.Combine(dir, fileNameWithoutExtension + addToFilename + extension);
         }
     }
 }

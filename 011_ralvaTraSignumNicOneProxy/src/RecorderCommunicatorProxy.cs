@@ -148,17 +148,15 @@ namespace ralvaTra.Signum.NicOneProxy
         {
             try
             {
-                // The connector's return value is cast explicitly so the range check below works
-                // on its integer value.
-                var mode = (ExternalRecorderMode)_proxy.GetRecorderMode();
+                var mode = _proxy.GetRecorderMode();
 
-                var ival = (int) mode;
+                var rawValue = (int) mode;
                 // Any raw value outside 0 to 4 is replaced by mode 0, so callers only see values
                 // from that range. For example, a raw 7 is logged as a warning and returned as 0.
-                if (ival < 0 || ival > 4)
+                if (rawValue < 0 || rawValue > 4)
                 {
-                    _logger.Warn("GetRecorderMode returned unsupported value: " + ival);
-                    mode = 0;
+                    _logger.Warn("GetRecorderMode returned unsupported value: " + rawValue);
+                    mode = ExternalRecorderMode.None;
                 }
 
                 // Logs only when the mode changes, which keeps frequent polling out of the debug
@@ -174,7 +172,7 @@ namespace ralvaTra.Signum.NicOneProxy
             catch (Exception ex)
             {
                 _logger.Error(ex);
-                return 0;
+                return ExternalRecorderMode.None;
             }
         }
 

@@ -128,14 +128,14 @@ namespace VideoLaunch32
             // Each call replaces all earlier addresses. Zero or negative counts leave an empty
             // map.
             _sourceEndpoints = new Dictionary<Int32, List<System.ServiceModel.EndpointAddress>>();
-            string guidFormat = "{0}/{1}/{2}";
+            string addressFormat = "{0}/{1}/{2}";
 
             for (Int32 i = 0; i < streamCount; ++i)
             {
                 var endpoints = new List<System.ServiceModel.EndpointAddress>();
                 for (Int32 j = 0; j < endpointCount; ++j)
                 {
-                    var address = new System.ServiceModel.EndpointAddress("net.pipe://localhost/VideoSources/" + string.Format(guidFormat, _instanceId, i, j));
+                    var address = new System.ServiceModel.EndpointAddress("net.pipe://localhost/VideoSources/" + string.Format(addressFormat, _instanceId, i, j));
                     _logger.Info("Creating video endpoint address: " + address);
                     endpoints.Add(address);
                 }
@@ -155,14 +155,14 @@ namespace VideoLaunch32
                 return new ExtendedUri[0];
             }
             var uris = from s in _sourceEndpoints[sourceIndex] select s.Uri;
-            var eUris = new List<ExtendedUri>();
+            var extendedUris = new List<ExtendedUri>();
             foreach (var uri in uris)
             {
                 // Every call attaches a fresh Guid, so repeated calls return different identifiers
                 // for the same addresses.
-                eUris.Add(uri.ToExtendedUri(Guid.NewGuid()));
+                extendedUris.Add(uri.ToExtendedUri(Guid.NewGuid()));
             }
-            return eUris.ToArray();
+            return extendedUris.ToArray();
         }
 
         public void OpenVideoEndpoints()
@@ -175,11 +175,11 @@ namespace VideoLaunch32
             _sources = new List<_VideoSource>();
             foreach (var kv in _sourceEndpoints)
             {
-                foreach (var edpoint in kv.Value)
+                foreach (var endpoint in kv.Value)
                 {
                     try
                     {
-                        _CreateEndpoint(edpoint);
+                        _CreateEndpoint(endpoint);
                     }
                     catch (Exception ex)
                     {
@@ -205,9 +205,9 @@ namespace VideoLaunch32
 
                 // The wrapper name includes this process id, e.g. process 4120 gives
                 // "Reader.4120".
-                var vs = new _VideoSource(address, new FFPlayServerWrapper("Reader."+ currentId.ToString()));
+                var videoSource = new _VideoSource(address, new FFPlayServerWrapper("Reader."+ currentId.ToString()));
 
-                _sources.Add(vs);
+                _sources.Add(videoSource);
             }
             catch (Exception ex)
             {

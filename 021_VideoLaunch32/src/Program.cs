@@ -26,9 +26,9 @@ namespace VideoLaunch32
                 return;
             }
             _logger.Info("About to Create Logics");
-            var h = new Logics(instanceId);
+            var logics = new Logics(instanceId);
             _logger.Info("Logics Created");
-            h.Start();
+            logics.Start();
             _logger.Info("Logics has Started ");
             // Exchange writes the current value back and returns it, so this is an atomic read of
             // the count; the loop polls every 10 ms until it is zero or below.

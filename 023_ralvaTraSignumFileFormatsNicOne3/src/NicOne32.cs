@@ -93,9 +93,9 @@ namespace ralvaTra.Signum.FileFormats.NicOne32
                 // Up to 10 attempts one second apart, so the helper has about 10 seconds to open
                 // its endpoint. CreateChannel succeeds without a listener, so Ping is what proves
                 // the service is up.
-                int trrCount = 0;
+                int tryCount = 0;
                 _pipe = null;
-                while (trrCount++ < 10)
+                while (tryCount++ < 10)
                 {
                     try
                     {
@@ -206,7 +206,7 @@ namespace ralvaTra.Signum.FileFormats.NicOne32
 
         protected override string _GetFileExtension()
         {
-            return ".e";
+            return NicOne32DataAccess.NicOneFileExtension;
         }
 
         protected override void _OnWrite(IPacket packet)

@@ -171,8 +171,7 @@ namespace Toolbox.StructuredFile
         public Stream[] GetStreams()
         {
             // Returns a snapshot; streams added later are not in the array.
-            Stream[] streams = _streams.Values.ToArray();
-            return streams;
+            return _streams.Values.ToArray();
         }
 
 

@@ -12,6 +12,6 @@ public class AviFrameRateInfo
 
 	public unsafe uint GetFrameRate()
 	{
-		return Module1.aok(m_aviFileWrapper);
+		return Module1.AviFrameRate(m_aviFileWrapper);
 	}
 }

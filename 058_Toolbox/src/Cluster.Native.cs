@@ -1,4 +1,4 @@
-// Members of Cluster whose bodies were not in the decompiled sources.
+// Members of Cluster: nearest-centre association and the centre update.
 using System;
 using System.Collections.Generic;
 

@@ -86,19 +86,19 @@ public partial class Cluster
     }
     private void _CalculateCenters()
     {
-        List<double[]>[] _memberLists = new List<double[]>[_clusters];
+        List<double[]>[] memberLists = new List<double[]>[_clusters];
         for (int i = 0; i < _clusters; i++)
         {
-            _memberLists[i] = new List<double[]>();
+            memberLists[i] = new List<double[]>();
         }
 
         // Each point is added to the list of its current cluster; a cluster with no members still
         // gets its centre computed from an empty list.
         for (int i = 0; i < _data.Length; i++)
-            _memberLists[_association[i]].Add(_data[i]);
+            memberLists[_association[i]].Add(_data[i]);
 
         for (int i = 0; i < _clusters; i++)
-            _centers[i] = _CalculateCenter(_memberLists[i]);
+            _centers[i] = _CalculateCenter(memberLists[i]);
     }
 
     private static void _ThrowError(IppStatus status)

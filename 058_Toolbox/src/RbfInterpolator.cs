@@ -75,16 +75,16 @@ public class RbfInterpolator
 
             // Back substitution
             float[] solution = new float[n];
-            for (int i2 = n - 1; i2 >= 0; i2--)
+            for (int row = n - 1; row >= 0; row--)
             {
-                solution[i2] = augmented[i2][n];
-                for (int j = i2 + 1; j < n; j++)
+                solution[row] = augmented[row][n];
+                for (int j = row + 1; j < n; j++)
                 {
-                    solution[i2] -= augmented[i2][j] * solution[j];
+                    solution[row] -= augmented[row][j] * solution[j];
                 }
                 // Back substitution runs from the last row up, since each unknown depends only on
                 // those below it.
-                solution[i2] /= augmented[i2][i2];
+                solution[row] /= augmented[row][row];
             }
 
             return solution;

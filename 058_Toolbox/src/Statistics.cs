@@ -5,7 +5,7 @@ internal class Statistics
         // largest element count whose size in bytes still fits into 32 bit
         const uint maxElements = uint.MaxValue / sizeof(double);
 
-        // Byte sizes are clamped so that a size too large for 32 bits reaches bjz as uint.MaxValue
+        // Byte sizes are clamped so that a size too large for 32 bits reaches NewArray32BitSize as uint.MaxValue
         // instead of wrapping around.
         long matrixElements = (long)dim * dim;
         uint matrixBytes;
@@ -13,7 +13,7 @@ internal class Statistics
             matrixBytes = (uint)(matrixElements * sizeof(double));
         else
             matrixBytes = uint.MaxValue;
-        Module1.bjz(matrixBytes);
+        Module1.NewArray32BitSize(matrixBytes);
 
         int vectorBytes;
         if ((uint)dim <= maxElements)
@@ -22,6 +22,6 @@ internal class Statistics
             vectorBytes = -1;
         // The -1 turns into uint.MaxValue in the cast, matching the clamp used for the matrix
         // size.
-        Module1.bjz((uint)vectorBytes);
+        Module1.NewArray32BitSize((uint)vectorBytes);
     }
 }

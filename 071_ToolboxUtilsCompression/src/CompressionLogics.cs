@@ -24,16 +24,16 @@ namespace Toolbox.Utils.Compression
             {
                 if (_bufferMan == null)
                 {
-                    int macBufferPoolSize = 10485760;
+                    int maxBufferPoolSize = 10485760;
                     int maxBufferSize = 1048576;
                     int parsed;
                     if (Int32.TryParse(ConfigurationManager.AppSettings["CompressionLogicsMaxPoolSize"],
                                    out parsed))
-                        macBufferPoolSize = parsed;
+                        maxBufferPoolSize = parsed;
                     if (Int32.TryParse(ConfigurationManager.AppSettings["CompressionLogicsMaxBufferSize"], out parsed))
                         maxBufferSize = parsed;
 
-                    _bufferMan = BufferManager.CreateBufferManager(macBufferPoolSize, maxBufferSize);
+                    _bufferMan = BufferManager.CreateBufferManager(maxBufferPoolSize, maxBufferSize);
                 }
             }
 

@@ -28,27 +28,27 @@ public static unsafe class Module1
     public static void SetEventCallback(void* e, Action<int, int> callback) { Get<StubEngine>(e).Callback = callback; }
 
     // Entry points called by FFWrapper
-    public static void ceu(void* e, void* audioInterface) { }
-    public static void ces(void* e) { Get<StubEngine>(e).Close(); }
-    public static bool ceq(void* e) { return Get<StubEngine>(e).Start(); }
-    public static void cep(void* e) { Get<StubEngine>(e).Stop(); }
-    public static void ceo(void* e) { Get<StubEngine>(e).Paused = true; }
-    public static void cen(void* e) { Get<StubEngine>(e).Paused = false; }
-    public static bool cem(void* e) { return Get<StubEngine>(e).Paused; }
-    public static void cel(void* e) { Get<StubEngine>(e).Flush(); }
-    public static bool cek(void* e) { return Get<StubEngine>(e).IsOpen; }
-    public static int cei(void* e) { return 0; }   // width: nothing is decoded
-    public static int ceh(void* e) { return 0; }   // height
-    public static int ceg(void* e) { return 0; }   // render width
-    public static int cef(void* e) { return 0; }   // render height
-    public static void cee(void* e, int pixelFormat) { }
-    public static void ced(void* e, bool enable) { }
-    public static bool cec(void* e) { return false; }           // no audio stream
-    public static double cea(void* e, double limit) { return -1; } // no audio read
-    public static double cdz(void* e) { return 0; }             // duration unknown without a demuxer
-    public static void cdy(void* e, double seconds) { Get<StubEngine>(e).SeekTime = seconds; }
-    public static double cdu(void* e) { return Get<StubEngine>(e).SeekTime; }
-    public static void cfb(void* p) { if (p != null) Marshal.FreeHGlobal((IntPtr)p); }
+    public static void SetAudioInterface(void* e, void* audioInterface) { }
+    public static void CloseSource(void* e) { Get<StubEngine>(e).Close(); }
+    public static bool StartEngine(void* e) { return Get<StubEngine>(e).Start(); }
+    public static void StopEngine(void* e) { Get<StubEngine>(e).Stop(); }
+    public static void Pause(void* e) { Get<StubEngine>(e).Paused = true; }
+    public static void Continue(void* e) { Get<StubEngine>(e).Paused = false; }
+    public static bool IsPause(void* e) { return Get<StubEngine>(e).Paused; }
+    public static void Flush(void* e) { Get<StubEngine>(e).Flush(); }
+    public static bool IsReady(void* e) { return Get<StubEngine>(e).IsOpen; }
+    public static int Width(void* e) { return 0; }   // width: nothing is decoded
+    public static int Height(void* e) { return 0; }   // height
+    public static int RenderWidth(void* e) { return 0; }   // render width
+    public static int RenderHeight(void* e) { return 0; }   // render height
+    public static void DecodeVideo(void* e, int pixelFormat) { }
+    public static void EnableAudio(void* e, bool enable) { }
+    public static bool IsAudio(void* e) { return false; }           // no audio stream
+    public static double ReadAudioFromInterface(void* e, double limit) { return -1; } // no audio read
+    public static double GetDuration(void* e) { return 0; }             // duration unknown without a demuxer
+    public static void Seek(void* e, double seconds) { Get<StubEngine>(e).SeekTime = seconds; }
+    public static double GetSeekTime(void* e) { return Get<StubEngine>(e).SeekTime; }
+    public static void DeleteArray(void* p) { if (p != null) Marshal.FreeHGlobal((IntPtr)p); }
 
     public static void ResetTime(long ticks, long performanceCounter) { } // no sync points without a recording engine
 

@@ -1,6 +1,7 @@
 // Stands in for the native functions of the PellaNix mixed-mode assembly reached through its <Module>
-// class: C++ runtime helpers (new/delete and the helpers seen only as dmy/dmz/bjz), the native
-// LLSRegression members (cuu..cuz), IPP signal/matrix primitives (ipps*, ippm*) and libsvm's svm_predict.
+// class: C++ runtime helpers (new/delete and the array helpers NewArray/DeleteArray/NewArray32BitSize),
+// the native LLSRegression members (LLSRegressionConstruct..LLSRegressionSetHeight), IPP signal/matrix
+// primitives (ipps*, ippm*) and libsvm's svm_predict.
 using System;
 
 public static unsafe partial class Module1
@@ -8,20 +9,20 @@ public static unsafe partial class Module1
     public static void* @new(ulong size) { return Heap.Alloc(size); }
     public static void delete(void* p, ulong size) { Heap.Free(p); }
     /// <summary>Scratch allocation of the given byte size (operator new[]).</summary>
-    public static void* dmy(ulong size) { return Heap.Alloc(size); }
-    /// <summary>Releases a block from dmy (operator delete[]).</summary>
-    public static void dmz(void* p) { Heap.Free(p); }
+    public static void* NewArray(ulong size) { return Heap.Alloc(size); }
+    /// <summary>Releases a block from NewArray (operator delete[]).</summary>
+    public static void DeleteArray(void* p) { Heap.Free(p); }
     /// <summary>Allocation of the given byte size (operator new[] with a 32-bit size).</summary>
-    public static void* bjz(uint size) { return Heap.Alloc(size); }
+    public static void* NewArray32BitSize(uint size) { return Heap.Alloc(size); }
     public static void _aligned_free(void* p) { Heap.Free(p); }
 
     // LLSRegression: constructor, destructor, Width get/set, Height get/set.
-    public static LLSRegression* cuu(LLSRegression* p) { *p = default(LLSRegression); return p; }
-    public static void cuv(LLSRegression* p) { }
-    public static int cuw(LLSRegression* p) { return p->Width; }
-    public static void cux(LLSRegression* p, int value) { p->Width = value; }
-    public static int cuy(LLSRegression* p) { return p->Height; }
-    public static void cuz(LLSRegression* p, int value) { p->Height = value; }
+    public static LLSRegression* LLSRegressionConstruct(LLSRegression* p) { *p = default(LLSRegression); return p; }
+    public static void LLSRegressionDestruct(LLSRegression* p) { }
+    public static int LLSRegressionGetWidth(LLSRegression* p) { return p->Width; }
+    public static void LLSRegressionSetWidth(LLSRegression* p, int value) { p->Width = value; }
+    public static int LLSRegressionGetHeight(LLSRegression* p) { return p->Height; }
+    public static void LLSRegressionSetHeight(LLSRegression* p, int value) { p->Height = value; }
 
     public static double* ippsMalloc_64f(int len) { return (double*)Heap.Alloc((ulong)Math.Max(len, 0) * 8UL); }
     public static float* ippsMalloc_32f(int len) { return (float*)Heap.Alloc((ulong)Math.Max(len, 0) * 4UL); }

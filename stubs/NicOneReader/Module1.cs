@@ -49,7 +49,7 @@ public static unsafe class Module1
     }
 
     /// <summary>CFenvezaFileWrapper constructor: a closed reader.</summary>
-    public static CFenvezaFileWrapper* apa(CFenvezaFileWrapper* wrapper)
+    public static CFenvezaFileWrapper* ConstructFileWrapper(CFenvezaFileWrapper* wrapper)
     {
         *wrapper = default(CFenvezaFileWrapper);
         return wrapper;
@@ -68,13 +68,13 @@ public static unsafe class Module1
     }
 
     /// <summary>Number of recorded segments.</summary>
-    public static int apt(CFenvezaFileWrapper* wrapper)
+    public static int SegmentCount(CFenvezaFileWrapper* wrapper)
     {
         return 0;
     }
 
     /// <summary>Duration in seconds of segment i.</summary>
-    public static double apv(CFenvezaFileWrapper* wrapper, int segment)
+    public static double SegmentDuration(CFenvezaFileWrapper* wrapper, int segment)
     {
         throw new ArgumentOutOfRangeException(nameof(segment));
     }
@@ -98,7 +98,7 @@ public static unsafe class Module1
     }
 
     /// <summary>Frame rate of the AVI file; no file, no rate.</summary>
-    public static uint aok(AviFileWrapper* wrapper)
+    public static uint AviFrameRate(AviFileWrapper* wrapper)
     {
         return 0u;
     }

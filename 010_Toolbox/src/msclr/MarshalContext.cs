@@ -49,8 +49,7 @@ namespace msclr
 
 			public unsafe UnicodeStringMarshaler(char** _to_object, string _from_object)
 			{
-				IntPtr intPtr2 = Marshal.StringToHGlobalUni(_from_object);
-				this._ip = intPtr2;
+				this._ip = Marshal.StringToHGlobalUni(_from_object);
 				*(long*)_to_object = (long)this._ip.ToPointer();
 				GC.KeepAlive(this);
 			}

@@ -73,8 +73,7 @@ namespace c
 		public override void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
 			base.GetObjectData(info, context);
-			System.Exception nested = this.NestedException;
-			info.AddValue("NestedException", (object)nested, typeof(System.Exception));
+			info.AddValue("NestedException", this.NestedException, typeof(System.Exception));
 			GC.KeepAlive(this);
 		}
 	}

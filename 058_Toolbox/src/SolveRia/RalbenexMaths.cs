@@ -131,10 +131,10 @@ namespace SolveRia
         /// </summary>
         private static void _ThrowError(IppStatus status)
         {
-            if (status != 0)
+            if (status != IppStatus.ippStsNoErr)
             {
-                int num = (int)status;
-                throw new Exception("Ipp error: " + num.ToString());
+                int code = (int)status;
+                throw new Exception("Ipp error: " + code.ToString());
             }
         }
 

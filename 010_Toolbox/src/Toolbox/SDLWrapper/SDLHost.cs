@@ -29,7 +29,7 @@ namespace Toolbox.SDLWrapper
 					return false;
 				_lastBuffer = buffer;
 				_lastWidth = width;
-				_lastheight = height;
+				_lastHeight = height;
 				return NativeModule.WriteVideo(_video, width, height, buffer);
 			}
 		}
@@ -45,13 +45,13 @@ namespace Toolbox.SDLWrapper
 					return;
 				NativeModule.ZoomVideo(_video, x, y, width, height);
 				if (_lastBuffer != null)
-					NativeModule.WriteVideo(_video, _lastWidth, _lastheight, _lastBuffer);
+					NativeModule.WriteVideo(_video, _lastWidth, _lastHeight, _lastBuffer);
 			}
 		}
 
 		public void ResetZoom()
 		{
-			Zoom(0, 0, _lastWidth, _lastheight);
+			Zoom(0, 0, _lastWidth, _lastHeight);
 		}
 
 		private unsafe void CleanUp()

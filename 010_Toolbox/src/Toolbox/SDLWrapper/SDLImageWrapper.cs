@@ -8,7 +8,7 @@ namespace Toolbox.SDLWrapper
 		private object _mutex;
 		private byte[] _lastBuffer;
 		private int _lastWidth;
-		private int _lastheight;
+		private int _lastHeight;
 
 		/// <summary>
 		/// Resources are released only on explicit disposal, because the mutex cannot be taken from

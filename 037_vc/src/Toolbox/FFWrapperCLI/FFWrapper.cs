@@ -91,7 +91,7 @@ namespace Toolbox.FFWrapperCLI
             {
                 if (_engine != null)
                 {
-                    Module1.ceu(_engine, (AudioInterface*)vai);
+                    Module1.SetAudioInterface(_engine, (AudioInterface*)vai);
                 }
             }
             // KeepAlive keeps this wrapper reachable until the native call returns, so the
@@ -104,10 +104,9 @@ namespace Toolbox.FFWrapperCLI
         {
             // The delegate is kept both in a field and in a GCHandle, so the collector cannot
             // reclaim it while native code still holds a pointer derived from it.
-            NativeEventDelegate value = new NativeEventDelegate(this.FFEventHandler);
-            this._nativeEventCallbackHandler = value;
-            GCHandle syncPDelHandle = GCHandle.Alloc(value);
-            this._syncPDelHandle = syncPDelHandle;
+            NativeEventDelegate callback = new NativeEventDelegate(this.FFEventHandler);
+            this._nativeEventCallbackHandler = callback;
+            this._syncPDelHandle = GCHandle.Alloc(callback);
             GC.KeepAlive(this);
         }
 
@@ -151,7 +150,7 @@ namespace Toolbox.FFWrapperCLI
             {
                 if (_engine != null)
                 {
-                    Module1.ces(_engine);
+                    Module1.CloseSource(_engine);
                 }
             }
             GC.KeepAlive(this);
@@ -167,7 +166,7 @@ namespace Toolbox.FFWrapperCLI
             {
                 if (_engine != null)
                 {
-                    result = Module1.ceq(_engine);
+                    result = Module1.StartEngine(_engine);
                 }
             }
             GC.KeepAlive(this);
@@ -181,7 +180,7 @@ namespace Toolbox.FFWrapperCLI
             {
                 if (_engine != null)
                 {
-                    Module1.cep(_engine);
+                    Module1.StopEngine(_engine);
                 }
             }
             GC.KeepAlive(this);
@@ -194,7 +193,7 @@ namespace Toolbox.FFWrapperCLI
             {
                 if (_engine != null)
                 {
-                    Module1.ceo(_engine);
+                    Module1.Pause(_engine);
                 }
             }
             GC.KeepAlive(this);
@@ -207,7 +206,7 @@ namespace Toolbox.FFWrapperCLI
             {
                 if (_engine != null)
                 {
-                    Module1.cen(_engine);
+                    Module1.Continue(_engine);
                 }
             }
             GC.KeepAlive(this);
@@ -222,7 +221,7 @@ namespace Toolbox.FFWrapperCLI
             {
                 if (_engine != null)
                 {
-                    result = Module1.cem(_engine);
+                    result = Module1.IsPause(_engine);
                 }
             }
             GC.KeepAlive(this);
@@ -236,7 +235,7 @@ namespace Toolbox.FFWrapperCLI
             {
                 if (_engine != null)
                 {
-                    Module1.cel(_engine);
+                    Module1.Flush(_engine);
                 }
             }
             GC.KeepAlive(this);
@@ -251,7 +250,7 @@ namespace Toolbox.FFWrapperCLI
             {
                 if (_engine != null)
                 {
-                    result = Module1.cek(_engine);
+                    result = Module1.IsReady(_engine);
                 }
             }
             GC.KeepAlive(this);
@@ -267,8 +266,8 @@ namespace Toolbox.FFWrapperCLI
             {
                 if (_engine != null)
                 {
-                    width = Module1.cei(_engine);
-                    height = Module1.ceh(_engine);
+                    width = Module1.Width(_engine);
+                    height = Module1.Height(_engine);
                 }
                 else
                 {
@@ -288,7 +287,7 @@ namespace Toolbox.FFWrapperCLI
             {
                 if (_engine != null)
                 {
-                    result = Module1.cei(_engine);
+                    result = Module1.Width(_engine);
                 }
             }
             GC.KeepAlive(this);
@@ -302,7 +301,7 @@ namespace Toolbox.FFWrapperCLI
             {
                 if (_engine != null)
                 {
-                    result = Module1.ceh(_engine);
+                    result = Module1.Height(_engine);
                 }
             }
             GC.KeepAlive(this);
@@ -316,7 +315,7 @@ namespace Toolbox.FFWrapperCLI
             {
                 if (_engine != null)
                 {
-                    result = Module1.ceg(_engine);
+                    result = Module1.RenderWidth(_engine);
                 }
             }
             GC.KeepAlive(this);
@@ -330,7 +329,7 @@ namespace Toolbox.FFWrapperCLI
             {
                 if (_engine != null)
                 {
-                    result = Module1.cef(_engine);
+                    result = Module1.RenderHeight(_engine);
                 }
             }
             GC.KeepAlive(this);
@@ -344,7 +343,7 @@ namespace Toolbox.FFWrapperCLI
             {
                 if (_engine != null)
                 {
-                    Module1.cee(_engine, pixelFormat);
+                    Module1.DecodeVideo(_engine, pixelFormat);
                 }
             }
             GC.KeepAlive(this);
@@ -357,7 +356,7 @@ namespace Toolbox.FFWrapperCLI
             {
                 if (_engine != null)
                 {
-                    Module1.ced(_engine, enable);
+                    Module1.EnableAudio(_engine, enable);
                 }
             }
             GC.KeepAlive(this);
@@ -372,7 +371,7 @@ namespace Toolbox.FFWrapperCLI
             {
                 if (_engine != null)
                 {
-                    result = Module1.cec(_engine);
+                    result = Module1.IsAudio(_engine);
                 }
             }
             GC.KeepAlive(this);
@@ -388,7 +387,7 @@ namespace Toolbox.FFWrapperCLI
             {
                 if (_engine != null)
                 {
-                    result = Module1.cea(_engine, limit);
+                    result = Module1.ReadAudioFromInterface(_engine, limit);
                 }
             }
             GC.KeepAlive(this);
@@ -403,7 +402,7 @@ namespace Toolbox.FFWrapperCLI
             {
                 if (_engine != null)
                 {
-                    result = Module1.cdz(_engine);
+                    result = Module1.GetDuration(_engine);
                 }
             }
             GC.KeepAlive(this);
@@ -417,7 +416,7 @@ namespace Toolbox.FFWrapperCLI
             {
                 if (_engine != null)
                 {
-                    Module1.cdy(_engine, seconds);
+                    Module1.Seek(_engine, seconds);
                 }
             }
             GC.KeepAlive(this);
@@ -433,7 +432,7 @@ namespace Toolbox.FFWrapperCLI
             {
                 if (_engine != null)
                 {
-                    result = Module1.cdu(_engine);
+                    result = Module1.GetSeekTime(_engine);
                 }
             }
             GC.KeepAlive(this);

@@ -29,13 +29,13 @@ namespace msclr.interop
 
         unsafe void DestroyBuffer()
         {
-            Module1.cfb(_ptr);
+            Module1.DeleteArray(_ptr);
             GC.KeepAlive(this);
         }
 
         unsafe void FreeBuffer()
         {
-            Module1.cfb(_ptr);
+            Module1.DeleteArray(_ptr);
             GC.KeepAlive(this);
         }
 
@@ -60,7 +60,7 @@ namespace msclr.interop
         }
 
         /// <summary>
-        /// This pointer is released by Module1.cfb on both the Dispose path and the finalizer path.
+        /// This pointer is released by Module1.DeleteArray on both the Dispose path and the finalizer path.
         /// </summary>
         private unsafe sbyte* _ptr;
     }
@@ -73,8 +73,7 @@ namespace msclr.interop
         /// </summary>
         public unsafe MarshalledString(char** _to_object, string _from_object)
         {
-            IntPtr ip = Marshal.StringToHGlobalUni(_from_object);
-            this._ip = ip;
+            this._ip = Marshal.StringToHGlobalUni(_from_object);
             *_to_object = (char*)this._ip.ToPointer();
             GC.KeepAlive(this);
         }

@@ -1,5 +1,5 @@
-// The static members of EncodeDecode used by Toolbox.Utils.Compression, missing from the decompiled
-// sources; the lossless coding is done with Deflate.
+// The static members of EncodeDecode used by Toolbox.Utils.Compression; the lossless coding is done
+// with Deflate.
 using System;
 using System.IO;
 using System.IO.Compression;

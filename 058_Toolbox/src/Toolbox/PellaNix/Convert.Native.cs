@@ -1,5 +1,4 @@
-// Public Convert members of IntExtensions and ShortExtensions, missing from the decompiled sources; they
-// hand on to the _Convert helpers (formerly IPP ippsConvert calls).
+// Public Convert members of IntExtensions and ShortExtensions; they hand on to the _Convert helpers.
 using System;
 
 namespace Toolbox.PellaNix

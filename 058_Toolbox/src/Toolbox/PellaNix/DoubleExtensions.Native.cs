@@ -1,5 +1,5 @@
-// Members of DoubleExtensions whose bodies were not in the decompiled sources (formerly IPP ipps
-// vector calls). Element-wise operations work in place on the first buffer.
+// Statistics and element-wise members of DoubleExtensions. Element-wise operations work in place on
+// the first buffer.
 using System;
 
 namespace Toolbox.PellaNix

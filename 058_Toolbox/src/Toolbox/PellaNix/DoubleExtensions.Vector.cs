@@ -1,5 +1,5 @@
-// double[] operations that ralvaTra.Signum.Server calls as extensions (formerly IPP ippsAdd_64f_I,
-// ippsZero_64f, ippsSampleDown_64f, and the roots of a polynomial).
+// double[] operations that ralvaTra.Signum.Server calls as extensions: add, zero, down-sampling and
+// the roots of a polynomial.
 using System;
 using System.Numerics;
 

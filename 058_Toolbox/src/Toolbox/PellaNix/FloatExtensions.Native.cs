@@ -1,5 +1,4 @@
-// The member of FloatExtensions used by other parts, missing from the decompiled sources (formerly IPP
-// ippsSet_32f).
+// The member of FloatExtensions used by other parts.
 namespace Toolbox.PellaNix
 {
     public static unsafe partial class FloatExtensions

@@ -34,7 +34,7 @@ namespace Toolbox.PellaNix
                 }
                 // A scratch buffer holds the scaled values so the caller's source array is never
                 // modified.
-                buffer = (double*)Module1.dmy(bufferSize);
+                buffer = (double*)Module1.NewArray(bufferSize);
                 needsDestroy = true;
                 status = Module1.ippsMulC_64f(pSrc, factor, buffer, len);
                 _ThrowError(status);
@@ -54,7 +54,7 @@ namespace Toolbox.PellaNix
             // skips this step.
             if (needsDestroy)
             {
-                Module1.dmz((void*)buffer);
+                Module1.DeleteArray((void*)buffer);
 
             }
         }

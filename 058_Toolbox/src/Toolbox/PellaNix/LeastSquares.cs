@@ -19,7 +19,7 @@ namespace Toolbox.PellaNix
             {
                 if (ptr != null)
                 {
-                    pRegresser = Module1.cuu(ptr);
+                    pRegresser = Module1.LLSRegressionConstruct(ptr);
                 }
                 else
                 {
@@ -52,7 +52,7 @@ namespace Toolbox.PellaNix
             // A null pointer means it was already released, so repeated Dispose calls do nothing.
             if (ptr != null)
             {
-                Module1.cuv(ptr);
+                Module1.LLSRegressionDestruct(ptr);
                 Module1.delete((void*)ptr, 40ul);
             }
             // Cleared so later calls cannot free the same memory twice.
@@ -62,14 +62,14 @@ namespace Toolbox.PellaNix
         {
             get
             {
-                int result = Module1.cuw(_pRegresser);
+                int result = Module1.LLSRegressionGetWidth(_pRegresser);
                 // Keeps the wrapper reachable until the native call has returned.
                 GC.KeepAlive(this);
                 return result;
             }
             set
             {
-                Module1.cux(_pRegresser, value);
+                Module1.LLSRegressionSetWidth(_pRegresser, value);
                 GC.KeepAlive(this);
             }
         }
@@ -77,13 +77,13 @@ namespace Toolbox.PellaNix
         {
             get
             {
-                int result = Module1.cuy(_pRegresser);
+                int result = Module1.LLSRegressionGetHeight(_pRegresser);
                 GC.KeepAlive(this);
                 return result;
             }
             set
             {
-                Module1.cuz(_pRegresser, value);
+                Module1.LLSRegressionSetHeight(_pRegresser, value);
                 GC.KeepAlive(this);
             }
         }

@@ -1,5 +1,5 @@
-// Members of MaMatrix whose bodies were not in the decompiled sources: allocation, the strided vector
-// helpers, products, inversion, determinant and symmetric diagonalization (formerly IPP ippm calls).
+// Members of MaMatrix: allocation, the strided vector helpers, products, inversion, determinant and
+// symmetric diagonalization.
 using System;
 
 namespace Toolbox.PellaNix

@@ -163,9 +163,8 @@ namespace Toolbox.PellaNix
             _cols = cols;
             _rows = rows;
 
-            byte val;
-            if (_data.Length < rows * cols) val = 0; else val = 1;
-            byte isValid = val;
+            byte isValid;
+            if (_data.Length < rows * cols) isValid = 0; else isValid = 1;
             // Debug.Assert compiles only when DEBUG is defined, and the #define at the top of this
             // file keeps this check in every build.
             Debug.Assert(isValid != 0);

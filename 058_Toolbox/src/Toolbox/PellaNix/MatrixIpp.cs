@@ -53,13 +53,13 @@ namespace Toolbox.PellaNix
         public void Wrap(double[] data, int rows, int cols)
         {
             // Copies the caller's array, so later changes to either side are not shared.
-            double[] array = new double[data.Length];
-            _data = array;
-            Buffer.BlockCopy(data, 0, array, 0, (int)(array.Length * 8L));
+            double[] copy = new double[data.Length];
+            _data = copy;
+            Buffer.BlockCopy(data, 0, copy, 0, (int)(copy.Length * 8L));
             _cols = cols;
             _rows = rows;
             // The data must hold at least rows * cols values.
-            System.Diagnostics.Debug.Assert(_data.Length >= rows * cols == true);
+            System.Diagnostics.Debug.Assert(_data.Length >= rows * cols);
         }
 
         private int _GetIndex(int row, int col)

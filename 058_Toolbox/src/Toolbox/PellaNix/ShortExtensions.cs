@@ -30,7 +30,7 @@ namespace Toolbox.PellaNix
                     bufferSize = ulong.MaxValue;
                 }
                 // A scratch buffer holds the scaled values so pSrc is never written.
-                buffer = (double*)Module1.dmy(bufferSize);
+                buffer = (double*)Module1.NewArray(bufferSize);
                 needsDestroy = true;
                 status = Module1.ippsMulC_64f(pSrc, factor, buffer, len);
                 _ThrowError(status);
@@ -50,14 +50,14 @@ namespace Toolbox.PellaNix
             if (needsDestroy)
             {
                 {
-                    Module1.dmz((void*)buffer);
+                    Module1.DeleteArray((void*)buffer);
 
                 }
             }
         }
         private static void _ThrowError(IppStatus status)
         {
-            if (status != 0)
+            if (status != IppStatus.ippStsNoErr)
             {
                 throw new Exception("Ipp error: " + ((int)status).ToString());
             }

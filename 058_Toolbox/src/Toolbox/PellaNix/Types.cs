@@ -1,5 +1,4 @@
-// Types the decompiled PellaNix wrapper names but that were not in its sources, in the namespaces its
-// files and its callers look them up.
+// Types the PellaNix wrapper names, in the namespaces its files and its callers look them up.
 namespace Toolbox.PellaNix
 {
     /// <summary>Vector norms (IPP ippNormInf, ippNormL1, ippNormL2).</summary>

@@ -1,4 +1,4 @@
-// The detection member of WaveDetector, missing from the decompiled sources.
+// The detection member of WaveDetector.
 using System;
 using System.Collections.Generic;
 

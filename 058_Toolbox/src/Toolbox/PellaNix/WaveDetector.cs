@@ -35,56 +35,56 @@ namespace Toolbox.PellaNix
         public List<System.Tuple<double, double, bool, int, double>> PostProcess(
             List<System.Tuple<double, double, bool, int, double>> halfWaves)
         {
-            System.Tuple<double, double, bool, int, double> item;
+            System.Tuple<double, double, bool, int, double> pending;
             int i;
-            System.Tuple<double, double, bool, int, double> item3;
-            System.Tuple<double, double, bool, int, double> item2;
-            List<System.Tuple<double, double, bool, int, double>> list = new List<System.Tuple<double, double, bool, int, double>>(0);
-            item2 = null;
-            item3 = null;
-            item = halfWaves[0];
+            System.Tuple<double, double, bool, int, double> next;
+            System.Tuple<double, double, bool, int, double> current;
+            List<System.Tuple<double, double, bool, int, double>> output = new List<System.Tuple<double, double, bool, int, double>>(0);
+            current = null;
+            next = null;
+            pending = halfWaves[0];
             for (i = 1; i < halfWaves.Count - 1; i++)
             {
-                item2 = halfWaves[i];
-                item3 = halfWaves[i + 1];
+                current = halfWaves[i];
+                next = halfWaves[i + 1];
                 // When the current Item1 exceeds the next one, nothing merges and the pending wave
                 // is emitted.
-                if (item2.Item1 > item3.Item1)
+                if (current.Item1 > next.Item1)
                 {
-                    list.Add(item);
-                    item = item2;
+                    output.Add(pending);
+                    pending = current;
                     continue;
                 }
 
                 // Compares the mean ratio of pending and next with the ratio of all three merged.
                 // For example, (10,2), (2,1) and (8,2) give a mean of 4.5, a merged ratio of 16/5
                 // = 3.2 and a quotient of 1.41, so they merge.
-                double num3 = item.Item1 / item.Item2;
-                double num = item3.Item1 / item3.Item2;
-                double num5 = (num + num3) * 0.5;
-                double item4 = item.Item1 - item2.Item1;
-                double num7 = item3.Item1 + item4;
-                double item5 = item.Item2 + item2.Item2;
-                double num9 = item3.Item2 + item5;
-                double num10 = num7 / num9;
-                if (num5 / num10 < 1.5)
+                double pendingRatio = pending.Item1 / pending.Item2;
+                double nextRatio = next.Item1 / next.Item2;
+                double meanRatio = (nextRatio + pendingRatio) * 0.5;
+                double pendingMinusCurrentItem1 = pending.Item1 - current.Item1;
+                double mergedItem1 = next.Item1 + pendingMinusCurrentItem1;
+                double pendingPlusCurrentItem2 = pending.Item2 + current.Item2;
+                double mergedItem2 = next.Item2 + pendingPlusCurrentItem2;
+                double mergedRatio = mergedItem1 / mergedItem2;
+                if (meanRatio / mergedRatio < 1.5)
                 {
                     // The merged wave keeps Item3 to Item5 of the pending wave.
-                    item = new System.Tuple<double, double, bool, int, double>(num7, num9, item.Item3, item.Item4,
-                        item.Item5);
+                    pending = new System.Tuple<double, double, bool, int, double>(mergedItem1, mergedItem2, pending.Item3, pending.Item4,
+                        pending.Item5);
                     // Skips the next entry, since the merge consumed it.
                     i++;
                     continue;
                 }
 
-                list.Add(item);
-                item = item2;
+                output.Add(pending);
+                pending = current;
             }
 
             // The last two entries are appended unchanged.
-            list.Add(item2);
-            list.Add(item3);
-            return list;
+            output.Add(current);
+            output.Add(next);
+            return output;
         }
     }
 }

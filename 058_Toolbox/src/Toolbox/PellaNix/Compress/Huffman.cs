@@ -34,10 +34,10 @@ namespace Toolbox.PellaNix.Compress
             {
                 throw new Exception("Length of the source vector is less or equal zero");
             }
-            if (status != 0)
+            if (status != IppStatus.ippStsNoErr)
             {
-                int num = (int)status;
-                throw new Exception("Ipp error: " + num.ToString());
+                int code = (int)status;
+                throw new Exception("Ipp error: " + code.ToString());
             }
         }
 

@@ -1,4 +1,4 @@
-// The ICA entry point of ICAHelper, missing from the decompiled sources: symmetric FastICA (tanh
+// The ICA entry point of ICAHelper: symmetric FastICA (tanh
 // contrast) on the columns of matIn (one column per channel, one row per sample).
 using System;
 using System.Diagnostics;

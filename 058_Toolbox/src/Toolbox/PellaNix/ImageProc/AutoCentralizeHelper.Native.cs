@@ -1,4 +1,4 @@
-// Helpers of AutoCentralizeHelper whose bodies were not in the decompiled sources: the moving-average
+// Helpers of AutoCentralizeHelper: the moving-average
 // low pass, the robust local quadratic regression and the sine/cosine least squares solve.
 using System;
 

@@ -75,7 +75,7 @@ namespace Toolbox.PellaNix.ImageProc
             low_pass_filter(ptr_o_vec, ptr_osm_vec, len_ext, span);
 
             // get the result in an known format
-            LLS_CoSin_Params[] rest = new LLS_CoSin_Params[len];
+            LLS_CoSin_Params[] result = new LLS_CoSin_Params[len];
 
             // the filter delays the data by half of the span
             int shift = span / 2;
@@ -92,7 +92,7 @@ namespace Toolbox.PellaNix.ImageProc
                 par.Phi = *(ptr_fsm_vec + shift + i);
                 par.Offset = *(ptr_osm_vec + shift + i);
 
-                rest[i] = par;
+                result[i] = par;
             }
 
             // free memory
@@ -104,7 +104,7 @@ namespace Toolbox.PellaNix.ImageProc
             Module1.ippsFree(ptr_o_vec);
             Module1.ippsFree(ptr_osm_vec);
             
-            return rest;
+            return result;
         }
         /// <summary>
         /// Smooths the same three parameters with robust local regression over x; no padding or
@@ -116,7 +116,6 @@ namespace Toolbox.PellaNix.ImageProc
             int len = @params.Length;
             // pointer for the new x vector
             double* ptr_n_vec = Module1.ippsMalloc_64f(len);
-            double* _x;
             double* ptr_A_vec = Module1.ippsMalloc_64f(len);
             // create new x and y vector with nothing in it
             double* ptr_f_vec = Module1.ippsMalloc_64f(len);
@@ -125,8 +124,7 @@ namespace Toolbox.PellaNix.ImageProc
             // combine x and y vector to get needed DataStructure
             for (int i = 0; i < len; i++)
             {
-                _x = ptr_n_vec + i;
-                *_x = @params[i].x;
+                *(ptr_n_vec + i) = @params[i].x;
 
                 // Same sign folding as in the low-pass variant, so both smoothers see the same
                 // amplitude and phase convention.
@@ -147,7 +145,7 @@ namespace Toolbox.PellaNix.ImageProc
             rlowess_smooth(ptr_o_vec, ptr_n_vec, ptr_osm_vec, len, span, gamma);
 
             // get the result in an known format
-            LLS_CoSin_Params[] rest = new LLS_CoSin_Params[len];
+            LLS_CoSin_Params[] result = new LLS_CoSin_Params[len];
 
             // fill up the new data structure
             for (int i = 0; i < len; i++)
@@ -158,7 +156,7 @@ namespace Toolbox.PellaNix.ImageProc
                 par.Amplitude = *(ptr_Asm_vec + i);
                 par.Phi = *(ptr_fsm_vec + i);
                 par.Offset = *(ptr_osm_vec + i);
-                rest[i] = par;
+                result[i] = par;
             }
 
             // free memory
@@ -170,7 +168,7 @@ namespace Toolbox.PellaNix.ImageProc
             Module1.ippsFree(ptr_fsm_vec);
             Module1.ippsFree(ptr_o_vec);
             
-            return rest;
+            return result;
         }
         /// <summary>
         /// Amplitude is not allowed to have negative values for using the method
@@ -194,27 +192,27 @@ namespace Toolbox.PellaNix.ImageProc
         // fix the problem of phase jumps larger than pi
         private static unsafe void fix_phi(double* phi, int len)
         {
-            double* vec1 = phi + 1;
+            double* current = phi + 1;
             int j = 0;
 
             while (j < len - 1)
             {
-                double vec = *(vec1 - 1) - *vec1;
+                double jump = *(current - 1) - *current;
 
-                if (Math.Abs(vec) > Math.PI)
+                if (Math.Abs(jump) > Math.PI)
                 {
-                    int rest;
-                    if (vec > 0)
-                        rest = 1;
+                    int sign;
+                    if (jump > 0)
+                        sign = 1;
                     else
-                        rest = -1;
+                        sign = -1;
 
-                    *vec1 = (rest * 2) * Math.PI + *vec1;
+                    *current = (sign * 2) * Math.PI + *current;
                 }
                 else
                 {
                     j++;
-                    vec1++;
+                    current++;
                 }
             }
         }

@@ -1,5 +1,4 @@
-// Members of Transforms whose bodies were not in the decompiled sources (formerly IPP ippiRemap and
-// histogram stretching): remapping of 8-bit, 16-bit, float and 4-channel 8-bit images and the linear
+// Members of Transforms: remapping of 8-bit, 16-bit, float and 4-channel 8-bit images and the linear
 // grey value stretch.
 using System;
 

@@ -84,16 +84,16 @@ namespace Toolbox.PellaNix.ImageProc
         /// </summary>
         public static unsafe void IntCont(float intensity, float contrast, float* factor, float* offset)
         {
-            float num = (float)Math.Tan(((double)contrast + 1.0) * 3.1415926535897931 * 0.25);
+            float slope = (float)Math.Tan((contrast + 1.0) * Math.PI * 0.25);
             if (intensity < 0f)
             {
-                *factor = (float)(((double)intensity + 1.0) * (double)num);
-                *offset = (float)((double)127.5f - (double)num * 127.5);
+                *factor = (float)((intensity + 1.0) * slope);
+                *offset = (float)(127.5 - slope * 127.5);
             }
             else
             {
-                *factor = (float)((double)num * (double)intensity + (double)num);
-                *offset = (float)((double)num * 255.0 * (double)intensity - (double)num * 127.5 + (double)127.5f);
+                *factor = (float)((double)slope * intensity + slope);
+                *offset = (float)((double)slope * 255.0 * intensity - slope * 127.5 + 127.5);
             }
         }
 
@@ -106,43 +106,43 @@ namespace Toolbox.PellaNix.ImageProc
             }
             else
             {
-                int num;
+                int clamped;
                 if (grade >= 0)
                 {
-                    num = grade;
+                    clamped = grade;
                 }
                 else
                 {
-                    num = 0;
+                    clamped = 0;
                 }
 
-                grade = num;
+                grade = clamped;
             }
 
-            byte item;
+            byte pixel;
             int i;
             // Finds the largest value and the smallest value above 2. Values 0..2 are ignored for
             // the minimum, which stays 256 if none exceed 2.
-            byte b = byte.MinValue;
-            int num2 = 256;
+            byte max = byte.MinValue;
+            int min = 256;
             for (i = 0; i < image.Length; i++)
             {
-                item = image[i];
-                if (item > b)
+                pixel = image[i];
+                if (pixel > max)
                 {
-                    b = item;
+                    max = pixel;
                 }
 
-                if (item > 2 && item < num2)
+                if (pixel > 2 && pixel < min)
                 {
-                    num2 = item;
+                    min = pixel;
                 }
             }
 
             // Widens the range by grade percent toward 0 and 256, with integer truncation. For
             // example, min 40, max 200 and grade 50 give bounds 20 and 228. Grade 0 keeps min and
             // max; grade 100 gives 0 and 256.
-            Equalize(image, width, height, num2 - num2 * grade / 100, (256 - b) * grade / 100 + b);
+            Equalize(image, width, height, min - min * grade / 100, (256 - max) * grade / 100 + max);
         }
 
         /// <summary>
@@ -160,8 +160,8 @@ namespace Toolbox.PellaNix.ImageProc
         {
             if (status != IppStatus.ippStsNoErr)
             {
-                int num = (int)status;
-                throw new Exception("Ipp error: " + num);
+                int code = (int)status;
+                throw new Exception("Ipp error: " + code);
             }
         }
 

@@ -1,4 +1,4 @@
-// Members of SvmWrapper whose bodies were not in the decompiled sources: training and the other
+// Members of SvmWrapper: training and the other
 // predictions, and copying models and nodes between the managed classes and libsvm's unmanaged structs.
 using System;
 
@@ -8,7 +8,7 @@ namespace Toolbox.PellaNix.SVM
     {
         static unsafe void* _Alloc(int count, int size)
         {
-            return Module1.dmy((ulong)(Math.Max(count, 1) * size));
+            return Module1.NewArray((ulong)(Math.Max(count, 1) * size));
         }
 
         static unsafe svm_node* _NodeArrayToUnmanaged(SvmNode[] nodes)
@@ -78,18 +78,18 @@ namespace Toolbox.PellaNix.SVM
         static unsafe void _freeModel(svm_model* model)
         {
             for (int i = 0; i < model->l; i++)
-                Module1.dmz(model->SV[i]);
-            Module1.dmz(model->SV);
+                Module1.DeleteArray(model->SV[i]);
+            Module1.DeleteArray(model->SV);
             for (int i = 0; i < model->nr_class - 1; i++)
-                Module1.dmz(model->sv_coef[i]);
-            Module1.dmz(model->sv_coef);
-            Module1.dmz(model->rho);
-            Module1.dmz(model->probA);
-            Module1.dmz(model->probB);
-            Module1.dmz(model->label);
-            Module1.dmz(model->nSV);
-            Module1.dmz(model->param.weight_label);
-            Module1.dmz(model->param.weight);
+                Module1.DeleteArray(model->sv_coef[i]);
+            Module1.DeleteArray(model->sv_coef);
+            Module1.DeleteArray(model->rho);
+            Module1.DeleteArray(model->probA);
+            Module1.DeleteArray(model->probB);
+            Module1.DeleteArray(model->label);
+            Module1.DeleteArray(model->nSV);
+            Module1.DeleteArray(model->param.weight_label);
+            Module1.DeleteArray(model->param.weight);
         }
 
         /// <summary>
@@ -118,9 +118,9 @@ namespace Toolbox.PellaNix.SVM
                 _freeModel(shell);
                 Module1.delete((void*)shell, 176ul);
                 for (int i = 0; i < problem.L; i++)
-                    Module1.dmz(unmanagedProblem.x[i]);
-                Module1.dmz(unmanagedProblem.x);
-                Module1.dmz(unmanagedProblem.y);
+                    Module1.DeleteArray(unmanagedProblem.x[i]);
+                Module1.DeleteArray(unmanagedProblem.x);
+                Module1.DeleteArray(unmanagedProblem.y);
             }
         }
 
@@ -137,7 +137,7 @@ namespace Toolbox.PellaNix.SVM
                 retVal = Module1.svm_predict_probability(unmanagedModel, unmanagedNodes, pProb);
             _freeModel(unmanagedModel);
             Module1.delete((void*)unmanagedModel, 176ul);
-            Module1.dmz((void*)unmanagedNodes);
+            Module1.DeleteArray((void*)unmanagedNodes);
             return retVal;
         }
 

@@ -18,7 +18,7 @@ namespace Toolbox.PellaNix.SVM
             // is left intact.
             _freeModel(unmanagedModel);
             Module1.delete((void*)unmanagedModel, 176ul);
-            Module1.dmz((void*)unmanagedNodes);
+            Module1.DeleteArray((void*)unmanagedNodes);
 
             return retVal;
         }

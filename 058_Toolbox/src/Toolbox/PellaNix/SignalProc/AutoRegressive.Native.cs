@@ -1,5 +1,4 @@
-// Members of AutoRegressive whose bodies were not in the decompiled sources: model estimation and the
-// model spectrum.
+// Members of AutoRegressive: model estimation and the model spectrum.
 using System;
 
 namespace Toolbox.PellaNix.SignalProc

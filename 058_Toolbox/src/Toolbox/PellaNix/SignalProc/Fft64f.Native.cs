@@ -1,5 +1,4 @@
-// The spectrum member of Fft64f, missing from the decompiled sources (formerly IPP window and real FFT
-// calls, now the managed stand-ins in stubs/Ipp).
+// The spectrum member of Fft64f: IPP window and real FFT calls.
 using System;
 
 namespace Toolbox.PellaNix.SignalProc

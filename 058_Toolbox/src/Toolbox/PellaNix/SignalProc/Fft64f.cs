@@ -179,17 +179,17 @@ namespace Toolbox.PellaNix.SignalProc
 
         private int _CalcBlockCount(int blockLength, int totalLength)
         {
-            double bs = blockLength;
+            double blockSize = blockLength;
             // Hop size between blocks, e.g. 1024 samples at 0.5 overlap gives 512.
-            double pp = (1.0 - _overlap) * bs;
-            double tot = totalLength;
+            double hop = (1.0 - _overlap) * blockSize;
+            double total = totalLength;
             // Rounded estimate of blocks, then one fewer is tried: the leftover after tempRes hops
             // decides, taking estRes only when it covers at least half a block.
-            int estRes = (int)(tot / pp + 0.5);
+            int estRes = (int)(total / hop + 0.5);
             int tempRes = estRes - 1;
-            double rest = tot - tempRes * pp;
+            double leftover = total - tempRes * hop;
 
-            if (rest / bs >= 0.5)
+            if (leftover / blockSize >= 0.5)
                 return estRes;
             return tempRes;
         }

@@ -1,4 +1,4 @@
-// Members of Fir64f whose bodies were not in the decompiled sources: IPP FIR state setup and filtering.
+// Members of Fir64f: IPP FIR state setup and filtering.
 using System;
 
 namespace Toolbox.PellaNix.SignalProc

@@ -1,4 +1,4 @@
-// Members of HalfWaveWrapper missing from the decompiled sources: feeding samples to the native
+// Members of HalfWaveWrapper: feeding samples to the native
 // decomposer and reading its half-waves.
 using System;
 

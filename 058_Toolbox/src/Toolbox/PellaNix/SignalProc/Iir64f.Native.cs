@@ -1,4 +1,4 @@
-// Members of Iir64f whose bodies were not in the decompiled sources: IPP IIR state setup and filtering.
+// Members of Iir64f: IPP IIR state setup and filtering.
 using System;
 
 namespace Toolbox.PellaNix.SignalProc

@@ -50,10 +50,10 @@ namespace Toolbox.PellaNix.SignalProc
             _taps = null;
             Native.Free(_dlyLine);
             _dlyLine = null;
-            IIRState_64f* iIRState_ = _pState;
-            if (iIRState_ != null)
+            IIRState_64f* state = _pState;
+            if (state != null)
             {
-                Native.ippsIIRFree_64f(iIRState_);
+                Native.ippsIIRFree_64f(state);
                 _pState = null;
             }
 
@@ -69,17 +69,17 @@ namespace Toolbox.PellaNix.SignalProc
         {
             IppsIIRFilterType type = IppsIIRFilterType.ippButterworth;
             // _noTaps is (order + 1) * 2 doubles. For example, order 4 gives 10 taps, or 80 bytes.
-            int val = (_noTaps = (order + 1) * 2);
+            int tapCount = (_noTaps = (order + 1) * 2);
             _order = order;
             // Frees the previous taps first, so regenerating a filter does not leak the old block.
             Native.Free(_taps);
             // Counts above ulong.MaxValue / 8 request ulong.MaxValue so the byte size cannot wrap.
             // A negative order becomes a huge ulong and lands here too.
             void* pointer =
-                Native.Alloc((ulong)val > 2305843009213693951uL ? 18446744073709551615uL : ((ulong)val * 8uL));
+                Native.Alloc((ulong)tapCount > 2305843009213693951uL ? ulong.MaxValue : ((ulong)tapCount * 8uL));
             _taps = (double*)pointer;
             // A value of zero, or any type other than Chebyshev1, falls back to Butterworth.
-            if (filterType != 0)
+            if (filterType != IIRFilterType.Butterworth)
             {
                 type = filterType == IIRFilterType.Chebyshev1
                     ? IppsIIRFilterType.ippChebyshev1
@@ -94,13 +94,13 @@ namespace Toolbox.PellaNix.SignalProc
         public unsafe void GenHighPass(double rfreq, double ripple, int order, IIRFilterType filterType)
         {
             IppsIIRFilterType type = IppsIIRFilterType.ippButterworth;
-            int val = (_noTaps = (order + 1) * 2);
+            int tapCount = (_noTaps = (order + 1) * 2);
             _order = order;
             Native.Free(_taps);
             void* pointer =
-                Native.Alloc((ulong)val > 2305843009213693951uL ? 18446744073709551615uL : ((ulong)val * 8uL));
+                Native.Alloc((ulong)tapCount > 2305843009213693951uL ? ulong.MaxValue : ((ulong)tapCount * 8uL));
             _taps = (double*)pointer;
-            if (filterType != 0)
+            if (filterType != IIRFilterType.Butterworth)
             {
                 type = filterType == IIRFilterType.Chebyshev1
                     ? IppsIIRFilterType.ippChebyshev1
@@ -127,7 +127,7 @@ namespace Toolbox.PellaNix.SignalProc
         public bool Initialized
         {
             [return: MarshalAs(UnmanagedType.U1)]
-            get { return ((byte)((0 < _noTaps) ? 1 : 0)) != 0; }
+            get { return 0 < _noTaps; }
         }
 
         public unsafe void ClearDelayLine()
@@ -150,8 +150,8 @@ namespace Toolbox.PellaNix.SignalProc
         {
             if (status != IppStatus.ippStsNoErr)
             {
-                int num = (int)status;
-                throw new Exception("Ipp error: " + num);
+                int code = (int)status;
+                throw new Exception("Ipp error: " + code);
             }
         }
 

@@ -1,4 +1,4 @@
-// The forward transform of MaWavelets, missing from the decompiled sources: periodic discrete wavelet
+// The forward transform of MaWavelets: periodic discrete wavelet
 // transform with the Haar or the Daubechies 4-tap filters, stored in the band layout that GetCoeffLength
 // reads.
 using System;

@@ -47,11 +47,11 @@ namespace Toolbox.PellaNix.SignalProc
             {
                 start += GetCoeffLength(i);
             }
-            double[] array;
+            double[] coeffs;
             int length = GetCoeffLength(iDetail);
-            array = new double[length];
-            Buffer.BlockCopy(_details, (int)(start * 8L), array, 0, (int)(length * 8L));
-            return array;
+            coeffs = new double[length];
+            Buffer.BlockCopy(_details, (int)(start * 8L), coeffs, 0, (int)(length * 8L));
+            return coeffs;
         }
 
         public double DetailPower(int detail)

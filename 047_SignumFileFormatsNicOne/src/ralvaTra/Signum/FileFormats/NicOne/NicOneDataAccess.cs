@@ -46,12 +46,12 @@ namespace ralvaTra.Signum.FileFormats.NicOne
 		protected unsafe override Segments _ReadSegments()
 		{
 			var segments = new Segments();
-			int count = _pFile == null ? 0 : Module1.apt(_pFile);
+			int count = _pFile == null ? 0 : Module1.SegmentCount(_pFile);
 			for (int i = 0; i < count; i++)
 			{
 				Module1.SegmentStart(_pFile, i, out double date, out double fraction);
 				var start = _ConvertDate(date, fraction);
-				segments.Add(new Segment(start, start.AddSeconds(Module1.apv(_pFile, i))));
+				segments.Add(new Segment(start, start.AddSeconds(Module1.SegmentDuration(_pFile, i))));
 			}
 			return segments;
 		}

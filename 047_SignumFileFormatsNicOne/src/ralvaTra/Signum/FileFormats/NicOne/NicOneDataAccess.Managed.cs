@@ -23,11 +23,11 @@ namespace ralvaTra.Signum.FileFormats.NicOne
 
 		public bool result;
 
-		public DataAccessParameters(string f, [MarshalAs(UnmanagedType.U1)] bool r, AutoResetEvent Handle)
+		public DataAccessParameters(string file, [MarshalAs(UnmanagedType.U1)] bool readOnly, AutoResetEvent waitHandle)
 		{
-			file = f;
-			readOnly = r;
-			waitHandle = Handle;
+			this.file = file;
+			this.readOnly = readOnly;
+			this.waitHandle = waitHandle;
 		}
 	}
 
@@ -69,7 +69,7 @@ namespace ralvaTra.Signum.FileFormats.NicOne
 				CFenvezaFileWrapper* wrapper;
 				try
 				{
-					wrapper = memory != null ? Module1.apa(memory) : null;
+					wrapper = memory != null ? Module1.ConstructFileWrapper(memory) : null;
 				}
 				catch (Exception)
 				{
@@ -87,9 +87,9 @@ namespace ralvaTra.Signum.FileFormats.NicOne
 			return false;
 		}
 
-		private void _ReOpen(object @object)
+		private void _ReOpen(object state)
 		{
-			DataAccessParameters dataAccessParameters = (DataAccessParameters)@object;
+			DataAccessParameters dataAccessParameters = (DataAccessParameters)state;
 			try
 			{
 				try
@@ -143,12 +143,12 @@ namespace ralvaTra.Signum.FileFormats.NicOne
 		{
 			if (settings.InfoType == InfoTypes.EventCollectionInfo)
 			{
-				_WriteEvents((EventCollection)(object)settings);
+				_WriteEvents((EventCollection)settings);
 				return;
 			}
 			if (settings.InfoType == InfoTypes.EventInfo)
 			{
-				_WriteEvent((EventMarker)(object)settings);
+				_WriteEvent((EventMarker)settings);
 				return;
 			}
 		}
@@ -157,7 +157,7 @@ namespace ralvaTra.Signum.FileFormats.NicOne
 		{
 			if (settings.InfoType == InfoTypes.EventInfo)
 			{
-				EventMarker eventMarker = (EventMarker)(object)settings;
+				EventMarker eventMarker = (EventMarker)settings;
 				_DeleteEvent(eventMarker);
 			}
 		}
@@ -182,11 +182,11 @@ namespace ralvaTra.Signum.FileFormats.NicOne
 		/// <summary>
 		/// These properties read from the native file on every access; results are not cached.
 		/// </summary>
-		public PatientInfo Patient => (PatientInfo)(object)_ReadPatientInfo();
+		public PatientInfo Patient => (PatientInfo)_ReadPatientInfo();
 
-		public ExamInfo Exam => (ExamInfo)(object)_ReadExamInfo();
+		public ExamInfo Exam => (ExamInfo)_ReadExamInfo();
 
-		public VisitInfo Visit => (VisitInfo)(object)_ReadVisitInfo();
+		public VisitInfo Visit => (VisitInfo)_ReadVisitInfo();
 
 		public string[] FileList
 		{
@@ -235,13 +235,13 @@ namespace ralvaTra.Signum.FileFormats.NicOne
 		{
 			// The total duration is the sum of every segment's length in seconds. With zero
 			// segments it is 0. For example, segments of 3600 and 1800 give 5400.
-			int num = Module1.apt(_pFile);
-			double num2 = 0.0;
-			for (int i = 0; i < num; i++)
+			int segmentCount = Module1.SegmentCount(_pFile);
+			double totalSeconds = 0.0;
+			for (int i = 0; i < segmentCount; i++)
 			{
-				num2 += Module1.apv(_pFile, i);
+				totalSeconds += Module1.SegmentDuration(_pFile, i);
 			}
-			return num2;
+			return totalSeconds;
 		}
 
 		protected override IInfoBase _ReadEventTypes()
@@ -277,7 +277,7 @@ namespace ralvaTra.Signum.FileFormats.NicOne
 
 		protected override string _GetFileExtension()
 		{
-			return ".e";
+			return NicOneFileExtension;
 		}
 
 		protected override VideoSyncInfo _ReadVideoSyncInfo(VideoStreamType streamType)
