@@ -681,9 +681,9 @@ namespace ralvaTra.Signum.Data
             {
                 RobustIO.CopyFile(sourceFENVEZAFilePath, targetFENVEZAFilePath, 60, true);
             }
-            var event2009videoInfo = (VideoSyncInfo)source.ReadInfo(InfoTypes.VideoSyncInfo);
+            var videoSyncInfo = (VideoSyncInfo)source.ReadInfo(InfoTypes.VideoSyncInfo);
             var targetVideoSubfolderName = _GetVideoSubfolderName(targetFENVEZAFilePath);
-            _CopyVideoFiles(event2009videoInfo, targetDir, targetVideoSubfolderName);
+            _CopyVideoFiles(videoSyncInfo, targetDir, targetVideoSubfolderName);
 
             // "onlineimportfile" is copied only when it sits next to the source file.
             var onlineImportFilePath = Path.Combine(Path.GetDirectoryName(sourceFENVEZAFilePath), "onlineimportfile");

@@ -14,7 +14,7 @@ namespace ralvaTra.Signum.Data
         AmplifierNotForProductionUse = 2,
         ContiunuousImpedanceSupport = 4,
         ImpedanceAndCalibrationDisabled = 8,
-        // The names 034's settings use: demo amplifiers are those not for production use.
+        // The names the Signum view models' settings use: demo amplifiers are those not for production use.
         ForDemo = AmplifierNotForProductionUse,
         ForProductionOnly = 16
     }

@@ -192,7 +192,7 @@ namespace ralvaTra.Signum.Data
       }
 
       // A clone is handed out so callers cannot change the stored setting.
-      return montage.AllChannelControl.Clone() as AllChannelControl;
+      return montage.AllChannelControl.Clone();
     }
 
     public override bool Equals(object obj)

@@ -125,7 +125,7 @@ namespace ralvaTra.Signum.Data
           ss.PropertyChanged -= _OnItemPropertyChanged;
         }
         // An item that was added and then removed leaves nothing in the added list.
-        ISettingsInfo si = (ISettingsInfo)Items[index];
+        ISettingsInfo si = Items[index];
         if (_modified.Contains(si))
         {
           _modified.Remove(si);
@@ -138,7 +138,7 @@ namespace ralvaTra.Signum.Data
         // regard to case, so removing one of two duplicates is not counted.
         if (Items.Count(i => String.Compare(i.UniqueId, si.UniqueId, StringComparison.OrdinalIgnoreCase) == 0) == 1)
         {
-          _removed.Add((ISettingsInfo)Items[index]);
+          _removed.Add(Items[index]);
         }
       }
       base.RemoveItem(index);

@@ -18,7 +18,7 @@ namespace ralvaTra.Signum.Data
 
         HighStream = High | Medium,
         LowStream = Low | Lowest,
-        // The names 007's camera settings view model uses.
+        // The names the Acquire camera settings view model uses.
         NoCommand = Undefined,
         GreaterThanResolutionThresholdForSwitchingStreams = HighStream,
         LessThanResolutionThresholdForSwitchingStreams = LowStream,

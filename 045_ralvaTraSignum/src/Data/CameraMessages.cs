@@ -28,7 +28,7 @@ namespace ralvaTra.Signum.Data
         StartContinousMove,
         StartZoomIn,
         StartZoomOut,
-        // The names 007's camera view models use.
+        // The names the Acquire camera view models use.
         GetPTZStatus = GetPTZCapabilities, PtzStatus = GetPTZCapabilities, Zoom = SetSpeed,
         Start = StartContinousMove, Stop = StopMoveZoom, ZoomIn = StartZoomIn, ZoomOut = StartZoomOut,
     }

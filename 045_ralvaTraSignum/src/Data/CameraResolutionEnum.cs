@@ -34,7 +34,7 @@ namespace ralvaTra.Signum.Data
         HD1080 = 11,
         [Description("2048x1536")]
         QXGA = 12,
-        // The name 007's camera settings view model uses for "no resolution known".
+        // The name the Acquire camera settings view model uses for "no resolution known".
         [Browsable(false)]
         NoCommand = Undefined,
     }

@@ -19,7 +19,7 @@ namespace ralvaTra.Signum.Data
         ActiveAsCamera1 = 1,
         [Description("Active Camera 2")]
         ActiveAsCamera2 = 2,
-        // The names 007's video view models use for the values above.
+        // The names the Acquire video view models use for the values above.
         // (Same descriptions, since a value's name may come back as any of its aliases.)
         [Description("Not Active")] None = NotActive,
         [Description("Not Active")] em_CameraSetStatus_Default = NotActive,

@@ -30,7 +30,7 @@ namespace ralvaTra.Signum.Data
         GetOSDs,
         GotOSDs,
         SetOSDCameraName,
-        // The names 007's camera settings view model uses.
+        // The names the Acquire camera settings view model uses.
         RefreshCameraSettings = GetSettings, RequestBitrates = GetAvailableBitrates,
         RequestResolutionOptions = GetAvailableResolutions, WriteSettings = WriteSettingsToDatabase
     }

@@ -16,9 +16,9 @@ namespace ralvaTra.Signum.Data
         PositiveUp = +1,
         PositiveDown = -1,
         Negative = PositiveDown,
-        // The names 034's channel control uses.
+        // The names the Signum view models' channel control uses.
         Positiv = PositiveUp, Negativ = Negative, Null = NA,
-        // The name 049's default sensor types use.
+        // The name the Standalone default sensor types use.
         StandardPositiveUp = PositiveUp
     }
 
@@ -94,9 +94,9 @@ namespace ralvaTra.Signum.Data
         Backward = -1,
         Stop = 0,
         Forward = 1,
-        // The names 034's players use.
+        // The names the Signum view models' players use.
         Undefined = Stop, Pause = Stop, Play = Forward, paused = Stop, playing = Forward,
-        // The names 005's event layer uses.
+        // The names the Signum controls' event layer uses.
         Playing = Forward, Rewinding = Backward, Stopped = Stop
     }
     #endregion
@@ -190,9 +190,9 @@ namespace ralvaTra.Signum.Data
         Unknown,
         [EnumMember(Value = "M")]
         Movement,
-        // The names 034's hypnogram uses.
+        // The names the Signum view models' hypnogram uses.
         Awake = Wake, Rem = REM, NonRem1 = Stage1, NonRem2 = Stage2, NonRem3 = Stage3, Artefact = Movement, Undefined = Unknown,
-        // The names 005's hypnogram and sleep-stage layer use (its three sleep depths are N1..N3).
+        // The names the Signum controls' hypnogram and sleep-stage layer use (its three sleep depths are N1..N3).
         N1 = Stage1, N2 = Stage2, N3 = Stage3, Artifact = Movement, Sleep = Stage1, SleepLight = Stage2, SleepDeep = Stage3
     };
 	#endregion
@@ -209,7 +209,7 @@ namespace ralvaTra.Signum.Data
 		Stream1 = 0x1, 
 		Stream2 = 0x2, 
 		Both = 0x3,
-		// The names 007's video view models use.
+		// The names the Acquire video view models use.
 		Video1 = Stream1, Video2 = Stream2, FirstCamera = Stream1, SecondCamera = Stream2
 	}
 	
@@ -227,7 +227,7 @@ namespace ralvaTra.Signum.Data
         All = ShowAll,
         AcquireOnly = 1,
         ReviewOnly = 2,
-        // No filter: the name 034's perspective sync uses.
+        // No filter: the name the Signum view models' perspective sync uses.
         None = ShowAll,
     }
 
@@ -239,7 +239,7 @@ namespace ralvaTra.Signum.Data
         Print = 3,
         AmplifierSetup = 4,
         NoView = 5,
-        // The trace view under the names 034 and 005 use.
+        // The trace view under the names the Signum view models and controls use.
         Review = FENVEZA, Trace = FENVEZA,
     }
 
@@ -280,23 +280,23 @@ namespace ralvaTra.Signum.Data
 		Dual 		= 0x3,
         IntermediaryValueAmb = 0x4,
         Ambulatory = 0x6,
-        // The names 006's recorder uses.
+        // The names the recorder server's recorder uses.
         NoRecord = None, Stop = None, Basic = PC, RecordingToAmplifier = Amplifier, Online = Amplifier, Signal = Headbox,
         // Own values (nothing maps to them here): a command without a mode, QRS-only recording, a setup not in use.
         Unknown = 0x10000, QRS = 0x20000, Unused = 0x40000,
         SpikeIOM = 0x8,
-        // The names 026's Trackit and WiFENVEZA drivers use.
+        // The names the Trackit and WiFENVEZA drivers use.
         NONE = None,
         PatientPerformedEvents = 0x10,
         Headbox = 0x20,
-        // The names 026's Stratus drivers use.
+        // The names the Stratus drivers use.
         NotRecording = None,
         RecordToPC = PC,
         Standard = PC,
-        // What an amplifier setup records (007, 026): own bits; FENVEZA is data with video.
+        // What an amplifier setup records (Acquire view models, amplifier drivers): own bits; FENVEZA is data with video.
         FENVEZAData = 0x100, VideoData = 0x200, FENVEZA = FENVEZAData | VideoData, FENVEZADataNoVideo = FENVEZAData,
         NoData = 0x400, Impedance = 0x800, ExternalScale = 0x1000, LabMonitor = 0x2000, Modality = 0x4000,
-        // The names 026's setup view models use: the recording choices, a test signal, Signvue, EE511's bipolar mode and
+        // The names the amplifier setup view models use: the recording choices, a test signal, Signvue, EE511's bipolar mode and
         // the Stratus analog / random-access modes (all of them = both; an empty mode is Undefined).
         Undefined = None, Video = 0x8000, Amplifier_With_Video = Amplifier | Video,
         TestSignal = 0x80000, ForSignvue = 0x100000, Bipolar_SingleSamplingRate = 0x200000,
@@ -308,7 +308,7 @@ namespace ralvaTra.Signum.Data
 		Elapsed,
 		TimeOfDay,
 		TimeLine,
-		// The names 005's time scale uses: seconds from the start, clock time.
+		// The names the Signum controls' time scale uses: seconds from the start, clock time.
 		Seconds = Elapsed,
 		Time = TimeOfDay
 	};
@@ -317,9 +317,9 @@ namespace ralvaTra.Signum.Data
     {
        Paperspeed,
        SecsPerPage,
-       // The name 007 uses for a paper speed in mm per second.
+       // The name the Acquire view models use for a paper speed in mm per second.
        Millimeter = Paperspeed,
-       // The name 049's default perspective uses: seconds per page.
+       // The name the Standalone default perspective uses: seconds per page.
        seconds = SecsPerPage
     }
 
@@ -328,7 +328,7 @@ namespace ralvaTra.Signum.Data
         ResetReactionTime,
         StartReactionTime,
         ConfigureReactionTime,
-        // The names 007's reaction time view model uses.
+        // The names the Acquire reaction time view model uses.
         Reset = ResetReactionTime, StimulationDisplayed = StartReactionTime, Configure = ConfigureReactionTime
     };
     #endregion RecordingMarkers
@@ -351,7 +351,7 @@ namespace ralvaTra.Signum.Data
         ControllerDisconnected,
         StartLECA,
         SessionEnded,
-        // The names 034's remote control uses.
+        // The names the Signum view models' remote control uses.
         StartImpedance = StartImpedanceTest, Impedance = ImpedanceTestData,
     };
 
@@ -389,7 +389,7 @@ namespace ralvaTra.Signum.Data.Parameters
 		/// Evaluates to 0x03, the union of both visibility flags.
 		/// </summary>
 		FENVEZAAndPatientInfo = FENVEZA|PatientInfo,
-		// The name 034's configuration view uses for the patient id/info flag.
+		// The name the Signum view models' configuration view uses for the patient id/info flag.
 		Id = PatientInfo
 	}
 }

@@ -25,8 +25,8 @@ namespace ralvaTra.Signum.Data
 
             var labels = _config.GetConfigInfo(InfoTypes.LabelInfo);
             // Name match ignores case. If several labels share a name the first in array order
-            // wins. Every entry must implement INamedInfo or the cast throws.
-            label = Array.Find(labels, x => ((INamedInfo)x).Name.EqualsOrdinalIgnoreCase(labelName)) as Label;
+            // wins.
+            label = Array.Find(labels, x => x.Name.EqualsOrdinalIgnoreCase(labelName)) as Label;
             if (label == null)
             {
                 return false;

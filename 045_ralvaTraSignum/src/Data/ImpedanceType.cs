@@ -20,11 +20,11 @@ public enum ImpedanceViewType
     Ref,
     AllButRef,
     Relative,
-    // The names 007's impedance view model uses: no reference switch, actives, reference.
+    // The names the Acquire impedance view model uses: no reference switch, actives, reference.
     None,
     Active = AllButRef,
     Reference = Ref,
-    // The names 005's impedance head uses: reference link (reference greyed), active electrodes (all but the reference greyed).
+    // The names the Signum controls' impedance head uses: reference link (reference greyed), active electrodes (all but the reference greyed).
     REF_LINK = AllButRef,
     ACTIVEELECTRODE = Ref
 }
@@ -34,11 +34,11 @@ public enum InputType
     NA,
     Active,
     Reference,
-    // Where a montage trace's signal comes from (034's trace editor): recorded as is, or stored
+    // Where a montage trace's signal comes from (the Signum view models' trace editor): recorded as is, or stored
     // as a derivation.
     Recorded,
     StoredSignal,
-    // The trace editor's cells (005): active label, reference label, display type; None before
+    // The trace editor's cells (Signum controls): active label, reference label, display type; None before
     // a new trace has started.
     None = NA,
     ActiveLabelName = Active,

@@ -210,15 +210,15 @@ namespace ralvaTra.Signum.Data
                 // As-recorded mode takes priority over the input montage flag.
                 if (_asRecorded.InAsRecorded && infoType == InfoTypes.MontageInfo)
                 {
-                    _infos[InfoTypes.MontageInfo] = (ISettingsInfo) _asRecorded.GetMontage(time, _displayId);
+                    _infos[InfoTypes.MontageInfo] = _asRecorded.GetMontage(time, _displayId);
                 }
                 else if (_asRecorded.InAsRecorded && infoType == InfoTypes.AllChannelInfo)
                 {
-                    _infos[InfoTypes.AllChannelInfo] = (ISettingsInfo) _asRecorded.GetAllChannelInfo(time, _displayId);
+                    _infos[InfoTypes.AllChannelInfo] = _asRecorded.GetAllChannelInfo(time, _displayId);
                 }
                 else if (infoType == InfoTypes.MontageInfo && _getInputMontage)
                 {
-                    _infos[InfoTypes.MontageInfo] = (ISettingsInfo)_amplifierSetupCollection.GetInputMontage(time);
+                    _infos[InfoTypes.MontageInfo] = _amplifierSetupCollection.GetInputMontage(time);
                     
                 }
 

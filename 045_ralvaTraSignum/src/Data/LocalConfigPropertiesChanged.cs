@@ -9,7 +9,7 @@ namespace ralvaTra.Signum.Data
     {
         None,
         Calibration = 1 << 0,
-        // The name 034's calibration view uses.
+        // The name the Signum view models' calibration view uses.
         CALIBRATIONPARAMETERS = Calibration
     }
 }

@@ -263,8 +263,7 @@ namespace ralvaTra.Signum.Data
         {
             // Copy is a deep copy through data contract serialization, so fields without
             // DataMember, such as the label cache, are not carried over.
-            var x = Tools.DataContractDeserialize(Tools.DataContractSerialize(this, typeof(Montage)), typeof(Montage)) as Montage;
-            return x;
+            return Tools.DataContractDeserialize(Tools.DataContractSerialize(this, typeof(Montage)), typeof(Montage)) as Montage;
         }
 
         #endregion

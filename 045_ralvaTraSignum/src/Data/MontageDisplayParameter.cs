@@ -174,7 +174,7 @@ namespace ralvaTra.Signum.Data
             {
                 // Reads the current user configuration on every call. The cast throws if the
                 // selected unit is not an AUnit.
-                return ((AUnit)UserConfiguration.CurrentConfiguration.SelectedSensitivityUnit).UnitString;
+                return UserConfiguration.CurrentConfiguration.SelectedSensitivityUnit.UnitString;
             }
         }
 
@@ -184,13 +184,13 @@ namespace ralvaTra.Signum.Data
             {
                 // Derived value. For example, Sensitivity 0.5 with Multiplier 1000 gives 500. If
                 // the user switches units, this value changes without any change notification.
-                return Sensitivity*((AUnit)UserConfiguration.CurrentConfiguration.SelectedSensitivityUnit).Multiplier;
+                return Sensitivity*UserConfiguration.CurrentConfiguration.SelectedSensitivityUnit.Multiplier;
             }
             set
             {
                 // Inverse of the getter. Setting 500 with Multiplier 1000 stores 0.5 and notifies
                 // both properties through Sensitivity.
-                Sensitivity = value/((AUnit)UserConfiguration.CurrentConfiguration.SelectedSensitivityUnit).Multiplier;
+                Sensitivity = value/UserConfiguration.CurrentConfiguration.SelectedSensitivityUnit.Multiplier;
             }
         }
 

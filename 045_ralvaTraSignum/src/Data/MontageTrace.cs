@@ -286,7 +286,7 @@ namespace ralvaTra.Signum.Data
                 return false;
             Special = stored.Special;
             _specialFilters = stored._specialFilters.Select(f => f.Clone() as Filter).ToList();
-            MontageDisplayParameter = stored.MontageDisplayParameter?.Clone() as MontageDisplayParameter;
+            MontageDisplayParameter = stored.MontageDisplayParameter?.Clone();
             return true;
         }
 

@@ -13,7 +13,7 @@ namespace ralvaTra.Signum.Data
         DifferentUnits = 0x10,
         DifferentPolarity = 0x20,
         DigitalvsAnalog = 0x40,
-        // The names 005's warning bullets use.
+        // The names the Signum controls' warning bullets use.
         DifferentSensorType = SensorTypeDiffer,
         MatchingUnipolarAgainstBipolar = BipolarVersusUnipolar,
         ComparingAcToDc = ACVersusDC,

@@ -23,7 +23,7 @@ namespace ralvaTra.Signum.Data {
                         return "Integer";
                     case 2:
                         return "Decimal";
-                    case 3:
+                    case Enumeration:
                         return "Enumeration";
                     default:
                         throw new NotImplementedException();

@@ -24,11 +24,11 @@ namespace ralvaTra.Signum.Data
             None,
             SquareRoot,
             Logarithmic,
-            // The y-axis scalings 034's trend items offer.
+            // The y-axis scalings the Signum view models' trend items offer.
             FIXED,
             CONTINUOUS,
             ZOOM_SCALE,
-            // The names 005's spectra and asymmetry use (Db is the same log scaling).
+            // The names the Signum controls' spectra and asymmetry use (Db is the same log scaling).
             Linear = None,
             Sqrt = SquareRoot,
             Log = Logarithmic,

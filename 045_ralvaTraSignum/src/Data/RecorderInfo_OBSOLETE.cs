@@ -51,7 +51,7 @@ public enum PatientStatusInspection
     CalledNo = 0x10,
     [LocalizedDescription("YesButNoAnswerString")]
     CalledYesButNoAnswer = 0x20,
-    // The patient states 034's monitoring inspection comment sets.
+    // The patient states the Signum view models' monitoring inspection comment sets.
     NormalSleep = 0x40,
     DrowsyAlert = 0x80,
     NonStandard = 0x100,

@@ -130,7 +130,7 @@ namespace ralvaTra.Signum.Data
         {
 
             var other = obj as Timebase;
-            if ((object)other == null)
+            if (other == null)
                 return false;
 
             if (ReferenceEquals(this, other))

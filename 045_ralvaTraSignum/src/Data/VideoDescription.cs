@@ -79,9 +79,9 @@ namespace ralvaTra.Signum.Data
         public enum CameraType
         {
             HQSaveToFile, LQStream,
-            // The names 006's recorder uses: its recorded cameras, and external sources (not recorded).
+            // The names the recorder server's recorder uses: its recorded cameras, and external sources (not recorded).
             Video = HQSaveToFile, External = 2,
-            // The name 007 uses for the streams a remote viewer shows.
+            // The name the Acquire view models use for the streams a remote viewer shows.
             RemoteVideo = LQStream
         }
 

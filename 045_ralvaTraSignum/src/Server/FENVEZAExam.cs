@@ -354,16 +354,16 @@ namespace ralvaTra.Signum.Server
                 // empty series list is set up under segment 0.
                 foreach (int _segment in _transformations.Keys)
                 {
-                    TransFormationsSegmentDictionary _idic = null;
-                    _transformations.TryGetValue(_segment, out _idic);
-                    _idic.TryRemove(overview.OverviewId.ToString(), out _);
+                    TransFormationsSegmentDictionary _segmentDictionary = null;
+                    _transformations.TryGetValue(_segment, out _segmentDictionary);
+                    _segmentDictionary.TryRemove(overview.OverviewId.ToString(), out _);
                 }
 
-                var _idict1 = new TransFormationsSegmentDictionary();
-                _idict1[overview.OverviewId.ToString()] = new List<FloatSerie>();
+                var _newSegmentDictionary = new TransFormationsSegmentDictionary();
+                _newSegmentDictionary[overview.OverviewId.ToString()] = new List<FloatSerie>();
                 // TryAdd fails if segment 0 still exists, so the new empty entry is only stored
                 // when there was no segment 0.
-                _transformations.TryAdd(0, _idict1);
+                _transformations.TryAdd(0, _newSegmentDictionary);
             }
             else
             {
@@ -473,33 +473,33 @@ namespace ralvaTra.Signum.Server
                 // collection makes IndexOf or Remove fail or do nothing.
                 lock (_changeQueue)
                 {
-                    EventCollection _ec = _info as EventCollection;
-                    List<string> _l = new List<string>();
+                    EventCollection _eventCollection = _info as EventCollection;
+                    List<string> _appliedIds = new List<string>();
                     foreach (InfoChangeItem _item in _changeQueue)
                     {
-                        if(_item.NewInfo is EventMarker && !_l.Contains(_item.NewInfo.UniqueId))
+                        if(_item.NewInfo is EventMarker && !_appliedIds.Contains(_item.NewInfo.UniqueId))
                         {
                             switch (_item.ChangeType)
                             {
                                 case InfoChangeType.Add:
                                     {
-                                        _ec.Add(_item.NewInfo as EventMarker);
+                                        _eventCollection.Add(_item.NewInfo as EventMarker);
                                         break;
                                     }
                                 case InfoChangeType.Update:
                                     {
-                                        var _old = _ec.SingleOrDefault(m => m.EventId == Guid.Parse(_item.NewInfo.UniqueId));
-                                        _ec[_ec.IndexOf(_old)] = _item.NewInfo as EventMarker;
+                                        var _old = _eventCollection.SingleOrDefault(m => m.EventId == Guid.Parse(_item.NewInfo.UniqueId));
+                                        _eventCollection[_eventCollection.IndexOf(_old)] = _item.NewInfo as EventMarker;
                                         break;
                                     }
                                 case InfoChangeType.Delete:
                                     {
-                                        var _old = _ec.SingleOrDefault(m => m.EventId == Guid.Parse(_item.NewInfo.UniqueId));
-                                        _ec.Remove(_old);
+                                        var _old = _eventCollection.SingleOrDefault(m => m.EventId == Guid.Parse(_item.NewInfo.UniqueId));
+                                        _eventCollection.Remove(_old);
                                         break;
                                     }
                             }
-                            _l.Add(_item.NewInfo.UniqueId);
+                            _appliedIds.Add(_item.NewInfo.UniqueId);
                         }
                     }
                 }

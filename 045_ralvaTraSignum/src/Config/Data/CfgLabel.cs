@@ -481,7 +481,7 @@ namespace ralvaTra.Signum.Config.Data
         {
             var labelSeriesDescription = this.CfgSeriesDescription;
             var seriesDescription = new SeriesDescription(labelSeriesDescription.SeriesDescriptionId, labelSeriesDescription.Name, labelSeriesDescription.Bipolar, labelSeriesDescription.Unit, (Polarity)labelSeriesDescription.DefaultPolarity,
-                         labelSeriesDescription.DefaultSensitivity, (double)labelSeriesDescription.DefaultSamplingRate, labelSeriesDescription.DefaultSpecial, (SeriesDescription.ACDCType)labelSeriesDescription.ACDCType, labelSeriesDescription.HiddenFromUI, (SeriesDescription.AcquisitionType)labelSeriesDescription.AcquisitionType)
+                         labelSeriesDescription.DefaultSensitivity, labelSeriesDescription.DefaultSamplingRate, labelSeriesDescription.DefaultSpecial, (SeriesDescription.ACDCType)labelSeriesDescription.ACDCType, labelSeriesDescription.HiddenFromUI, (SeriesDescription.AcquisitionType)labelSeriesDescription.AcquisitionType)
             {
                 LastUpdated = labelSeriesDescription.LastUpdated
             };

@@ -452,8 +452,8 @@ namespace ralvaTra.Signum.Config.Data
             // than cleared.
             if (item.CameraResolution != null)
             {
-                this.CameraHResolution = (int)item.CameraResolution.CameraHorizontResolution;
-                this.CameraVResolution = (int)item.CameraResolution.CameraVerticalResolution;
+                this.CameraHResolution = item.CameraResolution.CameraHorizontResolution;
+                this.CameraVResolution = item.CameraResolution.CameraVerticalResolution;
             }
     
             // Quality is kept as text. ConvertToInfo turns any text that does not parse as an
@@ -496,8 +496,7 @@ namespace ralvaTra.Signum.Config.Data
         /// </summary>
         public ralvaTra.Signum.Data.CameraSetting ConvertToCameraSetting()
         {
-            var res = (ralvaTra.Signum.Data.CameraSetting)ConvertToInfo();
-            return res;
+            return (ralvaTra.Signum.Data.CameraSetting)ConvertToInfo();
         }
     
         /// <summary>

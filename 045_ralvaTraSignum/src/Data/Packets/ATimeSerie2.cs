@@ -46,7 +46,7 @@ namespace ralvaTra.Signum.Data.Packets
             get { return _samples.Take(Count).ToArray(); }
             set
             {
-                _samples = new List<TSample>(((System.Collections.IEnumerable)value).Cast<TSample>());
+                _samples = new List<TSample>(value.Cast<TSample>());
                 _header.Count = _samples.Count;
             }
         }
@@ -69,7 +69,7 @@ namespace ralvaTra.Signum.Data.Packets
 
         public void Set(Array data, int startIndex, int samples)
         {
-            Samples = ((System.Collections.IEnumerable)data).Cast<TSample>().Skip(startIndex).Take(samples).ToArray();
+            Samples = data.Cast<TSample>().Skip(startIndex).Take(samples).ToArray();
         }
 
         public void Set(Array data)
@@ -85,7 +85,7 @@ namespace ralvaTra.Signum.Data.Packets
         public void Append(Array data, int samples)
         {
             _samples.RemoveRange(Count, _samples.Count - Count);
-            _samples.AddRange(((System.Collections.IEnumerable)data).Cast<TSample>().Take(samples));
+            _samples.AddRange(data.Cast<TSample>().Take(samples));
             _header.Count = _samples.Count;
         }
 

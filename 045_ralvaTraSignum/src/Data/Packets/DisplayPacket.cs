@@ -69,7 +69,7 @@ namespace ralvaTra.Signum.Data.Packets
             Off = 0,
             Signal = 1,
             Numerical = 2,
-            // The names 005's trace views and print use: a signal drawn as a wave / line /
+            // The names the Signum controls' trace views and print use: a signal drawn as a wave / line /
             // poly-line, a numerical serie.
             WAVE = Signal,
             Line = Signal,

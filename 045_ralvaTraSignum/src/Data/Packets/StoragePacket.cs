@@ -88,20 +88,20 @@ namespace ralvaTra.Signum.Data.Packets
 
                 // Both halves keep the source sample format; an unknown series type throws
                 // NotSupportedException.
-                AStorageSerie partser = _CreateSerieOfSameType(_serie);
-                partser.CopyDescriptionFrom(_serie);
-                AStorageSerie partser2 = _CreateSerieOfSameType(_serie);
-                partser2.CopyDescriptionFrom(_serie);
+                AStorageSerie headSerie = _CreateSerieOfSameType(_serie);
+                headSerie.CopyDescriptionFrom(_serie);
+                AStorageSerie tailSerie = _CreateSerieOfSameType(_serie);
+                tailSerie.CopyDescriptionFrom(_serie);
 
                 // A cut beyond the series end gives a negative remainder, and the tail series then
                 // stays empty.
                 if (length > 0)
-                    partser.Set(_serie.Samples, 0, length);
+                    headSerie.Set(_serie.Samples, 0, length);
                 if (remainingLength > 0)
-                    partser2.Set(_serie.Samples, length, remainingLength);
+                    tailSerie.Set(_serie.Samples, length, remainingLength);
 
-                firstpart.Add(partser);
-                tailStoragePacket.Add(partser2);
+                firstpart.Add(headSerie);
+                tailStoragePacket.Add(tailSerie);
 
             }
             // Durations are set from the requested length rather than from sample counts, so
@@ -298,7 +298,7 @@ namespace ralvaTra.Signum.Data.Packets
                 if (headerTemplate.Count == 0)
                     sampleSize = System.Runtime.InteropServices.Marshal.SizeOf(GetStorageSampleType());
                 else
-                    sampleSize = (int)(headerTemplate.DataSize / headerTemplate.Count);
+                    sampleSize = headerTemplate.DataSize / headerTemplate.Count;
             }
 
             res = _ConstructStorageSerie(sampleSize);

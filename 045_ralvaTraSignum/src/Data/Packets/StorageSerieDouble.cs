@@ -29,7 +29,7 @@ namespace ralvaTra.Signum.Data.Packets
         /// </summary>
         public override void Add(Array data)
         {
-            base.Add(((System.Collections.IEnumerable) data).Cast<double>().ToArray());
+            base.Add(data.Cast<double>().ToArray());
         }
 
         public override Type SampleType

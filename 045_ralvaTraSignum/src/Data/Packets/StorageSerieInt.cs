@@ -68,7 +68,7 @@ namespace ralvaTra.Signum.Data.Packets
         {
             if (data.GetType() == typeof(int[]))
             {
-                base.Add(((System.Collections.IEnumerable) data).Cast<int>().ToArray());
+                base.Add(data.Cast<int>().ToArray());
             }
             else if (data.GetType() == typeof(short[]))
             {

@@ -50,7 +50,7 @@ namespace ralvaTra.Signum.Data.Packets
         /// </summary>
         public override void Add(Array data)
         {
-            base.Add(((System.Collections.IEnumerable) data).Cast<short>().ToArray());
+            base.Add(data.Cast<short>().ToArray());
         }
 
         public void SetSample(int index, short sample)

@@ -387,7 +387,7 @@ namespace ralvaTra.Signum.Data.Processors
                 // Segments are cloned so that later changes by the sender do not alter this
                 // processor's copy.
                 var s = e.Info as Segments;
-                _Segments = s.Clone() as Segments;
+                _Segments = s.Clone();
                 
             }
             _InfoChanged(sender, e);

@@ -112,7 +112,7 @@ namespace ralvaTra.Signum.Data.Processors
             catch (Exception ex)
             {
                 _GetLogger().Error("Error in _WorkThreadFunction", ex);
-                _PushToProcessors((IPacket)new IssuePacket(new IssuePacketHeader(ex)));
+                _PushToProcessors(new IssuePacket(new IssuePacketHeader(ex)));
             }
         }
 

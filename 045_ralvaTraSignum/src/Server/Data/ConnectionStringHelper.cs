@@ -27,22 +27,22 @@ namespace ralvaTra.Signum.Server.Data
                 try
                 {
                     _patientMutex.WaitOne();
-                    DatabaseSettings _obj = DatabaseSettings.Current;
+                    DatabaseSettings _settings = DatabaseSettings.Current;
 
                     SqlConnectionStringBuilder _builder = new SqlConnectionStringBuilder();
-                    _builder.DataSource = _obj.ConfigServerName;
-                    _builder.InitialCatalog = _obj.ConfigDatabaseName;
+                    _builder.DataSource = _settings.ConfigServerName;
+                    _builder.InitialCatalog = _settings.ConfigDatabaseName;
                     // MARS lets Entity Framework run nested queries on one connection.
                     _builder.MultipleActiveResultSets = true;
 
-                    if (_obj.ConfigAuthentication == DatabaseAuthentication.Windows)
+                    if (_settings.ConfigAuthentication == DatabaseAuthentication.Windows)
                     {
                         _builder.IntegratedSecurity = true;
                     }
                     else
                     {
-                        _builder.UserID = _obj.ConfigSQLUserName;
-                        _builder.Password = _obj.ConfigSQLPassword;
+                        _builder.UserID = _settings.ConfigSQLUserName;
+                        _builder.Password = _settings.ConfigSQLPassword;
                         _builder.IntegratedSecurity = false;
                     }
                     return _builder.ToString();
@@ -78,20 +78,20 @@ namespace ralvaTra.Signum.Server.Data
                 try
                 {
                     _patientMutex.WaitOne();
-                    DatabaseSettings _obj = DatabaseSettings.Current;
+                    DatabaseSettings _settings = DatabaseSettings.Current;
 
                     SqlConnectionStringBuilder _builder = new SqlConnectionStringBuilder();
-                    _builder.DataSource = _obj.FENVEZADataServerName;
-                    _builder.InitialCatalog = _obj.FENVEZADataDatabaseName;
+                    _builder.DataSource = _settings.FENVEZADataServerName;
+                    _builder.InitialCatalog = _settings.FENVEZADataDatabaseName;
                     _builder.MultipleActiveResultSets = true;
-                    if (_obj.FENVEZADataAuthentication == DatabaseAuthentication.Windows)
+                    if (_settings.FENVEZADataAuthentication == DatabaseAuthentication.Windows)
                     {
                         _builder.IntegratedSecurity = true;
                     }
                     else
                     {
-                        _builder.UserID = _obj.FENVEZADataSQLUserName;
-                        _builder.Password = _obj.FENVEZADataSQLPassword;
+                        _builder.UserID = _settings.FENVEZADataSQLUserName;
+                        _builder.Password = _settings.FENVEZADataSQLPassword;
                         _builder.IntegratedSecurity = false;
                     }
                     return _builder.ToString();
@@ -113,20 +113,20 @@ namespace ralvaTra.Signum.Server.Data
                 {
                     _patientMutex.WaitOne();
 
-                    DatabaseSettings _obj = DatabaseSettings.Current;
+                    DatabaseSettings _settings = DatabaseSettings.Current;
 
                     SqlConnectionStringBuilder _builder = new SqlConnectionStringBuilder();
-                    _builder.DataSource = _obj.FENVEZADataServerName;
-                    _builder.InitialCatalog = _obj.FENVEZADataDatabaseName;
+                    _builder.DataSource = _settings.FENVEZADataServerName;
+                    _builder.InitialCatalog = _settings.FENVEZADataDatabaseName;
                     _builder.MultipleActiveResultSets = true;
-                    if (_obj.FENVEZADataAuthentication == DatabaseAuthentication.Windows)
+                    if (_settings.FENVEZADataAuthentication == DatabaseAuthentication.Windows)
                     {
                         _builder.IntegratedSecurity = true;
                     }
                     else
                     {
-                        _builder.UserID = _obj.FENVEZADataSQLUserName;
-                        _builder.Password = _obj.FENVEZADataSQLPassword;
+                        _builder.UserID = _settings.FENVEZADataSQLUserName;
+                        _builder.Password = _settings.FENVEZADataSQLPassword;
                         _builder.IntegratedSecurity = false;
                     }
 

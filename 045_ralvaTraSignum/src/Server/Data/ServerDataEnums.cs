@@ -7,7 +7,7 @@ namespace ralvaTra.Signum.Server.Data
 	{
 		Create = 1,
 		Update = 2,
-		// The names 005's config views use.
+		// The names the Signum controls' config views use.
 		None = 0,
 		CreateDatabase = Create
 	}

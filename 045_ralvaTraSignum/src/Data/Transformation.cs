@@ -108,7 +108,7 @@ namespace ralvaTra.Signum.Data
                 return false;
             }
             // Reference shortcut. The null case has already been handled above.
-            if ((object)this == (object)t)
+            if (this == t)
             {
                 return true;
             }

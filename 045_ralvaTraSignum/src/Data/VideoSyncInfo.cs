@@ -411,8 +411,8 @@ namespace ralvaTra.Signum.Data
                      where x.FirstPCPosition > pcPos
                      select x).FirstOrDefault();
 
-                if (previous == null && next != null) return (VideoFile)next;
-                if (next == null && previous != null) return (VideoFile)previous;
+                if (previous == null && next != null) return next;
+                if (next == null && previous != null) return previous;
                 if ((pcPos - previous.LastPCPosition) < (next.FirstPCPosition - pcPos)) return previous;
                 else return next;
             }
@@ -443,8 +443,8 @@ namespace ralvaTra.Signum.Data
                      where x.FENVEZAStart >= fenvezaPos
                      select x).FirstOrDefault();
                 if (previous == null && next == null) return null;
-                if (previous == null && next != null) return (VideoFile)next;
-                if (next == null && previous != null) return (VideoFile)previous;
+                if (previous == null && next != null) return next;
+                if (next == null && previous != null) return previous;
                 // A tie goes to the next clip. With fenvezaPos at 10:00:05, previous ending at
                 // 10:00:00 and next starting at 10:00:10, both gaps are 5 s and next is returned.
                 if ((fenvezaPos - previous.FENVEZAEnd) < (next.FENVEZAStart - fenvezaPos)) return previous;

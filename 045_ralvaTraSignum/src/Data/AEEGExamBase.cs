@@ -428,7 +428,7 @@ namespace ralvaTra.Signum.Data {
                         }
                         // A clone is returned so callers can prune or change it without touching
                         // the backend's segments.
-                        return _dataAccess.Segments.Clone() as Segments;
+                        return _dataAccess.Segments.Clone();
                     }
                     finally {
                         _dataAccessLock.ExitReadLock();

@@ -82,7 +82,7 @@ namespace ralvaTra.Signum.Data
         {
             AmplifierUnitInfo target = obj as AmplifierUnitInfo;
             if (target == null) return false;
-            if ((object)this == (object)target) return true; // same ref
+            if (this == target) return true; // same ref
             if (this.GetType() != target.GetType()) return false;
             if (this.AmplifierUnitId != target.AmplifierUnitId) return false;
             if (this.AmplifierType != target.AmplifierType) return false;
@@ -572,7 +572,7 @@ namespace ralvaTra.Signum.Data
         {
             AmplifierUnitInfoItems target = obj as AmplifierUnitInfoItems;
             if (target == null) return false;
-            if ((object)this == (object)target) return true; // same ref
+            if (this == target) return true; // same ref
             if (this.GetType() != target.GetType()) return false;
 
             if ((_elements != null && target._elements == null) || (_elements == null && target._elements != null)) return false;
@@ -668,7 +668,7 @@ namespace ralvaTra.Signum.Data
         {
             AmplifierUnitInfoItem target = obj as AmplifierUnitInfoItem;
             if (target == null) return false;
-            if ((object)this == (object)target) return true; // same ref
+            if (this == target) return true; // same ref
             if (this.GetType() != target.GetType()) return false;
             if (this.AmplifierUnitNicId != target.AmplifierUnitNicId) return false;
             if (this.AmplifierUnitId != target.AmplifierUnitId) return false;

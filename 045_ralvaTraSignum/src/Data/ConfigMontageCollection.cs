@@ -98,7 +98,7 @@ namespace ralvaTra.Signum.Data
             // Each montage is cloned, so editing the copy leaves the original untouched. A clone
             // that is not a Montage becomes null in the copy. Only the montages are copied, and
             // UniqueId and LastUpdated start unset.
-            return new ConfigMontageCollection(this.Select(m => (m.Clone() as Montage)));
+            return new ConfigMontageCollection(this.Select(m => m.Clone()));
         }
 
         #endregion
