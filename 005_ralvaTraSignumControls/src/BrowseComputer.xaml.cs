@@ -174,7 +174,7 @@ namespace ralvaTra.Signum.Controls
                     string[] splitPath = subDir.Split(Path.DirectorySeparatorChar);
                     // The last path segment is the folder name, e.g. "C:\Exams\2020" shows as
                     // "2020".
-                    subItem.Header = (string)splitPath.Last();
+                    subItem.Header = splitPath.Last();
                     // Add "loading" item so that the expander appears
                     subItem.Items.Add(_LoadingItem);
                     subItem.Expanded += _Expanded;

@@ -296,7 +296,7 @@ namespace ralvaTra.Signum.Controls
                             // test required because of horrible visibility structure
                             if (readerVM != null)
                             {
-                                ReviewExamListViewModel reviewExamVM = readerVM.ReviewExamListViewModel as ReviewExamListViewModel;
+                                ReviewExamListViewModel reviewExamVM = readerVM.ReviewExamListViewModel;
                                 // The list loads lazily, only while it is empty; a null Exams
                                 // collection compares unequal to 0 and is skipped.
                                 if (reviewExamVM.Exams?.Count == 0)

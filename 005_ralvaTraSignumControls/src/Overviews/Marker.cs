@@ -107,8 +107,6 @@ namespace ralvaTra.Signum.Controls.Overviews
 			else
 			{
                 Canvas.SetLeft(_marker, _GetLeftPosition(centerPosition));
-
-			    var foo = ToolTip;
 			}
 		}
 

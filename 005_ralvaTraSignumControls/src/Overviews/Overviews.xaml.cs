@@ -364,7 +364,7 @@ namespace ralvaTra.Signum.Controls.Overviews
 
                 var rd = DataContext as SignumStateManager;
 
-                ((IDisplayBase)rd.ReviewDisplay).GetAllChannelControl();
+                rd.ReviewDisplay.GetAllChannelControl();
                 var transformations = new List<MontageTrace>();
                 foreach (var label in dragDropLabelItem.Labels)
                 {

@@ -162,7 +162,7 @@ namespace ralvaTra.Signum.Controls.Print
 			}
 			catch (Exception ex)
 			{
-				((DataContext as PrintMainViewModel).State as SignumStateManager).Error = ex;
+				(DataContext as PrintMainViewModel).State.Error = ex;
 			}
 		}
 
@@ -211,7 +211,7 @@ namespace ralvaTra.Signum.Controls.Print
 					catch (Exception ex)
 					{
 						_logger.Error("PrintSettingsClick failed.", ex);
-						((DataContext as PrintMainViewModel).State as SignumStateManager).Error = ex;
+						(DataContext as PrintMainViewModel).State.Error = ex;
 					}
 				}
 			}

@@ -88,7 +88,7 @@ namespace ralvaTra.Signum.Controls.Print
 						// Only series that are switched on and use poly-line display are printed.
 						if ((false == serie.On) || (serie.DisplayType != DisplaySerieType.PolyLine))
 							continue;
-						Polyline poly = serie.PlotSamples(_W, yPositions[(int)((ATimeSerie<DisplaySerieHeader>)serie).Index], TraceThickness);
+						Polyline poly = serie.PlotSamples(_W, yPositions[serie.Index], TraceThickness);
 						_canvas.Children.Add(poly);
 					}
 				}

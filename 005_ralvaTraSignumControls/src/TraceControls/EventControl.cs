@@ -86,7 +86,7 @@ namespace ralvaTra.Signum.Controls.TraceControls
         /// <summary>
         /// True when any handle flag is set.
         /// </summary>
-        protected bool _IsResizing { get { return (int)_ResizeHandles != 0; } }
+        protected bool _IsResizing { get { return _ResizeHandles != ResizeHandles.NoHandles; } }
         
         private bool _mouseDownOnThisEvent;
         /// <summary>

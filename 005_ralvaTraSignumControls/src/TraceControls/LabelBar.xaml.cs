@@ -990,7 +990,7 @@ namespace ralvaTra.Signum.Controls.TraceControls
 
             foreach (var item in traces)
             {
-                var _temp = item.Clone() as MontageTrace;
+                var _temp = item.Clone();
 
                 _temp.TraceId = Guid.NewGuid();
                 _temp.Special = false;

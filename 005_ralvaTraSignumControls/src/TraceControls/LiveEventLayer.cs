@@ -231,7 +231,7 @@ namespace ralvaTra.Signum.Controls.TraceControls
                 var model = new LiveEventViewModel
                 {
                     BWidth = left,
-                    CWidth = 80,
+                    CWidth = LiveEventViewModel.CMinWidth,
                     Color = eventMarker.EventType.Color,
                     Caption = eventMarker.GetDescriptionString(null, false),
                     IsDuration = eventMarker.EventType.IsDuration
@@ -246,7 +246,7 @@ namespace ralvaTra.Signum.Controls.TraceControls
                         model.Row = (int) (DisplayService.GetTraceYPosition(
                                                eventMarker.TraceId.Value,
                                                eventMarker.ActiveSensor, eventMarker.ReferenceSensor,
-                                               eventMarker.StartTime, out var _) / 42);
+                                               eventMarker.StartTime, out var _) / LiveEventViewModel.RowHeight);
                     }
                     catch (Exception ex)
                     {
@@ -297,12 +297,12 @@ namespace ralvaTra.Signum.Controls.TraceControls
 
                         if (inA)
                         {
-                            viewModel.BWidth = 4;
+                            viewModel.BWidth = LiveEventViewModel.BMinWidth;
                             viewModel.CWidth = ActualWidth - viewModel.CStart;
                         }
                         else
                         {
-                            viewModel.BWidth = Math.Max(previousCStart - PlayCursor, 4);
+                            viewModel.BWidth = Math.Max(previousCStart - PlayCursor, LiveEventViewModel.BMinWidth);
                             viewModel.CWidth = ActualWidth - viewModel.CStart;
                         }
                     }

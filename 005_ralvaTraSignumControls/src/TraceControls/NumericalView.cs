@@ -86,7 +86,7 @@ namespace ralvaTra.Signum.Controls.TraceControls
                             string labelText = nummericalSerie.Samples[i].ToString(format);
                             if (serie.ShowUnits)
                             {
-                                labelText += Units[j][(int)nummericalSerie.Index];
+                                labelText += Units[j][nummericalSerie.Index];
                             }
 
                             // Labels ignore hit testing so that mouse input reaches the traces
@@ -97,7 +97,7 @@ namespace ralvaTra.Signum.Controls.TraceControls
                             label1.Measure(new Size(double.PositiveInfinity, 30));
                             label1.Width = label1.DesiredSize.Width + 4;
 
-                            double top = yPositions[(int)nummericalSerie.Index] - label1.Height / 2;
+                            double top = yPositions[nummericalSerie.Index] - label1.Height / 2;
                             double left = nummericalSerie.SamplesX[i] - label1.Width / 2;
                             Rect r1 = new Rect(left, top, label1.Width, label1.Height);
                             string name = nummericalSerie.NameAndIndex;

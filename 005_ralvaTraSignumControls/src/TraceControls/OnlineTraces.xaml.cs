@@ -65,7 +65,7 @@ namespace ralvaTra.Signum.Controls.TraceControls
             {
                 if (e.NewValue is DisplayViewModelBase)
                 {
-                    ((NotifyPropertyChanged)(DataContext as DisplayViewModelBase)).PropertyChanged += vm_PropertyChanged;
+                    (DataContext as DisplayViewModelBase).PropertyChanged += vm_PropertyChanged;
                 }
             }
             base.OnPropertyChanged(e);

@@ -283,7 +283,7 @@ namespace ralvaTra.Signum.Controls.TraceControls
 					return;
 				}
 				// Index is set on the object Clone returns, not on the one GetTrace returned.
-				trace = trace.Clone() as MontageTrace;
+				trace = trace.Clone();
 				trace.Index = 0;
 				double tLowVal;
 				var yPos = DisplayService.GetTraceYPosition(trace.TraceId, trace.ActiveName, trace.ReferenceName, valueTime, out tLowVal);

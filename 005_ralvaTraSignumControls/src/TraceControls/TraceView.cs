@@ -210,7 +210,7 @@ namespace ralvaTra.Signum.Controls.TraceControls
                     {
                         // Drawing is clamped to rows 0 through height minus 1 so samples outside
                         // the area stay inside the map.
-                        serie.WriteToMap(_map, dataRectInt.Width, 0, y_pos[(int)serie.Index], 0, dataRectInt.Height - 1, true);
+                        serie.WriteToMap(_map, dataRectInt.Width, 0, y_pos[serie.Index], 0, dataRectInt.Height - 1, true);
                     }
                 }
             }

@@ -44,7 +44,7 @@ namespace ralvaTra.Signum.Controls.TraceControls
         /// </summary>
         public static readonly DependencyProperty CanModifyProperty =
             DependencyProperty.RegisterAttached("CanModify", typeof(Boolean), typeof(EventLayer),
-            new FrameworkPropertyMetadata((Boolean)true, FrameworkPropertyMetadataOptions.Inherits));
+            new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.Inherits));
 
         public Boolean CanModify
         {

@@ -95,12 +95,12 @@ namespace ralvaTra.Signum.Controls.Transformations
         public ValueWithUnit BlockSize
         {
             get { return (ValueWithUnit)GetValue(BlockSizeProperty); }
-            set { SetValue(BlockSizeProperty, (ValueWithUnit)value); }
+            set { SetValue(BlockSizeProperty, value); }
         }
         public ValueWithUnit MaximumPower
         {
             get { return (ValueWithUnit)GetValue(MaximumPowerProperty); }
-            set { SetValue(MaximumPowerProperty, (ValueWithUnit)value); }
+            set { SetValue(MaximumPowerProperty, value); }
         }
 
         protected override void item_dataChanged(Dictionary<int, List<FloatSerie>> data)
@@ -231,7 +231,7 @@ namespace ralvaTra.Signum.Controls.Transformations
 
             // Works on a clone so that segment changes during the background calculation do not
             // shift the block layout.
-            var segments = _Segments.Clone() as ralvaTra.Signum.Data.Segments;
+            var segments = _Segments.Clone();
             if (segments == null)
                 return;
 
@@ -411,7 +411,7 @@ namespace ralvaTra.Signum.Controls.Transformations
             }
             if (_Segments == null)
                 return;
-            var segments = _Segments.Clone() as ralvaTra.Signum.Data.Segments;
+            var segments = _Segments.Clone();
             if (segments == null)
                 return;
 
@@ -503,7 +503,7 @@ namespace ralvaTra.Signum.Controls.Transformations
 
             if (_Segments == null)
                 return;
-            var segments = _Segments.Clone() as ralvaTra.Signum.Data.Segments;
+            var segments = _Segments.Clone();
             int destWidth = (int)ActualWidth;
             int destHeight = (int)ActualHeight;
             if ((_bitmap == null
@@ -549,7 +549,7 @@ namespace ralvaTra.Signum.Controls.Transformations
                         int index = y * destWidth + x;
                         float yOffset = ((float)y / (float)destHeight) * _processBins;
                         _xMap[index] = (int)blockOffset;
-                        _yMap[index] = (float)yOffset;
+                        _yMap[index] = yOffset;
                     }
                 }
             }
@@ -646,7 +646,7 @@ namespace ralvaTra.Signum.Controls.Transformations
 
                     if (_Segments == null)
                         return;
-                    var segments = _Segments.Clone() as ralvaTra.Signum.Data.Segments;
+                    var segments = _Segments.Clone();
                     if (segments.Count == 0)
                         return;
 

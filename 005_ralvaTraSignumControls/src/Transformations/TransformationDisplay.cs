@@ -171,7 +171,7 @@ namespace ralvaTra.Signum.Controls.Transformations
                 return;
             // The editor's montage view model gets a clone of the overview montage rather than the
             // live instance.
-            item.MontageViewModel.SelectedMontage = item.Overview.Montage.Clone() as Montage;
+            item.MontageViewModel.SelectedMontage = item.Overview.Montage.Clone();
             _trendsPopout = new Window();
             _trendsPopout.Height = 700;
             _trendsPopout.Width = 900;
@@ -470,19 +470,19 @@ namespace ralvaTra.Signum.Controls.Transformations
                 // For example, a 1000 px panel showing 10 s gives 100 px per second. At 4 Hz that
                 // is 25 px per sample.
                 var fenvezaInterval = fenvezaPanelWidth / _currentZoom.ZoomDuration.TotalSeconds;
-                pixelsPrSample = fenvezaInterval /((ATimeSerie2<TimeSerieHeader, float>) serie).SamplingRate;
+                pixelsPrSample = fenvezaInterval /serie.SamplingRate;
                 startPixel = _GetDataStartPixel(overallRecordedStartTime);
                 // Offset into the series is seconds from segment start times the rate. For
                 // example, 3 s at 4 Hz gives sample 12.
                 var getStart = (uint)(expectedStartSample +
                                       ((overallStartTime - segmentStartTime).TotalSeconds / deltaT));
                 //last time in current window is outside current segment
-                if (getStart >= ((ATimeSerie2<TimeSerieHeader, float>) serie).Count)
+                if (getStart >= serie.Count)
                     return res;
 
                 // Takes the smaller of the samples left in the series and the samples spanning the
                 // clipped window.
-                var numSamples = (uint) Math.Min(((ATimeSerie2<TimeSerieHeader, float>) serie).Count - getStart,
+                var numSamples = (uint) Math.Min(serie.Count - getStart,
                     (overallEndTime - overallStartTime).TotalSeconds/deltaT);
 
                 res = serie.GetRange((int)getStart, (int)numSamples);

@@ -59,10 +59,10 @@ namespace ralvaTra.Signum.Controls.Video
       {
         var player = new FenmerioVideoPlayer();
         // Version 2 expects a FenmerioVideoPlayViewModel; any other model type becomes null here.
-        FenmerioVideoPlayViewModel kvpvm = model as FenmerioVideoPlayViewModel;
-        player.DataContext = kvpvm;
+        FenmerioVideoPlayViewModel playViewModel = model as FenmerioVideoPlayViewModel;
+        player.DataContext = playViewModel;
 
-        player.SetBinding(FenmerioVideoPlayer.VideoEngineProperty, new Binding("CurrentEngine") { Source = kvpvm });
+        player.SetBinding(FenmerioVideoPlayer.VideoEngineProperty, new Binding("CurrentEngine") { Source = playViewModel });
 
         Content = player;
       }

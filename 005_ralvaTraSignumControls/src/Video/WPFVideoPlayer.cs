@@ -180,7 +180,7 @@ namespace ralvaTra.Signum.Controls.Video
                     }
                     else
                     {
-                        return (T)_element.Dispatcher.Invoke(func);
+                        return _element.Dispatcher.Invoke(func);
                     }
                 }
                 catch

@@ -236,7 +236,7 @@ namespace ralvaTra.Signum.Controls.Settings.MontageGroup
             // Adding Radius moves the origin to the corner of the head box, and Y is negated
             // because canvas Y grows downward. For example, Radius 100, DeltaX 10, DeltaY 5 and
             // model point (30, 40) give (140, 65).
-            CoordinateHelper.GetCoordinates((Label)active, Radius, out x0, out y0);
+            CoordinateHelper.GetCoordinates(active, Radius, out x0, out y0);
             _mainline.StartPoint = new Point(x0 + Radius + DeltaX, - y0 + Radius + DeltaY);
             // With no reference, the arrow collapses onto the active point until EndPoint or a
             // reference supplies the other end.
@@ -244,7 +244,7 @@ namespace ralvaTra.Signum.Controls.Settings.MontageGroup
 
             if (reference != null)
             {
-                CoordinateHelper.GetCoordinates((Label)reference, Radius, out x1, out y1);
+                CoordinateHelper.GetCoordinates(reference, Radius, out x1, out y1);
                 endpoint.X = x1 + Radius + DeltaX;
                 endpoint.Y = - y1 + Radius + DeltaY;
                 _SetEndPoint(endpoint);

@@ -265,7 +265,7 @@ namespace ralvaTra.Signum.Controls.Settings.MontageGroup
                         // CurrentChannel, and it is not complete yet. Skipping the cleanup when
                         // the new channel is the last trace keeps that fresh trace from being
                         // removed as empty.
-                        if (e.NewValue != e.OldValue && e.NewValue != (object)MontageTraces?.LastOrDefault())
+                        if (e.NewValue != e.OldValue && e.NewValue != MontageTraces?.LastOrDefault())
                             _RemoveLastIfEmpty();
 
                         if (CurrentChannel != null)

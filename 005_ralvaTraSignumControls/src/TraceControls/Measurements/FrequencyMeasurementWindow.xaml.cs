@@ -89,7 +89,7 @@ namespace ralvaTra.Signum.Controls.TraceControls.Measurements
                     rt.Render(this);
 
                     var encoder = new PngBitmapEncoder();
-                    encoder.Frames.Add(BitmapFrame.Create(rt as BitmapSource));
+                    encoder.Frames.Add(BitmapFrame.Create(rt));
                     // FileMode.Create overwrites an existing file of the same name.
                     using (var file = new FileStream(fileName, FileMode.Create))
                     {

@@ -1,283 +1,121 @@
 using ralvaTra.Localization;
-using ralvaTra.Patient.CommonUI;
 using ralvaTra.Signum.Data;
+using log4net;
 using System;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Windows.Input;
-using log4net;
 
 namespace ralvaTra.Signum.Controls.TraceControls.Panels
 {
-	/// <summary>
-	/// Satisfies a need to refrain from having popups when showing the event palette.
-	/// </summary>
-	public class EventPalette2 : ListBox
-	{
-		public static readonly DependencyProperty TraceInteractionProperty = DependencyProperty.Register("TraceInteraction",
-			typeof(TraceInteraction),
-			typeof(EventPalette2)
-			);
+    /// <summary>
+    /// Interaction logic for EventList.xaml
+    /// </summary>
+    public partial class EventList : PanelItemBase
+    {
+        #region Dependency property EventListFontSize
 
-		public TraceInteraction TraceInteraction
-		{
-			get { return (TraceInteraction)GetValue(TraceInteractionProperty); }
-			set { SetValue(TraceInteractionProperty, value); }
-		}
+        public double EventListFontSize
+        {
+            get { return (double)GetValue(EventListFontSizeProperty); }
+            set { SetValue(EventListFontSizeProperty, value); }
+        }
 
-		public static readonly DependencyProperty DisplayServiceProperty = DependencyProperty.Register("DisplayService",
-			typeof(IDisplayBase),
-			typeof(EventPalette2)
-			);
+        public static readonly DependencyProperty EventListFontSizeProperty =
+            DependencyProperty.Register("EventListFontSize", typeof(double), typeof(EventList));
 
-		public IDisplayBase DisplayService
-		{
-			get { return (IDisplayBase)GetValue(DisplayServiceProperty); }
-			set { SetValue(DisplayServiceProperty, value); }
-		}
+        #endregion
 
+        public EventList()
+        {
+            // Set before InitializeComponent so the data grid's FontSize binding reads the
+            // resource value on its first evaluation.
+            EventListFontSize = (double)Application.Current.FindResource("SmallestFontSize");
 
-		protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
-		{
-			base.OnPropertyChanged(e);
-			if (e.Property == ItemsSourceProperty)
-			{
-				//nulling the selected value (em) when the item source is changed
-				SelectedItem = null;
-			}
-		}
+            InitializeComponent();
+        }
 
-		/// <summary>
-		/// A static logger shared by every palette instance.
-		/// </summary>
-		private static ILog _logger = LogManager.GetLogger(typeof(EventPalette2));
-		private EventLayer _layer;
-		/// <summary>
-		/// Passing null detaches from the current layer, which must have been set before, or the
-		/// unsubscribe throws. Passing a new layer does not detach the previous one.
-		/// </summary>
-		public void SetEventLayer(EventLayer eventLayer)
-		{
-			if (eventLayer == null)
-			{
-				_layer.PropertyChanged -= _EventLayerPropertyChanged;
-				_layer = null;
-			}
-			else
-			{
-				_layer = eventLayer;
-				_layer.PropertyChanged += _EventLayerPropertyChanged;
-			}
-		}
-		/// <summary>
-		/// Keeps the list selection in step with the layer. A cleared selected type clears the
-		/// highlight, and a set repeated-insert type wins over it.
-		/// </summary>
-		private void _EventLayerPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
-		{
-			if (_layer.SelectedEventType == null)
-				SelectedItem = null;
-			if (_layer.MultipleInsertEventType != null)
-			{
-				SelectedItem = _layer.MultipleInsertEventType;
-			}
-		}
+        #region Dependency property SelectedEvent
 
-		/// <summary>
-		/// Right-click anywhere on the palette clears both single and repeated insertion and
-		/// swallows the click so the list box does not select anything.
-		/// </summary>
-		protected override void OnPreviewMouseRightButtonDown(MouseButtonEventArgs e)
-		{
-			try
-			{
-				SelectedItem = null;
-				_layer.SelectedEventType = null;
-				_layer.MultipleInsertEventType = null;
-				e.Handled = true;
-			}
-			catch (Exception er)
-			{
-				_ShowErrorMessage(er.Message);
-			}
-		}
+        public EventMarker SelectedEvent
+        {
+            get { return (EventMarker)GetValue(SelectedEventProperty); }
+            set { SetValue(SelectedEventProperty, value); }
+        }
 
-		/// <summary>
-		/// A left click on the already selected type toggles it off. A click on another type arms
-		/// single insertion and clears any repeated insertion. Clicks that hit no item fall through
-		/// to the list box.
-		/// </summary>
-		protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
-		{
-			try
-			{
-				var item = GetObjectFromPoint(e.GetPosition(this)) as EventType;
-				if (item != null && item == SelectedItem)
-				{
-					SelectedItem = null;
-					_layer.SelectedEventType = null;
-					_layer.MultipleInsertEventType = null;
-					e.Handled = true;
-				}
-				else if (item != null)
-				{
-					// Guid.Empty stands for "nothing selected", so the layer is only reassigned
-					// when the type really changes, which avoids a redundant change notification.
-					var currentEventTypeId = (_layer.SelectedEventType != null) ? _layer.SelectedEventType.EventTypeId : Guid.Empty;
-					if (item.EventTypeId != currentEventTypeId)
-					{
-						_layer.SelectedEventType = item;
-					}
-					// Trace hit testing is turned off while an event type is armed for insertion.
-					TraceInteraction.IsHitTestVisible = false;
-					_layer.MultipleInsertEventType = null;
-					e.Handled = true;
-					SelectedItem = item;
-				}
-			}
-			catch (Exception er)
-			{
-				_ShowErrorMessage(er.Message);
-			}
-		}
-		/// <summary>
-		/// A double click with the left button arms the type for repeated insertion by setting both
-		/// layer properties to it. Double clicks with any other button are swallowed.
-		/// </summary>
-		protected override void OnPreviewMouseDoubleClick(MouseButtonEventArgs e)
-		{
-			try
-			{
-				if (e.ChangedButton != MouseButton.Left)
-				{
-					e.Handled = true;
-					return;
-				}
+        public static readonly DependencyProperty SelectedEventProperty =
+            DependencyProperty.Register("SelectedEvent", typeof(EventMarker), typeof(EventList));
 
-				var item = GetObjectFromPoint(e.GetPosition(this)) as EventType;
-				// Assigned even when null, so a double click on empty space clears the list
-				// selection but leaves the layer unchanged.
-				SelectedItem = item;
-				if (item != null)
-				{
-					_layer.SelectedEventType = item;
-					_layer.MultipleInsertEventType = item;
-				}
-				TraceInteraction.IsHitTestVisible = false;
-				e.Handled = true;
-				base.OnPreviewMouseDoubleClick(e);
-			}
-			catch (Exception er)
-			{
-				_ShowErrorMessage(er.Message);
-			}
-		}
+        #endregion
 
+        public override string Header => ralvaTra.Localization.Strings.EventListString;
 
-		private object GetObjectFromPoint(Point point)
-		{
-			if (InputHitTest(point) is UIElement element)
-			{
-				// Starts at the hit element and walks up the visual tree until an element is
-				// recognised as an item container; the loop stops with null at the tree root or at
-				// the list box itself.
-				object o = DependencyProperty.UnsetValue;
-				while (o == DependencyProperty.UnsetValue)
-				{
-					o = ItemContainerGenerator.ItemFromContainer(element);
-					if (o == DependencyProperty.UnsetValue)
-					{
-						element = System.Windows.Media.VisualTreeHelper.GetParent(element) as UIElement;
-					}
-					if (element == null)
-					{
-						return null;
-					}
-					if (element == this)
-					{
-						return null;
-					}
-				}
-				if (o != DependencyProperty.UnsetValue)
-				{
-					return o;
-				}
-			}
-			return null;
-		}
-		/// <summary>
-		/// Returns null for an index that is out of range instead of throwing.
-		/// </summary>
-		internal EventType GetEventAtIndex(int index)
-		{
-			try
-			{
-				if (Items != null && index >= 0 && index < Items.Count)
-				{
-					return Items[index] as EventType;
-				}
-			}
-			catch (Exception er)
-			{
-				_logger.Error($"GetEventAtIndex ({index}) failed.", er);
-			}
-			return null;
-		}
+        public override double DesiredHeightInPanel => 400;
 
-		/// <summary>
-		/// Mirrors the left-click logic for callers that select without a mouse. Selecting the
-		/// current type again toggles it off, and failures are only logged.
-		/// </summary>
-		internal void SetSelectedEvent(EventType selected)
-		{
-			try
-			{
-				if (selected != null && selected == SelectedItem)
-				{
-					SelectedItem = null;
-					_layer.SelectedEventType = null;
-					_layer.MultipleInsertEventType = null;
-				}
-				else if (selected != null)
-				{
-					var currentEventTypeId = (_layer.SelectedEventType != null) ? _layer.SelectedEventType.EventTypeId : Guid.Empty;
-					if (selected.EventTypeId != currentEventTypeId)
-					{
-						_layer.SelectedEventType = selected;
-					}
-					TraceInteraction.IsHitTestVisible = false;
-					_layer.MultipleInsertEventType = null;
-					SelectedItem = selected;
-				}
-			}
-			catch (Exception er)
-			{
-				var item = (selected != null) ? selected.ToString() : "null";
-				_logger.Error($"SetSelectedEvent ({item}) failed.", er);
-			}
-		}
+        public override double DesiredWidthPoppedOut => 400;
 
-		private void _ShowErrorMessage(string message)
-		{
-			var box = Toolbox.Utils.ServiceContainer.Current.GetService<Toolbox.Utils.Interfaces.IMessageBoxService>();
-			box.ShowErrorMessage(
-				Strings.MessageBoxErrorCaptionString,
-				message,
-				null);
-		}
-	}
+        protected override void OnMouseMove(System.Windows.Input.MouseEventArgs e)
+        {
+        }
 
+        public override int DesiredIndexInPanel => 1;
 
-	/// <summary>
-	/// Interaction logic for EventListSettings.xaml
-	/// </summary>
-	public partial class EventListSettings : UserControl
-	{
-		public EventListSettings()
-		{
-			InitializeComponent();
-		}
-	}
+        private void _CopyEvents(object sender, RoutedEventArgs e)
+        {
+            PART_EventListDataGrid.CopyToClipboard();
+        }
+
+        private void _IncreaseFontSize(object sender, RoutedEventArgs e)
+        {
+            // Clamped at 22 so repeated clicks cannot grow the list text without bound; at 22
+            // further clicks leave the size unchanged.
+            EventListFontSize = Math.Min(22, EventListFontSize + 1);
+        }
+
+        private void _DecreaseFontSize(object sender, RoutedEventArgs e)
+        {
+            // Clamped at 4 so the size never reaches zero or goes negative; at 4 further clicks
+            // leave it unchanged.
+            EventListFontSize = Math.Max(4, EventListFontSize - 1);
+        }
+
+        private void _NormalFontSize(object sender, RoutedEventArgs e)
+        {
+            EventListFontSize = (double)Application.Current.FindResource("SmallestFontSize");
+        }
+
+        private void EventListSettingsPopup_Opened(object sender, EventArgs e)
+        {
+            // The popup is only captured once it has opened, so the close button and drag thumb
+            // can only act on it after the first opening.
+            _popuop = (Popup)sender;
+        }
+
+        private void _CloseButtonClick(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                _popuop.IsOpen = false;
+            }
+            catch (Exception exc)
+            {
+                _logger.Error(exc);
+            }
+        }
+
+        private Popup _popuop;
+
+        private void _SCC_Thumb_DragDelta(object sender, System.Windows.Controls.Primitives.DragDeltaEventArgs e)
+        {
+            if (_popuop != null)
+            {
+                // Dragging the thumb shifts the popup by the drag delta, which moves it relative
+                // to its placement target.
+                _popuop.HorizontalOffset += e.HorizontalChange;
+                _popuop.VerticalOffset += e.VerticalChange;
+            }
+        }
+
+        private static readonly ILog _logger = LogManager.GetLogger(typeof(EventList));
+    }
 }
