@@ -18,21 +18,21 @@ namespace ralvaTra.Patient.Data
         public override BindingElementCollection CreateBindingElements()
         {
             // get default bindings
-            var bec = base.CreateBindingElements();
+            var elements = base.CreateBindingElements();
 
             // find the encoding binding element
-            var bee = bec.Find<MessageEncodingBindingElement>();
+            var encodingElement = elements.Find<MessageEncodingBindingElement>();
             
-            var gacme = new BinaryMessageEncodingBindingElement() { CompressionFormat = _compressionFormat };
+            var compressingEncoder = new BinaryMessageEncodingBindingElement() { CompressionFormat = _compressionFormat };
 
             // replace the existing encoder with the compressing binary encoder
-            int index = bec.IndexOf(bee);
+            int index = elements.IndexOf(encodingElement);
             // The new encoder goes back into the same slot, which keeps the order of the binding
             // elements and leaves the transport element last.
-            bec.Remove(bee);
-            bec.Insert(index, gacme);
+            elements.Remove(encodingElement);
+            elements.Insert(index, compressingEncoder);
 
-            return bec;
+            return elements;
         }
     }
 }

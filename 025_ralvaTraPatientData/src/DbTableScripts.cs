@@ -60,8 +60,7 @@ namespace ralvaTra.Patient.Data
             get
             {
                 // Three characters: '!', the control character 0x02, '!'.
-                var lineDelimeter = string.Format("!{0}!", (char)0x2);
-                return lineDelimeter;
+                return string.Format("!{0}!", (char)0x2);
             }
         }
     }

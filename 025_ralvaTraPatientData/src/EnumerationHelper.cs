@@ -23,17 +23,17 @@ namespace ralvaTra.Patient.Data
                 throw new OverflowException(
                     string.Format("Index out of bounds, enum {0} has {1} values, index is too large at {2}", 
                                   enumeration, values.Length, index));
-            int value1;
+            int enumValue;
             try
             {
-                value1 = (int) values.GetValue(index);
+                enumValue = (int) values.GetValue(index);
             }
             catch (Exception)
             {
                 return index;
             }
 
-            return value1;
+            return enumValue;
         }
 
         // Return the browsable Enum values.

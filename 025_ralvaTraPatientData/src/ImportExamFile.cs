@@ -51,10 +51,10 @@ namespace ralvaTra.Patient.Data
 		        this.ChannelCount = provider.ChannelCount;
 		        this.HasVideo = provider.HasVideo;
 
-				IZippedSignumExamInfoProvider zr = provider as IZippedSignumExamInfoProvider;
-				if (zr != null)
+				IZippedSignumExamInfoProvider zippedProvider = provider as IZippedSignumExamInfoProvider;
+				if (zippedProvider != null)
 				{
-					this.IsOnlineImportExam = zr.IsOnlineImportExam;
+					this.IsOnlineImportExam = zippedProvider.IsOnlineImportExam;
 				}
 
 				// An exam that comes with no workflow state is marked as recorded.

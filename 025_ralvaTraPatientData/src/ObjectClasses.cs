@@ -387,8 +387,8 @@ namespace ralvaTra.Patient.Data
             string modalityFilePath = ClientModalityXmlFileName( connection );
             // The helper is built per call with the isAcquire flag. The same path can therefore
             // give different answers for acquire and non-acquire use.
-            ModalityXmlFileHelper modalatyXmlFileHelper = new ModalityXmlFileHelper( isAcquire );
-            return modalatyXmlFileHelper.Exists( modalityFilePath );
+            ModalityXmlFileHelper modalityXmlFileHelper = new ModalityXmlFileHelper( isAcquire );
+            return modalityXmlFileHelper.Exists( modalityFilePath );
         }
 
         public FileFormat GetFileFormat ( string extension )

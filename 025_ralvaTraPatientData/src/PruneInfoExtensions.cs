@@ -20,13 +20,13 @@ namespace ralvaTra.Patient.Data
 				throw new ArgumentNullException(nameof(dateTimeRange));
 
 			// Is it already the correct type -> Pass it on.
-			var test = dateTimeRange as PruneInfo3;
-			if (test != null) return test;
+			var pruneInfo3 = dateTimeRange as PruneInfo3;
+			if (pruneInfo3 != null) return pruneInfo3;
 
-			var test2 = dateTimeRange as PruneInfo2;
+			var pruneInfo2 = dateTimeRange as PruneInfo2;
 			// A PruneInfo2 is converted by the PruneInfo3 constructor; any other range gets the
 			// defaults of keeping FENVEZA, video and both video streams.
-			if (test2 != null) return new PruneInfo3(test2);
+			if (pruneInfo2 != null) return new PruneInfo3(pruneInfo2);
 
 			return new PruneInfo3(dateTimeRange.Start, dateTimeRange.End, PruneTypes.KeepFENVEZAAndVideo,
 				PruneVideoTypes.KeepVideoBoth);

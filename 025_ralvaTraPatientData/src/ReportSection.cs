@@ -12,9 +12,9 @@ namespace ralvaTra.Patient.Data
             get { return this.LastChanged; }
             set
             {
-                DateTime defalute = new DateTime(1900, 01, 01);
+                DateTime defaultDate = new DateTime(1900, 01, 01);
                 // Null is stored as 1900-01-01 because LastChanged cannot be null.
-                this.LastChanged = value == null ? defalute : (DateTime)value;
+                this.LastChanged = value == null ? defaultDate : (DateTime)value;
             }
         }
 

@@ -63,7 +63,7 @@ namespace ralvaTra.Patient.Extensions
 		/// Divides by 1048576, so 2097152 gives 2.0, that is mebibytes per second if Bitrate is
 		/// bytes per second.
 		/// </summary>
-		public double BitrateMBPS { get { return ((double)Bitrate / 1048576.0); } }
+		public double BitrateMBPS { get { return (Bitrate / 1048576.0); } }
 
 		/// <summary>
 		/// Builds a new message on every read, so the resource lookup and formatting run each time.

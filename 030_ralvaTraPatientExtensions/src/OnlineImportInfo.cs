@@ -15,13 +15,12 @@ namespace ralvaTra.Patient.Extensions
 		{
 			VideoFiles = new List<OnlineVideoFile>();
 		}
-		public OnlineImportInfo(Guid _accessCode, Guid guid, byte compression, int chunksize, bool isDataGenerated = false)
+		public OnlineImportInfo(Guid accessCode, Guid examId, byte compression, int chunksize, bool isDataGenerated = false)
 			: this()
 		{
-			AccessCode = _accessCode;
-			// The guid argument becomes the exam id; CompressionMode and ChunkSize are stored
-			// unchecked.
-			examID = guid;
+			AccessCode = accessCode;
+			// CompressionMode and ChunkSize are stored unchecked.
+			examID = examId;
 			CompressionMode = compression;
 			ChunkSize = chunksize;
 			IsDataGeneratedFromFile = isDataGenerated;

@@ -39,8 +39,7 @@ namespace ralvaTra.Patient.Extensions
         {
             // Client and server must both use this address and CreateBinding for the pipe to
             // connect.
-            EndpointAddress ep = new EndpointAddress("net.pipe://localhost/PatientNervusWrapper");
-            return ep;
+            return new EndpointAddress("net.pipe://localhost/PatientNervusWrapper");
         }
     }
 }

@@ -35,7 +35,7 @@ namespace ralvaTra.Server
         public static IPatientServiceInfo ConnectToPatientService(double timeout)
         {
             double retries = 0;
-            Exception failedToConnrException = null;
+            Exception lastConnectException = null;
             
             do
             {
@@ -49,14 +49,14 @@ namespace ralvaTra.Server
                 }
                 catch(Exception e)
                 {
-                    failedToConnrException = e;
+                    lastConnectException = e;
                     // The sleep also follows the last failed attempt, so the throw comes about a
                     // second after it.
                     Thread.Sleep(1000);
                 }
             } while(retries <= timeout);
             throw new TimeoutException(
-                "Could not connect to patient service within the specified timeout", failedToConnrException);
+                "Could not connect to patient service within the specified timeout", lastConnectException);
         }
         
         private static IPatientServiceInfo _CreateChannel(string namedPipeName=null)

@@ -21,8 +21,7 @@ namespace Customers.Data
             // 15 + 1 = 17 days).
             var date = current.Date.AddDays(DateTime.DaysInMonth(current.Year, current.Month) - current.Day + 1);
             // The time of day is dropped so the result is midnight.
-            var result = new DateTime(date.Year, date.Month, date.Day);
-            return result;
+            return new DateTime(date.Year, date.Month, date.Day);
 
         }
     }

@@ -236,9 +236,9 @@ namespace ralvaTra.Patient.HISBase
 
                 CompositeHelper.Populate(componentTypeId, compositeId);
 
-                CompositeStruct csinn = new CompositeStruct();
+                CompositeStruct compositeIndexes = new CompositeStruct();
 
-                _BuildSubComponentLog(Enumerates.SplitterType.ComponentsToParent, component, csinn, segmentType, 0);
+                _BuildSubComponentLog(Enumerates.SplitterType.ComponentsToParent, component, compositeIndexes, segmentType, 0);
 
                 return true;
             }
@@ -398,7 +398,7 @@ namespace ralvaTra.Patient.HISBase
             return false;
         }
 
-        private void _BuildSubComponentLog(Enumerates.SplitterType st, string ToParse, CompositeStruct csinn, string segmentType, int level) 
+        private void _BuildSubComponentLog(Enumerates.SplitterType st, string ToParse, CompositeStruct compositeIndexes, string segmentType, int level) 
         {
             try
             {
@@ -410,23 +410,21 @@ namespace ralvaTra.Patient.HISBase
                     // Only levels 0 to 2 record an index; deeper levels reuse the indexes already
                     // set.
                     if (level == 0)
-                        csinn.ParentIndex = i;
+                        compositeIndexes.ParentIndex = i;
                     if (level == 1)
-                        csinn.ChildIndex = i;
+                        compositeIndexes.ChildIndex = i;
                     if (level == 2)
-                        csinn.GrandChildIndex = i;
-                    CompositeStruct csWork = new CompositeStruct();
-                    csWork = csinn;
+                        compositeIndexes.GrandChildIndex = i;
 
                     // Leaf values are logged with the composite container found from the indexes;
                     // anything else is split again one level deeper.
                     if (!_MoreToParse(_vStr[i], st + level))
                     {
-                        CompositeContainer cc = CompositeHelper.GetCompositeContainer(csWork, level);
+                        CompositeContainer cc = CompositeHelper.GetCompositeContainer(compositeIndexes, level);
                         _dataHelper.AddComponentLog(segmentType, _vStr[i], cc);
                     }
                     else
-                        _BuildSubComponentLog(st, _vStr[i], csWork, segmentType, level + 1);
+                        _BuildSubComponentLog(st, _vStr[i], compositeIndexes, segmentType, level + 1);
 
                 }
             }

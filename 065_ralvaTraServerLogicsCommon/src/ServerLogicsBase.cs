@@ -276,11 +276,11 @@ namespace ralvaTra.Server.Logics.Common
             _ExecuteStop(true);
         }
 
-        private void _ExecuteStop(bool stopAdmingHost)
+        private void _ExecuteStop(bool stopAdminHost)
         {
             Status = ServerStatus.Stopping;
             // Runs first so the client hears NotifyServiceOffline before the server work stops.
-            if (stopAdmingHost)
+            if (stopAdminHost)
                 _StopAdminHost();
             _Stop();
             Status = ServerStatus.Stopped;
@@ -330,7 +330,7 @@ namespace ralvaTra.Server.Logics.Common
         {
             // One connection matches the single tracked callback. The seven-day ReceiveTimeout
             // keeps an idle console session open, and MaxDepth stays at 10.
-            Binding binding = new NetNamedPipeBinding()
+            return new NetNamedPipeBinding()
             {
                 Name = "LocalNamedPipe",
                 MaxConnections = 1,
@@ -347,7 +347,6 @@ namespace ralvaTra.Server.Logics.Common
                     MaxNameTableCharCount = int.MaxValue - 1
                 }
             };
-            return binding;
         }
 
         protected virtual void _StopAdminHost()

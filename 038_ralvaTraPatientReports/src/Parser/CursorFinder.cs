@@ -50,9 +50,9 @@ namespace ralvaTra.Patient.Reports.Parser
                 parser.TraverseParagraph<InlineField>(firstBlock);
                 if (parser.Tag as Run != null)
                 {
-                    var vra = cell.Blocks.FirstBlock as Paragraph;
-                    if (vra != null)
-                        cell.Blocks.Remove(vra);
+                    var firstParagraph = cell.Blocks.FirstBlock as Paragraph;
+                    if (firstParagraph != null)
+                        cell.Blocks.Remove(firstParagraph);
                 }
             }
             catch (System.Exception)

@@ -35,7 +35,7 @@ namespace ralvaTra.Patient.Reports.Parser
 		{
 			// X = {1} + (( (5+0.3) * 1.65) - (( ( (  (1+2) * 30) + 1) * 0.1) * 2) / 24)
 
-			string rword = "";
+			string formulaWithoutSpaces = "";
 			// All spaces are removed before parsing.
 			for (int i=0; i < _formula.Length; i++)
 			{
@@ -44,11 +44,11 @@ namespace ralvaTra.Patient.Reports.Parser
 					continue;
 
 
-				rword += s;
+				formulaWithoutSpaces += s;
 			}
 
 
-			return _doubleSvigi(rword);
+			return _EvaluateDoubleParentheses(formulaWithoutSpaces);
 
 		}
 
@@ -61,7 +61,7 @@ namespace ralvaTra.Patient.Reports.Parser
 			return s;
 		}
 
-		double _doubleSvigi(string formulastub)
+		double _EvaluateDoubleParentheses(string formulastub)
 		{
 			// ((*(1+2)*30)+1)*0.1)*2
 
@@ -69,8 +69,8 @@ namespace ralvaTra.Patient.Reports.Parser
 			formulastub = formulastub.Trim();
 			// A stub shorter than two characters makes Substring throw
 			// ArgumentOutOfRangeException.
-			bool dp_front = formulastub.Substring(0, 2) == "((";
-			bool dp_back = formulastub.Substring(formulastub.Length - 2, 2) == "))";
+			bool opensWithDoubleParenthesis = formulastub.Substring(0, 2) == "((";
+			bool closesWithDoubleParenthesis = formulastub.Substring(formulastub.Length - 2, 2) == "))";
 			string[] multikeys = formulastub.Split(splitter, StringSplitOptions.RemoveEmptyEntries);
 
 			string multistr = "";
@@ -91,10 +91,10 @@ namespace ralvaTra.Patient.Reports.Parser
 
 				if (i == 0)
 				{
-					if (dp_front)
+					if (opensWithDoubleParenthesis)
 					{
 						multival = "(" + multival + ")";
-						multistr = _makeVariable(_Svigi(multival));
+						multistr = _makeVariable(_EvaluateParentheses(multival));
 					}
 					else
 					{
@@ -103,10 +103,10 @@ namespace ralvaTra.Patient.Reports.Parser
 				}
 				else if (i + 1 == (multikeys.Length))
 				{
-					if (dp_back)
+					if (closesWithDoubleParenthesis)
 					{
 						multival = "(" + multival + ")";
-						multistr = multistr + _makeVariable(_Svigi(multival));
+						multistr = multistr + _makeVariable(_EvaluateParentheses(multival));
 					}
 					else
 					{
@@ -117,24 +117,24 @@ namespace ralvaTra.Patient.Reports.Parser
 				{
 					// Make variable 
 					multival = "(" + multival + ")";
-					multistr = multistr + _makeVariable(_Svigi(multival));
+					multistr = multistr + _makeVariable(_EvaluateParentheses(multival));
 				}
 			}
 
-			return _Svigi(multistr);
+			return _EvaluateParentheses(multistr);
 
 		}
 
-		double _Svigi(string formulastub)
+		double _EvaluateParentheses(string formulastub)
 		{
 			// (1+2)*30)+1)*0.1)*2
 			
 
-			char[] sovigi = new char[] { '(', ')' };
+			char[] parentheses = new char[] { '(', ')' };
 			formulastub = formulastub.Trim();
-			bool svigi_front = formulastub.Substring(0,1) == "(";
-			bool svigi_back = formulastub.Substring(formulastub.Length -1, 1) == ")";
-			string[] keys = formulastub.Trim().Split(sovigi, StringSplitOptions.RemoveEmptyEntries);
+			bool opensWithParenthesis = formulastub.Substring(0,1) == "(";
+			bool closesWithParenthesis = formulastub.Substring(formulastub.Length -1, 1) == ")";
+			string[] keys = formulastub.Trim().Split(parentheses, StringSplitOptions.RemoveEmptyEntries);
 
 
 			string thisone = "";
@@ -152,7 +152,7 @@ namespace ralvaTra.Patient.Reports.Parser
 				}
 				else if (i == 0)
 				{
-					if (svigi_front)
+					if (opensWithParenthesis)
 					{
 						thisone = _makeVariable(_PlusMinus(val));
 					}
@@ -163,7 +163,7 @@ namespace ralvaTra.Patient.Reports.Parser
 				}
 				else if (i + 1 == (keys.Length))
 				{
-					if (svigi_back && !_followsGroup(thisone, val))
+					if (closesWithParenthesis && !_followsGroup(thisone, val))
 					{
 						thisone = thisone + _makeVariable(_PlusMinus(val));
 					}
