@@ -22,7 +22,7 @@ namespace SelraLor
 
         public ushort GetPacketType()
         {
-            return 4163;
+            return (ushort)Packets.StratusPacketTypes.UpdateFirmware;
         }
 
         public override string ToString()

@@ -54,8 +54,7 @@ namespace SelraLor
                     return 0;
                 }
             }
-            uint val = (uint)((v[0] << 24) | (v[1] << 16) | (v[2] << 8) | (v[3]));
-            return val;
+            return (uint)((v[0] << 24) | (v[1] << 16) | (v[2] << 8) | (v[3]));
         }
 
         /// <summary>

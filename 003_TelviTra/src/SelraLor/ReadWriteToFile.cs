@@ -44,8 +44,8 @@ namespace SelraLor
                     System.Threading.Thread.Sleep(_msBetweenReadWriteAttempts);
                 }
             }
-            string message2 = "Unable to open file: " + filename + " for reading";
-            _logger.Error(message2);
+            string errorMessage = "Unable to open file: " + filename + " for reading";
+            _logger.Error(errorMessage);
             return defaultValue;
         }
 
@@ -76,8 +76,8 @@ namespace SelraLor
                     System.Threading.Thread.Sleep(_msBetweenReadWriteAttempts);
                 }
             }
-            string message2 = "Unable to open file: " + filename + " for writing.";
-            _logger.Error(message2);
+            string errorMessage = "Unable to open file: " + filename + " for writing.";
+            _logger.Error(errorMessage);
         }
 
         internal static T ReadPacket<T>(string fileName, T defaultValue)
@@ -135,8 +135,8 @@ namespace SelraLor
                     System.Threading.Thread.Sleep(_msBetweenReadWriteAttempts);
                 }
             }
-            string message2 = "Unable to open file: " + filename + " for writing.";
-            _logger.Error(message2);
+            string errorMessage = "Unable to open file: " + filename + " for writing.";
+            _logger.Error(errorMessage);
             return false;
         }
 
@@ -172,8 +172,8 @@ namespace SelraLor
                     System.Threading.Thread.Sleep(_msBetweenReadWriteAttempts);
                 }
             }
-            string message2 = "Unable to open file: " + filename + " for reading";
-            _logger.Error(message2);
+            string errorMessage = "Unable to open file: " + filename + " for reading";
+            _logger.Error(errorMessage);
             return null;
         }
 

@@ -62,7 +62,7 @@ namespace SelraLor
 
             switch (result_type)
             {
-                case 0x4002:
+                case (ushort)StratusPacketTypes.Data:
                 {
                     var HeaderLength = Marshal.SizeOf(typeof(DataHeader));
 
@@ -89,7 +89,7 @@ namespace SelraLor
                 }
                     break;
 
-                case 0x1002:
+                case (ushort)StratusPacketTypes.AmplifierSetup:
                 {
                     var inputs = new List<InputDescription>();
                     var headerAmplifierSetup = _ParseLayeredPacket<AmplifierSetupHeader, AmplifierSetup, InputDescription>
@@ -103,7 +103,7 @@ namespace SelraLor
                 }
                     break;
 
-                case 0x3005:
+                case (ushort)StratusPacketTypes.DataSegmentInfo:
                 {
                     var data_segments = new List<DataSegment>();
                     var headerDataSegmentInfo =
@@ -118,7 +118,7 @@ namespace SelraLor
                 }
                     break;
 
-                case 0x3004:
+                case (ushort)StratusPacketTypes.DaisyChain:
                 {
                     var module_datas = new List<DaisyChainModule>();
                     var dc = _ParseLayeredPacket<DaisyChainHeader, DaisyChain, DaisyChainModule>(payload, module_datas);
@@ -133,7 +133,7 @@ namespace SelraLor
                 }
                     break;
                 
-                case 0x1012:
+                case (ushort)StratusPacketTypes.InterfaceSetup:
                 {
                     var headerSize = Marshal.SizeOf(typeof(InterfaceSetupHeader));
                     var interface_header = Deserialize<InterfaceSetupHeader>(payload.Take(headerSize).ToArray());
@@ -159,7 +159,7 @@ namespace SelraLor
                 }
                     break;
 
-                case 0x3006:
+                case (ushort)StratusPacketTypes.AvailableWifiNetworks:
                 {
                     var networks = new List<AvailableWifiNetwork>();
                     var headerAvailableWifiNetwork = _ParseLayeredPacket<AvailableWifiNetworksHeader,
@@ -173,7 +173,7 @@ namespace SelraLor
                 }
                     break;
 
-                case 0x4004:
+                case (ushort)StratusPacketTypes.ReceiveSerial:
                 {
                     var headerSize = Marshal.SizeOf(typeof(ReceiveSerialDataHeader));
                     var receiveSerialDataHeader =
@@ -190,7 +190,7 @@ namespace SelraLor
                 }
                     break;
 
-                case 0x1013:
+                case (ushort)StratusPacketTypes.SendSerialData:
                 {
                     var headerSize = Marshal.SizeOf(typeof(SendSerialDataHeader));
                     var sendSerialDataHeader = Deserialize<SendSerialDataHeader>(payload.Take(headerSize).ToArray());
@@ -204,7 +204,7 @@ namespace SelraLor
                 }
                     break;
                     
-                case 0x3008:
+                case (ushort)StratusPacketTypes.AmplifierSetupResponse:
                 {
                     var inputs = new List<InputResponseDescription>();
                     var headerAmplifierSetup = _ParseLayeredPacket<AmplifierSetupResponseHeader, AmplifierSetupResponse,
@@ -218,7 +218,7 @@ namespace SelraLor
                 }
                     break;
 
-                case 0x2003:
+                case (ushort)StratusPacketTypes.DataRequest:
                 {
                     var intervals = new List<DataRequestInterval>();
                     var headerDataRequest =
@@ -232,61 +232,61 @@ namespace SelraLor
                 }
                     break;
 
-                case 0x1001:
+                case (ushort)StratusPacketTypes.ExamInfo:
                 {
                     var my_message = Deserialize<ExamInfo>(payload);
                     packet.SetPayload(my_message);
                 }
                 break;
 
-                case 0x1000:
+                case (ushort)StratusPacketTypes.RecordingCommand:
                 {
                     var recordingCommand = Deserialize<RecordingCommand>(payload);
                     packet.SetPayload(recordingCommand);
                 }
                     break;
 
-                case 0x1003:
+                case (ushort)StratusPacketTypes.EndOfRecording:
                 {
                     packet.SetPayload(new EndOfRecording());
                 }
                     break;
 
-                case 0x1004:
+                case (ushort)StratusPacketTypes.AmplifierConfiguration:
                 {
                     var ampliferConfig = Deserialize<AmplifierConfiguration>(payload);
                     packet.SetPayload(ampliferConfig);
                 }
                     break;
 
-                case 0x1015:
+                case (ushort)StratusPacketTypes.ImpedanceConfiguration:
                 {
                     var z_config = Deserialize<ImpedanceConfiguration>(payload);
                     packet.SetPayload(z_config);
                 }
                     break;
 
-                case 0x1005:
+                case (ushort)StratusPacketTypes.Deblock:
                 {
                     packet.SetPayload(new Deblock());
                 }
                     break;
 
-                case 0x1006:
+                case (ushort)StratusPacketTypes.Calibration:
                 {
                     var calibration = Deserialize<Calibration>(payload);
                     packet.SetPayload(calibration);
                 }
                     break;
 
-                case 0x1007:
+                case (ushort)StratusPacketTypes.ImpedanceThreshold:
                 {
                     var z_thresh = Deserialize<ImpedanceThreshold>(payload);
                     packet.SetPayload(z_thresh);
                 }
                     break;
 
-                case 0x1017:
+                case (ushort)StratusPacketTypes.ImpedanceLedState:
                 {
                     var infos = new List<ImpedanceLedStateItem>();
                     var headerImpedanceLedState =
@@ -301,175 +301,175 @@ namespace SelraLor
                 }
                     break;
 
-                case 0x1018:
+                case (ushort)StratusPacketTypes.ParameterInfo:
                 {
                     var my_message = Deserialize<ParameterInfo>(payload);
                     packet.SetPayload(my_message);
                 }
                 break;
                     
-                case 0x1042:
+                case (ushort)StratusPacketTypes.OSTime:
                 {
                     var osTime = Deserialize<OSTime>(payload);
                     packet.SetPayload(osTime);
                 }
                 break;
                     
-                case 0x1043: 
+                case (ushort)StratusPacketTypes.ApplySoftwareUpdate: 
                 {
                     var appsoft_update_cmd = Deserialize<ApplySoftwareUpdateCommand>(payload);
                     packet.SetPayload(appsoft_update_cmd);
                 }
                 break;
                     
-                case 0x1044:
+                case (ushort)StratusPacketTypes.DeleteSoftwareUpdateFile:
                 {
                     var deletesoft_update_cmd = Deserialize<DeleteSoftwareUpdateFileCommand>(payload);
                     packet.SetPayload(deletesoft_update_cmd);
                 }
                 break;
                 
-                case 0x2000:
+                case (ushort)StratusPacketTypes.ExamInfoRequest:
                 {
                     packet.SetPayload(new ExamInfoRequest());
                 }
                     break;
 
-                case 0x2001:
+                case (ushort)StratusPacketTypes.AmplifierSetupRequest:
                 {
                     packet.SetPayload(Deserialize<AmplifierSetupRequest>(payload));
                 }
                     break;
 
-                case 0x2004:
+                case (ushort)StratusPacketTypes.Ping:
                 {
                     packet.SetPayload(new Ping());
                 }
                     break;
 
-                case 0x2005:
+                case (ushort)StratusPacketTypes.AmplifierConfigurationRequest:
                 {
                     packet.SetPayload(new AmplifierConfigurationRequest());
                 }
                     break;
 
-                case 0x2006:
+                case (ushort)StratusPacketTypes.DaisyChainRequest:
                 {
                     packet.SetPayload(new DaisyChainRequest());
                 }
                     break;
 
-                case 0x2007:
+                case (ushort)StratusPacketTypes.DataSegmentRequest:
                 {
                     packet.SetPayload(Deserialize<DataSegmentRequest>(payload));
                 }
                     break;
 
-                case 0x200D:
+                case (ushort)StratusPacketTypes.ParameterInfoRequest:
                 {
                     var my_message = Deserialize<ParameterInfoRequest>(payload);
                     packet.SetPayload(my_message);
                 }
                     break;
 
-                case 0x2040:
+                case (ushort)StratusPacketTypes.OSTimeRequest:
                 {
                     packet.SetPayload(new OSTimeRequest());
                 }
                 break;
                     
-                case 0x3001:
+                case (ushort)StratusPacketTypes.Ack:
                 {
                     var my_message = Deserialize<Ack>(payload);
                     packet.SetPayload(my_message);
                 }
                 break;
 
-                case 0x3002:
+                case (ushort)StratusPacketTypes.Nack:
                 {
                     var my_message = Deserialize<Nack>(payload);
                     packet.SetPayload(my_message);
                 }
                 break;
 
-                case 0x3003:
+                case (ushort)StratusPacketTypes.Pong:
                 {
                     var my_message = Deserialize<Pong>(payload);
                     packet.SetPayload(my_message);
                 }
                 break;
 
-                case 0x4000:
+                case (ushort)StratusPacketTypes.AmplifierStatus:
                 {
                     var my_message = Deserialize<AmplifierStatus>(payload);
                     packet.SetPayload(my_message);
                 }
                 break;
 
-                case 0x4001:
+                case (ushort)StratusPacketTypes.Event:
                 {
                     var my_message = Deserialize<Event>(payload);
                     packet.SetPayload(my_message);
                 }
                 break;
 
-                case 0x1008:
+                case (ushort)StratusPacketTypes.RemoveData:
                 {
                     var my_message = Deserialize<RemoveData>(payload);
                     packet.SetPayload(my_message);
                 }
                 break;
 
-                case 0x1009:
+                case (ushort)StratusPacketTypes.SerialConfiguration:
                 {
                     var my_message = Deserialize<SerialInterfaceConfiguration>(payload);
                     packet.SetPayload(my_message);
                 }
                 break;
 
-                case 0x1010:
+                case (ushort)StratusPacketTypes.TriggerOutputConfiguration:
                 {
                     var my_message = Deserialize<TriggerOutputConfiguration>(payload);
                     packet.SetPayload(my_message);
                 }
                 break;
 
-                case 0x1011:
+                case (ushort)StratusPacketTypes.AuthenticationKey:
                 {
                     var my_message = Deserialize<AuthenticationKey>(payload);
                     packet.SetPayload(my_message);
                 }
                 break;
 
-                case 0x2008:
+                case (ushort)StratusPacketTypes.InterfaceSetupRequest:
                 {
                     var my_message = Deserialize<InterfaceSetupRequest>(payload);
                     packet.SetPayload(my_message);
                 }
                 break;
 
-                case 0x2009:
+                case (ushort)StratusPacketTypes.AmplifierStatusRequest:
                 {
                     var my_message = Deserialize<AmplifierStatusRequest>(payload);
                     packet.SetPayload(my_message);
                 }
                 break;
 
-                case 0x200A:
+                case (ushort)StratusPacketTypes.AvailableWifiNetworksRequest:
                 {
                     var my_message = Deserialize<AvailableWifiNetworksRequest>(payload);
                     packet.SetPayload(my_message);
                 }
                 break;
 
-                case 0x1014:
+                case (ushort)StratusPacketTypes.WifiConnect:
                 {
                     var my_message = Deserialize<WifiConnect>(payload);
                     packet.SetPayload(my_message);
                 }
                 break;
 
-                case 0x3007:
+                case (ushort)StratusPacketTypes.NetworkStatusResponse:
                 {
                     var network_infos = new List<NetworkStatusItem>();
                     var headerNetworkStatusInfo =_ParseLayeredPacket<NetworkStatusInfoHeader, NetworkStatusInfo, NetworkStatusItem>(
@@ -481,49 +481,49 @@ namespace SelraLor
                 }
                 break;
 
-                case 0x200B:
+                case (ushort)StratusPacketTypes.NetworkStatusRequest:
                 {
                     var my_message = Deserialize<NetworkStatusRequest>(payload);
                     packet.SetPayload(my_message);
                 }
                 break;
 
-                case 0x300C:
+                case (ushort)StratusPacketTypes.HOST_INFO:
                 {
                     var my_message = Deserialize<HostInfo>(payload);
                     packet.SetPayload(my_message);
                 }
                 break;
 
-                case 0x200C:
+                case (ushort)StratusPacketTypes.HostInfoRequest:
                 {
                     var my_message = Deserialize<HostInfoRequest>(payload);
                     packet.SetPayload(my_message);
                 }
                 break;
                     
-                case 0x2050:
+                case (ushort)StratusPacketTypes.AmplifierVersionRequest:
                 {
                     var my_message = Deserialize<AmplifierVersionInfoRequest>(payload);
                     packet.SetPayload(my_message);
                 }
                 break;
 
-                case 0x3050:
+                case (ushort)StratusPacketTypes.AmplifierVersionInfoResponse:
                 {
                     var my_message = Deserialize<AmplifierVersionInfo>(payload);
                     packet.SetPayload(my_message);
                 }
                 break;
 
-                case 0x2060:
+                case (ushort)StratusPacketTypes.FileListRequest:
                 {
                     var my_message = Deserialize<FileListRequest>(payload);
                     packet.SetPayload(my_message);
                 }
                 break;
                     
-                case 0x3060:
+                case (ushort)StratusPacketTypes.FILE_LIST_INFO:
                 {
                     var fileListInfos = new List<FileListInfoItem>();
                     // This passes NetworkStatusInfo as the main type argument; _ParseLayeredPacket
@@ -538,14 +538,14 @@ namespace SelraLor
                 }
                 break;
 
-                case 0x2061:
+                case (ushort)StratusPacketTypes.FileTransferRequest:
                 {
                     var my_message = Deserialize<FileTransferRequest>(payload);
                     packet.SetPayload(my_message);
                 }
                 break;
 
-                case 0x3061:
+                case (ushort)StratusPacketTypes.FileTransferData:
                 {
                     var headerSize = Marshal.SizeOf(typeof (FileTransferDataHeader));
                     var fileTransferHeader = Deserialize<FileTransferDataHeader>(payload.Take(headerSize).ToArray());
@@ -558,7 +558,7 @@ namespace SelraLor
                     packet.SetPayload(fileTransferData);
                 }
                 break;
-                case 0x4005:
+                case (ushort)StratusPacketTypes.MissingDataPacket:
                 {
                     var my_message = Deserialize<MissingData>(payload);
                     packet.SetPayload(my_message);
@@ -731,28 +731,28 @@ namespace SelraLor
             byte[] payloadBytes = null;
             switch (packet.GetPacketType())
             {
-                case 0x4002:
+                case (ushort)StratusPacketTypes.Data:
                 {
                     var data = (Data) packet.GetPayload();
                     payloadBytes = _SerializeData(data.header, data.data_array);
                 }
                     break;
 
-                case 0x3008:
+                case (ushort)StratusPacketTypes.AmplifierSetupResponse:
                 {
                     var amplifier_setup = (AmplifierSetupResponse) packet.GetPayload();
                     payloadBytes = _SerializeLayered(amplifier_setup.header, amplifier_setup.inputs.ToArray());
                 }
                     break;
 
-                case 0x1002:
+                case (ushort)StratusPacketTypes.AmplifierSetup:
                 {
                     var amplifier_setup = (AmplifierSetup) packet.GetPayload();
                     payloadBytes = _SerializeLayered(amplifier_setup.header, amplifier_setup.inputs?.ToArray());
                 }
                     break;
 
-                case 0x3005:
+                case (ushort)StratusPacketTypes.DataSegmentInfo:
                 {
                     var datasegment_info_payload = (DataSegmentInfo) packet.GetPayload();
                     payloadBytes = _SerializeLayered(datasegment_info_payload.header,
@@ -760,14 +760,14 @@ namespace SelraLor
                 }
                     break;
                    
-                case 0x1012:
+                case (ushort)StratusPacketTypes.InterfaceSetup:
                 {
                     var intervals = (InterfaceSetup) packet.GetPayload();
                     payloadBytes = _SerializeLayered(intervals.header, intervals.interfaces.ToArray());
                 }
                     break;
                     
-               case 0x4004:
+               case (ushort)StratusPacketTypes.ReceiveSerial:
                 {
                     var intervals = (ReceiveSerialData) packet.GetPayload();
                     // data_array goes through the layered writer, so each byte is marshaled as a
@@ -776,7 +776,7 @@ namespace SelraLor
                 }
                     break;
                     
-                case 0x1013:
+                case (ushort)StratusPacketTypes.SendSerialData:
                 {
                     var intervals = (SendSerialData) packet.GetPayload();
                     payloadBytes = _SerializeLayered(intervals.header, intervals.data_array);
@@ -784,28 +784,28 @@ namespace SelraLor
                     break;
                     
 
-                case 0x3004:
+                case (ushort)StratusPacketTypes.DaisyChain:
                 {
                     var modules = (DaisyChain) packet.GetPayload();
                     payloadBytes = _SerializeLayered(modules.header, modules.modules?.ToArray());
                 }
                     break;
 
-                case 0x3006:
+                case (ushort)StratusPacketTypes.AvailableWifiNetworks:
                 {
                     var networks = (AvailableWifiNetworks) packet.GetPayload();
                     payloadBytes = _SerializeLayered(networks.header, networks.networks?.ToArray());
                 }
                     break;
 
-                case 0x2003:
+                case (ushort)StratusPacketTypes.DataRequest:
                 {
                     var datarequest = (DataRequest) packet.GetPayload();
                     payloadBytes = _SerializeLayered(datarequest.header, datarequest.intervals?.ToArray());
                 }
                     break;
 
-                case 0x1001:
+                case (ushort)StratusPacketTypes.ExamInfo:
                 {
                     // Convert.ChangeType is applied to a payload that is already the target
                     // struct, so the cast behaves like a direct unbox.
@@ -814,7 +814,7 @@ namespace SelraLor
                 }
                 break;
 
-                case 0x1000:
+                case (ushort)StratusPacketTypes.RecordingCommand:
                 {
                     var recordingCommand =
                         (RecordingCommand) Convert.ChangeType(packet.GetPayload(), typeof (RecordingCommand));
@@ -822,7 +822,7 @@ namespace SelraLor
                 }
                 break;
 
-                case 0x1003:
+                case (ushort)StratusPacketTypes.EndOfRecording:
                 {
                     var endOfRecording = (EndOfRecording) Convert.ChangeType(packet.GetPayload(),
                         typeof(EndOfRecording));
@@ -830,7 +830,7 @@ namespace SelraLor
                 }
                     break;
 
-                case 0x1004:
+                case (ushort)StratusPacketTypes.AmplifierConfiguration:
                 {
                     var ampliferConfiguration = (AmplifierConfiguration) Convert.ChangeType(packet.GetPayload(),
                         typeof (AmplifierConfiguration));
@@ -838,7 +838,7 @@ namespace SelraLor
                 }
                 break;
 
-                case 0x1015:
+                case (ushort)StratusPacketTypes.ImpedanceConfiguration:
                 {
                     var z_config = (ImpedanceConfiguration) Convert.ChangeType(packet.GetPayload(),
                         typeof (ImpedanceConfiguration));
@@ -846,21 +846,21 @@ namespace SelraLor
                 }
                 break;
 
-                case 0x1005:
+                case (ushort)StratusPacketTypes.Deblock:
                 {
                     var deblock = (Deblock) Convert.ChangeType(packet.GetPayload(), typeof (Deblock));
                     payloadBytes = Serialize<Deblock>(deblock);
                 }
                 break;
 
-                case 0x1006:
+                case (ushort)StratusPacketTypes.Calibration:
                 {
                     var calibration = (Calibration) Convert.ChangeType(packet.GetPayload(), typeof (Calibration));
                     payloadBytes = Serialize<Calibration>(calibration);
                 }
                 break;
 
-                case 0x1007:
+                case (ushort)StratusPacketTypes.ImpedanceThreshold:
                 {
                     var z_thresh = (ImpedanceThreshold) Convert.ChangeType(packet.GetPayload(),
                         typeof (ImpedanceThreshold));
@@ -868,42 +868,42 @@ namespace SelraLor
                 }
                 break;
 
-                case 0x1017:
+                case (ushort)StratusPacketTypes.ImpedanceLedState:
                 {
                     var impedanceLedState = (ImpedanceLedState) packet.GetPayload();
                     payloadBytes = _SerializeLayered(impedanceLedState.header, impedanceLedState.infos?.ToArray());
                 }
                     break;
 
-                case 0x1018:
+                case (ushort)StratusPacketTypes.ParameterInfo:
                 {
                     var my_message = (ParameterInfo) packet.GetPayload();
                     payloadBytes = Serialize<ParameterInfo>(my_message);
                 }
                 break;
                     
-                case 0x1042:
+                case (ushort)StratusPacketTypes.OSTime:
                 {
                     var osTimeRequest = (OSTime) Convert.ChangeType(packet.GetPayload(), typeof (OSTime));
                     payloadBytes = Serialize<OSTime>(osTimeRequest);
                 }
                 break;
                     
-                case 0x1043:
+                case (ushort)StratusPacketTypes.ApplySoftwareUpdate:
                 {
                     var cmd = (ApplySoftwareUpdateCommand) Convert.ChangeType(packet.GetPayload(), typeof (ApplySoftwareUpdateCommand));
                     payloadBytes = Serialize<ApplySoftwareUpdateCommand>(cmd);
                 }
                 break;
                     
-                case 0x1044:
+                case (ushort)StratusPacketTypes.DeleteSoftwareUpdateFile:
                 {
                     var cmd = (DeleteSoftwareUpdateFileCommand) Convert.ChangeType(packet.GetPayload(), typeof (DeleteSoftwareUpdateFileCommand));
                     payloadBytes = Serialize<DeleteSoftwareUpdateFileCommand>(cmd);
                 }
                 break;
 
-                case 0x2000:
+                case (ushort)StratusPacketTypes.ExamInfoRequest:
                 {
                     var examInfoRequest = (ExamInfoRequest) Convert.ChangeType(packet.GetPayload(),
                         typeof (ExamInfoRequest));
@@ -911,7 +911,7 @@ namespace SelraLor
                 }
                 break;
 
-                case 0x2001:
+                case (ushort)StratusPacketTypes.AmplifierSetupRequest:
                 {
                     var amplifierSetupRequest = (AmplifierSetupRequest) Convert.ChangeType(packet.GetPayload(),
                         typeof (AmplifierSetupRequest));
@@ -919,14 +919,14 @@ namespace SelraLor
                 }
                 break;
 
-                case 0x2004:
+                case (ushort)StratusPacketTypes.Ping:
                 {
                     var ping = (Ping) Convert.ChangeType(packet.GetPayload(), typeof (Ping));
                     payloadBytes = Serialize<Ping>(ping);
                 }
                 break;
 
-                case 0x2005:
+                case (ushort)StratusPacketTypes.AmplifierConfigurationRequest:
                 {
                     var ampliferConfigurationRequest = (AmplifierConfigurationRequest) Convert.ChangeType(
                         packet.GetPayload(), typeof (AmplifierConfigurationRequest));
@@ -934,7 +934,7 @@ namespace SelraLor
                 }
                 break;
 
-                case 0x2006:
+                case (ushort)StratusPacketTypes.DaisyChainRequest:
                 {
                     var daisyChainRequest = (DaisyChainRequest) Convert.ChangeType(packet.GetPayload(),
                         typeof (DaisyChainRequest));
@@ -942,7 +942,7 @@ namespace SelraLor
                 }
                 break;
 
-                case 0x2007:
+                case (ushort)StratusPacketTypes.DataSegmentRequest:
                 {
                     var dataSegmentRequest = (DataSegmentRequest) Convert.ChangeType(packet.GetPayload(),
                         typeof (DataSegmentRequest));
@@ -950,7 +950,7 @@ namespace SelraLor
                 }
                 break;
 
-                case 0x200D:
+                case (ushort)StratusPacketTypes.ParameterInfoRequest:
                 {
                     var my_message = (ParameterInfoRequest) Convert.ChangeType(
                         packet.GetPayload(), typeof(ParameterInfoRequest));
@@ -958,35 +958,35 @@ namespace SelraLor
                 }
                 break;
                     
-                case 0x2040:
+                case (ushort)StratusPacketTypes.OSTimeRequest:
                 {
                     var osTimeRequest = (OSTimeRequest) Convert.ChangeType(packet.GetPayload(), typeof (OSTimeRequest));
                     payloadBytes = Serialize<OSTimeRequest>(osTimeRequest);
                 }
                 break;
 
-                case 0x3001:
+                case (ushort)StratusPacketTypes.Ack:
                 {
                     var ack = (Ack) Convert.ChangeType(packet.GetPayload(), typeof (Ack));
                     payloadBytes = Serialize<Ack>(ack);
                 }
                 break;
 
-                case 0x3002:
+                case (ushort)StratusPacketTypes.Nack:
                 {
                     var ack = (Nack) Convert.ChangeType(packet.GetPayload(), typeof (Nack));
                     payloadBytes = Serialize<Nack>(ack);
                 }
                 break;
 
-                case 0x3003:
+                case (ushort)StratusPacketTypes.Pong:
                 {
                     var pong = (Pong) Convert.ChangeType(packet.GetPayload(), typeof (Pong));
                     payloadBytes = Serialize<Pong>(pong);
                 }
                 break;
 
-                case 0x4000:
+                case (ushort)StratusPacketTypes.AmplifierStatus:
                 {
                     var amplifierStatus = (AmplifierStatus) Convert.ChangeType(packet.GetPayload(),
                         typeof (AmplifierStatus));
@@ -994,21 +994,21 @@ namespace SelraLor
                 }
                 break;
 
-                case 0x4001:
+                case (ushort)StratusPacketTypes.Event:
                 {
                     var my_event = (Event) Convert.ChangeType(packet.GetPayload(), typeof (Event));
                     payloadBytes = Serialize<Event>(my_event);
                 }
                 break;
 
-                case 0x1008:
+                case (ushort)StratusPacketTypes.RemoveData:
                 {
                     var removeData = (RemoveData) Convert.ChangeType(packet.GetPayload(), typeof (RemoveData));
                     payloadBytes = Serialize<RemoveData>(removeData);
                 }
                 break;
 
-                case 0x1009:
+                case (ushort)StratusPacketTypes.SerialConfiguration:
                 {
                     var serialInterfaceConfiguration = (SerialInterfaceConfiguration) Convert.ChangeType(
                         packet.GetPayload(), typeof (SerialInterfaceConfiguration));
@@ -1016,7 +1016,7 @@ namespace SelraLor
                 }
                 break;
 
-                case 0x1010:
+                case (ushort)StratusPacketTypes.TriggerOutputConfiguration:
                 {
                     var triggerOutput = (TriggerOutputConfiguration) Convert.ChangeType(packet.GetPayload(),
                         typeof (TriggerOutputConfiguration));
@@ -1024,7 +1024,7 @@ namespace SelraLor
                 }
                 break;
 
-                case 0x1011:
+                case (ushort)StratusPacketTypes.AuthenticationKey:
                 {
                     var authKey = (AuthenticationKey) Convert.ChangeType(packet.GetPayload(),
                         typeof (AuthenticationKey));
@@ -1032,7 +1032,7 @@ namespace SelraLor
                 }
                 break;
 
-                case 0x2008:
+                case (ushort)StratusPacketTypes.InterfaceSetupRequest:
                 {
                     var interfaceSetup = (InterfaceSetupRequest) Convert.ChangeType(packet.GetPayload(),
                         typeof (InterfaceSetupRequest));
@@ -1040,7 +1040,7 @@ namespace SelraLor
                 }
                 break;
 
-                case 0x2009:
+                case (ushort)StratusPacketTypes.AmplifierStatusRequest:
                 {
                     var amplifierStatusRequest = (AmplifierStatusRequest) Convert.ChangeType(packet.GetPayload(),
                         typeof (AmplifierStatusRequest));
@@ -1048,7 +1048,7 @@ namespace SelraLor
                 }
                 break;
 
-                case 0x200A:
+                case (ushort)StratusPacketTypes.AvailableWifiNetworksRequest:
                 {
                     var availableWifiNetworksRequest = (AvailableWifiNetworksRequest) Convert.ChangeType(
                         packet.GetPayload(), typeof (AvailableWifiNetworksRequest));
@@ -1056,28 +1056,28 @@ namespace SelraLor
                 }
                 break;
 
-                case 0x1014:
+                case (ushort)StratusPacketTypes.WifiConnect:
                 {
                     var wifiConnect = (WifiConnect) Convert.ChangeType(packet.GetPayload(), typeof (WifiConnect));
                     payloadBytes = Serialize<WifiConnect>(wifiConnect);
                 }
                 break;
                     
-                case 0x1016: {
+                case (ushort)StratusPacketTypes.WifiForget: {
                     var wifiForget = (WifiForget) Convert.ChangeType (packet.GetPayload (), typeof (WifiForget));
                     payloadBytes = Serialize<WifiForget> (wifiForget);
                 }
                 break;
 
 
-                case 0x3007:
+                case (ushort)StratusPacketTypes.NetworkStatusResponse:
                 {
                     var networkStatusInfo = (NetworkStatusInfo) packet.GetPayload();
                     payloadBytes = _SerializeLayered(networkStatusInfo.header, networkStatusInfo.network_infos?.ToArray());
                 }
                     break;
 
-                case 0x200B:
+                case (ushort)StratusPacketTypes.NetworkStatusRequest:
                 {
                     var networkStatusRequest = (NetworkStatusRequest) Convert.ChangeType(packet.GetPayload(),
                         typeof (NetworkStatusRequest));
@@ -1085,21 +1085,21 @@ namespace SelraLor
                 }
                 break;
 
-                case 0x300C:
+                case (ushort)StratusPacketTypes.HOST_INFO:
                 {
                     var availableNetworks = (HostInfo) Convert.ChangeType(packet.GetPayload(), typeof (HostInfo));
                     payloadBytes = Serialize<HostInfo>(availableNetworks);
                 }
                 break;
                     
-                case 0x200C:
+                case (ushort)StratusPacketTypes.HostInfoRequest:
                 {
                     var blinkRequest = (HostInfoRequest) Convert.ChangeType(packet.GetPayload(), typeof (HostInfoRequest));
                     payloadBytes = Serialize<HostInfoRequest>(blinkRequest);
                 }
                 break;
 
-                case 0x2050:
+                case (ushort)StratusPacketTypes.AmplifierVersionRequest:
                 {
                     var amplifierVersionInfoRequest = (AmplifierVersionInfoRequest) Convert.ChangeType(packet.GetPayload(),
                         typeof (AmplifierVersionInfoRequest));
@@ -1107,7 +1107,7 @@ namespace SelraLor
                 }
                 break;
 
-                case 0x3050:
+                case (ushort)StratusPacketTypes.AmplifierVersionInfoResponse:
                 {
                     var amplifierVersionInfo = (AmplifierVersionInfo) Convert.ChangeType(packet.GetPayload(),
                         typeof (AmplifierVersionInfo));
@@ -1115,7 +1115,7 @@ namespace SelraLor
                 }
                 break;
 
-                case 0x2060:
+                case (ushort)StratusPacketTypes.FileListRequest:
                 {
                     var fileListRequest = (FileListRequest) Convert.ChangeType(packet.GetPayload(),
                         typeof (FileListRequest));
@@ -1123,14 +1123,14 @@ namespace SelraLor
                 }
                 break;
                     
-                case 0x3060:
+                case (ushort)StratusPacketTypes.FILE_LIST_INFO:
                 {
                     var fileListInfo = (FileListInfo) packet.GetPayload();
                     payloadBytes = _SerializeLayered(fileListInfo.header, fileListInfo.fileListInfos?.ToArray());
                 }
                     break;
 
-                case 0x2061:
+                case (ushort)StratusPacketTypes.FileTransferRequest:
                 {
                     var fileTransferRequest = (FileTransferRequest) Convert.ChangeType(packet.GetPayload(),
                         typeof (FileTransferRequest));
@@ -1138,7 +1138,7 @@ namespace SelraLor
                 }
                 break;
                     
-                case 0x3061:
+                case (ushort)StratusPacketTypes.FileTransferData:
                 {
                     var fileTransferData = (FileTransferData) packet.GetPayload();
                     var buffer = new List<byte>();
@@ -1147,7 +1147,7 @@ namespace SelraLor
                     payloadBytes = buffer.ToArray();
                 }
                 break;
-                case 0x4005:
+                case (ushort)StratusPacketTypes.MissingDataPacket:
                 {
                     var missingData = (MissingData) Convert.ChangeType(packet.GetPayload(),
                         typeof (MissingData));
@@ -1155,7 +1155,7 @@ namespace SelraLor
                 }
                 break;
                     
-                case 0x1045:
+                case (ushort)StratusPacketTypes.FormatSDcard:
                 {
                     var formatSd = (FormatSDcard) Convert.ChangeType(packet.GetPayload(),
                         typeof (FormatSDcard));
@@ -1163,7 +1163,7 @@ namespace SelraLor
                 }
                 break;
                     
-                case 0x1046:
+                case (ushort)StratusPacketTypes.Reboot:
                 {
                     var reboot = (Reboot) Convert.ChangeType(packet.GetPayload(),
                         typeof (Reboot));

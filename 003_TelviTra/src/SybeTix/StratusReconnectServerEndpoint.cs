@@ -87,7 +87,7 @@ namespace SybeTix
                         _logger.Debug("_ProcessConnection - Send Ack");
                         var packet = new StratusPacket();
                         packet.SetPayload(new Ack { status = (byte)AckStatus.StratusNoError });
-                        packet.SetHeader(new Header { packet_type = 0x3001, sequence_id = 1 });
+                        packet.SetHeader(new Header { packet_type = StratusPacketType.Ack, sequence_id = 1 });
                         var bytesOut = StratusPacketHelper.ToArray(packet, _cryptoHelper);
                         socket.Send(bytesOut);
                         _haveNetworkStatus = true;

@@ -471,16 +471,16 @@ namespace TelviTra
                                         // Channel 22 keeps its sign only when it is in the
                                         // Ch22Mode 1 (EKG) configuration. Every other channel is
                                         // sign-inverted.
-                                        short tmp = (hardware_input_id == 22 && Ch22Mode == 1) ? sample : _ReversePolarity(sample);
-                                        byte[] bytes = BitConverter.GetBytes(tmp);
+                                        short outSample = (hardware_input_id == 22 && Ch22Mode == 1) ? sample : _ReversePolarity(sample);
+                                        byte[] bytes = BitConverter.GetBytes(outSample);
                                         Array.Reverse(bytes);
                                         bytes.CopyTo(sdk_data_packet.data_array, data_array_index);
                                     }
                                 }
                                 else
                                 {
-                                    short tmp = _ReversePolarity((short)(data.GetDataSample16bit(dp, hardware_input_id - 1) - 32767));
-                                    byte[] bytes = BitConverter.GetBytes(tmp);
+                                    short outSample = _ReversePolarity((short)(data.GetDataSample16bit(dp, hardware_input_id - 1) - 32767));
+                                    byte[] bytes = BitConverter.GetBytes(outSample);
                                     Array.Reverse(bytes);
                                     bytes.CopyTo(sdk_data_packet.data_array, data_array_index);
                                 }
@@ -544,23 +544,23 @@ namespace TelviTra
             for (int amp_no = 0; amp_no < _number_of_amplifiers; amp_no++)
             {
                 // Look at the next packet in the queue.
-                TELLERA_Data tmp = _amp_state[amp_no].PeekData();
+                TELLERA_Data nextBlock = _amp_state[amp_no].PeekData();
 
                 // If it is null, there are no more data blocks for this amp.
-                if (tmp == null)
+                if (nextBlock == null)
                     return null;
                 if (amp_no == 0)
-                    blk_no = tmp.BlockNumber;
-                else if (blk_no != tmp.BlockNumber)
+                    blk_no = nextBlock.BlockNumber;
+                else if (blk_no != nextBlock.BlockNumber)
                 {
                     // The data is left queued and a data error is flagged, so the mismatch blocks
                     // all further output until the queues are cleared.
-                    _logger.Warn("_GetNext_TELLERA_DataBlock - block numbers are different. Amp.0 block number=" + datas[0].BlockNumber + ", amp." + amp_no + " block number=" + tmp.BlockNumber);
+                    _logger.Warn("_GetNext_TELLERA_DataBlock - block numbers are different. Amp.0 block number=" + datas[0].BlockNumber + ", amp." + amp_no + " block number=" + nextBlock.BlockNumber);
                     _isDataError = true;
                     return null;
                 }
 
-                datas.Add(tmp);
+                datas.Add(nextBlock);
             }
 
             // Remove them from the queues.

@@ -86,11 +86,11 @@ namespace TrackIt
 				return false;
 			}
 
-			TrackitStatus obj1 = (TrackitStatus)obj;
+			TrackitStatus other = (TrackitStatus)obj;
 
-			return this.Status1 == obj1.Status1 &&
-						 this.Status2 == obj1.Status2 &&
-						 this.Status3 == obj1.Status3;
+			return this.Status1 == other.Status1 &&
+						 this.Status2 == other.Status2 &&
+						 this.Status3 == other.Status3;
 
 		}
 
@@ -289,7 +289,7 @@ namespace TrackIt
     {
       // Clears only bit 0x10 of the third byte and keeps the others, e.g. 0x35 becomes 0x25.
       // Always returns true.
-      _Status3 = (byte)((byte)_Status3 & 0xEF);
+      _Status3 = (byte)(_Status3 & 0xEF);
 
       return true;
     }

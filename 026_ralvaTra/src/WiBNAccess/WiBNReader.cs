@@ -799,7 +799,7 @@ namespace WiBNAccess
 		}
 
 		//----------------------------------------------
-		public void StartThread(object obj1, object obj2 = null)
+		public void StartThread(object connection, object obj2 = null)
 		{
 			// Stops any earlier worker first, so two workers never read the same buffer.
 			StopThread();
@@ -815,9 +815,9 @@ namespace WiBNAccess
 			mBlueTmId = null;
 
 			mUserRequestedStopRecording = false;
-			if(obj1 is String)
+			if(connection is String)
 			{
-				mComPortString = obj1 as String;
+				mComPortString = connection as String;
 
 				// The notifyUser value is passed in the notifyEventListener position and the next
 				// constant in the notifyUser position; both are booleans.
@@ -826,13 +826,13 @@ namespace WiBNAccess
 				String errMsg;
 				OpenPort(mComPortString, out errMsg);
 			}
-			else if (obj1 is WiFENVEZASerialConnection)
+			else if (connection is WiFENVEZASerialConnection)
 			{
-				OpenSerialConnection(obj1 as WiFENVEZASerialConnection);
+				OpenSerialConnection(connection as WiFENVEZASerialConnection);
 			}
-			else if(obj1 is BluetoothConnection)
+			else if(connection is BluetoothConnection)
 			{
-				OpenBluetooth(obj1 as BluetoothConnection);
+				OpenBluetooth(connection as BluetoothConnection);
 			}
 
 			mHasImpedance = false;

@@ -314,20 +314,17 @@ namespace MDS_Data
 
         public ObjectClasses ReadObjectClass()
         {
-            ushort myInt16 = this.ReadU16();
-            return (ObjectClasses)myInt16;
+            return (ObjectClasses)this.ReadU16();
         }
 
         public AttributeIDs ReadAttributeId()
         {
-            ushort myInt16 = this.ReadU16();
-            return (AttributeIDs)myInt16;
+            return (AttributeIDs)this.ReadU16();
         }
 
         public PartitionIDs ReadPartitionId()
         {
-            ushort myInt16 = this.ReadU16();
-            return (PartitionIDs)myInt16;
+            return (PartitionIDs)this.ReadU16();
         }
 
         public uint ReadU32()

@@ -37,10 +37,10 @@ namespace NIRS_Data
                 String lineString = System.Text.Encoding.ASCII.GetString(lineData);
 
                 string[] cols = _SplitLineToCols(lineString);
-                var tempObj = new NIRS_Format1();
-                if (tempObj.ParseData(cols))
+                var parsedMessage = new NIRS_Format1();
+                if (parsedMessage.ParseData(cols))
                 {
-                    nirsDataMessage = tempObj;
+                    nirsDataMessage = parsedMessage;
                     dataFound = true;
                 }
 

@@ -23,7 +23,7 @@ namespace SelraLor.Packets
 
         public ushort GetPacketType()
         {
-            return 4164;
+            return (ushort)StratusPacketTypes.DeleteSoftwareUpdateFile;
         }
 
         public override string ToString()

@@ -289,7 +289,7 @@ namespace ralvaTra.Signum.Amplifier
 
             // -1 is handed to UpdateInput as the sampling rate, as it also is for the event
             // channel further down. The input's own SamplingRate is never passed here.
-            var sr = (int) -1;
+            var sr = -1;
 
 
             _RemoveOtherChannelFromSamePhysicalInput(item, sr);

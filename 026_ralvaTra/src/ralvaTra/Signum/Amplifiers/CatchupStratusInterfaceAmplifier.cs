@@ -36,17 +36,17 @@ namespace ralvaTra.Signum.Amplifiers {
         protected override int _ProcessData(StratusPacket data) {
             Data packet = (Data)data.GetPayload();
             DataType dataType = (DataType)packet.header.data_type;
-            bool isImpevendata = (dataType == DataType.IMPEDANCE_RESPONSE || dataType == DataType.IMPEDANCE_TRENDING);
+            bool isImpedanceData = (dataType == DataType.IMPEDANCE_RESPONSE || dataType == DataType.IMPEDANCE_TRENDING);
 
             long curPkt_SampleCounter = (long)packet.header.sample_counter;
             short curPktNumberOfSamples = packet.header.number_of_samples;
             _impedanceSegments.Add(_amplifierSetup.CommonSamplingRate.Numerator, dataType, (ulong)curPkt_SampleCounter, curPktNumberOfSamples);
 
-            if (_next_sample_counter1 != curPkt_SampleCounter) {
-                _logger.Debug("_ProcessData - Sample drop detected - Expected SC: " + _next_sample_counter1 + ", got=> SC:" + curPkt_SampleCounter + " - Num:" + curPktNumberOfSamples);
+            if (_expectedSampleCounter != curPkt_SampleCounter) {
+                _logger.Debug("_ProcessData - Sample drop detected - Expected SC: " + _expectedSampleCounter + ", got=> SC:" + curPkt_SampleCounter + " - Num:" + curPktNumberOfSamples);
             }
 
-            _next_sample_counter1 = curPkt_SampleCounter + curPktNumberOfSamples;
+            _expectedSampleCounter = curPkt_SampleCounter + curPktNumberOfSamples;
 
             if (_testThrowingAwayDataPackages) {
                 if (curPkt_SampleCounter > 5000 &&
@@ -80,7 +80,7 @@ namespace ralvaTra.Signum.Amplifiers {
                 if (curPkt_SampleCounter > (_latestSampleCounterReceived ?? 0)) {
                     // The gap runs from the sample after the latest one received up to just before
                     // this packet. Example: latest 999, current 1005 gives start 1000 and len 5.
-                    ulong start = (ulong) ((ulong) (_latestSampleCounterReceived ?? 0)) + 1;
+                    ulong start = (ulong) (_latestSampleCounterReceived ?? 0) + 1;
                     ulong len = (ulong)curPkt_SampleCounter - start;
                     if (_missingDataCollection.IsMissing(start, len)) {
                         _logger.Debug("Dropped sample(s) has already been reported as dropped by the amplifier, skipping catchup");
@@ -170,7 +170,7 @@ namespace ralvaTra.Signum.Amplifiers {
             // twice: to the live view only (SkipFile), and into the wait buffer, which is written
             // to file after the recovered samples.
             lock (_catchupWaitBufferLock) {
-                if (_onlyToScreenAndBuffer == 0 || isImpevendata) {
+                if (_onlyToScreenAndBuffer == 0 || isImpedanceData) {
                     _AddDataToQueue(d);
                 } else {
                     d.PathThroughProcess = StratusHeadboxData.DataPathThroughProcessEnum.SkipFile;
@@ -350,7 +350,7 @@ namespace ralvaTra.Signum.Amplifiers {
                     System.Threading.Thread.Sleep(1500);
                 } else
                 {
-                    if(resp == null || resp.GetPacketType() == ((ushort)PacketType.BAD_PACKET_RESPONSE)) {
+                    if(resp == null || resp.GetPacketType() == PacketType.BAD_PACKET_RESPONSE) {
                         return false;
                     }
 
@@ -671,7 +671,7 @@ namespace ralvaTra.Signum.Amplifiers {
 
         private ConcurrentQueue<StratusHeadboxData> _skipFileQueue = new ConcurrentQueue<StratusHeadboxData>();
         private bool _lastPacketWasSkipFile = false;
-        private long _next_sample_counter1;
+        private long _expectedSampleCounter;
 
         /// <summary>
         /// Builds one storage packet per call. If any SkipFile data is waiting, it is sent as a
@@ -868,7 +868,7 @@ namespace ralvaTra.Signum.Amplifiers {
         }
 
         protected override bool _RemoveDataIfAppropriate(StratusPacket response) {
-            if (response.GetPacketType() == ((ushort)PacketType.BAD_PACKET_RESPONSE)) {
+            if (response.GetPacketType() == PacketType.BAD_PACKET_RESPONSE) {
                 return true;
             }
 
@@ -932,7 +932,7 @@ namespace ralvaTra.Signum.Amplifiers {
                 UInt64 sample_counter_start_u64 = (UInt64)sample_counter_start;
                 // This is the last sample of the drop, inclusive. Example: start 100 with length
                 // 10 gives end 109.
-                UInt64 sample_counter_end = (UInt64)(sample_counter_start_u64 + (cut_len > 0 ? cut_len - 1 : 0));
+                UInt64 sample_counter_end = sample_counter_start_u64 + (cut_len > 0 ? cut_len - 1 : 0);
                 var overlappingImpSeg = _impedanceSegments.GetOverlappingSegment(sample_counter_start_u64, (UInt64)length);
                 if (overlappingImpSeg != null) {
                     // Despite its name, this flag being false means an overlap was found. A drop
@@ -943,8 +943,8 @@ namespace ralvaTra.Signum.Amplifiers {
                     // The threshold is (5 - 2) s of samples. Example: at 500 Hz, it is 1500
                     // samples.
                     ulong cut_threshold = (ulong)_amplifierSetup.CommonSamplingRate.Numerator * (5/*sec*/ - 2/*sec in imp*/);
-                    ulong before_overlap_len = (ulong) (sample_counter_start_u64 < overlappingImpSeg.SampleCounterStart ? overlappingImpSeg.SampleCounterStart - sample_counter_start_u64 : 0);
-                    ulong after_overlap_len = (ulong)(sample_counter_end > overlappingImpSeg.SampleCounterEnd ? sample_counter_end - overlappingImpSeg.SampleCounterEnd : 0);
+                    ulong before_overlap_len = sample_counter_start_u64 < overlappingImpSeg.SampleCounterStart ? overlappingImpSeg.SampleCounterStart - sample_counter_start_u64 : 0;
+                    ulong after_overlap_len = sample_counter_end > overlappingImpSeg.SampleCounterEnd ? sample_counter_end - overlappingImpSeg.SampleCounterEnd : 0;
                     _logger.Debug("_AddDropEvent skipped because it's inside Impedance segment. sample_counter_start=" + sample_counter_start + ", length=" + length + " (beforeImpLength=" + before_overlap_len + ", afterImpLength=" + after_overlap_len + ") - Impedance segment: " + overlappingImpSeg);
 
                     if(before_overlap_len>cut_threshold) {

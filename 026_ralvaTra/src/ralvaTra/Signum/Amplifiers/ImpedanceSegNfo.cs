@@ -15,7 +15,7 @@ namespace ralvaTra.Signum.Amplifiers
         public UInt64 Length { get; set; }
         public UInt64 SampleCounterEnd
         {
-            get { return SampleCounterStart + (UInt64)(Length > 0 ? Length - 1 : 0); }
+            get { return SampleCounterStart + (Length > 0 ? Length - 1 : 0); }
         }
         public double Duration
         {
@@ -85,7 +85,7 @@ namespace ralvaTra.Signum.Amplifiers
                 return true;
             }
             // The end is taken as start + length, one past the range's last sample.
-            UInt64 sample_counter_end = sample_counter_start + (UInt64)(length > 0 ? length : 0);
+            UInt64 sample_counter_end = sample_counter_start + (length > 0 ? length : 0);
             if (SampleCounterStart <= sample_counter_end && SampleCounterEnd >= sample_counter_end)
             {
                 return true;

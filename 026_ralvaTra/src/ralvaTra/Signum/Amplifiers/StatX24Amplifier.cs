@@ -139,8 +139,7 @@ namespace ralvaTra.Signum.Amplifiers
         protected override ulong _GetCounterFromStatus(SelraLor.Packets.AmplifierStatus status)
         {
             // Keeps the low 27 bits of the status counter, so it wraps after 134217727.
-            var c = status.sample_counter & 134217727; //2^27-1;
-            return c;
+            return status.sample_counter & 134217727; //2^27-1;
         }
 
         #endregion

@@ -86,7 +86,7 @@ namespace ralvaTra.Signum.Amplifiers
                 };
 
                 var strInf = StratusAmplifierTools.GetStratusAmplifierConnectionParams();
-                setIPAddress.SetPayload((SelraLor.IPayload)new SelraLor.Packets.SetIPaddress(ipAdd, strInf.IV, strInf.KEY, wholeHBpacket));
+                setIPAddress.SetPayload(new SelraLor.Packets.SetIPaddress(ipAdd, strInf.IV, strInf.KEY, wholeHBpacket));
 
                 connection.SendPacket(setIPAddress, 0);
                 
@@ -180,7 +180,7 @@ namespace ralvaTra.Signum.Amplifiers
             ak.SetHostName(_lastConnection.HostName);
             ak.SetSerialNumber(_lastConnection.SerialNumber);
 
-            StratusPacket verInfo = base._SendPacket<AuthenticationKey>(connection, (SelraLor.IPayload)ak, timeOut_mS: 2000);
+            StratusPacket verInfo = base._SendPacket<AuthenticationKey>(connection, ak, timeOut_mS: 2000);
             var isAck = _IsAck(verInfo);
             nackStatus = NackStatus.Unassigned;
             // A null reply means timeout: false is returned with status left Unassigned and no
@@ -210,7 +210,7 @@ namespace ralvaTra.Signum.Amplifiers
             {
                 _logger.Debug("Send OSTimeRequest");
                 StratusPacket packetOSTime = base._SendPacket<OSTimeRequest>
-                    (_stratusConnection, (SelraLor.IPayload)new OSTimeRequest(), timeOut_mS: 1000);
+                    (_stratusConnection, new OSTimeRequest(), timeOut_mS: 1000);
                 if (packetOSTime != null)
                 {
                     OSTime osTime = (OSTime)packetOSTime.GetPayload();
@@ -231,7 +231,7 @@ namespace ralvaTra.Signum.Amplifiers
             var ec = "SendRequestDaisyChain";
             _logger.Debug(ec);
 
-            StratusPacket daisyRes = base._SendPacket<DaisyChainRequest>(_stratusConnection, (SelraLor.IPayload)new DaisyChainRequest(), timeOut_mS: 1000);
+            StratusPacket daisyRes = base._SendPacket<DaisyChainRequest>(_stratusConnection, new DaisyChainRequest(), timeOut_mS: 1000);
 
             if (daisyRes != null && daisyRes.GetPacketType() != StratusPacketType.Nack)
             {

@@ -58,7 +58,7 @@ namespace ralvaTra.Signum.Amplifiers
                     {
                         this._virtualPhoticDevice = new StratusAmplifierPhoticDevice(this);
                     }
-                    this._photicHelper = new PhoticHelper(this._virtualPhoticDevice, (IPhoticPacketCallBack)this);
+                    this._photicHelper = new PhoticHelper(this._virtualPhoticDevice, this);
                     if (_lastRecordingCommandInfo != null)
                     {
                         _photicHelper.SetInfo(_lastRecordingCommandInfo);

@@ -555,7 +555,7 @@ namespace ralvaTra.Signum.Amplifiers
                 int chanIdxInModule = (channel.HardwareChannel & 0xFF);
                 if (GetStratusAmplifierModuleType(channel.HardwareChannel) == ModuleTypeEnum.M48 && (chanIdxInModule == 46 || chanIdxInModule == 47))
                 {
-                    SeriesDescription.AcquisitionType acqType = (SeriesDescription.AcquisitionType)channel.AcquisitionType;
+                    SeriesDescription.AcquisitionType acqType = channel.AcquisitionType;
                     bool meas = acqType == SeriesDescription.AcquisitionType.Sensor ||
                                 acqType == SeriesDescription.AcquisitionType.PositionSensor ||
                                 acqType == SeriesDescription.AcquisitionType.RespDriftChestBelly;
@@ -769,7 +769,7 @@ namespace ralvaTra.Signum.Amplifiers
                 for (int j = 0; j < convertedValues_ChannelsXSamples.Count; j++)
                 {
                     int sampleVal = convertedValues_ChannelsXSamples[j][chIdx];
-                    storagePacketSerieInt.SetSample(j, (int)sampleVal);
+                    storagePacketSerieInt.SetSample(j, sampleVal);
                 }
                 return storagePacketSerieInt;
             }

@@ -827,11 +827,11 @@ namespace ralvaTra.Signum.Amplifiers
             var totalSpaceMB = ampStatusFromAmp.internal_storage_mb;
             // For Stratus types, the storage fields are multiplied by 10 before use as MB. Other
             // types use them as they are.
-            ampStatus.InternalStorageTotalMB = (int)(AmplifierConstants.IsStratusAmplifier(_GetAmplifierTypeUsingTypeofThis()) ? 10 * totalSpaceMB : totalSpaceMB);
+            ampStatus.InternalStorageTotalMB = AmplifierConstants.IsStratusAmplifier(_GetAmplifierTypeUsingTypeofThis()) ? 10 * totalSpaceMB : totalSpaceMB;
             ampStatus.HasInternalStorage = ampStatus.InternalStorageTotalMB > 0;
 
             var freeSpaceMB = ampStatusFromAmp.remaining_mb;
-            ampStatus.InternalStorageRemainingMB = (int)(AmplifierConstants.IsStratusAmplifier(_GetAmplifierTypeUsingTypeofThis()) ? 10 * freeSpaceMB : freeSpaceMB);
+            ampStatus.InternalStorageRemainingMB = AmplifierConstants.IsStratusAmplifier(_GetAmplifierTypeUsingTypeofThis()) ? 10 * freeSpaceMB : freeSpaceMB;
 
             ulong dcrc = ampStatusFromAmp.daisy_chain_crc;
             ampStatus.DaisyChainCRC = dcrc;
@@ -919,7 +919,7 @@ namespace ralvaTra.Signum.Amplifiers
                     if (_recordingCommand.AmbulatoryRecord)
                     {
                         DateTime recordedStart = _examInfo.RecordedDate;
-                        DateTime current_FENVEZA_timeStamp = (DateTime)(recordedStart + recordingElapsedTime);
+                        DateTime current_FENVEZA_timeStamp = recordedStart + recordingElapsedTime;
 
                         ampStatus.SetTimingInfo(new FENVEZAAndPcTime(current_FENVEZA_timeStamp, pcTime));
                     }
@@ -1913,7 +1913,7 @@ namespace ralvaTra.Signum.Amplifiers
             }
         }
 
-        protected void _SendRemoveDataFromAmp(Guid examId, int timeout = (int)3000)
+        protected void _SendRemoveDataFromAmp(Guid examId, int timeout = 3000)
         {
             _logger.Debug("Send Remove Data command to amplifier - examId: " + examId);
             var data = new RemoveData();

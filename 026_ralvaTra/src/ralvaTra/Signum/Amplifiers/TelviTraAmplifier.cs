@@ -50,7 +50,7 @@ namespace ralvaTra.Signum.Amplifiers
         {
             SelraLor.Packets.Data stratusData = (SelraLor.Packets.Data)data.GetPayload();
             long sampleCounterNow = (long)stratusData.header.sample_counter;
-            short samplesCountNow = (short)stratusData.header.number_of_samples;
+            short samplesCountNow = stratusData.header.number_of_samples;
             // When no packet has been seen yet, the previous counter counts as 0, so the change
             // equals the current counter.
             long counterChangeSinceLastSample = sampleCounterNow - (_latestSampleCounterReceived ?? 0);
@@ -371,7 +371,7 @@ namespace ralvaTra.Signum.Amplifiers
                 StratusPacket ackData = this._SendPacket<ParameterInfoRequest>(_stratusConnection, payload);
                 // Only a reply of this packet type is read as a ParameterInfo. Any other reply, or
                 // no reply, is just logged.
-                if (ackData != null && ackData.GetPacketType() == 0x1018)
+                if (ackData != null && ackData.GetPacketType() == (ushort)StratusPacketTypes.ParameterInfo)
                 {
                     ParameterInfo pi = (ParameterInfo)ackData.GetPayload();
                     ParameterType pType = (ParameterType)pi.parameterType;

@@ -268,7 +268,7 @@ namespace ralvaTra.Signum.Amplifier.Trackit
                     // filtered output fits the short series.
                     double encValue = value * AmplifierConstants.R40Resolution_FENVEZA / AmplifierConstants.R40Resolution_16BitFENVEZA;
                     double filteredValue = _highpassFilter[channel].Filter(encValue);
-                    int uvalue = _ToIn32(filteredValue);
+                    int uvalue = _ToInt32(filteredValue);
                     return uvalue;
                 }
                 else
@@ -289,7 +289,7 @@ namespace ralvaTra.Signum.Amplifier.Trackit
                     // Scales the remaining channels to the resolution used when filtering is on.
                     // These channels are not filtered.
                     double encValue = value * 0.13411045873 / 34.3327992676;
-                    int uvalue = _ToIn32(encValue);
+                    int uvalue = _ToInt32(encValue);
                     return uvalue;//16 bit FENVEZA channels + Bat + some Accels
                 }
                 else
@@ -304,7 +304,7 @@ namespace ralvaTra.Signum.Amplifier.Trackit
         /// <summary>
         /// Clamps to the int range. Values inside the range are truncated toward zero by the cast.
         /// </summary>
-        private int _ToIn32(double value)
+        private int _ToInt32(double value)
         {
             if (value > 2147483647)
                 return 2147483647;

@@ -370,13 +370,13 @@ namespace ralvaTra.Signum.Amplifier.Trackit
                         {
                             {
                                 double amplifierTime = (timeStamp - prevTimes.FENVEZATime).TotalSeconds;
-                                double temp = (pcTime - prevTimes.PCTime).TotalSeconds;
+                                double pcTimeElapsed = (pcTime - prevTimes.PCTime).TotalSeconds;
                                 // While recording, an amplifier time jump larger than twice the
                                 // elapsed PC time is treated as bogus. Up to three consecutive
                                 // jumps like this are ignored; the fourth is accepted. For
                                 // example, 10 s of amplifier time against 4 s of PC time is
                                 // rejected.
-                                if (amplifierTime > 2 * temp)
+                                if (amplifierTime > 2 * pcTimeElapsed)
                                 {
                                     if (_ignoretime++ < 3)
                                     {

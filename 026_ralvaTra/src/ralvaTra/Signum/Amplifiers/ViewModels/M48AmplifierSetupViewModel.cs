@@ -178,13 +178,13 @@ namespace ralvaTra.Signum.Amplifiers.ViewModels
 
         private void _SetECGModeFlag()
         {
-            var flag = false;
+            var ecgChannelOn = false;
             foreach (var ch in SelectedSetup.OnChannels)
             {
                 if (_ecg5Point_UsedHWCH.Contains(ch.HardwareChannel))
-                    flag = true;
+                    ecgChannelOn = true;
             }
-            ECGMode = flag;
+            ECGMode = ecgChannelOn;
         }
 
         private void _RemovePolyUsedForECG()

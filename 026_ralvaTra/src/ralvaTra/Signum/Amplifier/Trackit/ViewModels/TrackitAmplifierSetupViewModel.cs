@@ -182,7 +182,7 @@ namespace ralvaTra.Signum.Amplifier.Trackit.ViewModels
                 return new[]
                 {
                     new SamplingRateViewModel("Common", SelectedSetup.CommonSamplingRate),
-                    new SamplingRateViewModel(string.Format("{0} Hz", (int) 128), new SamplingRate(128)),
+                    new SamplingRateViewModel(string.Format("{0} Hz", 128), new SamplingRate(128)),
                     new SamplingRateViewModel(string.Format("{0} Hz", 64), new SamplingRate(64)),
                     new SamplingRateViewModel(string.Format("{0} Hz", 32), new SamplingRate(32)),
                     new SamplingRateViewModel(string.Format("{0} Hz", 16), new SamplingRate(16)),
