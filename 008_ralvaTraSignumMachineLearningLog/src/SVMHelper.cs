@@ -135,8 +135,7 @@ namespace ralvaTra.Signum.MachineLearning.Logics
             param.eps = 0.001;
 
             var problem = SVMHelper._Convert(features);
-            var model = SvmWrapper.Train(problem, param);
-            return model;
+            return SvmWrapper.Train(problem, param);
         }
 
         public static SvmModel Train(FeatureVector[] features, double gamma, double C, int prob=1)
@@ -151,8 +150,7 @@ namespace ralvaTra.Signum.MachineLearning.Logics
             param.eps = 0.001;
 
             var problem = SVMHelper._Convert(features);
-            var model = SvmWrapper.Train(problem, param);
-            return model;
+            return SvmWrapper.Train(problem, param);
         }
 
         public static SvmModel Train(FeatureVector[] features, double gamma, double C, double nu, SvmType svmType = SvmType.C_SVC, KernelType kernelType = KernelType.RBF, int prob = 1)
@@ -168,8 +166,7 @@ namespace ralvaTra.Signum.MachineLearning.Logics
             param.eps = 0.001;
 
             var problem = SVMHelper._Convert(features);
-            var model = SvmWrapper.Train(problem, param);
-            return model;
+            return SvmWrapper.Train(problem, param);
         }
 
         /// <summary>
@@ -595,12 +592,12 @@ namespace ralvaTra.Signum.MachineLearning.Logics
                 // are class 1.
                 for (int index2 = 0; index2 < result.nSV.Length; index2++)
                 {
-                    int dsfa = 0;
+                    int classStart = 0;
                     for (int i = 0; i < index2; i++)
                     {
-                        dsfa += result.nSV[i];
+                        classStart += result.nSV[i];
                     }
-                    if (index < result.nSV[index2] + dsfa)
+                    if (index < result.nSV[index2] + classStart)
                     {
                         vector.ClassIndex = index2;
                         break;

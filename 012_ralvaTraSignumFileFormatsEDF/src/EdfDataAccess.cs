@@ -1245,9 +1245,9 @@ namespace ralvaTra.Signum.FileFormats.EDF
 
       for (int i = 0; i < samplesArray.Length; i++)
       {
-        var dupp = _highpassFilter[channel].Filter((double)samplesArray[i]);
+        var filtered = _highpassFilter[channel].Filter((double)samplesArray[i]);
         // The cast to short does not saturate. Filtered values outside the short range wrap.
-        nonDataArr[i] = (short)dupp;
+        nonDataArr[i] = (short)filtered;
       }
     }
 

@@ -211,7 +211,7 @@ namespace ralvaTra.Signum.FileFormats.EDF
             lock (_headerLock)
             {
                 TimeSpan t = Tools.FromSeconds(block * Header.DurationOfDataRecord);
-                return Segments.RecordedSeconds2DateTime((TimeSpan)t);
+                return Segments.RecordedSeconds2DateTime(t);
             }
         }
 
@@ -544,7 +544,7 @@ namespace ralvaTra.Signum.FileFormats.EDF
                 for (int i = 0; i < Header.NumberOfDataRecords; i++)
                 {
                     _stream.Position = Header.NumberOfBytesInHeaderRecord + (Header.NumberOfBytesInDataRecord * i) + idxOffsetAnnotation;
-                    int c1 = _stream.Read(annoBuffer, 0, (int)annoBuffer.Length);
+                    int c1 = _stream.Read(annoBuffer, 0, annoBuffer.Length);
                     int c2 = annoBuffer.Length;
 
                     EdfAnnotation[] ret = new EdfAnnotation[0];
@@ -723,8 +723,7 @@ namespace ralvaTra.Signum.FileFormats.EDF
         {
             get
             {
-                var filename = Path.GetFileNameWithoutExtension(_stream.Name);
-                return filename;
+                return Path.GetFileNameWithoutExtension(_stream.Name);
             }
         }
 

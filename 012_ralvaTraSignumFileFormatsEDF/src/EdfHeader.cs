@@ -153,14 +153,13 @@ namespace ralvaTra.Signum.FileFormats.EDF
                 {
                     try
                     {
-                        List<string> list = (from p in this.Reserved.Split(new char[]
+                        List<string> reservedFields = (from p in this.Reserved.Split(new char[]
                         {
                         ','
                         }) select p.Trim()).ToList<string>();
-                        bool flag = list.Count > 1;
-                        if (flag)
+                        if (reservedFields.Count > 1)
                         {
-                            return list[1];
+                            return reservedFields[1];
                         }
                     }
                     catch (Exception)

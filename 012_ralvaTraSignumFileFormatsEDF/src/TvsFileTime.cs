@@ -342,7 +342,7 @@ namespace ralvaTra.Signum.FileFormats.EDF
                             Videoms = (int)newSyncPoint.VideoPosition.TotalMilliseconds
 
                         });
-                    reader.Write(newBytes, 0, (int)newBytes.Length);
+                    reader.Write(newBytes, 0, newBytes.Length);
                 }
             }
         }

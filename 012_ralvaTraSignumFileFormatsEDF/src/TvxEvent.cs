@@ -184,12 +184,12 @@ namespace ralvaTra.Signum.FileFormats.EDF
             // byte.
             eventType |= (UInt16)NumericalValue;
 
-            month |= (UInt16)((int)EventTime.Month << TvxConstants.MonthShiftAmount);
-            month |= (UInt16)((int)EventTime.Day << TvxConstants.DayShiftAmount);
-            month |= (UInt16)((int)EventTime.Hour << TvxConstants.HourShiftAmount);
+            month |= (UInt16)(EventTime.Month << TvxConstants.MonthShiftAmount);
+            month |= (UInt16)(EventTime.Day << TvxConstants.DayShiftAmount);
+            month |= (UInt16)(EventTime.Hour << TvxConstants.HourShiftAmount);
 
-            minute |= (UInt16)((int)EventTime.Minute << TvxConstants.MinuteShiftAmount);
-            minute |= (UInt16)((int)EventTime.Second << TvxConstants.SecondShiftAmount);
+            minute |= (UInt16)(EventTime.Minute << TvxConstants.MinuteShiftAmount);
+            minute |= (UInt16)(EventTime.Second << TvxConstants.SecondShiftAmount);
             // Milliseconds are turned back into 62 ms steps and limited to 15. For example, 200 ms
             // becomes 3, which reads back as 186 ms.
             minute |= (UInt16)Math.Min(EventTime.Millisecond / msResolution, TvxConstants.SecondMantissaMask);

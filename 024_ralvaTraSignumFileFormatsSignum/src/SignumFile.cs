@@ -1869,7 +1869,7 @@ namespace ralvaTra.Signum.FileFormats.Signum
             {
                 var montage = new Montage("No As-Recorded", Montage.AsRecordedMontageId, ContextTypes.MontageTypeId.ReviewMontage,
                     new MontageTrace[0], 0, null);
-				var allchannelControl = new AllChannelControl(70, 1000, new[] { new Filter(1, 0, 70) });//default filter
+				var allchannelControl = new AllChannelControl(70, 1000, new[] { new Filter(FilterTypes.LowPass, 0, 70) });//default filter
                 montage.AllChannelControl = allchannelControl;
 
                 _montages = new AsRecordedMontageCollection { montage };

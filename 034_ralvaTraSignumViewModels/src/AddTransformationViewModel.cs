@@ -39,7 +39,7 @@ namespace ralvaTra.Signum.ViewModels
             var aMontage = new Montage(DisplayName, Guid.NewGuid(), MontageTypeId.OverviewMontage, selectedTraces.ToArray(), StageTypeId.None, null) ;
             // The channel control is cloned so edits in this dialog do not reach the perspective's
             // shared instance.
-            aMontage.AllChannelControl = allChannelControl.Clone() as AllChannelControl;
+            aMontage.AllChannelControl = allChannelControl.Clone();
 
             aMontage.LabelSystemId = MontageViewModel.SelectedMontage.LabelSystemId;
 
@@ -173,7 +173,7 @@ namespace ralvaTra.Signum.ViewModels
         void _AddTracesToOverview()
         {
             // Adds a clone so later edits in this dialog do not alter the added display.
-            var montage = MontageViewModel.SelectedMontage.Clone() as Montage;
+            var montage = MontageViewModel.SelectedMontage.Clone();
             montage.Name = DisplayName;
             _state.ViewModels.TransformationsViewModel.AddTransformation(SelectedTransformation.TransformationId, montage, out _);
         }

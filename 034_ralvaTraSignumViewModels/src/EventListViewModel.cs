@@ -33,8 +33,7 @@ namespace ralvaTra.Signum.ViewModels
 		{
 			get
 			{
-				object[] result = _selectedEvents;
-				return result;
+				return _selectedEvents;
 			}
 			set
 			{

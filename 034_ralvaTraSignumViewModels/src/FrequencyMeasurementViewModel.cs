@@ -163,7 +163,7 @@ namespace ralvaTra.Signum.ViewModels
             {
                 // A clone of the display's channel control is taken, so the filter changes below
                 // affect only this spectrum read.
-                var ctrl = (State.ReviewDisplay.GetAllChannelControl()).Clone() as AllChannelControl;
+                var ctrl = State.ReviewDisplay.GetAllChannelControl().Clone();
                 // Special traces carry their own filters, and these replace the display filters.
                 // Each one is cloned, so the supplier never holds the trace's own instances.
                 if (trace.Special)
@@ -193,7 +193,7 @@ namespace ralvaTra.Signum.ViewModels
                 // Only the first spectrum packet is used. If the read yields none, indexing
                 // throws, and the catch below stores it in State.Error.
                 var packets = supplier.Read(startTime, duration).OfType<SpectrumPacket>().ToArray();
-                _packet = packets[0] as SpectrumPacket;
+                _packet = packets[0];
 
                 #region SET PROPERTIES FOR GUI
                 Spectrum = _packet[0].Spectrum;

@@ -216,7 +216,7 @@ namespace ralvaTra.Signum.ViewModels
                 // The channel control arguments and the filter values are fixed here and cannot be
                 // changed by the caller.
                 var cc = new AllChannelControl(70, 500);
-                var filter = new Filter(1, 0, 35);
+                var filter = new Filter(FilterTypes.LowPass, 0, 35);
                 cc.Filters.Add(filter);
                 ds.InfoManager.SetInfo(di);
                 ds.InfoManager.SetInfo(montage);

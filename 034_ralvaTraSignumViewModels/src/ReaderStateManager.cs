@@ -911,7 +911,7 @@ namespace ralvaTra.Signum.ViewModels
 
                     // Works on a clone, so checking whether pruning is possible does not change
                     // the shown segments.
-                    var prunedSegments = (Segments.Clone() as Segments).Prune(pruneInfos);
+                    var prunedSegments = Segments.Clone().Prune(pruneInfos);
                     return prunedSegments != null && prunedSegments.Count > 0;
                 }
                 catch(Exception ex)

@@ -38,7 +38,7 @@ namespace ralvaTra.Signum.ViewModels
         IReviewDataSupplier dataSupplier = State.Reader.NewDataSupplier(DataSupplierTypes.RawDataSupplier, ContextTypes.MontageTypeId.ReviewMontage);
         // Works on a clone so clearing and replacing filters for a special trace never alters the
         // review display's own channel control.
-        AllChannelControl allChannelControl = display.GetAllChannelControl().Clone() as AllChannelControl;
+        AllChannelControl allChannelControl = display.GetAllChannelControl().Clone();
 
         // Special traces carry their own filters, which replace the display filters entirely; each
         // is cloned so the trace's list is not shared.

@@ -873,7 +873,7 @@ namespace ralvaTra.Signum.ViewModels
                     _MinAmplitudes.Select(_overview.MinValue);
                     // Works on a clone, so edits to the montage stay apart from the stored
                     // overview until regeneration copies them back.
-                    MontageViewModel.SelectedMontage = _overview.Montage.Clone() as Montage;
+                    MontageViewModel.SelectedMontage = _overview.Montage.Clone();
                     _SendPropertyChanged("Overview");
                     _SendPropertyChanged("MaxAmplitude");
                     _SendPropertyChanged("MinAmplitude");
@@ -938,13 +938,13 @@ namespace ralvaTra.Signum.ViewModels
                 _SendDataChanged(true);
 
                 // this waits for the segment information to be read
-                Segments exam = State.Segments.Clone() as Segments;
+                Segments exam = State.Segments.Clone();
                 // Waits only while the exam is not recorded and no segment exists yet. If the
                 // clone comes back null, it keeps polling whatever the stop flag says.
                 while ((exam == null || (FixedWorkflowStates.IsNotRecorded(State.CurrentExam.WorkflowStateId) && exam.Count == 0 && !_stopThread)))
                 {
                     Thread.Sleep(2000);
-                    exam = State.Segments.Clone() as Segments;
+                    exam = State.Segments.Clone();
                 }
                 if (_stopThread)
                 {
@@ -988,7 +988,7 @@ namespace ralvaTra.Signum.ViewModels
                     if ((blockDuration.TotalSeconds < _overview.BlockSize) && isLastSegment)
                     {
                         Thread.Sleep(500);
-                        exam = State.Segments.Clone() as Segments;
+                        exam = State.Segments.Clone();
                         recordEndTime = exam.DateTime2RecordedSeconds(exam.ExamEndTime);
                         continue;
                     }
@@ -1256,7 +1256,7 @@ namespace ralvaTra.Signum.ViewModels
                 if (!MontageViewModel.SelectedMontage.Equals(_overview.Montage) && MontageViewModel.SelectedMontage.MontageId != Montages.AsRecorded)
                 {
                     string name = _overview.Montage.Name;
-                    _overview.Montage = MontageViewModel.SelectedMontage.Clone() as Montage;
+                    _overview.Montage = MontageViewModel.SelectedMontage.Clone();
                     _overview.Montage.LastUpdated = DateTime.UtcNow;
                     _overview.Montage.Name = name;
                 }
@@ -1552,7 +1552,7 @@ namespace ralvaTra.Signum.ViewModels
             {
                 // Restores the edited values from the overview. Amplitudes and scaling are written
                 // straight to the overview, so they are not reverted.
-                MontageViewModel.SelectedMontage = _overview.Montage.Clone() as Montage;
+                MontageViewModel.SelectedMontage = _overview.Montage.Clone();
                 _LPFItems.Select(_overview.LowPass);
                 _HPFItems.Select(_overview.HighPass);
                 _blockSize = _overview.BlockSize;

@@ -101,7 +101,7 @@ namespace ralvaTra.Signum.Standalone
 					// The two annotation kinds share one display name and differ only in the
 					// fourth argument, true for the duration variant.
 					var annotationEvent = new EventType(EventTypes.Annotation, Localization.Strings.AnnotationString, string.Empty, false, 0, EventType.EventEditType.All);
-					var annotationEvent2 = new EventType(EventTypes.AnnotationDuration, Localization.Strings.AnnotationString, string.Empty, true, 0, EventType.EventEditType.All);
+					var annotationDurationEvent = new EventType(EventTypes.AnnotationDuration, Localization.Strings.AnnotationString, string.Empty, true, 0, EventType.EventEditType.All);
 					var recordingStart = new EventType(EventTypes.RecordingStart, "Recording start", string.Empty, false, 0, EventType.EventEditType.All);
 					var recordingStop = new EventType(EventTypes.RecordingStop, "Recording stop", string.Empty, false, 0, EventType.EventEditType.All);
 					var hostOn = new EventType(EventTypes.HostOn, "Host on", string.Empty, false, 0, EventType.EventEditType.All);
@@ -109,7 +109,7 @@ namespace ralvaTra.Signum.Standalone
 					var patientEvent = new EventType(EventTypes.PatientEvent, "Patient", string.Empty, false, 0, EventType.EventEditType.All);
 					var frequencyMeasurement = new EventType(EventTypes.FrequencyMeasurement, "Frequency Measurement", string.Empty, false, 0, EventType.EventEditType.All);
 					var timeMeasurement = new EventType(EventTypes.TimeMeasurement, "Time Measurement", string.Empty, false, 0, EventType.EventEditType.All);
-					return new[] { annotationEvent, annotationEvent2, recordingStart, recordingStop, hostOn, hostOff, patientEvent, frequencyMeasurement, timeMeasurement };
+					return new[] { annotationEvent, annotationDurationEvent, recordingStart, recordingStop, hostOn, hostOff, patientEvent, frequencyMeasurement, timeMeasurement };
 				}
 				if (infoType == InfoTypes.EventPaletteInfo)
 				{

@@ -155,7 +155,7 @@ namespace ralvaTra.Signum.Standalone
         }
         protected override void _SetDefaultVideoHostAndPath(VideoSyncInfo videoSyncInfo)
         {
-            videoSyncInfo.VideoPath = Path.GetDirectoryName((_Exam as AEEGExamBase).FilePath);
+            videoSyncInfo.VideoPath = Path.GetDirectoryName(_Exam.FilePath);
         }
 
         /// <summary>
@@ -253,7 +253,7 @@ namespace ralvaTra.Signum.Standalone
                 var montagesFromConfig = Tools.DataContractDeserialize<Montage[]>(_Decompress(montageInfo.Info));
 
                 // Run through the exam and get existing monatges
-                var examMontages = (_Exam as AEEGExamBase).ReadInfo(InfoTypes.ConfigMontageCollection, Guid.Empty) as ConfigMontageCollection ?? new ConfigMontageCollection();
+                var examMontages = _Exam.ReadInfo(InfoTypes.ConfigMontageCollection, Guid.Empty) as ConfigMontageCollection ?? new ConfigMontageCollection();
 
                 var montageIdsFromConfig = montagesFromConfig.Select(m => m.MontageId).ToList();
 

@@ -88,8 +88,8 @@ namespace ReviewAPI.DataProvider
                 {
                     AccessId = _accessCode
                 };
-                var event1 = client.GetSegments(grpcRequest, Metadata);
-                foreach (var item in event1.Segments)
+                var segmentsResponse = client.GetSegments(grpcRequest, Metadata);
+                foreach (var item in segmentsResponse.Segments)
                 {
                     // StartTimeTicks is read as DateTime ticks and Duration as seconds. For
                     // example, 90 gives an end time 1 minute 30 seconds after the start.
@@ -227,8 +227,7 @@ namespace ReviewAPI.DataProvider
                     // The caller's filters are kept, but AccessId is always replaced, so this
                     // overload can only query this access.
                     request.AccessId = _accessCode;
-                    var response = client.GetEvents(request, headers: Metadata);
-                    return response;
+                    return client.GetEvents(request, headers: Metadata);
                 },
                 errorMessage: "An error occurred while getting events."
             );

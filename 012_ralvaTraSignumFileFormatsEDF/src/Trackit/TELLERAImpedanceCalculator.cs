@@ -30,7 +30,7 @@ namespace ralvaTra.Signum.FileFormats.EDF.Trackit
             {
                 // Taps are a quarter of the sampling rate, forced odd by adding one to even values
                 // and never below one, e.g. 250 Hz gives 62, then 63.
-                int v = (int)(_maxSamplingRate / 4);
+                int v = _maxSamplingRate / 4;
                 return Math.Max((v + (v + 1) % 2), 1);
             }
         }

@@ -256,7 +256,7 @@ namespace ralvaTra.Signum.Server
       {
         _TopPuller = _CreateTopPuller(processorType);
         _TopPuller.Infomanager = _infoManager;
-        _TopPuller.DataAccess = _DataAccess as IDataAccess;
+        _TopPuller.DataAccess = _DataAccess;
         _infoManager.SetInfo(_DataAccess.Labels);
       }
       catch (Exception ex)
@@ -277,7 +277,7 @@ namespace ralvaTra.Signum.Server
         }
         _TopPuller = _CreateTopPuller(processorTypes);
         _TopPuller.Infomanager = _infoManager;
-        _TopPuller.DataAccess = DataAccess as IDataAccess;
+        _TopPuller.DataAccess = DataAccess;
         _infoManager.SetInfo(DataAccess.Labels);
       }
       catch (Exception ex)

@@ -279,28 +279,28 @@ namespace ralvaTra.Signum.ViewModels.Logics
         private void _CreateModifiableList()
         {
             _modifiableCacheObjects = new List<ICacheObject>();
-            _modifiableCacheObjects.Add(_montages as ICacheObject);
-            _modifiableCacheObjects.Add(_eventTypes as ICacheObject);
-            _modifiableCacheObjects.Add(_eventPalettes as ICacheObject);
-            _modifiableCacheObjects.Add(_labels as ICacheObject);
-            _modifiableCacheObjects.Add(_transformations as ICacheObject);
-            _modifiableCacheObjects.Add(_labelSystems as ICacheObject);
-            _modifiableCacheObjects.Add(_seriesDescriptions as ICacheObject);
-            _modifiableCacheObjects.Add(_perspectives as ICacheObject);
-            _modifiableCacheObjects.Add(_amplifierSetups as ICacheObject);
-            _modifiableCacheObjects.Add(_overviewSetups as ICacheObject);
-            _modifiableCacheObjects.Add(_photicPrograms as ICacheObject);
-            _modifiableCacheObjects.Add(_panelItems as ICacheObject);
-            _modifiableCacheObjects.Add(_amplifiers as ICacheObject);
-            _modifiableCacheObjects.Add(_globalParameters as ICacheObject);
-            _modifiableCacheObjects.Add(_layouts as ICacheObject);
+            _modifiableCacheObjects.Add(_montages);
+            _modifiableCacheObjects.Add(_eventTypes);
+            _modifiableCacheObjects.Add(_eventPalettes);
+            _modifiableCacheObjects.Add(_labels);
+            _modifiableCacheObjects.Add(_transformations);
+            _modifiableCacheObjects.Add(_labelSystems);
+            _modifiableCacheObjects.Add(_seriesDescriptions);
+            _modifiableCacheObjects.Add(_perspectives);
+            _modifiableCacheObjects.Add(_amplifierSetups);
+            _modifiableCacheObjects.Add(_overviewSetups);
+            _modifiableCacheObjects.Add(_photicPrograms);
+            _modifiableCacheObjects.Add(_panelItems);
+            _modifiableCacheObjects.Add(_amplifiers);
+            _modifiableCacheObjects.Add(_globalParameters);
+            _modifiableCacheObjects.Add(_layouts);
             // Outside preview mode, ConfigMontages stays uninitialized and its edits are never
             // applied.
             if (_isPreview)
             {
-                _modifiableCacheObjects.Add(_configMontageCollection as ICacheObject);
+                _modifiableCacheObjects.Add(_configMontageCollection);
             }
-            _modifiableCacheObjects.Add(_amplifierUnits as ICacheObject);
+            _modifiableCacheObjects.Add(_amplifierUnits);
         }
 
         /// <summary>
@@ -310,9 +310,9 @@ namespace ralvaTra.Signum.ViewModels.Logics
         private void _CreateReadOnlyList()
         {
             _readOnlyCacheObjects = new List<ICacheObject>();
-            _readOnlyCacheObjects.Add(_measurementTools as ICacheObject);
-            _readOnlyCacheObjects.Add(_eventCategories as ICacheObject);
-            _readOnlyCacheObjects.Add(_eventPriorities as ICacheObject);
+            _readOnlyCacheObjects.Add(_measurementTools);
+            _readOnlyCacheObjects.Add(_eventCategories);
+            _readOnlyCacheObjects.Add(_eventPriorities);
         }
         #endregion
 
@@ -1074,14 +1074,14 @@ namespace ralvaTra.Signum.ViewModels.Logics
                     _isChanged = true;
                     // The log line casts to INamedInfo, so a source type without a name throws,
                     // and the import then returns false through the catch.
-                    _logger.Info("ImportSetting - " + srcItem.GetType().Name + " '" + ((INamedInfo)srcItem).Name + "' changed");
+                    _logger.Info("ImportSetting - " + srcItem.GetType().Name + " '" + srcItem.Name + "' changed");
                 }
                 //add
                 else
                 {
                     targetCacheObject.Add((ISettingsInfo)srcItem.Clone());
                     _isChanged = true;
-                    _logger.Info("ImportSetting - " + srcItem.GetType().Name + " '" + ((INamedInfo)srcItem).Name + "' added");
+                    _logger.Info("ImportSetting - " + srcItem.GetType().Name + " '" + srcItem.Name + "' added");
                 }
                 return true;
             }

@@ -539,7 +539,7 @@ namespace ralvaTra.Signum.ViewModels.Logics
                 if (CompareMsg.Length > 0) CompareMsg += ", \n";
                 // Assumes every compared item also implements INamedInfo; otherwise the cast
                 // throws InvalidCastException.
-                CompareMsg += srcItem.GetType().Name + " '" + ((INamedInfo)srcItem).Name + "' not equal";
+                CompareMsg += srcItem.GetType().Name + " '" + srcItem.Name + "' not equal";
             }
         }
         #endregion

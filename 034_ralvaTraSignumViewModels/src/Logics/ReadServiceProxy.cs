@@ -274,8 +274,8 @@ namespace ralvaTra.Signum.ViewModels.Logics {
                     foreach (var item in packets) {
                         // Every page is decompressed with the single dataSize reported by the
                         // server.
-                        var tmp = _compressionLogics.Decompress(item, dataSize);
-                        returnValue.Add(PacketSerializer.Deserialize(tmp, _compression));
+                        var decompressed = _compressionLogics.Decompress(item, dataSize);
+                        returnValue.Add(PacketSerializer.Deserialize(decompressed, _compression));
                     }
                 }
                 else {
@@ -529,9 +529,8 @@ namespace ralvaTra.Signum.ViewModels.Logics {
         }
 
         public Montage PrepareTransformation(Guid transformationId, MontageTrace[] traces, Guid dataSupplierInstanceId) {
-            byte[] serializedTraces = (byte[])Tools.DataContractSerialize(traces, typeof(MontageTrace[]), false);
-            var montage = Tools.DataContractDeserialize(_reader.PrepareTransformation(transformationId, serializedTraces, dataSupplierInstanceId), typeof(Montage), false) as Montage;
-            return montage;
+            byte[] serializedTraces = Tools.DataContractSerialize(traces, typeof(MontageTrace[]), false);
+            return Tools.DataContractDeserialize(_reader.PrepareTransformation(transformationId, serializedTraces, dataSupplierInstanceId), typeof(Montage), false) as Montage;
         }
         #endregion
 
@@ -545,7 +544,7 @@ namespace ralvaTra.Signum.ViewModels.Logics {
 
         public virtual void Apply(ISettingsInfo info) {
             try {
-                var serializeInfo = (byte[])Tools.DataContractSerialize(info, InfoTypes.GetCacheTypeFromInfoType(info.InfoType), false);
+                var serializeInfo = Tools.DataContractSerialize(info, InfoTypes.GetCacheTypeFromInfoType(info.InfoType), false);
                 _reader.Apply(serializeInfo, info.InfoType);
             }
             catch (CommunicationException ex) {
@@ -559,7 +558,7 @@ namespace ralvaTra.Signum.ViewModels.Logics {
             try {
                 List<ConfigBytes> cbInfos = new List<ConfigBytes>();
                 foreach (var info in infos) {
-                    var serializeInfo = (byte[])Tools.DataContractSerialize(info, InfoTypes.GetCacheTypeFromInfoType(info.InfoType), false);
+                    var serializeInfo = Tools.DataContractSerialize(info, InfoTypes.GetCacheTypeFromInfoType(info.InfoType), false);
                     cbInfos.Add(new ConfigBytes(info.InfoType,serializeInfo));
                 }
                 _reader.ApplyConfigInfoBytes(cbInfos.ToArray());
@@ -587,7 +586,7 @@ namespace ralvaTra.Signum.ViewModels.Logics {
 
         public virtual void Delete(ISettingsInfo info) {
             try {
-                var serializeInfo = (byte[])Tools.DataContractSerialize(info, InfoTypes.GetCacheTypeFromInfoType(info.InfoType), false);
+                var serializeInfo = Tools.DataContractSerialize(info, InfoTypes.GetCacheTypeFromInfoType(info.InfoType), false);
                 _reader.Delete(serializeInfo, info.InfoType);
             }
             catch (CommunicationException ex) {
@@ -597,9 +596,9 @@ namespace ralvaTra.Signum.ViewModels.Logics {
 
         public ISettingsInfo[] GetConfigInfo(Guid infoType) {
             try {
-                var tmp = _reader.GetConfigInfo(infoType);
+                var compressedInfo = _reader.GetConfigInfo(infoType);
                 byte[] decompressedData;
-                return _DecompressConfigData(infoType, tmp, out decompressedData);
+                return _DecompressConfigData(infoType, compressedInfo, out decompressedData);
             }
             catch (CommunicationException ex) {
                 _CheckReaderConnectionNotAvailable(ex);
@@ -660,8 +659,8 @@ namespace ralvaTra.Signum.ViewModels.Logics {
             foreach (var infoType in infoTypes) {
 
                 var cachedEntityHelper = new CachedEntityHelperMD5(_state.SelectedConnectionId, infoType);
-                byte[] tmp3 = null;
-                string hash = cachedEntityHelper.GetCachedEntitiesHash(infoType, _state.SelectedConnectionId, out tmp3);
+                byte[] cachedData = null;
+                string hash = cachedEntityHelper.GetCachedEntitiesHash(infoType, _state.SelectedConnectionId, out cachedData);
 
                 infoType2Hash.Add(infoType, hash);
                 ceHelpers.Add(infoType, cachedEntityHelper);
@@ -673,20 +672,20 @@ namespace ralvaTra.Signum.ViewModels.Logics {
             foreach (var configInfo in _reader.GetCachedConfigInfoMD5_2(infoType2Hash)) {
                 try {
 
-                    ISettingsInfo[] tmp = null;
+                    ISettingsInfo[] settingsInfos = null;
                     if (configInfo.IsUpToDate) {
                         var uncompressedData = ceHelpers[configInfo.InfoType].CachedData;
                         configInfo.Info = uncompressedData;
-                        tmp = uncompressedData.DeserializeSettingsInfoArray(configInfo.InfoType);
+                        settingsInfos = uncompressedData.DeserializeSettingsInfoArray(configInfo.InfoType);
                     }
                     else {
                         byte[] uncompressedData2;
-                        tmp = _DecompressConfigData(configInfo.InfoType, configInfo.Info, out uncompressedData2);
+                        settingsInfos = _DecompressConfigData(configInfo.InfoType, configInfo.Info, out uncompressedData2);
                         configInfo.Info = uncompressedData2;
                         ceHelpers[configInfo.InfoType].Save(uncompressedData2);
                     }
 
-                    configInfos.Add(new Tuple<Guid, ISettingsInfo[]>(configInfo.InfoType, tmp)); 
+                    configInfos.Add(new Tuple<Guid, ISettingsInfo[]>(configInfo.InfoType, settingsInfos)); 
                 } catch (Exception ex) {
                     _logger.Error($"Failed to Get Info of type: {configInfo.InfoType.ToString()}", ex);
                     throw;
@@ -702,21 +701,21 @@ namespace ralvaTra.Signum.ViewModels.Logics {
                 var cachedEntityHelper = new CachedEntityHelper(_state.SelectedConnectionId, infoType);
                 string hash = CachedEntityHelper.GetCachedEntitiesHash(infoType, _state.SelectedConnectionId, InfoTypes.GetCacheTypeFromInfoType(infoType));
                 var configInfo = _reader.GetCachedConfigInfo(infoType, hash);
-                ISettingsInfo[] tmp;
+                ISettingsInfo[] settingsInfos;
                 // When up to date, the bytes come from the local cache and are stored back into
                 // configInfo.Info.
                 if (configInfo.IsUpToDate) {
                     var uncompressedData = cachedEntityHelper.Load();
                     configInfo.Info = uncompressedData;
-                    tmp = uncompressedData.DeserializeSettingsInfoArray(infoType);
+                    settingsInfos = uncompressedData.DeserializeSettingsInfoArray(infoType);
                 }
                 else {
                     byte[] uncompressedData;
-                    tmp = _DecompressConfigData(infoType, configInfo.Info, out uncompressedData);
+                    settingsInfos = _DecompressConfigData(infoType, configInfo.Info, out uncompressedData);
                     configInfo.Info = uncompressedData;
                     cachedEntityHelper.Save(uncompressedData);
                 }
-                configInfos.Add(new Tuple<Guid, ISettingsInfo[]>(infoType, tmp));
+                configInfos.Add(new Tuple<Guid, ISettingsInfo[]>(infoType, settingsInfos));
             }
             return new List<Tuple<Guid,ISettingsInfo[]>>(configInfos.ToArray());
         }

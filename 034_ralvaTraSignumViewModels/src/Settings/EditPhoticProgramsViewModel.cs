@@ -87,7 +87,7 @@ namespace ralvaTra.Signum.ViewModels.Settings
                     _DispatcherInvoke(() =>
                     {
                         //remember current item
-                        ConfigItem curItem = PhoticProgramsView.GetCurrentItem() as ralvaTra.Signum.ViewModels.Logics.ConfigItem;
+                        ConfigItem curItem = PhoticProgramsView.GetCurrentItem();
 
                         //refresh controls' data
                         PhoticProgramsView.UpdateFrom(State.ConfigCache.PhoticProgramsEditable, false, false, false);
@@ -119,7 +119,7 @@ namespace ralvaTra.Signum.ViewModels.Settings
         private void _PhoticProgramsView_CurrentChanged(object sender, EventArgs e)
         {
             // relation to the view
-            var curItem = PhoticProgramsView.GetCurrentItem() as ConfigItem;
+            var curItem = PhoticProgramsView.GetCurrentItem();
             PhoticProgram matchingPhoticProgram = State.ConfigCache.PhoticProgramsEditable.FirstOrDefault(p => p.PhoticProgramId == curItem?.Id);
 
             EditingPhoticProgram = matchingPhoticProgram;

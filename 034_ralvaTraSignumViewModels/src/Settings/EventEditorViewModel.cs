@@ -67,7 +67,7 @@ namespace ralvaTra.Signum.ViewModels.Settings
                 // Only update UI if the scan config is actually applied.
                 if (e.Applied)
                 {
-                    _DispatcherInvoke((Action) (() =>
+                    _DispatcherInvoke(() =>
                     {
                         var currentTypeId = Guid.Empty;
                         if (SelectedEventType != null)
@@ -91,7 +91,7 @@ namespace ralvaTra.Signum.ViewModels.Settings
                         }
 
                         _UpdateAvailableEventTypes();
-                    }));
+                    });
                 }
             }
             catch( Exception ex )
@@ -162,10 +162,10 @@ namespace ralvaTra.Signum.ViewModels.Settings
 
         public void RefreshUI()
         {
-            _DispatcherInvoke((Action)(() =>
+            _DispatcherInvoke(() =>
             {
                 EventPalettesView.UpdateFrom(State.ConfigCache.EventPalettesEditable, forceCurrentChanged: true);
-            }));
+            });
 
             _UpdateAvailableEventTypes();
 
@@ -655,11 +655,11 @@ namespace ralvaTra.Signum.ViewModels.Settings
             }
         }
 
-        private bool _isQuickDurationValid(string _quick_str)
+        private bool _isQuickDurationValid(string durationText)
         {
-            double num;
-            var success = Double.TryParse(_quick_str, out num);
-            if (!success || Convert.ToDouble(_quick_str) < 0) return false;
+            double duration;
+            var success = Double.TryParse(durationText, out duration);
+            if (!success || Convert.ToDouble(durationText) < 0) return false;
 
             return true;
         }

@@ -285,7 +285,7 @@ namespace ralvaTra.Signum.ViewModels.Settings
     private void _CreateNewMontageTrace()
     {
       NewMontageTrace = new MontageTrace(
-        null, null, _montageViewModel.AllLabels as CacheItemsCollection<Label>
+        null, null, _montageViewModel.AllLabels
         );
     }
 

@@ -431,7 +431,7 @@ namespace ralvaTra.Signum.ViewModels.Settings
 			if( e.Accepted )
 			{
 				Montage mon = Montages.FirstOrDefault( x => x.MontageId == item.Id );
-				if( mon == null || !mon.IsUserAllowed( ( IUserInfo ) _PatientState.LoginViewModel.LoggedInUser ) )
+				if( mon == null || !mon.IsUserAllowed( _PatientState.LoginViewModel.LoggedInUser ) )
 				{
 					e.Accepted = false;
 					return;
@@ -616,7 +616,7 @@ namespace ralvaTra.Signum.ViewModels.Settings
 			// kick to the group view model, not one per change.
 			if( _kickTimer == null )
 			{
-				// CLN-330: montage vm is relying on reader because of filtering issue...
+				// The montage view model relies on the reader for filtering.
 				_kickTimer = new Timer( 500 );
 				_kickTimer.Elapsed += _OnKickMe;
 				_kickTimer.AutoReset = false;

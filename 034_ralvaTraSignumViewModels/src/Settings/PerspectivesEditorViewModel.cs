@@ -1036,7 +1036,7 @@ namespace ralvaTra.Signum.ViewModels.Settings
             var dialogService = _GetService<IDialogService>();
             // Only an explicit OK creates a perspective; cancel or closing returns null and
             // nothing changes.
-            var result = (bool?)dialogService.ShowTransparentDialog("ralvaTra.Signum.Controls.Settings.Perspectives.AddPerspectiveDialog", "ralvaTra.Signum.Controls", vm, 0.9);
+            var result = dialogService.ShowTransparentDialog("ralvaTra.Signum.Controls.Settings.Perspectives.AddPerspectiveDialog", "ralvaTra.Signum.Controls", vm, 0.9);
 
             if (result == true)
             {

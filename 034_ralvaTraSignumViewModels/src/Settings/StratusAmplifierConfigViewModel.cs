@@ -526,7 +526,7 @@ namespace ralvaTra.Signum.ViewModels.Settings
             }
 
             // A signal value of 0 dBm is treated as no reading and shown blank.
-            WifiSignal = (isConnected && nwSts.wifi_signal_dbm != 0) ? Misc.GetWifiSignalStrengthMeaning((int)nwSts.wifi_signal_dbm) : "";
+            WifiSignal = (isConnected && nwSts.wifi_signal_dbm != 0) ? Misc.GetWifiSignalStrengthMeaning(nwSts.wifi_signal_dbm) : "";
 
             return hasChanged;
         }

@@ -263,30 +263,30 @@ namespace ralvaTra.Signum.ViewModels.Settings
             {
                 // SingleOrDefault throws if the user settings hold two rows for one exam type, so
                 // at most one row per exam type may exist.
-                var us2et = userSettings.UserSetting2ExamType.SingleOrDefault(x => x.ExamTypeId == perspectiveForExamTypeViewModel.ExamType.ExamTypeId);
+                var userSettingExamType = userSettings.UserSetting2ExamType.SingleOrDefault(x => x.ExamTypeId == perspectiveForExamTypeViewModel.ExamType.ExamTypeId);
                 // When no perspective is chosen, the stored row is removed. If there is no row
                 // either, nothing is written for that exam type.
-                if (perspectiveForExamTypeViewModel.Perspective == null && us2et != null)
+                if (perspectiveForExamTypeViewModel.Perspective == null && userSettingExamType != null)
                 {
                     //remove from table
-                    userSettings.UserSetting2ExamType.Remove(us2et);
+                    userSettings.UserSetting2ExamType.Remove(userSettingExamType);
                     continue;
                 }
 
                 if (perspectiveForExamTypeViewModel.Perspective != null)
                 {
-                    if (us2et == null)
+                    if (userSettingExamType == null)
                     {
-                        us2et = new UserSetting2ExamType
+                        userSettingExamType = new UserSetting2ExamType
                         {
                             UserSettingId = userSettings.UserSettingId,
                             ExamTypeId = perspectiveForExamTypeViewModel.ExamType.ExamTypeId
                         };
-                        userSettings.UserSetting2ExamType.Add(us2et);
+                        userSettings.UserSetting2ExamType.Add(userSettingExamType);
                     }
                     // This runs for new and existing rows alike, so a changed choice overwrites
                     // the stored perspective.
-                    us2et.PerspectiveId = perspectiveForExamTypeViewModel.Perspective.PerspectiveId;
+                    userSettingExamType.PerspectiveId = perspectiveForExamTypeViewModel.Perspective.PerspectiveId;
                 }
 
             }

@@ -33,7 +33,7 @@ namespace ralvaTra.Signum.ViewModels.Transformations
                     _MaxAmplitudes.Select(Math.Round(Math.Pow(10, _overview.MaxValue)));
                     _MinAmplitudes.Select(_overview.MinValue);
                     // A clone of the overview's montage is selected, not the instance itself.
-                    MontageViewModel.SelectedMontage = _overview.Montage.Clone() as Montage;
+                    MontageViewModel.SelectedMontage = _overview.Montage.Clone();
                     _SendPropertyChanged("Overview");
                     _SendPropertyChanged("MaxAmplitude");
                     _SendPropertyChanged("MinAmplitude");

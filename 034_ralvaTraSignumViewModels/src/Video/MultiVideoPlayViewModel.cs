@@ -707,8 +707,8 @@ namespace ralvaTra.Signum.ViewModels.Video
                                 {
                                     player.IsVideoAvailable = true;
                                     var url = _VideoSyncInfo.GetVideoSource(vf);
-                                    DateTime slask = DateTime.Now;
-                                    var pos = vf.FENVEZAPosToVideoPos(_targetPosition, ref slask);
+                                    DateTime pcPosition = DateTime.Now;
+                                    var pos = vf.FENVEZAPosToVideoPos(_targetPosition, ref pcPosition);
                                     if (_currentVideoFile != null && player == playerStepping)
                                         _currentVideoFile = vf;
                                     if (player == playerStepping)

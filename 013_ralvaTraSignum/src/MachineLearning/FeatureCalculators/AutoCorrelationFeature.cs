@@ -67,19 +67,19 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
 
                 if (serie3 != null)
                 {
-                    var tmp = serie3.Samples.AutoCorrelation(Order);
-                    e += tmp.NormL2();
-                    tmp.NormalizeL2();
-                    fenveza_f.Add(tmp);
+                    var autoCorrelation = serie3.Samples.AutoCorrelation(Order);
+                    e += autoCorrelation.NormL2();
+                    autoCorrelation.NormalizeL2();
+                    fenveza_f.Add(autoCorrelation);
                     count++;
                 }
 
                 if (serie4 != null)
                 {
-                    var tmp = serie4.Samples.AutoCorrelation(Order);
-                    e += tmp.NormL2();
-                    tmp.NormalizeL2();
-                    fenveza_f.Add(tmp);
+                    var autoCorrelation = serie4.Samples.AutoCorrelation(Order);
+                    e += autoCorrelation.NormL2();
+                    autoCorrelation.NormalizeL2();
+                    fenveza_f.Add(autoCorrelation);
                     count++;
                 }
 

@@ -20,7 +20,7 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
         public override Guid FeatureCalculatorId => Data.FeatureCalculators.SleepFeature7;
         #endregion
 
-        private Toolbox.PellaNix.SignalProc.AutoRegressive _arSigma = new Toolbox.PellaNix.SignalProc.AutoRegressive((int)8, 2, 256);
+        private Toolbox.PellaNix.SignalProc.AutoRegressive _arSigma = new Toolbox.PellaNix.SignalProc.AutoRegressive(8, 2, 256);
         private ralvaTra.Signum.Data.Filter _eogFilter = new ralvaTra.Signum.Data.Filter(3, 0.1, 6.0);
         #region Private methods
         /// <summary>

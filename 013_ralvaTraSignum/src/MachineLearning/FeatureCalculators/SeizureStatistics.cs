@@ -102,8 +102,7 @@ namespace ralvaTra.Signum.MachineLearning.FeatureCalculators
             // into this one.
             _featureCalcHelper.Reset();
             var preprocessedPacket = _featureCalcHelper.ApplyTrainingMontage(packet); // we filter here instead of in CalculateFeatures so we can see the preprocessed data!
-            var vecs = FeatureCalculatorHelper.GetFeatureVectorFromDataPacket(this, classification, preprocessedPacket, blocksize, maxSeries, maxblocksprChannel);
-            return vecs;
+            return FeatureCalculatorHelper.GetFeatureVectorFromDataPacket(this, classification, preprocessedPacket, blocksize, maxSeries, maxblocksprChannel);
         }
 
         public void SetFilters(double? lowcut, double? highcut)

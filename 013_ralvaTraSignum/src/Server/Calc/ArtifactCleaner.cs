@@ -91,8 +91,7 @@ namespace ralvaTra.Signum.Server.Calc
                 // array instance.
                 if (found)
                 {
-                    var result = Invert();
-                    return result;
+                    return Invert();
                 }
                 else
                 {

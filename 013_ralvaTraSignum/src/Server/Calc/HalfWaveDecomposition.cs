@@ -498,7 +498,7 @@ namespace ralvaTra.Signum.Server.Calc
 
         public static implicit operator double(HWExtreme extreme)
         {
-            return (double)extreme._value;
+            return extreme._value;
         }
     }
 

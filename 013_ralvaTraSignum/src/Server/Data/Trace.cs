@@ -211,9 +211,9 @@ namespace ralvaTra.Signum.Server.Data
                 var sFilters = new List<Filter>();
                 foreach (var sFilter in trace.SpecialFilters)
                 {
-                    var tmp = (new Filter(sFilter));
-                    tmp.FilterGroupId = FilterGroupId.Value;
-                    sFilters.Add(tmp);
+                    var specialFilter = (new Filter(sFilter));
+                    specialFilter.FilterGroupId = FilterGroupId.Value;
+                    sFilters.Add(specialFilter);
                 }
                 this.SpecialFilters = sFilters.ToArray();
             }

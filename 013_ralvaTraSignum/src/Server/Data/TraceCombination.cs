@@ -107,8 +107,7 @@ namespace ralvaTra.Signum.Server.Data
         /// <returns>The corresponding <see cref="Signum.Data.TraceCombination" />.</returns>
         public ralvaTra.Signum.Data.TraceCombination ToTraceCombination()
         {
-            var tc = new ralvaTra.Signum.Data.TraceCombination(this.LabelName, this.Weight);
-            return tc;
+            return new ralvaTra.Signum.Data.TraceCombination(this.LabelName, this.Weight);
         }
     }
 }

@@ -50,7 +50,7 @@ namespace ralvaTra.Signum.Server.Packets
 			var displayPacketCount = 0;
 			foreach (var dataSerie in dataPacket)
 			{
-				var trace = montage.Find(dataSerie.Name, (int) dataSerie.Index);
+				var trace = montage.Find(dataSerie.Name, dataSerie.Index);
 				// Traces missing from the montage fall back to the all-channel sensitivity and
 				// deflection; the clone keeps edits from reaching the montage.
 				MontageDisplayParameter dispParam = trace?.MontageDisplayParameter.Clone() ?? new MontageDisplayParameter(allChannelControl.Sensitivity, allChannelControl.Deflection);
@@ -64,9 +64,9 @@ namespace ralvaTra.Signum.Server.Packets
 				}
 
 				PointF firstpoint;
-				if (firstPoints.ContainsKey((int) dataSerie.Index))
+				if (firstPoints.ContainsKey(dataSerie.Index))
 				{
-					firstpoint = firstPoints[(int)dataSerie.Index];
+					firstpoint = firstPoints[dataSerie.Index];
 				}
 				else
 				{

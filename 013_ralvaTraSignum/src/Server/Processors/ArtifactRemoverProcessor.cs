@@ -208,15 +208,15 @@ namespace ralvaTra.Signum.Server.Processors
             if (lower > 0 && upper < lower)
             {
                 // The band-pass branch is taken only when upper is below lower.
-                fsc.Filter = new Filter((short)FilterTypes.BandPass, lower, upper);
+                fsc.Filter = new Filter(FilterTypes.BandPass, lower, upper);
             }
             else if (upper > 0 && lower <= 0)
             {
-                fsc.Filter = new Filter((short)FilterTypes.LowPass, lower, upper);
+                fsc.Filter = new Filter(FilterTypes.LowPass, lower, upper);
             }
             else
             {
-                fsc.Filter = new Filter((short)FilterTypes.HighPass, lower, upper);
+                fsc.Filter = new Filter(FilterTypes.HighPass, lower, upper);
             }
             fsc.FilterSerie(serie, cloned);
             serie.Set(cloned.Samples);
@@ -356,10 +356,10 @@ namespace ralvaTra.Signum.Server.Processors
             var N = fft.BlockLength(serie.SamplingRate, _freqRes);
             var bins = fft.BinCount(N);
             var spec = new double[bins];
-            fft.PowerSpectrum(serie.Samples, spec, (int)N, serie.Count);
+            fft.PowerSpectrum(serie.Samples, spec, N, serie.Count);
             fft.Dispose();
             var f = fft.GetBinResolution(serie.SamplingRate, _freqRes);
-            var spectrum = new Spectrum(spec, (int)bins, f);
+            var spectrum = new Spectrum(spec, bins, f);
             var bp_all = spectrum.BandPower(1.0, 30.0);
             var bp50_60 = Math.Max(spectrum.BandPower(48, 52), spectrum.BandPower(58, 62));
             // True when the stronger of the 48–52 Hz and 58–62 Hz band power is more than half the

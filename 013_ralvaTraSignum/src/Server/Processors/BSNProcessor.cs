@@ -130,7 +130,7 @@ namespace ralvaTra.Signum.Server.Processors
                 // buffer. Each write is cloned so the three output series are separate.
                 foreach (var value in values)
                 {
-                    serie.Samples[0] = (double)value;
+                    serie.Samples[0] = value;
 
 
                     dataOut.Add(serie.Clone() as DataSerie);

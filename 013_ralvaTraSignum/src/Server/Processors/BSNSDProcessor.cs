@@ -161,7 +161,7 @@ namespace ralvaTra.Signum.Server.Processors
 
           for (int smp = 0; smp < samples; smp++)
           {
-            outSerie[smp] = (double)s[smp];
+            outSerie[smp] = s[smp];
           }
 
           results[outPack].Add(outSerie);

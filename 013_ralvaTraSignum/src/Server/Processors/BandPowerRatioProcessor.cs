@@ -99,8 +99,8 @@ namespace ralvaTra.Signum.Server.Processors
                                 var N = fft.BlockLength(fr, _freqRes);
                                 var bins = fft.BinCount(N);
                                 var spec = new double[bins];
-                                fft.PowerSpectrum(samples, spec, (int)N, samples.Length);
-                                sp = new Spectrum(spec, (int)bins, fft.GetBinResolution(fr, _freqRes));
+                                fft.PowerSpectrum(samples, spec, N, samples.Length);
+                                sp = new Spectrum(spec, bins, fft.GetBinResolution(fr, _freqRes));
                             }
                             var bnum = sp.BandPower(_parameters.numeratorLower, _parameters.numeratorUpper);
                             var bden = sp.BandPower(_parameters.denumeratorLower, _parameters.denumeratorUpper);

@@ -372,7 +372,7 @@ namespace ralvaTra.Signum.Server.Processors
         /// <returns></returns>
         private DataSerie _CalcAARSerie(Label label, DataPacket dataIn, double[] stDev, DataSerie comb)
         {
-            var serie = dataIn.FirstOrDefault(x => x.Count > 0) as DataSerie;
+            var serie = dataIn.FirstOrDefault(x => x.Count > 0);
             if (serie == null)
             {
                 return serie;
@@ -595,9 +595,9 @@ namespace ralvaTra.Signum.Server.Processors
             var filters = traceFilters.ToList();
 
             // More than one filter of the same type makes SingleOrDefault throw.
-            var lowpass = filters.SingleOrDefault(x => x.FilterTypeId == 1);
-            var highpass = filters.SingleOrDefault(x => x.FilterTypeId == 2);
-            var bandpass = filters.SingleOrDefault(x => x.FilterTypeId == 3);
+            var lowpass = filters.SingleOrDefault(x => x.FilterTypeId == FilterTypes.LowPass);
+            var highpass = filters.SingleOrDefault(x => x.FilterTypeId == FilterTypes.HighPass);
+            var bandpass = filters.SingleOrDefault(x => x.FilterTypeId == FilterTypes.BandPass);
 
             if (bandpass != null)
             {
@@ -613,7 +613,7 @@ namespace ralvaTra.Signum.Server.Processors
             {
                 filters.Remove(lowpass);
                 var combined =
-                        new Filter((short)3, //FilterType
+                        new Filter(FilterTypes.BandPass, //FilterType
                             highpass.Lower, //lower
                             lowpass.Upper //upper
                         );
@@ -670,7 +670,7 @@ namespace ralvaTra.Signum.Server.Processors
             }
             else if (_acc.Filters.Count == 1)
             {
-                if (_acc.Filters[0].FilterTypeId.Equals((short)5))
+                if (_acc.Filters[0].FilterTypeId.Equals(FilterTypes.Notch))
                 {
                     _ApplyIdentityFilter(trace);
                 }
@@ -696,7 +696,7 @@ namespace ralvaTra.Signum.Server.Processors
             var filter = new FilterSingleChannel();
             var identityFilter = new Filter
             {
-                FilterTypeId = 6
+                FilterTypeId = FilterTypes.Identity
             };
             filter.Filter = identityFilter;
             filter.TraceId = trace.TraceId;

@@ -182,7 +182,7 @@ namespace ralvaTra.Signum.Server.Processors
 					_lastPacketEnd = newDictionaryLastEnd;
 				}
 
-				packetListOut.Add((IPacket)dataList);
+				packetListOut.Add(dataList);
 				packetsOut = packetListOut.ToArray();
 
 			}

@@ -278,7 +278,7 @@ namespace ralvaTra.Signum.Server.Processors
 
             if (trace.SpecialFilters.Count == 1)
             {
-                if (trace.SpecialFilters[0].FilterTypeId.Equals((short)FilterTypes.SingleNotch))
+                if (trace.SpecialFilters[0].FilterTypeId.Equals(FilterTypes.SingleNotch))
                 {
                     _ApplyIdentityFilter(trace);
                 }
@@ -289,7 +289,7 @@ namespace ralvaTra.Signum.Server.Processors
             {
                 _logger.DebugFormat("Applying Special Filter, lower = {0}, upper = {1}", filter.Lower, filter.Upper);
                 var filterSingleChannel = _ConstructFilterChannel();
-                if (filter.FilterTypeId == (short)FilterTypes.SingleNotch)
+                if (filter.FilterTypeId == FilterTypes.SingleNotch)
                 {
                     // A single notch takes its frequency from the channel control, not from the
                     // trace settings.
@@ -312,9 +312,9 @@ namespace ralvaTra.Signum.Server.Processors
         private static List<Filter> _CombineFilters(IEnumerable<Filter> traceFilters)
         {
             var traceFiltersList = traceFilters.ToList();
-            var lpfilt = traceFiltersList.SingleOrDefault(x => x.FilterTypeId == (short)FilterTypes.LowPass);
-            var hpfilt = traceFiltersList.SingleOrDefault(x => x.FilterTypeId == (short)FilterTypes.HighPass);
-            var bpfilt = traceFiltersList.SingleOrDefault(x => x.FilterTypeId == (short)FilterTypes.BandPass);
+            var lpfilt = traceFiltersList.SingleOrDefault(x => x.FilterTypeId == FilterTypes.LowPass);
+            var hpfilt = traceFiltersList.SingleOrDefault(x => x.FilterTypeId == FilterTypes.HighPass);
+            var bpfilt = traceFiltersList.SingleOrDefault(x => x.FilterTypeId == FilterTypes.BandPass);
             if (bpfilt != null)
             {
                 if (lpfilt != null || hpfilt != null)
@@ -326,7 +326,7 @@ namespace ralvaTra.Signum.Server.Processors
             if (lpfilt != null && hpfilt != null)
             {
                 traceFiltersList.Remove(lpfilt);
-                var tmpFilter = new Filter((short)FilterTypes.BandPass, hpfilt.Lower, lpfilt.Upper);
+                var tmpFilter = new Filter(FilterTypes.BandPass, hpfilt.Lower, lpfilt.Upper);
                 var index = traceFiltersList.FindIndex(x => x == hpfilt);
                 traceFiltersList[index] = tmpFilter;
             }
@@ -363,7 +363,7 @@ namespace ralvaTra.Signum.Server.Processors
 
             if (_acc.Filters.Count == 1)
             {
-                if (_acc.Filters[0].FilterTypeId.Equals((short)FilterTypes.SingleNotch))
+                if (_acc.Filters[0].FilterTypeId.Equals(FilterTypes.SingleNotch))
                 {
                     _ApplyIdentityFilter(trace);
                 }
@@ -387,7 +387,7 @@ namespace ralvaTra.Signum.Server.Processors
         {
             var tmpFilterSingleChannel = new FilterSingleChannel();
             var tmpFilter = new Filter();
-            tmpFilter.FilterTypeId = (short)FilterTypes.Identity;
+            tmpFilter.FilterTypeId = FilterTypes.Identity;
             tmpFilterSingleChannel.Filter = tmpFilter;
             tmpFilterSingleChannel.TraceId = trace.TraceId;
             _filters.Add(tmpFilterSingleChannel);

@@ -83,8 +83,8 @@ namespace ralvaTra.Signum.Server.Processors
 
                     if (_notchTypeEnum == NotchType.SixthOrederButterworthIIR)
                     {
-                        var tmp = pc.Parameters.SingleOrDefault(p => p.ParameterId == Parameters.NotchHarmonicMax);
-                        if (tmp == null || !int.TryParse(tmp.Value, out _maxHarmonic))
+                        var maxHarmonicParameter = pc.Parameters.SingleOrDefault(p => p.ParameterId == Parameters.NotchHarmonicMax);
+                        if (maxHarmonicParameter == null || !int.TryParse(maxHarmonicParameter.Value, out _maxHarmonic))
                         {
                             _maxHarmonic = 30;
                             _logger.Error(
@@ -92,8 +92,8 @@ namespace ralvaTra.Signum.Server.Processors
                                 _maxHarmonic);
                         }
 
-                        var tmp2 = pc.Parameters.SingleOrDefault(p => p.ParameterId == Parameters.SixthOrderButterworthIIRWidth);
-                        if (tmp2 == null || !double.TryParse(tmp2.Value, out _sixthOrderButterworthWidth))
+                        var widthParameter = pc.Parameters.SingleOrDefault(p => p.ParameterId == Parameters.SixthOrderButterworthIIRWidth);
+                        if (widthParameter == null || !double.TryParse(widthParameter.Value, out _sixthOrderButterworthWidth))
                         {
                             _sixthOrderButterworthWidth = 3.0;
                             _logger.Info(
@@ -218,17 +218,17 @@ namespace ralvaTra.Signum.Server.Processors
             // Take care of DC case
             if (upper >= 0.5 || upper <= 0)
             {
-                if (_traceFilter.FilterTypeId == (short)FilterTypes.BandPass)
+                if (_traceFilter.FilterTypeId == FilterTypes.BandPass)
                 {
-                    _traceFilter.FilterTypeId = (short)FilterTypes.HighPass;            // Low damaged -> High
+                    _traceFilter.FilterTypeId = FilterTypes.HighPass;            // Low damaged -> High
                 }
-                else if (_traceFilter.FilterTypeId == (short)FilterTypes.LowPass)
+                else if (_traceFilter.FilterTypeId == FilterTypes.LowPass)
                 {
-                    _traceFilter.FilterTypeId = (short)FilterTypes.Identity;            // Low damaged -> Identity
+                    _traceFilter.FilterTypeId = FilterTypes.Identity;            // Low damaged -> Identity
                 }
-                else if (_traceFilter.FilterTypeId == (short)FilterTypes.SingleNotch)
+                else if (_traceFilter.FilterTypeId == FilterTypes.SingleNotch)
                 {
-                    _traceFilter.FilterTypeId = (short)FilterTypes.Identity;
+                    _traceFilter.FilterTypeId = FilterTypes.Identity;
                 }
 
                 upper = 0.5;        // Correct relative frequency to below Nyquist now 
@@ -237,25 +237,25 @@ namespace ralvaTra.Signum.Server.Processors
             // Take care of Nyqvist case
             if (lower <= 0 || lower >= 0.5)
             {
-                if (_traceFilter.FilterTypeId == (short)FilterTypes.BandPass)
+                if (_traceFilter.FilterTypeId == FilterTypes.BandPass)
                 {
-                    _traceFilter.FilterTypeId = (short)FilterTypes.LowPass;
+                    _traceFilter.FilterTypeId = FilterTypes.LowPass;
                 }
-                else if (_traceFilter.FilterTypeId == (short)FilterTypes.HighPass)
+                else if (_traceFilter.FilterTypeId == FilterTypes.HighPass)
                 {
-                    _traceFilter.FilterTypeId = (short)FilterTypes.Identity;
+                    _traceFilter.FilterTypeId = FilterTypes.Identity;
                 }
-                else if (_traceFilter.FilterTypeId == (short)FilterTypes.SingleNotch)
+                else if (_traceFilter.FilterTypeId == FilterTypes.SingleNotch)
                 {
-                    _traceFilter.FilterTypeId = (short)FilterTypes.Identity;
+                    _traceFilter.FilterTypeId = FilterTypes.Identity;
                 }
                 lower = 0;
             }
 
             // Take care of weired low < high case
-            if (lower >= upper && _traceFilter.FilterTypeId == (short)FilterTypes.BandPass)
+            if (lower >= upper && _traceFilter.FilterTypeId == FilterTypes.BandPass)
             {
-                _traceFilter.FilterTypeId = (short)FilterTypes.Identity;
+                _traceFilter.FilterTypeId = FilterTypes.Identity;
             }
 
             int firtaps = FirTapsLen;
@@ -265,25 +265,25 @@ namespace ralvaTra.Signum.Server.Processors
 
             switch (_traceFilter.FilterTypeId)
             {
-                case (int)FilterTypes.LowPass:
+                case FilterTypes.LowPass:
                     _GenerateLowPass(upper, firtaps);
                     break;
-                case (short)FilterTypes.HighPass:
+                case FilterTypes.HighPass:
                     _GenerateHighPass(lower, firtaps);
                     break;
-                case (short)FilterTypes.BandPass:
+                case FilterTypes.BandPass:
                     _GenerateBandPass(lower, upper, firtaps);
                     break;
                 // FilterTypes.Notch uses a FIR band-stop, while SingleNotch uses an IIR notch at
                 // the stored frequency.
-                case (short)FilterTypes.Notch:
+                case FilterTypes.Notch:
                     _fir.GenBandStop(lower, upper, firtaps, WindowType.Hamming, true);
                     break;
-                case (short)FilterTypes.SingleNotch:
+                case FilterTypes.SingleNotch:
                     // Set to the Notch Frequency
                     _InitializeNotch();
                     break;
-                case (short)FilterTypes.Identity:
+                case FilterTypes.Identity:
                     _fir.GenIdentity(firtaps);
                     break;
             }

@@ -29,7 +29,7 @@ namespace ralvaTra.Signum.Server.Processors
             // type is in this or a core assembly.
             Type type = Type.GetType(processor);
             var appDomain = AppDomain.CurrentDomain;
-            Assembly[] aas = appDomain.GetAssemblies();
+            Assembly[] assemblies = appDomain.GetAssemblies();
             object o = Activator.CreateInstance(type);
 
             _processor = o as IProcessor;
@@ -48,7 +48,7 @@ namespace ralvaTra.Signum.Server.Processors
         {
             Queue<string> procsQ = new Queue<string>(processors);
             var appDomain = AppDomain.CurrentDomain;
-            Assembly[] aas = appDomain.GetAssemblies();
+            Assembly[] assemblies = appDomain.GetAssemblies();
             // The first name is this processor, and the remaining names, in order, form the
             // predecessor chain.
             Type type = Type.GetType(procsQ.Dequeue());

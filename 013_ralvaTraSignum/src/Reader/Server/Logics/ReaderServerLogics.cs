@@ -82,10 +82,10 @@ namespace ralvaTra.Signum.Reader.Server.Logics
             // unparsable value keeps HTTPS on.
             String ShouldDisableHttps = ConfigurationManager.AppSettings["DisableHttps"];
             var disableHttps = false;
-            var tmp = false;
-            if (!string.IsNullOrEmpty(ShouldDisableHttps) && Boolean.TryParse(ShouldDisableHttps, out tmp))
+            var parsedValue = false;
+            if (!string.IsNullOrEmpty(ShouldDisableHttps) && Boolean.TryParse(ShouldDisableHttps, out parsedValue))
             {
-                disableHttps = tmp;
+                disableHttps = parsedValue;
             }
 
             // A missing or invalid setting parses to 0, and 0 in any of the three limits skips
