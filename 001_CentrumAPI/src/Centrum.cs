@@ -186,8 +186,7 @@ namespace CentrumAPI
                 }
                 catch { }
 
-                var centrum = new Centrum(clientSource) { _serverVersion = serverVersion, _connection = connection };
-                return centrum;
+                return new Centrum(clientSource) { _serverVersion = serverVersion, _connection = connection };
             }
             catch { }
             return null;
@@ -612,9 +611,7 @@ namespace CentrumAPI
 
         public byte[] GetReportData(Guid reportId)
         {
-            var fileRaw = _clientSource.DownloadDocument(reportId);
-
-            return fileRaw;
+            return _clientSource.DownloadDocument(reportId);
         }
 
         public WorkflowStateData[] GetAllWorkflowStates(Guid examId)

@@ -84,10 +84,10 @@ namespace ralvaTra.Patient.ViewModels
                     var visit = Visit ?? _PatientDataSource.GetVisit(Exam.VisitId);
                     var currentExam = Exam;
 
-                    var xml = string.Format("Initiated Remote Control of exam: {0}", Exam?.Id);
+                    var description = string.Format("Initiated Remote Control of exam: {0}", Exam?.Id);
                     _PatientDataSource.AddAuditTrail(State.LoginViewModel.LoggedInUser,
                                                      FixedAuditActions.RemoteControlExam, Exam.ExamId,
-                                                     xml);
+                                                     description);
 
                     _GetService<ILaunchService>().LaunchRemoteControl(new object[] { currentExam, visit });
                 }

@@ -179,9 +179,7 @@ namespace ralvaTra.Patient.ViewModels
 
                     exam.RecordedPath = path;
                     exam.RecordedDate = DateTime.Now;
-                    // The value 1 is written as it stands; its meaning is set by Exam and its
-                    // readers.
-                    exam.RecordingMode = 1;
+                    exam.RecordingMode = (int) RecordingMode.LiveRecording;
                     exam.HasVideo = this._HasCurrentRecordingVideo();
                 }
             }

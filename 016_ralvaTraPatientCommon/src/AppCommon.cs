@@ -151,14 +151,14 @@ namespace ralvaTra.Patient.Common
         /// </summary>
         private void _TextBoxGotFocus(object sender, RoutedEventArgs e)
         {
-            var obj1 = sender as System.Windows.Controls.TextBox;
-            if (obj1 != null)
-                (sender as System.Windows.Controls.TextBox).SelectAll();
+            var textBox = sender as System.Windows.Controls.TextBox;
+            if (textBox != null)
+                textBox.SelectAll();
             else
             {
-                var obj2 = sender as System.Windows.Controls.PasswordBox;
-                if (obj2 != null)
-                    (sender as System.Windows.Controls.PasswordBox).SelectAll();
+                var passwordBox = sender as System.Windows.Controls.PasswordBox;
+                if (passwordBox != null)
+                    passwordBox.SelectAll();
             }
 
         }

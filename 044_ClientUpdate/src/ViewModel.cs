@@ -22,11 +22,10 @@ namespace ClientUpdate
             _client = new WebClient();
             _client.DownloadProgressChanged += _DownloadProgressChanged;
             _client.DownloadFileCompleted += _DownloadFileCompleted;
-            string address = url; 
             _downloadedFileName = Path.GetRandomFileName();
             _downloadedFileName = Path.ChangeExtension(_downloadedFileName, "msi");
             _downloadedFileName = Path.Combine(Path.GetTempPath(), _downloadedFileName);
-            _client.DownloadFileAsync(new Uri(address), _downloadedFileName);
+            _client.DownloadFileAsync(new Uri(url), _downloadedFileName);
             try
             {
                 new KillClientApplications().CloseRunningApplications();

@@ -49,31 +49,31 @@ namespace ReportIssue
                 string messageHeader = "MESSAGE:";
                 string detailHeader = "ERROR_DETAIL:";
                 string validInp = detailText;
-                int index = validInp.IndexOf(subjectHeader);
-                if (index >= 0)
+                int subjectIndex = validInp.IndexOf(subjectHeader);
+                if (subjectIndex >= 0)
                 {
                     // The +1 skips the one character after the header, e.g. "SUBJECT: Crash"
                     // yields "Crash". The headers must appear in the order SUBJECT, MESSAGE,
                     // ERROR_DETAIL. Otherwise a section may come out empty or hold the text of
                     // another.
-                    index = Math.Min(index + subjectHeader.Length + 1, validInp.Length);
-                    int index2 = validInp.IndexOf(messageHeader);
-                    int index3 = validInp.IndexOf(detailHeader);
-                    if (index2 > 0)
+                    subjectIndex = Math.Min(subjectIndex + subjectHeader.Length + 1, validInp.Length);
+                    int messageIndex = validInp.IndexOf(messageHeader);
+                    int detailIndex = validInp.IndexOf(detailHeader);
+                    if (messageIndex > 0)
                     {
                         // The length stops one character before "MESSAGE:", which drops the
                         // separator that ends the subject line.
-                        subject = validInp.Substring(index, Math.Max(0, index2 - index - 1));
-                        index2 = Math.Min(index2 + messageHeader.Length + 1, validInp.Length);
-                        if (index3 < 0)
+                        subject = validInp.Substring(subjectIndex, Math.Max(0, messageIndex - subjectIndex - 1));
+                        messageIndex = Math.Min(messageIndex + messageHeader.Length + 1, validInp.Length);
+                        if (detailIndex < 0)
                         {
-                            message = validInp.Substring(index2);
+                            message = validInp.Substring(messageIndex);
                         }
                         else
                         {
-                            message = validInp.Substring(index2, Math.Max(0, index3 - index2 - 1));
-                            index3 = Math.Min(index3 + detailHeader.Length + 1, validInp.Length);
-                            detail = validInp.Substring(index3);
+                            message = validInp.Substring(messageIndex, Math.Max(0, detailIndex - messageIndex - 1));
+                            detailIndex = Math.Min(detailIndex + detailHeader.Length + 1, validInp.Length);
+                            detail = validInp.Substring(detailIndex);
                         }
                     }
                 }

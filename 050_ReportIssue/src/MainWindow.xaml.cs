@@ -524,8 +524,7 @@ namespace ReportIssue
                     // The int cast holds because callers pass at most 1024.
                     if (fs.Read(buffer, 0, (int)length) == length)
                     {
-                        string line = System.Text.Encoding.UTF8.GetString(buffer, 0, (int)length);
-                        return line;
+                        return System.Text.Encoding.UTF8.GetString(buffer, 0, (int)length);
                     }
                 }
                 catch (Exception ex)
@@ -853,24 +852,24 @@ namespace ReportIssue
         /// </summary>
         private string _ExpandKnownFolder(string folder)
         {
-            string xfolder = folder;
+            string expandedFolder = folder;
             try
             {
-                string kft = "%temp%";
-                string kfa = "%programdata%";
-                if (folder.ToLower().StartsWith(kft))
+                string tempToken = "%temp%";
+                string programDataToken = "%programdata%";
+                if (folder.ToLower().StartsWith(tempToken))
                 {
-                    xfolder = _RemoveTrailingBackslash(Path.GetTempPath()) + folder.Substring(kft.Length);
+                    expandedFolder = _RemoveTrailingBackslash(Path.GetTempPath()) + folder.Substring(tempToken.Length);
                 }
-                else if (folder.ToLower().StartsWith(kfa))
+                else if (folder.ToLower().StartsWith(programDataToken))
                 {
                     // Path.Combine with a single argument returns it unchanged.
-                    xfolder = _RemoveTrailingBackslash(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData))) + folder.Substring(kfa.Length);
+                    expandedFolder = _RemoveTrailingBackslash(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData))) + folder.Substring(programDataToken.Length);
                 }
             }
             catch
             { }
-            return xfolder;
+            return expandedFolder;
         }
 
         private string _RemoveTrailingBackslash(string inp)

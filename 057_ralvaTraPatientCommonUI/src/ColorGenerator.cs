@@ -98,8 +98,7 @@ namespace ralvaTra.Patient.CommonUI
                 return hsbColor;
             }
 
-            var aa = a;
-            hsbColor.A = aa/255.0;
+            hsbColor.A = a/255.0;
 
             // Standard hue sector formula. For example, with r=255, g=128 and b=0, H = 128/255*60,
             // which is about 30 degrees.

@@ -72,7 +72,7 @@ namespace ralvaTra.Patient.CommonUI
 
 		public static object GetInnerCommandParameter(DependencyObject obj)
 		{
-			return (object) obj.GetValue(InnerCommandParameterProperty);
+			return obj.GetValue(InnerCommandParameterProperty);
 		}
 
 		public static void SetInnerCommandParameter(DependencyObject obj, object value)

@@ -19,13 +19,13 @@ namespace ralvaTra.Patient.CommonUI
         /// </summary>
         public static Array GetLocalizedDescriptions(Type enumeration)
         {
-            Array array = Enum.GetValues(enumeration);
-            ArrayList list = new ArrayList();
-            foreach (Enum val in array)
+            Array enumValues = Enum.GetValues(enumeration);
+            ArrayList descriptions = new ArrayList();
+            foreach (Enum enumValue in enumValues)
             {
                 // The field is looked up by the value's name. A value with no single named member
                 // (for example a combination of flags) has no field and is left out.
-                FieldInfo field = enumeration.GetField(val.ToString());
+                FieldInfo field = enumeration.GetField(enumValue.ToString());
                 if (null != field)
                 {
                     BrowsableAttribute[] attributes = field.GetCustomAttributes(typeof(BrowsableAttribute), true) as BrowsableAttribute[];
@@ -41,18 +41,18 @@ namespace ralvaTra.Patient.CommonUI
                             // null or empty.
                             string descLoc = StringLoader.LoadString(descAttributes[0].Description);
                             string desc = !string.IsNullOrEmpty(descLoc) ? descLoc : descAttributes[0].Description;
-                            list.Add(desc);
+                            descriptions.Add(desc);
                         }
                         else
                         {
                             // The enum value is added as is, not as a string, so callers must
                             // handle both kinds of entry.
-                            list.Add(val);
+                            descriptions.Add(enumValue);
                         }
                     }
                 }
             }
-            return list.ToArray();
+            return descriptions.ToArray();
         }
     }
 }

@@ -177,12 +177,12 @@ namespace ralvaTra.Patient.Client.Controls
                 //---------------------------------------------
                 try
                 {
-                    var client = new NetNamedPipeBinding();
+                    var binding = new NetNamedPipeBinding();
                     var callBackClient = new CallbackClient();
                     // Connects to this host's own address. If a pipe is already listening there,
                     // another instance is answering. If not, the call throws and the empty catch
                     // treats that as "no other instance".
-                    var wcfClient = new DuplexChannelFactory<IPatientClient>(callBackClient, client, _host.Description.Endpoints[0].Address);
+                    var wcfClient = new DuplexChannelFactory<IPatientClient>(callBackClient, binding, _host.Description.Endpoints[0].Address);
                     var channel = wcfClient.CreateChannel();
                     //---------------------------------------------
                     // Also, does the other (answering) Patient.Client belong to the same user?

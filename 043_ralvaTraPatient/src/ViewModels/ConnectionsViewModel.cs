@@ -297,10 +297,10 @@ namespace ralvaTra.Patient.ViewModels
                 var connection = Connections.FirstOrDefault(c => c.ConnectionId == SelectedConnection.ConnectionId);
                 // The name check is case-insensitive, so "Clinic" and "clinic" count as the same
                 // name.
-                var connection2 = Connections.FirstOrDefault(c => c.ConnectionName.Equals(SelectedConnection.ConnectionName, StringComparison.OrdinalIgnoreCase));
+                var sameNameConnection = Connections.FirstOrDefault(c => c.ConnectionName.Equals(SelectedConnection.ConnectionName, StringComparison.OrdinalIgnoreCase));
                 // Rejects an edit whose name belongs to a different entry, and a new entry whose
                 // name already exists anywhere.
-                if ((connection != null && connection2 != null && connection != connection2) || ((connection == null && Connections.Count(c => c.ConnectionName.Equals(SelectedConnection.ConnectionName, StringComparison.OrdinalIgnoreCase)) > 0)))
+                if ((connection != null && sameNameConnection != null && connection != sameNameConnection) || ((connection == null && Connections.Count(c => c.ConnectionName.Equals(SelectedConnection.ConnectionName, StringComparison.OrdinalIgnoreCase)) > 0)))
                 {
                     _GetService<IMessageBoxService>().ShowErrorMessage(_LoadString("ErrorString"), _LoadString("InvalidConnectionNameNotUniqueString"));
                     return;

@@ -603,8 +603,8 @@ namespace ralvaTra.Patient.ViewModels {
                 if (File.Exists(_powerlossFilePath)) {
                     using (var stream = new FileStream(_powerlossFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
                         using (var sr = new StreamReader(stream)) {
-                            string temp = sr.ReadLine();
-                            if (Exam.ExamId == new Guid(temp)) {
+                            string recordingExamId = sr.ReadLine();
+                            if (Exam.ExamId == new Guid(recordingExamId)) {
                                 throw new Exception("The exam is currently Recording. Stop recording using the Acquire Application");
                             }
                         }

@@ -470,12 +470,12 @@ namespace ralvaTra.Patient.ViewModels
 			try
 			{
 				bool restoreDirectory;
-				string text = _GetService<IFileDialogService>().ShowSaveFileDialog(string.Empty, null, _destPath, out restoreDirectory);
+				string selectedPath = _GetService<IFileDialogService>().ShowSaveFileDialog(string.Empty, null, _destPath, out restoreDirectory);
 				// DestPath changes only when restoreDirectory comes back true, so its setter
 				// applies the extension again.
 				if (restoreDirectory)
 				{
-					DestPath = text;
+					DestPath = selectedPath;
 				}
 			}
 			catch (Exception error)
@@ -496,17 +496,17 @@ namespace ralvaTra.Patient.ViewModels
 
 		private bool _IsEnoughFreeSpace()
 		{
-			long num = default(long);
+			long examSize = default(long);
 			using (new WaitCursor())
 			{
-				num = _PatientDataSource.GetExportExamSize(ExamId, IncludeVideo);
+				examSize = _PatientDataSource.GetExportExamSize(ExamId, IncludeVideo);
 			}
 			// If the free-space query fails, the check passes. Example: a 5 GB exam with 4 GB free
 			// shows the warning with the size formatted as "auto" and stops the export.
-			if (Tools.GetDiskFreeSpaceEx(Path.GetDirectoryName(_destPath), out var pFreeBytesAvailable, out var _, out var _) && (ulong)num > pFreeBytesAvailable)
+			if (Tools.GetDiskFreeSpaceEx(Path.GetDirectoryName(_destPath), out var pFreeBytesAvailable, out var _, out var _) && (ulong)examSize > pFreeBytesAvailable)
 			{
-				object obj = new ByteSizeConverter().Convert(num, null, "auto", null);
-				_GetService<IMessageBoxService>().ShowWarningMessage(_LoadString("DataExportCaptionString"), string.Format(_LoadString("ExportExamMinimumFreeDiskSpace"), obj));
+				object formattedSize = new ByteSizeConverter().Convert(examSize, null, "auto", null);
+				_GetService<IMessageBoxService>().ShowWarningMessage(_LoadString("DataExportCaptionString"), string.Format(_LoadString("ExportExamMinimumFreeDiskSpace"), formattedSize));
 				return false;
 			}
 			return true;

@@ -1201,8 +1201,7 @@ namespace ralvaTra.Patient.ViewModels
                 fileFormatName = filterParts[filterDescriptionStringIndex];
             }
 
-            FileFormat result = State.FileFormats.FirstOrDefault(x => x.Name == fileFormatName);
-            return result;
+            return State.FileFormats.FirstOrDefault(x => x.Name == fileFormatName);
         }
 
         private ImportFileInfo[] GetImportedFiles()

@@ -143,21 +143,21 @@ namespace ralvaTra.Patient.ViewModels
 			// Every other case returns true without calling the base.
 			if (_transferMethod == TransferMethod.GZipFile && importInfo.Compress)
 			{
-				bool flag = true;
+				bool continueImport = true;
 				string tempPath = Path.GetTempPath();
 				if (!_CheckDriveHasEnoughSpaceForCompressedData(msg, importInfo, tempPath))
 				{
 					// No cancels the import. Yes continues without compression.
 					if (msg.ShowYesNoQuestion(_LoadString("InsufficientSpaceToCompressCaptionString"), string.Format(_LoadString("InsufficientSpaceToCompressQuestionString"), Path.GetPathRoot(tempPath))) == MessageBoxResult.No)
 					{
-						flag = false;
+						continueImport = false;
 					}
 					else
 					{
 						importInfo.Compress = false;
 					}
 				}
-				return flag && base._ShouldContinue(msg, importInfo);
+				return continueImport && base._ShouldContinue(msg, importInfo);
 			}
 			return true;
 		}

@@ -102,7 +102,7 @@ namespace ralvaTra.Patient.ViewModels
                     return false;
                 if (ReportResult.Template == null || ReportResult.Template.Length == 0)
                     ReportResult.Template = _PatientDataSource.GetReportTypeTemplate(ReportResult.ReportTypeId);
-                if (_PatientDataSource.GetReportResultType(reportResultId) == 1)
+                if (_PatientDataSource.GetReportResultType(reportResultId) == (byte)ReportResultType.WordOnly)
                     return ReportResult.Template != null;
 
                 var doc = new DocumentManager { XamlDocument = ReportHelper.ByteToFlowDocument(ReportResult.Template) };

@@ -411,9 +411,9 @@ namespace ralvaTra.Patient.ViewModels
                 {
                     Guid theReportResultId = (Guid)reportResultId;
 
-                    // A result type of 1 is treated as a Word report. Word is checked again here
+                    // A WordOnly result type is treated as a Word report. Word is checked again here
                     // for the type the data source actually recorded.
-                    bool isWordReport = this._PatientDataSource.GetReportResultType(theReportResultId) == 1;
+                    bool isWordReport = this._PatientDataSource.GetReportResultType(theReportResultId) == (byte)ReportResultType.WordOnly;
 
                     if (isWordReport && !ReportHelper.IsWordInstalled())
                     {

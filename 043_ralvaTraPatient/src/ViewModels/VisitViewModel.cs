@@ -1339,9 +1339,7 @@ namespace ralvaTra.Patient.ViewModels
         {
             protected get
             {
-                var temp = this._selectedExams;
-
-                return temp;
+                return this._selectedExams;
             }
 
             set
@@ -1377,8 +1375,8 @@ namespace ralvaTra.Patient.ViewModels
                     return new Exam[0];
                 }
 
-                var temp = new List<Exam>(Exams.Where(e => e.IsChecked));
-                return temp.ToArray();
+                var checkedExams = new List<Exam>(Exams.Where(e => e.IsChecked));
+                return checkedExams.ToArray();
             }
         }
 

@@ -33,13 +33,13 @@ namespace ralvaTra.Patient.Controls.CommonControls
         /// </summary>
         private void _NeedSave()
         {
-            if(this.DataContext is ReportEditViewModel vm)
+            if(this.DataContext is ReportEditViewModel reportEditViewModel)
             {
-                vm.NeedSave = true;
+                reportEditViewModel.NeedSave = true;
             }
-            else if (this.DataContext is ViewModels.ReportResultViewModel vm2)
+            else if (this.DataContext is ViewModels.ReportResultViewModel reportResultViewModel)
             {
-                vm2.NeedSave = true;
+                reportResultViewModel.NeedSave = true;
             }
         }
         #endregion

@@ -47,7 +47,6 @@ namespace ralvaTra.Patient.Controls.PatientViewControls {
             }
         }
 
-        //// #7215
         private void _SubscribeToTabChanges () {
             if (ParentTabControl == null){
                 return;

@@ -54,8 +54,8 @@ namespace ralvaTra.Patient.Client.Controls.Controls
         /// </summary>
         private void OnFadeOutCompleted(object sender, EventArgs e)
         {
-            var Pop = (Popup) (Parent);
-            Pop.IsOpen = false;
+            var popup = (Popup) (Parent);
+            popup.IsOpen = false;
         }
         #endregion
 

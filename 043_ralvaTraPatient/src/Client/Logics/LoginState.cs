@@ -578,11 +578,11 @@ namespace ralvaTra.Patient.Client.Logics
                 EndpointAddress address = new EndpointAddress(
                     new Uri(connection.LocationString),
                     new DnsEndpointIdentity(dnsIdentity));
-                var foo = new ChannelFactory<IPatientData>(custom, address);
-                foo.Credentials.ServiceCertificate.Authentication.CertificateValidationMode = X509CertificateValidationMode.Custom;
-                foo.Credentials.ServiceCertificate.Authentication.CustomCertificateValidator = validator;
-                foo.Credentials.UserName.UserName = username;
-                foo.Credentials.UserName.Password = password;
+                var channelFactory = new ChannelFactory<IPatientData>(custom, address);
+                channelFactory.Credentials.ServiceCertificate.Authentication.CertificateValidationMode = X509CertificateValidationMode.Custom;
+                channelFactory.Credentials.ServiceCertificate.Authentication.CustomCertificateValidator = validator;
+                channelFactory.Credentials.UserName.UserName = username;
+                channelFactory.Credentials.UserName.Password = password;
 
                 // This callback is process-wide in ServicePointManager. Transport certificates
                 // with policy errors pass only if the same validator accepts them.
@@ -606,13 +606,13 @@ namespace ralvaTra.Patient.Client.Logics
                 };
                 ServicePointManager.ServerCertificateValidationCallback += _sslValidationCallback;
 
-                foreach (OperationDescription op in foo.Endpoint.Contract.Operations)
+                foreach (OperationDescription op in channelFactory.Endpoint.Contract.Operations)
                 {
                     // Raised on every operation so that large object graphs in replies do not
                     // exceed the serializer's item limit.
                     op.Behaviors.Find<DataContractSerializerOperationBehavior>().MaxItemsInObjectGraph = int.MaxValue - 1;
                 }
-                IPatientData result = foo.CreateChannel(address);
+                IPatientData result = channelFactory.CreateChannel(address);
 
                 // Headers added inside this scope go only with calls made inside it, so ClientId
                 // and ClientVersion travel with the Connected() call below.
@@ -631,7 +631,7 @@ namespace ralvaTra.Patient.Client.Logics
                     // returned.
                     if (result.Connected())
                     {
-                        ch = foo;
+                        ch = channelFactory;
                     }
                 }
 
@@ -672,15 +672,15 @@ namespace ralvaTra.Patient.Client.Logics
                 EndpointAddress address = new EndpointAddress(
                     new Uri(connection.LocationString),
                     new SpnEndpointIdentity(dnsIdentity));
-                var foo = new ChannelFactory<IPatientData>(binding, address);
-                foreach (OperationDescription op in foo.Endpoint.Contract.Operations)
+                var channelFactory = new ChannelFactory<IPatientData>(binding, address);
+                foreach (OperationDescription op in channelFactory.Endpoint.Contract.Operations)
                 {
                     op.Behaviors.Find<DataContractSerializerOperationBehavior>().MaxItemsInObjectGraph = int.MaxValue - 1;
                 }
-                IPatientData result = foo.CreateChannel(address);
+                IPatientData result = channelFactory.CreateChannel(address);
                 if (result.Connected())
                 {
-                    ch = foo;
+                    ch = channelFactory;
                 }
 
                 return result;

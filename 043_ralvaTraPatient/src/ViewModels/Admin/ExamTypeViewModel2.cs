@@ -72,9 +72,9 @@ namespace ralvaTra.Patient.ViewModels.Admin
                 base._LoggedIn(sender, e);
 
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                _Logger.Error(e1);
+                _Logger.Error(ex);
             }
         }
 

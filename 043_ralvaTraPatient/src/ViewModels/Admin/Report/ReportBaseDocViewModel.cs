@@ -59,7 +59,7 @@ namespace ralvaTra.Patient.ViewModels.Admin.Report
                     return;
                 // If the type is not in the cached list, this lookup returns null and the next
                 // line throws; the catch then reports it through State.Error.
-                ReportType refreshedReportType = this.State.ReportTypes.FirstOrDefault<ReportType>((Func<ReportType, bool>)(u => u.ReportTypeId == this._reportState.SelectedReportType.ReportTypeId));
+                ReportType refreshedReportType = this.State.ReportTypes.FirstOrDefault(u => u.ReportTypeId == this._reportState.SelectedReportType.ReportTypeId);
                 using (new WaitCursor(false))
                     this._reportState.SelectedReportType.Template = this._PatientDataSource.GetReportTypeTemplate(refreshedReportType.ReportTypeId);
                 this._reportState.CurrentFlowDocument = this._reportState.BuildFlowDocument(this._reportState.SelectedReportType.Template);

@@ -21,7 +21,7 @@ namespace ralvaTra.Patient.Client.Controls.ViewModels
         public ClientNotifierViewModel(PatientClientStateManager state)
             : base(state, true)
         {
-            ToolTipText = (string)_LoadString("DisconnectedString");
+            ToolTipText = _LoadString("DisconnectedString");
             TaskService = ServiceContainer.Current.GetService<ITasksService>();
 
             state.ClientLogics.ShuttingDown += _OnClientLogicsShuttingDown;
@@ -45,14 +45,14 @@ namespace ralvaTra.Patient.Client.Controls.ViewModels
             // to Connected, whatever it was before.
             ToolTipText = _tooltipTextBeforeShutdown;
             State.CurrentState = PatientClientState.Connected;
-            BalloonMessage = (string)_LoadString("PatientClientAutoShutdownCancelledString");
+            BalloonMessage = _LoadString("PatientClientAutoShutdownCancelledString");
         }
 
         void _OnClientLogicsShuttingDown(object sender, EventArgs e)
         {
             // The tooltip is saved before it is replaced, so a cancelled shutdown can restore it.
             _tooltipTextBeforeShutdown = ToolTipText;
-            ToolTipText = (string)_LoadString("ShuttingDownString");
+            ToolTipText = _LoadString("ShuttingDownString");
             // While in ShuttingDown, _NotifyClient shows no balloons.
             State.CurrentState = PatientClientState.ShuttingDown;
         }
@@ -150,7 +150,7 @@ namespace ralvaTra.Patient.Client.Controls.ViewModels
         {
             try
             {
-                ToolTipText = (string)_LoadString("DisconnectedString");
+                ToolTipText = _LoadString("DisconnectedString");
 
                 State.ClientLogics.TaskManager.NewInfoReady -= _TaskManagerNewInfoReady;
             }
