@@ -144,17 +144,17 @@ namespace Toolbox.VideoService
             _logger.Info( "_PushUSBVideoToFlux" );
             try
             {
-                bool _gotClients = false;
+                bool gotClients = false;
                 while ( _running )
                 {
-                    if ( !_gotClients )
+                    if ( !gotClients )
                     {
                         lock ( this )
                         {
                             if ( _fluxVideoService != null )
                             {
-                                _gotClients = _fluxVideoService.AreClients();
-                                if ( !_gotClients )
+                                gotClients = _fluxVideoService.AreClients();
+                                if ( !gotClients )
                                 {
                                     Thread.Sleep( 2000 );
                                 }
@@ -177,7 +177,7 @@ namespace Toolbox.VideoService
                                 if ( !_fluxVideoService.PushPacket( nextPacket ) )
                                 {
                                     _logger.Info( "No clients" );
-                                    _gotClients = false;
+                                    gotClients = false;
                                 }
                             }
                             else
@@ -221,17 +221,17 @@ namespace Toolbox.VideoService
             {
                 outClient = _ffmpeg.AddClient();
 
-                bool _gotClients = false;
+                bool gotClients = false;
                 while ( _running )
                 {
-                    if ( !_gotClients )
+                    if ( !gotClients )
                     {
                         lock ( this )
                         {
                             if ( _fluxVideoService != null )
                             {
-                                _gotClients = _fluxVideoService.AreClients();
-                                if ( !_gotClients )
+                                gotClients = _fluxVideoService.AreClients();
+                                if ( !gotClients )
                                 {
                                     Thread.Sleep( 2000 );
                                 }
@@ -253,7 +253,7 @@ namespace Toolbox.VideoService
                             {
                                 if ( !_fluxVideoService.PushPacket( nextPacket ) )
                                 {
-                                    _gotClients = false;
+                                    gotClients = false;
                                 }
                             }
                             else

@@ -624,17 +624,15 @@ namespace Toolbox.VideoControl
             {
                 // A return of 0 means either no feed or that the lock could not be taken within
                 // 100 ms; callers cannot tell these apart.
-                double v = _TryLockThis(() =>
+                return _TryLockThis(() =>
                 {
                     _logger.Info("GetVolume");
 
                     if (_videoFeed != null)
                         return _videoFeed.GetVolume();
 
-                    return (double)0;
+                    return 0;
                 });
-
-                return v;
             }
             catch (Exception ex)
             {

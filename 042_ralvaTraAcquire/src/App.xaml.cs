@@ -90,13 +90,13 @@ namespace ralvaTra.Acquire {
                 // The prefix match ignores case, and Substring(2) drops it, so "/Mhost" yields
                 // "host". The value is null when the argument is absent. Passing the argument
                 // twice makes SingleOrDefault throw, and the general catch below then exits.
-                var arg1 = arguments.Where(a => a.ToLower().StartsWith("/m")).Select(a => a.Substring(2)).SingleOrDefault();
+                var remoteEndpoint = arguments.Where(a => a.ToLower().StartsWith("/m")).Select(a => a.Substring(2)).SingleOrDefault();
                 var processes = Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName);
                 var legacyRunning = Process.GetProcessesByName("Fenmerio.Acquire.Pro");
                 // The process list includes this process, hence the > 1 test. A second copy is
                 // allowed only when an endpoint is given. Any process under the other name always
                 // blocks start-up.
-                if ((processes.Length > 1 && string.IsNullOrEmpty(arg1)) || legacyRunning.Length > 0) {
+                if ((processes.Length > 1 && string.IsNullOrEmpty(remoteEndpoint)) || legacyRunning.Length > 0) {
                     _logger.Info(Strings.AcquireAlreadyRunningString);
                     MessageBox.Show(Strings.AcquireAlreadyRunningString);
                     Thread.Sleep(2000);
@@ -106,14 +106,14 @@ namespace ralvaTra.Acquire {
 
                 _logger.Debug("Registering Unity Instances");
 
-                var arg2 = arguments.Where(a => a.ToLower().StartsWith("/a")).Select(a => a.Substring(2)).SingleOrDefault();
-                var arg3 = arguments.Where(a => a.ToLower().StartsWith("/r")).Select(a => a.Substring(2)).SingleOrDefault();
+                var accessCodeArgument = arguments.Where(a => a.ToLower().StartsWith("/a")).Select(a => a.Substring(2)).SingleOrDefault();
+                var autoStartExamArgument = arguments.Where(a => a.ToLower().StartsWith("/r")).Select(a => a.Substring(2)).SingleOrDefault();
                 Guid examAccessCode;
                 // A missing or malformed argument is not an error. The Guid just stays at
                 // default(Guid).
-                Guid.TryParse(arg2, out examAccessCode);
+                Guid.TryParse(accessCodeArgument, out examAccessCode);
                 Guid autoStartExamId;
-                Guid.TryParse(arg3, out autoStartExamId);
+                Guid.TryParse(autoStartExamArgument, out autoStartExamId);
                 var patientDataSource = new PatientDataSource();
                 // All registrations below must happen before the StartupUri window is created.
                 // MainWindow resolves MainViewModel and IErrorHandler from these containers.
@@ -122,7 +122,7 @@ namespace ralvaTra.Acquire {
                 UnityResolver.UnityContainer.RegisterInstance<IRemoteControlGetBus>(new DummyRemoteControlGetBus(), new ContainerControlledLifetimeManager());
                 var patientStateManager = new AcquirePatientStateManagerProxy(patientDataSource);
                 UnityResolver.UnityContainer.RegisterInstance<PatientStateManager>(patientStateManager);
-                patientStateManager.AcquireRemoteEndpoint = arg1;
+                patientStateManager.AcquireRemoteEndpoint = remoteEndpoint;
                 patientStateManager.AcquireAccessCode = examAccessCode;
                 patientStateManager.AutoStartExamId = autoStartExamId;
 

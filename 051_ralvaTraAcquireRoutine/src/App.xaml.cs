@@ -129,14 +129,14 @@ namespace ralvaTra.Acquire.Routine
                 // another copy is running. A second copy is allowed when a remote endpoint is
                 // given.
                 Process[] processes = Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName);
-                var processes2 = Process.GetProcessesByName("Fenmerio.Acquire").ToList();
+                var acquireProcesses = Process.GetProcessesByName("Fenmerio.Acquire").ToList();
                 // Processes with "TransferProgress" in their name are not counted as running
                 // instances.
-                foreach (var p in processes2.Where(x => x.ProcessName.Contains("TransferProgress")).ToList())
+                foreach (var p in acquireProcesses.Where(x => x.ProcessName.Contains("TransferProgress")).ToList())
                 {
-                    processes2.Remove(p);
+                    acquireProcesses.Remove(p);
                 }
-                if ((processes.Length > 1 && string.IsNullOrEmpty(remoteEndpoint)) || processes2.Count > 0)
+                if ((processes.Length > 1 && string.IsNullOrEmpty(remoteEndpoint)) || acquireProcesses.Count > 0)
                 {
                     _logger.Info(Strings.AcquireAlreadyRunningString);
                     MessageBox.Show(Strings.AcquireAlreadyRunningString);

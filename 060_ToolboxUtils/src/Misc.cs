@@ -45,21 +45,21 @@ namespace Toolbox.Utils
         public static uint GetIPaddressU32(string ip)
         {
             if (string.IsNullOrWhiteSpace(ip))
-                return (uint)0;
+                return 0;
 
             string[] iplist = ip.Split(new char[] { '.' });
             if (iplist.Length != 4)
-                return (uint)0;
+                return 0;
 
-            int[] b = new int[4];
+            int[] octets = new int[4];
 
             for (int i = 0; i < 4; i ++)
             {
-                if (!Int32.TryParse(iplist[i], out b[i]) || b[i] < 0 || b[i] > 255)
-                    return (uint)0;
+                if (!Int32.TryParse(iplist[i], out octets[i]) || octets[i] < 0 || octets[i] > 255)
+                    return 0;
             }
 
-            int temp = (b[0] << 24) | (b[1] << 16) | (b[2] << 8) | (b[3]);
+            int temp = (octets[0] << 24) | (octets[1] << 16) | (octets[2] << 8) | (octets[3]);
 
             return (uint)temp;
         }

@@ -149,8 +149,8 @@ namespace ralvaTra.Acquire.ViewModels
                     // is left unchanged.
                     if (!int.TryParse(firmWareVersion.Substring(2, 2), out _midFirmwareVersion))
                     {
-                        string e1 = "Failed to parse mid firmware version.";
-                        _logger.Error(e1);
+                        string errorMessage = "Failed to parse mid firmware version.";
+                        _logger.Error(errorMessage);
                         return;
                     }
 

@@ -34,8 +34,8 @@ namespace ralvaTra.Acquire.ViewModels
         private double _syncMinutes;
 
         private readonly object _syncLock = new object();
-        private readonly Dictionary<Guid, OvSampelsSendData> _alreadySentByOverviewId
-            = new Dictionary<Guid, OvSampelsSendData>();
+        private readonly Dictionary<Guid, OverviewSentSamples> _alreadySentByOverviewId
+            = new Dictionary<Guid, OverviewSentSamples>();
         private readonly HashSet<Guid> _subscribedOverviewIds = new HashSet<Guid>();
 
         public OverviewSetupRecordingManager(TransformationsViewModel transformationsViewModel,
@@ -267,7 +267,7 @@ namespace ralvaTra.Acquire.ViewModels
                         }
                         else
                         {
-                            _alreadySentByOverviewId[item.OverviewId] = new OvSampelsSendData
+                            _alreadySentByOverviewId[item.OverviewId] = new OverviewSentSamples
                             {
                                 OverviewId = item.OverviewId,
                                 SamplesData = item.RawData.ToDictionary(
@@ -372,7 +372,7 @@ namespace ralvaTra.Acquire.ViewModels
             var res = new List<OverviewRawData>();
             foreach (var item in fullRawData)
             {
-                OvSampelsSendData alreadySentData;
+                OverviewSentSamples alreadySentData;
                 lock (_syncLock)
                 {
                     _alreadySentByOverviewId.TryGetValue(item.OverviewId, out alreadySentData);
@@ -560,7 +560,7 @@ namespace ralvaTra.Acquire.ViewModels
             }
         }
 
-        private class OvSampelsSendData
+        private class OverviewSentSamples
         {
             public Guid OverviewId { get; set; }
             /// <summary>

@@ -262,14 +262,14 @@ public class VideoViewModel : RecorderViewModelBase
     /// <summary>Adds a VideoPlayerViewModel to the works</summary>
     private void _AddVideoPlayerViewModel(VideoView video, int currentIdx, CameraSetStatusEnum status)
     {
-        var video2 = new VideoPlayerViewModel(MainViewModel, RecorderProxy, video, currentIdx, _hidePtz, _ptzOrientationValue, _allowPoppingOut, _showPTZAboveVideo, status)
+        var playerViewModel = new VideoPlayerViewModel(MainViewModel, RecorderProxy, video, currentIdx, _hidePtz, _ptzOrientationValue, _allowPoppingOut, _showPTZAboveVideo, status)
         {
             // Defaults to recording
             IsRecording = true,
             ShowButtonToToggleRecording = this.ShowButtonToToggleRecording,
             ShowNotRecordingOverlay = this.ShowNotRecordingOverlay
         };
-        Videos.Add(video2);
+        Videos.Add(playerViewModel);
     }
 
     /// <summary>Can close only if there is a selected video</summary>
@@ -471,7 +471,7 @@ public class VideoViewModel : RecorderViewModelBase
         if (sourceAddresses == null) return;
 
         var camAddrToRemove = sourceAddresses
-            .Where(x => x.Type == type || x.Protocol == "usb");
+            .Where(x => x.Type == type || x.Protocol == CameraStreamConnections.Usb);
         foreach (var item in camAddrToRemove)
         {
             _RemoveOldVideoView(item.Port, item.CameraAddress);

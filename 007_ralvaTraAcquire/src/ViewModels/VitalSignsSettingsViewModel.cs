@@ -164,7 +164,7 @@ namespace ralvaTra.Acquire.ViewModels
 
             // Choosing no device frees the earlier choice, so every parameter-slot device is
             // re-added to the other panel if absent.
-            if ((int)selectedType == (int)VitalSignsDeviceType.VS_NO_DEVICE)
+            if (selectedType == VitalSignsDeviceType.VS_NO_DEVICE)
             {
               // add items removed earlier
               if (otherPanelViewModel.VS_DevicesTN.FirstOrDefault(v => v.DeviceType == VitalSignsDeviceType.VS_LIFECARE_PATIENTMONITOR) == null)

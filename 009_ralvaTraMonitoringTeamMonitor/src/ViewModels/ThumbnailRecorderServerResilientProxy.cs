@@ -84,19 +84,18 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels
 
     public bool IsExam()
     {
-      // The resilient wrapper returns object, so value results are unboxed through object.
-      return (bool)(object)_PerformResilientAction(() => _ExecuteRemoteMethod(_Target.IsExam));
+      return _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.IsExam));
     }
 
     public bool IsAmplifier()
     {
-      return (bool)(object)_PerformResilientAction(() => _ExecuteRemoteMethod(_Target.IsAmplifier));
+      return _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.IsAmplifier));
     }
 
 
     public byte[] GetInfo(Guid infoType)
     {
-      return (byte[])_PerformResilientAction(() => _ExecuteRemoteMethod(_Target.GetInfo, infoType));
+      return _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.GetInfo, infoType));
     }
 
     public void SetPacket(byte[] info)
@@ -107,7 +106,7 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels
 
     public byte[] GetData()
     {
-      return (byte[])_PerformResilientAction(() => _ExecuteRemoteMethod(_Target.GetData));
+      return _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.GetData));
     }
 
     public void Dispose()
@@ -117,7 +116,7 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels
 
     public bool Ping()
     {
-      return (bool)(object)_PerformResilientAction(() => _ExecuteRemoteMethod(_Target.Ping));
+      return _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.Ping));
     }
 
     /// <summary>

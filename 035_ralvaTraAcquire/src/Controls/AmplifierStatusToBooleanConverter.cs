@@ -51,39 +51,39 @@ namespace ralvaTra.Acquire.Controls
                 throw new ArgumentException("parameter must be null or of type string");
             }
 
-            var b = false;
+            var matched = false;
             // Splitting on '|' keeps empty entries, and ToLower makes matching case-insensitive. A
             // null parameter becomes a single empty keyword that matches nothing, so the result is
             // false unless inverted. Keywords are not trimmed, so "eegdata | invert" matches
             // neither keyword.
-            var p = ((parameter as string) ?? string.Empty).ToLower().Split('|');
+            var keywords = ((parameter as string) ?? string.Empty).ToLower().Split('|');
 
-            var s = (AmplifierStatus)value;
+            var status = (AmplifierStatus)value;
 
-            // The branches set b only to true, never back to false, so any matching keyword makes
+            // The branches set matched only to true, never back to false, so any matching keyword makes
             // the result true before inversion.
-            switch (s.ConnectionStatus)
+            switch (status.ConnectionStatus)
             {
                 case AmplifierConnectionStatuses.Disconnected:
-                    if (p.Contains("disconnected"))
+                    if (keywords.Contains("disconnected"))
                     {
-                        b = true;
+                        matched = true;
                     }
 
                     break;
                 case AmplifierConnectionStatuses.Connecting:
-                    if (p.Contains("connecting"))
+                    if (keywords.Contains("connecting"))
                     {
-                        b = true;
+                        matched = true;
                     }
 
                     break;
                 case AmplifierConnectionStatuses.Connected:
                     // Contains on the split array compares whole entries, so "connected" does not
                     // match "disconnected" or "connecting".
-                    if (p.Contains("connected"))
+                    if (keywords.Contains("connected"))
                     {
-                        b = true;
+                        matched = true;
                     }
 
                     break;
@@ -91,35 +91,35 @@ namespace ralvaTra.Acquire.Controls
 
             // Mode keywords only count while connected, so "stop" with a disconnected amplifier
             // still gives false.
-            if (s.ConnectionStatus == AmplifierConnectionStatuses.Connected)
+            if (status.ConnectionStatus == AmplifierConnectionStatuses.Connected)
             {
-                switch (s.Mode)
+                switch (status.Mode)
                 {
                     case AmplifierModes.None:
-                        if (p.Contains("none"))
+                        if (keywords.Contains("none"))
                         {
-                            b = true;
+                            matched = true;
                         }
 
                         break;
                     case AmplifierModes.Stop:
-                        if (p.Contains("stop"))
+                        if (keywords.Contains("stop"))
                         {
-                            b = true;
+                            matched = true;
                         }
 
                         break;
                     case AmplifierModes.FenvezaData:
-                        if (p.Contains("eegdata"))
+                        if (keywords.Contains("eegdata"))
                         {
-                            b = true;
+                            matched = true;
                         }
 
                         break;
                     case AmplifierModes.Impedance:
-                        if (p.Contains("impedance"))
+                        if (keywords.Contains("impedance"))
                         {
-                            b = true;
+                            matched = true;
                         }
 
                         break;
@@ -128,20 +128,20 @@ namespace ralvaTra.Acquire.Controls
 
             // The recording check applies whatever the connection status is, unlike the mode
             // keywords.
-            if (((RecordingStatus)s).IsRecording && p.Contains("isrecording"))
+            if (((RecordingStatus)status).IsRecording && keywords.Contains("isrecording"))
             {
-                b = true;
+                matched = true;
             }
 
             // Invert is applied last, after every condition. For example,
             // "eegdata|isrecording|invert" while recording gives true, which becomes false.
-            var inv = p.Contains("invert");
+            var inv = keywords.Contains("invert");
 
             // Invert if needed
-            b ^= inv;
+            matched ^= inv;
 
             // The result is boxed as a bool, so the binding target must accept a boolean.
-            return b;
+            return matched;
         }
 
         /// <exception cref="NotSupportedException">Always thrown; converting back is not supported.</exception>

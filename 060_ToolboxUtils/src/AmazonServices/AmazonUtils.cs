@@ -114,9 +114,8 @@ namespace Toolbox.Utils.AmazonServices
             createUserRequest.UserName = user;
             CreateUserResponse createUserResponse = ims.CreateUser(createUserRequest);
             arn = createUserResponse.User.Arn;
-            string id = createUserResponse.User.UserId;
 
-            return id;
+            return createUserResponse.User.UserId;
         }
 
         /// <summary>
@@ -173,14 +172,12 @@ namespace Toolbox.Utils.AmazonServices
         /// </summary>
         public string GenerateVaultArn(string vault, string region)
         {
-            string arn = string.Format("arn:aws:glacier:{0}:{1}:vaults/{2}", region, _accountID, vault);
-            return arn;
+            return string.Format("arn:aws:glacier:{0}:{1}:vaults/{2}", region, _accountID, vault);
         }
 
         public string GenerateSNSArn(string vault, string region)
         {
-            string arn = string.Format("arn:aws:glacier:{0}:{1}:vaults/{2}", region, _accountID, vault);
-            return arn;
+            return string.Format("arn:aws:glacier:{0}:{1}:vaults/{2}", region, _accountID, vault);
         }
 
         /// <summary>
@@ -195,8 +192,7 @@ namespace Toolbox.Utils.AmazonServices
             DescribeVaultResponse response = client.DescribeVault(request);
             numberOfArchives = response.NumberOfArchives;
 
-            long sizeInBytes = response.SizeInBytes;
-            return sizeInBytes;
+            return response.SizeInBytes;
         }
 
         /// <summary>

@@ -357,7 +357,7 @@ namespace Toolbox.Utils.AmazonServices {
             // Create the Byte Array of the specified size.
             byte[] buffer = new byte[_oneMB];
 
-            int remaining = (int)Math.Ceiling(data.Length/(double)1048576);
+            int remaining = (int)Math.Ceiling(data.Length/(double)_oneMB);
             byte[][] iHashArray = new byte[4][];
             
             // Compute hash for each 1 MB section
@@ -407,9 +407,7 @@ namespace Toolbox.Utils.AmazonServices {
             Buffer.BlockCopy(secondPart, 0, bucket, firstPart.Length, secondPart.Length);
 
             var sha256Hash = SHA256.Create();
-            byte[] temp = sha256Hash.ComputeHash(bucket, 0, bucket.Length);
-
-            return temp;
+            return sha256Hash.ComputeHash(bucket, 0, bucket.Length);
         }
 
         // Copies a stream to a byte[], and to another stream

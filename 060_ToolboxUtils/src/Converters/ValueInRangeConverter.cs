@@ -22,12 +22,12 @@ namespace Toolbox.Utils.Converters
         /// <returns></returns>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            double value2 = 0;
+            double number = 0;
             try
             {
                 // Only a boxed double passes this cast; an int or a string gives false instead of
                 // being converted.
-                value2 = (double)value;
+                number = (double)value;
             }
             catch (InvalidCastException)
             {
@@ -42,7 +42,7 @@ namespace Toolbox.Utils.Converters
             double upper = double.Parse(borders.Last(), CultureInfo.InvariantCulture);
 
             // The lower bound is inclusive and the upper bound exclusive: 10 is outside "0|10".
-            return lower <= value2 && value2 < upper;
+            return lower <= number && number < upper;
         }
 
         /// <summary>

@@ -704,8 +704,7 @@ namespace Toolbox.Utils.CustomControls
 			foreach(Tuple<int, Expander> exp in orderedExpanders){
 				visibleExpanders.Add(exp.Item2);
 			}
-			Expander[] expanders = visibleExpanders.ToArray();
-			return expanders;
+			return visibleExpanders.ToArray();
 
 
 		}
@@ -727,8 +726,7 @@ namespace Toolbox.Utils.CustomControls
 			foreach (Tuple<int, Grid> grd in orderedGrids){
 				visibleGrids.Add(grd.Item2);
 			}
-			Grid[] grids = visibleGrids.ToArray();
-			return grids;
+			return visibleGrids.ToArray();
 
 
 		}
@@ -756,8 +754,7 @@ namespace Toolbox.Utils.CustomControls
 			{
 				visibleUnits.Add(u.Item2);
 			}
-			UIElement[] units = visibleUnits.ToArray();
-			return units;
+			return visibleUnits.ToArray();
 
 
 		}
@@ -975,8 +972,8 @@ namespace Toolbox.Utils.CustomControls
 			}
 			// Nothing is written while any expander has zero width, for example before the first
 			// layout, so a good file is never overwritten with empty sizes.
-			int nroftheNew0 = uIElementOrderWidths.Count(x => x.width <= 0);
-			if (nroftheNew0 > 0)
+			int zeroWidthCount = uIElementOrderWidths.Count(x => x.width <= 0);
+			if (zeroWidthCount > 0)
 			{
 				return;
 			}

@@ -151,7 +151,7 @@ namespace Toolbox.Utils.Onvif
             }
 
             _device = _GetDeviceService(onvifUri, username, password);
-            _media = _GetMediaServie(mediaUri, username, password);
+            _media = _GetMediaService(mediaUri, username, password);
             _ptz = _GetPtzService(ptzUri, username, password);
 
             return onvifUri;
@@ -275,22 +275,19 @@ namespace Toolbox.Utils.Onvif
             _deviceTimeDifference = timeDiff;
         }
 
-        private media.onvif.org.Media _GetMediaServie(Uri endpointUri, string username, string password)
+        private media.onvif.org.Media _GetMediaService(Uri endpointUri, string username, string password)
         {
-            media.onvif.org.Media device = _GetChannel<media.onvif.org.Media>(endpointUri, username, password);
-            return device;
+            return _GetChannel<media.onvif.org.Media>(endpointUri, username, password);
         }
 
         private deviceservices.onvif.org.Device _GetDeviceService(Uri endpointUri, string username, string password)
         {
-            var device = _GetChannel<deviceservices.onvif.org.Device>(endpointUri, username, password);
-            return device;
+            return _GetChannel<deviceservices.onvif.org.Device>(endpointUri, username, password);
         }
 
         private ptz.onvif.org.PTZ _GetPtzService(Uri endpointUri, string username, string password)
         {
-            var result = _GetChannel<ptz.onvif.org.PTZ>(endpointUri, username, password);
-            return result;
+            return _GetChannel<ptz.onvif.org.PTZ>(endpointUri, username, password);
         }
 
         /// <summary>
@@ -809,8 +806,7 @@ namespace Toolbox.Utils.Onvif
                 }
                 _logger.Info("ConfigTokens is : " + configToken);
             }
-            var config = _media.GetVideoEncoderConfiguration(configToken);
-            return config;
+            return _media.GetVideoEncoderConfiguration(configToken);
         }
 
         private media.onvif.org.Profile _GetMediaProfile(int index)

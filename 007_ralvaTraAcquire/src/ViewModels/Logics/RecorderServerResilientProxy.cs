@@ -123,17 +123,17 @@ namespace ralvaTra.Acquire.ViewModels.Logics
 
 		public bool IsExam()
 		{
-			return (bool)_PerformResilientAction(() => _ExecuteRemoteMethod(_Target.IsExam));
+			return _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.IsExam));
 		}
 
 		public bool IsAmplifier()
 		{
-			return (bool)_PerformResilientAction(() => _ExecuteRemoteMethod(_Target.IsAmplifier));
+			return _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.IsAmplifier));
 		}
 
 		public byte[] GetInfo(Guid infoType)
 		{
-			return (byte[])_PerformResilientAction(() => _ExecuteRemoteMethod(_Target.GetInfo, infoType));
+			return _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.GetInfo, infoType));
 		}
 
 		public void SetPacket(byte[] info)
@@ -143,7 +143,7 @@ namespace ralvaTra.Acquire.ViewModels.Logics
 
 		public byte[] GetData()
 		{
-			return (byte[])_PerformResilientAction(() => _ExecuteRemoteMethod(_Target.GetData));
+			return _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.GetData));
 		}
 
 		public void Dispose()
@@ -153,7 +153,7 @@ namespace ralvaTra.Acquire.ViewModels.Logics
 
 		public bool Ping()
 		{
-			return (bool)_PerformResilientAction(() => _ExecuteRemoteMethod(_Target.Ping));
+			return _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.Ping));
 		}
 
 		/// <summary>
@@ -176,7 +176,7 @@ namespace ralvaTra.Acquire.ViewModels.Logics
 
 		public RemoteClientType GetRemoteClientTypes()
 		{
-			return (RemoteClientType)_PerformResilientAction(() => _ExecuteRemoteMethod(_Target.GetRemoteClientTypes));
+			return _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.GetRemoteClientTypes));
 		}
 		
 		#endregion

@@ -98,7 +98,7 @@ namespace ralvaTra.Acquire.ViewModels.Logics
 
 		public bool IsExam()
 		{
-			return (bool)_PerformResilientAction(() => _ExecuteRemoteMethod(_Target.IsExam));
+			return _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.IsExam));
 		}
 
 		/// <summary>
@@ -112,7 +112,7 @@ namespace ralvaTra.Acquire.ViewModels.Logics
 
 		public bool IsAmplifier()
 		{
-			return (bool)_PerformResilientAction(() => _ExecuteRemoteMethod(_Target.IsAmplifier));
+			return _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.IsAmplifier));
 		}
 
 		public void SetPacket(byte[] info)
@@ -122,7 +122,7 @@ namespace ralvaTra.Acquire.ViewModels.Logics
 
 		public byte[] GetData()
 		{
-			return (byte[])_PerformResilientAction(() => _ExecuteRemoteMethod(_Target.GetData));
+			return _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.GetData));
 		}
 
 		public void Dispose()
@@ -161,12 +161,12 @@ namespace ralvaTra.Acquire.ViewModels.Logics
 
 		public RemoteClientType GetRemoteClientTypes()
 		{
-			return (RemoteClientType)_PerformResilientAction(() => _ExecuteRemoteMethod(_Target.GetRemoteClientTypes));
+			return _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.GetRemoteClientTypes));
 		}
 
 		public byte[] GetInfo(Guid infoType)
 		{
-			return (byte[])_PerformResilientAction(() => _ExecuteRemoteMethod(_Target.GetInfo, infoType));
+			return _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.GetInfo, infoType));
 		}
 
 		#endregion

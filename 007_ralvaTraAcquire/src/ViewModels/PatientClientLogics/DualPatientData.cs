@@ -809,8 +809,7 @@ namespace ralvaTra.Acquire.ViewModels.PatientClientLogics
 		{
 			return _ErrorHandler(() =>
 				{
-					var exam = DesktopPatientData.GetExam(examId);
-					return exam;
+					return DesktopPatientData.GetExam(examId);
 				});
 		}
 		public byte[] GetExam2(Guid examId)
@@ -838,9 +837,8 @@ namespace ralvaTra.Acquire.ViewModels.PatientClientLogics
 						}
 					}
 					var xmlbuffer = Tools.DataContractSerialize(resultExam);
-					var compresed = _compression.Compress(xmlbuffer);
 
-					return compresed;
+					return _compression.Compress(xmlbuffer);
 
 				});
 		}

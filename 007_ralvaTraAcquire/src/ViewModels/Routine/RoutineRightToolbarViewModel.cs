@@ -332,12 +332,12 @@ namespace ralvaTra.Acquire.ViewModels.Routine {
             set {
                 // A null flag set is treated as All before one bit is changed, so clearing
                 // AddTrend from null gives All without AddTrend.
-                var value1 = CLayout.VisibleRightToolbarButtons is { } visible ? (RightToolbarButtonVisibility)visible : RightToolbarButtonVisibility.All;
+                var shownButtons = CLayout.VisibleRightToolbarButtons is { } visible ? (RightToolbarButtonVisibility)visible : RightToolbarButtonVisibility.All;
 
                 if (value) {
-                    CLayout.VisibleRightToolbarButtons = (int)value1 | (int)RightToolbarButtonVisibility.AddTrend;
+                    CLayout.VisibleRightToolbarButtons = (int)shownButtons | (int)RightToolbarButtonVisibility.AddTrend;
                 } else {
-                    CLayout.VisibleRightToolbarButtons = (int)value1 & ~(int)RightToolbarButtonVisibility.AddTrend;
+                    CLayout.VisibleRightToolbarButtons = (int)shownButtons & ~(int)RightToolbarButtonVisibility.AddTrend;
                 }
 
                 _SendPropertyChanged("AddTrendButtonVisibility");
@@ -349,11 +349,11 @@ namespace ralvaTra.Acquire.ViewModels.Routine {
             get => !(CLayout.VisibleRightToolbarButtons is { } visible)
                    || ((RightToolbarButtonVisibility)visible).HasFlag(RightToolbarButtonVisibility.Review);
             set {
-                var value1 = CLayout.VisibleRightToolbarButtons is { } visible ? (RightToolbarButtonVisibility)visible : RightToolbarButtonVisibility.All;
+                var shownButtons = CLayout.VisibleRightToolbarButtons is { } visible ? (RightToolbarButtonVisibility)visible : RightToolbarButtonVisibility.All;
                 if (value) {
-                    CLayout.VisibleRightToolbarButtons = (int)value1 | (int)RightToolbarButtonVisibility.Review;
+                    CLayout.VisibleRightToolbarButtons = (int)shownButtons | (int)RightToolbarButtonVisibility.Review;
                 } else {
-                    CLayout.VisibleRightToolbarButtons = (int)value1 & ~(int)RightToolbarButtonVisibility.Review;
+                    CLayout.VisibleRightToolbarButtons = (int)shownButtons & ~(int)RightToolbarButtonVisibility.Review;
                 }
 
                 _SendPropertyChanged("ReviewButtonVisibility");
@@ -368,11 +368,11 @@ namespace ralvaTra.Acquire.ViewModels.Routine {
                    || ((RightToolbarButtonVisibility)visible).HasFlag(RightToolbarButtonVisibility.Video1)
                    && HasVideoLicense && IsVideo1Enabled;
             set {
-                var value1 = CLayout.VisibleRightToolbarButtons is { } visible ? (RightToolbarButtonVisibility)visible : RightToolbarButtonVisibility.All;
+                var shownButtons = CLayout.VisibleRightToolbarButtons is { } visible ? (RightToolbarButtonVisibility)visible : RightToolbarButtonVisibility.All;
                 if (value) {
-                    CLayout.VisibleRightToolbarButtons = (int)value1 | (int)RightToolbarButtonVisibility.Video1;
+                    CLayout.VisibleRightToolbarButtons = (int)shownButtons | (int)RightToolbarButtonVisibility.Video1;
                 } else {
-                    CLayout.VisibleRightToolbarButtons = (int)value1 & ~(int)RightToolbarButtonVisibility.Video1;
+                    CLayout.VisibleRightToolbarButtons = (int)shownButtons & ~(int)RightToolbarButtonVisibility.Video1;
                 }
 
                 _SendPropertyChanged("Video1ButtonVisibility");
@@ -385,11 +385,11 @@ namespace ralvaTra.Acquire.ViewModels.Routine {
                    || ((RightToolbarButtonVisibility)visible).HasFlag(RightToolbarButtonVisibility.Video2)
                    && HasVideoLicense && IsVideo2Enabled;
             set {
-                var value1 = CLayout.VisibleRightToolbarButtons is { } visible ? (RightToolbarButtonVisibility)visible : RightToolbarButtonVisibility.All;
+                var shownButtons = CLayout.VisibleRightToolbarButtons is { } visible ? (RightToolbarButtonVisibility)visible : RightToolbarButtonVisibility.All;
                 if (value) {
-                    CLayout.VisibleRightToolbarButtons = (int)value1 | (int)RightToolbarButtonVisibility.Video2;
+                    CLayout.VisibleRightToolbarButtons = (int)shownButtons | (int)RightToolbarButtonVisibility.Video2;
                 } else {
-                    CLayout.VisibleRightToolbarButtons = (int)value1 & ~(int)RightToolbarButtonVisibility.Video2;
+                    CLayout.VisibleRightToolbarButtons = (int)shownButtons & ~(int)RightToolbarButtonVisibility.Video2;
                 }
 
                 _SendPropertyChanged("Video2ButtonVisibility");
@@ -401,11 +401,11 @@ namespace ralvaTra.Acquire.ViewModels.Routine {
             get => !(CLayout.VisibleRightToolbarButtons is { } visible)
                    || ((RightToolbarButtonVisibility)visible).HasFlag(RightToolbarButtonVisibility.EventList);
             set {
-                var value1 = CLayout.VisibleRightToolbarButtons is { } visible ? (RightToolbarButtonVisibility)visible : RightToolbarButtonVisibility.All;
+                var shownButtons = CLayout.VisibleRightToolbarButtons is { } visible ? (RightToolbarButtonVisibility)visible : RightToolbarButtonVisibility.All;
                 if (value) {
-                    CLayout.VisibleRightToolbarButtons = (int)value1 | (int)RightToolbarButtonVisibility.EventList;
+                    CLayout.VisibleRightToolbarButtons = (int)shownButtons | (int)RightToolbarButtonVisibility.EventList;
                 } else {
-                    CLayout.VisibleRightToolbarButtons = (int)value1 & ~(int)RightToolbarButtonVisibility.EventList;
+                    CLayout.VisibleRightToolbarButtons = (int)shownButtons & ~(int)RightToolbarButtonVisibility.EventList;
                 }
 
                 _SendPropertyChanged("EventListButtonVisibility");
@@ -417,11 +417,11 @@ namespace ralvaTra.Acquire.ViewModels.Routine {
             get => !(CLayout.VisibleRightToolbarButtons is { } visible)
                    || ((RightToolbarButtonVisibility)visible).HasFlag(RightToolbarButtonVisibility.Impedance);
             set {
-                var value1 = CLayout.VisibleRightToolbarButtons is { } visible ? (RightToolbarButtonVisibility)visible : RightToolbarButtonVisibility.All;
+                var shownButtons = CLayout.VisibleRightToolbarButtons is { } visible ? (RightToolbarButtonVisibility)visible : RightToolbarButtonVisibility.All;
                 if (value) {
-                    CLayout.VisibleRightToolbarButtons = (int)value1 | (int)RightToolbarButtonVisibility.Impedance;
+                    CLayout.VisibleRightToolbarButtons = (int)shownButtons | (int)RightToolbarButtonVisibility.Impedance;
                 } else {
-                    CLayout.VisibleRightToolbarButtons = (int)value1 & ~(int)RightToolbarButtonVisibility.Impedance;
+                    CLayout.VisibleRightToolbarButtons = (int)shownButtons & ~(int)RightToolbarButtonVisibility.Impedance;
                 }
 
                 _SendPropertyChanged("ImpedanceButtonVisibility");

@@ -93,18 +93,18 @@ namespace ralvaTra.Monitoring.CentralMonitor.Controls.CentralMonitor
 
             for (var index = 0; index < panelsCount; index++)
             {
-                var col0 = new ColumnDefinition();
-                double colewidth = (double)100 / panelsCount;
-                col0.Width = index == panelsCount ? new GridLength(0, GridUnitType.Auto) : new GridLength(colewidth, GridUnitType.Star);
-                CentralMonitorGrid.ColumnDefinitions.Add(col0);
+                var columnDefinition = new ColumnDefinition();
+                double columnWidth = (double)100 / panelsCount;
+                columnDefinition.Width = index == panelsCount ? new GridLength(0, GridUnitType.Auto) : new GridLength(columnWidth, GridUnitType.Star);
+                CentralMonitorGrid.ColumnDefinitions.Add(columnDefinition);
             }
 
             for (var index = 0; index < panelsCount; index++)
             {
-                var row1 = new RowDefinition();
-                double roweheight = (double)100 / panelsCount;
-                row1.Height = index == panelsCount ? new GridLength(0, GridUnitType.Auto) : new GridLength(roweheight, GridUnitType.Star);
-                CentralMonitorGrid.RowDefinitions.Add(row1);
+                var rowDefinition = new RowDefinition();
+                double rowHeight = (double)100 / panelsCount;
+                rowDefinition.Height = index == panelsCount ? new GridLength(0, GridUnitType.Auto) : new GridLength(rowHeight, GridUnitType.Star);
+                CentralMonitorGrid.RowDefinitions.Add(rowDefinition);
             }
 
             for (long rowIndex = 0; rowIndex < panelsCount; rowIndex++)

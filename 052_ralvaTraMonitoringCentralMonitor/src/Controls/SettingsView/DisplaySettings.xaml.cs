@@ -87,18 +87,18 @@ namespace ralvaTra.Monitoring.CentralMonitor.Controls.SettingsView
             // the Auto branch never runs because index stays below panelsCount.
             for (var index = 0; index < panelsCount; index++)
             {
-                var col0 = new ColumnDefinition();
-                double colewidth = (double)100 / panelsCount;
-                col0.Width = index == panelsCount ? new GridLength(0, GridUnitType.Auto) : new GridLength(colewidth, GridUnitType.Star);
-                MonitorGrid.ColumnDefinitions.Add(col0);
+                var columnDefinition = new ColumnDefinition();
+                double columnWidth = (double)100 / panelsCount;
+                columnDefinition.Width = index == panelsCount ? new GridLength(0, GridUnitType.Auto) : new GridLength(columnWidth, GridUnitType.Star);
+                MonitorGrid.ColumnDefinitions.Add(columnDefinition);
             }
 
             for (var index = 0; index < panelsCount; index++)
             {
-                var row1 = new RowDefinition();
-                double roweheight = (double)100 / panelsCount;
-                row1.Height = index == panelsCount ? new GridLength(0, GridUnitType.Auto) : new GridLength(roweheight, GridUnitType.Star);
-                MonitorGrid.RowDefinitions.Add(row1);
+                var rowDefinition = new RowDefinition();
+                double rowHeight = (double)100 / panelsCount;
+                rowDefinition.Height = index == panelsCount ? new GridLength(0, GridUnitType.Auto) : new GridLength(rowHeight, GridUnitType.Star);
+                MonitorGrid.RowDefinitions.Add(rowDefinition);
             }
 
             // Outer edges get 2 px borders and inner edges 1 px, so adjacent cells add up to 2 px

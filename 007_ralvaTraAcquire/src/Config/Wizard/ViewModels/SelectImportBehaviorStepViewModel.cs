@@ -114,14 +114,14 @@ namespace ralvaTra.Acquire.Config.Wizard.ViewModels
             using (var ent = new PatientEntities(ConnectionStringHelper.ConnectionString))
             {
                 // First throws if the Modalities table has no row for this id.
-                var modality = ent.Modalities.First(m => m.ModalityId == Modalities.Acquire);
+                var acquireModality = ent.Modalities.First(m => m.ModalityId == Modalities.Acquire);
 
-                AcquireModalityFileViewModel.Modality = modality;
+                AcquireModalityFileViewModel.Modality = acquireModality;
                 _LoadOrCreateModalityfile(AcquireModalityFileViewModel, out _acquireModalityFilePath);
 
-                var modality2 = ent.Modalities.First(m => m.ModalityId == Modalities.Routine);
+                var routineModality = ent.Modalities.First(m => m.ModalityId == Modalities.Routine);
 
-                RoutineModalityFileViewModel.Modality = modality2;
+                RoutineModalityFileViewModel.Modality = routineModality;
                 _LoadOrCreateModalityfile(RoutineModalityFileViewModel, out _routineModalityFilePath);
 
                 // The mode is derived only from the Acquire file's flags. Setting it then

@@ -212,9 +212,9 @@ namespace ralvaTra.Signum.LittleHelper.FileTransferManagement
 			// as a mismatch.
 			if (!filePaths.First().Equals(file.Path))
 			{
-				var path1 = Path.GetFileName(filePaths.First());
-				var path2 = Path.GetFileName(file.Path);
-				string errormsg = string.Format(Strings.WrongExamSelectedString, path1, path2);
+				var convertedFileName = Path.GetFileName(filePaths.First());
+				var selectedFileName = Path.GetFileName(file.Path);
+				string errormsg = string.Format(Strings.WrongExamSelectedString, convertedFileName, selectedFileName);
 				_logger.Error(errormsg);
 				_FailWithErrorMessageAndFixedProgersStatus(5, errormsg);
 			}

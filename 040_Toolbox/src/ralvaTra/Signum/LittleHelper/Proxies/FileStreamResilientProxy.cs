@@ -138,8 +138,7 @@ namespace ralvaTra.Signum.LittleHelper.Proxies
 		/// <param name="fileId"></param>
 		public VerificationStatus GetVerifyStatus(Guid accessCode, Guid fileId)
 		{
-			// The base returns object, so the result is cast back to the interface's enum type.
-			return (Toolbox.Utils.Interfaces.VerificationStatus)_PerformResilientAction(() => _ExecuteRemoteMethod(_Target.GetVerifyStatus, accessCode, fileId));
+			return _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.GetVerifyStatus, accessCode, fileId));
 		}
 
 		/// <summary>
@@ -187,11 +186,9 @@ namespace ralvaTra.Signum.LittleHelper.Proxies
 		/// <returns></returns>
 		public bool Ping()
 		{
-			// The boxed result is unboxed to bool; a null result would throw here.
-			return (bool)_PerformResilientAction(() =>
+			return _PerformResilientAction(() =>
 			                                     {
-				                                     var b = _ExecuteRemoteMethod(_Target.Ping);
-				                                     return b;
+				                                     return _ExecuteRemoteMethod(_Target.Ping);
 			                                     });
 		}
 
@@ -203,7 +200,7 @@ namespace ralvaTra.Signum.LittleHelper.Proxies
 		/// <returns></returns>
 		public bool RetryTransfer(Guid accessCode, Guid targetId)
 		{
-			return (bool)_PerformResilientAction(() => _ExecuteRemoteMethod(_Target.RetryTransfer, accessCode, targetId));
+			return _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.RetryTransfer, accessCode, targetId));
 		}
 
 		/// <exception cref="NotImplementedException"></exception>
@@ -238,8 +235,7 @@ namespace ralvaTra.Signum.LittleHelper.Proxies
 		/// <returns></returns>
 		public long GetTransferredBytes(Guid accessCode, Guid guid)
 		{
-			// The boxed result is unboxed to long, so the service must return exactly a long.
-			return (long) _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.GetTransferredBytes, accessCode, guid));
+			return _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.GetTransferredBytes, accessCode, guid));
 		}
 
 		#endregion

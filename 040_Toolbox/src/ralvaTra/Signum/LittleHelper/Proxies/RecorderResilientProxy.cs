@@ -97,12 +97,12 @@ namespace ralvaTra.Signum.LittleHelper.Proxies
 		/// <returns>Is server verified client's security token</returns>
 		public bool Open(Guid accessCode, byte compressionMode)
 		{
-			return (bool) _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.Open, accessCode, compressionMode));
+			return _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.Open, accessCode, compressionMode));
 		}
 
 		public OnlineImportInfo Open2(OnlineImportInfo info)
 		{
-			return (OnlineImportInfo) _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.Open2, info));
+			return _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.Open2, info));
 		}
 
 		/// <summary>
@@ -189,7 +189,7 @@ namespace ralvaTra.Signum.LittleHelper.Proxies
 
 		public int GetVerificationStatus(Guid fileId)
 		{
-			return (int) _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.GetVerificationStatus, fileId));
+			return _PerformResilientAction(() => _ExecuteRemoteMethod(_Target.GetVerificationStatus, fileId));
 		}
 
 		/// <summary>

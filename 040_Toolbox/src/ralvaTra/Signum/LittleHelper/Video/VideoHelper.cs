@@ -177,9 +177,7 @@ namespace ralvaTra.Signum.LittleHelper.Video
 		private string _ProbeKeyFramesFast(string file)
 		{
 			string arguments = String.Format("-select_streams v -v quiet -show_packets -show_entries packet=flags,dts_time -of default=noprint_wrappers=1:nokey=1 -print_format json=c=1 \"{0}\" | %WINDIR%\\system32\\find.exe /V \"\"\"_\" ", _StripQuotes(file));
-			string ret = _ProbeVideoFile(file, arguments, @"ffprobe.exe");
-
-			return ret;
+			return _ProbeVideoFile(file, arguments, @"ffprobe.exe");
 		}
   
 		private string _ProbeVideoFile(string file, string arguments, string ffprobe)
