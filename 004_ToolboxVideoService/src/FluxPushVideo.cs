@@ -71,7 +71,6 @@ namespace Toolbox.VideoService
                     _logger.Error( exp );
                 }
 
-                VideoStreamError = null;
                 _service = null;
                 _fluxVideoService = null;
             }

@@ -132,7 +132,7 @@ namespace Toolbox.VideoService
       try
       {
         base.StopVideoSave();
-        _callback.BroadcastVideoStateToClients( VideoEventType.FileOpened );
+        _callback.BroadcastVideoStateToClients( VideoEventType.VideoState );
       }
       catch ( Exception exp )
       {

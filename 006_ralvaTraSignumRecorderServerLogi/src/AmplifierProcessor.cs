@@ -639,7 +639,7 @@ namespace ralvaTra.Signum.RecorderServer.Logics
 					        {
 					            //In this case the amplifier encountered a detected that the channel configuration
 					            //was wrong and needs to be resent.
-					            _SetInfo(_amplifier.AmplifierSetup);
+					            _amplifier.SetupAmplifier(_amplifier.AmplifierSetup);
 					            continue;
 					        }
 					    }

@@ -131,6 +131,16 @@ namespace SelraLor.Tests
         }
 
         [Fact]
+        public void RxBuffer_PutBytesMoreThanTheFreeSpace_Throws()
+        {
+            var rx = new StratusRXBuffer(16);
+            rx.PutBytes(new byte[10]);
+
+            Assert.Throws<ArgumentException>(() => rx.PutBytes(new byte[7]));
+            Assert.Equal(10, rx.RxLength);
+        }
+
+        [Fact]
         public void RxBuffer_WithoutStartMarker_DropsEverything()
         {
             var bytes = StratusPacketHelper.ToArray(_Packet(new Ping()), null);

@@ -147,8 +147,10 @@ namespace SybeTix.Tests
             Assert.Equal("TELLERA", ((AmplifierVersionInfo)reply.GetPayload()).GetAmplifierName());
         }
 
-        [Fact]
-        public void ReconnectEndpoint_AmplifierSendsNetworkStatusAndVersionInOneWrite_GetsAck()
+        [Theory]
+        [InlineData(1, 0)]
+        [InlineData(2, 5)] // three packets in one read, the last one split across two reads
+        public void ReconnectEndpoint_AmplifierSendsNetworkStatusAndVersionInOneWrite_GetsAck(int statusPackets, int heldBack)
         {
             var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             listener.Start();
@@ -167,12 +169,16 @@ namespace SybeTix.Tests
                 var versionPacket = Packet(version);
                 status.SetHeader(new Header { packet_type = status.GetPacketType() });
                 versionPacket.SetHeader(new Header { packet_type = versionPacket.GetPacketType() });
-                byte[] bytes = StratusPacketHelper.ToArray(status, crypto).Concat(StratusPacketHelper.ToArray(versionPacket, crypto)).ToArray();
+                byte[] statusBytes = StratusPacketHelper.ToArray(status, crypto);
+                byte[] bytes = Enumerable.Repeat(statusBytes, statusPackets).SelectMany(b => b).Concat(StratusPacketHelper.ToArray(versionPacket, crypto)).ToArray();
 
                 using (var amp = new System.Net.Sockets.TcpClient())
                 {
+                    amp.NoDelay = true;
                     amp.Connect(System.Net.IPAddress.Loopback, port);
-                    amp.GetStream().Write(bytes, 0, bytes.Length);
+                    amp.GetStream().Write(bytes, 0, bytes.Length - heldBack);
+                    Thread.Sleep(300);
+                    amp.GetStream().Write(bytes, bytes.Length - heldBack, heldBack);
                     amp.ReceiveTimeout = 3000;
                     var reply = new byte[256];
                     int n = amp.GetStream().Read(reply, 0, reply.Length);

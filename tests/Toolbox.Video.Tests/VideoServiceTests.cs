@@ -152,6 +152,10 @@ namespace Toolbox.Video.Tests
                     Assert.True(callback.Received.Wait(5000));
                     Assert.Equal(new[] { VideoEventType.FileOpened }, callback.Events.ToArray());
                     Assert.True(client.IsVideoSave(out bool pending));
+                    callback.Received.Reset();
+                    client.StopVideoSave();
+                    Assert.True(callback.Received.Wait(5000));
+                    Assert.Equal(new[] { VideoEventType.FileOpened, VideoEventType.VideoState }, callback.Events.ToArray());
                     factory.Abort();
                 }
                 finally
@@ -160,6 +164,40 @@ namespace Toolbox.Video.Tests
                 }
             }
             File.Delete(target);
+        }
+
+        [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
+        private class FailingFluxService : IFluxVideoService
+        {
+            public bool AreClients() { throw new InvalidOperationException("Flux server gone"); }
+            public bool PushPacket(byte[] packet) { return true; }
+            public void SetDimensions(int width, int height, int renderWidth, int renderHeight) { }
+            public void SetAudioFormat(int rate, int bits, int channels) { }
+        }
+
+        [Fact]
+        public void FluxPushReportsStreamErrorToSubscriberAfterConnect()
+        {
+            var uri = FreeTcpUri();
+            var host = new ServiceHost(new FailingFluxService(), uri);
+            host.AddServiceEndpoint(typeof(IFluxVideoService), new NetTcpBinding(SecurityMode.None), uri);
+            host.Open();
+            try
+            {
+                using (var wrapper = new FFFileServerWrapper("Test.Flux"))
+                {
+                    var push = new FluxPushVideo(wrapper);
+                    var reported = new ManualResetEventSlim();
+                    push.VideoStreamError += (s, e) => reported.Set();
+
+                    Assert.True(push.ConnectStreamToFluxVideo(new ChannelFactory<IFluxVideoService>(new NetTcpBinding(SecurityMode.None), new EndpointAddress(uri)), _file));
+                    Assert.True(reported.Wait(5000));
+                }
+            }
+            finally
+            {
+                host.Close();
+            }
         }
 
         [Fact]

@@ -122,5 +122,17 @@ namespace VitalSignsCommon.Tests
                 lock (link.Data) Assert.DoesNotContain(link.Data, d => d.DataType == SpiDataCode.T1 && d.Value == 30.0);
             }
         }
+
+        [Fact]
+        public void RegularPort_AfterClose_IsKeptAsAPortThatIsNotOpen()
+        {
+            var port = new VS_SerialPort("COM250", new SerialIOsettings());
+            port.Close();
+
+            // "Not open" is what Base reads as a lost port and reopens.
+            Assert.Throws<InvalidOperationException>(() => port.BytesToRead);
+            Assert.Throws<InvalidOperationException>(() => port.Write(new byte[1], 0, 1));
+            Assert.Equal("COM250", port.PortName);
+        }
     }
 }

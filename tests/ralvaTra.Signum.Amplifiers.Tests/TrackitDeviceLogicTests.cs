@@ -204,6 +204,38 @@ namespace ralvaTra.Signum.Amplifiers.Tests
             }
         }
 
+        /// <summary>A device logic whose Connect returns only once the device has reported itself connected.</summary>
+        class ConnectedDuringConnect : DeviceLogic
+        {
+            public ConnectedDuringConnect(FakeLink link) : base(link, 5000, 1000, 30000, false, null) { }
+
+            public override void Connect()
+            {
+                var connected = new ManualResetEventSlim();
+                RegisterDeviceMessage((s, m) => { if (m.IsConnected()) connected.Set(); });
+                base.Connect();
+                connected.Wait(5000);
+            }
+        }
+
+        [Fact]
+        public void Device_reported_connected_while_Connect_runs_starts_its_heartbeat()
+        {
+            var link = new FakeLink();
+            var messages = new List<DeviceMessage>();
+            var device = new TrackitDevice(new ConnectedDuringConnect(link), (s, m) => { lock (messages) messages.Add(m); }, h => { });
+            try
+            {
+                Assert.True(device.IsRunning);
+                Assert.True(WaitFor(() => link.WrittenPackets().Any(p => p.SequenceEqual(HeartbeatSend.Packet))));
+                lock (messages) Assert.DoesNotContain(messages, m => m.IsDisconneced());
+            }
+            finally
+            {
+                device.CloseAll();
+            }
+        }
+
         [Fact]
         public void WiBN_channel_ids_and_indexes_map_back_and_forth()
         {

@@ -65,6 +65,46 @@ namespace ralvaTra.Signum.RecorderServer.Tests
         }
 
         /// <summary>
+        /// A channel count mismatch reported by the amplifier sends the amplifier its setup again.
+        /// </summary>
+        [Fact]
+        public void ChannelCountMismatchSendsTheSetupToTheAmplifierAgain()
+        {
+            var amp = new SetupCountingAmplifier();
+            amp.Packets.Enqueue(new IssuePacket(new IssuePacketHeader(IssueStatus.CommunicationError, "ChannelCountMismatch", "size")));
+            var processor = new AmplifierProcessor(null) { Amplifier = amp };
+            try
+            {
+                for (int i = 0; i < 100 && amp.SetupCount == 0; i++)
+                    System.Threading.Thread.Sleep(20);
+                Assert.Equal(1, amp.SetupCount);
+            }
+            finally
+            {
+                processor.Dispose();
+            }
+        }
+
+        private class SetupCountingAmplifier : IAmplifier
+        {
+            public readonly ConcurrentQueue<IPacket> Packets = new ConcurrentQueue<IPacket>();
+            public volatile int SetupCount;
+            public AmplifierSetup AmplifierSetup { get; } = new AmplifierSetup { AmplifierSetupId = Guid.NewGuid() };
+            public AmplifierStatus AmplifierStatus { get; } = new AmplifierStatus();
+            public bool IsConnected => true;
+            public AmplifierConnection GetLastConnection => null;
+            public RecordingCommand CurrentRecordingCommand => null;
+            public IPacket GetNextPacket() => Packets.TryDequeue(out IPacket p) ? p : null;
+            public void SetupAmplifier(AmplifierSetup info) { if (info == AmplifierSetup) SetupCount++; }
+            public void SetConnection(AmplifierConnection connection) { }
+            public void SetRecordingCommand(RecordingCommand info) { }
+            public void Deblock() { }
+            public void StopAll(bool continueAmbulatoryRecording = false) { }
+            public void SetInfo(IInfoBase info) { }
+            public void CheckAmplifierSetup() { }
+        }
+
+        /// <summary>
         /// Critically low disk space before any recording command: the status is flagged critical
         /// and passed on.
         /// </summary>

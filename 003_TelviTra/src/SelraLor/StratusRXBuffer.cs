@@ -100,7 +100,7 @@ namespace SelraLor
 
         public void PutBytes(byte[] data, int data_offset, int length)
         {
-            if (length - _offset > length)
+            if (length > _bufferSize - _offset)
             {
                 throw new ArgumentException(string.Format("data length ({0}) exceeds buffer size.", length));
             }
@@ -111,8 +111,7 @@ namespace SelraLor
                 {
                     _buffer = new byte[_bufferSize];
                 }
-                // Copy failures, including data larger than the free space, are logged and leave
-                // the offset unchanged.
+                // Copy failures are logged and leave the offset unchanged.
                 Buffer.BlockCopy(data, data_offset, _buffer, _offset, length);
                 _offset += length;
             }

@@ -65,18 +65,23 @@ namespace SybeTix
                 {
                     _listenerSocket.BeginAccept(_ProcessConnection, _listenerSocket);
                     int bytes_received;
-                    while ((bytes_received = socket.Receive(bytes)) > 0)
+                    int held = 0;
+                    while ((bytes_received = socket.Receive(bytes, held, bytes.Length - held, SocketFlags.None)) > 0)
                     {
                         _logger.Debug("_ProcessConnection - client.Receive - bytes: " + bytes_received);
-                        int packet_size = _ProcessIncomingPacket(bytes, bytes_received);
-                        if (packet_size < bytes_received)
+                        bytes_received += held;
+                        int packet_size = 0;
+                        while (bytes_received - packet_size >= StratusPacketHelper.SizeOfHeader &&
+                               bytes_received - packet_size >= StratusPacketHelper.GetTotalPacketLength(bytes, packet_size))
                         {
-                            // handle case of multiple packets in the tcp stream...
+                            // handle case of multiple packets in the tcp stream; a split packet waits for the next read...
                             int numBytes = bytes_received - packet_size;
                             var bytes2 = new byte[numBytes];
                             Buffer.BlockCopy(bytes, packet_size, bytes2, 0, numBytes);
-                            _ProcessIncomingPacket(bytes2, numBytes);
+                            packet_size += _ProcessIncomingPacket(bytes2, numBytes);
                         }
+                        held = bytes_received - packet_size;
+                        Buffer.BlockCopy(bytes, packet_size, bytes, 0, held);
                         if (_haveNetworkStatus && _haveAmpVersion)
                         {
                             break;

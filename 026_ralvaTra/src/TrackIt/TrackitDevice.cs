@@ -33,9 +33,10 @@ namespace TrackIt
             _device.RegisterDeviceMessage(_OnDeviceMessage);
             _device.RegisterDeviceMessage(deviceMessageHandler);
             _device.RegisterHeartbeat(heartbeatCallback);
-            // Connect runs before the timer exists, so StopHeartbeat guards against a null timer.
-            _device.Connect();
+            // The timer exists before Connect, so a connected status raised during Connect can
+            // start the heartbeat.
             _heartbeatTimer = new Timer();
+            _device.Connect();
         }
 
         public bool IsRunning

@@ -60,7 +60,7 @@ namespace VitalSignsCommon
         {
             get {
                 // For Stratus, the name is the requested string, which StratusVS maps to a port
-                // number. Null means a regular port that has already been closed.
+                // number.
                 if (_isStratusPort)
                     return _portName;
                 else if (_serialPort != null)
@@ -169,10 +169,8 @@ namespace VitalSignsCommon
             {
                 if (_serialPort != null)
                 {
+                    // The port object is kept, so Open can reopen it after Close.
                     _serialPort.Close();
-                    // After Close a regular port object cannot be reopened, because Open would
-                    // dereference the null _serialPort.
-                    _serialPort = null;
                 }
             }
         }
