@@ -183,11 +183,10 @@ namespace ralvaTra.Signum.MachineLearning.Logics {
 
 		#region Static
 		public static double[,] EstimateTransitionMatrix(List<int> classSequence, out double[] probState) {
-			//number of classes
-			int noClasses = classSequence.Distinct().Count();
+			//number of classes, labels missing in a gap included, so each label keeps its own state
+			int noClasses = classSequence.Max() - classSequence.Min() + 1;
 
-			// Shifts labels so the smallest becomes 0; labels with gaps can still exceed
-			// noClasses-1 and are then skipped below.
+			// Shifts labels so the smallest becomes 0.
 			int min = classSequence.Min();
 			if (min > 0) {
 				for (int i = 0; i < classSequence.Count; i++) {

@@ -118,8 +118,8 @@ namespace ralvaTra.Patient.HISBase
                 SubComponentLog sLog = new SubComponentLog();
                 //Get the type of segment
                 int segmentTypeId = GetSegmentTypeId(segmentType);
-                //Get the segmentLogId based on the last item added, calling LogState
-                sLog.SegmentLogId = LogState.SegmentLogs.FirstOrDefault(u => u.SegmentTypeId == segmentTypeId).SegmentLogId ;
+                //Position in LogState of the segment being parsed (the last of its type); LogState.SaveMessage swaps it for that segment's saved id
+                sLog.SegmentLogId = LogState.SegmentLogs.IndexOf(LogState.SegmentLogs.Last(u => u.SegmentTypeId == segmentTypeId)) ;
                 
                 sLog.ComponentTypeId = cc.ComponentTypeId;
                 sLog.Value = value;

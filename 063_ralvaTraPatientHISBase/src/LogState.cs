@@ -75,14 +75,13 @@ namespace ralvaTra.Patient.HISBase
                         alContext.SegmentLogs.AddObject(sl);
                     }
                 alContext.SaveChanges();
-                // Every buffered sub-component is tied to a single segment id, the one on the row
-                // with the highest MessageLogId.
-                long sLogID = alContext.SegmentLogs.OrderByDescending(u => u.MessageLogId).FirstOrDefault().SegmentLogId;
+                // Each buffered sub-component holds the position of its own segment in SegmentLogs
+                // (see DataHelper.AddComponentLog); that segment has its new id once saved.
 
                 if (SubComponentLogs != null)
                     foreach (SubComponentLog scl in SubComponentLogs)
                     {
-                        scl.SegmentLogId = sLogID;
+                        scl.SegmentLogId = SegmentLogs[(int)scl.SegmentLogId].SegmentLogId;
                         alContext.SubComponentLogs.AddObject(scl);
                     }
                 alContext.SaveChanges();

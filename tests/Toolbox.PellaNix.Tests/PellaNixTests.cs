@@ -161,6 +161,19 @@ namespace Toolbox.PellaNix.Tests
         }
 
         [Fact]
+        public void PostProcessKeepsAMergeOfTheLastEntriesAndTheEntryAfterIt()
+        {
+            // (10,2), (2,1) and (8,2) merge into (16,5), as in PostProcess's own example; (5,1) follows.
+            var w = new[] { Tuple.Create(10.0, 2.0), Tuple.Create(2.0, 1.0), Tuple.Create(8.0, 2.0), Tuple.Create(5.0, 1.0) }
+                .Select(t => new Tuple<double, double, bool, int, double>(t.Item1, t.Item2, true, 0, 0)).ToList();
+
+            var waves = new WaveDetector().PostProcess(w);
+            Assert.Equal(new[] { 16.0, 5.0 }, waves.Select(x => x.Item1));
+            Assert.Equal(new[] { 5.0, 1.0 }, waves.Select(x => x.Item2));
+            Assert.Equal(new[] { 16.0 }, new WaveDetector().PostProcess(w.Take(3).ToList()).Select(x => x.Item1));
+        }
+
+        [Fact]
         public void HalfWaveWrapperGivesTheHalfWavesInTheFrequencyRange()
         {
             // 4 Hz then 40 Hz; only the slow half-waves lie within 2..15 Hz

@@ -99,6 +99,16 @@ namespace ralvaTra.Signum.MachineLearning.Tests
         }
 
         [Fact]
+        public void TransitionsOfLabelsWithAGapAreAllCounted()
+        {
+            double[] steady;
+            var transitions = HiddenMarkov.EstimateTransitionMatrix(new List<int> { 0, 0, 2, 2, 0 }, out steady);
+
+            Assert.Equal(new[] { 0.5, 0.0, 0.5, 0.5, 0.0, 0.5 }, new[] { transitions[0, 0], transitions[0, 1], transitions[0, 2], transitions[2, 0], transitions[2, 1], transitions[2, 2] });
+            Assert.Equal(new[] { 0.5, 0.0, 0.5 }, steady);
+        }
+
+        [Fact]
         public void ModelExportedToXmlAndImportedPredictsTheSame()
         {
             var trained = SVMHelper.Train(Clusters(15), 0.5, 10, 0);

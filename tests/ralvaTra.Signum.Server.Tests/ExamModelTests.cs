@@ -45,6 +45,14 @@ namespace ralvaTra.Signum.Server.Tests
         }
 
         [Fact]
+        public void StoredTraceKeepsTheAlphaOfItsColour()
+        {
+            var trace = new ralvaTra.Signum.Data.MontageTrace(System.Guid.NewGuid(), 0, "Fp1-F3", false, 0xFF336699u, true, true, false,
+                new ralvaTra.Signum.Data.MontageDisplayParameter(20, 90), new ralvaTra.Signum.Data.Filter[0], new ralvaTra.Signum.Data.TraceCombination[0]);
+            Assert.Equal(0xFF336699u, new Trace(trace).ToMontageTrace().Color);
+        }
+
+        [Fact]
         public void DataIdOfATimeOnABlockBorderIsTheNextBlock()
         {
             // 10 data ids per second, 256 samples each: 0.3 s is the start of data id 3

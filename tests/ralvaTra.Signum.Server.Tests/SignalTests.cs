@@ -97,6 +97,30 @@ namespace ralvaTra.Signum.Server.Tests
         }
 
         [Fact]
+        public void TransientCleaningLeavesAFlatSegmentUnchanged()
+        {
+            var flat = new double[512];
+            using (var cleaner = new ralvaTra.Signum.Server.Calc.ArtifactCleaner())
+                Assert.Same(flat, cleaner.ProcessTransient(flat, 256));
+        }
+
+        [Fact]
+        public void PeakDetectionFedOneSecondPacketsReportsTheRRInterval()
+        {
+            // a spike of 500 every 200 samples at 250 Hz: an RR of 800 ms, fed in 1 s packets
+            var param = new PanTompkinsParam { BinLength = 200, UpperThreshold = 0.5, LowerThreshold = 0.15, MedianCount = 30, ArtifactFactor = 10, RRCount = 8 };
+            var detection = new ralvaTra.Signum.Server.Calc.PeakDetection(250, param);
+            var output = new System.Collections.Generic.List<double>();
+            for (int packet = 0; packet < 15; packet++)
+            {
+                var samples = Enumerable.Range(packet * 250, 250).Select(n => n % 200 == 0 ? 500.0 : 0.0).ToArray();
+                detection.Process((double[])samples.Clone(), samples);
+                output.AddRange(samples);
+            }
+            Assert.Contains(800.0, output);
+        }
+
+        [Fact]
         public void HalfWavesKeepTheirDurationAcrossBlockBorders()
         {
             // a 4 Hz triangle at 256 Hz, lows at 16 + 64k and highs at 48 + 64k, fed in blocks

@@ -28,9 +28,13 @@ namespace ralvaTra.Signum.Server.Calc
             Tuple<double, double, bool, int, double>[] ep = null;
             Tuple<double, double, bool, int, double>[] em = null;
 
-            // The detector fills both arrays; only em is read below, and an empty em makes Max
-            // throw.
+            // The detector fills both arrays; only em is read below. Without any wave (a flat
+            // segment) there is nothing to clean, so the input array is returned unchanged.
             detector.Detect(samples, ref ep, ref em);
+            if (em.Length == 0)
+            {
+                return samples;
+            }
 
             double[] amps = new double[em.Length];
             double[] durs = new double[em.Length];

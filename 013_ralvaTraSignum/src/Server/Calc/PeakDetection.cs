@@ -17,9 +17,9 @@ namespace ralvaTra.Signum.Server.Calc
         #region marker indexes                                                       
         /// <summary>
         /// Window lengths are counted in samples, so they scale with the sampling rate. At 250 Hz,
-        /// 200 ms is 50 samples, 25 ms is 6 and 3 s is 750.
+        /// 200 ms is 50 samples, 25 ms is 6 and the delay (4.5 s plus 25 ms) is 1131.
         /// </summary>
-        private int _indexMark_3s;
+        private int _indexMark_delay;
         private int _indexMark_2s;
         private int _indexMark_200ms;
         private int _indexMark_75ms;
@@ -65,8 +65,9 @@ namespace ralvaTra.Signum.Server.Calc
         private bool _isOn = true;
 
         /// <summary>
-        /// The delay buffer is pre-filled with 3 s of zeros. Process then keeps delay plus
-        /// peak-buffer length equal to 3 s, so output lags input by a fixed 3 s.
+        /// The delay buffer is pre-filled with zeros for 4.5 s plus 25 ms, the span initialization
+        /// needs. Process then keeps delay plus peak-buffer length equal to that, so output lags
+        /// input by that fixed delay, whatever the packet length.
         /// </summary>
         internal PeakDetection( int samplingRate, PanTompkinsParam param)
         {
@@ -76,7 +77,7 @@ namespace ralvaTra.Signum.Server.Calc
             _indexMark_75ms = (int)(0.075 * samplingRate);
             _indexMark_25ms = (int)(0.025 * samplingRate);
             _indexMark_10ms = (int)(0.01 * samplingRate);
-            _indexMark_3s = 3 * samplingRate;
+            _indexMark_delay = (int)(4.5 * samplingRate) + _indexMark_25ms;
             _indexMark_2s = 2 * samplingRate;
 
             //Intialize indices to safrt the maximum check
@@ -91,7 +92,7 @@ namespace ralvaTra.Signum.Server.Calc
             _rr_missed_limit_index = 2 * samplingRate;
 
             // Delay buffer
-            _EnqueueToDelay(0, _indexMark_3s);
+            _EnqueueToDelay(0, _indexMark_delay);
             _param = param;
             _counter = new Counter(param);
         }
@@ -344,11 +345,12 @@ namespace ralvaTra.Signum.Server.Calc
                 LogAllCounter();
             }
 
-            // The peak buffer is capped at 3 s. Samples trimmed from the front go into the delay
-            // buffer as zeros, which keeps the total delay constant.
-            if (_peakBuffer.Count > _indexMark_3s)
+            // The peak buffer is capped at the delay, which still holds the span initialization
+            // needs. Samples trimmed from the front go into the delay buffer as zeros, which keeps
+            // the total delay constant.
+            if (_peakBuffer.Count > _indexMark_delay)
             {
-                int sizeReduction = _peakBuffer.Count - _indexMark_3s;
+                int sizeReduction = _peakBuffer.Count - _indexMark_delay;
                 _peakBuffer.RemoveRange(0, sizeReduction);
                 _peakBufferBeforeDeriv.RemoveRange(0, sizeReduction);
                 _EnqueueToDelay(0, sizeReduction);
@@ -366,9 +368,9 @@ namespace ralvaTra.Signum.Server.Calc
                 {
                     samples[i] = _delayBuffer.Dequeue();
                 }
-                if (_delayBuffer.Count + _peakBuffer.Count != _indexMark_3s)
+                if (_delayBuffer.Count + _peakBuffer.Count != _indexMark_delay)
                 {
-                    string err = "Delay should be exactly: " + _indexMark_3s.ToString() + " samples but is: " + _delayBuffer.Count.ToString() + _peakBuffer.Count.ToString();
+                    string err = "Delay should be exactly: " + _indexMark_delay.ToString() + " samples but is: " + _delayBuffer.Count.ToString() + _peakBuffer.Count.ToString();
                     _logger.Error(err);
                 }
             }

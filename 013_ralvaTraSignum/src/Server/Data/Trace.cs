@@ -181,9 +181,8 @@ namespace ralvaTra.Signum.Server.Data
             this.Special = trace.Special;
             this.Name = trace.Name;
             this.Index = trace.Index;
-            // The color keeps only its low 24 bits. For example, 0xFF336699 is stored as 0x336699,
-            // and the top byte is not restored when reading back.
-            this.Color = (int)trace.Color & 0xFFFFFF;
+            // The whole 0xAARRGGBB color is stored, so its alpha byte comes back when reading.
+            this.Color = (int)trace.Color;
             // Each conversion creates a new key, so converting the same MontageTrace twice yields
             // two distinct rows.
             this.TraceId = System.Guid.NewGuid();
@@ -250,7 +249,8 @@ namespace ralvaTra.Signum.Server.Data
             {
                 specials.Add(s.ToFilter());
             }
-            // The stored Color is cast back to uint, giving a value at most 0xFFFFFF.
+            // The stored Color is cast back to uint, restoring its alpha byte; rows stored without
+            // one come back as before.
             var trace = new ralvaTra.Signum.Data.MontageTrace(this.TraceId, this.Index, this.Name, this.Special, (uint)this.Color,
                 true, true, true,
                 this.MontageDisplayParameter.ToMontageDisplayParameter(),

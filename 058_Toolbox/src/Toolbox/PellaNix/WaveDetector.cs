@@ -81,9 +81,10 @@ namespace Toolbox.PellaNix
                 pending = current;
             }
 
-            // The last two entries are appended unchanged.
-            output.Add(current);
-            output.Add(next);
+            // The pending wave is appended, then the last entry unless a merge consumed it.
+            output.Add(pending);
+            if (i < halfWaves.Count)
+                output.Add(halfWaves[i]);
             return output;
         }
     }
