@@ -204,10 +204,10 @@ namespace ralvaTra.Signum.ViewModels {
 						_state.ConfigCache.Apply();
 
 						if(_acquire) {
-							_state.ApplyPerspective(PerspectiveChangedProperties.Montage);
+							_state.ApplyPerspective(PerspectiveChangedProperties.AcquireMontage);
 						}
 						else {
-							_state.ApplyPerspective(PerspectiveChangedProperties.AcquireMontage);
+							_state.ApplyPerspective(PerspectiveChangedProperties.Montage);
 						}
 					}
 

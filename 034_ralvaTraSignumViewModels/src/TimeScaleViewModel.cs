@@ -48,10 +48,9 @@ namespace ralvaTra.Signum.ViewModels
 
 		void _StateExamClosed()
 		{
-			// _State is cleared here, so a second close returns early and later reads of it fall
-			// back to zero or null.
+			// _State is kept, so an exam opened later through the same state is shown again; while
+			// none is open, the exam duration and selected start read zero.
 			if (_State == null) return;
-			_State = null;
 			_Reset();
 			_CurrentPagerArgs = null;
 		}

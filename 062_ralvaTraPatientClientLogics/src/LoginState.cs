@@ -548,6 +548,8 @@ namespace ralvaTra.Patient.Client.Logics
                 RemoteCertificateValidationCallback prev = ServicePointManager.ServerCertificateValidationCallback - _sslValidationCallback;
                 RemoteCertificateValidationCallback callback = delegate(object SecurityMode, X509Certificate cert, X509Chain chain, System.Net.Security.SslPolicyErrors sslerror)
                 {
+                    if (!(SecurityMode is HttpWebRequest request) || !string.Equals(request.RequestUri.Host, endpointAddress.Uri.Host, StringComparison.OrdinalIgnoreCase))
+                        return prev != null ? prev(SecurityMode, cert, chain, sslerror) : sslerror == System.Net.Security.SslPolicyErrors.None;
                     try
                     {
                         // Only the leaf certificate is checked. Any exception, such as an empty
@@ -561,7 +563,9 @@ namespace ralvaTra.Patient.Client.Logics
                 };
                 // ServicePointManager is process-wide, so this callback covers every HTTPS request
                 // in the process. For a multicast delegate with a return value, the caller gets
-                // the last delegate's result, so this validator decides.
+                // the last delegate's result, so this validator decides: for this login's server
+                // by the validator, for other servers as the earlier callbacks (or, with none, the
+                // standard check) decide.
                 ServicePointManager.ServerCertificateValidationCallback = prev + callback;
                 _sslValidationCallback = callback;
 

@@ -630,10 +630,10 @@ namespace ralvaTra.Acquire.ViewModels
             {
                 var role = MainViewModel?.PatientState?.Roles?.FirstOrDefault(x =>
                     x.RoleId == MainViewModel?.PatientState?.LoginViewModel?.LoggedInUser?.RoleId);
-                // A user with no matching role may save; only a role found without the SaveConfig
-                // flag blocks saving.
+                // A logged-in user with no matching role may save; with no one logged in, or a role
+                // found without the SaveConfig flag, saving is blocked.
                 if (role == null)
-                    return true;
+                    return MainViewModel?.PatientState?.LoginViewModel?.LoggedInUser != null;
 
                 return role.AccessToConfigDB.HasFlag(Role.EditConfigDBPermission.SaveConfig);
             }

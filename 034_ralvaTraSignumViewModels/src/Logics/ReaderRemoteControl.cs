@@ -220,11 +220,15 @@ namespace ralvaTra.Signum.ViewModels.Logics
             factory.Credentials.UserName.UserName = access.AccessCode.ToString("d");
             factory.Credentials.UserName.Password = String.Empty;
 
-            // This handler is process-wide, so every HTTPS connection in the process is checked by
-            // the same validator. Only the first chain element, the server's own certificate, is
+            // This handler is process-wide, but only connections to this remote control host are
+            // checked by this validator; others get the decision of the handlers registered
+            // before it. Only the first chain element, the server's own certificate, is
             // checked, and any exception rejects the connection.
+            RemoteCertificateValidationCallback prev = ServicePointManager.ServerCertificateValidationCallback;
             ServicePointManager.ServerCertificateValidationCallback += (SecurityMode, cert, chain, sslerror) =>
             {
+                if (!(SecurityMode is HttpWebRequest request) || !string.Equals(request.RequestUri.Host, ampliferHostUri.Host, StringComparison.OrdinalIgnoreCase))
+                    return prev != null ? prev(SecurityMode, cert, chain, sslerror) : sslerror == SslPolicyErrors.None;
                 try
                 {
                     return validator.IsCertificateTrusted(chain.ChainElements[0].Certificate);

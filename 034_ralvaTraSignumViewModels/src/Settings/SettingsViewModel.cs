@@ -229,13 +229,14 @@ namespace ralvaTra.Signum.ViewModels.Settings
 
         private bool _CanSaveConfig()
         {
-            // A user with no matching role, including when no one is logged in, is allowed to
-            // save; otherwise the store must allow it and the role needs the All flag.
+            // With no one logged in, saving is refused. A logged-in user with no matching role
+            // (Acquire's patient data serves no role list) is allowed to save; otherwise the store
+            // must allow it and the role needs the All flag.
             var role = _PatientState?.Roles?.FirstOrDefault(x =>
                 x.RoleId == _PatientState?.LoginViewModel?.LoggedInUser?.RoleId);
             if (role == null)
             {
-                return true;
+                return _PatientState?.LoginViewModel?.LoggedInUser != null;
             }
 
             return (State?.CanSaveConfigDB ?? false) &&

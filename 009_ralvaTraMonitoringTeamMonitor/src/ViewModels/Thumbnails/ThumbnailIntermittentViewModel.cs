@@ -215,8 +215,8 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels.Thumbnails
         
         /// <summary>
         /// Retries until the ping token is cancelled on any failure except an exception whose message is
-        /// "InsufficientPrivilegesString"; there is no delay between attempts, so a persistent
-        /// failure loops at full speed. Started from InitExamData on a pool thread.
+        /// "InsufficientPrivilegesString", waiting 5 seconds between attempts as the proxy's own
+        /// ping loop does. Started from InitExamData on a pool thread.
         /// </summary>
         public async void _RunRecorderProxy()
         {
@@ -269,9 +269,12 @@ namespace ralvaTra.Monitoring.TeamMonitor.ViewModels.Thumbnails
                 {
                     _logger.Error(e);
                     // Only this exact message ends the loop; every other exception rebuilds the
-                    // endpoint and proxy and tries again.
+                    // endpoint and proxy and tries again after the wait.
                     if (e.Message != "InsufficientPrivilegesString")
+                    {
+                        await Task.Delay(5000).ConfigureAwait(false);
                         continue;
+                    }
                     return;
                 }
             }

@@ -585,13 +585,18 @@ namespace ralvaTra.Patient.Client.Logics
                 channelFactory.Credentials.UserName.Password = password;
 
                 // This callback is process-wide in ServicePointManager. Transport certificates
-                // with policy errors pass only if the same validator accepts them.
+                // with policy errors pass only if they come from this login's server and the same
+                // validator accepts them; requests to other servers get the decision of the
+                // callbacks registered before this one.
                 if (_sslValidationCallback != null)
                     ServicePointManager.ServerCertificateValidationCallback -= _sslValidationCallback;
+                RemoteCertificateValidationCallback prev = ServicePointManager.ServerCertificateValidationCallback;
                 _sslValidationCallback = delegate (object SecurityMode, X509Certificate cert, X509Chain chain, SslPolicyErrors sslerror)
                 {
                     if (sslerror == SslPolicyErrors.None)
                         return true;
+                    if (!(SecurityMode is HttpWebRequest request) || !string.Equals(request.RequestUri.Host, address.Uri.Host, StringComparison.OrdinalIgnoreCase))
+                        return prev != null && prev(SecurityMode, cert, chain, sslerror);
                     if (cert == null)
                         return false;
                     try
