@@ -183,11 +183,11 @@ namespace ralvaTra.Signum.MachineLearning.Logics {
 
 		#region Static
 		public static double[,] EstimateTransitionMatrix(List<int> classSequence, out double[] probState) {
+			int min = classSequence.Min();
 			//number of classes, labels missing in a gap included, so each label keeps its own state
-			int noClasses = classSequence.Max() - classSequence.Min() + 1;
+			int noClasses = classSequence.Max() - min + 1;
 
 			// Shifts labels so the smallest becomes 0.
-			int min = classSequence.Min();
 			if (min > 0) {
 				for (int i = 0; i < classSequence.Count; i++) {
 					classSequence[i] -= min;

@@ -628,12 +628,12 @@ namespace ralvaTra.Acquire.ViewModels
         {
             try
             {
-                var role = MainViewModel?.PatientState?.Roles?.FirstOrDefault(x =>
-                    x.RoleId == MainViewModel?.PatientState?.LoginViewModel?.LoggedInUser?.RoleId);
+                var user = MainViewModel?.PatientState?.LoginViewModel?.LoggedInUser;
+                var role = MainViewModel?.PatientState?.Roles?.FirstOrDefault(x => x.RoleId == user?.RoleId);
                 // A logged-in user with no matching role may save; with no one logged in, or a role
                 // found without the SaveConfig flag, saving is blocked.
                 if (role == null)
-                    return MainViewModel?.PatientState?.LoginViewModel?.LoggedInUser != null;
+                    return user != null;
 
                 return role.AccessToConfigDB.HasFlag(Role.EditConfigDBPermission.SaveConfig);
             }

@@ -232,11 +232,11 @@ namespace ralvaTra.Signum.ViewModels.Settings
             // With no one logged in, saving is refused. A logged-in user with no matching role
             // (Acquire's patient data serves no role list) is allowed to save; otherwise the store
             // must allow it and the role needs the All flag.
-            var role = _PatientState?.Roles?.FirstOrDefault(x =>
-                x.RoleId == _PatientState?.LoginViewModel?.LoggedInUser?.RoleId);
+            var user = _PatientState?.LoginViewModel?.LoggedInUser;
+            var role = _PatientState?.Roles?.FirstOrDefault(x => x.RoleId == user?.RoleId);
             if (role == null)
             {
-                return _PatientState?.LoginViewModel?.LoggedInUser != null;
+                return user != null;
             }
 
             return (State?.CanSaveConfigDB ?? false) &&
