@@ -90,8 +90,8 @@ namespace ralvaTra.Signum.FileFormats.EDF
         public int NumberOfBytesInHeaderRecord { get; private set; }
 
         /// <summary>
-        /// True only after both the fixed header and the per-signal record have parsed without
-        /// error.
+        /// True only after the fixed header has parsed without error or been given as values, and
+        /// the per-signal record has parsed without error.
         /// </summary>
         public bool IsReady
         {
@@ -347,6 +347,7 @@ namespace ralvaTra.Signum.FileFormats.EDF
             this.NumberOfSignalsInDataRecord = numberOfSignalsInDataRecord;
             this.Reserved = reserved;
             this._headerRecord = headerRecord;
+            this._valid = true;
         }
 
         /// <summary>

@@ -722,8 +722,11 @@ namespace ralvaTra.Signum.FileFormats.Signum
 			DataBlock currentDatablock = _dataBlocks.Last();
             int size = frames.Length;
 
-            _timeSeriesStream.Position = _timeSeriesStream.Length;            
-            _timeSeriesStream.Write(frames, 0, size);
+            lock (_lockBuffer)
+            {
+                _timeSeriesStream.Position = _timeSeriesStream.Length;            
+                _timeSeriesStream.Write(frames, 0, size);
+            }
 
             Segment currentSegment = _segments.Last();            
             currentSegment.Increment(TimeSpan.FromSeconds(nrframes * this.DataFrameDuration.TotalSeconds));
@@ -1864,8 +1867,8 @@ namespace ralvaTra.Signum.FileFormats.Signum
         private void _CreateEmptyAsRecordedMontage()
         {
             // A placeholder as-recorded montage is created only when every block has an amplifier
-            // setup. ReadAmplifierSetups returns null otherwise, and .Count then throws.
-            if (ReadAmplifierSetups().Count > 0)
+            // setup. ReadAmplifierSetups returns null otherwise, and then none is created.
+            if (ReadAmplifierSetups()?.Count > 0)
             {
                 var montage = new Montage("No As-Recorded", Montage.AsRecordedMontageId, ContextTypes.MontageTypeId.ReviewMontage,
                     new MontageTrace[0], 0, null);

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using ralvaTra.Signum.Data;
+using Toolbox.Utils;
 using Xunit;
 
 namespace ralvaTra.Signum.Data.Tests
@@ -60,6 +61,30 @@ namespace ralvaTra.Signum.Data.Tests
             Assert.Equal(t0.AddSeconds(65), segments.RecordedSeconds2DateTime(TimeSpan.FromSeconds(15)));
             Assert.Equal(t0.AddSeconds(62), segments.Step(t0.AddSeconds(8), TimeSpan.FromSeconds(4)));
             Assert.Equal(TimeSpan.FromSeconds(20), segments.ExamDuration);
+        }
+
+        private class DpiScale : IDpiScaleProvider
+        {
+            public double DpiXFactor { get { return 1.5; } }
+            public double DpiYFactor { get { return 1.5; } }
+        }
+
+        [Fact]
+        public void DefaultDisplayKeepsItsPixelSizeUnderAScalingProvider()
+        {
+            ServiceContainer.Current.AddService<IDpiScaleProvider>(new DpiScale());
+            try
+            {
+                var display = DisplayInfo.CreateWithDefaults();
+
+                Assert.Equal(1.0, display.DpiScaleX);
+                Assert.Equal(0.282, display.PixelWidthMM, 9);
+                Assert.Equal(0.282, display.PixelHeightMM, 9);
+            }
+            finally
+            {
+                ServiceContainer.Current.AddService<IDpiScaleProvider>(null);
+            }
         }
     }
 }

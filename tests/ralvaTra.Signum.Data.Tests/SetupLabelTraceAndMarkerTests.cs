@@ -14,6 +14,12 @@ namespace ralvaTra.Signum.Data.Tests
         }
 
         [Fact]
+        public void TwoFreshAmplifierSetupsListNoChanges()
+        {
+            Assert.True(new AmplifierSetup().GetChangesComparedTo(new AmplifierSetup()).IsEmpty);
+        }
+
+        [Fact]
         public void LabelUpdateTakesOverEveryCombinationOfTheSource()
         {
             var source = new CfgLabel { Name = "Fp1-F3" };

@@ -20,6 +20,16 @@ namespace ralvaTra.Signum.Data.Tests
         }
 
         [Fact]
+        public void PeakFrequencyOfABandHoldingNoBinIsZero()
+        {
+            var spectrum = new Spectrum(new[] { 1.0, 2, 3, 4 }, 4, 1.0);
+
+            // both bounds within bin 3, and a lower bound above the upper one
+            Assert.Equal(0, spectrum.PeakFrequency(3.2, 3.6));
+            Assert.Equal(0, spectrum.PeakFrequency(3, 1));
+        }
+
+        [Fact]
         public void MonitorIcpChannelsGiveTheSystolicAndDiastolicIcp()
         {
             var dictionary = new VitalSignsDataDictionary();

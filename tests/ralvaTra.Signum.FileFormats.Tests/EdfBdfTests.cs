@@ -138,6 +138,28 @@ namespace ralvaTra.Signum.FileFormats.Tests
         }
 
         [Fact]
+        public void HeaderBuiltFromValuesWithParsedSignalRecordIsValidAndReady()
+        {
+            var record = new List<byte>();
+            Field(record, "FENVEZA C3-Ref", 16);
+            Field(record, "", 80);
+            Field(record, "uV", 8);
+            Field(record, "-3276.8", 8);
+            Field(record, "3276.7", 8);
+            Field(record, "-32768", 8);
+            Field(record, "32767", 8);
+            Field(record, "", 80);
+            Field(record, "256", 8);
+            Field(record, "", 32);
+            var signals = new EdfHeaderRecord(1, record.ToArray(), null, 2);
+            Assert.True(signals.IsValid);
+
+            var header = new EdfHeader(0, "X X X X", "Startdate X X X X", new DateTime(2023, 5, 6, 7, 8, 9), 512, 1, 1, 1, "EDF+C", signals);
+            Assert.True(header.IsValid);
+            Assert.True(header.IsReady);
+        }
+
+        [Fact]
         public void FileWithoutEdfHeaderDoesNotOpen()
         {
             var path = Path.Combine(_dir, "broken.edf");

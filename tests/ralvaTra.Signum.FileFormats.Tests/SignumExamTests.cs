@@ -1,9 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using ralvaTra.Branding;
 using ralvaTra.Signum.Data;
 using ralvaTra.Signum.Data.Packets;
 using ralvaTra.Signum.FileFormats.Signum;
+using Toolbox.StructuredFile;
 using Xunit;
 
 namespace ralvaTra.Signum.FileFormats.Tests
@@ -62,6 +66,42 @@ namespace ralvaTra.Signum.FileFormats.Tests
             {
                 access.Close();
             }
+        }
+
+        /// <summary>
+        /// An older layout: the block holds its channel descriptions but no amplifier setup, and no
+        /// montage was written.
+        /// </summary>
+        [Fact]
+        public void FileWithoutMontagesWhoseBlockHasNoAmplifierSetupOpens()
+        {
+            var examId = Guid.NewGuid();
+            var writer = new SignumDataAccess();
+            var path = writer.Create(examId, "tester", Path.Combine(_dir, "legacy" + BrandHelper.GetBrand().GetFENVEZAFileExtension()));
+            writer.WriteInfo(DateTime.Now, new LabelCollection(ExamFixture.Channels.Select(name => new Label(name, new SeriesDescription(SeriesDescriptions.FENVEZA), null))));
+            writer.StartRecording2(ExamFixture.Setup(), ExamFixture.Packet(ExamFixture.Start, 0));
+            writer.StopRecording();
+            writer.Close();
+
+            var file = new StructuredFileStream(new Guid("FF300ABB-505F-4C5A-866C-08867761CDF5"));
+            file.Open(path, false);
+            var blocks = file.GetStream("DataBlocks");
+            var bytes = new byte[blocks.Length];
+            blocks.Read(bytes, 0, bytes.Length);
+            var xml = Encoding.UTF8.GetString(bytes);
+            var setup = Regex.Match(xml, "<AmplifierSetup (xmlns:a=\"[^\"]*\")>.*<a:Channels>(.*)</a:Channels>.*</AmplifierSetup>");
+            Assert.True(setup.Success);
+            xml = xml.Replace(setup.Value, "<AmplifierSetup i:nil=\"true\"/>")
+                .Replace("<Descriptions i:nil=\"true\" " + setup.Groups[1].Value + "/>", "<Descriptions " + setup.Groups[1].Value + ">" + setup.Groups[2].Value + "</Descriptions>");
+            bytes = Encoding.UTF8.GetBytes(xml);
+            blocks.SetLength(0);
+            blocks.Position = 0;
+            blocks.Write(bytes, 0, bytes.Length);
+            file.Close();
+
+            var access = new SignumDataAccess();
+            Assert.True(access.Open(examId, path, true));
+            access.Close();
         }
 
         [Fact]

@@ -10,6 +10,18 @@ using Xunit;
 
 namespace ralvaTra.Signum.Server.Tests
 {
+    /// <summary>A Signum file that reads at most its first second; reads after it give an info packet.</summary>
+    public class OneSecondDataAccess : SignumDataAccess
+    {
+        protected override void _Read(DateTime dateTime, double duration, Label[] labels, out IPacket packet)
+        {
+            if (dateTime > Segments.GetStartTime(0))
+                packet = new InfoPacket(Labels);
+            else
+                base._Read(dateTime, Math.Min(duration, 1), labels, out packet);
+        }
+    }
+
     public class DataSupplierTests : IDisposable
     {
         private const int Rate = 256;
@@ -108,6 +120,27 @@ namespace ralvaTra.Signum.Server.Tests
                 for (int n = 0; n < valid; n++)
                     Assert.Equal(8 + n % 50, page.Samples[n], 6);
             }
+        }
+
+        [Fact]
+        public void RawReadStopsAtAReadThatGivesNoTimePacket()
+        {
+            var examId = Guid.NewGuid();
+            var path = _WriteExam(examId);
+            var exam = new FENVEZAExam(Guid.NewGuid(), typeof(OneSecondDataAccess).Assembly.FullName, typeof(OneSecondDataAccess).FullName, null);
+            Assert.True(exam.Open(examId, path, true));
+            var supplier = new DataSupplier(DataSupplierTypes.RealRawDataSupplier, ContextTypes.MontageTypeId.ReviewMontage);
+            supplier.Open(exam);
+            supplier.SetInfo(exam.Labels);
+            supplier.SetInfo(exam.Segments);
+
+            var packets = supplier.Read(Start, TimeSpan.FromSeconds(3));
+            supplier.Close();
+            exam.Close();
+
+            Assert.DoesNotContain(null, packets);
+            // the one second read before the info packet comes out
+            Assert.Equal(Rate, Assert.Single(packets.OfType<DataPacket>())[0].Count);
         }
     }
 }

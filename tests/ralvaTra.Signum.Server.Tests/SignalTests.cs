@@ -97,6 +97,64 @@ namespace ralvaTra.Signum.Server.Tests
         }
 
         [Fact]
+        public void EnvelopeOfEachSeriesFollowsItsOwnPeaks()
+        {
+            // the rising trend above in C0 and twice it in C1: C1's envelope is twice C0's
+            var packet = Sine(0, 0, 4, 60, 2);
+            for (int i = 0; i < 240; i++)
+            {
+                packet[0].Samples[i] = 10 * (i / 8) * (i % 8) / 7.0;
+                packet[1].Samples[i] = 2 * packet[0].Samples[i];
+            }
+            using (var processor = new EnvelopeProcessor())
+            {
+                IPacket[] output;
+                Assert.True(processor.Process(packet, out output));
+                Assert.Equal(2, output.Length);
+                var first = ((DataPacket)output[0])[0].Samples;
+                var second = ((DataPacket)output[1])[0].Samples;
+                for (int n = 0; n < first.Length; n++)
+                    Assert.Equal(2 * first[n], second[n], 6);
+            }
+        }
+
+        [Fact]
+        public void BurstSuppressionRatioOfTwoSecondBlocksComesAtHalfAHertz()
+        {
+            var infos = new InfoManager(ContextTypes.MontageTypeId.ReviewMontage);
+            var parameters = new System.IO.StringWriter();
+            new System.Xml.Serialization.XmlSerializer(typeof(ralvaTra.Signum.Data.TransformationParams.BurstSuppressionParameters))
+                .Serialize(parameters, new ralvaTra.Signum.Data.TransformationParams.BurstSuppressionParameters { CalculateFlags = 1 });
+            using (var processor = new BurstSuppressionProcessor())
+            {
+                processor.InfoManager = infos;
+                infos.SetInfo(new Transformation { BlockSize = 2, Parameters = parameters.ToString() });
+
+                IPacket[] output;
+                Assert.True(processor.Process(Sine(10, 50, 256, 4, 2), out output));
+                var ratio = ((DataPacket)Assert.Single(output))[0];
+                Assert.Equal(0.5, (double)ratio.SamplingRate);
+                Assert.Equal(2, ratio.Count);
+            }
+        }
+
+        [Fact]
+        public void MedianAmplitudeOfHalfSecondBlocksComesAtTwoHertz()
+        {
+            var infos = new InfoManager(ContextTypes.MontageTypeId.ReviewMontage);
+            using (var processor = new MedianAmplitudeProcessor())
+            {
+                processor.InfoManager = infos;
+                infos.SetInfo(new Transformation { BlockSize = 0.5 });
+
+                IPacket[] output;
+                Assert.True(processor.Process(Sine(10, 50, 256, 2), out output));
+                Assert.Equal(4, output.Length);
+                Assert.All(output, block => Assert.Equal(2.0, (double)((DataPacket)block)[0].SamplingRate));
+            }
+        }
+
+        [Fact]
         public void TransientCleaningLeavesAFlatSegmentUnchanged()
         {
             var flat = new double[512];

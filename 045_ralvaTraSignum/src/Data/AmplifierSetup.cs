@@ -739,7 +739,8 @@ namespace ralvaTra.Signum.Data
 
             // Only this side's inputs are resolved here. A change in ImpedanceThreshold is not
             // listed.
-            this.PopulateChannelsWithAmplifierInfo();
+            if (this.Amplifier != null && this.Channels != null)
+                this.PopulateChannelsWithAmplifierInfo();
 
             // A null channel list on either side is compared as an empty one.
             var thisChannels = this.Channels ?? new ChannelDescriptions();

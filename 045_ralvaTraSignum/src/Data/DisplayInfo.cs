@@ -76,10 +76,9 @@ namespace ralvaTra.Signum.Data
         }
         public static DisplayInfo CreateWithDefaults()
         {
-            // Initializers run in order, so the width and pixel sizes are converted with the
-            // provider's scale before the scales are set to 1. Width 0 is stored as 1 by the
-            // setter.
-            return new DisplayInfo()
+            // Built with a null provider, so the width and pixel sizes are converted at scale 1,
+            // the scale the defaults are kept at. Width 0 is stored as 1 by the setter.
+            return new DisplayInfo(null)
             {
                 DisplayId = ContextTypes.MontageTypeId.ReviewMontage,
                 DisplayWidthPixels = 0,

@@ -121,6 +121,8 @@ namespace ralvaTra.Signum.Data
             // Both bins are capped at Bins so that GetRange stays within the data.
             int startBin = (int)Math.Min(_bins, (Freq2Bin(lowerBound) + 0.5));
             int endBin = (int)Math.Min(_bins, (Freq2Bin(upperBound))); // No +0.5 here to avoid reaching out of bounds outside of spectrum
+            if (endBin <= startBin) // an empty or reversed band has no peak
+                return 0;
             double p = _data.GetRange(startBin, endBin - startBin).Max();
             // IndexOf returns the first bin in the whole data holding the peak value, which may
             // lie before startBin.

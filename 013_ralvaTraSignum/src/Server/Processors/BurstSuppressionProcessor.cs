@@ -237,8 +237,8 @@ namespace ralvaTra.Signum.Server.Processors
 
         void _InitializeNLEO(List<DataSerie> dataIn)
         {
-            // Truncated to an integer, so a block longer than one second gives a rate of 0.
-            int rateOut = (int)(1.0 / _transformation.BlockSize);
+            // One output sample per block, so a 2 s block gives a rate of 0.5 Hz.
+            double rateOut = 1.0 / _transformation.BlockSize;
             _resampler = new Resampler(true, 0.5);
             _resampler.Initialize((int)(double)dataIn[0].SamplingRate, rateOut, FilterType.Butterworth);
 

@@ -20,10 +20,11 @@ namespace ralvaTra.Signum.Server.Processors
         private static readonly ILog _logger    = LogManager.GetLogger(typeof(EnvelopeProcessor));
 
         private Transformation _transformation;
-        private List<(DateTime, double)> _peaks       = new List<(DateTime, double)>();
-        private Queue<DateTime> _packetsTime          = new Queue<DateTime>();
-        private Queue<double> _packetsDuration        = new Queue<double>();
-        private Iir64f _filter = _InitializeFilter();
+        // Peaks, pending packets and filter state are kept per series index.
+        private List<List<(DateTime, double)>> _peaks = new List<List<(DateTime, double)>>();
+        private List<Queue<DateTime>> _packetsTime    = new List<Queue<DateTime>>();
+        private List<Queue<double>> _packetsDuration  = new List<Queue<double>>();
+        private List<Iir64f> _filter                  = new List<Iir64f>();
 
         public EnvelopeProcessor()
         {
@@ -51,14 +52,21 @@ namespace ralvaTra.Signum.Server.Processors
                 var output = new List<DataPacket>();
                 for (int serieIndex = 0; serieIndex < dataPacketIn.Count; serieIndex++)
                 {
+                    if (_peaks.Count <= serieIndex)
+                    {
+                        _peaks.Add(new List<(DateTime, double)>());
+                        _packetsTime.Add(new Queue<DateTime>());
+                        _packetsDuration.Add(new Queue<double>());
+                        _filter.Add(_InitializeFilter());
+                    }
                     double[] samples = dataPacketIn[serieIndex].Samples;
 
                     double samplingRate = dataPacketIn[serieIndex].SamplingRate;
                     DateTime time = dataPacketIn.Timestamp;
-                    _packetsTime.Enqueue(time);
+                    _packetsTime[serieIndex].Enqueue(time);
                     // Duration in seconds, for example 60 samples at 4 Hz gives 15 s. The time and
                     // duration queues must always be dequeued together.
-                    _packetsDuration.Enqueue(samples.Length / samplingRate);
+                    _packetsDuration[serieIndex].Enqueue(samples.Length / samplingRate);
 
                     var abs = samples.Abs();
                     // A one-second window, for example 4 samples at 4 Hz. A sampling rate below 1
@@ -78,30 +86,30 @@ namespace ralvaTra.Signum.Server.Processors
                         {
                             double seconds = sampleIndex / samplingRate;
                             DateTime peakTime = time.AddSeconds(seconds);
-                            _peaks.Add((peakTime, sample));
+                            _peaks[serieIndex].Add((peakTime, sample));
                         }
                     }
 
                     // Do we have peak in the future ? if so NOW is "in the past" : we have to interpolate
-                    if (_peaks.Any() && time < _peaks.Last().Item1)
+                    if (_peaks[serieIndex].Any() && time < _peaks[serieIndex].Last().Item1)
                     {
-                        while (_packetsTime.Any())
+                        while (_packetsTime[serieIndex].Any())
                         {
-                            DateTime packetTime = _packetsTime.Dequeue();
-                            double duration = _packetsDuration.Dequeue();
+                            DateTime packetTime = _packetsTime[serieIndex].Dequeue();
+                            double duration = _packetsDuration[serieIndex].Dequeue();
 
                             // Single sampled data
                             var interp = new double[(int)(duration * 4)]; // We sample at 4Hz, prefiltered signals are 1Hz
                             int index = 0;
                             for (DateTime now = packetTime; now < packetTime.AddSeconds(duration); now = now.AddMilliseconds(250))
                             {
-                                _Interpolate(_peaks, interp, index, now);
+                                _Interpolate(_peaks[serieIndex], interp, index, now);
                                 index++;
                             }
 
                             // The filter state carries over from one packet to the next, which
                             // keeps the output continuous. It is only reset when segments change.
-                            _filter.Filter(interp);
+                            _filter[serieIndex].Filter(interp);
 
                             {
                                 // Native data is 15s packets of 60 samples (4Hz)
@@ -189,7 +197,8 @@ namespace ralvaTra.Signum.Server.Processors
             // previous segment.
             if (e.InfoType == InfoTypes.Segments)
             {
-                _filter = _InitializeFilter();
+                for (int i = 0; i < _filter.Count; i++)
+                    _filter[i] = _InitializeFilter();
             }
         }
 

@@ -194,8 +194,8 @@ namespace ralvaTra.Signum.Server.Processors
                     ds.CopyDescriptionFrom(dp[0]);
                     packetOut.Add(ds);
                     // One sample per block, so a block size of 30 gives a rate of 1 sample per 30
-                    // s. The block size is truncated to an int here.
-                    packetOut[0].SamplingRate = new SamplingRate(1, (int)_transformation.BlockSize);
+                    // s. The block size is kept to the millisecond, so 0.5 gives 2 Hz.
+                    packetOut[0].SamplingRate = new SamplingRate(1000, (int)Math.Round(_transformation.BlockSize * 1000));
                     packetOut[0].Alloc(1);
                     // When no channel had data, the single sample stays at its allocated value.
                     if (medians.Count > 0)

@@ -97,13 +97,13 @@ namespace ralvaTra.Signum.Server.Processors
           if (!this._ReadUntilBreak(timestampNextMillisecond, nextPacketDuration, out dataPacket, out issue))
             break;
 
+          // A read that yields no time packet ends the loop without adding to the result.
+          if (dataPacket == null)
+            break;
+
           retPackets.Add(dataPacket);
           if(issue != null)
             issues.Add(issue);
-
-          // A null data packet is still added to the result before the loop stops.
-          if (dataPacket == null)
-            break;
 
           nextPacketDuration -= dataPacket.Duration;
           // The step is the packet length rounded to the nearest second, so a 2.4 s packet moves
