@@ -147,10 +147,12 @@ namespace ralvaTra.Patient.Data
         }
 
         /// <summary>
-        /// Throws if no setting has been loaded yet, because _orginalSetting is still null.
+        /// Does nothing if no setting has been loaded yet, as there is none to load again.
         /// </summary>
         public override void Revert()
         {
+            if (_orginalSetting == null)
+                return;
             _LocalLoad(_orginalSetting);
             PendingChanges = false;
 

@@ -66,10 +66,10 @@ namespace Toolbox.VideoControl {
     #region Not recording
 
     /// <summary>
-    /// Caches are keyed by width only, so two sizes with the same width share one entry built for
-    /// whichever height came first.
+    /// Frame and layer caches are keyed by width and height, so each frame size gets its own entry;
+    /// failure counts are kept per width.
     /// </summary>
-    public static Dictionary<int, YUVTextLayer> _notRecordingLayers = new Dictionary<int, YUVTextLayer>();
+    public static Dictionary<(int, int), YUVTextLayer> _notRecordingLayers = new Dictionary<(int, int), YUVTextLayer>();
     public static Dictionary<int, int> _failedNotRecordingLayerInitializations = new Dictionary<int, int>();
 
     #endregion
@@ -77,18 +77,18 @@ namespace Toolbox.VideoControl {
 
     #region No Video fields and methods
 
-    public static Dictionary<int, byte[]> _fixedFramesNoVideo = new Dictionary<int, byte[]>();
+    public static Dictionary<(int, int), byte[]> _fixedFramesNoVideo = new Dictionary<(int, int), byte[]>();
     public static Dictionary<int, int> _failedNoVideoInitializations = new Dictionary<int, int>();
 
 
     public static void InitializeNoVideo(int width, int height, string noVideoFrameText) {
       lock (_fixedFramesNoVideo) {
-        if (!_fixedFramesNoVideo.ContainsKey(width)) {
+        if (!_fixedFramesNoVideo.ContainsKey((width, height))) {
           var textColor = Brushes.Gray;
           var backgroundColor = Brushes.Black;
           // The font size is 15% of the frame height, e.g. 72 px for a 480-line frame.
           var textFraction = 0.15;
-          _fixedFramesNoVideo.Add(width, _GenerateTextFrame(
+          _fixedFramesNoVideo.Add((width, height), _GenerateTextFrame(
             width,
             height,
             noVideoFrameText,
@@ -103,16 +103,16 @@ namespace Toolbox.VideoControl {
 
     #region Connecting video frame fields and methods
 
-    public static Dictionary<int, byte[]> _fixedFramesConnectingVideo = new Dictionary<int, byte[]>();
+    public static Dictionary<(int, int), byte[]> _fixedFramesConnectingVideo = new Dictionary<(int, int), byte[]>();
     public static Dictionary<int, int> _failedConnectingVideoInitializations = new Dictionary<int, int>();
 
     public static void InitializeConnectingVideo(int width, int height, string connectingFrameText) {
       lock (_fixedFramesConnectingVideo) {
-        if (!_fixedFramesConnectingVideo.ContainsKey(width)) {
+        if (!_fixedFramesConnectingVideo.ContainsKey((width, height))) {
           var textColor = Brushes.Gray;
           var backgroundColor = Brushes.Black;
           var textFraction = 0.15;
-          _fixedFramesConnectingVideo.Add(width, _GenerateTextFrame(
+          _fixedFramesConnectingVideo.Add((width, height), _GenerateTextFrame(
             width,
             height,
             connectingFrameText,
@@ -134,7 +134,7 @@ namespace Toolbox.VideoControl {
     /// <param name="notRecordingText">The text to be displayed "No recording was done (playback only)"</param>
     public static void InitializeNotRecording(int width, int height, string notRecordingText) {
       lock (_notRecordingLayers) {
-        if (!_notRecordingLayers.ContainsKey(width))
+        if (!_notRecordingLayers.ContainsKey((width, height)))
         {
           // Text 255 on a 190 gray background. The background becomes the "null" value that
           // _YUVTextLayerFromYUVByteArray uses to mask out non-text pixels.
@@ -154,7 +154,7 @@ namespace Toolbox.VideoControl {
             backgroundColor,
             optimalFractionHeightForDrawingNotRecordingText);
 
-          _notRecordingLayers.Add(width, YUVTextInfo);
+          _notRecordingLayers.Add((width, height), YUVTextInfo);
         }
       }
     }
@@ -209,7 +209,7 @@ namespace Toolbox.VideoControl {
     /// </summary>
     private static T GetFixedFrame<T>(
       ParticularInitFunc initFunc,
-      Dictionary<int, T> framesDict,
+      Dictionary<(int, int), T> framesDict,
       Dictionary<int, int> failedAttemps,
       int width,
       int height,
@@ -223,11 +223,11 @@ namespace Toolbox.VideoControl {
           }
 
           {
-            if (framesDict.TryGetValue(width, out var frame)) {
+            if (framesDict.TryGetValue((width, height), out var frame)) {
               return frame;
             }
 
-            // Concurrent misses for the same width may each start a task. The Initialize methods
+            // Concurrent misses for the same size may each start a task. The Initialize methods
             // check the key again under their lock, so only one result is stored.
             InitializeInBackgroundTask(initFunc, failedAttemps, width, height, text);
 

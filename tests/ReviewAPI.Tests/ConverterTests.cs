@@ -121,6 +121,17 @@ namespace ReviewAPI.Tests
         }
 
         [Fact]
+        public void Montage_KeepsPermittedUserGroupIds()
+        {
+            var groupId = Guid.NewGuid();
+            var montage = new Montage("Bipolar", Guid.NewGuid(), ContextTypes.MontageTypeId.ReviewMontage, new MontageTrace[0], 3, new[] { groupId });
+
+            var back = MontageConverter.GrpcToSignumModel(MontageConverter.SignumModelToGrpc(montage), new GrpcData.AllChannelControl());
+
+            Assert.Equal(new[] { groupId }, back.PermittedUserGroupIds);
+        }
+
+        [Fact]
         public void BodyPositionOutsideMessageEnum_IsSentAsZero()
         {
             var context = SampleEvent().Context;

@@ -141,6 +141,15 @@ namespace SelraLor.Tests
         }
 
         [Fact]
+        public void RxBuffer_PutBytesPastTheEndOfTheData_Throws()
+        {
+            var rx = new StratusRXBuffer(16);
+
+            Assert.Throws<ArgumentException>(() => rx.PutBytes(new byte[8], 4, 8));
+            Assert.Equal(0, rx.RxLength);
+        }
+
+        [Fact]
         public void RxBuffer_WithoutStartMarker_DropsEverything()
         {
             var bytes = StratusPacketHelper.ToArray(_Packet(new Ping()), null);

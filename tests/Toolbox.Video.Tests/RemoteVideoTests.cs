@@ -58,5 +58,15 @@ namespace Toolbox.Video.Tests
                 }
             }
         }
+
+        [Fact]
+        public void NoVideoFrameOfOneHeightIsNotReturnedForAnotherHeightOfTheSameWidth()
+        {
+            var frame = new byte[640 * 480 * 3 / 2];
+            FixedFrames._fixedFramesNoVideo[(640, 480)] = frame;
+
+            Assert.Same(frame, FixedFrames.GetNoVideoUYV(640, 480, "No video"));
+            Assert.Null(FixedFrames.GetNoVideoUYV(640, 360, "No video"));
+        }
     }
 }

@@ -21,6 +21,14 @@ namespace ralvaTra.Patient.Data.Tests
         }
 
         [Fact]
+        public void RevertBeforeAnySettingIsLoadedDoesNothing()
+        {
+            var configuration = new UserConfiguration();
+
+            Assert.Null(Record.Exception(() => configuration.Revert()));
+        }
+
+        [Fact]
         public void DigitsApartCountTowardsThePasswordPolicy()
         {
             var policy = new PasswordPolicyParameters { MinimumNumberOfCharacters = 6, MinimumNumberOfNumericalDigits = 2, MinimumNumberOfCapitalLetters = 2 };

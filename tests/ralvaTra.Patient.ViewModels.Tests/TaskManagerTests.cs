@@ -3,6 +3,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
+using System.Threading;
+using log4net.Appender;
+using log4net.Config;
 using ralvaTra.Patient.Client.Logics;
 using ralvaTra.Patient.Data;
 using ralvaTra.Patient.Extensions;
@@ -88,6 +91,28 @@ namespace ralvaTra.Patient.ViewModels.Tests
             Assert.Contains("HideAllCompletedTasksForUser2", _server.Calls);
             Assert.Null(Tasks.GetTaskStatus(done.TaskItemId));
             Assert.Equal(TaskStatus.Transferring, Tasks.GetTaskStatus(running.TaskItemId));
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AFileThatCannotJoinATransferIsLoggedInsteadOfEndingTheClient(bool systemJob)
+        {
+            var log = new MemoryAppender();
+            BasicConfigurator.Configure(log);
+            var path = Path.Combine(TestFolders.Root, Guid.NewGuid() + ".eeg");
+            var accessCode = Guid.NewGuid();
+            _client.AddFileToFileTransferJob(accessCode, path, Guid.NewGuid());
+            _client.FinalizeFileTransferJob(accessCode);
+
+            // The job is finalized, so adding another file to it fails on the background thread.
+            var files = new[] { new ImportFileInfo(path, new string[0]) };
+            if (systemJob)
+                _client.SetSystemTransferJobFiles(accessCode, files);
+            else
+                _client.SetTransferJobFiles(accessCode, files);
+
+            Assert.True(SpinWait.SpinUntil(() => log.GetEvents().Any(e => e.LoggerName == typeof(PatientClientSource).FullName && e.MessageObject is Exception), TimeSpan.FromSeconds(10)));
         }
 
         [Fact]

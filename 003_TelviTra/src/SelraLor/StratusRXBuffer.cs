@@ -111,13 +111,14 @@ namespace SelraLor
                 {
                     _buffer = new byte[_bufferSize];
                 }
-                // Copy failures are logged and leave the offset unchanged.
+                // Copy failures are logged and rethrown, and leave the offset unchanged.
                 Buffer.BlockCopy(data, data_offset, _buffer, _offset, length);
                 _offset += length;
             }
             catch (Exception ex)
             {
                 _logger.Error("PutBytes failed. Error: ", ex);
+                throw;
             }
         }
 

@@ -35,7 +35,7 @@ namespace ReviewAPI.Helpers.Convertes
             // An unparseable or missing display id falls back to the review montage type.
             var displayid = Guid.TryParse(revMontage.DisplayId, out var guid) ? guid : ContextTypes.MontageTypeId.ReviewMontage;
 
-            return new Montage(revMontage.Name, montageId, displayid, traces, revMontage.Index, null)
+            return new Montage(revMontage.Name, montageId, displayid, traces, revMontage.Index, revMontage.PermittedUserGroupIds.Select(Guid.Parse))
             {
                 LastUpdated = LongExtensions.TicksToDateTime(revMontage.LastUpdatedTicks),
                 UserId = StringExtensions.ToNullableGuid(revMontage.UserId),

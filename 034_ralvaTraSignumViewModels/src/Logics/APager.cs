@@ -47,6 +47,15 @@ namespace ralvaTra.Signum.ViewModels.Logics {
 		public event EventHandler<PagerEventArgs> PageRendered;
 
 		/// <summary>
+		/// Raised by a derived pager once the requested page is loaded.
+		/// </summary>
+		protected void _OnPageRendered(PagerEventArgs args) {
+			if (PageRendered != null) {
+				PageRendered(this, args);
+			}
+		}
+
+		/// <summary>
 		/// Protected so only derived pagers construct it.
 		/// </summary>
 		protected APager() { }

@@ -775,11 +775,18 @@ namespace ralvaTra.Patient.Client.Logics {
         {
             Thread t = new Thread(()=>
                 {
-                    foreach (ImportFileInfo fi in files)
+                    try
                     {
-                        AddFileToFileTransferJob(accessCode, fi.FilePath, fi.FileId);
+                        foreach (ImportFileInfo fi in files)
+                        {
+                            AddFileToFileTransferJob(accessCode, fi.FilePath, fi.FileId);
+                        }
+                        FinalizeFileTransferJob(accessCode);
                     }
-                    FinalizeFileTransferJob(accessCode);
+                    catch (Exception exp)
+                    {
+                        _logger.Error(exp);
+                    }
                 });
             t.Start();
         }
@@ -788,9 +795,16 @@ namespace ralvaTra.Patient.Client.Logics {
         {
             Thread t = new Thread(() =>
             {
-                foreach (ImportFileInfo fi in files)
+                try
                 {
-                    ClientLogics.TaskManager.AddFileToSystemFileTransferJob(accessCode, fi.FilePath, fi.FileId);
+                    foreach (ImportFileInfo fi in files)
+                    {
+                        ClientLogics.TaskManager.AddFileToSystemFileTransferJob(accessCode, fi.FilePath, fi.FileId);
+                    }
+                }
+                catch (Exception exp)
+                {
+                    _logger.Error(exp);
                 }
             });
             t.Start();

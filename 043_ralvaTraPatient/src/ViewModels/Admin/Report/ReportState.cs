@@ -39,9 +39,11 @@ namespace ralvaTra.Patient.ViewModels.Admin.Report {
                         _selectedReportType.Template = _source.GetReportTypeTemplate(_selectedReportType.ReportTypeId);
 
                         // A null IsWordOnly counts as false here, so a document is built;
-                        // CurrentFlowDocument keeps its old value for word-only types.
+                        // a word-only type has no document, so the previous one is cleared.
                         if(!_selectedReportType.IsWordOnly.GetValueOrDefault(false)) {
                             CurrentFlowDocument = this.BuildFlowDocument(_selectedReportType.Template);
+                        } else {
+                            CurrentFlowDocument = null;
                         }
                     }
 

@@ -50,9 +50,10 @@ namespace Signum.HomeRecorder.Streaming.Server.Logics
                 {
                     reset = true;
                     File.Delete(FileTransferManagerPath);
-                    // Every zip in the temp folder is removed, not only this service's zips. Each
-                    // delete is guarded, so one locked file does not stop the others.
-                    foreach (string file in Directory.GetFiles(Path.GetTempPath(), "*.zip"))
+                    // Only zips named like this service's archives (an 8-character random name,
+                    // see ExamDataImportInfo.Compress) are removed. Each delete is guarded, so one
+                    // locked file does not stop the others.
+                    foreach (string file in Directory.GetFiles(Path.GetTempPath(), "????????.zip"))
                     {
                         try
                         {

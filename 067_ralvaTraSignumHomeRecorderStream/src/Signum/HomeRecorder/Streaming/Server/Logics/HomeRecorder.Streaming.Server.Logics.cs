@@ -65,8 +65,8 @@ namespace Signum.HomeRecorder.Streaming.Server.Logics
                     //Reset the persisted in-memory serialized data
                     File.Delete(FileTransferManagerPath);
 
-                    //Clean the up the zip files in TEMP directory
-                    var files = Directory.GetFiles(Path.GetTempPath(), "*.zip");
+                    //Clean the up the zip files in TEMP directory named like ours (8-character random name, see ExamDataImportInfo.Compress)
+                    var files = Directory.GetFiles(Path.GetTempPath(), "????????.zip");
                     foreach (var file in files)
                     {
                         try
