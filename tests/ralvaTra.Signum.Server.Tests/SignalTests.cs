@@ -113,6 +113,7 @@ namespace ralvaTra.Signum.Server.Tests
                 Assert.Equal(2, output.Length);
                 var first = ((DataPacket)output[0])[0].Samples;
                 var second = ((DataPacket)output[1])[0].Samples;
+                Assert.Equal("C1", ((DataPacket)output[1])[0].Name);
                 for (int n = 0; n < first.Length; n++)
                     Assert.Equal(2 * first[n], second[n], 6);
             }

@@ -122,9 +122,7 @@ namespace ralvaTra.Signum.Server.Processors
                                 // Create packet
                                 var outputPacket = new DataPacket();
                                 var serie = new DataSerie();
-                                // Always copies the description of the first series, even when the
-                                // loop is on a later series.
-                                serie.CopyDescriptionFrom(dataPacketIn[0]);
+                                serie.CopyDescriptionFrom(dataPacketIn[serieIndex]);
                                 outputPacket.Add(serie);
                                 outputPacket[0].SamplingRate = new SamplingRate(1);
                                 outputPacket[0].Alloc(downInterp.Length);
