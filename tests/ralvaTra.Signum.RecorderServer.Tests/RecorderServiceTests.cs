@@ -162,6 +162,11 @@ namespace ralvaTra.Signum.RecorderServer.Tests
                     var segments = Tools.DataContractDeserialize<Segments>(reader.GetExamData(InfoTypes.Segments));
                     Assert.Equal(new[] { ExamFixture.Start, ExamFixture.SecondSegment }, segments.Select(s => s.StartTime));
                 }
+                // Mono's named-pipe listener still waits for a connection after the reader has closed its video host
+                // (net.pipe://localhost/VideoSource/recorder/); one connection ends that wait, so no thread of this
+                // domain is left blocked in it when the runner unloads the domain.
+                using (var pipe = new System.IO.Pipes.NamedPipeClientStream(".", @"VideoSource\recorder\", System.IO.Pipes.PipeDirection.InOut))
+                    pipe.Connect(1000);
             }
             finally
             {
