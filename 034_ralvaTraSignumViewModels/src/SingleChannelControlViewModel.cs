@@ -1177,6 +1177,7 @@ namespace ralvaTra.Signum.ViewModels {
 			base.Dispose();
 
 			_state.PerspectiveChanged -= PerspectiveSelector_PerspectiveUpdated;
+			_state.ConfigLoaded -= state_ConfigLoaded;
 
 			_state = null;
 			_perspectiveSelector = null;

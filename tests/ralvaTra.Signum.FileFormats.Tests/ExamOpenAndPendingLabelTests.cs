@@ -64,5 +64,27 @@ namespace ralvaTra.Signum.FileFormats.Tests
                 exam.Dispose();
             }
         }
+
+        [Fact]
+        public void AChangeTheStorageRejectsStaysPending()
+        {
+            var examId = Guid.NewGuid();
+            var path = ExamFixture.Write(_dir, examId);
+            var exam = new FENVEZAExam(Guid.NewGuid(), typeof(SignumDataAccess).Assembly.FullName, typeof(SignumDataAccess).FullName, null);
+            try
+            {
+                Assert.True(exam.Open(examId, path, false));
+                // the Signum storage deletes only events, so deleting a label throws
+                exam.DeleteInfo(new Label("Cz", new SeriesDescription(SeriesDescriptions.FENVEZA), null));
+
+                Assert.Throws<NotImplementedException>(() => exam.SaveInfoChanges());
+
+                Assert.True(exam.PendingChanges);
+            }
+            finally
+            {
+                exam.Dispose();
+            }
+        }
     }
 }

@@ -19,6 +19,8 @@ namespace ralvaTra.Signum.ViewModels.Tests
 
         public void CloseExam() { _ExamClosed(); }
 
+        public void LoadConfig() { _ConfigLoaded(); }
+
         public void OpenExam(TimeSpan length)
         {
             var start = new DateTime(2020, 1, 1);
@@ -52,6 +54,19 @@ namespace ralvaTra.Signum.ViewModels.Tests
 
             Assert.Same(state.Segments, timeScale.Segments);
             Assert.Equal(TimeSpan.FromMinutes(1), timeScale.ExamDuration);
+        }
+
+        [Fact]
+        public void DisposedSingleChannelControlIgnoresALaterConfigLoad()
+        {
+            var state = new ReopenedState();
+            var viewModel = new SingleChannelControlViewModel(state, null);
+            viewModel.Dispose();
+
+            var error = Record.Exception(() => state.LoadConfig());
+
+            Assert.Null(error);
+            Assert.Null(viewModel.MontageViewModel);
         }
     }
 }

@@ -191,13 +191,12 @@ namespace ralvaTra.Signum.Controls.Video
             public string CurrentUrl { get; set; }
 
             /// <summary>
-            /// Always returns true, even when opening fails. Media errors come later through
-            /// MediaFailed.
+            /// Returns false when there is no element or the url cannot be set, such as a relative
+            /// or malformed one. Media errors come later through MediaFailed.
             /// </summary>
             public bool Open(string url)
             {
-                _PerformActionThreadSafe(() => _Open(url));
-                return true;
+                return _PerformFuncThreadSafe(() => { _Open(url); return true; });
             }
 
             private void _Open(string url)
@@ -206,8 +205,7 @@ namespace ralvaTra.Signum.Controls.Video
                     _element.Close();
 
                 CurrentUrl = url;
-                // new Uri throws on a malformed or relative url; that exception is swallowed by
-                // the wrapper.
+                // new Uri throws on a malformed or relative url; the wrapper turns that into false.
                 _element.Source = new Uri(url);
             }
 

@@ -290,8 +290,8 @@ namespace ralvaTra.Signum.Server
                             try
                             {
                                 // The write lock is taken per item so readers can get in between
-                                // items; an exception stops the loop with the rest of the queue
-                                // still pending.
+                                // items; an exception stops the loop with the failed item and the
+                                // rest of the queue still pending.
                                 _dataAccessLock.EnterWriteLock();
                                 switch (_item.ChangeType)
                                 {
@@ -312,6 +312,11 @@ namespace ralvaTra.Signum.Server
                                         break;
                                 }
                                 _done.Add(_listID);
+                            }
+                            catch
+                            {
+                                _changeQueue.Push(_item);
+                                throw;
                             }
                             finally
                             {
